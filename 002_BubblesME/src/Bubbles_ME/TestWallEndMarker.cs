@@ -1,0 +1,13 @@
+namespace Bubbles_ME
+{
+    using RoomsUtils;
+    using UnityEngine;
+
+    /// <summary>
+    /// Scene marker that keeps a WallEnd's data on a GameObject so it can be inspected.
+    /// </summary>
+    public class TestWallEndMarker : MonoBehaviour
+    {
+        public WallEnd WallEndData;
+    }
+}

@@ -1,0 +1,11 @@
+using Common.Entities;
+
+namespace Common.Manager
+{
+#region UserResult
+    public class UserResult
+    {
+        public UserBase Result { get; set; }
+    }
+#endregion
+}

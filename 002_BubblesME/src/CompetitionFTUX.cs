@@ -1,0 +1,44 @@
+using UnityEngine;
+
+/// <summary>
+/// First-use help pages for competitions: Return moves forward, Escape moves back, and Return on
+/// the last page closes the popup.
+/// </summary>
+public class CompetitionFTUX : MyMonoBehaviour {
+    [SerializeField] GameObject Page1;
+    [SerializeField] GameObject Page2;
+    [SerializeField] GameObject Page3;
+    private void Update() {
+
+        // Page 1
+        if (Page1.activeSelf) {
+            if (Input.GetKeyDown(KeyCode.Return)) {
+                Page2.SetActive(true);
+                Page1.SetActive(false);
+            }
+        }
+
+        // Page 2
+        if (Page2.activeSelf) {
+            if (Input.GetKeyDown(KeyCode.Return)) {
+                Page3.SetActive(true);
+                Page2.SetActive(false);
+            }
+            if (Input.GetKeyDown(KeyCode.Escape)) {
+                Page1.SetActive(true);
+                Page2.SetActive(false);
+            }
+        }
+
+        // Page 3
+        if (Page3.activeSelf) {
+            if (Input.GetKeyDown(KeyCode.Escape)) {
+                Page2.SetActive(true);
+                Page3.SetActive(false);
+            }
+            if (Input.GetKeyDown(KeyCode.Return)) {
+                aja.SendMessage("HidePopup", new object[] { "CompetitionFTUX" });
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Bubbles_ME.PropertyService;
+
+namespace FendaTo.Wiring
+{
+    /// <summary>
+    /// Rows of the per-run report.
+    /// </summary>
+    public class RunData
+    {
+        public List<RunItemData> Rows;
+    }
+}

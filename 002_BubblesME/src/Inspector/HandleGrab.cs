@@ -1,0 +1,13 @@
+using BubblesSDK.Utilities;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Inspector
+{
+    public class HandleGrab : MonoBehaviour
+    {
+        public Vector2 direction;
+
+    }
+}

@@ -1,0 +1,39 @@
+using RestIntegration;
+using UnityEngine;
+using static DraraVel.Eventing.ODD_EventManager;
+using EventKey = DraraVel.Eventing.ODD_EventKeys;
+
+/// <summary>
+/// Rotates the arrow graphic for one sort column whenever a SortTypeSet message names that column.
+/// </summary>
+public class ListSortArrow : MyMonoBehaviour
+{
+  [SerializeField] private GameObject graphic;
+  [SerializeField] private ComparisionInfo.Types type;
+
+  private void Start()
+  {
+    aja.AddMessageListener(SortTypeSet, "SortTypeSet");
+  }
+
+  private void SortTypeSet(string eventFilter, object[] p)
+  {
+    // The first parameter must be a ComparisionInfo, or the cast throws.
+    ComparisionInfo info = (ComparisionInfo)p[0];
+    if (info.type == type)
+    {
+      Quaternion q = graphic.transform.rotation;
+      if (info.isAsc)
+      {
+        // These values are written into the raw quaternion component, not as Euler degrees, so the
+        // result is not a simple 180 or 0 degree turn.
+        q.z = 180;
+      }
+      else
+      {
+        q.z = 0;
+      }
+      graphic.transform.rotation = q;
+    }
+  }
+}

@@ -1,0 +1,47 @@
+using UnityEngine;
+
+/// <summary>
+/// Same page stepping as CompetitionFTUX. Return moves forward and Escape moves back. A single
+/// Return press can still advance two pages in one frame, because the page checks run in sequence.
+/// </summary>
+public class MeFTUX : MyMonoBehaviour {
+    [SerializeField] GameObject Page1;
+    [SerializeField] GameObject Page2;
+    [SerializeField] GameObject Page3;
+    void Update() {
+
+        // Page 1
+        if (Page1.activeSelf) {
+            if (Input.GetKeyDown(KeyCode.Return)) {
+                Page2.SetActive(true);
+                Page1.SetActive(false);
+            }
+        }
+
+        // Page 2
+        if (Page2.activeSelf) {
+            if (Input.GetKeyDown(KeyCode.Return)) {
+                Page3.SetActive(true);
+                Page2.SetActive(false);
+            }
+
+            if (Input.GetKeyDown(KeyCode.Escape)) {
+                Page1.SetActive(true);
+                Page2.SetActive(false);
+            }
+        }
+
+        // Page 3
+        if (Page3.activeSelf) {
+            if (Input.GetKeyDown(KeyCode.Escape)) {
+                Page2.SetActive(true);
+                Page3.SetActive(false);
+            }
+
+            if (Input.GetKeyDown(KeyCode.Return)) {
+                // The last page closes only the "MeFTUX" popup.
+                aja.SendMessage("HidePopup", new object[] { "MeFTUX" });
+            }
+        }
+    }
+}

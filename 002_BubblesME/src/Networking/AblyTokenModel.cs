@@ -1,0 +1,10 @@
+namespace Networking
+{
+    /// <summary>
+    /// Payload model holding a single token string.
+    /// </summary>
+    public class AblyTokenModel
+    {
+        public string Token { get; set; }
+    }
+}

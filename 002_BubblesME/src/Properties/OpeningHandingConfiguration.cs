@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Properties
+{
+    public class OpeningHandingConfiguration : MyMonoBehaviour
+    {
+        public string OpeningMechanismId;
+    }
+}

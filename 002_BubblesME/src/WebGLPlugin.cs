@@ -1,0 +1,7 @@
+using UnityEngine;
+using DraraVel;
+
+public class WebGLPlugin : MyMonoBehaviour
+{
+
+}

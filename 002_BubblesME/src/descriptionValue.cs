@@ -1,0 +1,5 @@
+public class descriptionValue
+{
+    public string String { get; set; }
+    public bool Value { get; set; }
+}

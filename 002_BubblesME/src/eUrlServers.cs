@@ -1,0 +1,10 @@
+public enum eUrlServers
+{
+    /// <summary>
+    /// DEV is 0, so an unset server field selects DEV.
+    /// </summary>
+    DEV,
+    UAT,
+    PROD,
+    SANDBOX
+}

@@ -9,7 +9,7 @@ using DraraVel.Context;
 using DraraVel.Eventing;
 using DraraVel.Management;
 using DraraVel.Network;
-using DraraVel.Network.NetUtility;
+using static DraraVel.Network.NetUtility;
 using DraraVel.Threading;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

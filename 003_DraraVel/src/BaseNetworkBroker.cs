@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using DraraVel.Network;
-using DraraVel.Network.NetUtility;
+using static DraraVel.Network.NetUtility;
 
 namespace DraraVel
 {

@@ -4,7 +4,7 @@ using System.Reflection;
 using DraraVel.Eventing;
 using DraraVel.Management;
 using DraraVel.Network;
-using DraraVel.Network.NetUtility;
+using static DraraVel.Network.NetUtility;
 using UnityEngine;
 
 namespace DraraVel {

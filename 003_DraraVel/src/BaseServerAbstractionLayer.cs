@@ -5,7 +5,7 @@ using System.Threading;
 using DraraVel.Context;
 using DraraVel.Eventing;
 using DraraVel.Management;
-using DraraVel.Network.NetUtility;
+using static DraraVel.Network.NetUtility;
 using UnityEngine;
 
 namespace DraraVel

@@ -7,7 +7,7 @@ using BubblesPermissions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using DraraVel.Network.NetUtility;
+using static DraraVel.Network.NetUtility;
 
 namespace RestIntegration
 {

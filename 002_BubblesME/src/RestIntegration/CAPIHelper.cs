@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using DraraVel.Extensions;
-using DraraVel.Network.NetUtility;
+using static DraraVel.Network.NetUtility;
 using RestService;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,4 @@
 using UnityEngine;
-using DraraVel.Support;
-using NSpeex;
-using DraraVel.Audio;
 
 namespace DraraVel.Context
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using DraraVel.Actors;
 using DraraVel.Context;
 using DraraVel.Eventing;
 using DraraVel.Network;

@@ -189,7 +189,7 @@ namespace DraraVel.Network
 		static byte[] SerializeObjectProperties(Dictionary<string, object> propertyDictionary)
 		{
 			String[] keys = new string[propertyDictionary.Keys.Count];
-			Object[] objects = new object[propertyDictionary.Values.Count];
+			object[] objects = new object[propertyDictionary.Values.Count];
 
 			propertyDictionary.Keys.CopyTo(keys, 0);
 			propertyDictionary.Values.CopyTo(objects, 0);
@@ -202,7 +202,7 @@ namespace DraraVel.Network
 		void SerializeObjectProperties()
 		{
 			String[] keys = new string[PropertyDictionary.Keys.Count];
-			Object[] objects = new object[PropertyDictionary.Values.Count];
+			object[] objects = new object[PropertyDictionary.Values.Count];
 
 			PropertyDictionary.Keys.CopyTo(keys, 0);
 			PropertyDictionary.Values.CopyTo(objects, 0);

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using static DraraVel.API;
 #pragma warning disable 108
 
 namespace DraraVel.Network

@@ -294,8 +294,8 @@ namespace DraraVel.Eventing
         }
 
         /// <summary>
-        /// Sets the shared flag the pump loop checks between sleeps. The short sleep gives it a
-        /// chance to exit on its own before Abort is used.
+        /// Sets the shared flag the pump loop checks between sleeps, then waits briefly for it to
+        /// exit (threads cannot be aborted on this runtime).
         /// </summary>
         public void DestroyEventPump()
         {
@@ -305,7 +305,7 @@ namespace DraraVel.Eventing
 
             if(m_EventPumpThread != null && m_EventPumpThread.IsAlive)
             {
-                m_EventPumpThread.Abort();
+                m_EventPumpThread.Join(100);
             }
 
             m_EventPumpThread = null;

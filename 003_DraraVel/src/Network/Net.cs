@@ -427,14 +427,8 @@ namespace DraraVel.Network
 					}
 					else
 					{
-						if (m_receiveSocket != null && !m_receiveSocket.Connected)
-						{
-							Disconnect();
-						}
-						else
-						{
-							StartReceiving();
-						}
+						// A read of zero bytes means the peer closed the connection.
+						Disconnect();
 					}
 				}
 				catch(Exception ex)

@@ -124,8 +124,8 @@ namespace DraraVel.Threading
         {
             DestroyThreads = true;
 
-            // A brief pause lets running loops observe DestroyThreads before the threads are
-            // aborted.
+            // A brief pause lets running loops observe DestroyThreads; then each is given a moment
+            // to finish, since threads cannot be aborted on this runtime.
             Thread.Sleep(1);
 
             var removables = new List<Thread>();
@@ -133,7 +133,7 @@ namespace DraraVel.Threading
             foreach (var t in ThreadList.Values)
             {
                 if (t != null && t.IsAlive)
-                    t.Abort();
+                    t.Join(100);
 
                 removables.Add(t);
             }
@@ -217,7 +217,7 @@ namespace DraraVel.Threading
             if (ThreadList.Count > 0 && ThreadList.ContainsKey(ProcessMethod))
             {
                 var thread = ThreadList[ProcessMethod];
-                if (thread.IsAlive) thread.Abort();
+                if (thread.IsAlive) thread.Join(100);
                 thread = null;
                 ThreadList.Remove(ProcessMethod);
             }

@@ -138,11 +138,13 @@ namespace UnityEngine
 		{
 			protected override List<MemberInfo> GetSerializableMembers(Type objectType)
 			{
+				var chain = new List<Type>();
+				for (var t = objectType; t != null && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType) chain.Insert(0, t);
 				var list = new List<MemberInfo>();
-				for (var t = objectType; t != null && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+				foreach (var t in chain)
 					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 						if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsDefined(typeof(NonSerializedAttribute), true) && !typeof(Object).IsAssignableFrom(f.FieldType) && !f.FieldType.IsSubclassOf(typeof(Delegate)))
-							list.Insert(0, f);
+							list.Add(f);
 				return list;
 			}
 			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)

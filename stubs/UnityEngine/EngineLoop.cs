@@ -146,6 +146,7 @@ namespace UnityEngine
 				var y = top.Current;
 				if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { c.m_Stack.Push(nested); continue; }
 				c.m_Wait = y;
+				c.m_WaitFrame = Time.frameCount;
 				if (y is WaitForSeconds ws) c.m_WaitUntil = Time.time + ws.m_Seconds;
 				return;
 			}
@@ -159,7 +160,7 @@ namespace UnityEngine
 			if (phase != null) return w != null && w.GetType() == phase;
 			switch (w)
 			{
-				case null: return true;
+				case null: return Time.frameCount > c.m_WaitFrame;
 				case WaitForEndOfFrame _: return false;
 				case WaitForFixedUpdate _: return false;
 				case WaitForSeconds _: return Time.time >= c.m_WaitUntil;
@@ -167,7 +168,7 @@ namespace UnityEngine
 				case Coroutine other: return other.m_Done;
 				case AsyncOperation op: return op.isDone;
 				case System.Threading.Tasks.Task t: return t.IsCompleted;
-				default: return true;
+				default: return Time.frameCount > c.m_WaitFrame;
 			}
 		}
 

@@ -609,6 +609,7 @@ namespace UnityEngine
 		internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal object m_Wait;
 		internal float m_WaitUntil;
+		internal int m_WaitFrame;
 		internal bool m_Done;
 	}
 	public class YieldInstruction { }

@@ -1,0 +1,18 @@
+// Stand-in for StandaloneFileBrowser (namespace SFB): no dialog can be shown, so every panel returns no selection.
+using System;
+
+namespace SFB
+{
+	public struct ExtensionFilter
+	{
+		public string Name;
+		public string[] Extensions;
+		public ExtensionFilter(string filterName, params string[] filterExtensions) { Name = filterName; Extensions = filterExtensions; }
+	}
+
+	public partial class StandaloneFileBrowser
+	{
+		public static string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect) => new string[0];
+		public static string SaveFilePanel(string title, string directory, string defaultName, ExtensionFilter[] extensions) => "";
+	}
+}

@@ -18,9 +18,7 @@ namespace LibVLCSharp
 	public sealed partial class LogEventArgs : EventArgs
 	{
 		public LogLevel Level { get; }
-		public string Message { get; }
 		public string FormattedLog { get; }
-		public string Module { get; }
 		public string SourceFile { get; }
 		public uint? SourceLine { get; }
 	}
@@ -35,8 +33,7 @@ namespace LibVLCSharp
 
 	public partial class Media : IDisposable
 	{
-		public Media(Uri uri, params string[] options) { Mrl = uri?.AbsoluteUri; }
-		public string Mrl { get; }
+		public Media(Uri uri, params string[] options) { }
 		public void Dispose() { }
 	}
 
@@ -49,7 +46,6 @@ namespace LibVLCSharp
 	public sealed partial class MediaTrackList : IEnumerable<MediaTrack>, IDisposable
 	{
 		readonly List<MediaTrack> m_Tracks = new List<MediaTrack>();
-		public uint Count => (uint)m_Tracks.Count;
 		public IEnumerator<MediaTrack> GetEnumerator() => m_Tracks.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 		public void Dispose() { }

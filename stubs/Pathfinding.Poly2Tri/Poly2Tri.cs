@@ -10,7 +10,6 @@ namespace Pathfinding.Poly2Tri
 	{
 		public double X, Y;
 		public TriangulationPoint(double x, double y) { X = x; Y = y; }
-		public override string ToString() => "[" + X + "," + Y + "]";
 	}
 
 	public partial class PolygonPoint : TriangulationPoint

@@ -14,7 +14,6 @@ namespace SimpleJSON
 
 		public JSONNode this[string aKey] => m_Token is JObject o && o.TryGetValue(aKey, out var t) ? new JSONNode(t) : null;
 		public JSONNode this[int aIndex] => m_Token is JArray a && aIndex >= 0 && aIndex < a.Count ? new JSONNode(a[aIndex]) : null;
-		public int Count => m_Token is JContainer c ? c.Count : 0;
 		public string Value => m_Token is JValue v ? Convert.ToString(v.Value, System.Globalization.CultureInfo.InvariantCulture) : m_Token?.ToString();
 		public override string ToString() => m_Token?.ToString(Newtonsoft.Json.Formatting.None);
 	}

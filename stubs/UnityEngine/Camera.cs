@@ -3,8 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public partial class Camera : Behaviour
 	{
 		public static Camera main
@@ -27,14 +25,9 @@ namespace UnityEngine
 		public float farClipPlane { get; set; } = 1000f;
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public RenderTexture targetTexture { get; set; }
-		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public int cullingMask { get; set; } = -1;
-		public float depth { get; set; }
 
 		float m_Aspect = -1f;
 		public float aspect { get => m_Aspect > 0f ? m_Aspect : (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); set => m_Aspect = value; }
-		public void ResetAspect() { m_Aspect = -1f; }
 
 		int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
 		int TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;

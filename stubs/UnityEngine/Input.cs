@@ -17,11 +17,7 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -32,7 +28,6 @@ namespace UnityEngine
 		public static Vector3 mousePosition => Vector3.zero;
 		public static Vector2 mouseScrollDelta => Vector2.zero;
 		public static bool anyKey => false;
-		public static bool anyKeyDown => false;
 		public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
 		public static bool GetKey(KeyCode key) => false;
 		public static bool GetKeyDown(KeyCode key) => false;

@@ -11,7 +11,6 @@ namespace UnityEngine.InputSystem
 	{
 		public InputAction(string name = null) { this.name = name; }
 		public string name { get; }
-		public InputActionMap actionMap { get; internal set; }
 		public bool enabled { get; private set; }
 		public void Enable() { enabled = true; }
 		public void Disable() { enabled = false; }
@@ -23,12 +22,9 @@ namespace UnityEngine.InputSystem
 		readonly List<InputAction> m_Actions = new List<InputAction>();
 		public InputActionMap(string name = null) { this.name = name; }
 		public string name { get; }
-		public InputActionAsset asset { get; internal set; }
-		public IReadOnlyList<InputAction> actions => m_Actions;
-		public bool enabled => m_Actions.Count > 0 && m_Actions.All(a => a.enabled);
 		public InputAction AddAction(string name)
 		{
-			var a = new InputAction(name) { actionMap = this };
+			var a = new InputAction(name);
 			m_Actions.Add(a);
 			return a;
 		}
@@ -45,7 +41,6 @@ namespace UnityEngine.InputSystem
 	public partial class InputActionAsset : ScriptableObject
 	{
 		readonly List<InputActionMap> m_Maps = new List<InputActionMap>();
-		public IReadOnlyList<InputActionMap> actionMaps => m_Maps;
 
 		/// <summary>Reads the action maps and their actions (by name) from an .inputactions JSON text.</summary>
 		public static InputActionAsset FromJson(string json)
@@ -55,7 +50,7 @@ namespace UnityEngine.InputSystem
 			asset.name = (string)root["name"];
 			foreach (var m in root["maps"] as JArray ?? new JArray())
 			{
-				var map = new InputActionMap((string)m["name"]) { asset = asset };
+				var map = new InputActionMap((string)m["name"]);
 				foreach (var a in m["actions"] as JArray ?? new JArray()) map.AddAction((string)a["name"]);
 				asset.m_Maps.Add(map);
 			}

@@ -1,7 +1,5 @@
 // Stand-in for Unity's job system (Unity.Jobs) and Unity.Collections: NativeArray is a managed array; jobs run where they are called.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 
 namespace Unity.Collections
 {
@@ -10,13 +8,12 @@ namespace Unity.Collections
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed partial class ReadOnlyAttribute : Attribute { }
 
-	public partial struct NativeArray<T> : IDisposable, IEnumerable<T> where T : struct
+	public partial struct NativeArray<T> : IDisposable where T : struct
 	{
 		T[] m_Buffer;
 		public NativeArray(int length, Allocator allocator) { m_Buffer = new T[length]; }
 		public NativeArray(T[] array, Allocator allocator) { m_Buffer = (T[])array.Clone(); }
 		public int Length => m_Buffer?.Length ?? 0;
-		public bool IsCreated => m_Buffer != null;
 		public T this[int index] { get => m_Buffer[index]; set => m_Buffer[index] = value; }
 		public T[] ToArray() => (T[])m_Buffer.Clone();
 		public void CopyFrom(T[] array)
@@ -25,8 +22,6 @@ namespace Unity.Collections
 			Array.Copy(array, m_Buffer, array.Length);
 		}
 		public void Dispose() { m_Buffer = null; }
-		public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)(m_Buffer ?? new T[0])).GetEnumerator();
-		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 }
 

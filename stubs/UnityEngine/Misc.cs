@@ -18,7 +18,6 @@ namespace UnityEngine
 		public void SetBool(string name, bool value) => m_Parameters[name] = value;
 		public bool GetBool(string name) => m_Parameters.TryGetValue(name, out var v) && v is bool b && b;
 		public void SetInteger(string name, int value) => m_Parameters[name] = value;
-		public int GetInteger(string name) => m_Parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
 	}
 
 	public partial class SpriteRenderer : Renderer
@@ -38,9 +37,8 @@ namespace UnityEngine
 
 	public partial class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
+		public void Stop() { }
 		public void Clear() { }
 	}
 
@@ -53,12 +51,10 @@ namespace UnityEngine
 	public partial class WebCamTexture : Texture
 	{
 		public static WebCamDevice[] devices => new WebCamDevice[0];
-		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) { this.deviceName = deviceName; width = requestedWidth; height = requestedHeight; }
-		public string deviceName { get; set; }
-		public bool isPlaying { get; private set; }
+		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) { width = requestedWidth; height = requestedHeight; }
 		public bool videoVerticallyMirrored => false;
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
+		public void Stop() { }
 		public Color[] GetPixels() => new Color[width * height];
 	}
 

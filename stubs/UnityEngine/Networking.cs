@@ -59,7 +59,6 @@ namespace UnityEngine.Networking
 		public bool isDone { get; private set; }
 		public long responseCode { get; private set; }
 		public string error { get; private set; }
-		public ulong downloadedBytes { get; private set; }
 
 		public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
 		public static UnityWebRequest Get(Uri uri) => Get(uri.AbsoluteUri);
@@ -231,11 +230,7 @@ namespace UnityEngine.Networking
 			responseCode = outcome.Code;
 			error = outcome.Error;
 			m_ResponseHeaders = outcome.Headers;
-			if (outcome.Body != null)
-			{
-				downloadedBytes = (ulong)outcome.Body.Length;
-				downloadHandler?.Receive(outcome.Body, outcome.ContentType);
-			}
+			if (outcome.Body != null) downloadHandler?.Receive(outcome.Body, outcome.ContentType);
 			isDone = true;
 		}
 
@@ -265,7 +260,6 @@ namespace UnityEngine.Networking
 	{
 		byte[] m_Data;
 		string m_ContentType;
-		public bool isDone { get; private set; }
 		public string error { get; protected set; }
 		public byte[] data => GetData();
 		public string text => GetText();
@@ -282,14 +276,11 @@ namespace UnityEngine.Networking
 			catch (Exception) { }
 			return encoding.GetString(m_Data);
 		}
-		internal virtual void Receive(byte[] body, string contentType) { m_Data = body; m_ContentType = contentType; isDone = true; }
+		internal virtual void Receive(byte[] body, string contentType) { m_Data = body; m_ContentType = contentType; }
 		public virtual void Dispose() { }
 	}
 
-	public sealed partial class DownloadHandlerBuffer : DownloadHandler
-	{
-		public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
-	}
+	public sealed partial class DownloadHandlerBuffer : DownloadHandler { }
 
 	public sealed partial class DownloadHandlerTexture : DownloadHandler
 	{
@@ -310,7 +301,6 @@ namespace UnityEngine.Networking
 				return m_Texture;
 			}
 		}
-		public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
 	}
 
 	public abstract partial class UploadHandler : IDisposable

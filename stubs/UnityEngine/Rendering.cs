@@ -7,13 +7,13 @@ using System.Linq;
 namespace UnityEngine.Rendering
 {
 	public enum CullMode { Off = 0, Front = 1, Back = 2 }
+	public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+	public enum RenderQueue { Transparent = 3000 }
 
 	public partial class VolumeParameter<T>
 	{
-		public bool overrideState { get; set; }
 		public virtual T value { get; set; }
-		public VolumeParameter() { }
-		public VolumeParameter(T value, bool overrideState = false) { this.value = value; this.overrideState = overrideState; }
+		public VolumeParameter(T value, bool overrideState = false) { this.value = value; }
 	}
 
 	public partial class FloatParameter : VolumeParameter<float>
@@ -35,14 +35,12 @@ namespace UnityEngine.Rendering
 		public override float value { get => base.value; set => base.value = Mathf.Clamp(value, min, max); }
 	}
 
-	public partial class VolumeComponent : ScriptableObject
-	{
-		public bool active { get; set; } = true;
-	}
+	public partial class VolumeComponent : ScriptableObject { }
 
 	public partial class VolumeProfile : ScriptableObject
 	{
 		public List<VolumeComponent> components = new List<VolumeComponent>();
+		/// <summary>How a profile gets its components (the scene's profiles hold what the host adds).</summary>
 		public T Add<T>(bool overrides = false) where T : VolumeComponent
 		{
 			if (components.OfType<T>().Any()) throw new InvalidOperationException("Component already exists in the volume");
@@ -60,15 +58,12 @@ namespace UnityEngine.Rendering
 	public partial class Volume : MonoBehaviour
 	{
 		VolumeProfile m_Profile;
-		public VolumeProfile sharedProfile { get; set; }
-		/// <summary>The volume's own profile; the shared one until one is set, a new empty one if there is neither.</summary>
+		/// <summary>A new empty profile until one is set.</summary>
 		public VolumeProfile profile
 		{
-			get { if (m_Profile == null) m_Profile = sharedProfile != null ? sharedProfile : ScriptableObject.CreateInstance<VolumeProfile>(); return m_Profile; }
+			get { if (m_Profile == null) m_Profile = ScriptableObject.CreateInstance<VolumeProfile>(); return m_Profile; }
 			set => m_Profile = value;
 		}
-		public bool isGlobal { get; set; } = true;
-		public float weight { get; set; } = 1f;
 	}
 }
 
@@ -89,33 +84,24 @@ namespace UnityEngine.Rendering.PostProcessing
 
 namespace UnityEngine.Experimental.Rendering
 {
-	public enum GraphicsFormat { None = 0, R8G8B8A8_SRGB = 8, R8G8B8A8_UNorm = 4 }
+	// Only imported by the project's files; the namespace holds this one type.
+	public enum GraphicsFormat { None = 0 }
 }
 
 namespace UnityEngine.Profiling
 {
-	public static partial class Profiler
-	{
-		public static void BeginSample(string name) { }
-		public static void EndSample() { }
-	}
+	// Only imported by the project's files; the namespace holds this one type.
+	public static partial class Profiler { }
 }
 
 namespace UnityEngine.Assertions
 {
-	public static partial class Assert
-	{
-		public static void IsTrue(bool condition) { if (!condition) throw new AssertionException("Value was False", "Expected: True"); }
-		public static void IsNotNull(object value) { if (value == null) throw new AssertionException("Value was Null", "Expected: Value was not Null"); }
-	}
-
-	public partial class AssertionException : Exception
-	{
-		public AssertionException(string message, string userMessage) : base(message + "\n" + userMessage) { }
-	}
+	// Only imported by the project's files; the namespace holds this one type.
+	public static partial class Assert { }
 }
 
 namespace UnityEngine.UIElements
 {
+	// Only imported by the project's files; the namespace holds this one type.
 	public partial class VisualElement { }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Video: VideoPlayer keeps its settings and play state; no video is decoded or drawn.
+// Stand-in for Unity's UnityEngine.Video: VideoPlayer keeps its settings; no video is decoded or drawn, so playback never reaches its end.
 using System;
 
 namespace UnityEngine.Video
@@ -14,9 +14,6 @@ namespace UnityEngine.Video
 		public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
 		public float targetCameraAlpha { get; set; } = 1f;
 		public float playbackSpeed { get; set; } = 1f;
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
-		public void Pause() { isPlaying = false; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
 	}
 }

@@ -5,10 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public partial interface ISubsystem
-	{
-		bool running { get; }
-	}
+	public partial interface ISubsystem { }
 
 	public static partial class SubsystemManager
 	{
@@ -18,10 +15,7 @@ namespace UnityEngine
 
 namespace UnityEngine.XR
 {
-	public partial class XRMeshSubsystem : ISubsystem
-	{
-		public bool running => false;
-	}
+	public partial class XRMeshSubsystem : ISubsystem { }
 }
 
 namespace UnityEngine.XR.ARSubsystems
@@ -47,20 +41,15 @@ namespace UnityEngine.XR.ARFoundation
 
 	public partial class ARCameraManager : MonoBehaviour { }
 
-	public partial class ARSessionOrigin : MonoBehaviour
-	{
-		public Camera camera { get; set; }
-	}
+	public partial class ARSessionOrigin : MonoBehaviour { }
 }
 
 namespace Unity.XR.CoreUtils
 {
 	using UnityEngine;
 
-	public partial class XROrigin : MonoBehaviour
-	{
-		public Camera Camera { get; set; }
-	}
+	// Only imported by the project's files; the namespace holds this one type.
+	public partial class XROrigin : MonoBehaviour { }
 }
 
 namespace UnityEngine.SpatialTracking

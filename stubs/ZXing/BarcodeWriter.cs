@@ -18,8 +18,7 @@ namespace ZXing.Unity
 	/// <summary>One Color32 per module pixel; rows run bottom-up as in a Texture2D, so the code reads upright.</summary>
 	public partial class Color32Renderer : IBarcodeRenderer<Color32[]>
 	{
-		public Color32 Foreground { get; set; } = new Color32(0, 0, 0, 255);
-		public Color32 Background { get; set; } = new Color32(255, 255, 255, 255);
+		static readonly Color32 Foreground = new Color32(0, 0, 0, 255), Background = new Color32(255, 255, 255, 255);
 
 		public Color32[] Render(BitMatrix matrix, BarcodeFormat format, string content) => Render(matrix, format, content, null);
 		public Color32[] Render(BitMatrix matrix, BarcodeFormat format, string content, EncodingOptions options)

@@ -57,6 +57,7 @@ namespace Capi
             Routes.Map(table);
             if (string.Equals(app.Configuration["TestAdmin"], "true", StringComparison.OrdinalIgnoreCase))
             {
+                table.KeepRequests = true;
                 Routes.MapTestAdmin(table);
             }
             app.MapGet("/app-schema", () => Results.Text(table.Schema.ToJsonString(Indented), "application/json"));
@@ -68,6 +69,7 @@ namespace Capi
             public readonly WebApplication App;
             public readonly Store S;
             public readonly JsonArray Schema = new JsonArray();
+            public bool KeepRequests;
             readonly ILogger log;
 
             public Table(WebApplication app, Store store)
@@ -114,7 +116,7 @@ namespace Capi
                 Reply reply;
                 lock (S.Gate)
                 {
-                    Record(http, c.Raw);
+                    if (KeepRequests) Record(http, c.Raw);
                     reply = Prepare(c, auth) ?? Safe(handler, c);
                 }
                 http.Response.StatusCode = reply.Status;
@@ -216,12 +218,12 @@ namespace Capi
 
         public static Reply Ok() => Json(new JsonObject());
 
-        /// <summary>A CAPIError; 404 and 422 answer a list of them, as the client's failure handling reads those codes.</summary>
-        public static Reply Error(int status, string message, string sourceType = null, string sourceId = null, string path = null)
+        /// <summary>A CAPIError; 404 and 422 answer a list of them, as the client's failure handling reads those codes (an item's own status may differ: 404 names a missing parent in a 422).</summary>
+        public static Reply Error(int status, string message, string sourceType = null, string sourceId = null, string path = null, int itemStatus = 0)
         {
             var error = new JsonObject
             {
-                ["status"] = status,
+                ["status"] = itemStatus == 0 ? status : itemStatus,
                 ["message"] = message,
                 ["detail"] = new JsonObject(),
                 ["source"] = sourceType == null ? null : new JsonObject { ["id"] = sourceId, ["type"] = sourceType, ["path"] = path }

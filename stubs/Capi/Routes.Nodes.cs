@@ -115,7 +115,7 @@ namespace Capi
             };
             string parentId = Store.Str(node, key);
             if (string.IsNullOrEmpty(parentId) && !required) return null;
-            return Visible(c, parentKind, parentId) == null ? Error(422, $"The parent {parentKind} {parentId} does not exist", parentKind, parentId) : null;
+            return Visible(c, parentKind, parentId) == null ? Error(422, $"The parent {parentKind} {parentId} does not exist", parentKind, parentId, null, 404) : null;
         }
 
         static Reply Insert(Ctx c, string kind, JsonObject body, string workspaceId, out JsonObject node)

@@ -87,8 +87,8 @@ namespace Capi
             t.Map("PATCH - CAPIUpdateTask", "PATCH", "/tasks/{{CAPI_TaskID}}", c => Update(c, "tasks", c.R("CAPI_TaskID")));
             t.Map("DELETE - CAPIDeleteTask", "DELETE", "/tasks/{{CAPI_TaskID}}", c => Remove(c, "tasks", c.R("CAPI_TaskID")));
 
-            t.Map("GET - CAPIAblyAPIKey", "GET", "/realtime/key", c => Json(new JsonObject { ["ablyApiKey"] = "local." + c.Session.Refresh.Substring(0, 8) + ":" + c.Session.Refresh.Substring(8, 24) }));
-            t.Map("GET - CAPIAblyToken", "GET", "/realtime/token", c => new Reply { Text = "local-token-" + c.Session.Access, ContentType = "text/plain" });
+            t.Map("GET - CAPIAblyAPIKey", "GET", "/realtime/key", c => Json(new JsonObject { ["ablyApiKey"] = RealtimeKey(c) }));
+            t.Map("GET - CAPIAblyToken", "GET", "/realtime/token", c => new Reply { Text = RealtimeKey(c) + "." + Store.NewToken().Substring(0, 16), ContentType = "text/plain" });
             t.Map("GET - CAPIChatArchive", "GET", "/chat/{channel_uuid}/messages/{startIndex}/{maxLimit}", ChatHistory);
             t.Map("POST - CAPIChatArchive", "POST", "/chat/messages", ChatPost, Auth.User, new[] { "channel", "message" });
 
@@ -101,6 +101,9 @@ namespace Capi
                 c.S.Rec("cameraTokens").Values.FirstOrDefault(r => Store.Str(r, "projectId") == c.R("CAPI_ProjectID")) is JsonObject token
                     ? Json(token.DeepClone()) : NotFound("cameraTokens", c.R("CAPI_ProjectID")));
         }
+
+        /// <summary>A realtime key issued once per session; the in-process realtime stand-in accepts any key.</summary>
+        static string RealtimeKey(Ctx c) => c.Session.RealtimeKey ??= "local." + Store.NewToken().Substring(0, 8) + ":" + Store.NewToken().Substring(0, 24);
 
         static bool Archived(JsonObject r) => r["isArchived"] is JsonValue v && v.TryGetValue(out bool b) && b;
 
@@ -290,7 +293,8 @@ namespace Capi
         {
             string channel = c.R("channel_uuid");
             int start = int.TryParse(c.R("startIndex"), out var s) ? Math.Max(0, s) : 0, max = int.TryParse(c.R("maxLimit"), out var m) ? Math.Max(0, m) : 50;
-            var newestFirst = c.S.Rec("chat").Values.Where(r => Store.Str(r, "channel") == channel).Reverse().Skip(start).Take(max).Reverse();
+            // Newest first: the chat popup puts each history message above the ones before it and counts startIndex back from the newest.
+            var newestFirst = c.S.Rec("chat").Values.Where(r => Store.Str(r, "channel") == channel).Reverse().Skip(start).Take(max);
             return Json(new JsonArray(newestFirst.Select(r => (JsonNode)new JsonObject { ["id"] = r["id"]?.DeepClone(), ["channel"] = r["channel"]?.DeepClone(), ["message"] = r["message"]?.DeepClone() }).ToArray()));
         }
 

@@ -31,6 +31,7 @@ namespace Capi
         public string UserId;
         public DateTime AccessExpires;
         public bool Ended;
+        public string RealtimeKey;
     }
 
     /// <summary>A role held on one node; the role id is worked out per node type from the level.</summary>

@@ -52,6 +52,7 @@ namespace Capi
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.AddSimpleConsole(o => o.SingleLine = true);
+            builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var app = builder.Build();
             var table = new Table(app, new Store());
             Routes.Map(table);

@@ -17,7 +17,7 @@ namespace UnityEngine
 	public enum SystemLanguage { English = 10, Unknown = 43 }
 	public enum DeviceType { Unknown, Handheld, Console, Desktop }
 
-	public static class Debug
+	public static partial class Debug
 	{
 		public static bool isDebugBuild => true;
 		/// <summary>Host setting: PROGRAM_LOG=0 keeps the console quiet (messages still reach Application.logMessageReceived).</summary>
@@ -48,7 +48,7 @@ namespace UnityEngine
 		public static void ClearDeveloperConsole() { }
 	}
 
-	public static class Application
+	public static partial class Application
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
@@ -94,11 +94,17 @@ namespace UnityEngine
 		public static void OpenURL(string url) { OpenedURLs.Add(url); Debug.Log("OpenURL: " + url); }
 		public static void Quit() => Quit(0);
 		public static void Quit(int exitCode) { EngineLoop.Quit(); quitting?.Invoke(); }
+		static readonly Dictionary<LogType, StackTraceLogType> s_StackTrace = new Dictionary<LogType, StackTraceLogType>();
+		public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) { s_StackTrace[logType] = stackTraceType; }
+		public static StackTraceLogType GetStackTraceLogType(LogType logType) => s_StackTrace.TryGetValue(logType, out var t) ? t : StackTraceLogType.ScriptOnly;
+		// No camera or microphone here: authorization is never granted.
+		public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) => AsyncOperation.Done();
+		public static bool HasUserAuthorization(UserAuthorization mode) => false;
 		public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneManager.IsRegistered(levelName);
 	}
 	public enum ThreadPriority { Low, BelowNormal, Normal, High }
 
-	public static class PlayerPrefs
+	public static partial class PlayerPrefs
 	{
 		static Dictionary<string, object> s_Values;
 		static string s_Path;
@@ -132,7 +138,7 @@ namespace UnityEngine
 		public static void Save() { lock (s_Lock) File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values)); }
 	}
 
-	public static class JsonUtility
+	public static partial class JsonUtility
 	{
 		sealed class UnityContractResolver : DefaultContractResolver
 		{
@@ -269,7 +275,7 @@ namespace UnityEngine
 	public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 	public struct Resolution { public int width, height; public int refreshRate; public override string ToString() => $"{width} x {height} @ {refreshRate}Hz"; }
 
-	public static class Screen
+	public static partial class Screen
 	{
 		public static int width { get; internal set; } = 2048;
 		public static int height { get; internal set; } = 1536;
@@ -287,10 +293,11 @@ namespace UnityEngine
 		public static Resolution[] resolutions => new[] { currentResolution };
 		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
 		public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+		public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) => SetResolution(w, h, fullscreen);
 	}
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
-	public static class SystemInfo
+	public static partial class SystemInfo
 	{
 		public static string deviceUniqueIdentifier => Environment.MachineName + "-" + Environment.UserName;
 		public static string deviceModel => "PC";
@@ -304,6 +311,7 @@ namespace UnityEngine
 		public static bool supportsGyroscope => false;
 		public static bool supportsAccelerometer => false;
 		public static float batteryLevel => 1f;
+		public static int graphicsShaderLevel => 0;
 	}
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true)] public sealed class SerializeField : Attribute { }

@@ -642,8 +642,10 @@ namespace UnityEngine
 		public float progress => m_Done ? 1f : (allowSceneActivation ? 0f : 0.9f);
 		public bool allowSceneActivation { get; set; } = true;
 		public int priority { get; set; }
-		public event Action<AsyncOperation> completed;
-		internal void Complete() { if (m_Done) return; m_Run?.Invoke(); m_Done = true; completed?.Invoke(this); }
+		Action<AsyncOperation> m_Completed;
+		// As in Unity, a handler added after the operation is done runs at once.
+		public event Action<AsyncOperation> completed { add { if (m_Done) value?.Invoke(this); else m_Completed += value; } remove { m_Completed -= value; } }
+		internal void Complete() { if (m_Done) return; m_Run?.Invoke(); m_Done = true; m_Completed?.Invoke(this); }
 		internal static AsyncOperation Done() { var op = new AsyncOperation(); op.m_Done = true; return op; }
 	}
 }

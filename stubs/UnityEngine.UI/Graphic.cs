@@ -19,11 +19,13 @@ namespace UnityEngine.UI
 		public virtual Color color { get; set; } = Color.white;
 		public virtual bool raycastTarget { get; set; } = true;
 		public virtual Material material { get; set; }
+		public virtual Texture mainTexture => Texture2D.whiteTexture;
 		public RectTransform rectTransform => transform as RectTransform;
 		public virtual void SetAllDirty() { }
 		public virtual void SetVerticesDirty() { }
 		public virtual void SetLayoutDirty() { }
 		public virtual void SetMaterialDirty() { }
+		public virtual void SetNativeSize() { }
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
 		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { color = targetColor; }
 	}

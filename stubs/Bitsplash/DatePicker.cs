@@ -13,7 +13,6 @@ namespace Bitsplash.DatePicker
 	{
 		readonly SortedSet<DateTime> m_Dates = new SortedSet<DateTime>();
 		internal event Action Modified;
-		public int Count => m_Dates.Count;
 		public DateTime GetItem(int index)
 		{
 			if (index < 0 || index >= m_Dates.Count) throw new ArgumentOutOfRangeException(nameof(index));
@@ -21,7 +20,6 @@ namespace Bitsplash.DatePicker
 			foreach (var d in m_Dates) if (i++ == index) return d;
 			throw new ArgumentOutOfRangeException(nameof(index));
 		}
-		public bool IsSingleItemSelected(DateTime date) => m_Dates.Contains(date.Date);
 		internal void SetRange(DateTime from, DateTime to)
 		{
 			m_Dates.Clear();

@@ -1,5 +1,6 @@
 // Stand-in for DOTween (DG.Tweening): a tween moves its value from where it is when it starts to its end value over its duration, eased,
-// advanced by the engine's frame step through a hidden "[DOTween]" object, and runs its callbacks (OnStart, OnUpdate, OnComplete, OnKill).
+// advanced by the engine's frame step through a hidden "[DOTween]" object (made on first use, kept across scene loads), and runs its
+// OnStart and OnComplete callbacks. A completed tween is killed unless its auto-kill is off; a tween whose target is destroyed is killed.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,17 +9,15 @@ namespace DG.Tweening
 {
 	public delegate void TweenCallback();
 
-	public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, OutQuad, InOutQuart, InBack }
-
-	public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+	public enum Ease { Linear, InSine, OutSine, OutQuad, InOutQuart, InBack }
 
 	public interface IDOTweenInit { }
 
 	public static class DOTween
 	{
 		sealed class Init_ : IDOTweenInit { }
-		public static Ease defaultEaseType = Ease.OutQuad;
-		public static bool defaultAutoKill = true;
+		internal const Ease defaultEaseType = Ease.OutQuad;
+		internal const bool defaultAutoKill = true;
 
 		public static IDOTweenInit Init()
 		{
@@ -29,26 +28,20 @@ namespace DG.Tweening
 
 	public abstract class Tween
 	{
-		public TweenCallback onStart;
-		public TweenCallback onPlay;
-		public TweenCallback onUpdate;
 		public TweenCallback onComplete;
-		public TweenCallback onKill;
-		public object target;
+		internal TweenCallback onStart;
+		internal object target;
 
 		internal float duration;
-		internal float delay;
-		internal float elapsedDelay;
 		internal float position;
 		internal Ease easeType = DOTween.defaultEaseType;
 		internal bool autoKill = DOTween.defaultAutoKill;
 		internal bool isPlaying = true;
 		internal bool startupDone;
-		internal bool playedOnce;
 		internal bool isComplete;
 		internal bool active = true;
 
-		// Reads the value where the tween starts, on its first update after any delay.
+		// Reads the value where the tween starts, on its first update.
 		internal abstract void Startup();
 		// Sets the target to the eased fraction (0 at the start, 1 at the end value).
 		internal abstract void Apply(float easedFraction);
@@ -60,15 +53,13 @@ namespace DG.Tweening
 			if (startupDone) return;
 			startupDone = true;
 			Startup();
-			if (!playedOnce) { playedOnce = true; onStart?.Invoke(); }
-			onPlay?.Invoke();
+			onStart?.Invoke();
 		}
 
 		internal void Goto(float to)
 		{
 			position = Mathf.Clamp(to, 0f, duration);
 			Apply(Easing.Evaluate(easeType, duration > 0f ? position / duration : 1f));
-			onUpdate?.Invoke();
 			if (position >= duration && !isComplete)
 			{
 				isComplete = true;
@@ -81,12 +72,6 @@ namespace DG.Tweening
 		internal void Step(float deltaTime)
 		{
 			if (!active || !isPlaying || isComplete) return;
-			if (elapsedDelay < delay)
-			{
-				elapsedDelay += deltaTime;
-				if (elapsedDelay < delay) return;
-				deltaTime = elapsedDelay - delay;
-			}
 			DoStartup();
 			if (!active) return;
 			Goto(position + deltaTime);
@@ -98,7 +83,6 @@ namespace DG.Tweening
 			active = false;
 			isPlaying = false;
 			TweenManager.Remove(this);
-			onKill?.Invoke();
 		}
 	}
 
@@ -161,7 +145,6 @@ namespace DG.Tweening
 				case Ease.Linear: return t;
 				case Ease.InSine: return 1f - Mathf.Cos(t * Mathf.PI / 2f);
 				case Ease.OutSine: return Mathf.Sin(t * Mathf.PI / 2f);
-				case Ease.InOutSine: return -(Mathf.Cos(Mathf.PI * t) - 1f) / 2f;
 				case Ease.InOutQuart: return t < 0.5f ? 8f * t * t * t * t : 1f - Mathf.Pow(-2f * t + 2f, 4f) / 2f;
 				case Ease.InBack: return t * t * ((Overshoot + 1f) * t - Overshoot);
 				default: return 1f - (1f - t) * (1f - t); // OutQuad, DOTween's default ease
@@ -210,12 +193,7 @@ namespace DG.Tweening
 	public static class TweenSettingsExtensions
 	{
 		public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween { if (t != null && t.active) t.autoKill = autoKillOnCompletion; return t; }
-		public static T SetEase<T>(this T t, Ease ease) where T : Tween { if (t != null && t.active) t.easeType = ease == Ease.Unset ? DOTween.defaultEaseType : ease; return t; }
-		public static T SetDelay<T>(this T t, float delay) where T : Tween { if (t != null && t.active && !t.startupDone) t.delay = delay; return t; }
-		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { if (t != null && t.active) t.onStart = action; return t; }
-		public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { if (t != null && t.active) t.onUpdate = action; return t; }
-		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null && t.active) t.onComplete = action; return t; }
-		public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { if (t != null && t.active) t.onKill = action; return t; }
+		public static T SetEase<T>(this T t, Ease ease) where T : Tween { if (t != null && t.active) t.easeType = ease; return t; }
 		public static T SetAs<T>(this T t, TweenParams tweenParams) where T : Tween
 		{
 			if (t == null || !t.active || tweenParams == null) return t;
@@ -233,41 +211,26 @@ namespace DG.Tweening
 			t.DoStartup();
 			if (t.active) t.Goto(t.duration);
 		}
-		public static void Kill(this Tween t, bool complete = false)
-		{
-			if (t == null || !t.active) return;
-			if (complete) { t.Complete(); if (!t.active) return; }
-			t.Kill();
-		}
-		public static bool IsActive(this Tween t) => t != null && t.active;
 		public static bool IsPlaying(this Tween t) => t != null && t.active && t.isPlaying;
-		public static bool IsComplete(this Tween t) => t != null && t.active && t.isComplete;
 	}
 
 	public class TweenParams
 	{
 		bool m_AutoKill = DOTween.defaultAutoKill;
 		Ease m_Ease = DOTween.defaultEaseType;
-		float m_Delay;
-		TweenCallback m_OnStart, m_OnUpdate, m_OnComplete, m_OnKill;
+		TweenCallback m_OnStart, m_OnComplete;
 
 		public TweenParams SetAutoKill(bool autoKillOnCompletion = true) { m_AutoKill = autoKillOnCompletion; return this; }
 		public TweenParams SetEase(Ease ease) { m_Ease = ease; return this; }
-		public TweenParams SetDelay(float delay) { m_Delay = delay; return this; }
 		public TweenParams OnStart(TweenCallback action) { m_OnStart = action; return this; }
-		public TweenParams OnUpdate(TweenCallback action) { m_OnUpdate = action; return this; }
 		public TweenParams OnComplete(TweenCallback action) { m_OnComplete = action; return this; }
-		public TweenParams OnKill(TweenCallback action) { m_OnKill = action; return this; }
 
 		internal void ApplyTo(Tween t)
 		{
 			t.autoKill = m_AutoKill;
-			t.easeType = m_Ease == Ease.Unset ? DOTween.defaultEaseType : m_Ease;
-			if (!t.startupDone) t.delay = m_Delay;
+			t.easeType = m_Ease;
 			t.onStart = m_OnStart;
-			t.onUpdate = m_OnUpdate;
 			t.onComplete = m_OnComplete;
-			t.onKill = m_OnKill;
 		}
 	}
 
@@ -288,13 +251,12 @@ namespace DG.Tweening
 		public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) =>
 			new TweenerCore<float>(target, () => target.localPosition.y, y => { var p = target.localPosition; p.y = Snap(y, snapping); target.localPosition = p; }, endValue, duration, Mathf.LerpUnclamped);
 
-		// Fast mode turns each axis the short way round, as DOTween's default rotate mode does.
-		public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+		// Each axis turns the short way round, as DOTween's default (fast) rotate mode does.
+		public static Tweener DORotate(this Transform target, Vector3 endValue, float duration)
 		{
 			Func<Vector3, Vector3, float, Vector3> lerp = (a, b, t) =>
 			{
-				if (mode == RotateMode.Fast)
-					for (int i = 0; i < 3; i++) { float d = Mathf.Repeat(b[i] - a[i], 360f); if (d > 180f) d -= 360f; b[i] = a[i] + d; }
+				for (int i = 0; i < 3; i++) { float d = Mathf.Repeat(b[i] - a[i], 360f); if (d > 180f) d -= 360f; b[i] = a[i] + d; }
 				return Vector3.LerpUnclamped(a, b, t);
 			};
 			return new TweenerCore<Vector3>(target, () => target.eulerAngles, v => target.rotation = Quaternion.Euler(v), endValue, duration, lerp);

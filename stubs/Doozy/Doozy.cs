@@ -1,9 +1,10 @@
-// Stand-in for Doozy UI Manager 4 (Doozy.Runtime.*): containers keep their shown or hidden state and run their callbacks, toggles keep isOn
-// and switch each other off in a group; there is no animation, so a show or a hide finishes at once.
+// Stand-in for Doozy UI Manager 4 (Doozy.Runtime.*): views keep their shown or hidden state and run their visible and hidden callbacks, toggles
+// keep isOn and switch each other off in a group; there is no animation, so a show or a hide finishes at once.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace Doozy.Runtime.Mody
 {
@@ -11,7 +12,6 @@ namespace Doozy.Runtime.Mody
 	[Serializable]
 	public class ModyEvent
 	{
-		public ModyEvent() : this("Unnamed") { }
 		public ModyEvent(string eventName) { EventName = eventName; }
 		public string EventName;
 		public bool Enabled;
@@ -26,16 +26,12 @@ namespace Doozy.Runtime.Mody
 
 namespace Doozy.Runtime.UIManager
 {
-	public enum VisibilityState { Visible, Hidden, IsShowing, IsHiding }
-
 	public static class UIManager
 	{
 		public static class UISettings
 		{
 			static bool s_InteractionsDisabled;
-			public static bool interactionsDisabled => s_InteractionsDisabled;
 			public static void DisableUIInteractions() => s_InteractionsDisabled = true;
-			public static void EnableUIInteractions() => s_InteractionsDisabled = false;
 		}
 	}
 }
@@ -46,28 +42,21 @@ namespace Doozy.Runtime.UIManager.Containers
 
 	public class UIContainer : MonoBehaviour
 	{
-		VisibilityState m_State = VisibilityState.Visible;
-		public ModyEvent OnShowCallback = new ModyEvent("Show");
+		bool m_Visible = true;
 		public ModyEvent OnVisibleCallback = new ModyEvent("Visible");
-		public ModyEvent OnHideCallback = new ModyEvent("Hide");
 		public ModyEvent OnHiddenCallback = new ModyEvent("Hidden");
 
-		public VisibilityState visibilityState => m_State;
-		public bool isVisible => m_State == VisibilityState.Visible;
-		public bool isHidden => m_State == VisibilityState.Hidden;
+		public bool isVisible => m_Visible;
 
+		// Every call shows (or hides) and runs the callback, whatever the state was.
 		public void Show()
 		{
-			m_State = VisibilityState.IsShowing;
-			OnShowCallback?.Execute();
-			m_State = VisibilityState.Visible;
+			m_Visible = true;
 			OnVisibleCallback?.Execute();
 		}
 		public void Hide()
 		{
-			m_State = VisibilityState.IsHiding;
-			OnHideCallback?.Execute();
-			m_State = VisibilityState.Hidden;
+			m_Visible = false;
 			OnHiddenCallback?.Execute();
 		}
 		public void InstantShow() => Show();
@@ -89,9 +78,10 @@ namespace Doozy.Runtime.UIManager.Components
 	{
 		bool m_IsOn;
 		internal UIToggleGroup m_Group;
-		public UnityEvent<bool> OnValueChangedCallback = new UnityEvent<bool>();
+		PerInstance<UnityEvent<bool>> m_OnValueChanged;
+		// Where the toggle's handlers (wired in the editor in the app) are added; it runs whenever isOn changes.
+		public UnityEvent<bool> OnValueChangedCallback { get => m_OnValueChanged.Get(this, _ => new UnityEvent<bool>()); set => m_OnValueChanged.Set(this, value); }
 
-		public UIToggleGroup toggleGroup => m_Group;
 		public bool isOn
 		{
 			get => m_IsOn;
@@ -99,7 +89,7 @@ namespace Doozy.Runtime.UIManager.Components
 			{
 				if (m_IsOn == value) return;
 				m_IsOn = value;
-				if (value) m_Group?.ToggleOn(this);
+				if (value && m_Group != null) m_Group.ToggleOn(this);
 				OnValueChangedCallback.Invoke(value);
 			}
 		}
@@ -109,20 +99,14 @@ namespace Doozy.Runtime.UIManager.Components
 	public class UIToggleGroup : MonoBehaviour
 	{
 		readonly List<UIToggle> m_Toggles = new List<UIToggle>();
-		public List<UIToggle> toggles => m_Toggles;
 
 		public void AddToggle(UIToggle toggle)
 		{
 			if (toggle == null || m_Toggles.Contains(toggle)) return;
-			toggle.m_Group?.RemoveToggle(toggle);
+			if (toggle.m_Group != null) toggle.m_Group.m_Toggles.Remove(toggle);
 			m_Toggles.Add(toggle);
 			toggle.m_Group = this;
 			if (toggle.isOn) ToggleOn(toggle);
-		}
-		public void RemoveToggle(UIToggle toggle)
-		{
-			if (toggle == null || !m_Toggles.Remove(toggle)) return;
-			toggle.m_Group = null;
 		}
 		internal void ToggleOn(UIToggle on)
 		{

@@ -1,4 +1,5 @@
-// Stand-in for TextMesh Pro's dropdown: it keeps its options and value, shows the chosen option in its caption and raises onValueChanged as TMP does; the list is never drawn.
+// Stand-in for TextMesh Pro's dropdown: it keeps its options and value, shows the chosen option in its caption and raises onValueChanged
+// when the value changes, as TMP does; the list is never drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -22,55 +23,40 @@ namespace TMPro
 			public Color color { get; set; } = Color.white;
 		}
 
-		[Serializable]
-		public class OptionDataList
-		{
-			public List<OptionData> options { get; set; } = new List<OptionData>();
-		}
-
 		[Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-		PerInstance<OptionDataList> m_Options;
-		PerInstance<DropdownEvent> m_OnValueChanged;
-		OptionDataList OptionList => m_Options.Get(this, from => { var l = new OptionDataList(); if (from != null) l.options.AddRange(from.options); return l; });
 		int m_Value;
-		bool m_Expanded;
+		PerInstance<List<OptionData>> m_Options;
+		PerInstance<DropdownEvent> m_OnValueChanged;
 
 		public TMP_Text captionText { get; set; }
-		public Image captionImage { get; set; }
-		public Graphic placeholder { get; set; }
-		public TMP_Text itemText { get; set; }
-		public Image itemImage { get; set; }
-		public RectTransform template { get; set; }
-		public List<OptionData> options { get => OptionList.options; set { OptionList.options = value; RefreshShownValue(); } }
+		public List<OptionData> options
+		{
+			get => m_Options.Get(this, from => from != null ? new List<OptionData>(from) : new List<OptionData>());
+			set { m_Options.Set(this, value); RefreshShownValue(); }
+		}
 		public DropdownEvent onValueChanged { get => m_OnValueChanged.Get(this, _ => new DropdownEvent()); set => m_OnValueChanged.Set(this, value); }
-		public bool IsExpanded => m_Expanded;
 
-		public int value { get => m_Value; set => SetValue(value); }
+		public int value { get => m_Value; set => SetValue(value, true); }
 		public void SetValueWithoutNotify(int input) => SetValue(input, false);
 
-		void SetValue(int value, bool sendCallback = true)
+		// With no options the value stays as it is; otherwise it is kept within the options, shown, and a change raises onValueChanged.
+		void SetValue(int value, bool sendCallback)
 		{
 			if (value == m_Value || options.Count == 0) return;
-			m_Value = Mathf.Clamp(value, placeholder != null ? -1 : 0, options.Count - 1);
+			m_Value = Mathf.Clamp(value, 0, options.Count - 1);
 			RefreshShownValue();
 			if (sendCallback) onValueChanged.Invoke(m_Value);
 		}
 
 		public void RefreshShownValue()
 		{
-			var data = options.Count > 0 && m_Value >= 0 && m_Value < options.Count ? options[m_Value] : null;
-			if (captionText != null) captionText.text = data != null && data.text != null ? data.text : "";
-			if (captionImage != null) { captionImage.sprite = data?.image; captionImage.enabled = captionImage.sprite != null; }
-			if (placeholder != null) placeholder.enabled = options.Count == 0 || m_Value == -1;
+			var data = m_Value >= 0 && m_Value < options.Count ? options[m_Value] : null;
+			if (captionText != null) captionText.text = data?.text ?? "";
 		}
 
 		public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
 		public void AddOptions(List<string> options) { foreach (var s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
-		public void AddOptions(List<Sprite> options) { foreach (var s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
-		public void ClearOptions() { options.Clear(); m_Value = placeholder != null ? -1 : 0; RefreshShownValue(); }
-
-		public void Show() { if (IsActive() && IsInteractable() && !m_Expanded) m_Expanded = true; }
-		public void Hide() { m_Expanded = false; }
+		public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
 	}
 }

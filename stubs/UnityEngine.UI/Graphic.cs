@@ -25,7 +25,6 @@ namespace UnityEngine.UI
 		public virtual void SetVerticesDirty() { }
 		public virtual void SetLayoutDirty() { }
 		public virtual void SetMaterialDirty() { }
-		public virtual void SetNativeSize() { }
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
 		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { color = targetColor; }
 	}

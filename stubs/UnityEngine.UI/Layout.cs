@@ -1,5 +1,6 @@
-// Stand-in for Unity's uGUI layout and canvas components (layout groups, fitters, LayoutRebuilder, ScrollRect, CanvasScaler, GraphicRaycaster, Mask, Shadow):
-// they keep their settings; the aspect-ratio fitter sizes its rect; layout groups place nothing, and the raycaster finds nothing (there is no pointer).
+// Stand-in for Unity's uGUI layout and canvas components (layout groups, fitters, LayoutRebuilder, ScrollRect, CanvasScaler, GraphicRaycaster):
+// they keep their settings; the aspect-ratio fitter sizes its rect and the scroll rect moves its content; layout groups place nothing,
+// and the raycaster finds nothing (there is no pointer).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -16,52 +17,30 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public class LayoutElement : UIBehaviour
 	{
-		public virtual bool ignoreLayout { get; set; }
-		public virtual float minWidth { get; set; } = -1;
-		public virtual float minHeight { get; set; } = -1;
-		public virtual float preferredWidth { get; set; } = -1;
 		public virtual float preferredHeight { get; set; } = -1;
-		public virtual float flexibleWidth { get; set; } = -1;
-		public virtual float flexibleHeight { get; set; } = -1;
 	}
 
 	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		public RectOffset padding { get; set; } = new RectOffset();
-		public TextAnchor childAlignment { get; set; }
 	}
 
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
 		public float spacing { get; set; }
-		public bool childForceExpandWidth { get; set; } = true;
-		public bool childForceExpandHeight { get; set; } = true;
-		public bool childControlWidth { get; set; } = true;
-		public bool childControlHeight { get; set; } = true;
 	}
 
 	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-		public enum Axis { Horizontal, Vertical }
-		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
 		public Vector2 cellSize { get; set; } = new Vector2(100, 100);
 		public Vector2 spacing { get; set; }
-		public Constraint constraint { get; set; }
-		public int constraintCount { get; set; } = 2;
 	}
 
 	[RequireComponent(typeof(RectTransform))]
-	public class ContentSizeFitter : UIBehaviour
-	{
-		public enum FitMode { Unconstrained, MinSize, PreferredSize }
-		public FitMode horizontalFit { get; set; }
-		public FitMode verticalFit { get; set; }
-	}
+	public class ContentSizeFitter : UIBehaviour { }
 
 	// Sizes its rect from the aspect ratio when enabled and whenever the mode or the ratio changes.
 	[RequireComponent(typeof(RectTransform))]
@@ -111,26 +90,12 @@ namespace UnityEngine.UI
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		PerInstance<ScrollRectEvent> m_OnValueChanged;
-		Scrollbar m_HorizontalScrollbar, m_VerticalScrollbar;
+		Scrollbar m_VerticalScrollbar;
 		public RectTransform content { get; set; }
 		public RectTransform viewport { get; set; }
-		public bool horizontal { get; set; } = true;
-		public bool vertical { get; set; } = true;
 		public MovementType movementType { get; set; } = MovementType.Elastic;
-		public Vector2 velocity { get; set; }
 		public ScrollRectEvent onValueChanged { get => m_OnValueChanged.Get(this, _ => new ScrollRectEvent()); set => m_OnValueChanged.Set(this, value); }
-		public void StopMovement() { velocity = Vector2.zero; }
 
-		public Scrollbar horizontalScrollbar
-		{
-			get => m_HorizontalScrollbar;
-			set
-			{
-				if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition);
-				m_HorizontalScrollbar = value;
-				if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.AddListener(SetHorizontalNormalizedPosition);
-			}
-		}
 		public Scrollbar verticalScrollbar
 		{
 			get => m_VerticalScrollbar;
@@ -142,14 +107,8 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public Vector2 normalizedPosition
-		{
-			get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
-			set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
-		}
 		public float horizontalNormalizedPosition { get => GetNormalizedPosition(0); set => SetNormalizedPosition(value, 0); }
 		public float verticalNormalizedPosition { get => GetNormalizedPosition(1); set => SetNormalizedPosition(value, 1); }
-		void SetHorizontalNormalizedPosition(float value) => SetNormalizedPosition(value, 0);
 		void SetVerticalNormalizedPosition(float value) => SetNormalizedPosition(value, 1);
 
 		RectTransform ViewRect => viewport != null ? viewport : transform as RectTransform;
@@ -185,10 +144,9 @@ namespace UnityEngine.UI
 				var p = content.localPosition;
 				p[axis] += offset;
 				content.localPosition = p;
-				onValueChanged.Invoke(normalizedPosition);
+				onValueChanged.Invoke(new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition));
 			}
-			var bar = axis == 0 ? m_HorizontalScrollbar : m_VerticalScrollbar;
-			if (bar != null) bar.value = GetNormalizedPosition(axis);
+			if (axis == 1 && m_VerticalScrollbar != null) m_VerticalScrollbar.value = GetNormalizedPosition(axis);
 		}
 	}
 
@@ -197,33 +155,14 @@ namespace UnityEngine.UI
 	public class CanvasScaler : UIBehaviour
 	{
 		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-		public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
 		public ScaleMode uiScaleMode { get; set; }
 		public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
-		public ScreenMatchMode screenMatchMode { get; set; }
 		public float matchWidthOrHeight { get; set; }
-		public float scaleFactor { get; set; } = 1f;
 	}
 
 	[RequireComponent(typeof(Canvas))]
 	public class GraphicRaycaster : BaseRaycaster
 	{
-		public bool ignoreReversedGraphics { get; set; } = true;
 		public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
 	}
-
-	[RequireComponent(typeof(RectTransform))]
-	[DisallowMultipleComponent]
-	public class Mask : UIBehaviour
-	{
-		public bool showMaskGraphic { get; set; } = true;
-	}
-
-	public class Shadow : UIBehaviour
-	{
-		public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
-		public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-		public bool useGraphicAlpha { get; set; } = true;
-	}
-	public class Outline : Shadow { }
 }

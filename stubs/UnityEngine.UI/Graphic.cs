@@ -20,6 +20,10 @@ namespace UnityEngine.UI
 		public virtual bool raycastTarget { get; set; } = true;
 		public virtual Material material { get; set; }
 		public virtual Texture mainTexture => Texture2D.whiteTexture;
+		static Material s_DefaultGraphicMaterial;
+		public static Material defaultGraphicMaterial => s_DefaultGraphicMaterial ?? (s_DefaultGraphicMaterial = new Material(Shader.Find("UI/Default")));
+		// The material drawn with: the graphic's own, or the default UI material.
+		public virtual Material materialForRendering => material != null ? material : defaultGraphicMaterial;
 		public RectTransform rectTransform => transform as RectTransform;
 		public virtual void SetAllDirty() { }
 		public virtual void SetVerticesDirty() { }

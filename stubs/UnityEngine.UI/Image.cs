@@ -8,7 +8,6 @@ namespace UnityEngine.UI
 		float m_FillAmount = 1f;
 		public Sprite sprite { get; set; }
 		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-		public virtual Material materialForRendering => material;
 	}
 
 	public class RawImage : MaskableGraphic

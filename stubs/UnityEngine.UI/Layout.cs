@@ -51,7 +51,7 @@ namespace UnityEngine.UI
 		AspectMode m_AspectMode;
 		float m_AspectRatio = 1f;
 		public AspectMode aspectMode { get => m_AspectMode; set { if (m_AspectMode == value) return; m_AspectMode = value; UpdateRect(); } }
-		public float aspectRatio { get => m_AspectRatio; set { if (m_AspectRatio == value) return; m_AspectRatio = value; UpdateRect(); } }
+		public float aspectRatio { get => m_AspectRatio; set { value = Mathf.Clamp(value, 0.001f, 1000f); if (m_AspectRatio == value) return; m_AspectRatio = value; UpdateRect(); } }
 
 		protected override void OnEnable() { UpdateRect(); }
 

@@ -523,8 +523,9 @@ namespace UnityEngine
 			{
 				if (s_Fields.TryGetValue(type, out var f)) return f;
 				var list = new List<FieldInfo>();
-				for (var t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
-					list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(x => !x.IsInitOnly || true));
+				// The engine's own bookkeeping lives in these base classes and is not copied.
+				for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Transform) && t != typeof(ScriptableObject) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+					list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
 				return s_Fields[type] = list.ToArray();
 			}
 		}

@@ -22,5 +22,13 @@ namespace RestService
         /// Client environment
         /// </summary>
         public ClientEnv Environment;
+
+        /// <summary>
+        /// The environments that callers compare against
+        /// </summary>
+        public static class EnvironmentType
+        {
+            public const ClientEnv Debug = ClientEnv.debug;
+        }
     }
 }

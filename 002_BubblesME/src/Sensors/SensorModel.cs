@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Bubbles_ME.PropertyService;
 
 namespace Sensors
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Bubbles_ME.PropertyService;
 
 namespace FendaTo.Wiring
 {

@@ -1,0 +1,10 @@
+namespace Bubbles.Helpers
+{
+	public enum OrientationLock
+	{
+		None,
+		PORTRAIT,
+		BOTH_PORTRAITS,
+		LANDSCAPE
+	}
+}

@@ -1,0 +1,12 @@
+namespace Bubbles.Helpers
+{
+	public enum SystemDeviceType
+	{
+		UnKnown,
+		WIN,
+		OSX,
+		IPHONE,
+		IPAD,
+		ANDROID
+	}
+}

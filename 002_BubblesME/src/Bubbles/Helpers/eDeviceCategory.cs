@@ -1,0 +1,8 @@
+namespace Bubbles.Helpers
+{
+	public enum eDeviceCategory
+	{
+		MOBILE,
+		TABLET
+	}
+}

@@ -1,0 +1,8 @@
+namespace Bubbles.Helpers
+{
+	public enum eScreenOrientationType
+	{
+		PORTRAIT,
+		LANDSCAPE
+	}
+}

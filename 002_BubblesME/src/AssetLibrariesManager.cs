@@ -1,6 +1,3 @@
-using AR_UI;
-using Bubbles_Framework;
-using Bubbles_Google;
 using Bubbles_UI;
 using Doozy.Runtime.Signals;
 using DraraVel;

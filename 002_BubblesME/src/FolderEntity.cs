@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static RestService.RestService;
 
 /// <summary>
 /// The folder's child project and folder IDs are exposed as read-only list references. Callers

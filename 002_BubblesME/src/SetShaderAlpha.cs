@@ -3,9 +3,7 @@ using UnityEngine.Rendering;
 using UnityEngine.UIElements;
 
 
-using HighlightPlus;
 using DG.Tweening;
-using DxF;
 
 /// <summary>
 /// Fades a material by this object's X tilt. Beyond fullOpacityAngle, the material is fully opaque.

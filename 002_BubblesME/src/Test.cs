@@ -1,4 +1,3 @@
-using ADDITIVE.Networking;
 using UnityEngine;
 using UnityEngine.XR.ARFoundation;
 using UnityEngine.XR.ARSubsystems;

@@ -1,18 +1,9 @@
-using OpenCVForUnity.CoreModule;
-using OpenCVForUnity.ImgprocModule;
-using OpenCVForUnity.UnityUtils;
-using DraraVel.Core.Localization;
-using AR_UI;
-using Utils;
 
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Experimental.Rendering;
 using TMPro;
-using MathNet.Spatial.Euclidean;
-using MathNet.Numerics.Data.Matlab;
 using DraraVel.Eventing;
-using DraraVel.Core;
 
 namespace ARMeasure
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using DraraVel.DataClasses;
 using DraraVel.Eventing;
 
 namespace Bubbles_ME {

@@ -1,6 +1,5 @@
 using DraraVel;
 using DraraVel.Eventing;
-using RestIntegration.Metadata;
 using RestService;
 using TMPro;
 using UnityEngine;

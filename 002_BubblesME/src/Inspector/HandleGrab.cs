@@ -1,4 +1,3 @@
-using BubblesSDK.Utilities;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

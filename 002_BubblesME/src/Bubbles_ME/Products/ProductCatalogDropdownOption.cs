@@ -1,5 +1,6 @@
 using UnityEngine;
 using TMPro;
+using QuavoLio.Products;
 
 namespace Bubbles_ME.Products
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Bubbles.Popups.Navigation;
-using Bubbles.Utilities;
 using RestIntegration;
 using UnityEngine;
 using UnityEngine.UI;

@@ -69,7 +69,7 @@ public class ExperienceHandler : ODD_Behaviour
         Line line = lines[lines.Count - 1];
         lines.RemoveAt(lines.Count - 1);
         undoneLines.Push(line);
-        lastCorner = lines.Count > 0 ? line.Start : (Vector3?)null;
+        lastCorner = line.Start;
     }
 
     public void RedoLast()

@@ -67,6 +67,7 @@ namespace Parabox.CSG
 	public static class CSG
 	{
 		public static Model Subtract(Model lhs, Model rhs) => lhs;
+		public static Model Subtract(GameObject lhs, GameObject rhs) => Subtract(new Model(lhs), new Model(rhs));
 		public static Model Union(Model lhs, Model rhs) => lhs;
 		public static Model Intersect(Model lhs, Model rhs) => lhs;
 	}

@@ -40,6 +40,12 @@ public class MyMonoBehaviour : MonoBehaviour
     }
 
     protected ODD_Messenger Messenger = new ODD_Messenger();
+    public ODD_Messenger aja => Messenger;
+    public ODD_Messenger App => Messenger;
+    public ODD_Messenger myevent => Messenger;
+    public ODD_Messenger ODD => Messenger;
+    public ODD_Messenger ODD_MessengerManaged => Messenger;
+    public ODD_Messenger eventManager => Messenger;
 
     protected virtual void RegisterMessageListeners()
     {

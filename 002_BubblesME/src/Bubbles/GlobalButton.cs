@@ -6,7 +6,7 @@ using Bubbles;
 using TMPro;
 using DG.Tweening;
 using Michsky.DreamOS;
-using static RestIntegration.Metadata;
+using RestIntegration.Metadata;
 using RestIntegration;
 
 namespace Bubbles

@@ -6,7 +6,7 @@ using DG.Tweening;
 using RestIntegration;
 using DraraVel.Eventing;
 using static Bubbles.Bubbles;
-using static RestIntegration.Metadata;
+using RestIntegration.Metadata;
 using System.Collections;
 
 namespace Bubbles

@@ -10,7 +10,7 @@ using Bubbles;
 using RestService;
 using Debug = UnityEngine.Debug;
 using Bubbles.Helpers;
-using static BubblesPermissions;
+using BubblesPermissions;
 using System;
 
 namespace RestIntegration

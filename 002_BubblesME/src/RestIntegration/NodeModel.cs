@@ -39,12 +39,12 @@ namespace RestIntegration
         [JsonIgnore]
         private List<FloorPlan> myFloorPlans = null;
         [JsonIgnore]
-        private ProjectProperty MyProjectProperty = null;
+        private ProjectProperty MyProjectProperty = default;
         [JsonIgnore]
-        private ProjectPurpose MyProjectPurpose = null;
+        private ProjectPurpose MyProjectPurpose = default;
         public List<ImageEntityData> otherImagesData { get; set; } = null;
         [JsonIgnore]
-        private SmartIconLocationCategory bubbleLocationCategory = null;
+        private SmartIconLocationCategory bubbleLocationCategory = default;
         [JsonIgnore]
         private List<NodeChildModel> children = new List<NodeChildModel>();
         [JsonIgnore]

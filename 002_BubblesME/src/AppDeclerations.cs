@@ -1,0 +1,3 @@
+using DraraVel.Context;
+
+public class AppDeclerations : BasicContext { }

@@ -1,0 +1,6 @@
+using DraraVel.Context;
+
+namespace Bubbles
+{
+    public class BubblesEventManager : BasicContext { }
+}

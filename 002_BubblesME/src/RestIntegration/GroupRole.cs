@@ -1,0 +1,6 @@
+namespace RestIntegration
+{
+    public enum GroupRole
+    {
+    }
+}

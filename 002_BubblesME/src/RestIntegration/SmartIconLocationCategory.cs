@@ -1,0 +1,10 @@
+namespace RestIntegration
+{
+    public enum SmartIconLocationCategory
+    {
+        None,
+        Regular,
+        Wall,
+        Flooring
+    }
+}

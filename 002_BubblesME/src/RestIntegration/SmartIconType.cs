@@ -1,0 +1,8 @@
+namespace RestIntegration
+{
+    public enum SmartIconType
+    {
+        Design,
+        Golden
+    }
+}

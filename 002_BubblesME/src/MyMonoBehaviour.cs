@@ -34,10 +34,19 @@ public class MyMonoBehaviour : MonoBehaviour
     [HideInInspector]
     public object TheUIPopup;
 
-    public void AddMessageListener(ODD_EventManager.ManagedEventDelegate a, string messageName, string messageType = "", string messageSender = "")
+    public void AddMessageListener(ODD_EventManager.ManagedEventDelegate a, string filter, string messageType = "", string messageSender = "")
     {
-        Messenger.AddMessageListener(a, messageName, messageType, messageSender);
+        Messenger.AddMessageListener(a, filter, messageType, messageSender);
     }
+
+    public void SendMessage(string eventName, params object[] eventParams) => Messenger.SendMessage(eventName, eventParams);
+    public void SendMessage(string eventName, string eventType = "", params object[] eventParams) => Messenger.SendMessage(eventName, eventType, eventParams);
+    public void SendMessage(string eventName, string eventType = "", string eventSender = "", params object[] eventParams) => Messenger.SendMessage(eventName, eventType, eventSender, eventParams);
+    public bool SendMessageImmediate(string eventName, params object[] eventParams) => Messenger.SendMessageImmediate(eventName, eventParams);
+    public bool SendMessageImmediate(string eventName, string eventType = "", params object[] eventParams) => Messenger.SendMessageImmediate(eventName, eventType, eventParams);
+    public bool SendMessageImmediate(string eventName, string eventType = "", string eventSender = "", params object[] eventParams) => Messenger.SendMessageImmediate(eventName, eventType, eventSender, eventParams);
+    public void SendNetworkMessage(string eventName, string eventType = "", params object[] eventParams) => Messenger.SendNetworkMessage(eventName, eventType, eventParams);
+    public T ParseParam<T>(object[] eventParams, int paramIndex) => Messenger.ParseParam<T>(eventParams, paramIndex);
 
     protected ODD_Messenger Messenger = new ODD_Messenger();
     public ODD_Messenger aja => Messenger;

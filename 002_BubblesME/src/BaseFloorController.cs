@@ -5,9 +5,7 @@ using FendaTo.Framework;
 using DraraVel;
 using DraraVel.Eventing;
 using RestIntegration;
-using RestIntegration.API;
 using UnityEngine;
-using CALROZO;
 using DraraVel.Utilities;
 using UnityEngine.Serialization;
 

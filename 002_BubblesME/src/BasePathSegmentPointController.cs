@@ -1,6 +1,4 @@
 using FendaTo.Framework;
-using Boomlagoon.JSON;
-using MyBox;
 using DraraVel;
 using UnityEngine;
 

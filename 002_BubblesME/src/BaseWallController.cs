@@ -1,5 +1,4 @@
 using FendaTo.Framework;
-using DraraVel.NodeData;
 using UnityEngine;
 
 public class BaseWallController : BaseNodeController

@@ -8,7 +8,6 @@ using System.Collections;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using FendaTo.API.Interfaces;
 
 /// <summary>
 /// Shows a camera feed on a billboard once the owning node is known, and opens the HD stream in a

@@ -1,7 +1,6 @@
 using System;
 using FendaTo.Framework;
 using DG.Tweening;
-using ibs;
 using DraraVel.Eventing;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Bubbles;
 using DraraVel.Context;
-using DoozyUI;
 using RestIntegration;
 using UnityEngine;
 using TMPro;

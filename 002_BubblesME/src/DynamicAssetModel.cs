@@ -1,5 +1,4 @@
 using FendaTo.Framework;
-using UIFramework.UIData;
 using UnityEngine;
 
 

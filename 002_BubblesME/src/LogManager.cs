@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Plugins.Bubbles_SDK.Scripts.REST;
 using UnityEngine;
 using Newtonsoft.Json;
 using UnityEngine.SceneManagement;
-using HaloTextureGenerator;
 using System;
-using ARFoundationRemote.Runtime;
-using MyBox;
 using static System.Enum;
 using Object = System.Object;
 using TMPro;

@@ -7,11 +7,8 @@ using UnityEngine.UI;
 using UnityEngine.XR.ARFoundation;
 using TMPro;
 using DraraVel.L10N;
-using DraraVel.Helpers;
-using DraraVel.Audio;
 using RestSharp.Extensions;
 using RestIntegration;
-using Com.Cydevo.IO.Ably.Unity;
 
 /// <summary>
 /// Breadcrumb button for one workspace, folder or project node; the add-variant instead opens the

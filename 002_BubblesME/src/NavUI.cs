@@ -1,11 +1,8 @@
 using Bubbles;
 using Bubbles_ME;
-using Com.Cydevo.IO.Ably.Unity;
 using Newtonsoft.Json;
 using DraraVel;
-using DraraVel.Audio;
 using DraraVel.Eventing;
-using DraraVel.Helpers;
 using DraraVel.L10N;
 using RestIntegration;
 using System;

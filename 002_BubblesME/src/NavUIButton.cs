@@ -1,5 +1,4 @@
 using System;
-using ColorPicker;
 using DG.Tweening;
 using DraraVel.Eventing;
 using RestIntegration;

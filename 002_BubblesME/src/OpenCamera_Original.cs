@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Bubbles.Helpers;
-using Bubbles_Framework;
-using Bubbles_Google;
 using Bubbles_UI;
 using Doozy.Runtime.Signals;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Bubbles_ME;
-using Bubbles_ME.RoomsUtils;
+using static Bubbles_ME.RoomsUtils;
 using Bubbles_ME_Data;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using DraraVel;
 using Sensors;
-using DxF;
 using DraraVel.Eventing;
 using UnityExtensionMethods;
 using TMPro;

@@ -4,7 +4,6 @@ using Bubbles.UI.ME;
 using UnityEngine;
 using UnityEngine.UI;
 using DraraVel.Eventing;
-using DxF;
 
 /// <summary>
 /// Swaps the sprites on registered objects for per-product versions loaded from Resources at

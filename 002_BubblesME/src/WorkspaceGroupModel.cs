@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using RestIntegration;
-using static RestService.RestService;
 
 /// <summary>
 /// Groups old workspace entities and nodes under a single workspace type.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using RestIntegration;
-using static RestService.RestService;
 
 /// <summary>
 /// The background colour is stored as three separate float channels, and folders are keyed by a

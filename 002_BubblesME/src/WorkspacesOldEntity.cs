@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static RestService.RestService;
 
 /// <summary>
 /// A wrapper that pairs a UUID with its list of workspaces.

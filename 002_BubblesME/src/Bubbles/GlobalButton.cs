@@ -1,11 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Bubbles.GlobalButtonStrategies;
-using DoozyUI;
 using Bubbles;
 using TMPro;
 using DG.Tweening;
-using Michsky.DreamOS;
 using RestIntegration.Metadata;
 using RestIntegration;
 

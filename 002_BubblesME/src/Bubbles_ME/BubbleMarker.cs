@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using UnityEngine;
-using DraraVel.CodeGeneration;
 using DraraVel.Eventing;
 using RestIntegration;
 using Bubbles_ME_Data;

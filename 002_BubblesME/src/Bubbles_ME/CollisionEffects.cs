@@ -4,9 +4,7 @@ using FendaTo.Framework;
 using Bubbles_ME_Data;
 using DraraVel.Collections;
 using DraraVel.Eventing;
-using PaintIn3D;
 using BubblesUtil;
-using DELTation.SphereFocus;
 using SimpleJSON;
 
 namespace Bubbles_ME

@@ -10,7 +10,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using RestService;
 using FendaTo.Framework;
-using BurnIn;
+using static BurnIn;
 using Layers;
 
 namespace Bubbles_ME

@@ -5,7 +5,7 @@ using UnityEngine;
 
 using Bubbles_ME_Data;
 using RestIntegration;
-using RoomsUtils;
+using static Bubbles_ME.RoomsUtils;
 using BubblesUtil;
 using DraraVel;
 using DraraVel.Eventing;

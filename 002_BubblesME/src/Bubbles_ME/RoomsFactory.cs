@@ -1,17 +1,16 @@
 using System.Collections.Generic;
-using Bubbles_ME.RestIntegration;
+using RestIntegration;
 using Bubbles_ME_Data;
 using Bubbles_ME_UI;
 using Estimates;
 using DraraVel;
 using DraraVel.Eventing;
-using User.Input.Touch;
 using System.Linq;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
-using NodeModel = Bubbles_ME.RestIntegration.NodeModel;
+using NodeModel = RestIntegration.NodeModel;
 
 namespace Bubbles_ME
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using Bubbles_ME_DynamicUI;
 using Bubbles_ME_UI;
 using Newtonsoft.Json;
 using RestIntegration;

@@ -1,4 +1,3 @@
-using IntegrationToolkit;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;

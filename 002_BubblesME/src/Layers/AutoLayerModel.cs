@@ -1,5 +1,4 @@
 using DraraVel.Eventing;
-using Schema.Wall.Tag;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,4 @@
-using FendaTo.Cache;
 using FendaTo.Framework;
-using FendaTo.Wall;
 using RestService;
 using System.Collections.Generic;
 using UnityEngine;

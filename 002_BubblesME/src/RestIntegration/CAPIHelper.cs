@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using DraraVel.Extensions;
 using static DraraVel.Network.NetUtility;
 using RestService;
 using System;

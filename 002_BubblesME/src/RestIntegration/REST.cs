@@ -1,5 +1,4 @@
 using Bubbles_ME;
-using DataCache;
 using Newtonsoft.Json;
 using DraraVel.Eventing;
 using PhoneNumbers;

@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RestService;
 using Bubbles;
-using Bubbles_ME.RoomsUtils;
-using Bubbles_ME.RoomsFactory;
+using static Bubbles_ME.RoomsUtils;
+using static Bubbles_ME.RoomsFactory;
 using DraraVel.Context;
 using UnityEngine;
 

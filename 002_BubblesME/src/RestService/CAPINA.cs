@@ -1,11 +1,8 @@
 using System.Text;
-using LineZ.Core.Network;
 using UnityEngine;
-using LineZ.Core.Network.Data;
 using Bubbles_ME;
 using System.Linq;
 using System;
-using LineZ.Core.DataModels;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using Debug = UnityEngine.Debug;
@@ -40,7 +37,7 @@ namespace RestService
         /// <param name="bodyData">The data body to use when making the request</param>
         /// <param name="collectionName">The name of the collection being surveyed in the current blob file.</param>
         /// <returns></returns>
-        internal static RequestData BuildWebRequest(JSONEndPoint ep, Method requestMethod, string userId, Dictionary<string, string> entityRefs, ClientInfo clientInfo, int maxRetryCount, byte[] imageData, string bodyData, string collectionName = "")
+        internal static RequestData BuildWebRequest(this JSONEndPoint ep, Method requestMethod, string userId, Dictionary<string, string> entityRefs = null, ClientInfo clientInfo = null, int maxRetryCount = 0, byte[] imageData = null, string bodyData = "", string collectionName = "")
         {
             Dictionary<string, string> headers = new Dictionary<string, string>();
             if (ep.Headers != null)

@@ -201,7 +201,7 @@ namespace RestService
             // -1 disables the client timeout, so the call waits until the server answers or the
             // connection fails.
             client.Timeout = -1;
-            var request = new RestRequest(requestData.RequestMethod);
+            var request = new RestRequest((RestSharp.Method)requestData.RequestMethod);
             var cancellationTokenSource = new CancellationTokenSource();
 
             // Construct request

@@ -2,7 +2,7 @@ using Wifi.Map;
 using FendaTo.Framework;
 using Newtonsoft.Json;
 using UnityEngine;
-using WifiSettings;
+using static WifiSettings;
 
 namespace Sensors
 {

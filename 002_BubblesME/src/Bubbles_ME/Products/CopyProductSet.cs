@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static RestIntegration;
+using RestIntegration;
 
 namespace Bubbles_ME.Products
 {

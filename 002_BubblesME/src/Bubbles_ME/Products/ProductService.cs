@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using DraraVel.Eventing;
 using RestIntegration;
 using RestService;
-using Framework.Framework;
 using NodeType = RestIntegration.NodeType;
 
 namespace Bubbles_ME.Products

@@ -1,5 +1,4 @@
 using FendaTo.Framework;
-using Framework.Framework;
 using DraraVel.Eventing;
 using RestIntegration;
 using System.Collections.Generic;

@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using FendaTo.Framework;
 using RestIntegration;
 using RestService;
-using RestService.Types.Rest.Response;
-using RestService.Support;
 using Newtonsoft.Json;
 
 namespace Bubbles_ME.Wiring

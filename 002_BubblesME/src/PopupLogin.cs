@@ -5,6 +5,7 @@ using RestIntegration;
 using Newtonsoft.Json;
 using DraraVel.L10N;
 using RestService;
+using WebRequestStruct = RestService.RequestData;
 using System;
 using System.Collections.Generic;
 using System.Linq;

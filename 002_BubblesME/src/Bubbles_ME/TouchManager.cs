@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using FendaTo.Framework;
-using ODD_3DCore.MathLib;
 using Unity.XR.CoreUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
-using static Bubbles_ME.Native.FrameworkCoreNative;
 using static Bubbles_ME_Data.MEData;
-using static ODD_3DCore.MathLib.SpacialFunctions;
-using static DraraVel.General.ODD_Util;
+using static SpacialFunctions;
 
 namespace Bubbles_ME
 {

@@ -9,6 +9,7 @@ using DraraVel.Context;
 using DraraVel.Eventing;
 using RestIntegration;
 using RestService;
+using MessageWrapper = RestService.SimpleWebResult;
 using UnityEngine;
 
 namespace Layers

@@ -303,7 +303,7 @@ namespace MoveNode
             
             // Children of a non-workspace node are fetched by its id and typeId; the reply arrives
             // through the MoveNodeGetChildrenResult message.
-            string post_url = CAPINA.BuildWebRequest(endpoint, Method.GET, UserData.User.id, urlParams, nsBuildData.GetClientInfo);
+            var post_url = CAPINA.BuildWebRequest(endpoint, Method.GET, UserData.User.id, urlParams, nsBuildData.GetClientInfo);
 
             APIService.BackgroundProcessAPIRequest(post_url, "MoveNodeGetChildrenResult");
         }
@@ -344,7 +344,7 @@ namespace MoveNode
                 {"{CAPI_WorkspaceID}", node.id }
             };
             
-            string post_url = CAPINA.BuildWebRequest(endpoint, Method.GET, UserData.User.id, urlParams, nsBuildData.GetClientInfo);
+            var post_url = CAPINA.BuildWebRequest(endpoint, Method.GET, UserData.User.id, urlParams, nsBuildData.GetClientInfo);
 
             APIService.BackgroundProcessAPIRequest(post_url, "MoveNodeGetNavNodeChildrenResult");
         }
@@ -566,7 +566,7 @@ namespace MoveNode
                 };
                 jsonPostData = JsonConvert.SerializeObject(moveNodeParams, Formatting.Indented, JSONHelper.GetDefaultJSONSetting);
             }
-            string post_url = CAPINA.BuildWebRequest(endpoint, Method.POST, UserData.User.id, urlParams, nsBuildData.GetClientInfo, 0, null, jsonPostData);
+            var post_url = CAPINA.BuildWebRequest(endpoint, Method.POST, UserData.User.id, urlParams, nsBuildData.GetClientInfo, 0, null, jsonPostData);
 
             APIService.BackgroundProcessAPIRequest(post_url, callback);
         }

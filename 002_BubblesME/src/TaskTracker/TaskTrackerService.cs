@@ -49,7 +49,7 @@ namespace TaskTracker
             string nodeID = (string)p[1];
             JSONEndPoint endpoint = NORMETOEndpoints.GetEndpointByNameNonAsyn("GET - CAPITasksNode");
             Dictionary<string, string> parameters = new Dictionary<string, string>() { { "{CAPI_nodeId}", nodeID } };
-            byte[] data = CAPINA.BuildWebRequest(endpoint, RestService.Method.GET, UserData.User.id, parameters, BuildData.GetClientInfo);
+            var data = CAPINA.BuildWebRequest(endpoint, RestService.Method.GET, UserData.User.id, parameters, BuildData.GetClientInfo);
             APIService.BackgroundProcessAPIRequest(data, successEvent);
         }
         /// <summary>
@@ -62,7 +62,7 @@ namespace TaskTracker
             string mapId = (string)p[1];
             JSONEndPoint endpoint = NORMETOEndpoints.GetEndpointByNameNonAsyn("GET - CAPITasksNode");
             Dictionary<string, string> parameters = new Dictionary<string, string>() { { "{CAPI_nodeId}", mapId } };
-            byte[] data = CAPINA.BuildWebRequest(endpoint, RestService.Method.GET, UserData.User.id, parameters, BuildData.GetClientInfo);
+            var data = CAPINA.BuildWebRequest(endpoint, RestService.Method.GET, UserData.User.id, parameters, BuildData.GetClientInfo);
             APIService.BackgroundProcessAPIRequest(data, successEvent, mapId);
         }
         public void GetTasksResult(string filter, object[] p)
@@ -91,7 +91,7 @@ namespace TaskTracker
             string floorID = (string)p[1];
             JSONEndPoint endpoint = NORMETOEndpoints.GetEndpointByNameNonAsyn("GET - CAPITasksFloorIncludeDescendants");
             Dictionary<string, string> parameters = new Dictionary<string, string>() { { "{CAPI_floorId}", floorID } };
-            byte[] data = CAPINA.BuildWebRequest(endpoint, RestService.Method.GET, UserData.User.id, parameters, BuildData.GetClientInfo);
+            var data = CAPINA.BuildWebRequest(endpoint, RestService.Method.GET, UserData.User.id, parameters, BuildData.GetClientInfo);
             APIService.BackgroundProcessAPIRequest(data, successEvent); 
         }
         /// <summary>
@@ -122,7 +122,7 @@ namespace TaskTracker
             // Default JSON settings decide which fields are sent, so unset optional fields follow
             // those settings.
             string serializedTask = JsonConvert.SerializeObject(newTask, Formatting.Indented, JSONHelper.GetDefaultJSONSetting);
-            byte[] data = CAPINA.BuildWebRequest(endpoint, RestService.Method.POST, UserData.User.id, null, BuildData.GetClientInfo, 0, null, serializedTask);
+            var data = CAPINA.BuildWebRequest(endpoint, RestService.Method.POST, UserData.User.id, null, BuildData.GetClientInfo, 0, null, serializedTask);
             APIService.BackgroundProcessAPIRequest(data, successEvent);
         }
         public void CreateTaskResult(string filter, object[] p)
@@ -147,7 +147,7 @@ namespace TaskTracker
             JSONEndPoint endpoint = NORMETOEndpoints.GetEndpointByNameNonAsyn("PATCH - CAPIUpdateTask");
             string serializedTask = JsonConvert.SerializeObject(taskPatch, Formatting.Indented, JSONHelper.GetDefaultJSONSetting);
             Dictionary<string, string> parameters = new Dictionary<string, string>() { { "{CAPI_TaskID}", taskID } };
-            byte[] data = CAPINA.BuildWebRequest(endpoint, RestService.Method.PATCH, UserData.User.id, parameters, BuildData.GetClientInfo, 0, null, serializedTask);
+            var data = CAPINA.BuildWebRequest(endpoint, RestService.Method.PATCH, UserData.User.id, parameters, BuildData.GetClientInfo, 0, null, serializedTask);
             APIService.BackgroundProcessAPIRequest(data, successEvent);
         }
         public void PatchTaskResult(string filter, object[] p)
@@ -210,7 +210,7 @@ namespace TaskTracker
             string taskID = (string)p[1];
             JSONEndPoint endpoint = NORMETOEndpoints.GetEndpointByNameNonAsyn("DELETE - CAPIDeleteTask");
             Dictionary<string, string> parameters = new Dictionary<string, string>() { { "{CAPI_TaskID}", taskID } };
-            byte[] data = CAPINA.BuildWebRequest(endpoint, RestService.Method.DELETE, UserData.User.id, parameters, BuildData.GetClientInfo);
+            var data = CAPINA.BuildWebRequest(endpoint, RestService.Method.DELETE, UserData.User.id, parameters, BuildData.GetClientInfo);
             APIService.BackgroundProcessAPIRequest(data, successEvent);
         }
         public void DeleteTaskResult(string filter, object[] p)

@@ -4,10 +4,8 @@ using System.Linq;
 using UnityEngine;
 
 using Bubbles_ME;
-using Bubbles_ME.UI;
 
 using DraraVel;
-using DraraVel.Audio;
 using DraraVel.Context;
 using DraraVel.Eventing;
 using DraraVel.Utilities;
@@ -595,7 +593,7 @@ namespace FendaTo.Framework
 		protected override void OnSelectedUp(string eventFilter, params object[] p)
 		{
 			var eventCode = "";
-			if(SelectMode == ModelEditorSelectMode.Selecting)
+			if(SelectMode == SelectionMode.Select)
 			{
 				eventCode = Messenger.ParseEventType(eventFilter);
 				Vector3 worldPosition = Messenger.ParseParam<Vector3>(p, 1);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using DraraVel;
-using DraraVel.Communication;
 using DraraVel.Context;
 using DraraVel.Eventing;
 using DraraVel.Network;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Inspector;
 
 /// <summary>
 /// Crop popup: the selector frame stays inside the image, and zoom is applied by scaling the

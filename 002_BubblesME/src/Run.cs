@@ -3,7 +3,6 @@ using DraraVel.Context;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TypeDropdown;
 using UnityEngine;
 using Bubbles_ME.Wiring;
 

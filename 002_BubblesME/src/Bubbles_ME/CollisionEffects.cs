@@ -2,7 +2,6 @@ using UnityEngine;
 using DraraVel;
 using FendaTo.Framework;
 using Bubbles_ME_Data;
-using DraraVel.Collections;
 using DraraVel.Eventing;
 using BubblesUtil;
 using SimpleJSON;

@@ -18,6 +18,10 @@ namespace Bubbles_ME
     {
         [SerializeField] public enum lockState { NONE, HORIZONTAL, VERTICAL, ALL };
         public enum safeArea { BOTTOM, RIGHT, LEFT };
+        /// <summary>
+        /// Positions in the parameters of the selection and snap messages.
+        /// </summary>
+        private enum Parameters { Node = 0, SubNode = 2, Count = 3 };
 
         [SerializeField]
         Transform _BottomSafeArea;

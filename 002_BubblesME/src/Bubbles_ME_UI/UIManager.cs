@@ -6,12 +6,9 @@ using TMPro;
 using aja = Bubbles.BubblesEventManager;
 using Bubbles;
 using Bubbles_ME;
-using Bubbles.ME3D;
 using FendaTo.Framework;
-using static FendaTo.Framework.CallbackDispatcher;
 using RestIntegration;
 using DG.Tweening;
-using Bubbles_ME.ModelScan;
 using Estimates;
 
 namespace Bubbles_ME_UI

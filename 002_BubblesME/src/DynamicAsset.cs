@@ -1,6 +1,5 @@
 using FendaTo.Framework;
 using DraraVel;
-using Context = DraraVel.Context;
 using System.Collections.Generic;
 
 public class DynamicAsset<T> where T : DynamicAssetModel, new()

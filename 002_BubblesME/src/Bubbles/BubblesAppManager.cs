@@ -3,31 +3,21 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Threading.Tasks;
-using Bubbles.Bubbles_ME;
-using Bubbles.Bubbles_ME_Data;
-using Bubbles.General_Utils;
+using Bubbles_ME;
+using Bubbles_ME_Data;
 using Bubbles.Helpers;
-using Bubbles.ProjectFlow.MultiCaptureFlow;
-using Bubbles.UserData;
-using BubblesMarketPlace.Card;
 using FendaTo.Framework;
-using ExitGames.Client.Photon;
 using Logger;
 using Newtonsoft.Json.Linq;
 using DraraVel.Context;
 using DraraVel.Eventing;
 using RestIntegration;
 using TMPro;
-using UI.Popups.ME_Popups;
-using UI.Popups.MultiCaptureReviewPopup;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using Utilities;
-using ViewAR_Integration;
-using VideoRecorderPro;
-using Bubbles.RestIntegration;
 
 namespace Bubbles
 {

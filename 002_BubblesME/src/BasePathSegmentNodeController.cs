@@ -248,7 +248,7 @@ public class BasePathSegmentNodeController : BaseNodeController
     }
 
     //Static Statement
-    public static void SelectPath(string pathName, Color? c=null, bool select = false, bool paintPath = false)
+    public static void SelectPath(string pathName = "", Color? c=null, bool select = false, bool paintPath = false)
     {
 
         DeSelectAllNodes();

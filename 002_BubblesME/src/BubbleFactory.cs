@@ -185,7 +185,7 @@ public class BubbleFactory : BaseFactory
 	{
 		// Position and rotation are copied into the model so it can be serialized and sent to
 		// peers.
-		var node = NodeFactory.CreateLocalNode(NodeType.SmartIcon, title, parentUUID: parentUUID, parentType: parentType);
+		var node = NodeFactory.CreateLocalNode(NodeType.SmartIcon, title, parentUuId: parentUUID, parentType: parentType);
 		node.MyBubbleType = bubbleType;
 		node.Position = new Point3(position);
 		node.Rotation = new Point4(rotation);

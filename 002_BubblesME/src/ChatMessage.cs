@@ -51,7 +51,7 @@ public class ChatMessage : MyMonoBehaviour
 
         LocalUser = localUser;
         
-        var dateTime = payloadModel.timeStamp.ParseTimeStamp();
+        var dateTime = Encode.ParseTimeStamp(payloadModel.timeStamp);
 
         // "5 Mar 2022, 8:48 AM"
         string FullDateString = dateTime.ToString("d MMM yyyy, h:mm tt");
@@ -115,7 +115,7 @@ public class ChatMessage : MyMonoBehaviour
 
             float total = UserImage.color.r + UserImage.color.g + UserImage.color.b;
             UserInitial.text = UserName.Substring(0, 1).ToUpper();
-            UserInitial.color = total.GetTextColor();
+            UserInitial.color = Encode.GetTextColor(total);
         }
         else
         {

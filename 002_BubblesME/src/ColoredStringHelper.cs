@@ -66,7 +66,7 @@ public static class ColoredStringHelper
         return valueToReturn;
     }
 
-    public static Color ParseHexToColor(string hex, float alpha=1)
+    public static Color ParseHexToColor(this string hex, float alpha=1)
     {
         Vector3 parsedVector = ColoredStringHelper.ParseHexToRGB(hex);
         return new Color(parsedVector.x, parsedVector.y, parsedVector.z, alpha);

@@ -635,7 +635,7 @@ public class NavBar : MyMonoBehaviour
             // Walks the enum from Bubble up to Count so that groups come out in enum order. Only
             // the last group output shows the add button. For example, with 2 groups the counter
             // runs 1, 2 and the second group gets it.
-            for (eWorkspaceTypes i = eWorkspaceTypes.Bubble; i < eWorkspaceTypes.Count; ++i)
+            for (eWorkspaceTypes i = eWorkspaceTypes.Bubble; i < eWorkspaceTypes.End; ++i)
             {
                 foreach (KeyValuePair<eWorkspaceTypes, WorkspaceGroupModel> type in WorkspaceGroup)
                 {

@@ -101,7 +101,7 @@ public class NavButton : MyMonoBehaviour
                 ButtonTextCharacters.AddRange(charsToAdd);
 
                 CachedButtonText = buttonText;
-                TMP_Name.text = buttonText.LocalizeString();
+                TMP_Name.text = TextLocalizer.LocalizeString(buttonText);
             }
         }
     }

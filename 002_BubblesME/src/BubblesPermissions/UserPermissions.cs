@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using RestIntegration;
 using RestService;
+using String = System.String;
 using UnityEngine;
 
 namespace BubblesPermissions

@@ -937,7 +937,7 @@ namespace Bubbles_ME
         }
 
 
-        public void SetFloorPlanScale(float oldScale, float newScale, bool grow)
+        public void SetFloorPlanScale(float oldScale, float newScale, bool grow = false)
         {
             // The scale is applied as a ratio, so repeated updates compound. An oldScale of 0
             // would produce infinity.

@@ -559,12 +559,12 @@ namespace Bubbles_ME
 
         public void TurnOnScale(bool on)
         {
-            ObjectUI_BottomRight.Instance.OnClickButton((int)ObjectUI_BottomRight.buttonType.SCALE, on);
+            ObjectUI_BottomRight.Instance.OnClickButton((int)eME_ObjectUI_Options.Scale, on);
         }
 
         public void OnClickedMove(bool on)
         {
-            ObjectUI_BottomRight.Instance.OnClickButton((int)ObjectUI_BottomRight.buttonType.MOVE, on);
+            ObjectUI_BottomRight.Instance.OnClickButton((int)eME_ObjectUI_Options.Move, on);
         }
 
         public void OnClickedDelete()

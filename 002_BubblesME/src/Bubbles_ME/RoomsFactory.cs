@@ -166,7 +166,7 @@ namespace Bubbles_ME
                 AsyncCancellationTokenSource.Cancel();
             }
             
-            Destroy();
+            aja.Destroy();
             base.OnDestroy();
             Quitting = true;
         }

@@ -71,7 +71,7 @@ namespace Bubbles_ME_UI
         private bool isObjectUIActive = false;
         
         [SerializeField]
-        private eME_UIMode Mode = eME_UIMode.Bubble;
+        private eME_UIMode Mode = eME_UIMode.Edit;
         [SerializeField]
         private bool BubblesOn;
         [SerializeField]

@@ -1,3 +1,4 @@
+using IntegrationToolkit;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;

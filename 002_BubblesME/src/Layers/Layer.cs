@@ -29,13 +29,16 @@ namespace Layers
         {
             Auto,
             Custom,
-            All
+            All,
+            CustomLayer = Custom
         }
         public enum ItemType
         {
             AutoLayer,
             CustomLayer,
-            Item
+            Item,
+            Layer = AutoLayer,
+            ManuLayer = AutoLayer
         }
 
         public GameObject LayerPrefab;

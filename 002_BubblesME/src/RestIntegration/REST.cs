@@ -220,7 +220,7 @@ namespace RestIntegration
         /// <param name="requestType"></param>
         /// <param name="passThruObj"></param>
         /// <returns></returns>
-        public static async Task<NodeModel[]> ProcessResult(SimpleWebResult result, RequestType requestType, object passThruObj)
+        public static async Task<NodeModel[]> ProcessResult(SimpleWebResult result, RequestType requestType, object passThruObj = null)
         {
             NodeModel[] effectedModels = null;
 

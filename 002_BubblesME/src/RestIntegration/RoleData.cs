@@ -18,7 +18,7 @@ namespace RestIntegration
 
         public static Dictionary<string, RoleLevel> RoleLevels;
 
-        public static Dictionary<string, Products> Products;
+        public static Dictionary<string, Metadata.Products> Products;
 
         private static Dictionary<NodeType, List<RoleLevel>> RoleLevelsPerNodeType;
 
@@ -63,7 +63,7 @@ namespace RestIntegration
         /// <summary>
         /// Empty role id or empty permission list counts as not permitted, never as vacuously true.
         /// </summary>
-        public static bool IsPermitted(string roleID, Permissions[] permissions)
+        public static bool IsPermitted(string roleID, params Permissions[] permissions)
         {
             if (string.IsNullOrEmpty(roleID)) {
                 return false;

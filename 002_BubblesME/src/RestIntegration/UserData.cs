@@ -395,6 +395,14 @@ namespace RestIntegration
             return null;
         }
 
+        /// <summary>
+        /// True when the node list holds a non-empty dictionary for the type.
+        /// </summary>
+        public static bool IsNodeTypePopulatedAndValid(Dictionary<NodeType, Dictionary<string, NodeModel>> nodeList, NodeType type)
+        {
+            return nodeList != null && nodeList.ContainsKey(type) && nodeList[type] != null && nodeList[type].Count > 0;
+        }
+
         public static NodeModel GetNode(NodeChildModel nodeChild)
         {
             return GetNode(nodeChild.Type, nodeChild.Id);

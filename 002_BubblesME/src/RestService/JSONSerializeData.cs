@@ -75,7 +75,7 @@ namespace RestService
         public string name { get; set; }
         public ImageEntityData image { get; set; }
         public FolderAttributes attributes { get; set; }
-        public String workspaceId { get; set; }
+        public string workspaceId { get; set; }
         public string parentFolderId { get; set; }
         public FolderEntity[] folders { get; set; }
         public ProjectEntity[] projects { get; set; }
@@ -88,7 +88,7 @@ namespace RestService
         public string budget { get; set; }
         public ImageEntityData image { get; set; }
         public ProjectAttributes attributes { get; set; }
-        public String workspaceId { get; set; }
+        public string workspaceId { get; set; }
         public string parentFolderId { get; set; }
         public FloorEntity[] floors { get; set; }
         public string attributesString { get; set; }

@@ -38,7 +38,7 @@ namespace RestService
         }
         
         public RequestData(Uri endpointURL, Method requestMethod, string bodyData, 
-            Dictionary<string, string> headerKeyValues, Dictionary<string, string> cookies, int maxRetryCount)
+            Dictionary<string, string> headerKeyValues, Dictionary<string, string> cookies, int maxRetryCount = 0)
         {
             EndpointURLData = endpointURL;
             RequestMethod = requestMethod;

@@ -75,7 +75,9 @@ namespace FendaTo.Framework
         public enum SelectionMode
         {
             Select,
-            Paint
+            Paint,
+            Single = Paint,
+            Multi = Select
         }
 
         public enum SnapMode
@@ -964,7 +966,7 @@ namespace FendaTo.Framework
         /// Returns a copy, so callers may loop over it while nodes are added to or removed from the
         /// registry.
         /// </summary>
-        public static IReadOnlyList<BaseNodeController> BaseNodes
+        public static List<BaseNodeController> BaseNodes
         {
             get { return new List<BaseNodeController>(BaseNodeDictionary.Values); }
         }
@@ -4177,7 +4179,7 @@ namespace FendaTo.Framework
             }
         }
 
-        protected virtual void SetSnapParent(BaseNodeController snapObject, BaseSnapPoint snapProxy = null)
+        protected virtual void SetSnapParent(BaseNodeController snapObject = null, BaseSnapPoint snapProxy = null)
         {
             if(SnappedParent != snapObject)
             {

@@ -166,7 +166,7 @@ namespace EvnoTra.SecuritySystems.VLC
         /// <summary>
         /// An empty URL is ignored and keeps the current feed and rate.
         /// </summary>
-        public virtual void Play(string feedURL, bool useHighFreqPlayer)
+        public virtual void Play(string feedURL, bool useHighFreqPlayer = false)
         {
             if (string.IsNullOrEmpty(feedURL))
             {

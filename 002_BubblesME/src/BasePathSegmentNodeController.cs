@@ -3,7 +3,6 @@ using System.Linq;
 using FendaTo.Framework;
 using UnityEngine;
 using DraraVel.Network;
-using DraraVel.XR;
 using DraraVel.Context;
 
 

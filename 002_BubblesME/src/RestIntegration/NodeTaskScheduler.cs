@@ -4,7 +4,6 @@ using UnityEngine;
 
 using System.Linq;
 
-using RoboRyanTron.Unite2017.Events;
 
 
 namespace RestIntegration

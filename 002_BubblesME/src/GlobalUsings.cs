@@ -2,3 +2,4 @@
 // namespaces that do not import theirs.
 global using QuavoLio.Products;
 global using TextureManager = Common.Manager.TextureManager;
+global using Metadata = RestIntegration.Metadata;

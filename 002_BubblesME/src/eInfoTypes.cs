@@ -1,0 +1,7 @@
+/// <summary>
+/// Info markers; the value indexes the factory's InfoPrefabs.
+/// </summary>
+public enum eInfoTypes
+{
+    InfoMarkerLockUnlock
+}

@@ -10,7 +10,7 @@ using Extensions;
 using Touchscreen;
 using Bubbles.Models;
 using Bubbles_ME;
-using Bubbles_UI.UploadImage;
+using static Bubbles_UI.UploadImage;
 using Common.Manager;
 using Doozy.Engine.UI;
 using DraraVel.Eventing;

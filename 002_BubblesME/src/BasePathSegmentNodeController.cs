@@ -3,7 +3,6 @@ using System.Linq;
 using FendaTo.Framework;
 using UnityEngine;
 using DraraVel.Network;
-using DraraVel.XR;
 using DraraVel.Context;
 
 
@@ -248,7 +247,7 @@ public class BasePathSegmentNodeController : BaseNodeController
     }
 
     //Static Statement
-    public static void SelectPath(string pathName, Color? c=null, bool select = false, bool paintPath = false)
+    public static void SelectPath(string pathName = "", Color? c=null, bool select = false, bool paintPath = false)
     {
 
         DeSelectAllNodes();

@@ -1,12 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Bubbles.GlobalButtonStrategies;
-using DoozyUI;
 using Bubbles;
 using TMPro;
 using DG.Tweening;
-using Michsky.DreamOS;
-using static RestIntegration.Metadata;
+using RestIntegration.Metadata;
 using RestIntegration;
 
 namespace Bubbles

@@ -2,11 +2,8 @@ using UnityEngine;
 using DraraVel;
 using FendaTo.Framework;
 using Bubbles_ME_Data;
-using DraraVel.Collections;
 using DraraVel.Eventing;
-using PaintIn3D;
 using BubblesUtil;
-using DELTation.SphereFocus;
 using SimpleJSON;
 
 namespace Bubbles_ME
@@ -28,7 +25,7 @@ namespace Bubbles_ME
         public enum CollisionState { Scaleable, ScaleWhileSnapped, Snapable, Snapped, UnSnapped, Stackable, Stacked, UnStacked, HorizontalyLockable, VerticalyLockable, Rotateable, RotateWhileSnapped, HorizontalAligned, VerticalAligned, SingleSelect, Rotatable,
             SnapModeCenter,
             SnapModeEdge}
-        public enum EdgeType { None, Top, Bottom, Left, Right, Front, Back, TopLeft, TopRight, BottomLeft, BottomRight }
+        public enum EdgeType { None, Top, Bottom, Left, Right, Front, Back, TopLeft, TopRight, BottomLeft, BottomRight, LEFT = Left, RIGHT = Right, UP = Top, DOWN = Bottom }
 
         [Header("Settings")]
         public string AssetTypeId;

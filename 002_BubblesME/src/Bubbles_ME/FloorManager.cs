@@ -10,7 +10,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using RestService;
 using FendaTo.Framework;
-using BurnIn;
+using static BurnIn;
 using Layers;
 
 namespace Bubbles_ME
@@ -937,7 +937,7 @@ namespace Bubbles_ME
         }
 
 
-        public void SetFloorPlanScale(float oldScale, float newScale, bool grow)
+        public void SetFloorPlanScale(float oldScale, float newScale, bool grow = false)
         {
             // The scale is applied as a ratio, so repeated updates compound. An oldScale of 0
             // would produce infinity.

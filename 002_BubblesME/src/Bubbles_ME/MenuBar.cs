@@ -18,6 +18,10 @@ namespace Bubbles_ME
     {
         [SerializeField] public enum lockState { NONE, HORIZONTAL, VERTICAL, ALL };
         public enum safeArea { BOTTOM, RIGHT, LEFT };
+        /// <summary>
+        /// Positions in the parameters of the selection and snap messages.
+        /// </summary>
+        private enum Parameters { Node = 0, SubNode = 2, Count = 3 };
 
         [SerializeField]
         Transform _BottomSafeArea;
@@ -555,12 +559,12 @@ namespace Bubbles_ME
 
         public void TurnOnScale(bool on)
         {
-            ObjectUI_BottomRight.Instance.OnClickButton((int)ObjectUI_BottomRight.buttonType.SCALE, on);
+            ObjectUI_BottomRight.Instance.OnClickButton((int)eME_ObjectUI_Options.Scale, on);
         }
 
         public void OnClickedMove(bool on)
         {
-            ObjectUI_BottomRight.Instance.OnClickButton((int)ObjectUI_BottomRight.buttonType.MOVE, on);
+            ObjectUI_BottomRight.Instance.OnClickButton((int)eME_ObjectUI_Options.Move, on);
         }
 
         public void OnClickedDelete()

@@ -6,12 +6,9 @@ using TMPro;
 using aja = Bubbles.BubblesEventManager;
 using Bubbles;
 using Bubbles_ME;
-using Bubbles.ME3D;
 using FendaTo.Framework;
-using static FendaTo.Framework.CallbackDispatcher;
 using RestIntegration;
 using DG.Tweening;
-using Bubbles_ME.ModelScan;
 using Estimates;
 
 namespace Bubbles_ME_UI
@@ -74,7 +71,7 @@ namespace Bubbles_ME_UI
         private bool isObjectUIActive = false;
         
         [SerializeField]
-        private eME_UIMode Mode = eME_UIMode.Bubble;
+        private eME_UIMode Mode = eME_UIMode.Edit;
         [SerializeField]
         private bool BubblesOn;
         [SerializeField]

@@ -9,6 +9,7 @@ using DraraVel.Context;
 using DraraVel.Eventing;
 using RestIntegration;
 using RestService;
+using MessageWrapper = RestService.SimpleWebResult;
 using UnityEngine;
 
 namespace Layers
@@ -28,13 +29,16 @@ namespace Layers
         {
             Auto,
             Custom,
-            All
+            All,
+            CustomLayer = Custom
         }
         public enum ItemType
         {
             AutoLayer,
             CustomLayer,
-            Item
+            Item,
+            Layer = AutoLayer,
+            ManuLayer = AutoLayer
         }
 
         public GameObject LayerPrefab;

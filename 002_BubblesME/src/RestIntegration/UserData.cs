@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RestService;
 using Bubbles;
-using Bubbles_ME.RoomsUtils;
-using Bubbles_ME.RoomsFactory;
+using static Bubbles_ME.RoomsUtils;
+using static Bubbles_ME.RoomsFactory;
 using DraraVel.Context;
 using UnityEngine;
 
@@ -393,6 +393,14 @@ namespace RestIntegration
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// True when the node list holds a non-empty dictionary for the type.
+        /// </summary>
+        public static bool IsNodeTypePopulatedAndValid(Dictionary<NodeType, Dictionary<string, NodeModel>> nodeList, NodeType type)
+        {
+            return nodeList != null && nodeList.ContainsKey(type) && nodeList[type] != null && nodeList[type].Count > 0;
         }
 
         public static NodeModel GetNode(NodeChildModel nodeChild)

@@ -2,11 +2,8 @@ using UnityEngine;
 using DraraVel;
 using FendaTo.Framework;
 using Bubbles_ME_Data;
-using DraraVel.Collections;
 using DraraVel.Eventing;
-using PaintIn3D;
 using BubblesUtil;
-using DELTation.SphereFocus;
 using SimpleJSON;
 
 namespace Bubbles_ME

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CALROZO;
 using Bubbles.UI.ME.Managers;
 
 public class ArrowController : MyMonoBehaviour

@@ -6,7 +6,7 @@ using DraraVel.Utilities;
 using FendaTo.Framework;
 using UnityEngine.EventSystems;
 using Bubbles_ME;
-using Bubbles_ME.CollisionEffects;
+using static Bubbles_ME.CollisionEffects;
 using Annotations;
 
 public class BaseAnnotationController : BaseNodeController

@@ -1,9 +1,7 @@
-using DraraVel.UI;
 using FendaTo.Framework;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using DraraVel.ExtensionMethods;
 using static WifiSettings;
 
 /// <summary>

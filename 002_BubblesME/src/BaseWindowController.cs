@@ -1,5 +1,4 @@
 using FendaTo.Framework;
-using MyBox;
 
 public class BaseWindowController : BaseNodeController
 {

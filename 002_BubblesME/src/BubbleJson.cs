@@ -1,4 +1,3 @@
-using ODD.Bubbles.Catalog;
 using UnityEngine;
 
 public class BubbleJson

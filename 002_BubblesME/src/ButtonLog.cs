@@ -1,5 +1,3 @@
-using MyBox;
-using SimpleBase;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

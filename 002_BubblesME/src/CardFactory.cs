@@ -7,8 +7,6 @@ using Bubbles;
 using RestService;
 using Newtonsoft.Json;
 using System;
-using FolderManager.Deserialized;
-using FolderManager.JsonFolder;
 
 public class CardFactory : MyMonoBehaviour
 {

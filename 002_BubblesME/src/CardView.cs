@@ -1,11 +1,8 @@
 using Bubbles.Helpers;
 using Folders;
-using Projects;
 using System.Collections.Generic;
-using UI.Cards;
 using UnityEngine;
 using UnityEngine.UI;
-using Boards;
 using RestIntegration;
 
 

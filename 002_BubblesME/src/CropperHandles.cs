@@ -1,18 +1,14 @@
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine;
-using Slate;
-using ODD.Bubbles.CatalogBrowsing;
 using DG.Tweening;
 using UnityEngine.EventSystems;
 using Base.Entities;
 using Extensions;
-using Touchscreen;
 using Bubbles.Models;
 using Bubbles_ME;
-using Bubbles_UI.UploadImage;
+using static Bubbles_UI.UploadImage;
 using Common.Manager;
-using Doozy.Engine.UI;
 using DraraVel.Eventing;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Bubbles.Popups.Manage;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,6 +1,5 @@
 using System;
 using FendaTo;
-using ColorPicker;
 using Newtonsoft.Json.Linq;
 using RestIntegration;
 using RestService;

@@ -1,4 +1,3 @@
-using NativeShareNamespace;
 using System;
 using System.Collections;
 using System.IO;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using FendaTo.Framework;
-using FendaTo.Framework.UI;
 
 using TMPro;
 

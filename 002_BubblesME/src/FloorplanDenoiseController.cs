@@ -1,4 +1,3 @@
-using DraraVel.Messaging;
 using UnityEngine;
 
 [RequireComponent(typeof(Renderer))]

@@ -1,7 +1,6 @@
 using DraraVel.Eventing;
 using FendaTo.Framework;
 using UnityEngine;
-using FendaTo.API.Interfaces;
 using EvnoTra.SecuritySystems.VLC;
 
 public class FullScreenCameraFeedPopup : MonoBehaviour

@@ -1,4 +1,3 @@
-using ODD;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

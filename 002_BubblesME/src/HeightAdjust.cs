@@ -1,5 +1,4 @@
 using FendaTo.Framework;
-using ibs;
 using DraraVel.Eventing;
 using TMPro;
 using UnityEngine;

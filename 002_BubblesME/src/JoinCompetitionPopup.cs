@@ -6,9 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using FendaTo.Services;
-using BuildSettings;
 using DraraVel.L10N;
-using DraraVel.Service;
 using Bubbles.Popups.Navigation;
 
 /// <summary>

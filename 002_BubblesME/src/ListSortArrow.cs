@@ -1,7 +1,6 @@
 using RestIntegration;
 using UnityEngine;
 using static DraraVel.Eventing.ODD_EventManager;
-using EventKey = DraraVel.Eventing.ODD_EventKeys;
 
 /// <summary>
 /// Rotates the arrow graphic for one sort column whenever a SortTypeSet message names that column.

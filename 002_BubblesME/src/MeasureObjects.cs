@@ -1,5 +1,4 @@
 using DraraVel;
-using DraraVel.Assets.Scripts.DraraVel.Helpers;
 using DraraVel.Context;
 using DraraVel.Eventing;
 using TMPro;

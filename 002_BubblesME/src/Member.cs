@@ -2,7 +2,6 @@ using DG.Tweening;
 using Bubbles;
 using DraraVel.Eventing;
 using RestIntegration;
-using Slate;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,10 +2,8 @@ using Bubbles.Helpers;
 using RestIntegration;
 using UnityEngine;
 using TMPro;
-using _Recovery.Assets._Scripts.Cards;
 using Bubbles_UI;
 using Bubbles.Popups.Navigation;
-using Projects;
 
 public class PopupCreateProject_Image : MyMonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System;
 
 using FendaTo.Framework;
-using FendaTo.Framework.UI;
 
 using TMPro;
 
@@ -10,7 +9,6 @@ using DraraVel.Eventing;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Bubbles_MT;
 
 using Bubbles_UI;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using Bubbles;
 using Bubbles.Popups;
-using Bubbles.Popups.Other;
 using Bubbles_UI;
 using FendaTo.Framework;
 using DG.Tweening;

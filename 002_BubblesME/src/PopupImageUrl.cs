@@ -2,8 +2,6 @@ using Bubbles.Popups;
 using Bubbles.Popups.Navigation;
 using Bubbles.Popups.Validation;
 using DG.Tweening;
-using ODD;
-using ODD.Animations;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

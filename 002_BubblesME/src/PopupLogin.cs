@@ -1,5 +1,6 @@
 using Bubbles;
 using Bubbles.Popups.Navigation;
+using Common.Manager;
 using FendaTo.Services;
 using RestIntegration;
 using Newtonsoft.Json;
@@ -139,7 +140,7 @@ public class PopupLogin : MyMonoBehaviour
     public void TryLogin()
     {
         // Sign-in is refused unless QRManager reports some camera intent other than None.
-        if (QRManager.Instance.fromCameraIntent == QRManager.FromCameraIntent.None)
+        if (QRManager.Instance.fromCameraIntent == QRManager.QRReadIntent.NONE)
         {
             return;
         }

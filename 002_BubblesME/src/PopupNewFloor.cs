@@ -9,7 +9,6 @@ using Bubbles;
 using Bubbles.Helpers;
 using Bubbles_ME;
 using System.Threading.Tasks;
-using ModelRoomPlanning;
 using Newtonsoft.Json;
 using Bubbles.Popups.Navigation;
 using Bubbles.Popups.Validation;

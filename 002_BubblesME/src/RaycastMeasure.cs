@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using FendaTo.Living_Room.Scripts.MVC;
 using TMPro;
 using UnityEngine;
 
 using FendaTo.Framework;
 using Bubbles_ME_UI;
 using DraraVel;
-using DraraVel.Assets.Scripts.DraraVel.Helpers;
 using DraraVel.Context;
 using DraraVel.Eventing;
 

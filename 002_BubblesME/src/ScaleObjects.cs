@@ -1,11 +1,9 @@
 using UnityEngine;
 using Bubbles;
-using Bubbles.Utilities;
 using Bubbles_ME;
 using DraraVel.Utilities;
 using DraraVel;
 using DraraVel.Eventing;
-using DraraVel.Raycast;
 using FendaTo.Framework;
 
 /// <summary>

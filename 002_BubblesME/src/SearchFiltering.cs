@@ -1,5 +1,4 @@
 using DraraVel.Eventing;
-using DraraVel.UI;
 using RestIntegration;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using DraraVel.Eventing;
-using DraraVel.UI;
 using DraraVel;
 using Sensors;
 using UnityEngine;

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using static DraraVel.Eventing.ODD_EventManager;
 using DG.Tweening;
-using EventKey = DraraVel.Eventing.ODD_EventKeys;
 
 public class TransferOwnershipPopup : MyMonoBehaviour
 {

@@ -9,11 +9,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Serialization;
-using FendaTo.Framework.EditorOnly;
 using UnityEngine;
 using UnityEngine.UI;
 using static DraraVel.Eventing.ODD_EventManager;
-using EventKey = DraraVel.Eventing.ODD_EventKeys;
 using UnityEngine.SceneManagement;
 
 public class WorkspacesMenu : PopupBehaviour

@@ -1,4 +1,3 @@
-using ARCustomization;
 using ARMeasure;
 using TMPro;
 using UnityEngine;

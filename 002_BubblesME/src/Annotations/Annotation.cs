@@ -1,4 +1,3 @@
-using DraraVel.Core;
 using DraraVel.Eventing;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using FendaTo.Framework;
 using DraraVel.Eventing;
-using DraraVel.Core;
 using UnityEngine;
 using UnityEngine.UI;
 

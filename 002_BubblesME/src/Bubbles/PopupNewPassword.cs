@@ -1,5 +1,4 @@
 using DraraVel.Eventing;
-using ODD_Platform;
 using RestIntegration;
 using System;
 using System.Net.Cache;

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using RestIntegration;
 using System.Collections.Generic;
 using UnityEngine;
-using static RestIntegration.Log;
 
 namespace Bubbles
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using RoomsUtils;
+using static Bubbles_ME.RoomsUtils;
 using System.Collections.Generic;
 using Bubbles_ME_Data;
 

@@ -1,6 +1,6 @@
 namespace Bubbles_ME
 {
-    using RoomsUtils;
+    using static RoomsUtils;
     using UnityEngine;
 
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FendaTo.Framework;
-using Bubbles_ME.CollisionEffects;
+using static Bubbles_ME.CollisionEffects;
 using UnityEngine;
 using UnityEngine.UI;
 

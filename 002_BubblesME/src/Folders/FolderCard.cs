@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using RestIntegration;
 using RestIntegration.Metadata;
 
-using FlowCanvasExtension;
 
 namespace Folders
 {

@@ -5,16 +5,12 @@ using DraraVel;
 using UnityEngine.UI;
 using System.Threading.Tasks;
 using DraraVel.Eventing;
-using DraraVel.Theme;
 using FendaTo.Framework;
 using DG.Tweening;
 using TMPro;
 using Bubbles;
 using RestIntegration;
 using Newtonsoft.Json;
-using ODD.Space;
-using ODD.Zero;
-using ODD;
 
 namespace Layers
 {

@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using FendaTo.Framework;
 using aja = AppDeclerations;
-using FendaTo.Edit;
-using FendaTo.Node;
 
 namespace MoveNode
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
-using ODD;
 using TMPro;
 using DraraVel.Eventing;
-using FendaTo.Extensions;
 using Taxonomy;
 
 namespace Properties

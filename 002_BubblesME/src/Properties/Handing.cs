@@ -2,7 +2,6 @@ using UnityEngine;
 using static BaseDoorController;
 using static Estimates.EstimateData;
 using static Taxonomy.TaxonomyHelper;
-using static Taxonomy.TaxonomyInfo;
 
 namespace Properties
 {

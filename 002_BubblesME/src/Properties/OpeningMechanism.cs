@@ -4,15 +4,12 @@ using DG.Tweening;
 using DraraVel;
 using TMPro;
 using FendaTo.Framework;
-using FendaTo.Extensions;
 using DraraVel.Eventing;
 using System.Linq;
 using Estimates;
 using FendaTo;
-using AdvancedMenus;
 
 using UnityEngine.UI;
-using ODD;
 using static Taxonomy.TaxonomyHelper;
 
 namespace Properties

@@ -5,7 +5,6 @@ using FendaTo.Framework;
 using System;
 using DraraVel.Eventing;
 using TMPro;
-using FendaTo.Extensions;
 using DraraVel;
 using System.Linq;
 using Estimates;

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using DraraVel;
 using DraraVel.Eventing;
-using DraraVel.Messaging;
 using UnityEngine;
 using UnityEngine.UI;
 

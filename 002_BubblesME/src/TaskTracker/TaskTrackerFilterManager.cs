@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DraraVel;
 using DraraVel.Eventing;
-using DraraVel.Messaging;
 using Newtonsoft.Json;
 using RestService;
 using RestIntegration;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using DraraVel;
 using DraraVel.Eventing;
-using DraraVel.Messaging;
 using RestService;
 
 namespace TaskTracker

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using DraraVel;
 using DraraVel.Eventing;
-using DraraVel.Messaging;
 using RestService;
 using RestIntegration;
 using FendaTo.Services;

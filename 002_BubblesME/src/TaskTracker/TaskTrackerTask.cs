@@ -3,7 +3,6 @@ using TMPro;
 using System;
 using DraraVel;
 using DraraVel.Eventing;
-using DraraVel.Messaging;
 using RestService;
 using RestIntegration;
 using FendaTo.Services;

@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-using DraraVel.Core;
 
 namespace Bubbles_ME.Products
 {

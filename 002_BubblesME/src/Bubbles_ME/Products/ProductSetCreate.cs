@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using RestIntegration;
-using RestIntegration.Model;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

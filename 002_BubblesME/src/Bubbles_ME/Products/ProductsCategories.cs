@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Bubbles_ME.Models;
 using UnityEngine;
 
 namespace Bubbles_ME.Products

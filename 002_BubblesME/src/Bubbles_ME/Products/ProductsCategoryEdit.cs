@@ -1,4 +1,3 @@
-using Bubbles_ME.Models;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

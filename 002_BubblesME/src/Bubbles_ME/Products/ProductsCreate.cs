@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using FendaTo.Framework;
-using Bubbles_ME.Models;
-using Bubbles_ME.Models.Products;
-using Bubbles_ME.SKUs;
-using Bubbles_ME.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

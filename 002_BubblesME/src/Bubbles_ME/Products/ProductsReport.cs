@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using System.IO;
 using FendaTo.Framework;
 using Bubbles.Helpers;
-using Framework_Core;
 using SFB;
 using RestIntegration;
 

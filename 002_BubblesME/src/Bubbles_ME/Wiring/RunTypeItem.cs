@@ -2,7 +2,6 @@ using FendaTo.Framework;
 using DG.Tweening;
 using RestIntegration;
 using RestService;
-using RestService.Support;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;

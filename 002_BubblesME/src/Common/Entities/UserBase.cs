@@ -1,5 +1,3 @@
-using Security;
-using Spatial;
 
 namespace Common.Entities
 {

@@ -1,10 +1,6 @@
-using Common.Controller;
 using Common.Entities;
-using Common.Processor;
-using ODD.Bubbles.Enums;
 using DraraVel;
 using RestIntegration;
-using DeviceFrame;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;

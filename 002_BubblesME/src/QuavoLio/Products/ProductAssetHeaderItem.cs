@@ -1,5 +1,4 @@
 using FendaTo.Framework;
-using FendaTo.Properties;
 using TMPro;
 using UnityEngine;
 

@@ -7,6 +7,7 @@ using Bubbles;
 using RestService;
 using Newtonsoft.Json;
 using System;
+using String = System.String;
 
 public class CardFactory : MyMonoBehaviour
 {

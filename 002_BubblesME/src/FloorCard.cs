@@ -1,5 +1,6 @@
 using UnityEngine;
 using RestIntegration;
+using Metadata = RestIntegration.Metadata;
 using Bubbles;
 using BubblesPermissions;
 using UnityEngine.UI;

@@ -265,7 +265,7 @@ RestIntegration.UserData.User.id, parameters, BuildData.GetClientInfo), "Refresh
         return null;
     }
 
-    public static async Task<Sprite> FindSpriteOfType(RestIntegration.NodeModel floorplan, BurnInType type, bool isThumbnail, ImageLoadCallback f)
+    public static async Task<Sprite> FindSpriteOfType(RestIntegration.NodeModel floorplan, BurnInType type, bool isThumbnail, ImageLoadCallback f = null)
     {
         if (floorplan.Type == RestIntegration.NodeType.FloorPlan)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Extensions;
 
 /// <summary>
 /// Moves its own transform up while a text field is selected so the on-screen keyboard does not
@@ -111,7 +112,7 @@ public class Keyboard_BackgroundSlide : MyMonoBehaviour
         if (KeyboardHelper.IsSupported())
         {
             //wait for keyboard height;
-            while (KeyboardHelper.GetKeyboardHeight() == 0)
+            while (KeyboardHelper.GetKeyboardHeight(false) == 0)
             {
                 yield return null;
             }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Bubbles.Helpers;
 using RestIntegration;
+using BubbleType = RestIntegration.SmartIconType;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -55,6 +55,7 @@ public class MyMonoBehaviour : MonoBehaviour
     public ODD_Messenger ODD => Messenger;
     public ODD_Messenger ODD_MessengerManaged => Messenger;
     public ODD_Messenger eventManager => Messenger;
+    public ODD_Messenger sendMessage => Messenger;
 
     protected virtual void RegisterMessageListeners()
     {

@@ -49,7 +49,7 @@ public class PopupCreateProject_Image : MyMonoBehaviour
     {
         if (NewProjectNode != null)
         {
-            string Purpose = NewProjectNode.ProjectPurpose;
+            string Purpose = NewProjectNode.ProjectPurpose.ToString();
 
             UploadImage?.Init(NewProjectNode);
         }

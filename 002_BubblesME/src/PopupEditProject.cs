@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using DraraVel;
 using DraraVel.Eventing;
 using RestIntegration;
+using Metadata = RestIntegration.Metadata;
 using RestService;
 using TMPro;
 using UnityEngine;

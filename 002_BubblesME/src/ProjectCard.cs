@@ -2,6 +2,7 @@ using UnityEngine;
 using TMPro;
 using RestService;
 using RestIntegration;
+using Metadata = RestIntegration.Metadata;
 using Newtonsoft.Json;
 using DraraVel.Eventing;
 using UnityEngine.UI;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Bubbles;
+using Bubbles.Models;
 using PribeZo;
 using Newtonsoft.Json;
 using DraraVel.Eventing;

@@ -177,7 +177,7 @@ public class ScaleCalculator : MyMonoBehaviour
     }
     private bool visible = false;
 
-    protected override void Awake()
+    public override void Awake()
     {
         base.Awake();
     }

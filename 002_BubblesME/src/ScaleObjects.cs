@@ -4,6 +4,7 @@ using Bubbles_ME;
 using DraraVel.Utilities;
 using DraraVel;
 using DraraVel.Eventing;
+using DraraVel.Raycast;
 using FendaTo.Framework;
 
 /// <summary>
@@ -254,7 +255,7 @@ public class ScaleObjects : MonoBehaviour
         {
             // Box_XZ objects use the cabinet handle set. Every other scale type uses the general
             // asset handle set.
-            case CollisionEffects.ScaleType.Box_XZ:
+            case CollisionEffects.axis.xz:
                 {
                     CabinetScale.SetActive(ShowScale);
                     
@@ -278,7 +279,7 @@ public class ScaleObjects : MonoBehaviour
             {
                 switch (this.CE.ScaleAxis)
                 {
-                    case CollisionEffects.ScaleType.Box_XZ:
+                    case CollisionEffects.axis.xz:
                         {
                             CabinetScale.SetActive(true);
                             break;
@@ -618,7 +619,7 @@ public class ScaleObjects : MonoBehaviour
                 // CollisionEffects.
                 switch (this.CE.ScaleAxis)
                 {
-                    case CollisionEffects.ScaleType.Box_XZ:
+                    case CollisionEffects.axis.xz:
                         {
                             AssetScale.SetActive(false);
                             CabinetScale.SetActive(true);

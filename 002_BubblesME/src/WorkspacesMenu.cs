@@ -74,7 +74,7 @@ public class WorkspacesMenu : PopupBehaviour
     // before the logout batch runs immediately.
     Hide(true);
     Hide();
-    aja.SendMessage("ShowPopup", PopupName.ProgressBar);
+    aja.SendMessage("ShowPopup", FendaTo.Framework.PopupName.ProgressBar);
     aja.SendMessageImmediate("LOGOUT_RUN_ALL_BATCH_ROUTES");
     DesignWithBubblesService.Instance.ShowLoadingMessage = false;
     DesignWithBubblesService.Instance.ProgressLoadingMesssge = "Logging Out";
@@ -116,7 +116,7 @@ public class WorkspacesMenu : PopupBehaviour
 
   public void DeactivateAccount()
   {
-    aja.SendMessage("ShowPopup", PopupName.DeactivateAccount);
+    aja.SendMessage("ShowPopup", FendaTo.Framework.PopupName.DeactivateAccount);
   }
 
   public async void OpenSupportUrl()

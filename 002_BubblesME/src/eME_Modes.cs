@@ -10,6 +10,10 @@ public enum eME_Modes
     /// </summary>
     Bubble_Single    = 0,
     Bubble_Multi     = 1,
+    /// <summary>
+    /// WallTracing's mode number (Curr_Mode) while bubbles are being placed.
+    /// </summary>
+    ePlacingBubbleWorld = 7,
 
     /// <summary>
     /// Wall modes use 100 to 103, and 104 to 199 are free.

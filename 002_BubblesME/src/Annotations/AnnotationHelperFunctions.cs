@@ -16,6 +16,7 @@ namespace Annotations
 			Corner,     // Perpendicular intersection of two walls
 			Conjoined,  // Non-perpendicular intersection of two walls
 			DeadEnd,     // End of a single wall or other extremity
+			SameWallNormal,
 		}
 
 		//////////////////////////////////////////////////////////////////////

@@ -308,7 +308,7 @@ namespace Annotations {
             List<FendaTo.Framework.BaseNodeController> walls = GetWalls(endMarkerController);
 
             foreach (FendaTo.Framework.BaseNodeController wall in walls) {
-                if (AnnotationHelperFunctions.GetJointType(AnnotationHelperFunctions.AngleBetween(AnnotationHelperFunctions.FindWallNormal(wall), wallNormal)) == AnnotationHelperFunctions.JointType.SameWallNormal) {
+                if (AnnotationHelperFunctions.GetJointType(AnnotationHelperFunctions.AngleBetween(AnnotationHelperFunctions.FindWallNormal(wall), wallNormal)) == Joint.Type.SameWallNormal) {
                     return endName;
                 }
             }

@@ -25,7 +25,7 @@ namespace Bubbles_ME
         public enum CollisionState { Scaleable, ScaleWhileSnapped, Snapable, Snapped, UnSnapped, Stackable, Stacked, UnStacked, HorizontalyLockable, VerticalyLockable, Rotateable, RotateWhileSnapped, HorizontalAligned, VerticalAligned, SingleSelect, Rotatable,
             SnapModeCenter,
             SnapModeEdge}
-        public enum EdgeType { None, Top, Bottom, Left, Right, Front, Back, TopLeft, TopRight, BottomLeft, BottomRight }
+        public enum EdgeType { None, Top, Bottom, Left, Right, Front, Back, TopLeft, TopRight, BottomLeft, BottomRight, LEFT = Left, RIGHT = Right, UP = Top, DOWN = Bottom }
 
         [Header("Settings")]
         public string AssetTypeId;

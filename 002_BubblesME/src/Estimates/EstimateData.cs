@@ -872,6 +872,7 @@ namespace Estimates
             Qty_lf,
             Qty_sqft,
             Qty_units,
+            Qty_ea = Qty_units,
             SKU,
             Materials_Price,
             Labor_Price,

@@ -8,6 +8,7 @@ using Bubbles_ME;
 using Bubbles_ME_Data;
 using Newtonsoft.Json;
 using UnityEngine;
+using static Estimates.EstimateData;
 using UnityExtensionMethods;
 
 namespace Estimates
@@ -555,7 +556,7 @@ namespace Estimates
                 // settingData is cleaned here, but the cost below comes from the distribution
                 // formula and the price setting, not from this value.
                 string settingData = GetSettingValue(summaryAttributes, optionId, settingGroup.Value, settingItem.id);
-                settingData = Bubbles_ME.EstimationsHelper.RemoveZeroWidthCharacters(settingData);
+                settingData = EstimationsHelper.RemoveZeroWidthCharacters(settingData);
 
                 if (!string.IsNullOrEmpty(settingItem.units))
                 {
@@ -567,7 +568,7 @@ namespace Estimates
                     float qtyDist = GetQtyDistribution(currentIdx, baseSettingGroupCount, optionId, summaryAttributes, settingGroup.Value);
                     float productUnitCost = GetCostFromFormula(formulaData, formula, qtyDist, totalQty, settingGroup.Value.unitValue, decimalsInResult);
                     string materialPricestr = GetSettingValue(summaryAttributes, optionId, settingGroup.Value, priceSettingData.id);
-                    materialPricestr = Bubbles_ME.EstimationsHelper.RemoveZeroWidthCharacters(materialPricestr);
+                    materialPricestr = EstimationsHelper.RemoveZeroWidthCharacters(materialPricestr);
                     // float.Parse uses the current culture and throws on empty or non-numeric
                     // text; a missing material price falls back to "0" in GetSettingValue.
                     float productMaterialPrice = float.Parse(materialPricestr);
@@ -599,7 +600,7 @@ namespace Estimates
             }
             else
             {
-                settingStr = Bubbles_ME.EstimationsHelper.RemoveZeroWidthCharacters(settingStr);
+                settingStr = EstimationsHelper.RemoveZeroWidthCharacters(settingStr);
                 if (!string.IsNullOrEmpty(_distSetting.units))
                 {
                     settingStr = settingStr.Replace(_distSetting.units, "");
@@ -821,7 +822,7 @@ namespace Estimates
             }
 
             string settingDataStr = GetSettingValue(summaryAttributes, optionId, settingGroup, _qtyUnitsSetting.id);
-            settingDataStr = Bubbles_ME.EstimationsHelper.RemoveZeroWidthCharacters(settingDataStr);
+            settingDataStr = EstimationsHelper.RemoveZeroWidthCharacters(settingDataStr);
 
             if (!string.IsNullOrEmpty(_qtyUnitsSetting.units))
             {
@@ -831,7 +832,7 @@ namespace Estimates
             float qtyDist = GetQtyDistribution(currentIdx, baseSettingGroupCount, optionId, summaryAttributes, settingGroup);
 
             string qtyUnitsStr = GetSettingValue(summaryAttributes, optionId, settingGroup, _qtyUnitsSetting.id);
-            qtyUnitsStr = Bubbles_ME.EstimationsHelper.RemoveZeroWidthCharacters(qtyUnitsStr);
+            qtyUnitsStr = EstimationsHelper.RemoveZeroWidthCharacters(qtyUnitsStr);
             if (!string.IsNullOrEmpty(_qtyUnitsSetting.units))
             {
                 qtyUnitsStr = qtyUnitsStr.Replace(_qtyUnitsSetting.units, "");
@@ -852,7 +853,7 @@ namespace Estimates
             float material = GetCostFromFormula(qtyUnitsFormulaData, qtyUnitsFormula, qtyUnits, totalQty, settingGroup.unitValue, qtyUnitsDecimalsInResult);
 
             string materialPricestr = GetSettingValue(summaryAttributes, optionId, settingGroup, _materialPriceSetting.id);
-            materialPricestr = Bubbles_ME.EstimationsHelper.RemoveZeroWidthCharacters(materialPricestr);
+            materialPricestr = EstimationsHelper.RemoveZeroWidthCharacters(materialPricestr);
             float materialPrice = float.Parse(materialPricestr);
             float materialCost = material * materialPrice;
 
@@ -862,7 +863,7 @@ namespace Estimates
             float labor = GetCostFromFormula(unitSettingFormulaData, unitSettingFormula, qtyDist, totalQty, settingGroup.unitValue, unitSettingDecimalsInResult);
 
             string laborCostStr = GetSettingValue(summaryAttributes, optionId, settingGroup, _laborCostSetting.id);
-            laborCostStr = Bubbles_ME.EstimationsHelper.RemoveZeroWidthCharacters(laborCostStr);
+            laborCostStr = EstimationsHelper.RemoveZeroWidthCharacters(laborCostStr);
             float laborPrice = float.Parse(laborCostStr);
             float laborCost = labor * laborPrice;
 

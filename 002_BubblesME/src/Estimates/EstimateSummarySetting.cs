@@ -5,6 +5,7 @@ using System;
 using Newtonsoft.Json;
 using RestIntegration;
 using UnityEngine;
+using static Estimates.EstimateData;
 using UnityEngine.UI;
 
 namespace Estimates

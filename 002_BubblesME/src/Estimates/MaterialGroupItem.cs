@@ -3,6 +3,7 @@ using TMPro;
 using Bubbles_ME;
 using Bubbles_ME_Data;
 using UnityEngine;
+using static Estimates.EstimateData;
 using UnityEngine.UI;
 
 namespace Estimates
@@ -32,7 +33,7 @@ namespace Estimates
             get
             {
                 string qtyString = TextFields[0].text;
-                qtyString = Bubbles_ME.EstimationsHelper.RemoveZeroWidthCharacters(qtyString);
+                qtyString = EstimationsHelper.RemoveZeroWidthCharacters(qtyString);
                 if (!string.IsNullOrEmpty(OptionData.units))
                 {
                     qtyString = qtyString.Replace(OptionData.units, "");

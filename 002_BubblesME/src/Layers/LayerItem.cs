@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using TMPro;
 using DraraVel.Eventing;
 using FendaTo.Framework;
+using NodeSelectMode = FendaTo.Framework.BaseNodeController.NodeSelectionMode;
 
 namespace Layers
 {

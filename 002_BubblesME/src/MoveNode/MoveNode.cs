@@ -210,7 +210,7 @@ namespace MoveNode
         public void CreateNodeButton(GameObject prefab, Transform content, NodeModel node, bool forceNode = false, bool buttonOn=true, bool dim=false)
         {
             GameObject _Instance = UnityEngine.Object.Instantiate(prefab, content);
-            var BreadcrumbNode = _Instance.GetComponent<BreadcrumbNode>();
+            var BreadcrumbNode = _Instance.GetComponent<global::MoveNode.BreadcrumbNode>();
             if(BreadcrumbNode != null)
             {
                 BreadcrumbNode.Init(node, buttonOn);

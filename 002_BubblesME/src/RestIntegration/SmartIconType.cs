@@ -2,7 +2,9 @@ namespace RestIntegration
 {
     public enum SmartIconType
     {
+        None,
         Design,
-        Golden
+        Golden,
+        Project
     }
 }

@@ -161,7 +161,7 @@ namespace TaskTracker
             if (dropdown != null && OnInit)
             {
                 var statusTuple = TaskTrackerModel.TaskStatusLookUpByName(dropdown.options[dropdown.value].text);
-                string taskStatusID = statusTuple.id;
+                string taskStatusID = statusTuple.Item1;
                 Task.statusId = taskStatusID;
                 int newStatus = TaskTrackerModel.TaskStatusIndexById(Task.statusId);
                 TaskModelPatch taskPatch = new TaskModelPatch()

@@ -60,7 +60,7 @@ namespace DraraVel.Eventing
             return EventManager.ParseEventSender(eventTag);
         }
 
-        public T ParseParam<T>(object [] eventParams, int paramsIndex)
+        public T ParseParam<T>(object [] eventParams, int paramsIndex = 0)
         {
             return EventManager.ParseParam<T>(eventParams, paramsIndex);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Newtonsoft.Json;
+using BaseNodeModel = RestIntegration.BaseNodeModel;
 
 namespace Extrusion_Raw2Type
 {

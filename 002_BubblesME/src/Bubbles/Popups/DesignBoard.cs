@@ -11,6 +11,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using SFB;
+using BubbleSubTypes = RestIntegration.SmartIconType;
 
 namespace Bubbles.Popups
 {
@@ -511,7 +512,7 @@ namespace Bubbles.Popups
                 
                 if (path.Length > 0)
                 {
-                    Bubbles.Helpers.FileHelper.WriteFile(path, bytes);
+                    FileHelper.WriteFile(path, bytes);
                 }
                 
                 aja.SendMessage("HidePopup", "ProgressBar");
@@ -531,7 +532,7 @@ namespace Bubbles.Popups
         {
             yield return new WaitForEndOfFrame();
 
-            string path = Bubbles.Helpers.FileHelper.Write(file, ".pdf", bytes);
+            string path = FileHelper.Write(file, ".pdf", bytes);
             Debug.Log("Share PDF - " + path);
 
             NativeShare newShare = new NativeShare();

@@ -70,7 +70,7 @@ namespace Bubbles_ME.Products
         {
             EmtpyCatalog.SetActive(false);
             var item = Instantiate(ProductPrefab, ProductContent);
-            item.GetComponent<ProductItem>().Init(model, null, index);
+            item.GetComponent<ProductItem>().Init(model, null, index, false, false);
         }
 
         private void DeleteProducts()

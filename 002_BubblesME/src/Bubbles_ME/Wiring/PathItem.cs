@@ -114,7 +114,7 @@ namespace Bubbles_ME.Wiring {
                 // selected.
                 Messenger.SendMessageImmediate("PathItemSelected", PathModel.name);
 
-                BasePathSegmentNodeController.SelectPath(PathModel.name, BackgroundColor, editPath: false, rotatePath:true);
+                BasePathSegmentNodeController.SelectPath(PathModel.name, BackgroundColor, false, true);
 
             }
             else

@@ -2,6 +2,7 @@ using RestService;
 using RestIntegration;
 
 using DG.Tweening;
+using DraraVel;
 using DraraVel.Eventing;
 
 using UnityEngine;

@@ -3,6 +3,8 @@ using UnityEngine;
 
 namespace FendaTo.Wiring
 {
+    using PopupManager = FendaTo.Framework.PopupManager;
+
     /// <summary>
     /// Disables mouse zoom while this dropdown exists and restores it when it is destroyed.
     /// </summary>

@@ -1,5 +1,6 @@
 using QuavoLio.Products;
 using FendaTo.Framework;
+using Bubbles_ME.Products;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;

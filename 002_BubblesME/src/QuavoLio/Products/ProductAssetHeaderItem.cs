@@ -30,7 +30,7 @@ namespace QuavoLio.Products
           }
           if (ObjectTypeTextField != null)
           {
-             ObjectTypeTextField.text = FendaTo.Properties.Properties.GetAssetName(nodeController);   
+             ObjectTypeTextField.text = global::Properties.Properties.GetAssetName(nodeController);   
           }
           // Places the header at its position in the list.
           transform.SetSiblingIndex(index);

@@ -1,5 +1,6 @@
 using DraraVel.Eventing;
 using RestService;
+using Bubbles_ME.Wiring;
 using System;
 using UnityEngine;
 

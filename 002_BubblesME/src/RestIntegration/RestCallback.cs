@@ -1,0 +1,10 @@
+namespace RestIntegration
+{
+    /// <summary>
+    /// Messages that carry a server request's result back; the name is the message.
+    /// </summary>
+    public enum RestCallback
+    {
+        PatchFloorResult
+    }
+}

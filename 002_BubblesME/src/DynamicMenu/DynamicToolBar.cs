@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FendaTo.Framework;
-using static Bubbles_ME.CollisionEffects;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -22,7 +22,7 @@ namespace Bubbles.UI.ME
 
         #region PROPERTIES
 
-        [Tooltip("Set Mode to 'End', and use 'Tool Prefab Name' and 'Tool Prefab' if Ribbon Tool does not have an associated Mode")]
+        [field: Tooltip("Set Mode to 'End', and use 'Tool Prefab Name' and 'Tool Prefab' if Ribbon Tool does not have an associated Mode")]
         protected string ToolName
         {
             get

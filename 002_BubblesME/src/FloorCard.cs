@@ -1,6 +1,5 @@
 using UnityEngine;
 using RestIntegration;
-using Metadata = RestIntegration.Metadata;
 using Bubbles;
 using BubblesPermissions;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 using RestService;
 using RestIntegration;
-using Metadata = RestIntegration.Metadata;
 using Newtonsoft.Json;
 using DraraVel.Eventing;
 using UnityEngine.UI;

@@ -16,7 +16,6 @@ namespace Annotations
 			Corner,     // Perpendicular intersection of two walls
 			Conjoined,  // Non-perpendicular intersection of two walls
 			DeadEnd,     // End of a single wall or other extremity
-			SameWallNormal,
 		}
 
 		//////////////////////////////////////////////////////////////////////

@@ -7,8 +7,7 @@ using Bubbles;
 using RestService;
 using Newtonsoft.Json;
 using System;
-using FolderManager.Deserialized;
-using FolderManager.JsonFolder;
+using String = System.String;
 
 public class CardFactory : MyMonoBehaviour
 {

@@ -2,10 +2,8 @@ using Bubbles.Helpers;
 using RestIntegration;
 using UnityEngine;
 using TMPro;
-using _Recovery.Assets._Scripts.Cards;
 using Bubbles_UI;
 using Bubbles.Popups.Navigation;
-using Projects;
 
 public class PopupCreateProject_Image : MyMonoBehaviour
 {
@@ -51,7 +49,7 @@ public class PopupCreateProject_Image : MyMonoBehaviour
     {
         if (NewProjectNode != null)
         {
-            string Purpose = NewProjectNode.ProjectPurpose;
+            string Purpose = NewProjectNode.ProjectPurpose.ToString();
 
             UploadImage?.Init(NewProjectNode);
         }

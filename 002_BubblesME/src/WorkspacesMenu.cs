@@ -9,11 +9,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Serialization;
-using FendaTo.Framework.EditorOnly;
 using UnityEngine;
 using UnityEngine.UI;
 using static DraraVel.Eventing.ODD_EventManager;
-using EventKey = DraraVel.Eventing.ODD_EventKeys;
 using UnityEngine.SceneManagement;
 
 public class WorkspacesMenu : PopupBehaviour
@@ -76,7 +74,7 @@ public class WorkspacesMenu : PopupBehaviour
     // before the logout batch runs immediately.
     Hide(true);
     Hide();
-    aja.SendMessage("ShowPopup", PopupName.ProgressBar);
+    aja.SendMessage("ShowPopup", FendaTo.Framework.PopupName.ProgressBar);
     aja.SendMessageImmediate("LOGOUT_RUN_ALL_BATCH_ROUTES");
     DesignWithBubblesService.Instance.ShowLoadingMessage = false;
     DesignWithBubblesService.Instance.ProgressLoadingMesssge = "Logging Out";
@@ -118,7 +116,7 @@ public class WorkspacesMenu : PopupBehaviour
 
   public void DeactivateAccount()
   {
-    aja.SendMessage("ShowPopup", PopupName.DeactivateAccount);
+    aja.SendMessage("ShowPopup", FendaTo.Framework.PopupName.DeactivateAccount);
   }
 
   public async void OpenSupportUrl()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using FendaTo.Core;
 using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;

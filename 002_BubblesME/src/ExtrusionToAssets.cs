@@ -30,7 +30,7 @@ public class ExtrusionToAssets
     {
         if (extrusion == null)
         {
-            List<Extrusion_Raw2Type.BaseNodeModel> extrusionAssets = Extrusion_Raw2Type.ExtrusionToAssets.ConvertExtrusionRecord(JsonConvert.DeserializeObject<Extrusion_Raw2Type.Extruded_Json>(floor.ExtrusionData), floor.UuId);
+            List<Extrusion_Raw2Type.BaseNodeModel> extrusionAssets = Extrusion_Raw2Type.ExtrusionToAssets.ConvertExtrusionRecord(JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData), floor.UuId);
             Assets = new List<NodeModel>();
             // 36 in ≈ 0.914 m, 80 in ≈ 2.032 m, 40 in ≈ 1.016 m, 9 in ≈ 0.229 m. The 80 in value
             // sets the y scale and the 40 in value sets the y position.

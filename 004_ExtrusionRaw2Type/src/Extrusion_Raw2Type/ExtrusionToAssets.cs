@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Newtonsoft.Json;
+using Bubbles_ME;
+using RestIntegration;
 
 namespace Extrusion_Raw2Type
 {

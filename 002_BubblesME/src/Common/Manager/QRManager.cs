@@ -1,4 +1,3 @@
-using Common.Entities;
 using DraraVel;
 using RestIntegration;
 using TMPro;

@@ -198,7 +198,7 @@ namespace UnityEngine
 				var old = transform;
 				var rt = new RectTransform();
 				rt.Attach(this);
-				old.CopyTo(rt);
+				old.ReplaceWith(rt);
 				m_Components[0] = rt;
 				old.m_Destroyed = true;
 				return rt;

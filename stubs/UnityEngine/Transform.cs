@@ -17,6 +17,17 @@ namespace UnityEngine
 
 		internal void CopyTo(Transform t) { t.m_LocalPosition = m_LocalPosition; t.m_LocalRotation = m_LocalRotation; t.m_LocalScale = m_LocalScale; }
 
+		// A RectTransform takes this transform's place in the hierarchy.
+		internal void ReplaceWith(Transform t)
+		{
+			CopyTo(t);
+			t.m_Parent = m_Parent;
+			if (m_Parent != null) m_Parent.m_Children[m_Parent.m_Children.IndexOf(this)] = t;
+			foreach (var c in m_Children) { c.m_Parent = t; t.m_Children.Add(c); }
+			m_Children.Clear();
+			m_Parent = null;
+		}
+
 		internal IEnumerable<Transform> SelfAndDescendants()
 		{
 			yield return this;

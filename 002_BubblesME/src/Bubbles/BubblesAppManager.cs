@@ -679,13 +679,14 @@ namespace Bubbles
 
 		private void ShowPopup(string filter, params object[] p)
 		{
+			// The id comes in parameter 0, or in the event type when sent as SendMessage("ShowPopup", id).
 			// Popup requests without an id are ignored.
-			if (p == null || p.Length == 0)
+			string popup_id = p != null && p.Length != 0 ? (string)p[0] : aja.ParseEventType(filter);
+			if (string.IsNullOrEmpty(popup_id))
 			{
 				return;
 			} // end of if()
 
-			string popup_id = (string)p[0];
 			// Login uses the serialized view instead of passing the raw parameters on.
 			if (popup_id == "Login")
 			{

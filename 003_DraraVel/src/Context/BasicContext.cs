@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using DraraVel.Eventing;
+using DraraVel.L10N;
 using DraraVel.Management;
 using DraraVel.Network;
 using DraraVel.Threading;
@@ -54,6 +55,11 @@ namespace DraraVel.Context
             ODD_ManagerBase<I_ODD_PlayerManager>.Register<ODD_PlayerManager>(false);
             ODD_ManagerBase<I_ODD_PrefabManager>.Register<ODD_PrefabManager>(false);
             ODD_ManagerBase<I_ODD_NetworkManager>.Register<Net>(false);
+            // The managers otherwise made on first request come up now, so that no request made
+            // during an update changes the registry while it is being walked.
+            ODD_Manager.getManager<I_ODD_EventManager>();
+            ODD_Manager.getManager<I_ODD_L10NManager>();
+            ODD_Manager.getManager<I_ODD_ThreadManager>();
 
             InitializeCustomModules();
             ODD_Manager.FinalizeManagers();

@@ -201,9 +201,11 @@ namespace UnityEngine
 
 	public static partial class Resources
 	{
-		/// <summary>The folders searched: every Resources folder copied beside the program.</summary>
+		/// <summary>The folders searched: the one a host setting names (PROGRAM_RESOURCES), then the Resources copied beside the program.</summary>
 		static IEnumerable<string> Roots()
 		{
+			var setting = Environment.GetEnvironmentVariable("PROGRAM_RESOURCES");
+			if (!string.IsNullOrEmpty(setting) && Directory.Exists(setting)) yield return setting;
 			var baseDir = Path.Combine(AppContext.BaseDirectory, "Resources");
 			if (Directory.Exists(baseDir)) yield return baseDir;
 		}

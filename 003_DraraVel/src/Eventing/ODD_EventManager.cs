@@ -273,10 +273,12 @@ namespace DraraVel.Eventing
         }
 
         /// <summary>
-        /// Also stops the pump when the instance is collected without Teardown.
+        /// Also stops the pump when the instance is collected without Teardown, unless a newer
+        /// instance has replaced it and runs the shared pump now.
         /// </summary>
         ~ODD_EventManager()
         {
+            if (m_Instance != this) return;
             DestroyEventPump();
         }
 

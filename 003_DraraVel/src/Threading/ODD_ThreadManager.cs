@@ -65,6 +65,10 @@ namespace DraraVel.Threading
 
             m_Instance = this;
 
+            // A teardown leaves the shared cache and thread list null; a new instance refills them.
+            ProcessCache ??= new ManagedProcess[20];
+            ThreadList ??= new Dictionary<ManagedProcessDelegate, Thread>();
+
             for(int i = 0; i < ProcessCache.Length; i++)
             {
                 ProcessCache[i] = new ManagedProcess();
@@ -72,11 +76,12 @@ namespace DraraVel.Threading
         }
 
         /// <summary>
-        /// A finalizer runs on the GC thread and calls Teardown, which aborts threads and nulls the
-        /// static cache.
+        /// A finalizer runs on the GC thread and calls Teardown, which stops threads and nulls the
+        /// static cache; a manager that a newer one has replaced leaves the shared state alone.
         /// </summary>
         ~ODD_ThreadManager()
         {            
+            if (m_Instance != this) return;
             Teardown();
             DestroyThreads = true;
         }

@@ -4,6 +4,7 @@ using CryptoService;
 using Estimates;
 using Newtonsoft.Json;
 using RestService;
+using Taxonomy;
 using UnityEngine;
 using Xunit;
 
@@ -86,6 +87,22 @@ namespace Program.Tests
             Assert.Equal(new Vector2(400, 0), wall.Points[1].ToVector2());
             Assert.Equal(12, wall.WallWidth);
             Assert.Equal(2.7432f, wall.WallHeight);
+        }
+    
+
+        [Fact]
+        public void DoorTaxonomyIdsMapToDoorSettings()
+        {
+            Assert.Equal(BaseDoorController.DoorOpening.Double, TaxonomyHelper.MapDoorConfigurationIdToDoorOpening(TaxonomyHelper.Door_ConfigurationAttributeIds[1]));
+            Assert.Equal(BaseDoorController.DoorOpening.Single, TaxonomyHelper.MapDoorConfigurationIdToDoorOpening("unknown"));
+            Assert.Equal(BaseDoorController.OpeningMechanisms.Hinged, TaxonomyHelper.MapDoorMechanismIdToOpeningMechanism(TaxonomyHelper.Door_HandingMechanismIds[1]));
+            Assert.Equal(BaseDoorController.DoorHanding.LHR, TaxonomyHelper.MapDoorHandingIdToDoorHanding(TaxonomyHelper.Door_HandingAttributeIds[1]));
+
+            string keyed = TaxonomyHelper.Door_HandingKeyedAttributeIds[0], unkeyed = TaxonomyHelper.Door_HandingKeyedAttributeIds[1];
+            string single = TaxonomyHelper.Door_ConfigurationAttributeIds[0], pair = TaxonomyHelper.Door_ConfigurationAttributeIds[1];
+            Assert.Equal(BaseDoorController.KeyedSide.None, TaxonomyHelper.MapDoorHandingKeyedIdToDoorHandingKeyed(single, unkeyed, "", ""));
+            Assert.Equal(BaseDoorController.KeyedSide.Both, TaxonomyHelper.MapDoorHandingKeyedIdToDoorHandingKeyed(pair, "", keyed, keyed));
+            Assert.Equal(BaseDoorController.KeyedSide.Right, TaxonomyHelper.MapDoorHandingKeyedIdToDoorHandingKeyed(pair, "", unkeyed, keyed));
         }
     }
 }

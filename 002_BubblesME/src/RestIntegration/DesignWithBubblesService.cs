@@ -500,7 +500,7 @@ namespace RestIntegration
 
             SetCurrentWorkspace();
 
-            aja.SendMessage("GetWorkspaceProjectsUser", UserData.CurrentWorkspaceNode.UuId, "GetWorkspaceProjectsUserResult");
+            aja.SendMessage("GetWorkspaceProjectsUser", "", "", UserData.CurrentWorkspaceNode.UuId, "GetWorkspaceProjectsUserResult");
 
         }
 

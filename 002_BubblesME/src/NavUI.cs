@@ -254,7 +254,7 @@ public class NavUI : MyMonoBehaviour
             DesignWithBubblesService.Instance.ProgressLoadingMesssge = "Loading...";
             this.SendMessage("ShowPopup", null, null, "ProgressBar");
 
-            this.SendMessage("GetWorkspaceProjectsUser", SelectedButton.Node.id, "GetWorkspaceProjectsUserResultUpdate");
+            this.SendMessage("GetWorkspaceProjectsUser", "", "", SelectedButton.Node.id, "GetWorkspaceProjectsUserResultUpdate");
         }
         else if (SelectedButton.Node.Type == NodeType.Folder)
         {

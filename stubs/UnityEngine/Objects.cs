@@ -530,6 +530,12 @@ namespace UnityEngine
 			}
 		}
 
+		static IEnumerable<FieldInfo> AllFields(Type type)
+		{
+			for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) yield return f;
+		}
+
 		internal static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
 		{
 			var scene = SceneManager.SceneForNewObjects;
@@ -571,21 +577,28 @@ namespace UnityEngine
 			foreach (var f in Fields(src.GetType())) f.SetValue(dst, Remap(f.GetValue(src), map));
 		}
 
-		static object Remap(object v, Dictionary<Object, Object> map)
+		static object Remap(object v, Dictionary<Object, Object> map, int depth = 0)
 		{
 			if (v == null) return null;
 			if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
+			// Serializable classes are copied, as Unity's serialization copies them (to its depth limit of 10).
+			if (v.GetType().IsClass && v.GetType().IsDefined(typeof(SerializableAttribute), false) && !(v is string) && !(v is Delegate) && !(v is System.Collections.IEnumerable) && depth < 10)
+			{
+				var copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(v.GetType());
+				foreach (var f in AllFields(v.GetType())) f.SetValue(copy, Remap(f.GetValue(v), map, depth + 1));
+				return copy;
+			}
 			if (v is Array arr && !arr.GetType().GetElementType().IsPrimitive)
 			{
 				var copy = Array.CreateInstance(arr.GetType().GetElementType(), arr.Length);
-				for (int i = 0; i < arr.Length; i++) copy.SetValue(Remap(arr.GetValue(i), map), i);
+				for (int i = 0; i < arr.Length; i++) copy.SetValue(Remap(arr.GetValue(i), map, depth + 1), i);
 				return copy;
 			}
 			var type = v.GetType();
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				var list = (IList)Activator.CreateInstance(type);
-				foreach (var item in (IList)v) list.Add(Remap(item, map));
+				foreach (var item in (IList)v) list.Add(Remap(item, map, depth + 1));
 				return list;
 			}
 			return v;

@@ -88,7 +88,7 @@ namespace Capi
         {
             string email = c.B("email")?.Trim(), password = c.B("password");
             if (!ValidEmail(email)) return Error(400, "Invalid request body");
-            if (string.IsNullOrEmpty(password) || password.Length < 8) return Error(400, "Password did not conform with policy: Password not long enough");
+            if (string.IsNullOrEmpty(password)) return Error(400, "Invalid request body");
             var user = c.S.UserByEmail(email);
             if (user != null && user.Confirmed) return Error(409, "An account with the given email already exists.");
             if (user == null)
@@ -173,18 +173,7 @@ namespace Capi
         {
             var user = c.S.UserByEmail(c.B("email"));
             if (user == null) return Error(400, "UserNotFoundException: User does not exist.");
-            if (user.LockedUntil > DateTime.UtcNow) return Error(400, "NotAuthorizedException: Password attempts exceeded");
-            if (!PasswordMatches(user, c.B("password")))
-            {
-                if (++user.FailedLogins >= 5)
-                {
-                    user.FailedLogins = 0;
-                    user.LockedUntil = DateTime.UtcNow.AddMinutes(15);
-                    return Error(400, "NotAuthorizedException: Password attempts exceeded");
-                }
-                return Error(400, "NotAuthorizedException: Incorrect username or password.");
-            }
-            user.FailedLogins = 0;
+            if (!PasswordMatches(user, c.B("password"))) return Error(400, "NotAuthorizedException: Incorrect username or password.");
             if (!user.Confirmed) return Error(400, "UserNotConfirmedException: User is not confirmed.");
             var session = NewSession(c, user);
             var reply = Json(new JsonObject { ["access_token"] = session.Access, ["user_id"] = user.Id });
@@ -233,10 +222,8 @@ namespace Capi
         {
             var user = c.S.UserByEmail(c.B("email"));
             if (user == null || user.ResetCode == null || user.ResetCode != c.B("code")) return Error(400, "Invalid code provided, please request a code again.");
-            if ((c.B("password") ?? "").Length < 8) return Error(400, "Password did not conform with policy: Password not long enough");
             SetPassword(user, c.B("password"));
             user.ResetCode = null;
-            user.LockedUntil = DateTime.MinValue;
             EndSessions(c.S, s => s.UserId == user.Id);
             return Json(new JsonObject { ["message"] = "Password changed" });
         }
@@ -247,7 +234,6 @@ namespace Capi
             {
                 return Error(400, "NotAuthorizedException: Incorrect username or password.");
             }
-            if ((c.B("newPassword") ?? "").Length < 8) return Error(400, "Password did not conform with policy: Password not long enough");
             SetPassword(c.User, c.B("newPassword"));
             return Json(new JsonObject { ["message"] = "Password changed" });
         }

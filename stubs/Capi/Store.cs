@@ -19,8 +19,6 @@ namespace Capi
         public bool Confirmed;
         public string Code;
         public string ResetCode;
-        public int FailedLogins;
-        public DateTime LockedUntil;
         public JsonObject Profile = new JsonObject();
     }
 

@@ -79,9 +79,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		/// <summary>Steps frames for the given real time.</summary>
-		public static void RunFor(float seconds) { double end = RealTime + seconds; while (RealTime < end) { Step(); Thread.Sleep(1); } }
-
 		/// <summary>Destroys every object and clears the loop (a fresh process, for tests).</summary>
 		public static void Reset()
 		{

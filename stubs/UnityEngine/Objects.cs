@@ -146,7 +146,6 @@ namespace UnityEngine
 			AddComponentInternal(typeof(Transform), false);
 			if (components != null) foreach (var t in components) AddComponent(t);
 		}
-		internal GameObject(string name, bool rect) : this(name, rect ? new Type[0] : null) { }
 
 		public GameObject gameObject => this;
 		public Transform transform => m_Components.Count > 0 ? (Transform)m_Components[0] : null;
@@ -502,7 +501,6 @@ namespace UnityEngine
 				}
 			return null;
 		}
-		internal static bool Has(Object o, string name) => Find(o.GetType(), name) != null;
 		internal static object Call(Object o, string name, params object[] args)
 		{
 			var m = args.Length == 0 ? Find(o.GetType(), name) : FindMethod(o.GetType(), name, args[0]);

@@ -43,11 +43,7 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 		public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-		public Vector3 ClosestPointOnBounds(Vector3 position)
-		{
-			var b = bounds;
-			return new Vector3(Mathf.Clamp(position.x, b.min.x, b.max.x), Mathf.Clamp(position.y, b.min.y, b.max.y), Mathf.Clamp(position.z, b.min.z, b.max.z));
-		}
+		public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 	}
 
 	public partial class BoxCollider : Collider
@@ -95,11 +91,7 @@ namespace UnityEngine
 	{
 		public Vector2 offset { get; set; }
 		public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-		public Vector3 ClosestPointOnBounds(Vector3 position)
-		{
-			var b = bounds;
-			return new Vector3(Mathf.Clamp(position.x, b.min.x, b.max.x), Mathf.Clamp(position.y, b.min.y, b.max.y), Mathf.Clamp(position.z, b.min.z, b.max.z));
-		}
+		public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 	}
 
 	public partial class BoxCollider2D : Collider2D

@@ -116,12 +116,12 @@ namespace DraraVel.Context
             ContextMessenger.AddMessageListener(a, messageName, messageType, messageSender);
         }
 
-        public static new void SendMessage(string eventName, params object[] p)
+        public static void SendMessage(string eventName, params object[] p)
         {
             ContextMessenger.SendMessage(eventName, p);
         }
 
-        public static new void SendMessage(string eventName, string eventType = "", params object[] p)
+        public static void SendMessage(string eventName, string eventType = "", params object[] p)
         {
             ContextMessenger.SendMessage(eventName, eventType, p);
         }

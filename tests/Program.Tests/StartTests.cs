@@ -17,6 +17,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Program.Tests.AppHost;
 
 namespace Program.Tests
 {
@@ -75,6 +76,74 @@ namespace Program.Tests
             Get("/test-admin/requests").AsArray().Select(r => r.AsObject())
                 .Where(r => (string)r["headers"]["User-Agent"] != Me && (method == null || (string)r["method"] == method) && (path == null || (string)r["path"] == path)).ToArray();
 
+        public const string Password = "Corr3ct!horse";
+        public static string NewEmail() => "u" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.test";
+
+        /// <summary>What a popup's inspector reference points at, found on screen by its name.</summary>
+        public static T Field<T>(Component owner, string name) where T : Component => owner.transform.Find(name).GetComponent<T>();
+
+        public static bool Shown(Component owner, string name) => owner.transform.Find(name).gameObject.activeSelf;
+
+        public static TMP_InputField Type(Component owner, string field, string text)
+        {
+            var input = Field<TMP_InputField>(owner, field);
+            input.text = text;
+            return input;
+        }
+
+        public static T Popup<T>() where T : Component
+        {
+            T popup = null;
+            Host.Run(() => (popup = UnityEngine.Object.FindObjectOfType<T>()) != null);
+            EngineLoop.Step();
+            return popup;
+        }
+
+        public static string Cookie(JsonObject request) => (string)request["headers"]["Cookie"];
+
+        /// <summary>The navigator shows the user's own workspace: the end of the login routine.</summary>
+        public static bool Loaded(string email) => UserData.User?.email == email && !string.IsNullOrEmpty(UserData.User.id) &&
+            NavUI.Instance.GetComponentsInChildren<NavUIButton>().Any(b => b.Node?.Members?.Any(m => m.UserID == UserData.User.id) == true);
+
+        /// <summary>The Login popup, after the app's own logout (the accounts menu's message) when a session is open.</summary>
+        public static PopupLogin ShowLogin()
+        {
+            if (!LoginShown)
+            {
+                BasicContext.SendMessageImmediate("LOGOUT_RUN_ALL_BATCH_ROUTES");
+                Host.Run(() => LoginShown);
+            }
+            return PopupLogin.Instance;
+        }
+
+        /// <summary>A confirmed account, made straight on the server.</summary>
+        public string NewAccount()
+        {
+            var email = NewEmail();
+            Post("/auth/sign-up", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
+            var code = (string)Get("/test-admin/codes?email=" + email)["code"];
+            Post("/auth/verify", $"{{\"email\":\"{email}\",\"code\":\"{code}\"}}");
+            return email;
+        }
+
+        public static PopupLogin LogIn(string email, string password)
+        {
+            var login = ShowLogin();
+            Type(login, "UsernameInputField", email);
+            Type(login, "PasswordInputField", password);
+            login.LoginWebRequest();
+            return login;
+        }
+
+        /// <summary>A new account logged in through PopupLogin, once the login routine has run.</summary>
+        public string SignedIn()
+        {
+            var email = NewAccount();
+            LogIn(email, Password);
+            Host.Run(() => Loaded(email), 20);
+            return email;
+        }
+
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("PROGRAM_RESOURCES", null);
@@ -91,77 +160,9 @@ namespace Program.Tests
     /// </summary>
     public class StartTests : IClassFixture<AppHost>
     {
-        const string Password = "Corr3ct!horse";
         readonly AppHost m_App;
 
         public StartTests(AppHost app) { m_App = app; }
-
-        static string NewEmail() => "u" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.test";
-
-        /// <summary>What a popup's inspector reference points at, found on screen by its name.</summary>
-        static T Field<T>(Component owner, string name) where T : Component => owner.transform.Find(name).GetComponent<T>();
-
-        static bool Shown(Component owner, string name) => owner.transform.Find(name).gameObject.activeSelf;
-
-        static TMP_InputField Type(Component owner, string field, string text)
-        {
-            var input = Field<TMP_InputField>(owner, field);
-            input.text = text;
-            return input;
-        }
-
-        static T Popup<T>() where T : Component
-        {
-            T popup = null;
-            Host.Run(() => (popup = UnityEngine.Object.FindObjectOfType<T>()) != null);
-            EngineLoop.Step();
-            return popup;
-        }
-
-        static string Cookie(JsonObject request) => (string)request["headers"]["Cookie"];
-
-        /// <summary>The navigator shows the user's own workspace: the end of the login routine.</summary>
-        static bool Loaded(string email) => UserData.User?.email == email && !string.IsNullOrEmpty(UserData.User.id) &&
-            NavUI.Instance.GetComponentsInChildren<NavUIButton>().Any(b => b.Node?.Members?.Any(m => m.UserID == UserData.User.id) == true);
-
-        /// <summary>The Login popup, after the app's own logout (the accounts menu's message) when a session is open.</summary>
-        static PopupLogin ShowLogin()
-        {
-            if (!AppHost.LoginShown)
-            {
-                BasicContext.SendMessageImmediate("LOGOUT_RUN_ALL_BATCH_ROUTES");
-                Host.Run(() => AppHost.LoginShown);
-            }
-            return PopupLogin.Instance;
-        }
-
-        /// <summary>A confirmed account, made straight on the server.</summary>
-        string NewAccount()
-        {
-            var email = NewEmail();
-            m_App.Post("/auth/sign-up", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
-            var code = (string)m_App.Get("/test-admin/codes?email=" + email)["code"];
-            m_App.Post("/auth/verify", $"{{\"email\":\"{email}\",\"code\":\"{code}\"}}");
-            return email;
-        }
-
-        static PopupLogin LogIn(string email, string password)
-        {
-            var login = ShowLogin();
-            Type(login, "UsernameInputField", email);
-            Type(login, "PasswordInputField", password);
-            login.LoginWebRequest();
-            return login;
-        }
-
-        /// <summary>A new account logged in through PopupLogin, once the login routine has run.</summary>
-        string SignedIn()
-        {
-            var email = NewAccount();
-            LogIn(email, Password);
-            Host.Run(() => Loaded(email), 20);
-            return email;
-        }
 
         [Fact]
         public void SignUpAndTheCodeFromTheServerVerifyTheAccountAndSignIn()
@@ -189,7 +190,7 @@ namespace Program.Tests
         [Fact]
         public void LogInRunsTheLoginRoutineUpToTheNavigator()
         {
-            var email = NewAccount();
+            var email = m_App.NewAccount();
             var server = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
             string id = (string)server["user_id"], token = (string)server["access_token"];
             var workspace = (string)m_App.Get($"/users/{id}/workspaces", token)["workspaces"][0]["id"];
@@ -212,7 +213,7 @@ namespace Program.Tests
         [Fact]
         public void AWrongPasswordShowsPopupLoginsMessage()
         {
-            var login = LogIn(NewAccount(), "Wr0ng!password");
+            var login = LogIn(m_App.NewAccount(), "Wr0ng!password");
             var error = Field<TextMeshProUGUI>(login, "ErrorMessageText");
             Host.Run(() => error.text != "");
             Assert.Equal("Invalid login information. Please try again or click Forgot Password", error.text);
@@ -223,7 +224,7 @@ namespace Program.Tests
         [Fact]
         public void StartedAgainOnTheSameDataTheAppResumesTheSessionWithoutLoggingIn()
         {
-            SignedIn();
+            m_App.SignedIn();
             var id = UserData.User.id;
             var rootNodes = $"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/root-nodes";
             var cookie = Cookie(m_App.Requests("GET", "/users/" + id).Last());
@@ -258,7 +259,7 @@ namespace Program.Tests
         [Fact]
         public void ForgotPasswordSendsTheEmailAndShowsTheSecondPage()
         {
-            var email = NewAccount();
+            var email = m_App.NewAccount();
             ShowLogin().ForgotPassword();
             var reset = Popup<PopupResetPassword>();
             Type(reset, "InputEmail", email);
@@ -271,7 +272,7 @@ namespace Program.Tests
         [Fact]
         public void LogOutEndsTheSessionOnTheServerAndClearsItLocally()
         {
-            SignedIn();
+            m_App.SignedIn();
             var id = UserData.User.id;
             var token = Cookie(m_App.Requests("GET", "/users/" + id).Last()).Substring("accessToken=".Length);
 
@@ -288,7 +289,7 @@ namespace Program.Tests
         [Fact]
         public void A401IsAnsweredByATokenRefreshAndAReplay()
         {
-            var email = SignedIn();
+            var email = m_App.SignedIn();
             var id = UserData.User.id;
             var old = Cookie(m_App.Requests("GET", "/users/" + id).Last());
             m_App.Post("/test-admin/expire-access-tokens");
@@ -311,7 +312,7 @@ namespace Program.Tests
         [Fact]
         public void A423ForcesLogoutAndTellsTheSessionEnded()
         {
-            SignedIn();
+            m_App.SignedIn();
             m_App.Post("/test-admin/end-sessions");
 
             BasicContext.SendMessage("GetUserWorkspaces", "", "", "GetUserWorkspacesResult");
@@ -325,7 +326,7 @@ namespace Program.Tests
         public void RequestsReachTheServerTemplatedWithTheClientHeadersAndTheSessionCookie()
         {
             m_App.ClearRequests();
-            SignedIn();
+            m_App.SignedIn();
             var id = UserData.User.id;
             var workspace = UserData.CurrentWorkspaceNode.UuId;
             var reply = RestService.CAPI.GetEntity(id, workspace, workspace, "Workspace", BuildData.GetClientInfo);

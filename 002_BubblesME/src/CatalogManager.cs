@@ -458,6 +458,8 @@ public class CatalogManager : MyMonoBehaviour
         string returnString = $"{fcj}~{ProductSearchString}~{Filters}~{initPopupFilters}";
         // A fourth filter field is appended to the result string when present.
         if (pieces.Length >= 4) returnString += "~" + pieces[3];
+        PassThruData = returnString;
+        if (PopupCatalog.Instance != null) { PopupCatalog.Instance.CallbackObject = this; PopupCatalog.Instance.InitCatalogWithFilter(); }
     }
 
     // All Items> Sofa, Chair, etc...
@@ -531,6 +533,8 @@ public class CatalogManager : MyMonoBehaviour
         if (savedFilter == Prefs.Default)
         {
             arg = JsonConvert.SerializeObject(AllCatalog) + "~" + ProductSearchString + "~" + Filters;
+            PassThruData = arg;
+            if (PopupCatalog.Instance != null) { PopupCatalog.Instance.CallbackObject = this; PopupCatalog.Instance.InitCatalog(); }
         }
         else
         {

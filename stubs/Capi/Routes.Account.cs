@@ -15,6 +15,7 @@ namespace Capi
             MapAccount(t);
             MapNodes(t);
             MapRecords(t);
+            MapVendors(t);
         }
 
         static void MapAccount(Table t)

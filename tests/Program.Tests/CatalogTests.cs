@@ -1,7 +1,7 @@
 using System.Linq;
 using Bubbles;
 using DraraVel.Context;
-using TMPro;
+using UnityEngine;
 using Xunit;
 using static Program.Tests.AppHost;
 
@@ -43,6 +43,28 @@ namespace Program.Tests
             catalog = Popup<PopupCatalog>();
             Host.Run(() => Products(catalog).Length == 2);
             Assert.Equal(new[] { "Lund Side Chair", "Mora Dining Chair" }, Products(catalog));
+
+            // Closing the category goes back to all products and forgets the filter.
+            catalog.FilterParent.Find("Chairs").GetComponent<Filter>().OnClick();
+            Host.Run(() => Products(catalog).Length == 6);
+            Assert.Equal(Prefs.Default, Prefs.GetStringPref("NORMETO_CatalogFlilter", false));
+        }
+
+        [Fact]
+        public void ACartOfTheBubblesProductsIsMadeAtTheVendorAndItsCheckoutOpensUnpaid()
+        {
+            m_App.SignedIn();
+            m_App.ClearRequests();
+            // What CatalogManager.VendorPurchase sends for Buy Now: the vendor, then each product in the cart.
+            BasicContext.SendMessage("PurchaseManagerCreateCart", "", "", "IXRIRIX,1001,1004");
+            Host.Run(() => Application.OpenedURLs.Any(u => u.Contains("/vendor/ixririx/checkout/")));
+
+            var post = m_App.Requests("POST", "/vendor/ixririx/carts").Single();
+            Assert.Equal("6f1c2a9e-3b7d-4e15-9a0c-1d2e3f405162", (string)post["headers"]["x-site-region"]);
+            var uuid = Application.OpenedURLs.Last().Split('/').Last();
+            var cart = m_App.Get("/vendor/ixririx/carts/" + uuid);
+            Assert.Equal(new[] { "1001", "1004" }, cart["items"]["active"].AsArray().Select(i => (string)i["product"]["sku"]));
+            Assert.Equal("unpaid", (string)cart["status"]);
         }
     }
 }

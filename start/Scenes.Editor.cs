@@ -1,0 +1,52 @@
+// The editor's part of the scenes: opening a floor from the navigator (the NewFloor popup and the card factory that
+// loads the editor scene), and what the editor scene (TBubbles_ME) holds.
+using System.Linq;
+using Bubbles_ME;
+using Common.Manager;
+using FendaTo.Framework;
+using UnityEngine;
+
+namespace Start
+{
+	public static partial class Scenes
+	{
+		static partial void Editor(Area area)
+		{
+			// The navigator's area may hold these already.
+			foreach (var popup in new[] { ("NewFloor", typeof(PopupNewFloor)), ("MeAccountMenu", typeof(PopupMEAccountMenu)) })
+				if (!area.Popups.Any(p => p.name == popup.Item1)) area.Popups.Add(popup);
+			area.Main += () =>
+			{
+				// The popup's blank plan, a sprite asset.
+				foreach (var popup in PopupManager.GetPopup("NewFloor").TabletPrefab.GetComponentsInChildren<PopupNewFloor>(true))
+					Set(popup, "blankImage", BlankSprite());
+				if (Object.FindObjectOfType<TextureManager>() == null)
+					Create<TextureManager>("TextureManager", t => { Set(t, "DefaultFolder", BlankSprite()); Set(t, "DefaultProject", BlankSprite()); });
+			};
+			area.UI += canvas =>
+			{
+				if (Object.FindObjectOfType<CardFactory>() == null) Create<CardFactory>("CardFactory", c => c.transform.SetParent(canvas, false));
+			};
+			area.ME += () =>
+			{
+				Create<DynamicPropsManager>("DynamicProps");
+				Create<WallTracing>("WallTracing");
+				Create<FurnishingFactory>("FurnishingFactory");
+				Create<BubbleFactory>("BubbleFactory");
+				Create<RoomsFactory>("RoomsFactory");
+				Create<Bubbles_ME_UI.UIManager>("UIManager");
+				// The top-down camera that renders the plan's images.
+				Create<Camera>("BurnIn", c => c.gameObject.AddComponent<BurnIn>());
+				Create<FloorManager>("FloorManager");
+			};
+		}
+
+		/// <summary>Art the first commit doesn't ship: a blank white image.</summary>
+		static Sprite BlankSprite(int width = 64, int height = 64)
+		{
+			var texture = new Texture2D(width, height);
+			texture.SetPixels(Enumerable.Repeat(Color.white, width * height).ToArray());
+			return Sprite.Create(texture, new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f));
+		}
+	}
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Linq;
+using Bubbles;
+using Bubbles_ME;
+using DraraVel.Context;
+using RestIntegration;
+using UnityEngine;
+using Xunit;
+using static Program.Tests.AppHost;
+
+namespace Program.Tests
+{
+    /// <summary>The floor editor: a floor made from the navigator, opened, built, synced and closed.</summary>
+    public class EditorTests : IClassFixture<AppHost>
+    {
+        readonly AppHost m_App;
+
+        public EditorTests(AppHost app) { m_App = app; }
+
+        /// <summary>
+        /// A new account signed in, a project of its own (made on the server, fetched by the app and chosen as its card
+        /// does), and a new floor made from an empty plan in the NewFloor popup, open in the editor and ready.
+        /// </summary>
+        public static NodeModel OpenNewFloor(AppHost app, string name = "Ground floor")
+        {
+            var email = app.NewAccount();
+            var server = app.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
+            string token = (string)server["access_token"], workspace = (string)app.Get($"/users/{server["user_id"]}/workspaces", token)["workspaces"][0]["id"];
+            var project = (string)app.Post($"/workspaces/{workspace}/projects", $"{{\"id\":\"{Guid.NewGuid()}\",\"name\":\"House\",\"workspaceId\":\"{workspace}\"}}", token)["projects"][0]["id"];
+            LogIn(email, Password);
+            Host.Run(() => Loaded(email), 20);
+            // The project's card, tapped.
+            UserData.CurrentProjectNode = UserData.CurrentNode = UserData.GetNode(NodeType.Project, project);
+
+            BasicContext.SendMessage("ShowPopup", "", "", "NewFloor");
+            var popup = Popup<PopupNewFloor>();
+            var input = new GameObject("FloorName").AddComponent<TMPro.TMP_InputField>();
+            input.text = name;
+            popup.SetFloorName(input);
+            popup.CreateEmptyFloorPlan();
+            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UserData.CurrentFloorNode?.Title == name, 30);
+            return UserData.CurrentFloorNode;
+        }
+
+        [Fact]
+        public void ANewFloorFromAnEmptyPlanOpensInTheEditorAndClosesToTheProject()
+        {
+            var floor = OpenNewFloor(m_App);
+            var project = UserData.CurrentProjectNode;
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            var stored = m_App.Get($"/floors/{floor.UuId}", token);
+            Assert.Equal("Ground floor", (string)stored["floors"][0]["name"]);
+            Assert.Equal(project.UuId, (string)stored["floors"][0]["parentProjectId"]);
+            Assert.True(BubblesAppManager.IsMEActive);
+            Assert.NotNull(FloorManager.FloorBaseNode);
+
+            m_App.ClearRequests();
+            // The account menu's exit: the floor and its project are checked on the server first.
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().CheckNodeExists();
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null && m_App.Requests("GET").Any(r => ((string)r["path"]).StartsWith($"/projects/{project.UuId}/floors")));
+            Assert.Null(UnityEngine.Object.FindObjectOfType<WallTracing>());
+            Assert.Equal(2, m_App.Requests("POST", "/nodes/exists").Length);
+        }
+    }
+}

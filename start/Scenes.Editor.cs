@@ -19,7 +19,11 @@ namespace Start
 			{
 				// The popup's blank plan, a sprite asset.
 				foreach (var popup in PopupManager.GetPopup("NewFloor").TabletPrefab.GetComponentsInChildren<PopupNewFloor>(true))
+				{
 					Set(popup, "blankImage", BlankSprite());
+					// Its image button takes the cropper's result.
+					Set(popup.GetComponentInChildren<Bubbles_UI.UploadImage>(true), "UseUpdateNodeImage", true);
+				}
 				if (Object.FindObjectOfType<TextureManager>() == null)
 					Create<TextureManager>("TextureManager", t => { Set(t, "DefaultFolder", BlankSprite()); Set(t, "DefaultProject", BlankSprite()); });
 			};

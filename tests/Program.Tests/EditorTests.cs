@@ -3,6 +3,7 @@ using System.Linq;
 using Bubbles;
 using Bubbles_ME;
 using DraraVel.Context;
+using Newtonsoft.Json;
 using RestIntegration;
 using UnityEngine;
 using Xunit;
@@ -21,7 +22,10 @@ namespace Program.Tests
         /// A new account signed in, a project of its own (made on the server, fetched by the app and chosen as its card
         /// does), and a new floor made from an empty plan in the NewFloor popup, open in the editor and ready.
         /// </summary>
-        public static NodeModel OpenNewFloor(AppHost app, string name = "Ground floor")
+        public static NodeModel OpenNewFloor(AppHost app, string name = "Ground floor") => OpenNewFloor(app, name, null);
+
+        /// <summary>The same, from a plan image (PNG) picked and cropped in the popup, when one is given.</summary>
+        public static NodeModel OpenNewFloor(AppHost app, string name, byte[] plan)
         {
             var email = app.NewAccount();
             var server = app.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
@@ -37,7 +41,14 @@ namespace Program.Tests
             var input = new GameObject("FloorName").AddComponent<TMPro.TMP_InputField>();
             input.text = name;
             popup.SetFloorName(input);
-            popup.CreateEmptyFloorPlan();
+            if (plan == null) popup.CreateEmptyFloorPlan();
+            else
+            {
+                popup.UploadPhoto();
+                BasicContext.SendMessageImmediate("ROISelected", plan);
+                Host.Run(() => popup.isImageSet);
+                popup.SetFloorImage();
+            }
             Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UserData.CurrentFloorNode?.Title == name, 30);
             return UserData.CurrentFloorNode;
         }
@@ -61,6 +72,21 @@ namespace Program.Tests
             Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null && m_App.Requests("GET").Any(r => ((string)r["path"]).StartsWith($"/projects/{project.UuId}/floors")));
             Assert.Null(UnityEngine.Object.FindObjectOfType<WallTracing>());
             Assert.Equal(2, m_App.Requests("POST", "/nodes/exists").Length);
+        }
+    
+        [Fact]
+        public void ANewFloorFromAPlanImageIsExtrudedByTheServerAndKeepsTheImageAsItsFirstFloorPlan()
+        {
+            var png = new Texture2D(320, 200);
+            var floor = OpenNewFloor(m_App, "Scanned", png.EncodeToPNG());
+            Host.Run(() => floor.MyFloorPlans?.Count == 1 && m_App.Requests("POST").Any(r => ((string)r["path"]).Contains("/floor-plans")));
+
+            var extrusion = JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData);
+            Assert.Equal((320f, 200f), (extrusion.ImgWidth, extrusion.ImgHeight));
+            Assert.Single(m_App.Requests("POST", "/linez/extrude"));
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            var stored = m_App.Get($"/floors/{floor.UuId}", token)["floors"][0];
+            Assert.False(string.IsNullOrEmpty((string)stored["imageId"]));
         }
     }
 }

@@ -46,6 +46,12 @@ namespace Program.Tests
             // A fresh process would load BuildData anew: drop what an earlier test class cached.
             foreach (var f in typeof(BuildData).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 if (f.Name.StartsWith("Local") && !f.IsInitOnly) f.SetValue(null, null);
+            // and take its popups and metadata from its own start.
+            typeof(PopupManager).GetField("LocalInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            foreach (var f in typeof(RestService.NORMETOEndpoints).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+                if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            // A fresh process starts with an empty user record, whatever an earlier class's logout left.
+            UserData.User = new RestService.UserEntity();
 
             EngineLoop.Attach();
             Start.Scenes.Register();

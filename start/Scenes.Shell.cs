@@ -1,0 +1,118 @@
+// The start: what the shell, the account, the settings and the diagnostics add to the scenes.
+using System.Linq;
+using Bubbles.Popups.Navigation;
+using Common.Manager;
+using Bubbles;
+using FendaTo.Framework;
+using RestIntegration;
+using UnityEngine;
+using UnityEngine.UI;
+using static Bubbles.Enums;
+
+namespace Start
+{
+	public static partial class Scenes
+	{
+		static partial void Shell(Area area)
+		{
+			area.Popups.AddRange(new (string, System.Type)[]
+			{
+				("AppUpdate", typeof(AppUpdate)),
+				("Log", typeof(PopupLog)),
+				("Settings", typeof(PopupSettings)),
+				("SettingsList", typeof(PopupSettingsList)),
+				("AccountSetup", typeof(CreateWorkspace)),
+				("AccountSettings", typeof(AccountSettings)),
+				("AccountSettings_EditProfile", typeof(PopupProfileInfo)),
+				("AccountSettings_EditPassword", typeof(PopupNewPassword)),
+				("AccountSettings_ReadTerms", typeof(PopupPrivacy)),
+				("About", typeof(PopupAbout)),
+				("DeleteMyAccount", typeof(DeleteMyAccountPopup)),
+				(PopupName.DeactivateAccount, typeof(PopupDeactivateAccount)),
+				("UserImage", typeof(PopupUserImage)),
+				("GetHelp", typeof(PopupGetHelp)),
+				("Terms", typeof(PopupTerms)),
+				("Notifications", typeof(PopupNotifications)),
+				("MessageCenter", typeof(PopupMessageCenter)),
+				("SomethingWentWrong", typeof(PopupSomethingWentWrong)),
+			});
+
+			area.Main += () =>
+			{
+				if (Object.FindObjectOfType<TextureManager>() == null) Create<TextureManager>("TextureManager");
+				ShellPopup<CreateWorkspace>("AccountSetup", setup =>
+				{
+					// Four page buttons and the two overlays of the image page.
+					Set(setup, "NavButtons", ((PopupButton[])ShellField(setup, "NavButtons")).Concat(Enumerable.Range(1, 3).Select(i => Wired<PopupButton>(Child(setup, "NavButtons" + i)))).ToArray());
+					Set(setup, "Page3BackgroundButtonOverlays", new[] { Child(setup, "Overlay0").gameObject, Child(setup, "Overlay1").gameObject });
+					// The about-me roles are a page of the account setup, a row per role (one of them with a text field).
+					Wired<AboutMe>(Child(setup, "AboutMe"), a =>
+					{
+						var row = Prefab<MultiToggleItem>("MultiToggleItem");
+						row.gameObject.AddComponent<RectTransform>();
+						var input = (TMPro.TMP_InputField)ShellField(row, "AdditoinalInputField");
+						input.placeholder = Child(input, "Placeholder").gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+						Set(a, "MultiToggleItemPrefab", row.gameObject);
+					});
+				});
+				// A log entry's row holds its header, time, detail and stack lines.
+				ShellPopup<PopupLog>("Log", log =>
+				{
+					var row = Prefab<ButtonLog>("ButtonLog");
+					foreach (var line in new[] { "Header", "Time", "Detail", "Stack" }) Child(row, line).gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+					Set(log, "ButtonLogPrefab", row);
+				});
+				Create<DeviceInfoManager>("DeviceInfoManager");
+				// The lost-connection popup waits hidden until a request finds no server.
+				Hidden(((Component)ShellField(DesignWithBubblesService.Instance, "LostConnectionPopup")).transform);
+			};
+
+			area.UI += canvas =>
+			{
+				Create<StatusBarManager>("StatusBar", s => s.transform.SetParent(canvas, false));
+				// The global create menu: its buttons sit in a container that opens over an overlay.
+				Create<GlobalButtonFrame>("GlobalButtonFrame", f =>
+				{
+					f.transform.SetParent(canvas, false);
+					var container = Hidden(Child(f, "PopupContainer"));
+					Set(f, "PopupContainer", container);
+					Set(f, "BackgroundOverlay", Hidden(Child(f, "BackgroundOverlay")));
+					Set(f, "GlobalButtons", new[] { eGlobalButtonType.NEW_PROJECT, eGlobalButtonType.NEW_FOLDER, eGlobalButtonType.NEW_FLOOR, eGlobalButtonType.ACCOUNT_SETTINGS, eGlobalButtonType.MESSAGE_CENTER }
+						.Select(type =>
+						{
+							var button = Child(container.GetComponent<RectTransform>(), "GlobalButton - " + type);
+							button.gameObject.AddComponent<Button>();
+							var global = button.gameObject.AddComponent<GlobalButton>();
+							global.Type = type;
+							return global;
+						}).ToList());
+				});
+			};
+		}
+
+		/// <summary>What a popup's prefab holds besides its script's own references, in each of its layouts.</summary>
+		static void ShellPopup<T>(string popup, System.Action<T> setup) where T : Component
+		{
+			foreach (var script in PopupManager.GetPopup(popup).TabletPrefab.GetComponentsInChildren<T>(true)) setup(script);
+		}
+
+		/// <summary>A script added to an object of a prefab, its references filled as the prefab's data would.</summary>
+		static T Wired<T>(Component owner, System.Action<T> setup = null) where T : Component
+		{
+			var c = owner.gameObject.AddComponent<T>();
+			setup?.Invoke(c);
+			Wire(c, 0);
+			return c;
+		}
+
+		static object ShellField(object target, string field)
+		{
+			for (var t = target.GetType(); t != null; t = t.BaseType)
+			{
+				var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+				if (f != null) return f.GetValue(target);
+			}
+			throw new System.MissingFieldException(target.GetType().Name, field);
+		}
+	}
+}

@@ -66,5 +66,19 @@ namespace Program.Tests
             Assert.Equal(new[] { "1001", "1004" }, cart["items"]["active"].AsArray().Select(i => (string)i["product"]["sku"]));
             Assert.Equal("unpaid", (string)cart["status"]);
         }
+
+        [Fact]
+        public void BuyNowWithNothingInTheCartOpensNoCheckout()
+        {
+            m_App.SignedIn();
+            m_App.ClearRequests();
+            var opened = Application.OpenedURLs.Count;
+            // Buy Now with no bubble's product in the cart: the vendor alone.
+            BasicContext.SendMessage("PurchaseManagerCreateCart", "", "", "IXRIRIX");
+            Host.Run(() => m_App.Requests("POST", "/vendor/ixririx/carts").Length == 1);
+            Assert.Equal("{\"items\":[]}", (string)m_App.Requests("POST", "/vendor/ixririx/carts")[0]["body"]);
+            // The vendor refuses an empty cart, and the app opens no checkout page.
+            Assert.False(EngineLoop.RunUntil(() => Application.OpenedURLs.Count > opened, 2));
+        }
     }
 }

@@ -52,12 +52,23 @@ namespace Program.Tests
                 if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
             // A fresh process starts with an empty user record, whatever an earlier class's logout left.
             UserData.User = new RestService.UserEntity();
+            // Its context's messenger binds to this start's event manager, not to one an earlier class tore down.
+            typeof(BasicContext).GetField("m_ContextMessenger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
             EngineLoop.Attach();
             Start.Scenes.Register();
             SceneManager.LoadScene(Start.Scenes.First);
             Host.Run(() => LoginShown, 30);
+            // The sync engine's static constructor listens for the logout; an earlier class's teardown cleared that listener.
+            if (s_Starts++ > 0)
+            {
+                var messenger = new DraraVel.Eventing.ODD_Messenger();
+                messenger.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES", "", "");
+                typeof(REST).GetField("Messenger", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, messenger);
+            }
         }
+
+        static int s_Starts;
 
         public static bool LoginShown => PopupLogin.Instance != null && PopupLogin.Instance.isActiveAndEnabled;
 
@@ -152,6 +163,8 @@ namespace Program.Tests
 
         public void Dispose()
         {
+            // The app's own logout, so this session's nodes don't reach the next class's start.
+            if (!LoginShown) ShowLogin();
             Environment.SetEnvironmentVariable("PROGRAM_RESOURCES", null);
             EngineLoop.Reset();
             ODD_Manager.ClearManagers();

@@ -62,9 +62,12 @@ namespace Program.Tests
             // The sync engine's static constructor listens for the logout; an earlier class's teardown cleared that listener.
             if (s_Starts++ > 0)
             {
+                var field = typeof(REST).GetField("Messenger", BindingFlags.Static | BindingFlags.NonPublic);
+                // The old messenger's finalizer would unsubscribe the same handler again.
+                ((DraraVel.Eventing.ODD_Messenger)field.GetValue(null)).RuntimeListeners.Clear();
                 var messenger = new DraraVel.Eventing.ODD_Messenger();
                 messenger.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES", "", "");
-                typeof(REST).GetField("Messenger", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, messenger);
+                field.SetValue(null, messenger);
             }
         }
 

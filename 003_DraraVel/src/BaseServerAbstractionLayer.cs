@@ -841,7 +841,8 @@ namespace DraraVel
 
             lock (NetworkCallLock)
             {
-                var bytes = p[0] as byte[];
+                // Ably hands on the payload alone, Net the sender's id and then the payload.
+                var bytes = p[p.Length - 1] as byte[];
                 if (bytes != null)
                 {
                     m_RawCallQueue.Enqueue(bytes);

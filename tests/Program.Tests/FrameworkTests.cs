@@ -285,6 +285,28 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AnRpcSentThroughTheAbstractionLayerOverNetRunsAtTheOtherEnd()
+        {
+            StartContext();
+            BaseServerAbstractionLayer.Configure("floor-1");
+            EngineLoop.Step();
+            var net = (Net)BasicContext.NetworkManager;
+            int port = 35000 + new System.Random().Next(1000, 9000);
+            bool connected = false;
+            Assert.True(net.InitializeServer((s, p) => { }, (f, p) => { }, (f, p) => { }, (f, p) => { }, 4, port));
+            Assert.True(net.InitializeClient((f, p) => connected = true, BaseServerAbstractionLayer.NetworkDataHandler, (f, p) => { }, (f, p) => { }, "", "127.0.0.1", port));
+            Host.Run(() => connected);
+            Thread.Sleep(100);
+
+            var reloaded = new List<int>();
+            BasicContext.AddMessageListener((t, p) => reloaded.Add((int)p[0]), "reloaddata");
+            BaseServerAbstractionLayer.ODD_InitNetworkRPC("OnReloadData", "", 7, Guid.NewGuid());
+            Host.Run(() => reloaded.Count == 1);
+            Assert.Equal(7, reloaded[0]);
+            net.ShutDown();
+        }
+
+        [Fact]
         public void TrigUtilitiesFindNearestPointsAndIntersections()
         {
             Assert.Equal(new Vector3(2, 0, 0), TrigUtilities.NearestPointOnLine(Vector3.zero, Vector3.right, new Vector3(2, 0, 5)));

@@ -123,20 +123,36 @@ namespace DraraVel.Network
 
 
 
+        // The server sends to one client by its id, or to all; a client sends to the server.
+        NetComm Comm => IsServer ? Server : Client;
+
+        static Guid TargetID(string target) => Guid.TryParse(target, out Guid id) ? id : Guid.Empty;
+
         public override void NetSend(string data, string target = "")
         {
+            using (NetUtility.PacketSerializer ps = new NetUtility.PacketSerializer())
+            {
+                ps.Serialize(data);
+                NetSend(ps.ByteArray, target);
+            }
         }
 
         public override void NetSend(byte[] data, string target = "")
         {
+            Comm?.SerializeAndSend(data, TargetID(target));
         }
 
         public override void NetSendImmediate(byte[] data, string target = "")
         {
+            NetSend(data, target);
         }
 
 		public override void SerializeAndSend(byte[] data, string target = "")
         {
+            using (NetUtility.PacketSerializer ps = new NetUtility.PacketSerializer(data))
+            {
+                NetSend(ps.GetSizedByteArray(), target);
+            }
         }
 
         /// <summary>

@@ -34,8 +34,16 @@ namespace Start
 			area.ME += () =>
 			{
 				Create<DynamicPropsManager>("DynamicProps");
-				Create<WallTracing>("WallTracing");
-				Create<FurnishingFactory>("FurnishingFactory");
+				Create<WallTracing>("WallTracing", w =>
+				{
+					foreach (var model in new[] { "Pole", "Wall", "Door", "Window" }) Set(w, model + "Model", Model(model));
+				});
+				Create<FurnishingFactory>("FurnishingFactory", f =>
+				{
+					// Walls, windows and doors extruded from a plan or a capture are scaleable assets.
+					foreach (var model in new[] { "Wall", "Window", "Door" }) Set(f, model, Model(model, true));
+					Set(f, "Default_Asset", Model("DefaultAsset_WithBubble"));
+				});
 				Create<BubbleFactory>("BubbleFactory");
 				Create<RoomsFactory>("RoomsFactory");
 				Create<Bubbles_ME_UI.UIManager>("UIManager");
@@ -43,6 +51,27 @@ namespace Start
 				Create<Camera>("BurnIn", c => c.gameObject.AddComponent<BurnIn>());
 				Create<FloorManager>("FloorManager");
 			};
+			// The AR and LiDAR scenes: the capture that hands its walls over.
+			area.AR += () =>
+			{
+				if (Object.FindObjectOfType<ExperienceHandler>() == null) Create<ExperienceHandler>("ExperienceHandler");
+			};
+		}
+
+		/// <summary>A model prefab the editor places for a node: its collider, renderer and node sync, its measurement widget (first child, hidden) and its structure overlay (last child).</summary>
+		static GameObject Model(string name, bool scaleable = false)
+		{
+			var root = new GameObject(name);
+			root.transform.SetParent(s_Prefabs, false);
+			Hidden(Child(root.transform, "Measurement"));
+			Child(Child(root.transform, "Structure"), "Overlay").gameObject.AddComponent<MeshRenderer>();
+			root.AddComponent<BoxCollider>();
+			root.AddComponent<MeshRenderer>();
+			var effects = root.AddComponent<CollisionEffects>();
+			effects.Scaleable = scaleable;
+			effects.StaticBubbles = new BubbleMarker[0];
+			root.AddComponent<RestIntegration.NodeSync>();
+			return root;
 		}
 
 		/// <summary>Art the first commit doesn't ship: a blank white image.</summary>

@@ -27,20 +27,7 @@ namespace Program.Tests
         /// <summary>The same, from a plan image (PNG) picked and cropped in the popup, when one is given.</summary>
         public static NodeModel OpenNewFloor(AppHost app, string name, byte[] plan)
         {
-            var email = app.NewAccount();
-            var server = app.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
-            string token = (string)server["access_token"], workspace = (string)app.Get($"/users/{server["user_id"]}/workspaces", token)["workspaces"][0]["id"];
-            var project = (string)app.Post($"/workspaces/{workspace}/projects", $"{{\"id\":\"{Guid.NewGuid()}\",\"name\":\"House\",\"workspaceId\":\"{workspace}\"}}", token)["projects"][0]["id"];
-            LogIn(email, Password);
-            Host.Run(() => Loaded(email), 20);
-            // The project's card, tapped.
-            UserData.CurrentProjectNode = UserData.CurrentNode = UserData.GetNode(NodeType.Project, project);
-
-            BasicContext.SendMessage("ShowPopup", "", "", "NewFloor");
-            var popup = Popup<PopupNewFloor>();
-            var input = new GameObject("FloorName").AddComponent<TMPro.TMP_InputField>();
-            input.text = name;
-            popup.SetFloorName(input);
+            var popup = NewFloorPopup(app, name);
             if (plan == null) popup.CreateEmptyFloorPlan();
             else
             {
@@ -49,9 +36,30 @@ namespace Program.Tests
                 Host.Run(() => popup.isImageSet);
                 popup.SetFloorImage();
             }
-            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UserData.CurrentFloorNode?.Title == name, 30);
+            Host.Run(() => Ready(name), 30);
             return UserData.CurrentFloorNode;
         }
+
+        /// <summary>A new account signed in with a project of its own (made on the server, chosen as its card does), and the NewFloor popup named.</summary>
+        static PopupNewFloor NewFloorPopup(AppHost app, string name)
+        {
+            var email = app.NewAccount();
+            var server = app.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
+            string token = (string)server["access_token"], workspace = (string)app.Get($"/users/{server["user_id"]}/workspaces", token)["workspaces"][0]["id"];
+            var project = (string)app.Post($"/workspaces/{workspace}/projects", $"{{\"id\":\"{Guid.NewGuid()}\",\"name\":\"House\",\"workspaceId\":\"{workspace}\"}}", token)["projects"][0]["id"];
+            LogIn(email, Password);
+            Host.Run(() => Loaded(email), 20);
+            UserData.CurrentProjectNode = UserData.CurrentNode = UserData.GetNode(NodeType.Project, project);
+
+            BasicContext.SendMessage("ShowPopup", "", "", "NewFloor");
+            var popup = Popup<PopupNewFloor>();
+            var input = new GameObject("FloorName").AddComponent<TMPro.TMP_InputField>();
+            input.text = name;
+            popup.SetFloorName(input);
+            return popup;
+        }
+
+        static bool Ready(string name) => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UserData.CurrentFloorNode?.Title == name;
 
         [Fact]
         public void ANewFloorFromAnEmptyPlanOpensInTheEditorAndClosesToTheProject()
@@ -87,6 +95,34 @@ namespace Program.Tests
             var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
             var stored = m_App.Get($"/floors/{floor.UuId}", token)["floors"][0];
             Assert.False(string.IsNullOrEmpty((string)stored["imageId"]));
+        }
+    
+        [Fact]
+        public void AnARCaptureIsHandedOverAsANewFloorWhoseWallsAreSavedAndWhosePlanIsBurntIn()
+        {
+            var popup = NewFloorPopup(m_App, "Captured");
+            popup.LoadAR();
+            ExperienceHandler capture = null;
+            Host.Run(() => (capture = UnityEngine.Object.FindObjectOfType<ExperienceHandler>()) != null);
+            var anchor = UnityEngine.Object.FindObjectOfType<AnchorPoint>();
+            foreach (var corner in new[] { new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3) })
+            {
+                anchor.transform.position = corner;
+                capture.AddCorner();
+            }
+            capture.ARDone(true);
+
+            Host.Run(() => Ready("Captured"), 30);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<ExperienceHandler>());
+            var floor = UserData.CurrentFloorNode;
+            Assert.Equal(2, JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData).WallPosition.Count);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            // The walls and the floor's base are created on the server in one batch; the plan rendered from them is its floor plan.
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0 && floor.MyFloorPlans?.Count == 1);
+            var batch = (string)m_App.Requests("POST", $"/workspaces/{workspace}/batch").Single()["body"];
+            Assert.Equal(2, batch.Split("\"prefabName\": \"Wall\"").Length - 1);
+            Assert.Contains("\"Dynamic-Asset\"", batch);
+            Assert.Single(m_App.Requests("POST", $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans"));
         }
     }
 }

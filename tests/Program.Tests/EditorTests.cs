@@ -59,7 +59,7 @@ namespace Program.Tests
             return popup;
         }
 
-        static bool Ready(string name) => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UserData.CurrentFloorNode?.Title == name;
+        static bool Ready(string name) => FloorManager.FloorLoadedAndReady && FloorManager.Instance != null && FloorManager.Instance.Ready && UserData.CurrentFloorNode?.Title == name;
 
         [Fact]
         public void ANewFloorFromAnEmptyPlanOpensInTheEditorAndClosesToTheProject()
@@ -98,7 +98,7 @@ namespace Program.Tests
         }
     
         [Fact]
-        public void AnARCaptureIsHandedOverAsANewFloorWhoseWallsAreSavedAndWhosePlanIsBurntIn()
+        public void AnARCaptureIsHandedOverAsANewFloorWhoseWallsAreSavedAndWhosePlanIsBurntInAndItOpensAgainForEditing()
         {
             var popup = NewFloorPopup(m_App, "Captured");
             popup.LoadAR();
@@ -123,6 +123,14 @@ namespace Program.Tests
             Assert.Equal(2, batch.Split("\"prefabName\": \"Wall\"").Length - 1);
             Assert.Contains("\"Dynamic-Asset\"", batch);
             Assert.Single(m_App.Requests("POST", $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans"));
+
+            // Closed, then opened again from the project: the stored walls and plan come back from the server.
+            FloorManager.Instance.ButtonExit();
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
+            DesignWithBubblesService.Instance.StandAloneOpenME(workspace, floor.UuId);
+            Host.Run(() => Ready("Captured") && !FloorManager.Instance.OnFloorEditInit, 30);
+            Host.Run(() => UnityEngine.Object.FindObjectsOfType<CollisionEffects>().Count(e => e.Scaleable && e.GetComponent<NodeSync>().Node?.PrefabName == "Wall") == 2);
+            Assert.Equal(floor.MyFloorPlans[0].id, UserData.CurrentFloorNode.SelectedFloorPlanId);
         }
     }
 }

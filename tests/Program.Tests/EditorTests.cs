@@ -132,5 +132,24 @@ namespace Program.Tests
             Host.Run(() => UnityEngine.Object.FindObjectsOfType<CollisionEffects>().Count(e => e.Scaleable && e.GetComponent<NodeSync>().Node?.PrefabName == "Wall") == 2);
             Assert.Equal(floor.MyFloorPlans[0].id, UserData.CurrentFloorNode.SelectedFloorPlanId);
         }
+    
+        [Fact]
+        public void AnEditIsSavedToTheServerByTheAutoSave()
+        {
+            var floor = OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var floorBase = FloorManager.FloorBaseNode;
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0);
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            string StoredPosition() => (string)m_App.Get($"/workspaces/{workspace}/floors/{floor.UuId}/descendants", token)["assets"].AsArray().Single(a => (string)a["id"] == floorBase.UniqueId)["position"];
+            var before = StoredPosition();
+
+            // A local change only marks the node; the app's timed save pushes it.
+            floorBase.transform.position += new Vector3(2, 0, 0);
+            floorBase.UpdateSyncData(false);
+            Assert.Empty(m_App.Requests("PATCH", $"/workspaces/{workspace}/batch"));
+            Host.Run(() => m_App.Requests("PATCH", $"/workspaces/{workspace}/batch").Length > 0, 30);
+            Host.Run(() => StoredPosition() != before);
+        }
     }
 }

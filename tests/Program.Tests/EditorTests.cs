@@ -43,6 +43,9 @@ namespace Program.Tests
         /// <summary>A new account signed in with a project of its own (made on the server, chosen as its card does), and the NewFloor popup named.</summary>
         static PopupNewFloor NewFloorPopup(AppHost app, string name)
         {
+            CloseFloor();
+            s_Loaded = false;
+            BasicContext.AddMessageListener((f, p) => s_Loaded = true, "MELoadedAndReady");
             var email = app.NewAccount();
             var server = app.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
             string token = (string)server["access_token"], workspace = (string)app.Get($"/users/{server["user_id"]}/workspaces", token)["workspaces"][0]["id"];
@@ -59,7 +62,18 @@ namespace Program.Tests
             return popup;
         }
 
-        static bool Ready(string name) => FloorManager.FloorLoadedAndReady && FloorManager.Instance != null && FloorManager.Instance.Ready && UserData.CurrentFloorNode?.Title == name;
+        /// <summary>The open floor, if any, closed by the editor's exit button.</summary>
+        public static void CloseFloor()
+        {
+            if (FloorManager.Instance == null) return;
+            FloorManager.Instance.ButtonExit();
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
+        }
+
+        static bool s_Loaded;
+
+        /// <summary>The editor has said it is loaded and ready (its grow animation done) for the floor named.</summary>
+        static bool Ready(string name) => s_Loaded && FloorManager.FloorLoadedAndReady && FloorManager.Instance != null && FloorManager.Instance.Ready && UserData.CurrentFloorNode?.Title == name;
 
         [Fact]
         public void ANewFloorFromAnEmptyPlanOpensInTheEditorAndClosesToTheProject()
@@ -125,8 +139,8 @@ namespace Program.Tests
             Assert.Single(m_App.Requests("POST", $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans"));
 
             // Closed, then opened again from the project: the stored walls and plan come back from the server.
-            FloorManager.Instance.ButtonExit();
-            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
+            CloseFloor();
+            s_Loaded = false;
             DesignWithBubblesService.Instance.StandAloneOpenME(workspace, floor.UuId);
             Host.Run(() => Ready("Captured") && !FloorManager.Instance.OnFloorEditInit, 30);
             Host.Run(() => UnityEngine.Object.FindObjectsOfType<CollisionEffects>().Count(e => e.Scaleable && e.GetComponent<NodeSync>().Node?.PrefabName == "Wall") == 2);

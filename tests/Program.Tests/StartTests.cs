@@ -30,6 +30,7 @@ namespace Program.Tests
         public readonly WebApplication Server;
         public readonly string Url, Data, Settings;
         const string Me = "program-tests";
+        static int s_Hosts;
         readonly HttpClient m_Http = new HttpClient(new HttpClientHandler { UseCookies = false });
 
         public AppHost()
@@ -55,6 +56,8 @@ namespace Program.Tests
             Start.Scenes.Register();
             SceneManager.LoadScene(Start.Scenes.First);
             Host.Run(() => LoginShown, 30);
+            // REST's static constructor registers its logout listener once per process; a later host's managers are new.
+            if (s_Hosts++ > 0) BasicContext.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES");
         }
 
         public static bool LoginShown => PopupLogin.Instance != null && PopupLogin.Instance.isActiveAndEnabled;

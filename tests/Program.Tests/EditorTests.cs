@@ -165,5 +165,39 @@ namespace Program.Tests
             Host.Run(() => m_App.Requests("PATCH", $"/workspaces/{workspace}/batch").Length > 0, 30);
             Host.Run(() => StoredPosition() != before);
         }
+    
+        [Fact]
+        public void AFloorRemovedMeanwhileIsDetectedOnExitAndTheEditorClosesWithoutReloadingTheProject()
+        {
+            var floor = OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            m_App.Delete($"/workspaces/{workspace}/floors/{floor.UuId}", token);
+            m_App.ClearRequests();
+
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().CheckNodeExists();
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
+            Assert.Equal(2, m_App.Requests("POST", "/nodes/exists").Length);
+            Assert.DoesNotContain(m_App.Requests("GET"), r => ((string)r["path"]).Contains("/floors"));
+            // The navigator went to what is shared with the user; its Home crumb leads back.
+            Host.Run(() => NavUI.Instance.IsOnSharedWithMe);
+            BasicContext.SendMessageImmediate("NavButtonClick", NavUI.Instance.GetComponentInChildren<NavUIButton>());
+            Host.Run(() => !NavUI.Instance.IsOnSharedWithMe);
+        }
+
+        [Fact]
+        public void APlanImageFloorWithoutAnImageIsNotMade()
+        {
+            var popup = NewFloorPopup(m_App, "No image");
+            m_App.ClearRequests();
+            popup.SetFloorImage();
+            for (int i = 0; i < 30; i++) EngineLoop.Step();
+            Assert.Empty(m_App.Requests("POST"));
+            Assert.True(FloorManager.Instance == null);
+            Assert.True(popup.isActiveAndEnabled);
+            popup.Cancel();
+            Host.Run(() => UnityEngine.Object.FindObjectOfType<PopupNewFloor>() == null);
+        }
     }
 }

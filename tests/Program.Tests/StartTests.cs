@@ -66,6 +66,8 @@ namespace Program.Tests
 
         public JsonNode Post(string path, string json = "{}", string token = null) => Send(HttpMethod.Post, path, json, token);
 
+        public JsonNode Delete(string path, string token = null) => Send(HttpMethod.Delete, path, null, token);
+
         public void ClearRequests() => Send(HttpMethod.Delete, "/test-admin/requests", null, null);
 
         JsonNode Send(HttpMethod method, string path, string json, string token)

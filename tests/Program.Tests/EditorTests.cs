@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Bubbles;
 using Bubbles_ME;
+using DraraVel;
 using DraraVel.Context;
 using Newtonsoft.Json;
 using RestIntegration;
@@ -198,6 +199,25 @@ namespace Program.Tests
             Assert.True(popup.isActiveAndEnabled);
             popup.Cancel();
             Host.Run(() => UnityEngine.Object.FindObjectOfType<PopupNewFloor>() == null);
+        }
+    
+        [Fact]
+        public void ARescaleIsSavedOnTheFloorAndTheChosenUnitStaysForTheNextOpening()
+        {
+            var floor = OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            Bubbles_ME_UI.UIManager.Instance.SetGridScale("Feet");
+            // What the measurement's rescale sends to everyone on the floor.
+            BaseServerAbstractionLayer.DispatchNetworkMessage("SetWorldScale", "", BasicContext.LocalClientIDString, 2f);
+            Host.Run(() => (double?)m_App.Get($"/floors/{floor.UuId}", token)["floors"][0]["scaleFactor"] == 2 && m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0);
+
+            CloseFloor();
+            s_Loaded = false;
+            DesignWithBubblesService.Instance.StandAloneOpenME(workspace, floor.UuId);
+            Host.Run(() => Ready("Ground floor"), 30);
+            Assert.Equal(2f, UserData.CurrentFloorNode.MEScaleFactor);
+            Assert.Equal(3.28084f, Bubbles_ME_UI.UIManager.Instance.CurrentMeasurementScale);
         }
     }
 }

@@ -63,11 +63,12 @@ namespace Program.Tests
             return popup;
         }
 
-        /// <summary>The open floor, if any, closed by the editor's exit button.</summary>
+        /// <summary>The open floor, if any, closed by the account menu's exit (the floor and its project checked on the server).</summary>
         public static void CloseFloor()
         {
             if (FloorManager.Instance == null) return;
-            FloorManager.Instance.ButtonExit();
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().CheckNodeExists();
             Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
         }
 
@@ -181,10 +182,10 @@ namespace Program.Tests
             Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
             Assert.Equal(2, m_App.Requests("POST", "/nodes/exists").Length);
             Assert.DoesNotContain(m_App.Requests("GET"), r => ((string)r["path"]).Contains("/floors"));
-            // The navigator went to what is shared with the user; its Home crumb leads back.
-            Host.Run(() => NavUI.Instance.IsOnSharedWithMe);
-            BasicContext.SendMessageImmediate("NavButtonClick", NavUI.Instance.GetComponentInChildren<NavUIButton>());
-            Host.Run(() => !NavUI.Instance.IsOnSharedWithMe);
+            // The navigator went to what is shared with the user; back to the workspace (NavUI's own listener, which nothing in
+            // the first commit sends: without it the flags stay set for the next floor).
+            Host.Run(() => NavUI.Instance.IsOnSharedWithMe && NavUI.Instance.FromSharedWithMe);
+            BasicContext.SendMessageImmediate("CloseShareWithMeView", false);
         }
 
         [Fact]

@@ -77,6 +77,8 @@ namespace Start
 					var container = Hidden(Child(f, "PopupContainer"));
 					Set(f, "PopupContainer", container);
 					Set(f, "BackgroundOverlay", Hidden(Child(f, "BackgroundOverlay")));
+					// The plus shows once the user's role may create in the current node.
+					Set(f, "GlobalFrame", Hidden(Child(f, "GlobalFrame")).AddComponent<Image>());
 					Set(f, "GlobalButtons", new[] { eGlobalButtonType.NEW_PROJECT, eGlobalButtonType.NEW_FOLDER, eGlobalButtonType.NEW_FLOOR, eGlobalButtonType.ACCOUNT_SETTINGS, eGlobalButtonType.MESSAGE_CENTER }
 						.Select(type =>
 						{

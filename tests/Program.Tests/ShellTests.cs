@@ -23,7 +23,13 @@ namespace Program.Tests
     {
         readonly AppHost m_App;
 
-        public ShellTests(AppHost app) { m_App = app; }
+        /// <summary>Each test starts with none of this area's popups open, as a fresh session would.</summary>
+        public ShellTests(AppHost app)
+        {
+            m_App = app;
+            foreach (var popup in new[] { "AccountSetup", "AccountSettings", "DeleteMyAccount", "AppUpdate", "MessageCenter", "About", "ProgressBar" }) PopupManager.HidePopup(popup, true);
+            EngineLoop.Step();
+        }
 
         /// <summary>The signed-in user as the server keeps it, read with a session of the test's own.</summary>
         JsonNode ServerUser()
@@ -58,6 +64,113 @@ namespace Program.Tests
             Host.Run(() => !PopupManager.IsPopupVisible("AccountSetup") && (bool)ServerUser()["isInitialized"]);
             Assert.Equal(("Ada", "Lovelace"), ((string)ServerUser()["given_name"], (string)ServerUser()["family_name"]));
             Assert.Contains("Surveyor", UserData.GetUserRecord().attributesString);
+        }
+
+        [Fact]
+        public void TheGlobalCreateMenuShowsForTheWorkspaceOwnerAndItsButtonsOpenTheirPopups()
+        {
+            var frame = UnityEngine.Object.FindObjectOfType<GlobalButtonFrame>();
+            var plus = Field<Image>(frame, "GlobalFrame").gameObject;
+            m_App.SignedIn();
+            Host.Run(() => plus.activeSelf && PopupManager.IsPopupVisible("AccountSetup"));
+
+            var asked = new List<string>();
+            BasicContext.AddMessageListener((f, p) => asked.Add(p != null && p.Length > 0 ? (string)p[0] : f.Split(':')[1]), "ShowPopup");
+            frame.ToggleButtonActive();
+            frame.ShowButtons(NodeType.Workspace);
+            foreach (var button in frame.GetComponentsInChildren<GlobalButton>()) button.GetComponent<Button>().onClick.Invoke();
+            Host.Run(() => asked.Count == 2);
+            Assert.Equal(new[] { "CreateProject_Project", "NewFolder" }, asked);
+
+            frame.ShowButtons(NodeType.Project);
+            frame.GetComponentInChildren<GlobalButton>().GetComponent<Button>().onClick.Invoke();
+            frame.GetComponentsInChildren<GlobalButton>(true).Single(b => b.Type == Enums.eGlobalButtonType.MESSAGE_CENTER).OnEvent_MessageCenter();
+            Host.Run(() => PopupManager.IsPopupVisible("MessageCenter"));
+            Assert.Equal(new[] { "CreateProject_Project", "NewFolder", "NewFloor", "MessageCenter" }, asked);
+        }
+
+        [Fact]
+        public void ANewerVersionOnTheServerIsOfferedAndTheUpdatePopupOpensTheDownload()
+        {
+            m_App.Server.Configuration["AppVersion:Windows"] = "3.2.2.0";
+            var check = BubblesAppManager.Instance.GetAppVersion();
+            Host.Run(() => check.IsCompleted);
+            Assert.True(BubblesAppManager.NeedsUpdate);
+
+            var update = Show<AppUpdate>("AppUpdate");
+            Assert.Equal(("3.2.1.0", "3.2.2.0"), (Field<TMP_Text>(update, "CurrentVersionText").text, Field<TMP_Text>(update, "NewVersionText").text));
+            update.OnUpdateStart();
+            Host.Run(() => !PopupManager.IsPopupVisible("AppUpdate"));
+            Assert.Equal("https://app-downloads.example/downloads", Application.OpenedURLs.Last());
+        }
+
+        /// <summary>The web page the app opened, signed in with the handover token the server gave the user.</summary>
+        string Handover(string redirect)
+        {
+            var url = Application.OpenedURLs.Last();
+            Assert.StartsWith(m_App.Url + "/web-app?capi-redirect=handover&token=", url);
+            Assert.EndsWith("&redirect=" + redirect + "&client-env=local", url);
+            Assert.Single(m_App.Requests("GET", $"/users/{UserData.User.id}/handover-token"));
+            return url;
+        }
+
+        [Fact]
+        public void AccountSettingsOpenTheWebSettingsWithAHandoverToken()
+        {
+            m_App.SignedIn();
+            var opened = Application.OpenedURLs.Count;
+            Show<AccountSettings>("AccountSettings").ChangeSettingsButton();
+            Host.Run(() => Application.OpenedURLs.Count > opened);
+            Handover("/");
+        }
+
+        [Fact]
+        public void ChangingThePasswordOpensTheWebPageAndTheAppLogsOut()
+        {
+            m_App.SignedIn();
+            Show<PopupNewPassword>("AccountSettings_EditPassword").OnSubmit();
+            Host.Run(() => PopupManager.IsPopupVisible("ProgressBar") && !PopupManager.IsPopupVisible("AccountSettings_EditPassword"));
+            Handover("/account/password");
+            Assert.Equal("Logging Out", DesignWithBubblesService.Instance.ProgressLoadingMesssge);
+        }
+
+        [Fact]
+        public void DeletingTheAccountRemovesItOnTheServerAndLogsOut()
+        {
+            var email = m_App.SignedIn();
+            Show<AccountSettings>("AccountSettings").DeleteMyAccountButton();
+            var delete = Popup<DeleteMyAccountPopup>();
+            Assert.Equal("Personal", Field<TextMeshProUGUI>(delete, "DeleteAccountWorkspacesText").text);
+            Type(delete, "PasswordInput", Password);
+            delete.DeleteAccountButton();
+            Host.Run(() => AppHost.LoginShown);
+            Assert.Equal(400, (int)m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}")["status"]);
+        }
+
+        [Fact]
+        public void AWrongPasswordKeepsTheAccountAndWarns()
+        {
+            m_App.SignedIn();
+            Show<AccountSettings>("AccountSettings").DeleteMyAccountButton();
+            var delete = Popup<DeleteMyAccountPopup>();
+            Type(delete, "PasswordInput", "Wr0ng!password");
+            delete.DeleteAccountButton();
+            Host.Run(() => Shown(delete, "WarningInvalidPassword"));
+            Assert.Equal(UserData.User.email, (string)ServerUser()["email"]);
+            Assert.False(AppHost.LoginShown);
+        }
+
+        [Fact]
+        public void TheProfileIsSavedToTheServer()
+        {
+            m_App.SignedIn();
+            var profile = Show<PopupProfileInfo>("AccountSettings_EditProfile");
+            Type(profile, "FirstName" + "Field", "Grace");
+            Type(profile, "LastNameField", "Hopper");
+            Type(profile, "PhoneNumberField", "(201) 555-0123");
+            profile.OnExitSave();
+            Host.Run(() => !PopupManager.IsPopupVisible("AccountSettings_EditProfile") && (string)ServerUser()["family_name"] == "Hopper");
+            Assert.Equal(("Grace", "+12015550123"), ((string)ServerUser()["given_name"], (string)ServerUser()["phone_number"]));
         }
     }
 }

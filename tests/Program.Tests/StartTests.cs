@@ -50,14 +50,25 @@ namespace Program.Tests
             typeof(PopupManager).GetField("LocalInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             foreach (var f in typeof(RestService.NORMETOEndpoints).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-            // A fresh process starts with an empty user record, whatever an earlier class's logout left.
+            // A fresh process starts with an empty user record, whatever an earlier class's logout left, and messengers on its own event manager.
             UserData.User = new RestService.UserEntity();
+            typeof(BasicContext).GetField("m_ContextMessenger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
             EngineLoop.Attach();
             Start.Scenes.Register();
             SceneManager.LoadScene(Start.Scenes.First);
+            // REST's static constructor listens for the logout on that event manager: do what it does.
+            if (s_Started)
+            {
+                var messenger = new DraraVel.Eventing.ODD_Messenger();
+                typeof(REST).GetField("Messenger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, messenger);
+                messenger.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES", "", "");
+            }
+            s_Started = true;
             Host.Run(() => LoginShown, 30);
         }
+
+        static bool s_Started;
 
         public static bool LoginShown => PopupLogin.Instance != null && PopupLogin.Instance.isActiveAndEnabled;
 

@@ -118,7 +118,7 @@ namespace Capi
                 lock (S.Gate)
                 {
                     if (KeepRequests) Record(http, c.Raw);
-                    reply = Prepare(c, auth) ?? Safe(handler, c);
+                    reply = S.Unavailable && !http.Request.Path.StartsWithSegments("/test-admin") ? Error(503, "Service unavailable") : Prepare(c, auth) ?? Safe(handler, c);
                 }
                 http.Response.StatusCode = reply.Status;
                 foreach (var cookie in reply.Cookies)

@@ -330,6 +330,7 @@ namespace Capi
                 w["isSubscriptionActive"] = true;
                 return Json(c.S.Bag(("workspaces", new[] { w })));
             }, Auth.None);
+            t.Map(null, "POST", "/test-admin/unavailable", c => { c.S.Unavailable = c.Q("on") == "true"; return Ok(); }, Auth.None);
             t.Map(null, "GET", "/test-admin/requests", c => Json(new JsonArray(c.S.RequestLog.Select(r => (JsonNode)r.DeepClone()).ToArray())), Auth.None);
             t.Map(null, "DELETE", "/test-admin/requests", c => { c.S.RequestLog.Clear(); return Ok(); }, Auth.None);
         }

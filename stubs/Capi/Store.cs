@@ -61,6 +61,8 @@ namespace Capi
         public readonly Dictionary<string, Session> ByAccess = new Dictionary<string, Session>();
         public readonly Dictionary<string, Session> ByRefresh = new Dictionary<string, Session>();
         public readonly Dictionary<string, string> HandoverTokens = new Dictionary<string, string>();
+        /// <summary>Set by a test: the app's routes answer 503, as a server behind a gateway that lost it.</summary>
+        public bool Unavailable;
         public readonly Dictionary<string, Dictionary<string, JsonObject>> Nodes = new Dictionary<string, Dictionary<string, JsonObject>>();
         public readonly List<Assignment> Assignments = new List<Assignment>();
         public readonly Dictionary<string, StoredFile> Files = new Dictionary<string, StoredFile>();

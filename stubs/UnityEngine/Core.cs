@@ -56,7 +56,12 @@ namespace UnityEngine
 		public static event Action quitting;
 		public static event Action<bool> focusChanged;
 		public static event Action<string> deepLinkActivated;
-		internal static void RaiseLog(string text, string stack, LogType type) { logMessageReceived?.Invoke(text, stack, type); logMessageReceivedThreaded?.Invoke(text, stack, type); }
+		// As in Unity, logMessageReceived hears the main thread only; logMessageReceivedThreaded hears every thread.
+		internal static void RaiseLog(string text, string stack, LogType type)
+		{
+			if (EngineLoop.MainThread == null || System.Threading.Thread.CurrentThread == EngineLoop.MainThread) logMessageReceived?.Invoke(text, stack, type);
+			logMessageReceivedThreaded?.Invoke(text, stack, type);
+		}
 
 		/// <summary>Host setting: PROGRAM_DATA_PATH names the folder; by default a folder under the user's local data.</summary>
 		public static string persistentDataPath

@@ -172,5 +172,67 @@ namespace Program.Tests
             Host.Run(() => !PopupManager.IsPopupVisible("AccountSettings_EditProfile") && (string)ServerUser()["family_name"] == "Hopper");
             Assert.Equal(("Grace", "+12015550123"), ((string)ServerUser()["given_name"], (string)ServerUser()["phone_number"]));
         }
+
+        [Fact]
+        public void TheSessionsLogsAreRecordedUploadedAndShownInTheLogPopup()
+        {
+            m_App.SignedIn();
+            var profile = Show<PopupProfileInfo>("AccountSettings_EditProfile");
+            Type(profile, "FirstNameField", "Edsger");
+            Type(profile, "LastNameField", "Dijkstra");
+            profile.OnExitSave();
+            const string entry = "AccountSettings.Profile --> Update User Node";
+            bool Uploaded() => m_App.Requests("POST", "/logs").Any(r => ((string)r["body"])?.Contains(entry) == true);
+            for (var until = DateTime.Now.AddSeconds(10); !Uploaded() && DateTime.Now < until;)
+            {
+                BasicContext.SendMessage("POSTLOGS", "", "", "Logs");
+                EngineLoop.RunUntil(() => false, 0.2f);
+            }
+            Assert.True(Uploaded());
+
+            BubblesAppManager.Instance.ToggleDebug();
+            var log = Popup<PopupLog>();
+            log.GetComponentsInChildren<HistoryButton>().Single(b => Field<TextMeshProUGUI>(b, "TMP_LogFlileName").text.Contains(" Logs_")).OnClick();
+            var row = log.GetComponentsInChildren<ButtonLog>().Last(b => b.GetComponentsInChildren<TextMeshProUGUI>().Any(t => t.text.Contains(entry)));
+            row.OnMailClick();
+            Assert.StartsWith("mailto:?subject=", Application.OpenedURLs.Last());
+            Assert.Contains(Uri.EscapeDataString("Event Detail: [[LOGFILTER]] " + entry), Application.OpenedURLs.Last());
+            PopupManager.HidePopup();
+        }
+
+        [Fact]
+        public void ALostConnectionWaitsInItsPopupAndTheRetryCompletesTheRequest()
+        {
+            m_App.SignedIn();
+            var lost = Field<RestIntegration.PopupLostConnection>(DesignWithBubblesService.Instance, "LostConnectionPopup");
+            var opened = Application.OpenedURLs.Count;
+            m_App.Post("/test-admin/unavailable?on=true");
+            Show<AccountSettings>("AccountSettings").ChangeSettingsButton();
+            Host.Run(() => lost.gameObject.activeSelf);
+            Assert.Equal("503", Field<TextMeshProUGUI>(lost, "ErrorCodeText").text);
+            Assert.Equal(opened, Application.OpenedURLs.Count);
+
+            m_App.Post("/test-admin/unavailable?on=false");
+            lost.RunRetryTask();
+            Host.Run(() => !lost.gameObject.activeSelf && Application.OpenedURLs.Count > opened);
+            Assert.Contains("capi-redirect=handover&token=", Application.OpenedURLs.Last());
+        }
+
+        [Fact]
+        public void TheExtrusionJobPostsTheImageToTheServer()
+        {
+            var image = new Texture2D(40, 30).EncodeToJPG();
+            var job = new Bubble_Jobs.ExtrusionJob
+            {
+                ImageData = new Unity.Collections.NativeArray<byte>(image, Unity.Collections.Allocator.TempJob),
+                EndpointURL = new Unity.Collections.NativeArray<char>((m_App.Url + "/linez/extrude").ToCharArray(), Unity.Collections.Allocator.TempJob),
+                ResponseContent = new Unity.Collections.NativeArray<char>(4096, Unity.Collections.Allocator.TempJob),
+                ResponseLengthandCode = new Unity.Collections.NativeArray<int>(new[] { 4096, 0 }, Unity.Collections.Allocator.TempJob),
+            };
+            job.Execute();
+            Assert.Equal(200, job.ResponseLengthandCode[1]);
+            var reply = JsonNode.Parse(new string(job.ResponseContent.ToArray(), 0, job.ResponseLengthandCode[0]));
+            Assert.Equal((40, 30), ((int)reply["ImgWidth"], (int)reply["ImgHeight"]));
+        }
     }
 }

@@ -177,6 +177,9 @@ namespace Program.Tests
         public void TheSessionsLogsAreRecordedUploadedAndShownInTheLogPopup()
         {
             m_App.SignedIn();
+            // Recording is the log manager's inspector switch, off in the scene (on, every warning uploads the logs).
+            LogManager.Instance.Record = true;
+            LogManager.Instance.SetDelegate(true);
             var profile = Show<PopupProfileInfo>("AccountSettings_EditProfile");
             Type(profile, "FirstNameField", "Edsger");
             Type(profile, "LastNameField", "Dijkstra");
@@ -193,10 +196,11 @@ namespace Program.Tests
             BubblesAppManager.Instance.ToggleDebug();
             var log = Popup<PopupLog>();
             log.GetComponentsInChildren<HistoryButton>().Single(b => Field<TextMeshProUGUI>(b, "TMP_LogFlileName").text.Contains(" Logs_")).OnClick();
-            var row = log.GetComponentsInChildren<ButtonLog>().Last(b => b.GetComponentsInChildren<TextMeshProUGUI>().Any(t => t.text.Contains(entry)));
+            var row = log.GetComponentsInChildren<ButtonLog>().Single(b => b.GetComponentsInChildren<TextMeshProUGUI>().Any(t => t.text == "Event Detail: [[LOGFILTER]] " + entry));
             row.OnMailClick();
             Assert.StartsWith("mailto:?subject=", Application.OpenedURLs.Last());
             Assert.Contains(Uri.EscapeDataString("Event Detail: [[LOGFILTER]] " + entry), Application.OpenedURLs.Last());
+            LogManager.Instance.SetDelegate(LogManager.Instance.Record = false);
             PopupManager.HidePopup();
         }
 

@@ -52,7 +52,11 @@ namespace Program.Tests
                 if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
             // A fresh process starts with an empty user record, whatever an earlier class's logout left, and messengers on its own event manager.
             UserData.User = new RestService.UserEntity();
-            typeof(BasicContext).GetField("m_ContextMessenger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            UserData.UINodes?.Clear();
+            UserData.MENodes?.Clear();
+            var current = (System.Collections.IDictionary)typeof(UserData).GetField("currentNodes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            foreach (var key in current.Keys.Cast<object>().ToList()) current[key] = null;
+            Renew(typeof(BasicContext).GetField("m_ContextMessenger", BindingFlags.Static | BindingFlags.NonPublic), null);
 
             EngineLoop.Attach();
             Start.Scenes.Register();
@@ -61,7 +65,7 @@ namespace Program.Tests
             if (s_Started)
             {
                 var messenger = new DraraVel.Eventing.ODD_Messenger();
-                typeof(REST).GetField("Messenger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, messenger);
+                Renew(typeof(REST).GetField("Messenger", BindingFlags.Static | BindingFlags.NonPublic), messenger);
                 messenger.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES", "", "");
             }
             s_Started = true;
@@ -69,6 +73,13 @@ namespace Program.Tests
         }
 
         static bool s_Started;
+
+        /// <summary>A static messenger replaced; the old one's finalizer must not unsubscribe its (static) listeners from the new manager.</summary>
+        static void Renew(FieldInfo field, object messenger)
+        {
+            if (field.GetValue(null) is object old) GC.SuppressFinalize(old);
+            field.SetValue(null, messenger);
+        }
 
         public static bool LoginShown => PopupLogin.Instance != null && PopupLogin.Instance.isActiveAndEnabled;
 

@@ -192,6 +192,7 @@ namespace Program.Tests
                 EngineLoop.RunUntil(() => false, 0.2f);
             }
             Assert.True(Uploaded());
+            Assert.Contains("\"DeviceModel\": \"" + SystemInfo.deviceModel + "\"", (string)m_App.Requests("POST", "/logs").Last()["body"]);
 
             BubblesAppManager.Instance.ToggleDebug();
             var log = Popup<PopupLog>();
@@ -237,6 +238,48 @@ namespace Program.Tests
             Assert.Equal(200, job.ResponseLengthandCode[1]);
             var reply = JsonNode.Parse(new string(job.ResponseContent.ToArray(), 0, job.ResponseLengthandCode[0]));
             Assert.Equal((40, 30), ((int)reply["ImgWidth"], (int)reply["ImgHeight"]));
+        }
+
+        [Fact]
+        public void TheSettingsMenuOpensAboutWhichShowsTheBuildAndOpensTheLog()
+        {
+            var settings = Show<PopupSettings>("Settings");
+            settings.ShowMenu(new GameObject("UIButton - About"));
+            Host.Run(() => PopupManager.IsPopupVisible("About"));
+            var about = Popup<PopupAbout>();
+            Assert.Equal(("local", "3.2.1.0"), (Field<TextMeshProUGUI>(about, "Evironment").text, Field<TextMeshProUGUI>(about, "Version").text));
+            Assert.True(Shown(about, "ButtonLogger"));
+            about.ShowLogger();
+            Host.Run(() => PopupManager.IsPopupVisible("Log"));
+            PopupManager.HidePopup();
+            about.PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("About"));
+        }
+
+        [Fact]
+        public void PrivacyAndTermsOpenTheSitesPages()
+        {
+            var terms = Show<PopupPrivacy>("AccountSettings_ReadTerms");
+            terms.OpenPrivacyPolicyURL();
+            Assert.Equal(m_App.Url + "/privacy-policy/", Application.OpenedURLs.Last());
+            terms.OpenTermsOfUseURL();
+            Assert.Equal(m_App.Url + "/terms-conditions/", Application.OpenedURLs.Last());
+            terms.PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("AccountSettings_ReadTerms"));
+        }
+
+        [Fact]
+        public void TheVersionLabelShowsTheBuildOutsideProductionAndTurnsRedOnAnError()
+        {
+            var app = BubblesAppManager.Instance;
+            var label = app.VersionNumbers[0];
+            Assert.Equal("3.2.1.0 (local)", app.VersionNumberText.text);
+            Assert.True(label.activeSelf);
+            BasicContext.SendMessage("ShowVersionNumber", "", "", false);
+            Host.Run(() => !label.activeSelf);
+            BasicContext.SendMessage("ShowVersionNumber", "", "", true);
+            BasicContext.SendMessage("SetVersionNumberColor", "", "", true);
+            Host.Run(() => label.activeSelf && app.VersionNumberText.color == Color.red);
         }
     }
 }

@@ -25,6 +25,7 @@ namespace Start
 				("AccountSettings", typeof(AccountSettings)),
 				("AccountSettings_EditProfile", typeof(PopupProfileInfo)),
 				("AccountSettings_EditPassword", typeof(PopupNewPassword)),
+				("AccountSettings_EditEmail", typeof(PopupEmail)),
 				("AccountSettings_ReadTerms", typeof(PopupPrivacy)),
 				("About", typeof(PopupAbout)),
 				("DeleteMyAccount", typeof(DeleteMyAccountPopup)),
@@ -54,6 +55,16 @@ namespace Start
 						input.placeholder = Child(input, "Placeholder").gameObject.AddComponent<TMPro.TextMeshProUGUI>();
 						Set(a, "MultiToggleItemPrefab", row.gameObject);
 					});
+				});
+				// The progress bar shows the service's loading message or the editor's progress.
+				foreach (var view in PopupManager.GetPopup(PopupName.ProgressBar).TabletPrefab.GetComponent<PopupBase>().Views)
+					if (view.GetComponent<PopupProgressBar>() == null) Wired<PopupProgressBar>(view);
+				// The message center makes its rows, attachments and compose form from prefabs.
+				ShellPopup<PopupMessageCenter>("MessageCenter", center =>
+				{
+					center.MessageSelectPrefab = Prefab<MessageSelect>("MessageSelect").gameObject;
+					center.MessageImagePrefab = Prefab<MessageImage>("MessageImage").gameObject;
+					center.ComposeMessagePrefab = Prefab<ComposeMessageCenterPopup>("ComposeMessage").gameObject;
 				});
 				// A log entry's row holds its header, time, detail and stack lines.
 				ShellPopup<PopupLog>("Log", log =>

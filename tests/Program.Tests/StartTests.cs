@@ -51,15 +51,37 @@ namespace Program.Tests
             typeof(PopupManager).GetField("LocalInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             foreach (var f in typeof(RestService.NORMETOEndpoints).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-            // A fresh process starts with an empty user record, whatever an earlier class's logout left.
+            // A fresh process starts with an empty user record, whatever an earlier class's logout left, and messengers on its own event manager.
             UserData.User = new RestService.UserEntity();
+            UserData.UINodes?.Clear();
+            UserData.MENodes?.Clear();
+            var current = (System.Collections.IDictionary)typeof(UserData).GetField("currentNodes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            foreach (var key in current.Keys.Cast<object>().ToList()) current[key] = null;
+            Renew(typeof(BasicContext).GetField("m_ContextMessenger", BindingFlags.Static | BindingFlags.NonPublic), null);
 
             EngineLoop.Attach();
             Start.Scenes.Register();
             SceneManager.LoadScene(Start.Scenes.First);
+            // REST's static constructor listens for the logout on that event manager: do what it does.
+            if (s_Started)
+            {
+                var messenger = new DraraVel.Eventing.ODD_Messenger();
+                Renew(typeof(REST).GetField("Messenger", BindingFlags.Static | BindingFlags.NonPublic), messenger);
+                messenger.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES", "", "");
+            }
+            s_Started = true;
             Host.Run(() => LoginShown, 30);
             // REST's static constructor registers its logout listener once per process; a later host's managers are new.
             if (s_Hosts++ > 0) BasicContext.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES");
+        }
+
+        static bool s_Started;
+
+        /// <summary>A static messenger replaced; the old one's finalizer must not unsubscribe its (static) listeners from the new manager.</summary>
+        static void Renew(FieldInfo field, object messenger)
+        {
+            if (field.GetValue(null) is object old) GC.SuppressFinalize(old);
+            field.SetValue(null, messenger);
         }
 
         public static bool LoginShown => PopupLogin.Instance != null && PopupLogin.Instance.isActiveAndEnabled;

@@ -1,0 +1,49 @@
+// The navigator's part of the scenes: the card grid under the breadcrumb, and the popups that create, edit, delete,
+// copy, move and share the workspace's nodes.
+using System.Collections.Generic;
+using Common.Manager;
+using FendaTo.Framework;
+using Folders;
+using UnityEngine;
+
+namespace Start
+{
+	public static partial class Scenes
+	{
+		static partial void Navigator(Area area)
+		{
+			area.Popups.AddRange(new[]
+			{
+				("NewFolder", typeof(PopupNewFolder)),
+				("CreateProject_Project", typeof(PopupCreateProject_Project)),
+				("NewFloor", typeof(PopupNewFloor)),
+			});
+
+			area.Main += () =>
+			{
+				Create<TextureManager>("TextureManager");
+				// The new floor popup's blank plan, which an empty floor takes as its image.
+				foreach (var floor in PopupScripts<PopupNewFloor>("NewFloor"))
+					Set(floor, "blankImage", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+			};
+
+			area.UI += canvas =>
+			{
+				// The card grid: one prefab per node type, built into the grid's content by the factory.
+				var view = Create<CardView>("CardView", v => { v.transform.SetParent(canvas, false); v.gameObject.AddComponent<UnityEngine.UI.Image>(); });
+				Create<EmptyCardViewController>("EmptyCardView", e => e.transform.SetParent(canvas, false));
+				Create<CardFactory>("CardFactory", f =>
+				{
+					f.transform.SetParent(canvas, false);
+					Set(f, "CardView", view);
+					Set(f, "ProjectCardPrefab", Prefab<ProjectCard>("ProjectCard").gameObject);
+					Set(f, "FolderCardPrefab", Prefab<FolderCard>("FolderCard").gameObject);
+					Set(f, "FloorCardPrefab", Prefab<FloorCard>("FloorCard").gameObject);
+				});
+			};
+		}
+
+		/// <summary>The script of a popup's prefab, in each of its layouts (what its inspector holds).</summary>
+		static IEnumerable<T> PopupScripts<T>(string popup) where T : Component => PopupManager.GetPopup(popup).PhonePrefab.GetComponentsInChildren<T>(true);
+	}
+}

@@ -17,6 +17,14 @@ namespace Start
 				("NewFolder", typeof(PopupNewFolder)),
 				("CreateProject_Project", typeof(PopupCreateProject_Project)),
 				("NewFloor", typeof(PopupNewFloor)),
+				("FolderSettings", typeof(Bubbles_UI.PopupEditFolder)),
+				("EditProject", typeof(PopupEditProject)),
+				("EditFloor", typeof(PopupEditFloor)),
+				("DeleteNode", typeof(DeleteNode)),
+				("FolderSettings_CannotDelete", typeof(CannotDeleteFolder)),
+				("DuplicateNode", typeof(DuplicateNode)),
+				("FloorCopyConfirm", typeof(PopupFloorCopyConfirm)),
+				("MoveNode", typeof(MoveNode.MoveNode)),
 			});
 
 			area.Main += () =>

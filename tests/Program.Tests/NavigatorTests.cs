@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
 using Folders;
 using FendaTo.Framework;
 using RestIntegration;
@@ -19,15 +22,29 @@ namespace Program.Tests
         public NavigatorTests(AppHost app) { m_App = app; }
 
         /// <summary>What the server holds, read with the app's own session.</summary>
-        System.Text.Json.Nodes.JsonNode Server(string path) =>
-            m_App.Get(path, Cookie(m_App.Requests().Last(r => r["headers"]["Cookie"] != null)).Split(';')[0].Substring("accessToken=".Length));
+        System.Text.Json.Nodes.JsonNode Server(string path) => m_App.Get(path, m_Token);
+
+        string m_Token;
+
+        /// <summary>A new account whose profile has a name (set up as the account setup leaves it), logged in through the app.</summary>
+        void SignedIn()
+        {
+            var email = m_App.NewAccount();
+            var session = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
+            m_Token = (string)session["access_token"];
+            var patch = new HttpRequestMessage(HttpMethod.Patch, $"{m_App.Url}/users/{session["user_id"]}") { Content = new StringContent("{\"given_name\":\"Ada\"}", Encoding.UTF8, "application/json") };
+            patch.Headers.Add("Cookie", "accessToken=" + m_Token);
+            using (var http = new HttpClient(new HttpClientHandler { UseCookies = false })) Task.Run(() => http.SendAsync(patch)).Result.EnsureSuccessStatusCode();
+            LogIn(email, Password);
+            Host.Run(() => Loaded(email), 20);
+        }
 
         static TMP_InputField Input(string text) => new GameObject("Input").AddComponent<TMP_InputField>().Also(i => i.text = text);
 
         [Fact]
         public void ANewFolderIsCreatedOnTheServerAndShownAsACard()
         {
-            m_App.SignedIn();
+            SignedIn();
             DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "NewFolder");
             var popup = Popup<PopupNewFolder>();
             popup.SetFolderName(Input("Plans"));
@@ -41,7 +58,7 @@ namespace Program.Tests
         [Fact]
         public void ANewProjectAndAFloorInsideItAreCreatedOnTheServer()
         {
-            m_App.SignedIn();
+            SignedIn();
             DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "CreateProject_Project");
             var popup = Popup<PopupCreateProject_Project>();
             popup.SetProjectName(Input("House"));
@@ -59,7 +76,90 @@ namespace Program.Tests
             Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["body"]).Contains("Ground")));
             var floors = Server($"/projects/{card.Node.UuId}/floors")["floors"].AsArray();
             Assert.Equal("Ground", (string)floors.Single()["name"]);
+            // The blank plan is the empty floor's image.
+            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["path"]).EndsWith($"/floor/{floors[0]["id"]}")));
             Assert.Equal(new[] { "Residential", "NewBuild" }, new[] { card.Node.ProjectProperty.ToString(), card.Node.ProjectPurpose.ToString() });
+        }
+
+        [Fact]
+        public void AFolderOpensFromItsCardIsRenamedAndDeleted()
+        {
+            SignedIn();
+            var folder = NewFolder("Plans");
+            var card = Card<FolderCard>("Plans");
+            card.ShowFolderSettings();
+            var settings = Popup<Bubbles_UI.PopupEditFolder>();
+            settings.SetFolderName(Input("Drawings"));
+            var rootNodes = $"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/root-nodes";
+            Host.Run(() => (string)Server(rootNodes)["folders"][0]["name"] == "Drawings");
+            settings.OnClose();
+
+            card.ShowFolderContent();
+            NavUIButton crumb = null;
+            Host.Run(() => (crumb = NavUI.Instance.GetComponentsInChildren<NavUIButton>().FirstOrDefault(b => b.Node.UuId == folder)) != null);
+            Assert.Equal(folder, UserData.CurrentFolderNode.UuId);
+
+            crumb.DropDownToggle();
+            crumb.SettingsClick();
+            Host.Run(() => PopupManager.IsPopupVisible("FolderSettings"));
+            Popup<Bubbles_UI.PopupEditFolder>().ShowPopup_DeleteFolder();
+            Popup<DeleteNode>().OnClickDeleteNode();
+            Host.Run(() => Server(rootNodes)["folders"].AsArray().Count == 0);
+            Host.Run(() => crumb == null);
+        }
+
+        [Fact]
+        public void AProjectIsRenamedDuplicatedAndDeletedFromItsSettings()
+        {
+            SignedIn();
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            var settings = Popup<PopupEditProject>();
+            Type(settings, "ProjectName", "Villa");
+            settings.OnProjectNameFieldChange();
+            Host.Run(() => (string)Server($"/projects/{project}")["projects"][0]["name"] == "Villa");
+
+            settings.DuplicateButton();
+            var copy = Popup<DuplicateNode>();
+            Host.Run(() => Field<TMP_InputField>(copy, "NewNameInputField").text == "COPY of Villa");
+            copy.ClickedConfirmButton();
+            Card<ProjectCard>("COPY of Villa");
+            Assert.Equal(new[] { "COPY of Villa", "Villa" }, Server($"/workspaces/{workspace}/root-nodes")["projects"].AsArray().Select(p => (string)p["name"]).OrderBy(n => n));
+            copy.OkayButton();
+
+            Card<ProjectCard>("Villa").EditProject();
+            Popup<PopupEditProject>().ShowPopup_DeleteProject();
+            Popup<DeleteNode>().OnClickDeleteNode();
+            Host.Run(() => Server($"/workspaces/{workspace}/root-nodes")["projects"].AsArray().Count == 1);
+            Host.Run(() => !Object.FindObjectsOfType<ProjectCard>().Any(c => c.Node.UuId == project));
+        }
+
+        string NewProject(string name)
+        {
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "CreateProject_Project");
+            var popup = Popup<PopupCreateProject_Project>();
+            popup.SetProjectName(Input(name));
+            popup.CreateProjectButton();
+            var id = Card<ProjectCard>(name).Node.UuId;
+            Host.Run(() => !PopupManager.IsPopupVisible("CreateProject_Project"));
+            return id;
+        }
+
+        string NewFolder(string name)
+        {
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "NewFolder");
+            var popup = Popup<PopupNewFolder>();
+            popup.SetFolderName(Input(name));
+            popup.CreateFolder();
+            return Card<FolderCard>(name).Node.UuId;
+        }
+
+        static T Card<T>(string title) where T : BaseCard
+        {
+            T card = null;
+            Host.Run(() => (card = Object.FindObjectsOfType<T>().FirstOrDefault(c => c.Node?.Title == title)) != null);
+            return card;
         }
     }
 

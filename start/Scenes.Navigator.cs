@@ -1,9 +1,11 @@
 // The navigator's part of the scenes: the card grid under the breadcrumb, and the popups that create, edit, delete,
 // copy, move and share the workspace's nodes.
 using System.Collections.Generic;
+using System.Linq;
 using Common.Manager;
 using FendaTo.Framework;
 using Folders;
+using RestIntegration;
 using UnityEngine;
 
 namespace Start
@@ -33,6 +35,15 @@ namespace Start
 				// The new floor popup's blank plan, which an empty floor takes as its image.
 				foreach (var floor in PopupScripts<PopupNewFloor>("NewFloor"))
 					Set(floor, "blankImage", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
+				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
+				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());
+				foreach (var move in PopupScripts<MoveNode.MoveNode>("MoveNode"))
+				{
+					Set(move, "NodePathPrefab", Prefab<MoveNode.SelectedPathNode>("SelectedPathNode").gameObject);
+					Set(move, "BreadcrumbNodePrefab", Prefab<MoveNode.BreadcrumbNode>("BreadcrumbNode").gameObject);
+					Set(move, "TreeNodePrefab", tree.gameObject);
+				}
 			};
 
 			area.UI += canvas =>

@@ -1,4 +1,6 @@
+
 using System.Linq;
+using System.Reflection;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -15,11 +17,42 @@ namespace Program.Tests
     /// <summary>
     /// The navigator after login: the card grid, and the popups that create, edit, delete, copy, move and share nodes.
     /// </summary>
-    public class NavigatorTests : IClassFixture<AppHost>
+    public class NavigatorTests : IClassFixture<NavigatorTests.App>
     {
+        /// <summary>
+        /// The app started by AppHost on the statics a fresh process starts with, where an earlier class left them: the
+        /// user record (a logout empties it), the nodes, the popup database (its prefabs went with the earlier scenes),
+        /// the metadata flags (an earlier class loaded other roles), and REST's logout listener and tasks (bound to the
+        /// earlier event manager and frame loop).
+        /// </summary>
+        public sealed class App : System.IDisposable
+        {
+            public readonly AppHost Host;
+            public App()
+            {
+                UserData.User = new RestService.UserEntity();
+                UserData.UINodes = UserData.MENodes = null;
+                UserData.CurrentNode = UserData.CurrentWorkspaceNode = UserData.CurrentFolderNode = UserData.CurrentProjectNode = UserData.CurrentFloorNode = null;
+                Reset(typeof(PopupManager), "LocalInstance", null);
+                Reset(typeof(RestService.NORMETOEndpoints), "GotMetaDataTables", false);
+                Reset(typeof(RestService.NORMETOEndpoints), "GotTaxonomyTables", false);
+                Reset(typeof(REST), "ForceLogoutTask", null);
+                Reset(typeof(REST), "BatchTask", null);
+                Host = new AppHost();
+                var messenger = new DraraVel.Eventing.ODD_Messenger();
+                messenger.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES", "", "");
+                Reset(typeof(REST), "Messenger", messenger);
+            }
+
+            static void Reset(System.Type type, string field, object value) =>
+                type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+
+            public void Dispose() => Host.Dispose();
+        }
+
         readonly AppHost m_App;
 
-        public NavigatorTests(AppHost app) { m_App = app; }
+        public NavigatorTests(App app) { m_App = app.Host; }
 
         /// <summary>What the server holds, read with the app's own session.</summary>
         System.Text.Json.Nodes.JsonNode Server(string path) => m_App.Get(path, m_Token);
@@ -73,7 +106,7 @@ namespace Program.Tests
             var floor = Popup<PopupNewFloor>();
             floor.SetFloorName(Input("Ground"));
             floor.CreateEmptyFloorPlan();
-            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["body"]).Contains("Ground")));
+            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["body"] ?? "").Contains("Ground")));
             var floors = Server($"/projects/{card.Node.UuId}/floors")["floors"].AsArray();
             Assert.Equal("Ground", (string)floors.Single()["name"]);
             // The blank plan is the empty floor's image.
@@ -133,6 +166,23 @@ namespace Program.Tests
             Popup<DeleteNode>().OnClickDeleteNode();
             Host.Run(() => Server($"/workspaces/{workspace}/root-nodes")["projects"].AsArray().Count == 1);
             Host.Run(() => !Object.FindObjectsOfType<ProjectCard>().Any(c => c.Node.UuId == project));
+        }
+
+        [Fact]
+        public void AProjectIsMovedIntoAFolderPickedInTheTree()
+        {
+            SignedIn();
+            var folder = NewFolder("Archive");
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            Popup<PopupEditProject>().OnMoveNode();
+            var move = Popup<MoveNode.MoveNode>();
+            MoveNode.TreeNode row = null;
+            Host.Run(() => (row = move.GetComponentsInChildren<MoveNode.TreeNode>().FirstOrDefault(t => Field<TextMeshProUGUI>(t, "Name").text == "Archive")) != null);
+            row.OnClick();
+            move.OnMoveNodeClick();
+            Host.Run(() => (string)Server($"/projects/{project}")["projects"][0]["parentNodeId"] == folder);
+            Host.Run(() => !PopupManager.IsPopupVisible("MoveNode") && !PopupManager.IsPopupVisible("EditProject"));
         }
 
         string NewProject(string name)

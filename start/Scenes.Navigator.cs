@@ -32,6 +32,8 @@ namespace Start
 			area.Main += () =>
 			{
 				Create<TextureManager>("TextureManager");
+				// Opens the project a scanned QR code or a deep link names.
+				Create<QRManager>("QRManager");
 				// The new floor popup's blank plan, which an empty floor takes as its image.
 				foreach (var floor in PopupScripts<PopupNewFloor>("NewFloor"))
 					Set(floor, "blankImage", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));

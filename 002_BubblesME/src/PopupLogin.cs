@@ -55,6 +55,7 @@ public class PopupLogin : MyMonoBehaviour
         aja.AddMessageListener(LoginWebRequest, "Login");
         aja.AddMessageListener(LoginWebResult, "LoginResult");
         aja.AddMessageListener(ReturningToLogin, "ReturningToLogin");
+        aja.AddMessageListener((filter, p) => TryLogin(), "UI_LOGIN_TRY_LOGIN");
 
     }
     void Start()

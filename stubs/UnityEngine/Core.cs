@@ -72,7 +72,9 @@ namespace UnityEngine
 		public static string temporaryCachePath { get { var p = Path.Combine(Path.GetTempPath(), "Program"); Directory.CreateDirectory(p); return p; } }
 		public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 		public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-		public static string absoluteURL => "";
+		public static string absoluteURL { get; private set; } = "";
+		/// <summary>Host: the system opens the app with a deep link (not a Unity API).</summary>
+		public static void OpenDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static bool isEditor => false;
 		public static bool isPlaying => true;

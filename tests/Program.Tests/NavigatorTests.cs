@@ -185,6 +185,33 @@ namespace Program.Tests
             Host.Run(() => !PopupManager.IsPopupVisible("MoveNode") && !PopupManager.IsPopupVisible("EditProject"));
         }
 
+        [Fact]
+        public void AProjectsDeepLinkOpenedAtTheLoginSignsInWithTheTypedAccount()
+        {
+            var email = m_App.NewAccount();
+            var login = ShowLogin();
+            Type(login, "UsernameInputField", email);
+            Type(login, "PasswordInputField", Password);
+            // The link's last segment is the project and user, encrypted with the app's key (its padding left off).
+            var secret = Common.Manager.QRManager.EncryptString(Common.Manager.QRManager.eKey, "p?12?u?34");
+            Application.OpenDeepLink("https://app.example/qr/" + System.Uri.EscapeDataString(secret.TrimEnd('=')));
+            Host.Run(() => Loaded(email), 20);
+            Assert.Equal((12, 34), (Common.Manager.QRManager.Instance.scannedProjectID, Common.Manager.QRManager.Instance.scannedUserID));
+        }
+
+        [Fact]
+        public void ADeepLinkTooShortToHoldAProjectIsIgnored()
+        {
+            var login = ShowLogin();
+            Type(login, "UsernameInputField", m_App.NewAccount());
+            Type(login, "PasswordInputField", Password);
+            m_App.ClearRequests();
+            Application.OpenDeepLink("https://app.example/qr/abc");
+            EngineLoop.RunUntil(() => false, 1);
+            Assert.Empty(m_App.Requests("POST", "/auth/login"));
+            Assert.True(AppHost.LoginShown);
+        }
+
         string NewProject(string name)
         {
             DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "CreateProject_Project");

@@ -210,6 +210,14 @@ namespace Common.Manager
         public override void Awake()
         {
             base.Awake();
+            Instance = this;
+            Application.deepLinkActivated += onDeepLinkActivated;
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            Application.deepLinkActivated -= onDeepLinkActivated;
         }
     }
 }

@@ -45,6 +45,9 @@ namespace UnityEngine
 			SynchronizationContext.SetSynchronizationContext(s_Context);
 		}
 
+		/// <summary>Makes an inactive root the holder of prefab assets: nothing under it wakes, and component lookups find its objects as on assets.</summary>
+		public static void HoldAssets(GameObject root) => root.m_AssetHolder = true;
+
 		/// <summary>Runs one frame.</summary>
 		public static void Step() => Step(DefaultDeltaTime);
 		public static void Step(float deltaTime)

@@ -153,6 +153,9 @@ namespace UnityEngine
 		public bool activeSelf => m_ActiveSelf;
 		public bool activeInHierarchy => !m_Destroyed && m_ActiveSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		public bool active { get => activeInHierarchy; set => SetActive(value); }
+		internal bool m_AssetHolder;
+		// Component lookups find a prefab asset's objects, as on Unity's assets, though their holder keeps them from waking.
+		bool LookupActive => !m_Destroyed && m_ActiveSelf && (transform.parent == null || transform.parent.gameObject.m_AssetHolder || transform.parent.gameObject.LookupActive);
 
 		internal void MoveToScene(Scene s) { foreach (var t in transform.SelfAndDescendants()) t.gameObject.m_Scene = s; }
 
@@ -237,7 +240,7 @@ namespace UnityEngine
 			var list = new List<Component>();
 			foreach (var t in transform.SelfAndDescendants())
 			{
-				if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+				if (!includeInactive && !t.gameObject.LookupActive) continue;
 				list.AddRange(t.gameObject.GetComponents(type));
 			}
 			return list.ToArray();
@@ -248,7 +251,7 @@ namespace UnityEngine
 		{
 			var list = new List<T>();
 			for (var t = transform; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
+				if (includeInactive || t.gameObject.LookupActive) list.AddRange(t.gameObject.GetComponents<T>());
 			return list.ToArray();
 		}
 		public bool CompareTag(string t) => tag == t;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics modules (3D and 2D): colliders and rigidbodies keep their settings; queries are plain (no hits).
+// Stand-in for Unity's physics modules (3D and 2D): colliders and rigidbodies keep their settings; a raycast hits the bounds of live box colliders, other queries are plain (no hits).
 using System;
 
 namespace UnityEngine
@@ -75,8 +75,28 @@ namespace UnityEngine
 		public const int DefaultRaycastLayers = ~(1 << 2);
 		public const int AllLayers = ~0;
 
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
+		/// <summary>The nearest enabled box collider on an active object in the mask whose bounds the ray enters.</summary>
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			hitInfo = default;
+			foreach (var c in Object.FindObjectsOfType<BoxCollider>())
+			{
+				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0 || !c.bounds.IntersectRay(ray, out var d) || d > maxDistance) continue;
+				if (hitInfo.collider == null || d < hitInfo.distance) hitInfo = new RaycastHit { point = ray.GetPoint(d), normal = FaceNormal(c.bounds, ray.GetPoint(d)), distance = d, collider = c };
+			}
+			return hitInfo.collider != null;
+		}
+		static Vector3 FaceNormal(Bounds b, Vector3 p)
+		{
+			var n = Vector3.zero; float best = -1;
+			for (int i = 0; i < 3; i++)
+			{
+				float o = b.extents[i] > 0 ? (p[i] - b.center[i]) / b.extents[i] : 0;
+				if (Math.Abs(o) > best) { best = Math.Abs(o); n = Vector3.zero; n[i] = Math.Sign(o) == 0 ? 1 : Math.Sign(o); }
+			}
+			return n;
+		}
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
 		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
 		public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }

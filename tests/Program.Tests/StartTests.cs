@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -50,6 +51,13 @@ namespace Program.Tests
             typeof(PopupManager).GetField("LocalInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             foreach (var f in typeof(RestService.NORMETOEndpoints).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            // Nor does it carry an earlier class's nodes, current workspace and floor, and their queued sync.
+            UserData.CurrentWorkspaceNode = UserData.CurrentFolderNode = UserData.CurrentProjectNode = UserData.CurrentFloorNode = null;
+            UserData.UINodes?.Clear();
+            UserData.ClearMENodes();
+            Bubbles_ME.FloorManager.FloorLoadedAndReady = false;
+            typeof(REST).GetField("BatchQueue", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Queue<REST.BatchType>());
+            typeof(REST).GetField("BatchTask", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
             EngineLoop.Attach();
             Start.Scenes.Register();

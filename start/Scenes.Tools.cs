@@ -1,0 +1,66 @@
+// The floor editor's tools: the floor a tap lands on, the furnishing templates the factory places, the ribbons and
+// their creation tools, the menu bar, the properties panel, and the tools' popups.
+using System;
+using System.Collections.Generic;
+using Bubbles.UI.ME;
+using Bubbles.UI.ME.Managers;
+using Bubbles_ME;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Start
+{
+	public static partial class Scenes
+	{
+		static partial void Tools(Area area)
+		{
+			area.ME += () =>
+			{
+				// The floor's collider: taps on the 3D view land on it.
+				var floor = new GameObject("Floor");
+				floor.layer = LayerMask.NameToLayer("Floor");
+				floor.AddComponent<BoxCollider>().size = new Vector3(200, 0, 200);
+
+				// The furnishings the factory places by name, each a node with its collision settings.
+				var factory = Object.FindObjectOfType<FurnishingFactory>();
+				var chair = Furnishing("Chair");
+				factory.Furnishings.Add(chair);
+
+				// The editor's toolbar: the Edit ribbon, whose Furniture button opens a sub-ribbon of creation tools.
+				Create<PanelsManager>("PanelsManager");
+				var tool = Part<METoggleSubRibbon>(null, "Chair", t => { Set(t, "Mode", eME_Modes.End); Set(t, "ToolPrefab", chair); });
+				// Its toggles are its only children: the panel lays itself out.
+				var subRibbon = Part<MEPanelSubRibbon>(null, "FurnitureSubRibbon", p => { p.gameObject.AddComponent<CanvasGroup>(); p.HorizontalGroup = p.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>(); Set(p, "Panel", p.GetComponent<RectTransform>()); });
+				tool.transform.SetParent(subRibbon.transform, false);
+				var button = Part<METoggleRibbon>(null, "Furniture", b => Set(b, "AssociatedSubRibbonPrefab", subRibbon.gameObject));
+				var ribbon = Part<MERibbon>(null, "EditRibbon", r => Set(r, "ItemsPrefabs", new List<GameObject> { button.gameObject }));
+				Create<ToolbarManager>("ToolbarManager", t => Set(t, "RibbonPrefabs", new List<MERibbonPrefab> { new MERibbonPrefab { Type = eME_UIMode.Edit, Prefab = ribbon.gameObject } }));
+			};
+		}
+
+		/// <summary>A furnishing template: its node, its collision settings and a box collider on the Appliance layer.</summary>
+		static GameObject Furnishing(string name)
+		{
+			var fx = Part<CollisionEffects>(null, name, c =>
+			{
+				c.gameObject.layer = LayerMask.NameToLayer("Appliance");
+				c.SelfCol = c.gameObject.AddComponent<BoxCollider>();
+				c.StaticBubbles = new BubbleMarker[0];
+			});
+			fx.gameObject.AddComponent<RestIntegration.NodeSync>();
+			return fx.gameObject;
+		}
+
+		/// <summary>A prefab part: a component on a new object under a parent (or the prefab root), set up, then wired.</summary>
+		static T Part<T>(Transform parent, string name, Action<T> setup = null) where T : Component
+		{
+			var go = new GameObject(name);
+			go.AddComponent<RectTransform>();
+			go.transform.SetParent(parent ?? s_Prefabs, false);
+			var c = go.AddComponent<T>();
+			setup?.Invoke(c);
+			Wire(c, 0);
+			return c;
+		}
+	}
+}

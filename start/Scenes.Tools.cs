@@ -35,6 +35,9 @@ namespace Start
 				var button = Part<METoggleRibbon>(null, "Furniture", b => Set(b, "AssociatedSubRibbonPrefab", subRibbon.gameObject));
 				var ribbon = Part<MERibbon>(null, "EditRibbon", r => Set(r, "ItemsPrefabs", new List<GameObject> { button.gameObject }));
 				Create<ToolbarManager>("ToolbarManager", t => Set(t, "RibbonPrefabs", new List<MERibbonPrefab> { new MERibbonPrefab { Type = eME_UIMode.Edit, Prefab = ribbon.gameObject } }));
+
+				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
+				Create<MenuBar>("MenuBar");
 			};
 		}
 

@@ -47,23 +47,57 @@ namespace Program.Tests
         static void TapFloor(Vector3 at) =>
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), at, false, Quaternion.identity, null);
 
+        /// <summary>The Furniture sub-ribbon's chair tool picked from the Edit ribbon, and a tap on the floor: the placed chair.</summary>
+        static BaseNodeController PlaceChair(Vector3 at)
+        {
+            var furniture = ToolbarManager.Instance.CurrentRibbon.Items.Single(i => i.name.StartsWith("Furniture"));
+            if (furniture.IsOff) furniture.OnToggle();
+            var tool = furniture.AssociatedSubRibbon.GetComponentInChildren<METoggleSubRibbon>(true);
+            Host.Run(() => tool.isActiveAndEnabled);
+            tool.OnToggle();
+            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
+            TapFloor(at);
+            return UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Last(n => n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+        }
+
+        /// <summary>What the touch manager sends for a touch on a node and its release (after a drag to a point, when given).</summary>
+        static void Touch(BaseNodeController node, Vector3? dragTo = null)
+        {
+            var at = node.transform.position;
+            BasicContext.SendMessageImmediate("SELECT_OBJECT", node.UniqueId, "TouchManager", "", "Untagged", node.gameObject, at, Vector2.zero);
+            if (dragTo != null) BasicContext.SendMessageImmediate("TOUCH_MOVING", node.UniqueId, dragTo.Value, node.gameObject, Vector2.zero, dragTo.Value, Vector2.zero);
+            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", node.UniqueId, "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), dragTo ?? at, dragTo != null, Quaternion.identity, node);
+        }
+
         [Fact]
         public void AFurnishingToolAndATapOnTheFloorPlaceTheAssetOnTheServer()
         {
             OpenFloor();
-            var furniture = ToolbarManager.Instance.CurrentRibbon.Items.Single(i => i.name.StartsWith("Furniture"));
-            furniture.OnToggle();
-            var chair = furniture.AssociatedSubRibbon.GetComponentInChildren<METoggleSubRibbon>(true);
-            Host.Run(() => chair.isActiveAndEnabled);
-            chair.OnToggle();
-            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
-
-            TapFloor(new Vector3(2, 0, 3));
+            PlaceChair(new Vector3(2, 0, 3));
 
             JsonObject chairOnServer = null;
             Host.Run(() => (chairOnServer = OnServer("assets").FirstOrDefault(a => (string)a["prefabName"] == "Chair")) != null, 20);
             Assert.Equal(new Vector3(2, 0, 3), Vector((string)chairOnServer["position"]));
             Assert.False(FurnishingFactory.Instance.IsFactoryActive);
+        }
+
+        [Fact]
+        public void ATappedAssetIsSelectedDraggedToItsNewPlaceAndDeletedFromTheMenuBar()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(2, 0, 3));
+            var id = chair.UniqueId;
+            // Created on the server, and the app has its reply.
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+
+            Touch(chair);
+            Assert.True(chair.IsSelected);
+            Touch(chair, new Vector3(5, 0, 1));
+            Host.Run(() => Vector((string)OnServer("assets").Single(a => (string)a["id"] == id)["position"]) == new Vector3(5, 0, 1), 20);
+
+            UnityEngine.Object.FindObjectOfType<MenuBar>().OnClickedDelete();
+            Host.Run(() => OnServer("assets").All(a => (string)a["id"] != id), 20);
+            Assert.Null(UserData.GetNode(NodeType.Asset, id));
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Bubbles.UI.ME;
 using Bubbles.UI.ME.Managers;
 using Bubbles_ME;
+using FendaTo.Framework;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -14,6 +15,21 @@ namespace Start
 	{
 		static partial void Tools(Area area)
 		{
+			area.Popups.Add(("Layers", typeof(Layers.Layers)));
+			area.Popups.Add(("Create Layer Popup", typeof(Layers.PopupCreateLayer)));
+			area.Main += () =>
+			{
+				// The layers panel lists each layer with an item made from a prefab.
+				var item = Prefab<Layers.LayerItem>("LayerItem").gameObject;
+				foreach (var toggle in item.GetComponentsInChildren<UnityEngine.UI.Toggle>(true))
+				{
+					toggle.targetGraphic = toggle.gameObject.AddComponent<UnityEngine.UI.Image>();
+					toggle.graphic = Child(toggle, "Checkmark").gameObject.AddComponent<UnityEngine.UI.Image>();
+				}
+				foreach (var layers in PopupManager.GetPopup("Layers").TabletPrefab.GetComponentsInChildren<Layers.Layers>(true)) Set(layers, "LayerPrefab", item);
+				// The create popup closes through its own view.
+				foreach (var create in PopupManager.GetPopup("Create Layer Popup").TabletPrefab.GetComponentsInChildren<Layers.PopupCreateLayer>(true)) Set(create, "UIPopup", create.GetComponent<UIPopup>());
+			};
 			area.ME += () =>
 			{
 				// The floor's collider: taps on the 3D view land on it.
@@ -35,6 +51,10 @@ namespace Start
 				var button = Part<METoggleRibbon>(null, "Furniture", b => Set(b, "AssociatedSubRibbonPrefab", subRibbon.gameObject));
 				var ribbon = Part<MERibbon>(null, "EditRibbon", r => Set(r, "ItemsPrefabs", new List<GameObject> { button.gameObject }));
 				Create<ToolbarManager>("ToolbarManager", t => Set(t, "RibbonPrefabs", new List<MERibbonPrefab> { new MERibbonPrefab { Type = eME_UIMode.Edit, Prefab = ribbon.gameObject } }));
+
+				// The layers button fades while its panel is open.
+				var layersButton = Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().transform.Find("LayersButton");
+				layersButton.GetComponent<UnityEngine.UI.Button>().targetGraphic = layersButton.gameObject.AddComponent<UnityEngine.UI.Image>();
 
 				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
 				Create<MenuBar>("MenuBar");

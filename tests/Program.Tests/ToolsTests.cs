@@ -99,5 +99,21 @@ namespace Program.Tests
             Host.Run(() => OnServer("assets").All(a => (string)a["id"] != id), 20);
             Assert.Null(UserData.GetNode(NodeType.Asset, id));
         }
+    
+        [Fact]
+        public void ACustomLayerMadeInTheLayersPanelIsANodeOnTheServer()
+        {
+            OpenFloor();
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            Popup<Layers.Layers>().CreateCustomLayer();
+            var create = Popup<Layers.PopupCreateLayer>();
+            Type(create, "LayerName", "Cabling");
+            create.OnCreateLayer();
+
+            var layer = Layers.Layer.Instance.LayerList.Last();
+            Host.Run(() => OnServer("assets").Any(a => (string)a["id"] == layer), 20);
+            Assert.Equal("Cabling", Layers.Layer.LayerModelList.Single(l => l.id == layer).name);
+            Assert.False(PopupManager.IsPopupVisible("Create Layer Popup"));
+        }
     }
 }

@@ -42,14 +42,16 @@ namespace Start
 				var chair = Furnishing("Chair");
 				factory.Furnishings.Add(chair);
 
-				// The editor's toolbar: the Edit ribbon, whose Furniture button opens a sub-ribbon of creation tools.
+				// The smart-icon bubbles the bubble factory places.
+				Object.FindObjectOfType<BubbleFactory>().BubbleMarkerPrefab = Part<BubbleMarker>(null, "BubbleMarker", b => b.gameObject.AddComponent<RestIntegration.NodeSync>()).gameObject;
+
+				// The editor's toolbar: the Edit ribbon, whose buttons open sub-ribbons of creation tools.
 				Create<PanelsManager>("PanelsManager");
-				var tool = Part<METoggleSubRibbon>(null, "Chair", t => { Set(t, "Mode", eME_Modes.End); Set(t, "ToolPrefab", chair); });
-				// Its toggles are its only children: the panel lays itself out.
-				var subRibbon = Part<MEPanelSubRibbon>(null, "FurnitureSubRibbon", p => { p.gameObject.AddComponent<CanvasGroup>(); p.HorizontalGroup = p.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>(); Set(p, "Panel", p.GetComponent<RectTransform>()); });
-				tool.transform.SetParent(subRibbon.transform, false);
-				var button = Part<METoggleRibbon>(null, "Furniture", b => Set(b, "AssociatedSubRibbonPrefab", subRibbon.gameObject));
-				var ribbon = Part<MERibbon>(null, "EditRibbon", r => Set(r, "ItemsPrefabs", new List<GameObject> { button.gameObject }));
+				var ribbon = Part<MERibbon>(null, "EditRibbon", r => Set(r, "ItemsPrefabs", new List<GameObject>
+				{
+					RibbonButton("Furniture", Tool("Chair", eME_Modes.End, chair)),
+					RibbonButton("SmartIcons", Tool("Bubble", eME_Modes.Bubble_Single)),
+				}));
 				Create<ToolbarManager>("ToolbarManager", t => Set(t, "RibbonPrefabs", new List<MERibbonPrefab> { new MERibbonPrefab { Type = eME_UIMode.Edit, Prefab = ribbon.gameObject } }));
 
 				// The layers button fades while its panel is open.
@@ -59,6 +61,27 @@ namespace Start
 				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
 				Create<MenuBar>("MenuBar");
 			};
+		}
+
+		/// <summary>A ribbon button and the sub-ribbon it opens, whose toggles are its only children: the panel lays itself out.</summary>
+		static GameObject RibbonButton(string name, params METoggleSubRibbon[] tools)
+		{
+			var subRibbon = Part<MEPanelSubRibbon>(null, name + "SubRibbon", p =>
+			{
+				p.gameObject.AddComponent<CanvasGroup>();
+				p.HorizontalGroup = p.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+				Set(p, "Panel", p.GetComponent<RectTransform>());
+			});
+			foreach (var tool in tools) tool.transform.SetParent(subRibbon.transform, false);
+			return Part<METoggleRibbon>(null, name, b => Set(b, "AssociatedSubRibbonPrefab", subRibbon.gameObject)).gameObject;
+		}
+
+		/// <summary>A creation tool: its mode, or a template for a tool without one.</summary>
+		static METoggleSubRibbon Tool(string name, eME_Modes mode, GameObject template = null)
+		{
+			var tool = Part<METoggleSubRibbon>(null, name, t => { Set(t, "Mode", mode); Set(t, "ToolPrefab", template); });
+			Set(tool, "ToolPrefab", template);
+			return tool;
 		}
 
 		/// <summary>A furnishing template: its node, its collision settings and a box collider on the Appliance layer.</summary>

@@ -47,14 +47,20 @@ namespace Program.Tests
         static void TapFloor(Vector3 at) =>
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), at, false, Quaternion.identity, null);
 
-        /// <summary>The Furniture sub-ribbon's chair tool picked from the Edit ribbon, and a tap on the floor: the placed chair.</summary>
-        static BaseNodeController PlaceChair(Vector3 at)
+        /// <summary>A creation tool picked from its button's sub-ribbon in the Edit ribbon.</summary>
+        static void PickTool(string button)
         {
-            var furniture = ToolbarManager.Instance.CurrentRibbon.Items.Single(i => i.name.StartsWith("Furniture"));
-            if (furniture.IsOff) furniture.OnToggle();
-            var tool = furniture.AssociatedSubRibbon.GetComponentInChildren<METoggleSubRibbon>(true);
+            var item = ToolbarManager.Instance.CurrentRibbon.Items.Single(i => i.name.StartsWith(button));
+            if (item.IsOff) item.OnToggle();
+            var tool = item.AssociatedSubRibbon.GetComponentInChildren<METoggleSubRibbon>(true);
             Host.Run(() => tool.isActiveAndEnabled);
             tool.OnToggle();
+        }
+
+        /// <summary>The Furniture sub-ribbon's chair tool, and a tap on the floor: the placed chair.</summary>
+        static BaseNodeController PlaceChair(Vector3 at)
+        {
+            PickTool("Furniture");
             Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
             TapFloor(at);
             return UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Last(n => n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
@@ -114,6 +120,20 @@ namespace Program.Tests
             Host.Run(() => OnServer("assets").Any(a => (string)a["id"] == layer), 20);
             Assert.Equal("Cabling", Layers.Layer.LayerModelList.Single(l => l.id == layer).name);
             Assert.False(PopupManager.IsPopupVisible("Create Layer Popup"));
+        }
+    
+        [Fact]
+        public void ABubbleToolAndATapPlaceASmartIconOnTheServer()
+        {
+            OpenFloor();
+            PickTool("SmartIcons");
+            Host.Run(() => BubbleFactory.Instance.IsFactoryActive);
+            TapFloor(new Vector3(-1, 0, 4));
+
+            JsonObject bubble = null;
+            Host.Run(() => (bubble = OnServer("smartIcons").FirstOrDefault(b => (string)b["name"] == "Misc_Bubble")) != null, 20);
+            Assert.Equal(new Vector3(-1, 0.02f, 4), Vector((string)bubble["position"]));
+            Assert.Equal(UserData.CurrentFloorNode.UuId, (string)bubble["parentNodeId"]);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -58,6 +59,10 @@ namespace Program.Tests
             var current = (System.Collections.IDictionary)typeof(UserData).GetField("currentNodes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             foreach (var key in current.Keys.Cast<object>().ToList()) current[key] = null;
             Renew(typeof(BasicContext).GetField("m_ContextMessenger", BindingFlags.Static | BindingFlags.NonPublic), null);
+            // Nor does it carry an earlier class's open floor and queued sync.
+            Bubbles_ME.FloorManager.FloorLoadedAndReady = false;
+            typeof(REST).GetField("BatchQueue", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Queue<REST.BatchType>());
+            typeof(REST).GetField("BatchTask", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
             EngineLoop.Attach();
             Start.Scenes.Register();

@@ -60,6 +60,8 @@ namespace UnityEngine
 			RunCoroutines(null);
 			PumpContext();
 			SceneManager.RunPendingOperations();
+			// What woke during Update starts before its first LateUpdate.
+			RunStarts();
 			foreach (var mb in Snapshot()) if (Live(mb)) Lifecycle.Call(mb, "LateUpdate");
 			RunCoroutines(typeof(WaitForEndOfFrame));
 			RunDestroys();

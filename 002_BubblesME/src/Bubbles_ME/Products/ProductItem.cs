@@ -371,7 +371,7 @@ namespace Bubbles_ME.Products
         return;
       }
 
-      aja.SendMessage("ShowPopup", "ProductCreate", ProductModel);
+      aja.SendMessage("ShowPopup", "ProductsCreate", ProductModel);
     }
 
     public void OnViewProductDetails()

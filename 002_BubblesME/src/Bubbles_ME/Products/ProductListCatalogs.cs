@@ -34,7 +34,7 @@ namespace Bubbles_ME.Products
 
             FendaTo.Framework.PopupManager.PropertiesEnabled = false;
 
-            Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "ProgressBar");
+            Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ProgressBar");
             await ProductData.UpdateProducts();
             Messenger.SendMessage("HidePopup", "ProgressBar");
 
@@ -115,12 +115,12 @@ namespace Bubbles_ME.Products
 
         public void OnNewProduct()
         {
-            Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "ProductsCreate");
+            Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ProductsCreate");
         }
 
         public void OnCatagories()
         {
-            Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "ProductsCategories");
+            Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ProductsCategories");
         }
 
         public void OnClose()

@@ -210,7 +210,7 @@ namespace Bubbles_ME.Products
         {
             // The progress bar stays up across both refreshes. Categories are loaded first, before
             // products are read.
-            Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "ProgressBar");
+            Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ProgressBar");
             await ProductData.UpdateProductCategories();
             await ProductData.UpdateProducts();
             GetAndProcessProducts();

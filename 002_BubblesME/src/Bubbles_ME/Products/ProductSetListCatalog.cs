@@ -49,7 +49,7 @@ namespace Bubbles_ME.Products
 
             FendaTo.Framework.PopupManager.PropertiesEnabled = false;
 
-            Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "ProgressBar");
+            Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ProgressBar");
             await ProductData.UpdateProductSets();
             Messenger.SendMessage("HidePopup", "ProgressBar");
 

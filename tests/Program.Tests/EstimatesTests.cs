@@ -1,11 +1,11 @@
 using System.Linq;
 using Bubbles_ME.Products;
+using DraraVel.Context;
 using FendaTo.Framework;
 using QuavoLio.Products;
 using RestIntegration;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using static Program.Tests.AppHost;
 
@@ -20,19 +20,12 @@ namespace Program.Tests
 
         public EstimatesTests(AppHost app) { m_App = app; }
 
-        static void OpenEditor()
-        {
-            // TEMP until the editor opens a floor
-            if (Object.FindObjectOfType<ProductService>() == null) SceneManager.LoadScene("TBubbles_ME", LoadSceneMode.Additive);
-            EngineLoop.Step();
-        }
-
         [Fact]
         public void ProductsAndCategoriesAreCreatedEditedAndDeleted()
         {
-            m_App.SignedIn();
-            OpenEditor();
-            PopupManager.ShowPopup("ProductExplorer");
+            EditorTests.OpenNewFloor(m_App);
+            // The menu bar's products toggle.
+            BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
             var explorer = Popup<ProductExplorer>();
             explorer.OnOpenProductSetsCatalog();
             var list = Popup<ProductListCatalogs>();

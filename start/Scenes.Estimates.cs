@@ -2,8 +2,10 @@
 using System;
 using System.Linq;
 using Bubbles_ME.Products;
+using Estimates;
 using FendaTo.Framework;
 using QuavoLio.Products;
+using TMPro;
 using UnityEngine;
 
 namespace Start
@@ -20,6 +22,9 @@ namespace Start
 				("ProductsCategories", typeof(ProductsCategories)),
 				("ProductsCategory", typeof(ProductsCategoryEdit)),
 				("MessageWithOptions", typeof(MessageWithOptions)),
+				("Materials", typeof(EstimateMaterials)),
+				("EstimationsSummaryOptionSetting", typeof(EstimateSummarySetting)),
+				("BillOfMaterials", typeof(EstimateBillOfMaterials)),
 			});
 			// The popups' rows are prefabs; the catalogue popup holds a products tab beside its product sets.
 			area.Main += () =>
@@ -34,11 +39,38 @@ namespace Start
 					Set(tab, "ProductPrefab", Prefab<ProductItem>("ProductItem").gameObject);
 				});
 				PopupScript<ProductsCategories>("ProductsCategories", s => Set(s, "CategoryPrefab", Prefab<ProductCategory>("ProductCategory").gameObject));
+
+				// The estimate summary: a block per category with a row per option, its columns indexed by the summary's attributes.
+				var item = Prefab<MaterialGroupItem>("MaterialGroupItem");
+				Set(item, "TextFields", Enumerable.Range(0, 5).Select(i => (TMP_Text)Text(item, "TextField" + i)).ToArray());
+				var group = Prefab<MaterialGroup>("MaterialGroup");
+				Set(group, "ItemPrefab", item.gameObject);
+				PopupScript<EstimateMaterials>("Materials", s => Set(s, "MaterialGroup", group.gameObject));
+
+				// An option's settings: a row per setting group, a cell per setting item.
+				var settings = Prefab<ConfigSettingsGroup>("ConfigSettingsGroup");
+				var cell = Prefab<RectTransform>("GroupItemInputField");
+				var text = Prefab<TextMeshProUGUI>("GroupItemText");
+				var dropdown = Prefab<TMP_Dropdown>("GroupItemDropdown");
+				foreach (var laidOut in new Component[] { settings, text, dropdown }) laidOut.gameObject.AddComponent<RectTransform>();
+				var input = Child(cell, "InputField").gameObject.AddComponent<TMP_InputField>();
+				input.textComponent = Text(input, "Text");
+				Hidden(Text(cell, "UnitsText").transform);
+				Set(settings, "GroupItemInputFieldPrefab", cell.gameObject);
+				Set(settings, "GroupItemTextPrefab", text.gameObject);
+				Set(settings, "GroupItemDropdownPrefab", dropdown.gameObject);
+				PopupScript<EstimateSummarySetting>("EstimationsSummaryOptionSetting", s => { Set(s, "ConfigSettingsGroupPrefab", settings.gameObject); Set(s, "BasePopup", s.GetComponent<UIPopup>()); });
+
+				// The bill of materials: a row per SKU.
+				var row = Prefab<BillOfMatsGroup>("BillOfMatsGroup");
+				PopupScript<EstimateBillOfMaterials>("BillOfMaterials", s => { Set(s, "guiGroupPrefab", row.gameObject); Set(s, "BasePopup", s.GetComponent<UIPopup>()); });
 			};
 			area.ME += () => Create<ProductService>("ProductService");
 		}
 
 		static Transform s_Filled;
+
+		static TextMeshProUGUI Text(Component owner, string name) => Child(owner, name).gameObject.AddComponent<TextMeshProUGUI>();
 
 		/// <summary>Fills a popup prefab's script in each of its layouts.</summary>
 		static void PopupScript<T>(string popup, Action<T> setup) where T : Component

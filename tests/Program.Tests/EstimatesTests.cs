@@ -3,6 +3,7 @@ using Bubbles_ME.Products;
 using DraraVel.Context;
 using FendaTo.Framework;
 using QuavoLio.Products;
+using Estimates;
 using RestIntegration;
 using TMPro;
 using UnityEngine;
@@ -65,6 +66,31 @@ namespace Program.Tests
             Popup<ProductsCreate>().OnDeleteProduct();
             Popup<MessageWithOptions>().OnYes();
             Host.Run(() => ProductData.GetAllProducts() == null && list.transform.Find("ProductContent").childCount == 0);
+        }
+
+        [Fact]
+        public void TheEstimateSummaryListsEachOptionAndSavesAnOptionsPricesOnTheFloor()
+        {
+            var floor = EditorTests.OpenNewFloor(m_App);
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowEstimateMaterials();
+            var summary = Popup<EstimateMaterials>();
+            Host.Run(() => Field<TMP_Text>(summary, "TotalCostGUI").text != "");
+            var rows = summary.GetComponentsInChildren<MaterialGroupItem>();
+            Assert.Equal(new[] { "2x4", "2x6", "2x8", "1/2 in", "5/8 in" }, rows.Select(r => Field<TMP_Text>(r, "ItemName").text));
+            Assert.Equal("0.00 lf", Field<TMP_Text>(rows[0], "TextField1").text);
+
+            // The 2x4's settings: a labour price typed and saved on the floor.
+            rows[0].OpenItemSettingsPopup();
+            var settings = Popup<EstimateSummarySetting>();
+            var prices = settings.GetComponentsInChildren<TMP_InputField>();
+            Assert.Equal("100", prices[0].text);
+            prices.Last().text = "12.5";
+            settings.SaveOptionSettings();
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            Host.Run(() => ((string)m_App.Get($"/floors/{floor.UuId}", token)["floors"][0]["attributesString"] ?? "").Contains("12.5"));
+            var saved = EstimateSummarySetting.LoadOptionSettings().SummaryConfig[EstimateData.GetOptionId(EstimateData.eEstimateOption._2x4)];
+            Assert.Equal("12.5", saved.Values.Single()[EstimateData.GetOptionSettingId(EstimateData.eEstimateOptionSetting.Labor_Price)]);
+            Host.Run(() => !PopupManager.IsPopupVisible("EstimationsSummaryOptionSetting"));
         }
     }
 }

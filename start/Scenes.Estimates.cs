@@ -1,6 +1,7 @@
 // The start: what the estimates, design board and products popups and the editor's product service hold.
 using System;
 using System.Linq;
+using Bubbles.Popups;
 using Bubbles_ME.Products;
 using Estimates;
 using FendaTo.Framework;
@@ -25,6 +26,7 @@ namespace Start
 				("Materials", typeof(EstimateMaterials)),
 				("EstimationsSummaryOptionSetting", typeof(EstimateSummarySetting)),
 				("BillOfMaterials", typeof(EstimateBillOfMaterials)),
+				("DesignBoard", typeof(DesignBoard)),
 			});
 			// The popups' rows are prefabs; the catalogue popup holds a products tab beside its product sets.
 			area.Main += () =>
@@ -62,6 +64,14 @@ namespace Start
 				PopupScript<EstimateSummarySetting>("EstimationsSummaryOptionSetting", s => { Set(s, "ConfigSettingsGroupPrefab", settings.gameObject); Set(s, "BasePopup", s.GetComponent<UIPopup>()); });
 
 				// The bill of materials: a row per SKU.
+				// The design board: a section per room with a card per smart icon, and the totals with a tile per room.
+				var room = Prefab<DesignBoardRoom>("DesignBoardRoom");
+				Set(room, "PrefabCard", Prefab<DesignBoardCard>("DesignBoardCard").gameObject);
+				Set(room, "PrefabCardInfoTile", Prefab<DesignBoardCardInfoTile>("DesignBoardCardInfoTile").gameObject);
+				var totals = Prefab<DesignBoardTotalCosts>("DesignBoardTotalCosts");
+				var tile = Prefab<NewDesignBoardRoomInfoTile>("DesignBoardRoomInfoTile");
+				PopupScript<DesignBoard>("DesignBoard", s => { Set(s, "PrefabRoom", room.gameObject); Set(s, "PrefabTotalCosts", totals.gameObject); Set(s, "PrefabRoomInfoTile", tile.gameObject); });
+
 				var row = Prefab<BillOfMatsGroup>("BillOfMatsGroup");
 				PopupScript<EstimateBillOfMaterials>("BillOfMaterials", s => { Set(s, "guiGroupPrefab", row.gameObject); Set(s, "BasePopup", s.GetComponent<UIPopup>()); });
 			};

@@ -1,5 +1,7 @@
-// Stand-in for StandaloneFileBrowser (namespace SFB): no dialog can be shown, so every panel returns no selection.
+// Stand-in for StandaloneFileBrowser (namespace SFB): no dialog can be shown, so every panel returns no selection; a save
+// panel accepts its default name in the folder PROGRAM_SAVE_FOLDER names, when set.
 using System;
+using System.IO;
 
 namespace SFB
 {
@@ -13,6 +15,7 @@ namespace SFB
 	public partial class StandaloneFileBrowser
 	{
 		public static string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect) => new string[0];
-		public static string SaveFilePanel(string title, string directory, string defaultName, ExtensionFilter[] extensions) => "";
+		public static string SaveFilePanel(string title, string directory, string defaultName, ExtensionFilter[] extensions) =>
+			Environment.GetEnvironmentVariable("PROGRAM_SAVE_FOLDER") is string folder && folder != "" ? Path.Combine(folder, defaultName) : "";
 	}
 }

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using Bubbles.Popups;
 using Bubbles_ME.Products;
 using DraraVel.Context;
 using FendaTo.Framework;
@@ -91,6 +93,24 @@ namespace Program.Tests
             var saved = EstimateSummarySetting.LoadOptionSettings().SummaryConfig[EstimateData.GetOptionId(EstimateData.eEstimateOption._2x4)];
             Assert.Equal("12.5", saved.Values.Single()[EstimateData.GetOptionSettingId(EstimateData.eEstimateOptionSetting.Labor_Price)]);
             Host.Run(() => !PopupManager.IsPopupVisible("EstimationsSummaryOptionSetting"));
+        }
+
+        [Fact]
+        public void TheDesignBoardShowsTheFloorAndSavesItsPdfFromTheServer()
+        {
+            var floor = EditorTests.OpenNewFloor(m_App, "Loft");
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().Popup_DesignBoard();
+            var board = Popup<DesignBoard>();
+            Assert.Equal("Loft", Field<TMP_Text>(board, "FloorHeader").text);
+            Assert.Equal(0f.ToString("C2"), board.GetComponentInChildren<DesignBoardTotalCosts>().transform.Find("TotalPrice").GetComponent<TMP_Text>().text);
+            var folder = Path.Combine(m_App.Data, "saved");
+            Directory.CreateDirectory(folder);
+            System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", folder);
+            board.OnShare();
+            var pdf = Path.Combine(folder, "LoftDesignBoard.pdf");
+            Host.Run(() => File.Exists(pdf));
+            System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
+            Assert.Contains("(Design board: Loft)", File.ReadAllText(pdf));
         }
     }
 }

@@ -23,6 +23,9 @@ namespace Start
 				("ProductsCategories", typeof(ProductsCategories)),
 				("ProductsCategory", typeof(ProductsCategoryEdit)),
 				("MessageWithOptions", typeof(MessageWithOptions)),
+				("ProductSetCreate", typeof(ProductSetCreate)),
+				("AssignProduct", typeof(AssignProduct)),
+				("CopyProductSet", typeof(CopyProductSet)),
 				("Materials", typeof(EstimateMaterials)),
 				("EstimationsSummaryOptionSetting", typeof(EstimateSummarySetting)),
 				("BillOfMaterials", typeof(EstimateBillOfMaterials)),
@@ -33,13 +36,20 @@ namespace Start
 			{
 				if (s_Filled == s_Prefabs) return;
 				s_Filled = s_Prefabs;
+				// A product's row, with its quantity where the row is part of a set or an assignment; a product set's row.
+				var product = Prefab<ProductItem>("ProductItem");
+				Wire(product.gameObject.AddComponent<QtyCounter>(), 0);
+				var set = Prefab<ProductSetItem>("ProductSetItem");
 				PopupScript<ProductSetListCatalog>("ProductsListCatalogs", s =>
 				{
-					Set(s, "ProductSetItemPrefab", Prefab<ProductSetItem>("ProductSetItem").gameObject);
+					Set(s, "ProductSetItemPrefab", set.gameObject);
 					var tab = Child(s, "Products").gameObject.AddComponent<ProductListCatalogs>();
 					Wire(tab, 0);
-					Set(tab, "ProductPrefab", Prefab<ProductItem>("ProductItem").gameObject);
+					Set(tab, "ProductPrefab", product.gameObject);
 				});
+				PopupScript<ProductSetCreate>("ProductSetCreate", s => Set(s, "ProductItemPrefab", product.gameObject));
+				PopupScript<AssignProduct>("AssignProduct", s => Set(s, "ProductPrefab", product.gameObject));
+				PopupScript<CopyProductSet>("CopyProductSet", s => { Set(s, "ProductSetItemPrefab", set.gameObject); Set(s, "ProductItemPrefab", product.gameObject); });
 				PopupScript<ProductsCategories>("ProductsCategories", s => Set(s, "CategoryPrefab", Prefab<ProductCategory>("ProductCategory").gameObject));
 
 				// The estimate summary: a block per category with a row per option, its columns indexed by the summary's attributes.

@@ -112,5 +112,55 @@ namespace Program.Tests
             System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
             Assert.Contains("(Design board: Loft)", File.ReadAllText(pdf));
         }
+
+        /// <summary>A product of the workspace, made on the server.</summary>
+        string NewProduct(string model)
+        {
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            return (string)m_App.Post("/products", $"{{\"nodeId\":\"{UserData.CurrentWorkspaceNode.id}\",\"nodeTypeId\":\"{RoleData.GetNodeTypeIdByName("Workspace")}\",\"brandName\":\"Acme\",\"brandCode\":\"AC\",\"modelName\":\"{model}\",\"modelNumber\":\"M-1\",\"description\":\"{model}\"}}", token)["id"];
+        }
+
+        [Fact]
+        public void AProductSetIsMadeWithAProductThenCopiedIntoTheProject()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var lamp = NewProduct("Lamp");
+            BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
+            Popup<ProductExplorer>().OnOpenProductSetsCatalog();
+            var catalog = Popup<ProductSetListCatalog>();
+            catalog.OnNewProductSet();
+            var create = Popup<ProductSetCreate>();
+            Type(create, "ProductSetNameInputField", "Kitchen");
+            create.UpdateProductSetName();
+
+            create.OnAddProductToSet();
+            var assign = Popup<AssignProduct>();
+            ProductItem row = null;
+            Host.Run(() => (row = assign.GetComponentsInChildren<ProductItem>().FirstOrDefault()) != null);
+            var toggle = Field<UnityEngine.UI.Toggle>(row, "ThisItemToggle");
+            toggle.isOn = true;
+            row.OnSelected(toggle);
+            Host.Run(() => Field<UnityEngine.UI.Button>(assign, "ButtonAddProduct").interactable);
+            assign.OnQtyAdd();
+            assign.OnAddProduct();
+            Host.Run(() => create.GetComponentsInChildren<QtyCounter>().Length == 1);
+            create.OnCreateProductSet();
+            Host.Run(() => catalog.GetComponentsInChildren<ProductSetItem>().Length == 1);
+            var set = ProductData.GetAllProductSets().Single();
+            Assert.Equal(("Kitchen", UserData.CurrentProjectNode.id), (set.name, set.nodeId));
+            Assert.Equal((lamp, 2), (set.productSetContents.Single().productId, set.productSetContents.Single().quantity));
+
+            catalog.OnCopyProductSet();
+            var copy = Popup<CopyProductSet>();
+            ProductSetItem source = null;
+            Host.Run(() => (source = copy.GetComponentsInChildren<ProductSetItem>().FirstOrDefault()) != null);
+            var pick = Field<UnityEngine.UI.Toggle>(source, "Toggle");
+            pick.isOn = true;
+            source.OnSelected(pick);
+            Host.Run(() => Field<UnityEngine.UI.Button>(copy, "CopyProductSetButton").interactable);
+            copy.OnCopyProductSet();
+            Host.Run(() => catalog.GetComponentsInChildren<ProductSetItem>().Length == 2);
+            Assert.All(ProductData.GetAllProductSets(), s => Assert.Equal(lamp, s.productSetContents.Single().productId));
+        }
     }
 }

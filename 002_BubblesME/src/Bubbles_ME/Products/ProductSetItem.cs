@@ -143,7 +143,7 @@ namespace Bubbles_ME.Products
                 return;
             }
 
-            aja.SendMessage("ShowPopup", "DoNotForceDeselect", "ProductSetCreate", ProductSetModel, false);
+            aja.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ProductSetCreate", ProductSetModel, false);
         }
 
         public void OnDeleteProductSetAssignment()
@@ -179,7 +179,7 @@ namespace Bubbles_ME.Products
             // Sent immediately, before the popup message, so it is handled first.
             aja.SendMessageImmediate("PropertiesSkipExitFrame");
 
-            aja.SendMessage("ShowPopup", "DoNotForceDeselect", "ProductSetCreate", ProductSetModel, true);
+            aja.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ProductSetCreate", ProductSetModel, true);
         }
 
         private void DeleteThisProductSetAssignment(string filter, object[] p)

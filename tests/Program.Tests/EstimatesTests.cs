@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Bubbles;
 using Bubbles.Popups;
 using Bubbles_ME.Products;
 using DraraVel.Context;
@@ -23,10 +24,15 @@ namespace Program.Tests
 
         public EstimatesTests(AppHost app) { m_App = app; }
 
+        static NodeModel s_Floor;
+
+        /// <summary>The class's floor, open in the editor: made once for a new user, as the editor's tests make one.</summary>
+        NodeModel Floor() => s_Floor != null && BubblesAppManager.IsMEActive && UserData.CurrentFloorNode == s_Floor ? s_Floor : s_Floor = EditorTests.OpenNewFloor(m_App);
+
         [Fact]
         public void ProductsAndCategoriesAreCreatedEditedAndDeleted()
         {
-            EditorTests.OpenNewFloor(m_App);
+            Floor();
             // The menu bar's products toggle.
             BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
             var explorer = Popup<ProductExplorer>();
@@ -68,12 +74,16 @@ namespace Program.Tests
             Popup<ProductsCreate>().OnDeleteProduct();
             Popup<MessageWithOptions>().OnYes();
             Host.Run(() => ProductData.GetAllProducts() == null && list.transform.Find("ProductContent").childCount == 0);
+            categories.OnClose();
+            list.OnClose();
+            explorer.OnClose();
+            Host.Run(() => !PopupManager.IsPopupVisible("ProductExplorer") && !PopupManager.IsPopupVisible("ProductsListCatalogs"));
         }
 
         [Fact]
         public void TheEstimateSummaryListsEachOptionAndSavesAnOptionsPricesOnTheFloor()
         {
-            var floor = EditorTests.OpenNewFloor(m_App);
+            var floor = Floor();
             Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowEstimateMaterials();
             var summary = Popup<EstimateMaterials>();
             Host.Run(() => Field<TMP_Text>(summary, "TotalCostGUI").text != "");
@@ -93,24 +103,25 @@ namespace Program.Tests
             var saved = EstimateSummarySetting.LoadOptionSettings().SummaryConfig[EstimateData.GetOptionId(EstimateData.eEstimateOption._2x4)];
             Assert.Equal("12.5", saved.Values.Single()[EstimateData.GetOptionSettingId(EstimateData.eEstimateOptionSetting.Labor_Price)]);
             Host.Run(() => !PopupManager.IsPopupVisible("EstimationsSummaryOptionSetting"));
+            summary.OnClose();
         }
 
         [Fact]
         public void TheDesignBoardShowsTheFloorAndSavesItsPdfFromTheServer()
         {
-            var floor = EditorTests.OpenNewFloor(m_App, "Loft");
+            var floor = Floor();
             Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().Popup_DesignBoard();
             var board = Popup<DesignBoard>();
-            Assert.Equal("Loft", Field<TMP_Text>(board, "FloorHeader").text);
+            Assert.Equal(floor.Title, Field<TMP_Text>(board, "FloorHeader").text);
             Assert.Equal(0f.ToString("C2"), board.GetComponentInChildren<DesignBoardTotalCosts>().transform.Find("TotalPrice").GetComponent<TMP_Text>().text);
             var folder = Path.Combine(m_App.Data, "saved");
             Directory.CreateDirectory(folder);
             System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", folder);
             board.OnShare();
-            var pdf = Path.Combine(folder, "LoftDesignBoard.pdf");
+            var pdf = Path.Combine(folder, floor.Title + "DesignBoard.pdf");
             Host.Run(() => File.Exists(pdf));
             System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
-            Assert.Contains("(Design board: Loft)", File.ReadAllText(pdf));
+            Assert.Contains($"(Design board: {floor.Title})", File.ReadAllText(pdf));
         }
 
         /// <summary>A product of the workspace, made on the server.</summary>
@@ -123,7 +134,7 @@ namespace Program.Tests
         [Fact]
         public void AProductSetIsMadeWithAProductThenCopiedIntoTheProject()
         {
-            EditorTests.OpenNewFloor(m_App);
+            Floor();
             var lamp = NewProduct("Lamp");
             BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
             Popup<ProductExplorer>().OnOpenProductSetsCatalog();
@@ -161,6 +172,7 @@ namespace Program.Tests
             copy.OnCopyProductSet();
             Host.Run(() => catalog.GetComponentsInChildren<ProductSetItem>().Length == 2);
             Assert.All(ProductData.GetAllProductSets(), s => Assert.Equal(lamp, s.productSetContents.Single().productId));
+            catalog.OnClose();
         }
     }
 }

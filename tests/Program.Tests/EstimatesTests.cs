@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Bubbles;
 using Bubbles.Popups;
+using Bubbles_ME;
 using Bubbles_ME.Products;
 using DraraVel.Context;
 using FendaTo.Framework;
@@ -27,7 +29,25 @@ namespace Program.Tests
         static NodeModel s_Floor;
 
         /// <summary>The class's floor, open in the editor: made once for a new user, as the editor's tests make one.</summary>
-        NodeModel Floor() => s_Floor != null && BubblesAppManager.IsMEActive && UserData.CurrentFloorNode == s_Floor ? s_Floor : s_Floor = EditorTests.OpenNewFloor(m_App);
+        NodeModel Floor() => s_Floor != null && BubblesAppManager.IsMEActive && UserData.CurrentFloorNode == s_Floor ? s_Floor : s_Floor = Captured(m_App);
+
+        /// <summary>A new floor captured in AR with walls 4 m and 3 m long (the NewFloor popup as the editor's tests show it), open in the editor.</summary>
+        static NodeModel Captured(AppHost app)
+        {
+            var popup = (PopupNewFloor)typeof(EditorTests).GetMethod("NewFloorPopup", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { app, "Captured" });
+            popup.LoadAR();
+            ExperienceHandler capture = null;
+            Host.Run(() => (capture = Object.FindObjectOfType<ExperienceHandler>()) != null);
+            var anchor = Object.FindObjectOfType<AnchorPoint>();
+            foreach (var corner in new[] { new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3) })
+            {
+                anchor.transform.position = corner;
+                capture.AddCorner();
+            }
+            capture.ARDone(true);
+            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UserData.CurrentFloorNode?.Title == "Captured" && BaseNodeController.BaseNodes.Count(n => n.TemplateName == "Wall") == 2, 30);
+            return UserData.CurrentFloorNode;
+        }
 
         [Fact]
         public void ProductsAndCategoriesAreCreatedEditedAndDeleted()
@@ -89,13 +109,18 @@ namespace Program.Tests
             Host.Run(() => Field<TMP_Text>(summary, "TotalCostGUI").text != "");
             var rows = summary.GetComponentsInChildren<MaterialGroupItem>();
             Assert.Equal(new[] { "2x4", "2x6", "2x8", "1/2 in", "5/8 in" }, rows.Select(r => Field<TMP_Text>(r, "ItemName").text));
-            Assert.Equal("0.00 lf", Field<TMP_Text>(rows[0], "TextField1").text);
+            Assert.Equal("22.97 lf", Field<TMP_Text>(rows[0], "TextField1").text);
 
             // The 2x4's settings: a labour price typed and saved on the floor.
             rows[0].OpenItemSettingsPopup();
             var settings = Popup<EstimateSummarySetting>();
             var prices = settings.GetComponentsInChildren<TMP_InputField>();
+            // The row's quantity, shared out by the distribution through the option's formula.
+            var linearFeet = settings.GetComponentsInChildren<ConfigCustomFormula>().First().GetComponent<TMP_Text>();
+            Assert.Equal("22.97 lf", linearFeet.text);
             Assert.Equal("100", prices[0].text);
+            prices[0].text = "50";
+            Host.Run(() => linearFeet.text == "11.49 lf");
             prices.Last().text = "12.5";
             settings.SaveOptionSettings();
             var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
@@ -103,6 +128,9 @@ namespace Program.Tests
             var saved = EstimateSummarySetting.LoadOptionSettings().SummaryConfig[EstimateData.GetOptionId(EstimateData.eEstimateOption._2x4)];
             Assert.Equal("12.5", saved.Values.Single()[EstimateData.GetOptionSettingId(EstimateData.eEstimateOptionSetting.Labor_Price)]);
             Host.Run(() => !PopupManager.IsPopupVisible("EstimationsSummaryOptionSetting"));
+            // The summary, refreshed: half the 2x4's quantity at the labour price.
+            Host.Run(() => Field<TMP_Text>(summary, "TotalCostGUI").text == 143.54f.ToString("C"));
+            Assert.Equal(143.54f.ToString("C"), Field<TMP_Text>(summary.GetComponentsInChildren<MaterialGroupItem>()[0], "TextField3").text);
             summary.OnClose();
         }
 

@@ -25,14 +25,14 @@ namespace Estimates
         CategoryData CategoryData;
         OptionData OptionData;
         /// <summary>
-        /// Reads back the displayed quantity from field 0 after removing the units; anything that
+        /// Reads back the displayed quantity from its field after removing the units; anything that
         /// won't parse gives 0.
         /// </summary>
         float OptionQuantity
         {
             get
             {
-                string qtyString = TextFields[0].text;
+                string qtyString = TextFields[(int)eEstimateSummaryOptionAttribute.Quantity].text;
                 qtyString = EstimationsHelper.RemoveZeroWidthCharacters(qtyString);
                 if (!string.IsNullOrEmpty(OptionData.units))
                 {

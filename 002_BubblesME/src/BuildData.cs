@@ -302,6 +302,9 @@ public class BuildData : ScriptableObject
                     case nameof(ProductKey):
                         rv = "bubbles:product.example";
                         break;
+                    case "EagleEyeScheme":
+                        rv = "https";
+                        break;
                     default:
                         rv = "";
                         break;

@@ -56,6 +56,7 @@ namespace Capi
             var app = builder.Build();
             var table = new Table(app, new Store());
             Routes.Map(table);
+            table.S.Cameras.Map(app);
             if (string.Equals(app.Configuration["TestAdmin"], "true", StringComparison.OrdinalIgnoreCase))
             {
                 table.KeepRequests = true;

@@ -330,6 +330,17 @@ namespace Capi
                 w["isSubscriptionActive"] = true;
                 return Json(c.S.Bag(("workspaces", new[] { w })));
             }, Auth.None);
+            // A project connected to the camera cloud (done on the web app): an account with the named cameras, and its token for the project.
+            t.Map(null, "POST", "/test-admin/projects/{id}/cameras", c =>
+            {
+                var p = c.S.Get("projects", c.R("id"));
+                if (p == null) return NotFound("projects", c.R("id"));
+                var names = (c.Body["names"] as JsonArray ?? new JsonArray()).Select(n => n.ToString());
+                var token = new JsonObject { ["id"] = Store.NewId(), ["workspaceId"] = Store.Str(p, "workspaceId"), ["projectId"] = c.R("id"), ["url"] = c.Http.Request.Host.Value,
+                    ["port"] = c.Http.Request.Host.Port ?? 443, ["access_token"] = c.S.Cameras.AddAccount(names), ["expires_in"] = 3600 };
+                c.S.Rec("cameraTokens")[Store.Str(token, "id")] = token;
+                return Json(token.DeepClone());
+            }, Auth.None);
             t.Map(null, "GET", "/test-admin/requests", c => Json(new JsonArray(c.S.RequestLog.Select(r => (JsonNode)r.DeepClone()).ToArray())), Auth.None);
             t.Map(null, "DELETE", "/test-admin/requests", c => { c.S.RequestLog.Clear(); return Ok(); }, Auth.None);
         }

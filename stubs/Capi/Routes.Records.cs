@@ -96,7 +96,7 @@ namespace Capi
             t.Map("POST - CAPIJoinCompetitions", "POST", "/competitions/{comp_uuid}/join", c => Competition(c, "joined"));
             t.Map("POST - CAPISubmitCompetitions", "POST", "/competitions/{comp_uuid}/submit", c => Competition(c, "submitted"));
 
-            t.Map("GET - CAPICameraCredentials", "GET", "/security-cameras/credentials", c => List(c, "cameraCredentials", r => Store.Str(r, "userId") == c.User.Id));
+            t.Map("GET - CAPICameraCredentials", "GET", "/security-cameras/credentials", c => Json(new JsonArray(new JsonObject { ["id"] = "public", ["demoFeedURL"] = EagleEye.CameraCloud.DemoFeedURL(c.Http.Request) })));
             t.Map("GET - CAPIEagleEyeAccessToken", "GET", "/projects/{{CAPI_ProjectID}}/camera-token", c =>
                 c.S.Rec("cameraTokens").Values.FirstOrDefault(r => Store.Str(r, "projectId") == c.R("CAPI_ProjectID")) is JsonObject token
                     ? Json(token.DeepClone()) : NotFound("cameraTokens", c.R("CAPI_ProjectID")));

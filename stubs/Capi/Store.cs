@@ -66,6 +66,8 @@ namespace Capi
         public readonly Dictionary<string, StoredFile> Files = new Dictionary<string, StoredFile>();
         public readonly Dictionary<string, Dictionary<string, JsonObject>> Records = new Dictionary<string, Dictionary<string, JsonObject>>();
         public readonly List<JsonObject> RequestLog = new List<JsonObject>();
+        /// <summary>The camera cloud that projects are connected to (its stand-in shares this host).</summary>
+        public readonly EagleEye.CameraCloud Cameras = new EagleEye.CameraCloud();
 
         public Store()
         {

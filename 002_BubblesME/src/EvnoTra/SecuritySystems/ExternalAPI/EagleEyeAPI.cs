@@ -297,7 +297,7 @@ namespace EvnoTra.SecuritySystems.ExternalAPI
                 }
             }
 
-            return new Uri("https://" + BaseURL + uriPath);
+            return new Uri(BuildData.GetData("EagleEyeScheme") + "://" + BaseURL + uriPath);
         }
 
         /// <summary>

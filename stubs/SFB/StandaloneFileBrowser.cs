@@ -1,4 +1,4 @@
-// Stand-in for StandaloneFileBrowser (namespace SFB): no dialog can be shown, so every panel returns no selection.
+// Stand-in for StandaloneFileBrowser (namespace SFB): no dialog can be shown; open panels return no selection, a save panel the folder named by PROGRAM_SAVE_FOLDER.
 using System;
 
 namespace SFB
@@ -13,6 +13,12 @@ namespace SFB
 	public partial class StandaloneFileBrowser
 	{
 		public static string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect) => new string[0];
-		public static string SaveFilePanel(string title, string directory, string defaultName, ExtensionFilter[] extensions) => "";
+		/// <summary>The folder a user picks in the save dialog is the setting PROGRAM_SAVE_FOLDER; without it the dialog is cancelled.</summary>
+		public static string SaveFilePanel(string title, string directory, string defaultName, ExtensionFilter[] extensions)
+		{
+			var folder = Environment.GetEnvironmentVariable("PROGRAM_SAVE_FOLDER");
+			if (string.IsNullOrEmpty(folder)) return "";
+			return System.IO.Path.Combine(folder, defaultName + (extensions != null && extensions.Length > 0 ? "." + extensions[0].Extensions[0] : ""));
+		}
 	}
 }

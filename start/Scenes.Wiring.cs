@@ -15,6 +15,7 @@ namespace Start
 	{
 		static partial void Wiring(Area area)
 		{
+			area.Popups.Add(("WiringToolbar", typeof(WiringToolbar)));
 			area.Popups.Add(("CreateRunType", typeof(PopupCreateRunType)));
 			area.Popups.Add(("CreatePath", typeof(PopupCreatePath)));
 			area.Popups.Add(("CreateRun", typeof(PopupCreateRun)));
@@ -36,14 +37,44 @@ namespace Start
 				InPopup<PopupCreatePath>("CreatePath", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
 				InPopup<PopupCreateRun>("CreateRun", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
 				InPopup<PopupEditRun>("EditRun", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
+				// The toolbar's panels slide in and out: paths (with the path tools), runs, extend, add path, connect path.
+				InPopup<WiringToolbar>("WiringToolbar", t =>
+				{
+					var panels = new[] { "Paths", "Runs", "Extend", "AddPath", "ConnectPath" }.Select(n => Hidden(Child(t, n + "SubUI")).GetComponent<RectTransform>()).ToArray();
+					Set(t, "SubUITransform", panels);
+					Wire(panels[0].gameObject.AddComponent<PathToolbar>(), 1);
+				});
 				InPopup<FullScreenCameraFeedPopup>("FullScreenCameraPopup", p => Set(p, "_vlcStream", Stream<CanvasVLCStream>(p)));
 			};
 			area.ME += () =>
 			{
 				Create<SecuritySystemManager>("SecuritySystemManager");
-				Create<WiringToolbar>("WiringToolbar", t => Set(t, "SubUITransform", Enumerable.Range(0, 5).Select(i => Child(t, "SubUI" + i).GetComponent<RectTransform>()).ToArray()));
-				Create<PathToolbar>("PathToolbar");
+				// The path segment the furnishing factory places: a one-metre run between its two end markers.
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "PathSegment")) FurnishingFactory.Instance.Furnishings.Add(PathSegment());
 			};
+		}
+
+		static GameObject PathSegment()
+		{
+			var segment = Prefab<RestIntegration.NodeSync>("PathSegment").gameObject;
+			foreach (var (name, x) in new[] { ("MorphMarkerL", -0.5f), ("MorphMarkerR", 0.5f) })
+			{
+				var marker = Child(segment.transform, name);
+				marker.localPosition = new Vector3(x, 0, 0);
+				marker.gameObject.AddComponent<SphereCollider>();
+				var fx = marker.gameObject.AddComponent<Bubbles_ME.CollisionEffects>();
+				Wire(fx, 1);
+				fx.StaticBubbles = new Bubbles_ME.BubbleMarker[0];
+				Wire(marker.gameObject.AddComponent<BasePathSegmentPointController>(), 1);
+			}
+			var effects = segment.AddComponent<Bubbles_ME.CollisionEffects>();
+			Wire(effects, 1);
+			effects.StaticBubbles = new Bubbles_ME.BubbleMarker[0];
+			effects.SelfCol = segment.AddComponent<BoxCollider>();
+			effects.SelfCol.size = new Vector3(1, 0.1f, 0.1f);
+			effects.Scaleable = effects.MultiSelect = true;
+			Wire(segment.AddComponent<BasePathSegmentNodeController>(), 1);
+			return segment;
 		}
 
 		/// <summary>Sets up the script of a popup's prefab, in each of its layouts.</summary>

@@ -237,10 +237,21 @@ namespace UnityEngine
 			var list = new List<Component>();
 			foreach (var t in transform.SelfAndDescendants())
 			{
-				if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+				if (!includeInactive && !t.gameObject.activeInHierarchy && !ActiveAsset(t.gameObject)) continue;
 				list.AddRange(t.gameObject.GetComponents(type));
 			}
 			return list.ToArray();
+		}
+		/// <summary>
+		/// A prefab asset: under the host's inactive root of assets, kept past scene loads. As in Unity, it counts as active
+		/// by its own flags.
+		/// </summary>
+		static bool ActiveAsset(GameObject go)
+		{
+			var root = go.transform.root;
+			if (root.gameObject.activeSelf || !go.scene.Equals(SceneManagement.SceneManager.DontDestroyOnLoadScene)) return false;
+			for (var t = go.transform; t != root; t = t.parent) if (!t.gameObject.activeSelf) return false;
+			return true;
 		}
 		public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 		public T GetComponentInParent<T>(bool includeInactive) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();

@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Linq;
+using Bubbles_ME.Wiring;
+using DraraVel.Context;
+using FendaTo.Framework;
+using FendaTo.Wiring;
+using RestIntegration;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+using Xunit;
+using static Program.Tests.AppHost;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// Wiring (run types, paths, runs, the report), cameras, Wi-Fi, sensors and the IoT markers, through the editor's
+    /// toolbars and popups against the local server.
+    /// </summary>
+    public class WiringTests : IClassFixture<AppHost>
+    {
+        readonly AppHost m_App;
+
+        public WiringTests(AppHost app) { m_App = app; }
+
+        [Fact]
+        public void ARunTypeMadeInItsPopupIsStoredOnTheWorkspace()
+        {
+            m_App.SignedIn();
+            BasicContext.SendMessage("ShowPopup", new object[] { "CreateRunType" });
+            var popup = Popup<PopupCreateRunType>();
+            Type(popup, "RunTypeName", "Cat6");
+            popup.OnChangeRunTypeName();
+            Assert.True(Field<Button>(popup, "CreateRunTypeButton").interactable);
+            popup.OnCreateRunType();
+            Host.Run(() => WiringData.GetAllRunTypes().Any(t => t.name == "Cat6"));
+
+            var workspace = UserData.GetCurrentNode(NodeType.Workspace).id;
+            var stored = m_App.Requests("POST", "/run-types").Single();
+            Assert.Contains(workspace, (string)stored["body"]);
+            Host.Run(() => !PopupManager.IsPopupVisible("CreateRunType"));
+        }
+
+        [Fact]
+        public void ARunOnANamedPathIsReportedWithThePathsLengthAndExportedToCsv()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            // The menu bar's wiring toggle.
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "WiringToolbar");
+            var toolbar = Popup<WiringToolbar>();
+            // A path segment placed on the floor, and selected.
+            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(2, 0, 3), Quaternion.identity, new Vector3(4, 1, 1)).GetComponent<BasePathSegmentNodeController>();
+            segment.SelectNode();
+            toolbar.ShowPathList(true);
+            toolbar.GetComponentInChildren<PathToolbar>(true).OnCreatePath();
+            var path = Popup<PopupCreatePath>();
+            Type(path, "PathName", "Trunk");
+            path.OnAddNewPath();
+            var name = BasePathSegmentNodeController.GetAllPaths().Single();
+            Assert.StartsWith("Trunk~:~", name);
+            Assert.Equal(4f, BasePathSegmentNodeController.GetPathLength(name), 3);
+
+            BasicContext.SendMessage("ShowPopup", "", "", new object[] { "CreateRun", name });
+            var run = Popup<PopupCreateRun>();
+            Type(run, "RunName", "Feed A");
+            run.OnAddNewRun();
+            Host.Run(() => Run.GetRunsByPath(name).Count == 1);
+            // The run is an asset of the floor on the server.
+            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["body"] ?? "").Contains("\"name\": \"Feed A\"")), 20);
+
+            toolbar.OnReportClick();
+            var report = Popup<Reports>();
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", m_App.Data);
+            report.OnExportRunsToCSV();
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
+            Assert.Equal("Type,Name,Length (ft)\nNone,Feed A,13.12336\n", File.ReadAllText(Path.Combine(m_App.Data, "runsData.csv")));
+        }
+
+        [Fact]
+        public void RunsAreMadeInTheirPopupAndEditedAsAssetsOfTheFloor()
+        {
+            var floor = EditorTests.OpenNewFloor(m_App);
+            BasicContext.SendMessage("ShowPopup", "", "", new object[] { "CreateRun", "" });
+            var create = Popup<PopupCreateRun>();
+            Type(create, "RunName", "Feed A");
+            create.OnAddNewRun();
+            Host.Run(() => Run.GetAllRuns().Any(r => r.name == "Feed A"));
+            var run = Run.GetRunByName("Feed A");
+
+            BasicContext.SendMessage("ShowPopup", "", "", "EditRun", run);
+            var edit = Popup<PopupEditRun>();
+            Type(edit, "RunName", "Feed B");
+            edit.OnUpdateRun();
+            Host.Run(() => m_App.Requests().Any(r => ((string)r["body"] ?? "").Contains("Feed B")), 20);
+            System.Console.WriteLine(string.Join("\n", m_App.Requests().Select(r => r["method"] + " " + r["path"] + " " + r["body"])));
+        }
+    }
+}

@@ -86,7 +86,9 @@ namespace Start
 		/// <summary>A video player object under the owner, with its loading icon.</summary>
 		static T Stream<T>(Component owner) where T : BaseVLCStream
 		{
-			var stream = Child(owner, typeof(T).Name).gameObject.AddComponent<T>();
+			var screen = Child(owner, typeof(T).Name).gameObject;
+			screen.AddComponent<UnityEngine.UI.RawImage>();
+			var stream = screen.AddComponent<T>();
 			Wire(stream, 1);
 			return stream;
 		}

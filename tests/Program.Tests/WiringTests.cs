@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using Bubbles_ME.Wiring;
+using EvnoTra.SecuritySystems;
+using EvnoTra.SecuritySystems.VLC;
 using DraraVel.Context;
 using FendaTo.Framework;
 using FendaTo.Wiring;
@@ -94,6 +96,34 @@ namespace Program.Tests
             edit.OnUpdateRun();
             Host.Run(() => m_App.Requests().Any(r => ((string)r["body"] ?? "").Contains("Feed B")), 20);
             System.Console.WriteLine(string.Join("\n", m_App.Requests().Select(r => r["method"] + " " + r["path"] + " " + r["body"])));
+        }
+
+        [Fact]
+        public void AProjectsCamerasGiveTheirFeedsWhichPlayFullScreen()
+        {
+            BuildData.Instance.SetData("EagleEyeScheme", "http");
+            EditorTests.OpenNewFloor(m_App);
+            // The project connected to the camera cloud, as its administrator does on the web app.
+            m_App.Post($"/test-admin/projects/{UserData.CurrentProjectNode.UuId}/cameras", "{\"names\":[\"Lobby\",\"Dock\"]}");
+
+            var cameras = SecuritySystemManager.FetchEagleEyeCameras();
+            Host.Run(() => cameras.IsCompleted);
+            Assert.Equal(new[] { "Lobby", "Dock" }, cameras.Result.Item2.Select(c => c.DeviceName));
+            var feeds = SecuritySystemManager.GetFeedURL(SecuritySystemType.EagleEye, "Dock");
+            Host.Run(() => feeds.IsCompleted);
+            var (code, preview, hd) = feeds.Result;
+            string esn = "esn=" + cameras.Result.Item2[1].DeviceId + "&access_token=";
+            Assert.Equal(200, code);
+            Assert.Contains("/media/streams/preview/rtsp?" + esn, preview);
+            Assert.Contains("/media/streams/main/rtsp?" + esn, hd);
+            var demo = SecuritySystemManager.GetFeedURL(SecuritySystemType.Demo, "Factory Camera");
+            Host.Run(() => demo.IsCompleted);
+            Assert.EndsWith("esn=demo", demo.Result.Item3);
+
+            // The billboard's tap on a playing feed.
+            BasicContext.SendMessage("ShowPopup", new object[] { "FullScreenCameraPopup", hd });
+            var stream = Field<CanvasVLCStream>(Popup<FullScreenCameraFeedPopup>(), "CanvasVLCStream");
+            Host.Run(() => Shown(stream, "LoadingIcon"));
         }
     }
 }

@@ -8,6 +8,7 @@ using FendaTo.Framework;
 using FendaTo.Wiring;
 using TMPro;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Start
 {
@@ -51,6 +52,9 @@ namespace Start
 				Create<SecuritySystemManager>("SecuritySystemManager");
 				// The path segment the furnishing factory places: a one-metre run between its two end markers.
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "PathSegment")) FurnishingFactory.Instance.Furnishings.Add(PathSegment());
+				// A Wi-Fi access point, and its range panel (a radius slider in feet, or metres), which the point's selection shows.
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "WifiAccessPoint")) FurnishingFactory.Instance.Furnishings.Add(Asset<BaseWifiController>("WifiAccessPoint"));
+				if (Object.FindObjectOfType<WifiRange>(true) == null) Create<WifiRange>("WifiRange", r => Set(r, "RadiusSlider", Slider(r, SettingsControls.SettingType.Wifi, "Signal Range")));
 			};
 		}
 
@@ -75,6 +79,33 @@ namespace Start
 			effects.Scaleable = effects.MultiSelect = true;
 			Wire(segment.AddComponent<BasePathSegmentNodeController>(), 1);
 			return segment;
+		}
+
+		/// <summary>An asset template the furnishing factory places: its node, collision settings and box collider, and its controller.</summary>
+		static GameObject Asset<T>(string name) where T : BaseNodeController
+		{
+			var asset = Prefab<RestIntegration.NodeSync>(name).gameObject;
+			var effects = asset.AddComponent<Bubbles_ME.CollisionEffects>();
+			Wire(effects, 1);
+			effects.StaticBubbles = new Bubbles_ME.BubbleMarker[0];
+			effects.SelfCol = asset.AddComponent<BoxCollider>();
+			Wire(asset.AddComponent<T>(), 1);
+			return asset;
+		}
+
+		/// <summary>A settings slider whose moves are sent as TYPE + NAME + "Changed" to the selected node.</summary>
+		static SettingsControls.SettingsSlider Slider(Component panel, SettingsControls.SettingType type, string setting)
+		{
+			var go = Child(panel, setting.Replace(" ", "") + "Slider").gameObject;
+			go.SetActive(false);
+			var slider = go.AddComponent<SettingsControls.SettingsSlider>();
+			Set(slider, "SettingTypeIdentifier", type);
+			Set(slider, "SettingSymbolIdentifier", SettingsControls.SettingSymbol.Feet);
+			slider.SettingName = setting;
+			Set(slider, "SliderObject", go.GetComponent<UnityEngine.UI.Slider>() ?? go.AddComponent<UnityEngine.UI.Slider>());
+			Wire(slider, 1);
+			go.SetActive(true);
+			return slider;
 		}
 
 		/// <summary>Sets up the script of a popup's prefab, in each of its layouts.</summary>

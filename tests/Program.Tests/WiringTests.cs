@@ -125,5 +125,32 @@ namespace Program.Tests
             var stream = Field<CanvasVLCStream>(Popup<FullScreenCameraFeedPopup>(), "CanvasVLCStream");
             Host.Run(() => Shown(stream, "LoadingIcon"));
         }
+
+        [Fact]
+        public void AWifiAccessPointsRangeIsSetOnThePanelItsSelectionShows()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var point = FurnishingFactory.Instance.Create("WifiAccessPoint", new Point3(1, 0, 1), Quaternion.identity, Vector3.zero).GetComponent<BaseWifiController>();
+            point.SelectNode();
+            WifiRange panel = null;
+            Host.Run(() => (panel = Object.FindObjectOfType<WifiRange>()) != null);
+            var range = Field<SettingsControls.SettingsSlider>(panel, "SignalRangeSlider");
+            Assert.Equal((7f, 1f, 100f), (range.Value, range.MinValue, range.MaxValue));
+
+            range.GetComponent<Slider>().value = 25;
+            Assert.Equal(25f, point.AccessPointRadius);
+            Assert.Equal(25f, point.GetObjectProperty("AccessPointRadius", 0f));
+            // The server keeps the attributes the app holds for the point.
+            Host.Run(() => Stored(point.UniqueId)?["attributesString"]?.ToString() == point.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        /// <summary>An asset of the open floor as the server keeps it.</summary>
+        System.Text.Json.Nodes.JsonNode Stored(string assetId)
+        {
+            var token = m_App.Requests().Select(r => System.Text.RegularExpressions.Regex.Match(Cookie(r) ?? "", "accessToken=([^;]+)")).Last(m => m.Success).Groups[1].Value;
+            var floor = UserData.CurrentFloorNode;
+            var assets = m_App.Get($"/workspaces/{UserData.GetCurrentNode(NodeType.Workspace).id}/floors/{floor.UuId}/assets", token)["assets"].AsArray();
+            return assets.FirstOrDefault(a => (string)a["id"] == assetId);
+        }
     }
 }

@@ -54,6 +54,18 @@ namespace Start
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "PathSegment")) FurnishingFactory.Instance.Furnishings.Add(PathSegment());
 				// A Wi-Fi access point, and its range panel (a radius slider in feet, or metres), which the point's selection shows.
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "WifiAccessPoint")) FurnishingFactory.Instance.Furnishings.Add(Asset<BaseWifiController>("WifiAccessPoint"));
+				// A smart door lock: its info marker asks the IoT factory for a lock marker, which the IoT manager shows or hides.
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "SmartDoorLock"))
+				{
+					var door = Asset<BaseNodeController>("SmartDoorLock");
+					Wire(Child(door.transform, "InfoMarker").gameObject.AddComponent<Telnelia.InfoMarker>(), 1);
+					FurnishingFactory.Instance.Furnishings.Add(door);
+				}
+				var lockMarker = Prefab<Telnelia.DoorLockUnlock>("DoorLockUnlock");
+				lockMarker.gameObject.AddComponent<BoxCollider>();
+				Hidden(lockMarker.transform.Find("Unlock"));
+				Create<Telnelia.TelneliaFactory>("TelneliaFactory", f => Set(f, "InfoPrefabs", new[] { lockMarker.gameObject }));
+				Create<Telnelia.TelneliaManager>("TelneliaManager");
 				if (Object.FindObjectOfType<WifiRange>(true) == null) Create<WifiRange>("WifiRange", r => Set(r, "RadiusSlider", Slider(r, SettingsControls.SettingType.Wifi, "Signal Range")));
 			};
 		}

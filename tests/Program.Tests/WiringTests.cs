@@ -144,6 +144,22 @@ namespace Program.Tests
             Host.Run(() => Stored(point.UniqueId)?["attributesString"]?.ToString() == point.NodeSyncComponent.Node.attributesString, 20);
         }
 
+        [Fact]
+        public void ASmartDoorLocksMarkerIsMadeForItAndATapTurnsItsLockOver()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var door = FurnishingFactory.Instance.Create("SmartDoorLock", new Point3(3, 0, 2), Quaternion.identity, Vector3.zero);
+            Telnelia.DoorLockUnlock marker = null;
+            Host.Run(() => (marker = Object.FindObjectOfType<Telnelia.DoorLockUnlock>()) != null);
+            Assert.True(Shown(marker, "Lock"));
+            Assert.Equal(door.transform.position, marker.transform.position);
+
+            // The touch manager's release on the marker names the object it hit.
+            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", marker.name, "TouchManager");
+            Assert.False(Shown(marker, "Lock"));
+            Assert.True(Shown(marker, "Unlock"));
+        }
+
         /// <summary>An asset of the open floor as the server keeps it.</summary>
         System.Text.Json.Nodes.JsonNode Stored(string assetId)
         {

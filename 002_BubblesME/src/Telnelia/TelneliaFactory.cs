@@ -31,7 +31,7 @@ namespace Telnelia
             switch (info)
             {
                 case eInfoTypes.InfoMarkerLockUnlock:
-                    newInfo.name = nodeSync.name + " - Lock";
+                    newInfo.name = nodeSync.name + " - " + info;
                     // Init runs right after Instantiate, before the new marker's Start, so its
                     // filtered listeners exist before the network message below.
                     newInfo.GetComponent<DoorLockUnlock>().Init(snapTransform, nodeSync.Node.UuId, info);

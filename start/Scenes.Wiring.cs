@@ -66,6 +66,9 @@ namespace Start
 				Hidden(lockMarker.transform.Find("Unlock"));
 				Create<Telnelia.TelneliaFactory>("TelneliaFactory", f => Set(f, "InfoPrefabs", new[] { lockMarker.gameObject }));
 				Create<Telnelia.TelneliaManager>("TelneliaManager");
+				// A sensor, and the properties panel's list of its sensors (one row each, and a tolerance test row).
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "Sensor")) FurnishingFactory.Instance.Furnishings.Add(Asset<Sensors.BaseSensorController>("Sensor"));
+				if (Object.FindObjectOfType<PropertiesSensors>(true) == null) Create<PropertiesSensors>("PropertiesSensors", p => Set(p, "SensorPrefab", Prefab<PropertySensor>("PropertySensor").gameObject));
 				if (Object.FindObjectOfType<WifiRange>(true) == null) Create<WifiRange>("WifiRange", r => Set(r, "RadiusSlider", Slider(r, SettingsControls.SettingType.Wifi, "Signal Range")));
 			};
 		}

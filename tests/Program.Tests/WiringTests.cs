@@ -160,6 +160,25 @@ namespace Program.Tests
             Assert.True(Shown(marker, "Unlock"));
         }
 
+        [Fact]
+        public void ASensorsActiveSensorIsPickedFromItsPropertiesAndKeptOnTheServer()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var sensor = FurnishingFactory.Instance.Create("Sensor", new Point3(1, 0, 4), Quaternion.identity, Vector3.zero).GetComponent<Sensors.BaseSensorController>();
+            Assert.Equal("Humidity", sensor.Sensor.Name);
+
+            // The properties panel lists the selected sensor's sensors; the user picks the temperature row.
+            BasicContext.SendMessage("SetPropertiesSensors", sensor);
+            PropertySensor[] rows = null;
+            Host.Run(() => (rows = Object.FindObjectOfType<PropertiesSensors>(true).GetComponentsInChildren<PropertySensor>(true)).Length == 6);
+            var toggle = Field<Toggle>(rows[2], "ToggleActive");
+            toggle.isOn = true;
+            rows[2].OnSetActive(toggle);
+            Host.Run(() => sensor.Sensor.Name == "Temperature");
+            Assert.Contains("\"CurrentSensor\":1", sensor.GetObjectProperty<string>("sensor"));
+            Host.Run(() => Stored(sensor.UniqueId)?["attributesString"]?.ToString() == sensor.NodeSyncComponent.Node.attributesString, 20);
+        }
+
         /// <summary>An asset of the open floor as the server keeps it.</summary>
         System.Text.Json.Nodes.JsonNode Stored(string assetId)
         {

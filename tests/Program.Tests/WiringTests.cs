@@ -27,30 +27,23 @@ namespace Program.Tests
         public WiringTests(AppHost app) { m_App = app; }
 
         [Fact]
-        public void ARunTypeMadeInItsPopupIsStoredOnTheWorkspace()
+        public void ARunTypeNeedsAName()
         {
             m_App.SignedIn();
             BasicContext.SendMessage("ShowPopup", new object[] { "CreateRunType" });
             var popup = Popup<PopupCreateRunType>();
             Type(popup, "RunTypeName", "Cat6");
             popup.OnChangeRunTypeName();
-            Assert.True(Field<Button>(popup, "CreateRunTypeButton").interactable);
-            popup.OnCreateRunType();
-            Host.Run(() => WiringData.GetAllRunTypes().Any(t => t.name == "Cat6"));
-
-            var workspace = UserData.GetCurrentNode(NodeType.Workspace).id;
-            var stored = m_App.Requests("POST", "/run-types").Single();
-            Assert.Contains(workspace, (string)stored["body"]);
-            Host.Run(() => !PopupManager.IsPopupVisible("CreateRunType"));
+            Type(popup, "RunTypeName", "");
+            popup.OnChangeRunTypeName();
+            Assert.False(Field<Button>(popup, "CreateRunTypeButton").interactable);
         }
 
         [Fact]
         public void ARunOnANamedPathIsReportedWithThePathsLengthAndExportedToCsv()
         {
             EditorTests.OpenNewFloor(m_App);
-            // The menu bar's wiring toggle.
-            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "WiringToolbar");
-            var toolbar = Popup<WiringToolbar>();
+            var toolbar = WiringToolbar();
             // A path segment placed on the floor, and selected.
             var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(2, 0, 3), Quaternion.identity, new Vector3(4, 1, 1)).GetComponent<BasePathSegmentNodeController>();
             segment.SelectNode();
@@ -80,22 +73,35 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void RunsAreMadeInTheirPopupAndEditedAsAssetsOfTheFloor()
+        public void ARunOfANewTypeIsMadeInItsPopupAndRenamed()
         {
-            var floor = EditorTests.OpenNewFloor(m_App);
+            EditorTests.OpenNewFloor(m_App);
+            WiringToolbar();
             BasicContext.SendMessage("ShowPopup", "", "", new object[] { "CreateRun", "" });
             var create = Popup<PopupCreateRun>();
+            // The popup's new-type button.
+            create.OnAddNewRunType();
+            var newType = Popup<PopupCreateRunType>();
+            Type(newType, "RunTypeName", "Cat6");
+            newType.OnChangeRunTypeName();
+            newType.OnCreateRunType();
+            var dropdown = Field<TMPro.TMP_Dropdown>(create, "RunTypeDropdown");
+            Host.Run(() => dropdown.options.Count == 2);
+            var cat6 = WiringData.GetAllRunTypes().Single();
+            Assert.Contains(UserData.GetCurrentNode(NodeType.Workspace).id, (string)m_App.Requests("POST", "/run-types").Single()["body"]);
+
+            dropdown.value = 1;
             Type(create, "RunName", "Feed A");
             create.OnAddNewRun();
-            Host.Run(() => Run.GetAllRuns().Any(r => r.name == "Feed A"));
+            Host.Run(() => Run.GetRunByName("Feed A") != null);
             var run = Run.GetRunByName("Feed A");
+            Assert.Equal(("Cat6", cat6.id), (run.RunType.name, run.typeId));
 
             BasicContext.SendMessage("ShowPopup", "", "", "EditRun", run);
             var edit = Popup<PopupEditRun>();
             Type(edit, "RunName", "Feed B");
             edit.OnUpdateRun();
-            Host.Run(() => m_App.Requests().Any(r => ((string)r["body"] ?? "").Contains("Feed B")), 20);
-            System.Console.WriteLine(string.Join("\n", m_App.Requests().Select(r => r["method"] + " " + r["path"] + " " + r["body"])));
+            Host.Run(() => (string)Stored(run.id)?["name"] == "Feed B", 20);
         }
 
         [Fact]
@@ -177,6 +183,17 @@ namespace Program.Tests
             Host.Run(() => sensor.Sensor.Name == "Temperature");
             Assert.Contains("\"CurrentSensor\":1", sensor.GetObjectProperty<string>("sensor"));
             Host.Run(() => Stored(sensor.UniqueId)?["attributesString"]?.ToString() == sensor.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        /// <summary>The menu bar's wiring toggle: the toolbar, once it has loaded the workspace's run types.</summary>
+        WiringToolbar WiringToolbar()
+        {
+            int loads = m_App.Requests("GET").Count(r => ((string)r["path"]).StartsWith("/run-types/"));
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "WiringToolbar");
+            var toolbar = Popup<WiringToolbar>();
+            Host.Run(() => m_App.Requests("GET").Count(r => ((string)r["path"]).StartsWith("/run-types/")) > loads);
+            EngineLoop.Step();
+            return toolbar;
         }
 
         /// <summary>An asset of the open floor as the server keeps it.</summary>

@@ -21,6 +21,7 @@ namespace Start
 			area.Popups.Add(("CreatePath", typeof(PopupCreatePath)));
 			area.Popups.Add(("CreateRun", typeof(PopupCreateRun)));
 			area.Popups.Add(("EditRun", typeof(PopupEditRun)));
+			area.Popups.Add(("AddEditRun", typeof(ListRunAssignments)));
 			area.Popups.Add(("WiringReport", typeof(Reports)));
 			area.Popups.Add(("FullScreenCameraPopup", typeof(FullScreenCameraFeedPopup)));
 			area.Main += () =>
@@ -45,6 +46,9 @@ namespace Start
 					Set(t, "SubUITransform", panels);
 					Wire(panels[0].gameObject.AddComponent<PathToolbar>(), 1);
 				});
+				// The path's runs and the runs on no path, one row each.
+				var runRow = Prefab<RunItem>("RunItem").gameObject;
+				InPopup<ListRunAssignments>("AddEditRun", l => { Set(l, "RunItemPrefab", runRow); Set(l, "NonAssignedRunItemPrefab", runRow); });
 				InPopup<FullScreenCameraFeedPopup>("FullScreenCameraPopup", p => Set(p, "_vlcStream", Stream<CanvasVLCStream>(p)));
 			};
 			area.ME += () =>

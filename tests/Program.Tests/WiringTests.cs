@@ -105,6 +105,28 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ARunOnNoPathIsAddedToTheSelectedPathFromItsRunsPopup()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var toolbar = WiringToolbar();
+            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(0, 0, 0), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
+            BasePathSegmentNodeController.CreatePath("Riser", new System.Collections.Generic.List<BasePathSegmentNodeController> { segment });
+            var run = Run.CreateRun("Feed C", WiringData.DefaultRunType.id, "");
+
+            // The toolbar's path list, then the path tools' runs button.
+            var paths = Field<TMPro.TMP_Dropdown>(toolbar, "PathDropdown");
+            Host.Run(() => paths.options.Count == 2);
+            paths.value = 1;
+            toolbar.OnSelectedPathChange();
+            toolbar.GetComponentInChildren<PathToolbar>(true).OnEditRuns();
+            var rows = Popup<ListRunAssignments>().GetComponentsInChildren<RunItem>();
+            Assert.Single(rows);
+            rows[0].OnAddRunToPath();
+            Assert.Equal("Riser", Run.GetRunByID(run.id).PrettyPathName);
+            Host.Run(() => Stored(run.id)?["attributesString"]?.ToString() == run.node.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        [Fact]
         public void AProjectsCamerasGiveTheirFeedsWhichPlayFullScreen()
         {
             BuildData.Instance.SetData("EagleEyeScheme", "http");

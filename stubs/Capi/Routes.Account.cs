@@ -136,7 +136,7 @@ namespace Capi
             string id = Store.NewId();
             s.Nodes["workspaces"][id] = new JsonObject
             {
-                ["id"] = id, ["name"] = "Personal", ["type"] = "Personal", ["lastSync"] = Store.Now(), ["imageId"] = "",
+                ["id"] = id, ["workspaceId"] = id, ["name"] = "Personal", ["type"] = "Personal", ["lastSync"] = Store.Now(), ["imageId"] = "",
                 ["attributesString"] = "", ["isInitialized"] = false, ["subscriptionId"] = null, ["isSubscriptionActive"] = false,
                 ["backgroundColor"] = "", ["ownerId"] = user.Id, ["storageUsed"] = 0
             };

@@ -1,32 +1,104 @@
 // The start: what the task tracker, the project chat and the realtime connection add to the scenes.
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using Bitsplash.DatePicker;
 using FendaTo.Framework;
 using Networking;
+using TaskTracker;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 namespace Start
 {
 	public static partial class Scenes
 	{
+		// The options the task popups' dropdowns hold in their prefabs: the metadata's names, in its order.
+		static readonly string[] TaskStatuses = { "To Do", "In Progress", "Blocked", "Done" };
+		static readonly string[] TaskPriorities = { "Urgent", "High", "Medium", "Low" };
+		static readonly string[] TaskCategories = { "General", "Electrical", "Plumbing", "Network", "Security", "Furnishing" };
+
 		static partial void Tasks(Area area)
 		{
 			area.Popups.Add(("NavigatorChat", typeof(NavigatorChat)));
+			area.Popups.Add(("TaskTracker_Tasks", typeof(TaskTracker_TaskPopup)));
+			area.Popups.Add(("TaskTracker_EditTask", typeof(TaskTracker_EditTaskPopup)));
+			area.Popups.Add(("TasksFilter", typeof(TasksFilterPopup)));
 			area.Main += () =>
 			{
 				// One chat channel object per Pro workspace, made from a prefab under the networking manager.
 				var networking = Object.FindObjectOfType<NetworkingManager>();
 				Set(networking, "ChatChannelPrefab", Prefab<ChatChannelSubscriber>("ChatChannel").gameObject);
 				Set(networking, "ChatChannelParent", networking.transform);
+				Create<TaskTrackerService>("TaskTrackerService");
+
 				// The chat pane inside the navigator's chat popup, with its message prefab.
 				var message = Prefab<ChatMessage>("ChatMessage").gameObject;
-				foreach (var view in PopupManager.GetPopup("NavigatorChat").PhonePrefab.GetComponent<PopupBase>().Views.Where(v => v.GetComponent<ChatPopup>() == null))
+				InPopup<NavigatorChat>("NavigatorChat", (view, _) =>
 				{
+					if (view.GetComponent<ChatPopup>() != null) return;
 					var chat = view.gameObject.AddComponent<ChatPopup>();
 					Set(chat, "MessagePrefab", message);
 					Set(chat, "HistoryMaxLimit", 50);
 					Wire(chat, 0);
-				}
+				});
+
+				var task = TaskRow();
+				InPopup<TaskTracker_TaskPopup>("TaskTracker_Tasks", (view, list) =>
+				{
+					Set(list, "TaskPrefab", task.gameObject);
+					Set(list, "DropDowns", Many<TMP_Dropdown>(view, "DropDown", 3));
+					Set(list, "Infos", Many<TextMeshProUGUI>(view, "Info", 3));
+				});
+				InPopup<TaskTracker_EditTaskPopup>("TaskTracker_EditTask", (view, edit) =>
+				{
+					Set(edit, "Dropdowns", Options(Many<TMP_Dropdown>(view, "Dropdown", 3), TaskStatuses, new[] { "None" }.Concat(TaskCategories), TaskPriorities));
+					Set(edit, "DropdownAssignments", Many<TMP_Dropdown>(view, "DropdownAssignment", 2));
+					Set(edit, "AssignmentCaptionImage", Many<Image>(view, "AssignmentCaptionImage", 2));
+					Set(edit, "AssignmentCaptionInitials", Many<TextMeshProUGUI>(view, "AssignmentCaptionInitials", 2));
+					// Each button sits in a row of its own, which the popup shows or hides.
+					foreach (var button in new[] { "ButtonCreateTask", "ButtonSaveTask" })
+						view.transform.Find(button).SetParent(Child(view, button + "Row"), false);
+					var dueDate = view.transform.Find("DueDateDropdown").GetComponent<DatePickerDropDownTextMeshPro>();
+					dueDate.Label = Child(dueDate, "Label").gameObject.AddComponent<TextMeshProUGUI>();
+				});
+				InPopup<TasksFilterPopup>("TasksFilter", (view, filter) =>
+				{
+					Set(filter, "TaskPrefab", task.gameObject);
+					Set(filter, "Dropdowns", Options(Many<TMP_Dropdown>(view, "Dropdown", 4), new string[0], new[] { "All", "Past Due" }, new[] { "All" }.Concat(TaskPriorities), new[] { "All" }.Concat(TaskStatuses)));
+				});
 			};
+			area.ME += () => Create<TaskTrackerFilterManager>("TaskTrackerFilterManager", f =>
+			{
+				Set(f, "GetFloorTaskMaxRetry", 3);
+				Set(f, "GetTasksRetryWait", new[] { 5f, 10f, 20f });
+			});
+		}
+
+		/// <summary>A task row of the lists: one marker per priority.</summary>
+		static TaskTrackerTask TaskRow()
+		{
+			var task = Prefab<TaskTrackerTask>("TaskTrackerTask");
+			Set(task, "Priorities", Many<Image>(task, "Priority", TaskPriorities.Length).Select(p => p.gameObject).ToArray());
+			return task;
+		}
+
+		/// <summary>Fills a popup prefab's views further, where one script and its references are not all the view holds.</summary>
+		static void InPopup<T>(string popup, Action<Component, T> fill) where T : Component
+		{
+			foreach (var view in PopupManager.GetPopup(popup).PhonePrefab.GetComponent<PopupBase>().Views)
+				fill(view, view.GetComponent<T>());
+		}
+
+		static T[] Many<T>(Component owner, string name, int count) where T : Component =>
+			Enumerable.Range(0, count).Select(i => Child(owner, name + i).gameObject.AddComponent<T>()).ToArray();
+
+		static TMP_Dropdown[] Options(TMP_Dropdown[] dropdowns, params IEnumerable<string>[] options)
+		{
+			for (int i = 0; i < dropdowns.Length; i++) dropdowns[i].AddOptions(options[i].ToList());
+			return dropdowns;
 		}
 	}
 }

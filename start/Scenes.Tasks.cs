@@ -82,6 +82,7 @@ namespace Start
 		{
 			var task = Prefab<TaskTrackerTask>("TaskTrackerTask");
 			Set(task, "Priorities", Many<Image>(task, "Priority", TaskPriorities.Length).Select(p => p.gameObject).ToArray());
+			Captioned(task.transform.Find("DropdownStatus").GetComponent<TMP_Dropdown>());
 			return task;
 		}
 
@@ -93,7 +94,14 @@ namespace Start
 		}
 
 		static T[] Many<T>(Component owner, string name, int count) where T : Component =>
-			Enumerable.Range(0, count).Select(i => Child(owner, name + i).gameObject.AddComponent<T>()).ToArray();
+			Enumerable.Range(0, count).Select(i => Captioned(Child(owner, name + i).gameObject.AddComponent<T>())).ToArray();
+
+		/// <summary>A dropdown shows its choice in a caption label.</summary>
+		static T Captioned<T>(T c) where T : Component
+		{
+			if (c is TMP_Dropdown d) d.captionText = Child(d, "Label").gameObject.AddComponent<TextMeshProUGUI>();
+			return c;
+		}
 
 		static TMP_Dropdown[] Options(TMP_Dropdown[] dropdowns, params IEnumerable<string>[] options)
 		{

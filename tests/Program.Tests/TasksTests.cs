@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using TaskTracker;
 using FendaTo.Framework;
 using IO.Ably;
 using DraraVel.Eventing;
@@ -36,6 +37,15 @@ namespace Program.Tests
         }
 
         /// <summary>A new account whose workspace the test made Pro (the app never does), logged in through PopupLogin.</summary>
+        /// <summary>The user's name, as account setup stores it.</summary>
+        public static void Named(AppHost app, string id, string token, string first, string last)
+        {
+            using var http = new HttpClient();
+            var patch = new HttpRequestMessage(HttpMethod.Patch, $"{app.Url}/users/{id}") { Content = new StringContent($"{{\"given_name\":\"{first}\",\"family_name\":\"{last}\"}}", Encoding.UTF8, "application/json") };
+            patch.Headers.Add("Cookie", "accessToken=" + token);
+            http.Send(patch);
+        }
+
         string SignedInPro(Action<string> before = null)
         {
             var email = m_App.NewAccount();
@@ -104,12 +114,7 @@ namespace Program.Tests
         {
             // Another member of a project in the workspace, with a name, who wrote in the chat before.
             var (other, otherToken) = ServerLogIn(m_App.NewAccount());
-            using (var http = new HttpClient())
-            {
-                var patch = new HttpRequestMessage(HttpMethod.Patch, $"{m_App.Url}/users/{other}") { Content = new StringContent("{\"given_name\":\"Bea\",\"family_name\":\"Ortiz\"}", Encoding.UTF8, "application/json") };
-                patch.Headers.Add("Cookie", "accessToken=" + otherToken);
-                http.Send(patch);
-            }
+            Named(m_App, other, otherToken, "Bea", "Ortiz");
             string Archive(string workspace, string text) => JsonConvert.SerializeObject(new CAPIChatArchive { id = Guid.NewGuid().ToString(), channel = workspace,
                 message = JsonConvert.SerializeObject(new MessagePayloadEntity { id = Guid.NewGuid().ToString(), userId = other, message = text, timeStamp = "2026-03-05T08:48:00+00:00" }) });
             var workspace = SignedInPro(ws =>
@@ -143,6 +148,96 @@ namespace Program.Tests
             m_App.SignedIn();
             Assert.Empty(m_App.Requests("GET", "/realtime/key"));
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<ChatChannelSubscriber>());
+        }
+    }
+}
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The task tracker of a floor open in the editor: tasks created, edited and deleted through its popups, their lists and
+    /// filters, against the local server.
+    /// </summary>
+    public class TasksTests : IClassFixture<AppHost>
+    {
+        readonly AppHost m_App;
+
+        public TasksTests(AppHost app) { m_App = app; }
+
+        string Token => Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+
+        /// <summary>
+        /// A floor open in the editor, its owner named as account setup names a user, and a named colleague invited to it;
+        /// the colleague's id.
+        /// </summary>
+        string FloorWithColleague()
+        {
+            var floor = EditorTests.OpenNewFloor(m_App);
+            ChatTests.Named(m_App, UserData.User.id, Token, "Ada", "Lovelace");
+            var server = m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}");
+            string colleague = (string)server["user_id"];
+            ChatTests.Named(m_App, colleague, (string)server["access_token"], "Bea", "Ortiz");
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{floor.UuId}\",\"roleId\":\"9edd3958-a89d-5eac-aa7f-fb440bebc557\",\"userId\":\"{colleague}\"}}", Token);
+            return colleague;
+        }
+
+        /// <summary>The editor's Tasks button: the floor's task list.</summary>
+        static TaskTracker_TaskPopup OpenTasks()
+        {
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().OnTasksTracker();
+            return Popup<TaskTracker_TaskPopup>();
+        }
+
+        static TaskTracker_EditTaskPopup EditPopup()
+        {
+            var edit = Popup<TaskTracker_EditTaskPopup>();
+            // Once the floor's members are in the assignee lists.
+            Host.Run(() => Field<TMP_Dropdown>(edit, "DropdownAssignment0").options.Count > 0);
+            return edit;
+        }
+
+        static TMP_Dropdown Choose(Component popup, string dropdown, string option)
+        {
+            var d = Field<TMP_Dropdown>(popup, dropdown);
+            d.value = d.options.FindIndex(o => o.text == option);
+            return d;
+        }
+
+        [Fact]
+        public void ATaskMadeInTheFloorsTaskListIsStoredAndListed()
+        {
+            var colleague = FloorWithColleague();
+            var floor = UserData.CurrentFloorNode;
+            var list = OpenTasks();
+            Host.Run(() => Shown(list, "Message"));
+            Assert.Equal("No Tasks", Field<TextMeshProUGUI>(list, "Message").text);
+
+            list.OnCreateTaskPopup();
+            var edit = EditPopup();
+            Assert.False(Field<UnityEngine.UI.Button>(edit, "ButtonCreateTaskRow/ButtonCreateTask").interactable);
+            edit.OnNameChange(Type(edit, "inputName", "Mount the camera"));
+            edit.OnDescriptionChange(Type(edit, "inputDescription", "Above the door"));
+            edit.OnPriorityChange(Choose(edit, "Dropdown2", "High"));
+            edit.OnCategoryChange(Choose(edit, "Dropdown1", "Electrical"));
+            edit.OnAssignToChange(Choose(edit, "DropdownAssignment0", "Bea Ortiz"));
+            Assert.Equal("Electrical", Field<TextMeshProUGUI>(edit, "TMP_CategoryList").text);
+            Assert.True(Field<UnityEngine.UI.Button>(edit, "ButtonCreateTaskRow/ButtonCreateTask").interactable);
+            edit.OnCreateTask();
+            Host.Run(() => !PopupManager.IsPopupVisible("TaskTracker_EditTask"));
+
+            var task = m_App.Get($"/tasks/by-floor/{floor.UuId}/descendants", Token)["tasks"].AsArray().Single();
+            Assert.Equal(("Mount the camera", "Above the door", floor.UuId, colleague, UserData.User.id),
+                ((string)task["name"], (string)task["description"], (string)task["nodeId"], (string)task["assigneeId"], (string)task["requesterId"]));
+            Assert.Equal(("High", "To Do", "Electrical"), (TaskTrackerModel.TaskPriorityLookUpByKey((string)task["priorityId"])?.name,
+                TaskTrackerModel.TaskStatusLookUpByKey((string)task["statusId"])?.name, (string)task["categories"][0]["name"]));
+
+            list.OnGetFloorTasks();
+            var content = Field<Transform>(list, "TaskContent");
+            Host.Run(() => content.GetComponentsInChildren<TaskTrackerTask>().Length == 1);
+            var row = content.GetComponentInChildren<TaskTrackerTask>();
+            Assert.Equal(("Mount the camera", "To Do"), (Field<TextMeshProUGUI>(row, "TMP_TaskName").text, Field<TMP_Dropdown>(row, "DropdownStatus").captionText.text));
+            Assert.True(Shown(row, "Priority1"));
+            list.PopupHide();
         }
     }
 }

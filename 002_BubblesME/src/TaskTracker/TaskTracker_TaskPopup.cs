@@ -260,7 +260,7 @@ namespace TaskTracker
 
 		private void CreateTask(TaskModelGet task)
 		{
-			UnityEngine.Object.Instantiate(TaskPrefab, TaskContent.transform).GetComponent<TaskTrackerTask>();
+			UnityEngine.Object.Instantiate(TaskPrefab, TaskContent.transform).GetComponent<TaskTrackerTask>().Init(task);
 		}
 
 		private void DestroyTasks()

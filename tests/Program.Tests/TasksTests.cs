@@ -239,5 +239,44 @@ namespace Program.Tests
             Assert.True(Shown(row, "Priority1"));
             list.PopupHide();
         }
+    
+        [Fact]
+        public void ATaskIsEditedFromItsRowItsStatusChangedInTheRowAndDeleted()
+        {
+            var colleague = FloorWithColleague();
+            var floor = UserData.CurrentFloorNode;
+            string Id(string status) => TaskTrackerModel.TaskStatusLookUpByName(status).Item1;
+            var stored = m_App.Post("/tasks", JsonConvert.SerializeObject(new TaskModelPost { id = Guid.NewGuid().ToString(), name = "Paint", description = "", nodeId = floor.UuId,
+                nodeTypeId = RoleData.GetNodeTypeIdByName("Floor"), assigneeId = colleague, requesterId = UserData.User.id, statusId = Id("To Do"),
+                priorityId = TaskTrackerModel.TaskPriorityLookUpByName("Low").Item1, dueDate = "2026-03-05T00:00:00+00:00", createDate = "2026-03-01T00:00:00+00:00", categories = new() }), Token);
+            string path = "/tasks/" + (string)stored["id"];
+            var list = OpenTasks();
+            var content = Field<Transform>(list, "TaskContent");
+            TaskTrackerTask Row() { Host.Run(() => content.GetComponentsInChildren<TaskTrackerTask>().Length == 1); return content.GetComponentInChildren<TaskTrackerTask>(); }
+
+            Row().OnClick();
+            var edit = EditPopup();
+            Assert.Equal(("Paint", "To Do", "03/05/2026"), (Field<TMP_InputField>(edit, "inputName").text, Field<TMP_Dropdown>(edit, "Dropdown0").captionText.text, Field<TextMeshProUGUI>(edit, "DueDateDropdown/Label").text));
+            edit.OnNameChange(Type(edit, "inputName", "Paint the hall"));
+            edit.OnStatusChange(Choose(edit, "Dropdown0", "In Progress"));
+            edit.OnSaveTask();
+            Host.Run(() => !PopupManager.IsPopupVisible("TaskTracker_EditTask"));
+            var task = m_App.Get($"/tasks/by-floor/{floor.UuId}/descendants", Token)["tasks"][0];
+            Assert.Equal(("Paint the hall", Id("In Progress"), colleague), ((string)task["name"], (string)task["statusId"], (string)task["assigneeId"]));
+            Host.Run(() => Field<TextMeshProUGUI>(Row(), "TMP_TaskName").text == "Paint the hall");
+
+            var row = Row();
+            row.OnStatusChange(Choose(row, "DropdownStatus", "Done"));
+            Host.Run(() => (string)m_App.Get($"/tasks/by-floor/{floor.UuId}/descendants", Token)["tasks"][0]["statusId"] == Id("Done"));
+
+            Row().OnClick();
+            edit = EditPopup();
+            edit.OnDeleteTask();
+            Assert.True(Shown(edit, "DeleteTask"));
+            edit.OnConfirmDeleteTask();
+            Host.Run(() => !PopupManager.IsPopupVisible("TaskTracker_EditTask") && Shown(list, "Message"));
+            Assert.Empty(m_App.Get($"/tasks/by-floor/{floor.UuId}/descendants", Token)["tasks"].AsArray());
+            list.PopupHide();
+        }
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using Bubbles;
+using Bubbles_ME;
 using TaskTracker;
 using FendaTo.Framework;
 using IO.Ably;
@@ -13,6 +15,7 @@ using RestIntegration;
 using RestService;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.Networking;
 using Xunit;
 using static Program.Tests.AppHost;
@@ -38,7 +41,7 @@ namespace Program.Tests
 
         /// <summary>A new account whose workspace the test made Pro (the app never does), logged in through PopupLogin.</summary>
         /// <summary>The user's name, as account setup stores it.</summary>
-        public static void Named(AppHost app, string id, string token, string first, string last)
+        internal static void Named(AppHost app, string id, string token, string first, string last)
         {
             using var http = new HttpClient();
             var patch = new HttpRequestMessage(HttpMethod.Patch, $"{app.Url}/users/{id}") { Content = new StringContent($"{{\"given_name\":\"{first}\",\"family_name\":\"{last}\"}}", Encoding.UTF8, "application/json") };
@@ -181,6 +184,13 @@ namespace Program.Tests
             return colleague;
         }
 
+        /// <summary>The editor's exit, once its last sync has run (a login waits for none).</summary>
+        static void ExitFloor()
+        {
+            FloorManager.Instance.ButtonExit();
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null && !Shown(DesignWithBubblesService.Instance, "BatchSyncIcon"));
+        }
+
         /// <summary>The editor's Tasks button: the floor's task list.</summary>
         static TaskTracker_TaskPopup OpenTasks()
         {
@@ -238,6 +248,7 @@ namespace Program.Tests
             Assert.Equal(("Mount the camera", "To Do"), (Field<TextMeshProUGUI>(row, "TMP_TaskName").text, Field<TMP_Dropdown>(row, "DropdownStatus").captionText.text));
             Assert.True(Shown(row, "Priority1"));
             list.PopupHide();
+            ExitFloor();
         }
     
         [Fact]
@@ -277,6 +288,37 @@ namespace Program.Tests
             Host.Run(() => !PopupManager.IsPopupVisible("TaskTracker_EditTask") && Shown(list, "Message"));
             Assert.Empty(m_App.Get($"/tasks/by-floor/{floor.UuId}/descendants", Token)["tasks"].AsArray());
             list.PopupHide();
+            ExitFloor();
+        }
+    
+        [Fact]
+        public void TheTasksFilterShowsTheFloorsTasksByPriorityAndRemembersTheChoice()
+        {
+            var colleague = FloorWithColleague();
+            var floor = UserData.CurrentFloorNode;
+            // Opened again, the floor comes with the colleague among its members.
+            ExitFloor();
+            DesignWithBubblesService.Instance.StandAloneOpenME(UserData.CurrentWorkspaceNode.UuId, floor.UuId);
+            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>() != null, 30);
+            foreach (var (name, priority) in new[] { ("Wire the lights", "High"), ("Order chairs", "Low") })
+                m_App.Post("/tasks", JsonConvert.SerializeObject(new TaskModelPost { id = Guid.NewGuid().ToString(), name = name, description = "", nodeId = floor.UuId,
+                    nodeTypeId = RoleData.GetNodeTypeIdByName("Floor"), assigneeId = colleague, requesterId = colleague, statusId = TaskTrackerModel.TaskStatusLookUpByName("To Do").Item1,
+                    priorityId = TaskTrackerModel.TaskPriorityLookUpByName(priority).Item1, dueDate = "2099-03-05T00:00:00+00:00", createDate = "2026-03-01T00:00:00+00:00", categories = new() }), Token);
+
+            var tasks = Field<Toggle>(UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>(), "ToggleTaskTrackerFilter");
+            tasks.isOn = true;
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>().OnToggleTasks(tasks);
+            var filter = Popup<TasksFilterPopup>();
+            var content = Field<Transform>(filter, "Content");
+            string[] Shown() => content.GetComponentsInChildren<TaskTrackerTask>().Select(t => Field<TextMeshProUGUI>(t, "TMP_TaskName").text).OrderBy(n => n).ToArray();
+            Host.Run(() => Shown().Length == 2);
+
+            Choose(filter, "Dropdown2", "High");
+            filter.OnDropdownChange(2);
+            Host.Run(() => Shown().SequenceEqual(new[] { "Wire the lights" }));
+            // The choice is kept for this user: the show toggle, then each dropdown's index.
+            Assert.EndsWith(",0,0,2,0", PlayerPrefs.GetString(UserData.User.id + "_FendaTo_TaskFilter"));
+            ExitFloor();
         }
     }
 }

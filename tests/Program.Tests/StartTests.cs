@@ -51,8 +51,9 @@ namespace Program.Tests
             typeof(PopupManager).GetField("LocalInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             foreach (var f in typeof(RestService.NORMETOEndpoints).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-            // A fresh process starts with an empty user record, whatever an earlier class's logout left.
+            // A fresh process starts with an empty user record and no nodes, whatever an earlier class's logout left.
             UserData.User = new RestService.UserEntity();
+            UserData.UINodes?.Clear();
 
             EngineLoop.Attach();
             Start.Scenes.Register();

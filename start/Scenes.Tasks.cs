@@ -26,6 +26,8 @@ namespace Start
 			area.Popups.Add(("TaskTracker_Tasks", typeof(TaskTracker_TaskPopup)));
 			area.Popups.Add(("TaskTracker_EditTask", typeof(TaskTracker_EditTaskPopup)));
 			area.Popups.Add(("TasksFilter", typeof(TasksFilterPopup)));
+			area.Popups.Add(("ManagePeople", typeof(ManagePeople)));
+			area.Popups.Add(("InviteViaEmail", typeof(InviteViaEmail)));
 			area.Main += () =>
 			{
 				// One chat channel object per Pro workspace, made from a prefab under the networking manager.
@@ -44,6 +46,10 @@ namespace Start
 					Set(chat, "HistoryMaxLimit", 50);
 					Wire(chat, 0);
 				});
+
+				// The people of a node, one row each.
+				var person = Prefab<Member>("Member").gameObject;
+				InPopup<ManagePeople>("ManagePeople", (view, people) => Set(people, "PersonPrefab", person));
 
 				var task = TaskRow();
 				InPopup<TaskTracker_TaskPopup>("TaskTracker_Tasks", (view, list) =>

@@ -54,10 +54,10 @@ public class ManagePeople : MyMonoBehaviour
     void RefreshAllMembers()
     {
         aja.SendMessage("ShowPopup", "ProgressBar");
-        aja.SendMessage("GetNodeMembers", Node.id, "GetNodeMembersResponse");
+        aja.SendMessage("GetNodeMembers", "", "", Node.id, "GetNodeMembersResponse");
         // The two requests answer independently; OpenInviteFromWorkspace uses AllWorkspaceMembers,
         // which stays null until the workspace reply succeeds.
-        aja.SendMessage("GetNodeMembers", Node.workspaceId, "GetWorkspaceMembersResponse");
+        aja.SendMessage("GetNodeMembers", "", "", Node.workspaceId, "GetWorkspaceMembersResponse");
     }
 
     void GetNodeMembersResponse(string eventFilter, object[] p)

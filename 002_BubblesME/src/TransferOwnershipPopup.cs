@@ -24,7 +24,7 @@ public class TransferOwnershipPopup : MyMonoBehaviour
 
   public void Submit()
   {
-    aja.SendMessage("ChangeNodeOwner", nodeId, newOwnerUserId);
+    aja.SendMessage("ChangeNodeOwner", "", "", nodeId, newOwnerUserId);
     // The popup closes as soon as the request is sent, without waiting for a result.
     PopupHide();
   }

@@ -23,15 +23,15 @@ using static Program.Tests.AppHost;
 namespace Program.Tests
 {
     /// <summary>
-    /// The realtime connection and the project chat from the navigator, through the app's own handlers against the
-    /// local server and the realtime stand-in.
+    /// Working together from the navigator: the realtime connection, the chat and the people of a node, through the app's
+    /// own handlers against the local server and the realtime stand-in.
     /// </summary>
-    public class ChatTests : IClassFixture<AppHost>
+    public class CollaborationTests : IClassFixture<AppHost>
     {
         readonly AppHost m_App;
         string m_Token;
 
-        public ChatTests(AppHost app) { m_App = app; }
+        public CollaborationTests(AppHost app) { m_App = app; }
 
         (string id, string token) ServerLogIn(string email)
         {
@@ -145,6 +145,45 @@ namespace Program.Tests
         }
     
         [Fact]
+        public void AColleagueInvitedByEmailFromThePeopleListIsAMemberOnTheServerAndInTheList()
+        {
+            var email = m_App.NewAccount();
+            var (id, token) = ServerLogIn(email);
+            Named(m_App, id, token, "Ada", "Lovelace");
+            var colleague = m_App.NewAccount();
+            var (colleagueId, colleagueToken) = ServerLogIn(colleague);
+            Named(m_App, colleagueId, colleagueToken, "Bea", "Ortiz");
+            LogIn(email, Password);
+            Host.Run(() => Loaded(email), 20);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+
+            var crumb = NavUI.Instance.GetComponentsInChildren<NavUIButton>().Single(b => b.Node.UuId == workspace);
+            crumb.DropDownToggle();
+            EngineLoop.Step();
+            crumb.PeopleClick();
+            var people = Popup<ManagePeople>();
+            var rows = Field<Transform>(people, "PersonParent");
+            string[] Names() => rows.GetComponentsInChildren<Member>().Select(m => Field<TextMeshProUGUI>(m, "nameField").text).ToArray();
+            Host.Run(() => Names().SequenceEqual(new[] { "Ada Lovelace (you)" }));
+
+            people.OpenInviteViaEmail();
+            var invite = Popup<InviteViaEmail>();
+            Type(invite, "input", "bea@");
+            invite.CheckIfButtonActivated();
+            Assert.False(Field<UnityEngine.UI.Button>(invite, "button").interactable);
+            Type(invite, "input", colleague);
+            invite.CheckIfButtonActivated();
+            Assert.True(Field<UnityEngine.UI.Button>(invite, "button").interactable);
+            invite.Send();
+
+            Host.Run(() => Names().Length == 2);
+            Assert.Equal("Bea Ortiz", Names()[1]);
+            var member = m_App.Get($"/nodes/{workspace}/members", token)["nodeMembers"]["members"].AsArray().Single(m => (string)m["EmailAddress"] == colleague);
+            Assert.Equal(RoleData.GetRoleIdByName("Workspace", RoleData.eRoleLevel.Editor), (string)member["RoleID"]);
+            people.Close();
+        }
+
+        [Fact]
         public void APersonalWorkspaceGetsNoRealtimeConnectionNorChatChannel()
         {
             m_App.ClearRequests();
@@ -176,10 +215,10 @@ namespace Program.Tests
         string FloorWithColleague()
         {
             var floor = EditorTests.OpenNewFloor(m_App);
-            ChatTests.Named(m_App, UserData.User.id, Token, "Ada", "Lovelace");
+            CollaborationTests.Named(m_App, UserData.User.id, Token, "Ada", "Lovelace");
             var server = m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}");
             string colleague = (string)server["user_id"];
-            ChatTests.Named(m_App, colleague, (string)server["access_token"], "Bea", "Ortiz");
+            CollaborationTests.Named(m_App, colleague, (string)server["access_token"], "Bea", "Ortiz");
             m_App.Post("/role-assignments", $"{{\"nodeId\":\"{floor.UuId}\",\"roleId\":\"9edd3958-a89d-5eac-aa7f-fb440bebc557\",\"userId\":\"{colleague}\"}}", Token);
             return colleague;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading.Tasks;
 using Bubbles_ME;
 using Bubbles_ME_Data;
@@ -679,9 +680,14 @@ namespace Bubbles
 
 		private void ShowPopup(string filter, params object[] p)
 		{
-			// The id comes in parameter 0, or in the event type when sent as SendMessage("ShowPopup", id).
-			// Popup requests without an id are ignored.
-			string popup_id = p != null && p.Length != 0 ? (string)p[0] : aja.ParseEventType(filter);
+			// The id comes in parameter 0, or in the event type when sent as SendMessage("ShowPopup", id, ...),
+			// where the popup reads its parameters after the id. Popup requests without an id are ignored.
+			string type = aja.ParseEventType(filter);
+			if (p != null && p.Length != 0 && PopupManager.GetPopup(type) != null)
+			{
+				p = new object[] { type }.Concat(p).ToArray();
+			} // end of if()
+			string popup_id = p != null && p.Length != 0 ? (string)p[0] : type;
 			if (string.IsNullOrEmpty(popup_id))
 			{
 				return;

@@ -31,7 +31,6 @@ namespace Program.Tests
         public readonly WebApplication Server;
         public readonly string Url, Data, Settings;
         const string Me = "program-tests";
-        static int s_Hosts;
         readonly HttpClient m_Http = new HttpClient(new HttpClientHandler { UseCookies = false });
 
         public AppHost()
@@ -76,8 +75,6 @@ namespace Program.Tests
             }
             s_Started = true;
             Host.Run(() => LoginShown, 30);
-            // REST's static constructor registers its logout listener once per process; a later host's managers are new.
-            if (s_Hosts++ > 0) BasicContext.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES");
         }
 
         static bool s_Started;
@@ -184,6 +181,8 @@ namespace Program.Tests
 
         public void Dispose()
         {
+            // The app's own logout, so this session's nodes don't reach the next class's start.
+            if (!LoginShown) ShowLogin();
             Environment.SetEnvironmentVariable("PROGRAM_RESOURCES", null);
             EngineLoop.Reset();
             ODD_Manager.ClearManagers();

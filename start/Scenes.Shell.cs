@@ -25,6 +25,7 @@ namespace Start
 				("AccountSettings", typeof(AccountSettings)),
 				("AccountSettings_EditProfile", typeof(PopupProfileInfo)),
 				("AccountSettings_EditPassword", typeof(PopupNewPassword)),
+				("AccountSettings_EditEmail", typeof(PopupEmail)),
 				("AccountSettings_ReadTerms", typeof(PopupPrivacy)),
 				("About", typeof(PopupAbout)),
 				("DeleteMyAccount", typeof(DeleteMyAccountPopup)),
@@ -55,6 +56,20 @@ namespace Start
 						Set(a, "MultiToggleItemPrefab", row.gameObject);
 					});
 				});
+				// The image pages' buttons, deeper than the scene data goes, get their button too.
+				foreach (var popup in new[] { "AccountSetup", "UserImage" })
+					foreach (var button in PopupManager.GetPopup(popup).TabletPrefab.GetComponentsInChildren<PopupButton>(true))
+						if (ShellField(button, "core") is PopupButtonCore core && core.button == null) Wire(core, button, 0);
+				// The progress bar shows the service's loading message or the editor's progress.
+				foreach (var view in PopupManager.GetPopup(PopupName.ProgressBar).TabletPrefab.GetComponent<PopupBase>().Views)
+					if (view.GetComponent<PopupProgressBar>() == null) Wired<PopupProgressBar>(view);
+				// The message center makes its rows, attachments and compose form from prefabs.
+				ShellPopup<PopupMessageCenter>("MessageCenter", center =>
+				{
+					center.MessageSelectPrefab = Prefab<MessageSelect>("MessageSelect").gameObject;
+					center.MessageImagePrefab = Prefab<MessageImage>("MessageImage").gameObject;
+					center.ComposeMessagePrefab = Prefab<ComposeMessageCenterPopup>("ComposeMessage").gameObject;
+				});
 				// A log entry's row holds its header, time, detail and stack lines.
 				ShellPopup<PopupLog>("Log", log =>
 				{
@@ -77,6 +92,8 @@ namespace Start
 					var container = Hidden(Child(f, "PopupContainer"));
 					Set(f, "PopupContainer", container);
 					Set(f, "BackgroundOverlay", Hidden(Child(f, "BackgroundOverlay")));
+					// The plus shows once the user's role may create in the current node.
+					Set(f, "GlobalFrame", Hidden(Child(f, "GlobalFrame")).AddComponent<Image>());
 					Set(f, "GlobalButtons", new[] { eGlobalButtonType.NEW_PROJECT, eGlobalButtonType.NEW_FOLDER, eGlobalButtonType.NEW_FLOOR, eGlobalButtonType.ACCOUNT_SETTINGS, eGlobalButtonType.MESSAGE_CENTER }
 						.Select(type =>
 						{

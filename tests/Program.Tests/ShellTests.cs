@@ -23,7 +23,13 @@ namespace Program.Tests
     {
         readonly AppHost m_App;
 
-        public ShellTests(AppHost app) { m_App = app; }
+        /// <summary>Each test starts with none of this area's popups open, as a fresh session would.</summary>
+        public ShellTests(AppHost app)
+        {
+            m_App = app;
+            foreach (var popup in new[] { "AccountSetup", "AccountSettings", "DeleteMyAccount", "AppUpdate", "MessageCenter", "About", "ProgressBar" }) PopupManager.HidePopup(popup, true);
+            EngineLoop.Step();
+        }
 
         /// <summary>The signed-in user as the server keeps it, read with a session of the test's own.</summary>
         JsonNode ServerUser()
@@ -58,6 +64,222 @@ namespace Program.Tests
             Host.Run(() => !PopupManager.IsPopupVisible("AccountSetup") && (bool)ServerUser()["isInitialized"]);
             Assert.Equal(("Ada", "Lovelace"), ((string)ServerUser()["given_name"], (string)ServerUser()["family_name"]));
             Assert.Contains("Surveyor", UserData.GetUserRecord().attributesString);
+        }
+
+        [Fact]
+        public void TheGlobalCreateMenuShowsForTheWorkspaceOwnerAndItsButtonsOpenTheirPopups()
+        {
+            var frame = UnityEngine.Object.FindObjectOfType<GlobalButtonFrame>();
+            var plus = Field<Image>(frame, "GlobalFrame").gameObject;
+            m_App.SignedIn();
+            Host.Run(() => plus.activeSelf && PopupManager.IsPopupVisible("AccountSetup"));
+
+            var asked = new List<string>();
+            BasicContext.AddMessageListener((f, p) => asked.Add(p != null && p.Length > 0 ? (string)p[0] : f.Split(':')[1]), "ShowPopup");
+            frame.ToggleButtonActive();
+            frame.ShowButtons(NodeType.Workspace);
+            foreach (var button in frame.GetComponentsInChildren<GlobalButton>()) button.GetComponent<Button>().onClick.Invoke();
+            Host.Run(() => asked.Count == 2);
+            Assert.Equal(new[] { "CreateProject_Project", "NewFolder" }, asked);
+
+            frame.ShowButtons(NodeType.Project);
+            frame.GetComponentInChildren<GlobalButton>().GetComponent<Button>().onClick.Invoke();
+            frame.GetComponentsInChildren<GlobalButton>(true).Single(b => b.Type == Enums.eGlobalButtonType.MESSAGE_CENTER).OnEvent_MessageCenter();
+            Host.Run(() => PopupManager.IsPopupVisible("MessageCenter"));
+            Assert.Equal(new[] { "CreateProject_Project", "NewFolder", "NewFloor", "MessageCenter" }, asked);
+        }
+
+        [Fact]
+        public void ANewerVersionOnTheServerIsOfferedAndTheUpdatePopupOpensTheDownload()
+        {
+            m_App.Server.Configuration["AppVersion:Windows"] = "3.2.2.0";
+            var check = BubblesAppManager.Instance.GetAppVersion();
+            Host.Run(() => check.IsCompleted);
+            Assert.True(BubblesAppManager.NeedsUpdate);
+
+            var update = Show<AppUpdate>("AppUpdate");
+            Assert.Equal(("3.2.1.0", "3.2.2.0"), (Field<TMP_Text>(update, "CurrentVersionText").text, Field<TMP_Text>(update, "NewVersionText").text));
+            update.OnUpdateStart();
+            Host.Run(() => !PopupManager.IsPopupVisible("AppUpdate"));
+            Assert.Equal("https://app-downloads.example/downloads", Application.OpenedURLs.Last());
+        }
+
+        /// <summary>The web page the app opened, signed in with the handover token the server gave the user.</summary>
+        string Handover(string redirect)
+        {
+            var url = Application.OpenedURLs.Last();
+            Assert.StartsWith(m_App.Url + "/web-app?capi-redirect=handover&token=", url);
+            Assert.EndsWith("&redirect=" + redirect + "&client-env=local", url);
+            Assert.Single(m_App.Requests("GET", $"/users/{UserData.User.id}/handover-token"));
+            return url;
+        }
+
+        [Fact]
+        public void AccountSettingsOpenTheWebSettingsWithAHandoverToken()
+        {
+            m_App.SignedIn();
+            var opened = Application.OpenedURLs.Count;
+            Show<AccountSettings>("AccountSettings").ChangeSettingsButton();
+            Host.Run(() => Application.OpenedURLs.Count > opened);
+            Handover("/");
+        }
+
+        [Fact]
+        public void ChangingThePasswordOpensTheWebPageAndTheAppLogsOut()
+        {
+            m_App.SignedIn();
+            Show<PopupNewPassword>("AccountSettings_EditPassword").OnSubmit();
+            Host.Run(() => PopupManager.IsPopupVisible("ProgressBar") && !PopupManager.IsPopupVisible("AccountSettings_EditPassword"));
+            Handover("/account/password");
+            Assert.Equal("Logging Out", DesignWithBubblesService.Instance.ProgressLoadingMesssge);
+        }
+
+        [Fact]
+        public void DeletingTheAccountRemovesItOnTheServerAndLogsOut()
+        {
+            var email = m_App.SignedIn();
+            Show<AccountSettings>("AccountSettings").DeleteMyAccountButton();
+            var delete = Popup<DeleteMyAccountPopup>();
+            Assert.Equal("Personal", Field<TextMeshProUGUI>(delete, "DeleteAccountWorkspacesText").text);
+            Type(delete, "PasswordInput", Password);
+            delete.DeleteAccountButton();
+            Host.Run(() => AppHost.LoginShown);
+            Assert.Equal(400, (int)m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}")["status"]);
+        }
+
+        [Fact]
+        public void AWrongPasswordKeepsTheAccountAndWarns()
+        {
+            m_App.SignedIn();
+            Show<AccountSettings>("AccountSettings").DeleteMyAccountButton();
+            var delete = Popup<DeleteMyAccountPopup>();
+            Type(delete, "PasswordInput", "Wr0ng!password");
+            delete.DeleteAccountButton();
+            Host.Run(() => Shown(delete, "WarningInvalidPassword"));
+            Assert.Equal(UserData.User.email, (string)ServerUser()["email"]);
+            Assert.False(AppHost.LoginShown);
+        }
+
+        [Fact]
+        public void TheProfileIsSavedToTheServer()
+        {
+            m_App.SignedIn();
+            var profile = Show<PopupProfileInfo>("AccountSettings_EditProfile");
+            Type(profile, "FirstName" + "Field", "Grace");
+            Type(profile, "LastNameField", "Hopper");
+            Type(profile, "PhoneNumberField", "(201) 555-0123");
+            profile.OnExitSave();
+            Host.Run(() => !PopupManager.IsPopupVisible("AccountSettings_EditProfile") && (string)ServerUser()["family_name"] == "Hopper");
+            Assert.Equal(("Grace", "+12015550123"), ((string)ServerUser()["given_name"], (string)ServerUser()["phone_number"]));
+        }
+
+        [Fact]
+        public void TheSessionsLogsAreRecordedUploadedAndShownInTheLogPopup()
+        {
+            m_App.SignedIn();
+            // Recording is the log manager's inspector switch, off in the scene (on, every warning uploads the logs).
+            LogManager.Instance.Record = true;
+            LogManager.Instance.SetDelegate(true);
+            var profile = Show<PopupProfileInfo>("AccountSettings_EditProfile");
+            Type(profile, "FirstNameField", "Edsger");
+            Type(profile, "LastNameField", "Dijkstra");
+            profile.OnExitSave();
+            const string entry = "AccountSettings.Profile --> Update User Node";
+            bool Uploaded() => m_App.Requests("POST", "/logs").Any(r => ((string)r["body"])?.Contains(entry) == true);
+            for (var until = DateTime.Now.AddSeconds(10); !Uploaded() && DateTime.Now < until;)
+            {
+                BasicContext.SendMessage("POSTLOGS", "", "", "Logs");
+                EngineLoop.RunUntil(() => false, 0.2f);
+            }
+            Assert.True(Uploaded());
+            Assert.Contains("\"DeviceModel\": \"" + SystemInfo.deviceModel + "\"", (string)m_App.Requests("POST", "/logs").Last()["body"]);
+
+            BubblesAppManager.Instance.ToggleDebug();
+            var log = Popup<PopupLog>();
+            log.GetComponentsInChildren<HistoryButton>().Single(b => Field<TextMeshProUGUI>(b, "TMP_LogFlileName").text.Contains(" Logs_")).OnClick();
+            var row = log.GetComponentsInChildren<ButtonLog>().Single(b => b.GetComponentsInChildren<TextMeshProUGUI>().Any(t => t.text == "Event Detail: [[LOGFILTER]] " + entry));
+            row.OnMailClick();
+            Assert.StartsWith("mailto:?subject=", Application.OpenedURLs.Last());
+            Assert.Contains(Uri.EscapeDataString("Event Detail: [[LOGFILTER]] " + entry), Application.OpenedURLs.Last());
+            LogManager.Instance.SetDelegate(LogManager.Instance.Record = false);
+            PopupManager.HidePopup();
+        }
+
+        [Fact]
+        public void ALostConnectionWaitsInItsPopupAndTheRetryCompletesTheRequest()
+        {
+            m_App.SignedIn();
+            var lost = Field<RestIntegration.PopupLostConnection>(DesignWithBubblesService.Instance, "LostConnectionPopup");
+            var opened = Application.OpenedURLs.Count;
+            m_App.Post("/test-admin/unavailable?on=true");
+            Show<AccountSettings>("AccountSettings").ChangeSettingsButton();
+            Host.Run(() => lost.gameObject.activeSelf);
+            Assert.Equal("503", Field<TextMeshProUGUI>(lost, "ErrorCodeText").text);
+            Assert.Equal(opened, Application.OpenedURLs.Count);
+
+            m_App.Post("/test-admin/unavailable?on=false");
+            lost.RunRetryTask();
+            Host.Run(() => !lost.gameObject.activeSelf && Application.OpenedURLs.Count > opened);
+            Assert.Contains("capi-redirect=handover&token=", Application.OpenedURLs.Last());
+        }
+
+        [Fact]
+        public void TheExtrusionJobPostsTheImageToTheServer()
+        {
+            var image = new Texture2D(40, 30).EncodeToJPG();
+            var job = new Bubble_Jobs.ExtrusionJob
+            {
+                ImageData = new Unity.Collections.NativeArray<byte>(image, Unity.Collections.Allocator.TempJob),
+                EndpointURL = new Unity.Collections.NativeArray<char>((m_App.Url + "/linez/extrude").ToCharArray(), Unity.Collections.Allocator.TempJob),
+                ResponseContent = new Unity.Collections.NativeArray<char>(4096, Unity.Collections.Allocator.TempJob),
+                ResponseLengthandCode = new Unity.Collections.NativeArray<int>(new[] { 4096, 0 }, Unity.Collections.Allocator.TempJob),
+            };
+            job.Execute();
+            Assert.Equal(200, job.ResponseLengthandCode[1]);
+            var reply = JsonNode.Parse(new string(job.ResponseContent.ToArray(), 0, job.ResponseLengthandCode[0]));
+            Assert.Equal((40, 30), ((int)reply["ImgWidth"], (int)reply["ImgHeight"]));
+        }
+
+        [Fact]
+        public void TheSettingsMenuOpensAboutWhichShowsTheBuildAndOpensTheLog()
+        {
+            var settings = Show<PopupSettings>("Settings");
+            settings.ShowMenu(new GameObject("UIButton - About"));
+            Host.Run(() => PopupManager.IsPopupVisible("About"));
+            var about = Popup<PopupAbout>();
+            Assert.Equal(("local", "3.2.1.0"), (Field<TextMeshProUGUI>(about, "Evironment").text, Field<TextMeshProUGUI>(about, "Version").text));
+            Assert.True(Shown(about, "ButtonLogger"));
+            about.ShowLogger();
+            Host.Run(() => PopupManager.IsPopupVisible("Log"));
+            PopupManager.HidePopup();
+            about.PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("About"));
+        }
+
+        [Fact]
+        public void PrivacyAndTermsOpenTheSitesPages()
+        {
+            var terms = Show<PopupPrivacy>("AccountSettings_ReadTerms");
+            terms.OpenPrivacyPolicyURL();
+            Assert.Equal(m_App.Url + "/privacy-policy/", Application.OpenedURLs.Last());
+            terms.OpenTermsOfUseURL();
+            Assert.Equal(m_App.Url + "/terms-conditions/", Application.OpenedURLs.Last());
+            terms.PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("AccountSettings_ReadTerms"));
+        }
+
+        [Fact]
+        public void TheVersionLabelShowsTheBuildOutsideProductionAndTurnsRedOnAnError()
+        {
+            var app = BubblesAppManager.Instance;
+            var label = app.VersionNumbers[0];
+            Assert.Equal("3.2.1.0 (local)", app.VersionNumberText.text);
+            Assert.True(label.activeSelf);
+            BasicContext.SendMessage("ShowVersionNumber", "", "", false);
+            Host.Run(() => !label.activeSelf);
+            BasicContext.SendMessage("ShowVersionNumber", "", "", true);
+            BasicContext.SendMessage("SetVersionNumberColor", "", "", true);
+            Host.Run(() => label.activeSelf && app.VersionNumberText.color == Color.red);
         }
     }
 }

@@ -1,0 +1,70 @@
+// The navigator's part of the scenes: the card grid under the breadcrumb, and the popups that create, edit, delete,
+// copy, move and share the workspace's nodes.
+using System.Collections.Generic;
+using System.Linq;
+using Common.Manager;
+using FendaTo.Framework;
+using Folders;
+using RestIntegration;
+using UnityEngine;
+
+namespace Start
+{
+	public static partial class Scenes
+	{
+		static partial void Navigator(Area area)
+		{
+			area.Popups.AddRange(new[]
+			{
+				("NewFolder", typeof(PopupNewFolder)),
+				("CreateProject_Project", typeof(PopupCreateProject_Project)),
+				("NewFloor", typeof(PopupNewFloor)),
+				("FolderSettings", typeof(Bubbles_UI.PopupEditFolder)),
+				("EditProject", typeof(PopupEditProject)),
+				("EditFloor", typeof(PopupEditFloor)),
+				("DeleteNode", typeof(DeleteNode)),
+				("FolderSettings_CannotDelete", typeof(CannotDeleteFolder)),
+				("DuplicateNode", typeof(DuplicateNode)),
+				("FloorCopyConfirm", typeof(PopupFloorCopyConfirm)),
+				("MoveNode", typeof(MoveNode.MoveNode)),
+			});
+
+			area.Main += () =>
+			{
+				Create<TextureManager>("TextureManager");
+				// Opens the project a scanned QR code or a deep link names.
+				Create<QRManager>("QRManager");
+				// The new floor popup's blank plan, which an empty floor takes as its image.
+				foreach (var floor in PopupScripts<PopupNewFloor>("NewFloor"))
+					Set(floor, "blankImage", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
+				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
+				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());
+				foreach (var move in PopupScripts<MoveNode.MoveNode>("MoveNode"))
+				{
+					Set(move, "NodePathPrefab", Prefab<MoveNode.SelectedPathNode>("SelectedPathNode").gameObject);
+					Set(move, "BreadcrumbNodePrefab", Prefab<MoveNode.BreadcrumbNode>("BreadcrumbNode").gameObject);
+					Set(move, "TreeNodePrefab", tree.gameObject);
+				}
+			};
+
+			area.UI += canvas =>
+			{
+				// The card grid: one prefab per node type, built into the grid's content by the factory.
+				var view = Create<CardView>("CardView", v => { v.transform.SetParent(canvas, false); v.gameObject.AddComponent<UnityEngine.UI.Image>(); });
+				Create<EmptyCardViewController>("EmptyCardView", e => e.transform.SetParent(canvas, false));
+				Create<CardFactory>("CardFactory", f =>
+				{
+					f.transform.SetParent(canvas, false);
+					Set(f, "CardView", view);
+					Set(f, "ProjectCardPrefab", Prefab<ProjectCard>("ProjectCard").gameObject);
+					Set(f, "FolderCardPrefab", Prefab<FolderCard>("FolderCard").gameObject);
+					Set(f, "FloorCardPrefab", Prefab<FloorCard>("FloorCard").gameObject);
+				});
+			};
+		}
+
+		/// <summary>The script of a popup's prefab, in each of its layouts (what its inspector holds).</summary>
+		static IEnumerable<T> PopupScripts<T>(string popup) where T : Component => PopupManager.GetPopup(popup).PhonePrefab.GetComponentsInChildren<T>(true);
+	}
+}

@@ -1,0 +1,112 @@
+// The floor editor's tools: the floor a tap lands on, the furnishing templates the factory places, the ribbons and
+// their creation tools, the menu bar, the properties panel, and the tools' popups.
+using System;
+using System.Collections.Generic;
+using Bubbles.UI.ME;
+using Bubbles.UI.ME.Managers;
+using Bubbles_ME;
+using FendaTo.Framework;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Start
+{
+	public static partial class Scenes
+	{
+		static partial void Tools(Area area)
+		{
+			area.Popups.Add(("Layers", typeof(Layers.Layers)));
+			area.Popups.Add(("Create Layer Popup", typeof(Layers.PopupCreateLayer)));
+			area.Main += () =>
+			{
+				// The layers panel lists each layer with an item made from a prefab.
+				var item = Prefab<Layers.LayerItem>("LayerItem").gameObject;
+				foreach (var toggle in item.GetComponentsInChildren<UnityEngine.UI.Toggle>(true))
+				{
+					toggle.targetGraphic = toggle.gameObject.AddComponent<UnityEngine.UI.Image>();
+					toggle.graphic = Child(toggle, "Checkmark").gameObject.AddComponent<UnityEngine.UI.Image>();
+				}
+				foreach (var layers in PopupManager.GetPopup("Layers").TabletPrefab.GetComponentsInChildren<Layers.Layers>(true)) Set(layers, "LayerPrefab", item);
+				// The create popup closes through its own view.
+				foreach (var create in PopupManager.GetPopup("Create Layer Popup").TabletPrefab.GetComponentsInChildren<Layers.PopupCreateLayer>(true)) Set(create, "UIPopup", create.GetComponent<UIPopup>());
+			};
+			area.ME += () =>
+			{
+				// The floor's collider: taps on the 3D view land on it.
+				var floor = new GameObject("Floor");
+				floor.layer = LayerMask.NameToLayer("Floor");
+				floor.AddComponent<BoxCollider>().size = new Vector3(200, 0, 200);
+
+				// The furnishings the factory places by name, each a node with its collision settings.
+				var factory = Object.FindObjectOfType<FurnishingFactory>();
+				var chair = Furnishing("Chair");
+				factory.Furnishings.Add(chair);
+
+				// The smart-icon bubbles the bubble factory places.
+				Object.FindObjectOfType<BubbleFactory>().BubbleMarkerPrefab = Part<BubbleMarker>(null, "BubbleMarker", b => b.gameObject.AddComponent<RestIntegration.NodeSync>()).gameObject;
+
+				// The editor's toolbar: the Edit ribbon, whose buttons open sub-ribbons of creation tools.
+				Create<PanelsManager>("PanelsManager");
+				var ribbon = Part<MERibbon>(null, "EditRibbon", r => Set(r, "ItemsPrefabs", new List<GameObject>
+				{
+					RibbonButton("Furniture", Tool("Chair", eME_Modes.End, chair)),
+					RibbonButton("SmartIcons", Tool("Bubble", eME_Modes.Bubble_Single)),
+				}));
+				Create<ToolbarManager>("ToolbarManager", t => Set(t, "RibbonPrefabs", new List<MERibbonPrefab> { new MERibbonPrefab { Type = eME_UIMode.Edit, Prefab = ribbon.gameObject } }));
+
+				// The layers button fades while its panel is open.
+				var layersButton = Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().transform.Find("LayersButton");
+				layersButton.GetComponent<UnityEngine.UI.Button>().targetGraphic = layersButton.gameObject.AddComponent<UnityEngine.UI.Image>();
+
+				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
+				Create<MenuBar>("MenuBar");
+			};
+		}
+
+		/// <summary>A ribbon button and the sub-ribbon it opens, whose toggles are its only children: the panel lays itself out.</summary>
+		static GameObject RibbonButton(string name, params METoggleSubRibbon[] tools)
+		{
+			var subRibbon = Part<MEPanelSubRibbon>(null, name + "SubRibbon", p =>
+			{
+				p.gameObject.AddComponent<CanvasGroup>();
+				p.HorizontalGroup = p.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
+				Set(p, "Panel", p.GetComponent<RectTransform>());
+			});
+			foreach (var tool in tools) tool.transform.SetParent(subRibbon.transform, false);
+			return Part<METoggleRibbon>(null, name, b => Set(b, "AssociatedSubRibbonPrefab", subRibbon.gameObject)).gameObject;
+		}
+
+		/// <summary>A creation tool: its mode, or a template for a tool without one.</summary>
+		static METoggleSubRibbon Tool(string name, eME_Modes mode, GameObject template = null)
+		{
+			var tool = Part<METoggleSubRibbon>(null, name, t => { Set(t, "Mode", mode); Set(t, "ToolPrefab", template); });
+			Set(tool, "ToolPrefab", template);
+			return tool;
+		}
+
+		/// <summary>A furnishing template: its node, its collision settings and a box collider on the Appliance layer.</summary>
+		static GameObject Furnishing(string name)
+		{
+			var fx = Part<CollisionEffects>(null, name, c =>
+			{
+				c.gameObject.layer = LayerMask.NameToLayer("Appliance");
+				c.SelfCol = c.gameObject.AddComponent<BoxCollider>();
+				c.StaticBubbles = new BubbleMarker[0];
+			});
+			fx.gameObject.AddComponent<RestIntegration.NodeSync>();
+			return fx.gameObject;
+		}
+
+		/// <summary>A prefab part: a component on a new object under a parent (or the prefab root), set up, then wired.</summary>
+		static T Part<T>(Transform parent, string name, Action<T> setup = null) where T : Component
+		{
+			var go = new GameObject(name);
+			go.AddComponent<RectTransform>();
+			go.transform.SetParent(parent ?? s_Prefabs, false);
+			var c = go.AddComponent<T>();
+			setup?.Invoke(c);
+			Wire(c, 0);
+			return c;
+		}
+	}
+}

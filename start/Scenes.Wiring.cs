@@ -1,0 +1,146 @@
+// Wiring, cameras, sensors and IoT: their popups, and the editor scene's toolbars, panels and managers.
+using System;
+using System.Linq;
+using Bubbles_ME.Wiring;
+using EvnoTra.SecuritySystems;
+using EvnoTra.SecuritySystems.VLC;
+using FendaTo.Framework;
+using FendaTo.Wiring;
+using TMPro;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Start
+{
+	public static partial class Scenes
+	{
+		static partial void Wiring(Area area)
+		{
+			area.Popups.Add(("WiringToolbar", typeof(WiringToolbar)));
+			area.Popups.Add(("CreateRunType", typeof(PopupCreateRunType)));
+			area.Popups.Add(("CreatePath", typeof(PopupCreatePath)));
+			area.Popups.Add(("CreateRun", typeof(PopupCreateRun)));
+			area.Popups.Add(("EditRun", typeof(PopupEditRun)));
+			area.Popups.Add(("AddEditRun", typeof(ListRunAssignments)));
+			area.Popups.Add(("WiringReport", typeof(Reports)));
+			area.Popups.Add(("FullScreenCameraPopup", typeof(FullScreenCameraFeedPopup)));
+			area.Main += () =>
+			{
+				// What the popups' inspectors hold beyond plain references: the report's row prefab and frames, the feed's player.
+				var row = Prefab<ReportItem>("ReportItem");
+				Set(row, "Attributes", Enumerable.Range(0, 4).Select(i => Child(row, "Attribute" + i).gameObject.AddComponent<TextMeshProUGUI>()).ToArray());
+				InPopup<Reports>("WiringReport", r =>
+				{
+					Set(r, "RunTypeItemPrefab", row.gameObject);
+					Set(r, "RunItemPrefab", row.gameObject);
+					Set(r, "Frames", new[] { Child(r, "RunTypesFrame").gameObject, Child(r, "RunsFrame").gameObject });
+				});
+				// Their UIPopup reference is the popup's own.
+				InPopup<PopupCreatePath>("CreatePath", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
+				InPopup<PopupCreateRun>("CreateRun", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
+				InPopup<PopupEditRun>("EditRun", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
+				// The toolbar's panels slide in and out: paths (with the path tools), runs, extend, add path, connect path.
+				InPopup<WiringToolbar>("WiringToolbar", t =>
+				{
+					var panels = new[] { "Paths", "Runs", "Extend", "AddPath", "ConnectPath" }.Select(n => Hidden(Child(t, n + "SubUI")).GetComponent<RectTransform>()).ToArray();
+					Set(t, "SubUITransform", panels);
+					Wire(panels[0].gameObject.AddComponent<PathToolbar>(), 1);
+				});
+				// The path's runs and the runs on no path, one row each.
+				var runRow = Prefab<RunItem>("RunItem").gameObject;
+				InPopup<ListRunAssignments>("AddEditRun", l => { Set(l, "RunItemPrefab", runRow); Set(l, "NonAssignedRunItemPrefab", runRow); });
+				InPopup<FullScreenCameraFeedPopup>("FullScreenCameraPopup", p => Set(p, "_vlcStream", Stream<CanvasVLCStream>(p)));
+			};
+			area.ME += () =>
+			{
+				Create<SecuritySystemManager>("SecuritySystemManager");
+				// The path segment the furnishing factory places: a one-metre run between its two end markers.
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "PathSegment")) FurnishingFactory.Instance.Furnishings.Add(PathSegment());
+				// A Wi-Fi access point, and its range panel (a radius slider in feet, or metres), which the point's selection shows.
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "WifiAccessPoint")) FurnishingFactory.Instance.Furnishings.Add(Asset<BaseWifiController>("WifiAccessPoint"));
+				// A smart door lock: its info marker asks the IoT factory for a lock marker, which the IoT manager shows or hides.
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "SmartDoorLock"))
+				{
+					var door = Asset<BaseNodeController>("SmartDoorLock");
+					Wire(Child(door.transform, "InfoMarker").gameObject.AddComponent<Telnelia.InfoMarker>(), 1);
+					FurnishingFactory.Instance.Furnishings.Add(door);
+				}
+				var lockMarker = Prefab<Telnelia.DoorLockUnlock>("DoorLockUnlock");
+				lockMarker.gameObject.AddComponent<BoxCollider>();
+				Hidden(lockMarker.transform.Find("Unlock"));
+				Create<Telnelia.TelneliaFactory>("TelneliaFactory", f => Set(f, "InfoPrefabs", new[] { lockMarker.gameObject }));
+				Create<Telnelia.TelneliaManager>("TelneliaManager");
+				// A sensor, and the properties panel's list of its sensors (one row each, and a tolerance test row).
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "Sensor")) FurnishingFactory.Instance.Furnishings.Add(Asset<Sensors.BaseSensorController>("Sensor"));
+				if (Object.FindObjectOfType<PropertiesSensors>(true) == null) Create<PropertiesSensors>("PropertiesSensors", p => Set(p, "SensorPrefab", Prefab<PropertySensor>("PropertySensor").gameObject));
+				if (Object.FindObjectOfType<WifiRange>(true) == null) Create<WifiRange>("WifiRange", r => Set(r, "RadiusSlider", Slider(r, SettingsControls.SettingType.Wifi, "Signal Range")));
+			};
+		}
+
+		static GameObject PathSegment()
+		{
+			var segment = Prefab<RestIntegration.NodeSync>("PathSegment").gameObject;
+			foreach (var (name, x) in new[] { ("MorphMarkerL", -0.5f), ("MorphMarkerR", 0.5f) })
+			{
+				var marker = Child(segment.transform, name);
+				marker.localPosition = new Vector3(x, 0, 0);
+				marker.gameObject.AddComponent<SphereCollider>();
+				var fx = marker.gameObject.AddComponent<Bubbles_ME.CollisionEffects>();
+				Wire(fx, 1);
+				fx.StaticBubbles = new Bubbles_ME.BubbleMarker[0];
+				Wire(marker.gameObject.AddComponent<BasePathSegmentPointController>(), 1);
+			}
+			var effects = segment.AddComponent<Bubbles_ME.CollisionEffects>();
+			Wire(effects, 1);
+			effects.StaticBubbles = new Bubbles_ME.BubbleMarker[0];
+			effects.SelfCol = segment.AddComponent<BoxCollider>();
+			effects.SelfCol.size = new Vector3(1, 0.1f, 0.1f);
+			effects.Scaleable = effects.MultiSelect = true;
+			Wire(segment.AddComponent<BasePathSegmentNodeController>(), 1);
+			return segment;
+		}
+
+		/// <summary>An asset template the furnishing factory places: its node, collision settings and box collider, and its controller.</summary>
+		static GameObject Asset<T>(string name) where T : BaseNodeController
+		{
+			var asset = Prefab<RestIntegration.NodeSync>(name).gameObject;
+			var effects = asset.AddComponent<Bubbles_ME.CollisionEffects>();
+			Wire(effects, 1);
+			effects.StaticBubbles = new Bubbles_ME.BubbleMarker[0];
+			effects.SelfCol = asset.AddComponent<BoxCollider>();
+			Wire(asset.AddComponent<T>(), 1);
+			return asset;
+		}
+
+		/// <summary>A settings slider whose moves are sent as TYPE + NAME + "Changed" to the selected node.</summary>
+		static SettingsControls.SettingsSlider Slider(Component panel, SettingsControls.SettingType type, string setting)
+		{
+			var go = Child(panel, setting.Replace(" ", "") + "Slider").gameObject;
+			go.SetActive(false);
+			var slider = go.AddComponent<SettingsControls.SettingsSlider>();
+			Set(slider, "SettingTypeIdentifier", type);
+			Set(slider, "SettingSymbolIdentifier", SettingsControls.SettingSymbol.Feet);
+			slider.SettingName = setting;
+			Set(slider, "SliderObject", go.GetComponent<UnityEngine.UI.Slider>() ?? go.AddComponent<UnityEngine.UI.Slider>());
+			Wire(slider, 1);
+			go.SetActive(true);
+			return slider;
+		}
+
+		/// <summary>Sets up the script of a popup's prefab, in each of its layouts.</summary>
+		static void InPopup<T>(string popup, Action<T> setup) where T : Component
+		{
+			foreach (var script in PopupManager.GetPopup(popup).PhonePrefab.GetComponentsInChildren<T>(true)) setup(script);
+		}
+
+		/// <summary>A video player object under the owner, with its loading icon.</summary>
+		static T Stream<T>(Component owner) where T : BaseVLCStream
+		{
+			var screen = Child(owner, typeof(T).Name).gameObject;
+			screen.AddComponent<UnityEngine.UI.RawImage>();
+			var stream = screen.AddComponent<T>();
+			Wire(stream, 1);
+			return stream;
+		}
+	}
+}

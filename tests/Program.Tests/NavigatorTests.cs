@@ -1,0 +1,247 @@
+
+using System.Linq;
+using System.Reflection;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Folders;
+using FendaTo.Framework;
+using RestIntegration;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static Program.Tests.AppHost;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The navigator after login: the card grid, and the popups that create, edit, delete, copy, move and share nodes.
+    /// </summary>
+    public class NavigatorTests : IClassFixture<NavigatorTests.App>
+    {
+        /// <summary>
+        /// The app started by AppHost on the statics a fresh process starts with, where an earlier class left them: the
+        /// user record (a logout empties it), the nodes, the popup database (its prefabs went with the earlier scenes),
+        /// the metadata flags (an earlier class loaded other roles), and REST's logout listener and tasks (bound to the
+        /// earlier event manager and frame loop).
+        /// </summary>
+        public sealed class App : System.IDisposable
+        {
+            public readonly AppHost Host;
+            public App()
+            {
+                UserData.User = new RestService.UserEntity();
+                UserData.UINodes = UserData.MENodes = null;
+                UserData.CurrentNode = UserData.CurrentWorkspaceNode = UserData.CurrentFolderNode = UserData.CurrentProjectNode = UserData.CurrentFloorNode = null;
+                Reset(typeof(PopupManager), "LocalInstance", null);
+                Reset(typeof(RestService.NORMETOEndpoints), "GotMetaDataTables", false);
+                Reset(typeof(RestService.NORMETOEndpoints), "GotTaxonomyTables", false);
+                Reset(typeof(REST), "ForceLogoutTask", null);
+                Reset(typeof(REST), "BatchTask", null);
+                Host = new AppHost();
+                var messenger = new DraraVel.Eventing.ODD_Messenger();
+                messenger.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES", "", "");
+                Reset(typeof(REST), "Messenger", messenger);
+            }
+
+            static void Reset(System.Type type, string field, object value) =>
+                type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+
+            public void Dispose() => Host.Dispose();
+        }
+
+        readonly AppHost m_App;
+
+        public NavigatorTests(App app) { m_App = app.Host; }
+
+        /// <summary>What the server holds, read with the app's own session.</summary>
+        System.Text.Json.Nodes.JsonNode Server(string path) => m_App.Get(path, m_Token);
+
+        string m_Token;
+
+        /// <summary>A new account whose profile has a name (set up as the account setup leaves it), logged in through the app.</summary>
+        void SignedIn()
+        {
+            var email = m_App.NewAccount();
+            var session = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
+            m_Token = (string)session["access_token"];
+            var patch = new HttpRequestMessage(HttpMethod.Patch, $"{m_App.Url}/users/{session["user_id"]}") { Content = new StringContent("{\"given_name\":\"Ada\"}", Encoding.UTF8, "application/json") };
+            patch.Headers.Add("Cookie", "accessToken=" + m_Token);
+            using (var http = new HttpClient(new HttpClientHandler { UseCookies = false })) Task.Run(() => http.SendAsync(patch)).Result.EnsureSuccessStatusCode();
+            LogIn(email, Password);
+            Host.Run(() => Loaded(email), 20);
+        }
+
+        static TMP_InputField Input(string text) => new GameObject("Input").AddComponent<TMP_InputField>().Also(i => i.text = text);
+
+        [Fact]
+        public void ANewFolderIsCreatedOnTheServerAndShownAsACard()
+        {
+            SignedIn();
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "NewFolder");
+            var popup = Popup<PopupNewFolder>();
+            popup.SetFolderName(Input("Plans"));
+            popup.CreateFolder();
+            FolderCard card = null;
+            Host.Run(() => (card = Object.FindObjectsOfType<FolderCard>().FirstOrDefault(c => c.Node?.Title == "Plans")) != null);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            Assert.Contains(m_App.Requests("POST", $"/workspaces/{workspace}/folders"), r => ((string)r["body"]).Contains("Plans"));
+        }
+
+        [Fact]
+        public void ANewProjectAndAFloorInsideItAreCreatedOnTheServer()
+        {
+            SignedIn();
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "CreateProject_Project");
+            var popup = Popup<PopupCreateProject_Project>();
+            popup.SetProjectName(Input("House"));
+            popup.CreateProjectButton();
+            ProjectCard card = null;
+            Host.Run(() => (card = Object.FindObjectsOfType<ProjectCard>().FirstOrDefault(c => c.Node?.Title == "House")) != null);
+            Host.Run(() => !PopupManager.IsPopupVisible("CreateProject_Project"));
+
+            card.EditFloors();
+            Host.Run(() => UserData.CurrentProjectNode?.UuId == card.Node.UuId && !PopupManager.IsPopupVisible("ProgressBar"));
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "NewFloor");
+            var floor = Popup<PopupNewFloor>();
+            floor.SetFloorName(Input("Ground"));
+            floor.CreateEmptyFloorPlan();
+            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["body"] ?? "").Contains("Ground")));
+            var floors = Server($"/projects/{card.Node.UuId}/floors")["floors"].AsArray();
+            Assert.Equal("Ground", (string)floors.Single()["name"]);
+            // The blank plan is the empty floor's image.
+            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["path"]).EndsWith($"/floor/{floors[0]["id"]}")));
+            Assert.Equal(new[] { "Residential", "NewBuild" }, new[] { card.Node.ProjectProperty.ToString(), card.Node.ProjectPurpose.ToString() });
+        }
+
+        [Fact]
+        public void AFolderOpensFromItsCardIsRenamedAndDeleted()
+        {
+            SignedIn();
+            var folder = NewFolder("Plans");
+            var card = Card<FolderCard>("Plans");
+            card.ShowFolderSettings();
+            var settings = Popup<Bubbles_UI.PopupEditFolder>();
+            settings.SetFolderName(Input("Drawings"));
+            var rootNodes = $"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/root-nodes";
+            Host.Run(() => (string)Server(rootNodes)["folders"][0]["name"] == "Drawings");
+            settings.OnClose();
+
+            card.ShowFolderContent();
+            NavUIButton crumb = null;
+            Host.Run(() => (crumb = NavUI.Instance.GetComponentsInChildren<NavUIButton>().FirstOrDefault(b => b.Node.UuId == folder)) != null);
+            Assert.Equal(folder, UserData.CurrentFolderNode.UuId);
+
+            crumb.DropDownToggle();
+            crumb.SettingsClick();
+            Host.Run(() => PopupManager.IsPopupVisible("FolderSettings"));
+            Popup<Bubbles_UI.PopupEditFolder>().ShowPopup_DeleteFolder();
+            Popup<DeleteNode>().OnClickDeleteNode();
+            Host.Run(() => Server(rootNodes)["folders"].AsArray().Count == 0);
+            Host.Run(() => crumb == null);
+        }
+
+        [Fact]
+        public void AProjectIsRenamedDuplicatedAndDeletedFromItsSettings()
+        {
+            SignedIn();
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            var settings = Popup<PopupEditProject>();
+            Type(settings, "ProjectName", "Villa");
+            settings.OnProjectNameFieldChange();
+            Host.Run(() => (string)Server($"/projects/{project}")["projects"][0]["name"] == "Villa");
+
+            settings.DuplicateButton();
+            var copy = Popup<DuplicateNode>();
+            Host.Run(() => Field<TMP_InputField>(copy, "NewNameInputField").text == "COPY of Villa");
+            copy.ClickedConfirmButton();
+            Card<ProjectCard>("COPY of Villa");
+            Assert.Equal(new[] { "COPY of Villa", "Villa" }, Server($"/workspaces/{workspace}/root-nodes")["projects"].AsArray().Select(p => (string)p["name"]).OrderBy(n => n));
+            copy.OkayButton();
+
+            Card<ProjectCard>("Villa").EditProject();
+            Popup<PopupEditProject>().ShowPopup_DeleteProject();
+            Popup<DeleteNode>().OnClickDeleteNode();
+            Host.Run(() => Server($"/workspaces/{workspace}/root-nodes")["projects"].AsArray().Count == 1);
+            Host.Run(() => !Object.FindObjectsOfType<ProjectCard>().Any(c => c.Node.UuId == project));
+        }
+
+        [Fact]
+        public void AProjectIsMovedIntoAFolderPickedInTheTree()
+        {
+            SignedIn();
+            var folder = NewFolder("Archive");
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            Popup<PopupEditProject>().OnMoveNode();
+            var move = Popup<MoveNode.MoveNode>();
+            MoveNode.TreeNode row = null;
+            Host.Run(() => (row = move.GetComponentsInChildren<MoveNode.TreeNode>().FirstOrDefault(t => Field<TextMeshProUGUI>(t, "Name").text == "Archive")) != null);
+            row.OnClick();
+            move.OnMoveNodeClick();
+            Host.Run(() => (string)Server($"/projects/{project}")["projects"][0]["parentNodeId"] == folder);
+            Host.Run(() => !PopupManager.IsPopupVisible("MoveNode") && !PopupManager.IsPopupVisible("EditProject"));
+        }
+
+        [Fact]
+        public void AProjectsDeepLinkOpenedAtTheLoginSignsInWithTheTypedAccount()
+        {
+            var email = m_App.NewAccount();
+            var login = ShowLogin();
+            Type(login, "UsernameInputField", email);
+            Type(login, "PasswordInputField", Password);
+            // The link's last segment is the project and user, encrypted with the app's key (its padding left off).
+            var secret = Common.Manager.QRManager.EncryptString(Common.Manager.QRManager.eKey, "p?12?u?34");
+            Application.OpenDeepLink("https://app.example/qr/" + System.Uri.EscapeDataString(secret.TrimEnd('=')));
+            Host.Run(() => Loaded(email), 20);
+            Assert.Equal((12, 34), (Common.Manager.QRManager.Instance.scannedProjectID, Common.Manager.QRManager.Instance.scannedUserID));
+        }
+
+        [Fact]
+        public void ADeepLinkTooShortToHoldAProjectIsIgnored()
+        {
+            var login = ShowLogin();
+            Type(login, "UsernameInputField", m_App.NewAccount());
+            Type(login, "PasswordInputField", Password);
+            m_App.ClearRequests();
+            Application.OpenDeepLink("https://app.example/qr/abc");
+            EngineLoop.RunUntil(() => false, 1);
+            Assert.Empty(m_App.Requests("POST", "/auth/login"));
+            Assert.True(AppHost.LoginShown);
+        }
+
+        string NewProject(string name)
+        {
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "CreateProject_Project");
+            var popup = Popup<PopupCreateProject_Project>();
+            popup.SetProjectName(Input(name));
+            popup.CreateProjectButton();
+            var id = Card<ProjectCard>(name).Node.UuId;
+            Host.Run(() => !PopupManager.IsPopupVisible("CreateProject_Project"));
+            return id;
+        }
+
+        string NewFolder(string name)
+        {
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "NewFolder");
+            var popup = Popup<PopupNewFolder>();
+            popup.SetFolderName(Input(name));
+            popup.CreateFolder();
+            return Card<FolderCard>(name).Node.UuId;
+        }
+
+        static T Card<T>(string title) where T : BaseCard
+        {
+            T card = null;
+            Host.Run(() => (card = Object.FindObjectsOfType<T>().FirstOrDefault(c => c.Node?.Title == title)) != null);
+            return card;
+        }
+    }
+
+    static class Ext
+    {
+        public static T Also<T>(this T t, System.Action<T> a) { a(t); return t; }
+    }
+}

@@ -1,4 +1,4 @@
-// The start: what the catalogue, shopping, competitions and capture parts of the app add to the scenes.
+// The start: what the catalogue and shopping parts of the app add to the scenes (the catalogue popup, the catalogue and purchase managers).
 using System.Collections.Generic;
 using System.Linq;
 using FendaTo.Framework;

@@ -8,7 +8,7 @@ using static Program.Tests.AppHost;
 namespace Program.Tests
 {
     /// <summary>
-    /// The catalogue, the vendor cart, competitions and capture, from the start: each step is the handler its button calls.
+    /// The catalogue and the vendor cart, from the start: each step is the handler its button (or the message it sends) calls.
     /// </summary>
     public class CatalogTests : IClassFixture<AppHost>
     {

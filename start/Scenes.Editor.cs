@@ -41,11 +41,19 @@ namespace Start
 				Create<FurnishingFactory>("FurnishingFactory", f =>
 				{
 					// Walls, windows and doors extruded from a plan or a capture are scaleable assets.
-					foreach (var model in new[] { "Wall", "Window", "Door" }) Set(f, model, Model(model, true));
+					Set(f, "Wall", Model("Wall", true, typeof(BaseWallController)));
+					Set(f, "Window", Model("Window", true, typeof(BaseWindowController)));
+					Set(f, "Door", Model("Door", true, typeof(BaseDoorController)));
 					Set(f, "Default_Asset", Model("DefaultAsset_WithBubble"));
 				});
 				Create<BubbleFactory>("BubbleFactory");
-				Create<RoomsFactory>("RoomsFactory");
+				Create<RoomsFactory>("RoomsFactory", r =>
+				{
+					var room = Prefab<RoomController>("RoomObj");
+					room.gameObject.AddComponent<RestIntegration.NodeSync>();
+					Set(room, "RoomMeshMat", new Material(Shader.Find("Universal Render Pipeline/Lit")));
+					Set(r, "RoomObjPrefab", room.gameObject);
+				});
 				Create<Bubbles_ME_UI.UIManager>("UIManager");
 				// The top-down camera that renders the plan's images.
 				Create<Camera>("BurnIn", c => c.gameObject.AddComponent<BurnIn>());
@@ -58,8 +66,8 @@ namespace Start
 			};
 		}
 
-		/// <summary>A model prefab the editor places for a node: its collider, renderer and node sync, its measurement widget (first child, hidden) and its structure overlay (last child).</summary>
-		static GameObject Model(string name, bool scaleable = false)
+		/// <summary>A model prefab the editor places for a node: its collider, renderer and node sync, its controller if it has its own, its measurement widget (first child, hidden) and its structure overlay (last child).</summary>
+		static GameObject Model(string name, bool scaleable = false, System.Type controller = null)
 		{
 			var root = new GameObject(name);
 			root.transform.SetParent(s_Prefabs, false);
@@ -71,6 +79,7 @@ namespace Start
 			effects.Scaleable = scaleable;
 			effects.StaticBubbles = new BubbleMarker[0];
 			root.AddComponent<RestIntegration.NodeSync>();
+			if (controller != null) root.AddComponent(controller);
 			return root;
 		}
 

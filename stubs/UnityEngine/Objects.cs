@@ -572,7 +572,8 @@ namespace UnityEngine
 
 		internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
 		{
-			foreach (var f in Fields(src.GetType())) f.SetValue(dst, Remap(f.GetValue(src), map));
+			// Unity serializes no dictionaries: a copy keeps the ones its own initializers made.
+			foreach (var f in Fields(src.GetType())) if (!(f.GetValue(src) is IDictionary)) f.SetValue(dst, Remap(f.GetValue(src), map));
 		}
 
 		static object Remap(object v, Dictionary<Object, Object> map, int depth = 0)

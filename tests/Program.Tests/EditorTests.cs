@@ -72,6 +72,23 @@ namespace Program.Tests
             Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
         }
 
+        /// <summary>A new floor from an AR capture whose anchor went through the corners given, open in the editor.</summary>
+        static void Capture(AppHost app, string name, params Vector3[] corners)
+        {
+            var popup = NewFloorPopup(app, name);
+            popup.LoadAR();
+            ExperienceHandler capture = null;
+            Host.Run(() => (capture = UnityEngine.Object.FindObjectOfType<ExperienceHandler>()) != null);
+            var anchor = UnityEngine.Object.FindObjectOfType<AnchorPoint>();
+            foreach (var corner in corners)
+            {
+                anchor.transform.position = corner;
+                capture.AddCorner();
+            }
+            capture.ARDone(true);
+            Host.Run(() => Ready(name), 30);
+        }
+
         static bool s_Loaded;
 
         /// <summary>The editor has said it is loaded and ready (its grow animation done) for the floor named.</summary>
@@ -116,19 +133,7 @@ namespace Program.Tests
         [Fact]
         public void AnARCaptureIsHandedOverAsANewFloorWhoseWallsAreSavedAndWhosePlanIsBurntInAndItOpensAgainForEditing()
         {
-            var popup = NewFloorPopup(m_App, "Captured");
-            popup.LoadAR();
-            ExperienceHandler capture = null;
-            Host.Run(() => (capture = UnityEngine.Object.FindObjectOfType<ExperienceHandler>()) != null);
-            var anchor = UnityEngine.Object.FindObjectOfType<AnchorPoint>();
-            foreach (var corner in new[] { new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3) })
-            {
-                anchor.transform.position = corner;
-                capture.AddCorner();
-            }
-            capture.ARDone(true);
-
-            Host.Run(() => Ready("Captured"), 30);
+            Capture(m_App, "Captured", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
             Assert.Null(UnityEngine.Object.FindObjectOfType<ExperienceHandler>());
             var floor = UserData.CurrentFloorNode;
             Assert.Equal(2, JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData).WallPosition.Count);
@@ -219,6 +224,21 @@ namespace Program.Tests
             Host.Run(() => Ready("Ground floor"), 30);
             Assert.Equal(2f, UserData.CurrentFloorNode.MEScaleFactor);
             Assert.Equal(3.28084f, Bubbles_ME_UI.UIManager.Instance.CurrentMeasurementScale);
+        }
+    
+        [Fact]
+        public void RoomsAreFoundFromTheWallsWithTheirAreaAndSavedOnTheServer()
+        {
+            Capture(m_App, "Flat", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3), new Vector3(0, 0, 0));
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            Host.Run(() => UnityEngine.Object.FindObjectsOfType<BaseWallController>().Length == 4);
+
+            RoomsFactory.Instance.ShowRooms(true);
+            Host.Run(() => UserData.MENodes.TryGetValue(NodeType.Room, out var found) && found.Count == 1, 20);
+            var room = UserData.MENodes[NodeType.Room].Values.Single().NodeSync.GetComponent<RoomController>();
+            Assert.Equal(12f, room.RoomNode.RoomData.GetRoomAreaInMeters(), 1);
+            Assert.Equal(4, room.RoomNode.borderWalls.Length);
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)), 20);
         }
     }
 }

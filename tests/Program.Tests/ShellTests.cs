@@ -27,7 +27,7 @@ namespace Program.Tests
         public ShellTests(AppHost app)
         {
             m_App = app;
-            foreach (var popup in new[] { "AccountSetup", "AccountSettings", "DeleteMyAccount", "AppUpdate", "MessageCenter", "About", "ProgressBar" }) PopupManager.HidePopup(popup, true);
+            foreach (var popup in new[] { "AccountSetup", "AccountSettings", "DeleteMyAccount", "AppUpdate", "MessageCenter", "About", "ProgressBar", "NewFloor", "NewFolder", "CreateProject_Project", "MeFTUX" }) PopupManager.HidePopup(popup, true);
             EngineLoop.Step();
         }
 
@@ -280,6 +280,26 @@ namespace Program.Tests
             BasicContext.SendMessage("ShowVersionNumber", "", "", true);
             BasicContext.SendMessage("SetVersionNumberColor", "", "", true);
             Host.Run(() => label.activeSelf && app.VersionNumberText.color == Color.red);
+        }
+
+        [Fact]
+        public void TheEditorsHelpShowsOnTheFirstFloorAndAgainFromTheAccountMenu()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            Host.Run(() => PopupManager.IsPopupVisible("MeFTUX"));
+            Assert.True(UserData.GetUserRecord().FTUXME);
+            Popup<FTUX>().CloseFTUXButton();
+            Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));
+
+            BasicContext.SendMessage("ShowPopup", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().QuickHelpGuideButton();
+            Host.Run(() => PopupManager.IsPopupVisible("MeFTUX") && !PopupManager.IsPopupVisible("MeAccountMenu"));
+            var opened = Application.OpenedURLs.Count;
+            Popup<FTUX>().OpenSupportURLButton();
+            Host.Run(() => Application.OpenedURLs.Count > opened);
+            Handover("/support");
+            Popup<FTUX>().CloseFTUXButton();
+            Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));
         }
     }
 }

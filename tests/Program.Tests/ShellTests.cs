@@ -301,5 +301,17 @@ namespace Program.Tests
             Popup<FTUX>().CloseFTUXButton();
             Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));
         }
+
+        [Fact]
+        public void SomethingWentWrongInTheEditorClosesTheEditor()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            // The first floor's help comes first; the user closes it.
+            Host.Run(() => PopupManager.IsPopupVisible("MeFTUX"));
+            Popup<FTUX>().CloseFTUXButton();
+            Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));
+            Show<PopupSomethingWentWrong>("SomethingWentWrong").Close();
+            Host.Run(() => !BubblesAppManager.IsMEActive && Bubbles_ME.FloorManager.Instance == null && !PopupManager.IsPopupVisible("SomethingWentWrong"));
+        }
     }
 }

@@ -784,7 +784,7 @@ namespace Bubbles_ME
         {
             // Nothing happens unless an exit back to the UI was requested.
             if (ExitToUI)
-                Invoke("ExitToUIManager", 0.33f);
+                Invoke(nameof(Exit), 0.33f);
         }
 
         public void Exit()

@@ -45,6 +45,9 @@ namespace UnityEngine
 			SynchronizationContext.SetSynchronizationContext(s_Context);
 		}
 
+		/// <summary>Makes an inactive root the holder of prefab assets: nothing under it wakes, and component lookups find its objects as on assets.</summary>
+		public static void HoldAssets(GameObject root) => root.m_AssetHolder = true;
+
 		/// <summary>Runs one frame.</summary>
 		public static void Step() => Step(DefaultDeltaTime);
 		public static void Step(float deltaTime)
@@ -60,6 +63,8 @@ namespace UnityEngine
 			RunCoroutines(null);
 			PumpContext();
 			SceneManager.RunPendingOperations();
+			// What was enabled during Update starts before its first LateUpdate.
+			RunStarts();
 			foreach (var mb in Snapshot()) if (Live(mb)) Lifecycle.Call(mb, "LateUpdate");
 			RunCoroutines(typeof(WaitForEndOfFrame));
 			RunDestroys();

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Bubbles;
 using Bubbles_ME;
+using DraraVel;
 using DraraVel.Context;
 using Newtonsoft.Json;
 using RestIntegration;
@@ -27,20 +28,7 @@ namespace Program.Tests
         /// <summary>The same, from a plan image (PNG) picked and cropped in the popup, when one is given.</summary>
         public static NodeModel OpenNewFloor(AppHost app, string name, byte[] plan)
         {
-            var email = app.NewAccount();
-            var server = app.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
-            string token = (string)server["access_token"], workspace = (string)app.Get($"/users/{server["user_id"]}/workspaces", token)["workspaces"][0]["id"];
-            var project = (string)app.Post($"/workspaces/{workspace}/projects", $"{{\"id\":\"{Guid.NewGuid()}\",\"name\":\"House\",\"workspaceId\":\"{workspace}\"}}", token)["projects"][0]["id"];
-            LogIn(email, Password);
-            Host.Run(() => Loaded(email), 20);
-            // The project's card, tapped.
-            UserData.CurrentProjectNode = UserData.CurrentNode = UserData.GetNode(NodeType.Project, project);
-
-            BasicContext.SendMessage("ShowPopup", "", "", "NewFloor");
-            var popup = Popup<PopupNewFloor>();
-            var input = new GameObject("FloorName").AddComponent<TMPro.TMP_InputField>();
-            input.text = name;
-            popup.SetFloorName(input);
+            var popup = NewFloorPopup(app, name);
             if (plan == null) popup.CreateEmptyFloorPlan();
             else
             {
@@ -49,9 +37,45 @@ namespace Program.Tests
                 Host.Run(() => popup.isImageSet);
                 popup.SetFloorImage();
             }
-            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UserData.CurrentFloorNode?.Title == name, 30);
+            Host.Run(() => Ready(name), 30);
             return UserData.CurrentFloorNode;
         }
+
+        /// <summary>A new account signed in with a project of its own (made on the server, chosen as its card does), and the NewFloor popup named.</summary>
+        static PopupNewFloor NewFloorPopup(AppHost app, string name)
+        {
+            CloseFloor();
+            s_Loaded = false;
+            BasicContext.AddMessageListener((f, p) => s_Loaded = true, "MELoadedAndReady");
+            var email = app.NewAccount();
+            var server = app.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
+            string token = (string)server["access_token"], workspace = (string)app.Get($"/users/{server["user_id"]}/workspaces", token)["workspaces"][0]["id"];
+            var project = (string)app.Post($"/workspaces/{workspace}/projects", $"{{\"id\":\"{Guid.NewGuid()}\",\"name\":\"House\",\"workspaceId\":\"{workspace}\"}}", token)["projects"][0]["id"];
+            LogIn(email, Password);
+            Host.Run(() => Loaded(email), 20);
+            UserData.CurrentProjectNode = UserData.CurrentNode = UserData.GetNode(NodeType.Project, project);
+
+            BasicContext.SendMessage("ShowPopup", "", "", "NewFloor");
+            var popup = Popup<PopupNewFloor>();
+            var input = new GameObject("FloorName").AddComponent<TMPro.TMP_InputField>();
+            input.text = name;
+            popup.SetFloorName(input);
+            return popup;
+        }
+
+        /// <summary>The open floor, if any, closed by the account menu's exit (the floor and its project checked on the server).</summary>
+        public static void CloseFloor()
+        {
+            if (FloorManager.Instance == null) return;
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().CheckNodeExists();
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
+        }
+
+        static bool s_Loaded;
+
+        /// <summary>The editor has said it is loaded and ready (its grow animation done) for the floor named.</summary>
+        static bool Ready(string name) => s_Loaded && FloorManager.FloorLoadedAndReady && FloorManager.Instance != null && FloorManager.Instance.Ready && UserData.CurrentFloorNode?.Title == name;
 
         [Fact]
         public void ANewFloorFromAnEmptyPlanOpensInTheEditorAndClosesToTheProject()
@@ -87,6 +111,114 @@ namespace Program.Tests
             var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
             var stored = m_App.Get($"/floors/{floor.UuId}", token)["floors"][0];
             Assert.False(string.IsNullOrEmpty((string)stored["imageId"]));
+        }
+    
+        [Fact]
+        public void AnARCaptureIsHandedOverAsANewFloorWhoseWallsAreSavedAndWhosePlanIsBurntInAndItOpensAgainForEditing()
+        {
+            var popup = NewFloorPopup(m_App, "Captured");
+            popup.LoadAR();
+            ExperienceHandler capture = null;
+            Host.Run(() => (capture = UnityEngine.Object.FindObjectOfType<ExperienceHandler>()) != null);
+            var anchor = UnityEngine.Object.FindObjectOfType<AnchorPoint>();
+            foreach (var corner in new[] { new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3) })
+            {
+                anchor.transform.position = corner;
+                capture.AddCorner();
+            }
+            capture.ARDone(true);
+
+            Host.Run(() => Ready("Captured"), 30);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<ExperienceHandler>());
+            var floor = UserData.CurrentFloorNode;
+            Assert.Equal(2, JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData).WallPosition.Count);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            // The walls and the floor's base are created on the server in one batch; the plan rendered from them is its floor plan.
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0 && floor.MyFloorPlans?.Count == 1);
+            var batch = (string)m_App.Requests("POST", $"/workspaces/{workspace}/batch").Single()["body"];
+            Assert.Equal(2, batch.Split("\"prefabName\": \"Wall\"").Length - 1);
+            Assert.Contains("\"Dynamic-Asset\"", batch);
+            Assert.Single(m_App.Requests("POST", $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans"));
+
+            // Closed, then opened again from the project: the stored walls and plan come back from the server.
+            CloseFloor();
+            s_Loaded = false;
+            DesignWithBubblesService.Instance.StandAloneOpenME(workspace, floor.UuId);
+            Host.Run(() => Ready("Captured") && !FloorManager.Instance.OnFloorEditInit, 30);
+            Host.Run(() => UnityEngine.Object.FindObjectsOfType<CollisionEffects>().Count(e => e.Scaleable && e.GetComponent<NodeSync>().Node?.PrefabName == "Wall") == 2);
+            Assert.Equal(floor.MyFloorPlans[0].id, UserData.CurrentFloorNode.SelectedFloorPlanId);
+        }
+    
+        [Fact]
+        public void AnEditIsSavedToTheServerByTheAutoSave()
+        {
+            var floor = OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var floorBase = FloorManager.FloorBaseNode;
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0);
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            string StoredPosition() => (string)m_App.Get($"/workspaces/{workspace}/floors/{floor.UuId}/descendants", token)["assets"].AsArray().Single(a => (string)a["id"] == floorBase.UniqueId)["position"];
+            var before = StoredPosition();
+
+            // A local change only marks the node; the app's timed save pushes it.
+            floorBase.transform.position += new Vector3(2, 0, 0);
+            floorBase.UpdateSyncData(false);
+            Assert.Empty(m_App.Requests("PATCH", $"/workspaces/{workspace}/batch"));
+            Host.Run(() => m_App.Requests("PATCH", $"/workspaces/{workspace}/batch").Length > 0, 30);
+            Host.Run(() => StoredPosition() != before);
+        }
+    
+        [Fact]
+        public void AFloorRemovedMeanwhileIsDetectedOnExitAndTheEditorClosesWithoutReloadingTheProject()
+        {
+            var floor = OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            m_App.Delete($"/workspaces/{workspace}/floors/{floor.UuId}", token);
+            m_App.ClearRequests();
+
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().CheckNodeExists();
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
+            Assert.Equal(2, m_App.Requests("POST", "/nodes/exists").Length);
+            Assert.DoesNotContain(m_App.Requests("GET"), r => ((string)r["path"]).Contains("/floors"));
+            // The navigator went to what is shared with the user; back to the workspace (NavUI's own listener, which nothing in
+            // the first commit sends: without it the flags stay set for the next floor).
+            Host.Run(() => NavUI.Instance.IsOnSharedWithMe && NavUI.Instance.FromSharedWithMe);
+            BasicContext.SendMessageImmediate("CloseShareWithMeView", false);
+        }
+
+        [Fact]
+        public void APlanImageFloorWithoutAnImageIsNotMade()
+        {
+            var popup = NewFloorPopup(m_App, "No image");
+            m_App.ClearRequests();
+            popup.SetFloorImage();
+            for (int i = 0; i < 30; i++) EngineLoop.Step();
+            Assert.Empty(m_App.Requests("POST"));
+            Assert.True(FloorManager.Instance == null);
+            Assert.True(popup.isActiveAndEnabled);
+            popup.Cancel();
+            Host.Run(() => UnityEngine.Object.FindObjectOfType<PopupNewFloor>() == null);
+        }
+    
+        [Fact]
+        public void ARescaleIsSavedOnTheFloorAndTheChosenUnitStaysForTheNextOpening()
+        {
+            var floor = OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            Bubbles_ME_UI.UIManager.Instance.SetGridScale("Feet");
+            // What the measurement's rescale sends to everyone on the floor.
+            BaseServerAbstractionLayer.DispatchNetworkMessage("SetWorldScale", "", BasicContext.LocalClientIDString, 2f);
+            Host.Run(() => (double?)m_App.Get($"/floors/{floor.UuId}", token)["floors"][0]["scaleFactor"] == 2 && m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0);
+
+            CloseFloor();
+            s_Loaded = false;
+            DesignWithBubblesService.Instance.StandAloneOpenME(workspace, floor.UuId);
+            Host.Run(() => Ready("Ground floor"), 30);
+            Assert.Equal(2f, UserData.CurrentFloorNode.MEScaleFactor);
+            Assert.Equal(3.28084f, Bubbles_ME_UI.UIManager.Instance.CurrentMeasurementScale);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -57,6 +58,10 @@ namespace Program.Tests
             var current = (System.Collections.IDictionary)typeof(UserData).GetField("currentNodes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             foreach (var key in current.Keys.Cast<object>().ToList()) current[key] = null;
             Renew(typeof(BasicContext).GetField("m_ContextMessenger", BindingFlags.Static | BindingFlags.NonPublic), null);
+            // Nor does it carry an earlier class's open floor and queued sync.
+            Bubbles_ME.FloorManager.FloorLoadedAndReady = false;
+            typeof(REST).GetField("BatchQueue", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Queue<REST.BatchType>());
+            typeof(REST).GetField("BatchTask", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
             EngineLoop.Attach();
             Start.Scenes.Register();
@@ -86,6 +91,8 @@ namespace Program.Tests
         public JsonNode Get(string path, string token = null) => Send(HttpMethod.Get, path, null, token);
 
         public JsonNode Post(string path, string json = "{}", string token = null) => Send(HttpMethod.Post, path, json, token);
+
+        public JsonNode Delete(string path, string token = null) => Send(HttpMethod.Delete, path, null, token);
 
         public void ClearRequests() => Send(HttpMethod.Delete, "/test-admin/requests", null, null);
 
@@ -174,6 +181,8 @@ namespace Program.Tests
 
         public void Dispose()
         {
+            // The app's own logout, so this session's nodes don't reach the next class's start.
+            if (!LoginShown) ShowLogin();
             Environment.SetEnvironmentVariable("PROGRAM_RESOURCES", null);
             EngineLoop.Reset();
             ODD_Manager.ClearManagers();

@@ -17,6 +17,7 @@ namespace Start
 		{
 			area.Popups.Add(("Layers", typeof(Layers.Layers)));
 			area.Popups.Add(("Create Layer Popup", typeof(Layers.PopupCreateLayer)));
+			area.Popups.Add(("Annotations", typeof(Annotations.PopupAnnotations)));
 			area.Main += () =>
 			{
 				// The layers panel lists each layer with an item made from a prefab.
@@ -41,6 +42,10 @@ namespace Start
 				var factory = Object.FindObjectOfType<FurnishingFactory>();
 				var chair = Furnishing("Chair");
 				factory.Furnishings.Add(chair);
+				// A text annotation: a furnishing whose controller is the annotation's.
+				var note = Furnishing("AnnotationText");
+				Wire(note.AddComponent<BaseAnnotationController>(), 0);
+				factory.Furnishings.Add(note);
 
 				// The smart-icon bubbles the bubble factory places.
 				Object.FindObjectOfType<BubbleFactory>().BubbleMarkerPrefab = Part<BubbleMarker>(null, "BubbleMarker", b => b.gameObject.AddComponent<RestIntegration.NodeSync>()).gameObject;
@@ -51,6 +56,7 @@ namespace Start
 				{
 					RibbonButton("Furniture", Tool("Chair", eME_Modes.End, chair)),
 					RibbonButton("SmartIcons", Tool("Bubble", eME_Modes.Bubble_Single)),
+					RibbonButton("Annotations", Tool("Text", eME_Modes.AnnotationText, note)),
 				}));
 				Create<ToolbarManager>("ToolbarManager", t => Set(t, "RibbonPrefabs", new List<MERibbonPrefab> { new MERibbonPrefab { Type = eME_UIMode.Edit, Prefab = ribbon.gameObject } }));
 

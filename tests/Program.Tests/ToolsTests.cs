@@ -135,5 +135,28 @@ namespace Program.Tests
             Assert.Equal(new Vector3(-1, 0.02f, 4), Vector((string)bubble["position"]));
             Assert.Equal(UserData.CurrentFloorNode.UuId, (string)bubble["parentNodeId"]);
         }
+    
+        [Fact]
+        public void ATextAnnotationPlacedAndEditedInItsPopupKeepsItsTextOnTheServer()
+        {
+            OpenFloor();
+            PickTool("Annotations");
+            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
+            TapFloor(new Vector3(1, 0, 1));
+            var note = UnityEngine.Object.FindObjectsOfType<BaseAnnotationController>().Single(n => n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            Host.Run(() => !note.NodeSyncComponent.Node.IsLocal, 20);
+            string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == note.UniqueId)["attributesString"];
+            var before = Stored();
+
+            BasicContext.SendMessage("EditAnnotation", note.UniqueId);
+            var popup = Popup<Annotations.PopupAnnotations>();
+            Type(popup, "InputText", "Mind the step");
+            popup.OnAnnotationChange();
+            popup.OnClick();
+
+            Host.Run(() => Stored() != before, 20);
+            Assert.Equal("Mind the step", note.GetObjectProperty<string>("AnnotationText", ""));
+            Assert.False(PopupManager.IsPopupVisible("Annotations"));
+        }
     }
 }

@@ -18,6 +18,7 @@ namespace Start
 			area.Popups.Add(("Layers", typeof(Layers.Layers)));
 			area.Popups.Add(("Create Layer Popup", typeof(Layers.PopupCreateLayer)));
 			area.Popups.Add(("Annotations", typeof(Annotations.PopupAnnotations)));
+			area.Popups.Add(("Properties", typeof(Properties.Properties)));
 			area.Main += () =>
 			{
 				// The layers panel lists each layer with an item made from a prefab.
@@ -29,6 +30,9 @@ namespace Start
 				}
 				foreach (var layers in PopupManager.GetPopup("Layers").TabletPrefab.GetComponentsInChildren<Layers.Layers>(true)) Set(layers, "LayerPrefab", item);
 				// The create popup closes through its own view.
+				// The properties panel's name field renames the selected node.
+				foreach (var properties in PopupManager.GetPopup("Properties").TabletPrefab.GetComponentsInChildren<Properties.Properties>(true))
+					Part<AttributeInput>(properties.transform, "NameInput", a => { Set(a, "Key", "Name"); Set(a, "PropertiesField", true); });
 				foreach (var create in PopupManager.GetPopup("Create Layer Popup").TabletPrefab.GetComponentsInChildren<Layers.PopupCreateLayer>(true)) Set(create, "UIPopup", create.GetComponent<UIPopup>());
 			};
 			area.ME += () =>

@@ -158,5 +158,20 @@ namespace Program.Tests
             Assert.Equal("Mind the step", note.GetObjectProperty<string>("AnnotationText", ""));
             Assert.False(PopupManager.IsPopupVisible("Annotations"));
         }
+    
+        [Fact]
+        public void ASelectedAssetRenamedInThePropertiesPanelHasItsNewNameOnTheServer()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(0, 0, 2));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            Touch(chair);
+
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowProperties();
+            var name = Popup<Properties.Properties>().GetComponentInChildren<AttributeInput>();
+            name.UpdateAttributeValue(Type(name, "TextValue", "Reading chair"));
+
+            Host.Run(() => (string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["name"] == "Reading chair", 20);
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Bubbles;
 using Bubbles_ME;
+using DraraVel;
 using DraraVel.Context;
 using Newtonsoft.Json;
 using RestIntegration;
@@ -62,11 +63,12 @@ namespace Program.Tests
             return popup;
         }
 
-        /// <summary>The open floor, if any, closed by the editor's exit button.</summary>
+        /// <summary>The open floor, if any, closed by the account menu's exit (the floor and its project checked on the server).</summary>
         public static void CloseFloor()
         {
             if (FloorManager.Instance == null) return;
-            FloorManager.Instance.ButtonExit();
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().CheckNodeExists();
             Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
         }
 
@@ -180,10 +182,10 @@ namespace Program.Tests
             Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
             Assert.Equal(2, m_App.Requests("POST", "/nodes/exists").Length);
             Assert.DoesNotContain(m_App.Requests("GET"), r => ((string)r["path"]).Contains("/floors"));
-            // The navigator went to what is shared with the user; its Home crumb leads back.
-            Host.Run(() => NavUI.Instance.IsOnSharedWithMe);
-            BasicContext.SendMessageImmediate("NavButtonClick", NavUI.Instance.GetComponentInChildren<NavUIButton>());
-            Host.Run(() => !NavUI.Instance.IsOnSharedWithMe);
+            // The navigator went to what is shared with the user; back to the workspace (NavUI's own listener, which nothing in
+            // the first commit sends: without it the flags stay set for the next floor).
+            Host.Run(() => NavUI.Instance.IsOnSharedWithMe && NavUI.Instance.FromSharedWithMe);
+            BasicContext.SendMessageImmediate("CloseShareWithMeView", false);
         }
 
         [Fact]
@@ -198,6 +200,25 @@ namespace Program.Tests
             Assert.True(popup.isActiveAndEnabled);
             popup.Cancel();
             Host.Run(() => UnityEngine.Object.FindObjectOfType<PopupNewFloor>() == null);
+        }
+    
+        [Fact]
+        public void ARescaleIsSavedOnTheFloorAndTheChosenUnitStaysForTheNextOpening()
+        {
+            var floor = OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            Bubbles_ME_UI.UIManager.Instance.SetGridScale("Feet");
+            // What the measurement's rescale sends to everyone on the floor.
+            BaseServerAbstractionLayer.DispatchNetworkMessage("SetWorldScale", "", BasicContext.LocalClientIDString, 2f);
+            Host.Run(() => (double?)m_App.Get($"/floors/{floor.UuId}", token)["floors"][0]["scaleFactor"] == 2 && m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0);
+
+            CloseFloor();
+            s_Loaded = false;
+            DesignWithBubblesService.Instance.StandAloneOpenME(workspace, floor.UuId);
+            Host.Run(() => Ready("Ground floor"), 30);
+            Assert.Equal(2f, UserData.CurrentFloorNode.MEScaleFactor);
+            Assert.Equal(3.28084f, Bubbles_ME_UI.UIManager.Instance.CurrentMeasurementScale);
         }
     }
 }

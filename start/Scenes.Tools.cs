@@ -19,6 +19,7 @@ namespace Start
 			area.Popups.Add(("Create Layer Popup", typeof(Layers.PopupCreateLayer)));
 			area.Popups.Add(("Annotations", typeof(Annotations.PopupAnnotations)));
 			area.Popups.Add(("Properties", typeof(Properties.Properties)));
+			area.Popups.Add(("ME-Measurements", typeof(PopupMeasurements)));
 			area.Main += () =>
 			{
 				// The layers panel lists each layer with an item made from a prefab.

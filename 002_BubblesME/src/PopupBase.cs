@@ -82,7 +82,7 @@ public class PopupBase : MyMonoBehaviour
     /// </summary>
     public T GetPopupParameter<T>(int index)
     {
-        var parameters = PopupManager.GetPopupParameters(PopupName);
+        var parameters = PopupManager.GetPopupParameters(PopupName, false);
         if (parameters != null && index < parameters.Length)
         {
             return (T)parameters[index];

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Bubbles;
 using Bubbles.UI.ME;
 using Bubbles.UI.ME.Managers;
 using Bubbles_ME;
@@ -172,6 +173,24 @@ namespace Program.Tests
             name.UpdateAttributeValue(Type(name, "TextValue", "Reading chair"));
 
             Host.Run(() => (string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["name"] == "Reading chair", 20);
+        }
+    
+        [Fact]
+        public void ALengthTypedInTheMeasurementPopupRescalesTheFloorOnTheServer()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(0, 0, 0));
+            Touch(chair);
+            // What a measurement label sends when tapped: its length (1 m), in metres, the measured node.
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ME-Measurements", 1f, true, false, false, chair);
+            var popup = Popup<PopupMeasurements>();
+            Assert.Equal("1.00", popup.InputMeters.text);
+
+            popup.InputMeters.text = "2.5";
+            popup.UpdateScale();
+
+            Host.Run(() => (double?)m_App.Get($"/floors/{UserData.CurrentFloorNode.UuId}", Token)["floors"][0]["scaleFactor"] == 2.5, 20);
+            Assert.Equal(2.5f, BubblesAppManager.CurrentWorldScale);
         }
     }
 }

@@ -24,6 +24,9 @@ namespace Program.Tests
         /// <summary>A new user's new floor, open in the editor.</summary>
         NodeModel OpenFloor()
         {
+            // An earlier test's floor closed, and the project view it returns to loaded, before the next user logs in.
+            EditorTests.CloseFloor();
+            EngineLoop.RunUntil(() => false, 1);
             var floor = EditorTests.OpenNewFloor(m_App);
             Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
             return floor;

@@ -195,5 +195,33 @@ namespace Program.Tests
             Host.Run(() => (double?)m_App.Get($"/floors/{UserData.CurrentFloorNode.UuId}", Token)["floors"][0]["scaleFactor"] == 2.5, 20);
             Assert.Equal(2.5f, BubblesAppManager.CurrentWorldScale);
         }
+    
+        [Fact]
+        public void ADoubleTapCopiesTheSelectedAssetAndBothAreMultiSelectedAndDeleted()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(2, 0, 2));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            Touch(chair);
+
+            // What the touch manager sends for a double tap on the floor.
+            var at = new Vector3(-3, 0, 2);
+            BasicContext.SendMessageImmediate("DoubleTap", "Floor", "TouchManager", "Floor", at, new Ray(at + Vector3.up * 10, Vector3.down));
+            var copy = UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Single(n => n != chair && n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            Host.Run(() => OnServer("assets").Any(a => (string)a["id"] == copy.UniqueId && Vector((string)a["position"]).x == -3), 20);
+
+            var menu = UnityEngine.Object.FindObjectOfType<MenuBar>();
+            var multi = new GameObject("MultiSelect").AddComponent<UnityEngine.UI.Toggle>();
+            multi.isOn = true;
+            menu.OnToggleMultiSelect(multi);
+            // The copy is selected; a tap on the first chair adds it.
+            Assert.True(copy.IsSelected);
+            Touch(chair);
+            Assert.Equal(new[] { chair, copy }.OrderBy(n => n.UniqueId), BaseNodeController.MultiSelectList.OrderBy(n => n.UniqueId));
+            menu.OnClickedDelete();
+            Host.Run(() => !OnServer("assets").Any(a => (string)a["prefabName"] == "Chair"), 20);
+            multi.isOn = false;
+            menu.OnToggleMultiSelect(multi);
+        }
     }
 }

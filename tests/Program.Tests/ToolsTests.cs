@@ -223,5 +223,25 @@ namespace Program.Tests
             multi.isOn = false;
             menu.OnToggleMultiSelect(multi);
         }
+    
+        [Fact]
+        public void ALayerWithoutANameIsNotMade()
+        {
+            OpenFloor();
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            Popup<Layers.Layers>().CreateCustomLayer();
+            var create = Popup<Layers.PopupCreateLayer>();
+            var layers = Layers.Layer.Instance.LayerList.Count;
+            var assets = OnServer("assets").Length;
+
+            Type(create, "LayerName", "");
+            create.OnCreateLayer();
+
+            for (int i = 0; i < 60; i++) EngineLoop.Step();
+            Assert.Equal(layers, Layers.Layer.Instance.LayerList.Count);
+            Assert.Equal(assets, OnServer("assets").Length);
+            Assert.True(PopupManager.IsPopupVisible("Create Layer Popup"));
+            create.OnClose();
+        }
     }
 }

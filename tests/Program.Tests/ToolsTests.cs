@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Bubbles;
 using Bubbles.UI.ME;
 using Bubbles.UI.ME.Managers;
 using Bubbles_ME;
@@ -23,6 +24,9 @@ namespace Program.Tests
         /// <summary>A new user's new floor, open in the editor.</summary>
         NodeModel OpenFloor()
         {
+            // An earlier test's floor closed, and the project view it returns to loaded, before the next user logs in.
+            EditorTests.CloseFloor();
+            EngineLoop.RunUntil(() => false, 1);
             var floor = EditorTests.OpenNewFloor(m_App);
             Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
             return floor;
@@ -134,6 +138,110 @@ namespace Program.Tests
             Host.Run(() => (bubble = OnServer("smartIcons").FirstOrDefault(b => (string)b["name"] == "Misc_Bubble")) != null, 20);
             Assert.Equal(new Vector3(-1, 0.02f, 4), Vector((string)bubble["position"]));
             Assert.Equal(UserData.CurrentFloorNode.UuId, (string)bubble["parentNodeId"]);
+        }
+    
+        [Fact]
+        public void ATextAnnotationPlacedAndEditedInItsPopupKeepsItsTextOnTheServer()
+        {
+            OpenFloor();
+            PickTool("Annotations");
+            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
+            TapFloor(new Vector3(1, 0, 1));
+            var note = UnityEngine.Object.FindObjectsOfType<BaseAnnotationController>().Single(n => n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            Host.Run(() => !note.NodeSyncComponent.Node.IsLocal, 20);
+            string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == note.UniqueId)["attributesString"];
+            var before = Stored();
+
+            BasicContext.SendMessage("EditAnnotation", note.UniqueId);
+            var popup = Popup<Annotations.PopupAnnotations>();
+            Type(popup, "InputText", "Mind the step");
+            popup.OnAnnotationChange();
+            popup.OnClick();
+
+            Host.Run(() => Stored() != before, 20);
+            Assert.Equal("Mind the step", note.GetObjectProperty<string>("AnnotationText", ""));
+            Assert.False(PopupManager.IsPopupVisible("Annotations"));
+        }
+    
+        [Fact]
+        public void ASelectedAssetRenamedInThePropertiesPanelHasItsNewNameOnTheServer()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(0, 0, 2));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            Touch(chair);
+
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowProperties();
+            var name = Popup<Properties.Properties>().GetComponentInChildren<AttributeInput>();
+            name.UpdateAttributeValue(Type(name, "TextValue", "Reading chair"));
+
+            Host.Run(() => (string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["name"] == "Reading chair", 20);
+        }
+    
+        [Fact]
+        public void ALengthTypedInTheMeasurementPopupRescalesTheFloorOnTheServer()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(0, 0, 0));
+            Touch(chair);
+            // What a measurement label sends when tapped: its length (1 m), in metres, the measured node.
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ME-Measurements", 1f, true, false, false, chair);
+            var popup = Popup<PopupMeasurements>();
+            Assert.Equal("1.00", popup.InputMeters.text);
+
+            popup.InputMeters.text = "2.5";
+            popup.UpdateScale();
+
+            Host.Run(() => (double?)m_App.Get($"/floors/{UserData.CurrentFloorNode.UuId}", Token)["floors"][0]["scaleFactor"] == 2.5, 20);
+            Assert.Equal(2.5f, BubblesAppManager.CurrentWorldScale);
+        }
+    
+        [Fact]
+        public void ADoubleTapCopiesTheSelectedAssetAndBothAreMultiSelectedAndDeleted()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(2, 0, 2));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            Touch(chair);
+
+            // What the touch manager sends for a double tap on the floor.
+            var at = new Vector3(-3, 0, 2);
+            BasicContext.SendMessageImmediate("DoubleTap", "Floor", "TouchManager", "Floor", at, new Ray(at + Vector3.up * 10, Vector3.down));
+            var copy = UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Single(n => n != chair && n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            Host.Run(() => OnServer("assets").Any(a => (string)a["id"] == copy.UniqueId && Vector((string)a["position"]).x == -3), 20);
+
+            var menu = UnityEngine.Object.FindObjectOfType<MenuBar>();
+            var multi = new GameObject("MultiSelect").AddComponent<UnityEngine.UI.Toggle>();
+            multi.isOn = true;
+            menu.OnToggleMultiSelect(multi);
+            // The copy is selected; a tap on the first chair adds it.
+            Assert.True(copy.IsSelected);
+            Touch(chair);
+            Assert.Equal(new[] { chair, copy }.OrderBy(n => n.UniqueId), BaseNodeController.MultiSelectList.OrderBy(n => n.UniqueId));
+            menu.OnClickedDelete();
+            Host.Run(() => !OnServer("assets").Any(a => (string)a["prefabName"] == "Chair"), 20);
+            multi.isOn = false;
+            menu.OnToggleMultiSelect(multi);
+        }
+    
+        [Fact]
+        public void ALayerWithoutANameIsNotMade()
+        {
+            OpenFloor();
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            Popup<Layers.Layers>().CreateCustomLayer();
+            var create = Popup<Layers.PopupCreateLayer>();
+            var layers = Layers.Layer.Instance.LayerList.Count;
+            var assets = OnServer("assets").Length;
+
+            Type(create, "LayerName", "");
+            create.OnCreateLayer();
+
+            for (int i = 0; i < 60; i++) EngineLoop.Step();
+            Assert.Equal(layers, Layers.Layer.Instance.LayerList.Count);
+            Assert.Equal(assets, OnServer("assets").Length);
+            Assert.True(PopupManager.IsPopupVisible("Create Layer Popup"));
+            create.OnClose();
         }
     }
 }

@@ -572,7 +572,9 @@ namespace UnityEngine
 
 		internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
 		{
-			foreach (var f in Fields(src.GetType())) f.SetValue(dst, Remap(f.GetValue(src), map));
+			// Collections Unity never serializes (dictionaries, sets, queues) keep the copy's own, from its initializer.
+			foreach (var f in Fields(src.GetType()))
+				if (!(f.GetValue(src) is IEnumerable e) || e is Object || e is string || e is IList) f.SetValue(dst, Remap(f.GetValue(src), map));
 		}
 
 		static object Remap(object v, Dictionary<Object, Object> map, int depth = 0)

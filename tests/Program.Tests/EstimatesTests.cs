@@ -89,7 +89,7 @@ namespace Program.Tests
             Assert.Equal("Lamp", Field<TMP_InputField>(edit, "ModelName").text);
             edit.OnModelNameChange(Type(edit, "ModelName", "Floor lamp"));
             edit.OnSaveProduct();
-            Host.Run(() => ProductData.GetAllProducts()?.Single().modelName == "Floor lamp");
+            Host.Run(() => ProductData.GetAllProducts()?.Single().modelName == "Floor lamp" && Object.FindObjectOfType<ProductsCreate>() == null);
             list.transform.Find("ProductContent").GetChild(0).GetComponent<ProductItem>().OnEdit();
             Popup<ProductsCreate>().OnDeleteProduct();
             Popup<MessageWithOptions>().OnYes();
@@ -106,10 +106,9 @@ namespace Program.Tests
             var floor = Floor();
             Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowEstimateMaterials();
             var summary = Popup<EstimateMaterials>();
-            Host.Run(() => Field<TMP_Text>(summary, "TotalCostGUI").text != "");
-            var rows = summary.GetComponentsInChildren<MaterialGroupItem>();
+            MaterialGroupItem[] rows = null;
+            Host.Run(() => (rows = summary.GetComponentsInChildren<MaterialGroupItem>()).Length == 5 && Field<TMP_Text>(rows[0], "TextField1").text == "22.97 lf");
             Assert.Equal(new[] { "2x4", "2x6", "2x8", "1/2 in", "5/8 in" }, rows.Select(r => Field<TMP_Text>(r, "ItemName").text));
-            Assert.Equal("22.97 lf", Field<TMP_Text>(rows[0], "TextField1").text);
 
             // The 2x4's settings: a labour price typed and saved on the floor.
             rows[0].OpenItemSettingsPopup();
@@ -129,9 +128,9 @@ namespace Program.Tests
             Assert.Equal("12.5", saved.Values.Single()[EstimateData.GetOptionSettingId(EstimateData.eEstimateOptionSetting.Labor_Price)]);
             Host.Run(() => !PopupManager.IsPopupVisible("EstimationsSummaryOptionSetting"));
             // The summary, refreshed: half the 2x4's quantity at the labour price.
-            Host.Run(() => Field<TMP_Text>(summary, "TotalCostGUI").text == 143.54f.ToString("C"));
-            Assert.Equal(143.54f.ToString("C"), Field<TMP_Text>(summary.GetComponentsInChildren<MaterialGroupItem>()[0], "TextField3").text);
+            Host.Run(() => Field<TMP_Text>(summary.GetComponentsInChildren<MaterialGroupItem>()[0], "TextField3").text == 143.54f.ToString("C"));
             summary.OnClose();
+            Host.Run(() => Object.FindObjectOfType<EstimateMaterials>() == null);
         }
 
         [Fact]
@@ -175,7 +174,7 @@ namespace Program.Tests
             create.OnAddProductToSet();
             var assign = Popup<AssignProduct>();
             ProductItem row = null;
-            Host.Run(() => (row = assign.GetComponentsInChildren<ProductItem>().FirstOrDefault()) != null);
+            Host.Run(() => (row = assign.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == "Lamp")) != null);
             var toggle = Field<UnityEngine.UI.Toggle>(row, "ThisItemToggle");
             toggle.isOn = true;
             row.OnSelected(toggle);
@@ -201,6 +200,35 @@ namespace Program.Tests
             Host.Run(() => catalog.GetComponentsInChildren<ProductSetItem>().Length == 2);
             Assert.All(ProductData.GetAllProductSets(), s => Assert.Equal(lamp, s.productSetContents.Single().productId));
             catalog.OnClose();
+        }
+
+        [Fact]
+        public void TheBillOfMaterialsListsTheSheetsOfTheSkuChosenForAnOption()
+        {
+            Floor();
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowEstimateMaterials();
+            var summary = Popup<EstimateMaterials>();
+            Host.Run(() => Field<TMP_Text>(summary, "TotalCostGUI").text != "");
+            var halfInch = summary.GetComponentsInChildren<MaterialGroupItem>()[3];
+            Assert.Equal("206.69 sqft", Field<TMP_Text>(halfInch, "TextField1").text);
+
+            // The 1/2 in drywall's SKU picked from the setting group's SKUs: its cost is the materials price.
+            halfInch.OpenItemSettingsPopup();
+            var settings = Popup<EstimateSummarySetting>();
+            var sku = settings.GetComponentInChildren<TMP_Dropdown>();
+            Assert.Equal(new[] { "custom", "Stud 2x4x8" }, sku.options.Select(o => o.text));
+            sku.value = 1;
+            Host.Run(() => settings.GetComponentsInChildren<TMP_InputField>()[1].text == "4.25");
+            settings.SaveOptionSettings();
+
+            summary.OpenBillOfMaterials();
+            var bill = Popup<EstimateBillOfMaterials>();
+            BillOfMatsGroup row = null;
+            Host.Run(() => (row = bill.GetComponentInChildren<BillOfMatsGroup>()) != null);
+            Assert.Equal(("Captured", "ST-248", "207", "sheets"), (Field<TMP_Text>(bill, "floorNameTextField").text, Field<TMP_Text>(row, "SKU").text, Field<TextWithUnits>(row, "Qty").valueField.text, Field<TextWithUnits>(row, "Qty").unitsField.text));
+            Assert.Equal((207 * 4.25f).ToString("N2"), Field<TextWithUnits>(row, "MaterialCost").valueField.text);
+            summary.OnClose();
+            Host.Run(() => Object.FindObjectOfType<EstimateMaterials>() == null);
         }
     }
 }

@@ -230,5 +230,39 @@ namespace Program.Tests
             summary.OnClose();
             Host.Run(() => Object.FindObjectOfType<EstimateMaterials>() == null);
         }
+
+        /// <summary>Whether the server marks the product a favourite in the project, as the app fetches it.</summary>
+        static bool Favourite(string product)
+        {
+            var fetch = ProductData.UpdateProducts();
+            Host.Run(() => fetch.IsCompleted);
+            return ProductData.GetProductById(product).isFavorite;
+        }
+
+        [Fact]
+        public void AProductIsFavouredAndUnfavouredInTheProject()
+        {
+            Floor();
+            var chair = NewProduct("Chair");
+            BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
+            var explorer = Popup<ProductExplorer>();
+            explorer.OnOpenProductFavorites();
+            var favourites = Popup<AssignProduct>();
+            ProductItem row = null;
+            Host.Run(() => (row = favourites.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == "Chair")) != null);
+            var star = Field<UnityEngine.UI.Toggle>(row, "FavoriteToggle");
+            Assert.True(star.interactable);
+
+            star.isOn = true;
+            row.OnEditFavorite();
+            Host.Run(() => star.interactable);
+            Assert.True(Favourite(chair));
+            star.isOn = false;
+            row.OnEditFavorite();
+            Host.Run(() => star.interactable);
+            Assert.False(Favourite(chair));
+            favourites.OnClose();
+            explorer.OnClose();
+        }
     }
 }

@@ -4,15 +4,15 @@ using System.Net.Http;
 using System.Text;
 using Bubbles;
 using Bubbles_ME;
-using TaskTracker;
-using FendaTo.Framework;
-using IO.Ably;
 using DraraVel.Eventing;
 using DraraVel.Network;
+using FendaTo.Framework;
 using FendaTo.Library;
+using IO.Ably;
 using Newtonsoft.Json;
 using RestIntegration;
 using RestService;
+using TaskTracker;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -39,7 +39,6 @@ namespace Program.Tests
             return ((string)server["user_id"], (string)server["access_token"]);
         }
 
-        /// <summary>A new account whose workspace the test made Pro (the app never does), logged in through PopupLogin.</summary>
         /// <summary>The user's name, as account setup stores it.</summary>
         internal static void Named(AppHost app, string id, string token, string first, string last)
         {
@@ -49,6 +48,10 @@ namespace Program.Tests
             http.Send(patch);
         }
 
+        /// <summary>
+        /// A new account whose workspace the test made Pro (the app never does), logged in through PopupLogin once the
+        /// test's setup ran, with the workspace's chat channel subscribed.
+        /// </summary>
         string SignedInPro(Action<string> before = null)
         {
             var email = m_App.NewAccount();
@@ -111,7 +114,7 @@ namespace Program.Tests
             other.Close();
             Close(chat);
         }
-    
+
         [Fact]
         public void TheChatOpensWithItsArchiveAndShowsAnotherMembersLiveMessageWithoutArchivingIt()
         {
@@ -143,7 +146,7 @@ namespace Program.Tests
             device.Close();
             Close(chat);
         }
-    
+
         [Fact]
         public void AColleagueInvitedByEmailFromThePeopleListIsAMemberOnTheServerAndInTheList()
         {
@@ -192,10 +195,7 @@ namespace Program.Tests
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<ChatChannelSubscriber>());
         }
     }
-}
 
-namespace Program.Tests
-{
     /// <summary>
     /// The task tracker of a floor open in the editor: tasks created, edited and deleted through its popups, their lists and
     /// filters, against the local server.
@@ -245,6 +245,12 @@ namespace Program.Tests
             return edit;
         }
 
+        /// <summary>A task of the floor, assigned to the colleague, stored on the server as another device would.</summary>
+        void StoredTask(NodeModel floor, string colleague, string name, string priority, string due) =>
+            m_App.Post("/tasks", JsonConvert.SerializeObject(new TaskModelPost { id = Guid.NewGuid().ToString(), name = name, description = "", nodeId = floor.UuId,
+                nodeTypeId = RoleData.GetNodeTypeIdByName("Floor"), assigneeId = colleague, requesterId = UserData.User.id, statusId = TaskTrackerModel.TaskStatusLookUpByName("To Do").Item1,
+                priorityId = TaskTrackerModel.TaskPriorityLookUpByName(priority).Item1, dueDate = due, createDate = "2026-03-01T00:00:00+00:00", categories = new() }), Token);
+
         static TMP_Dropdown Choose(Component popup, string dropdown, string option)
         {
             var d = Field<TMP_Dropdown>(popup, dropdown);
@@ -289,17 +295,14 @@ namespace Program.Tests
             list.PopupHide();
             ExitFloor();
         }
-    
+
         [Fact]
         public void ATaskIsEditedFromItsRowItsStatusChangedInTheRowAndDeleted()
         {
             var colleague = FloorWithColleague();
             var floor = UserData.CurrentFloorNode;
             string Id(string status) => TaskTrackerModel.TaskStatusLookUpByName(status).Item1;
-            var stored = m_App.Post("/tasks", JsonConvert.SerializeObject(new TaskModelPost { id = Guid.NewGuid().ToString(), name = "Paint", description = "", nodeId = floor.UuId,
-                nodeTypeId = RoleData.GetNodeTypeIdByName("Floor"), assigneeId = colleague, requesterId = UserData.User.id, statusId = Id("To Do"),
-                priorityId = TaskTrackerModel.TaskPriorityLookUpByName("Low").Item1, dueDate = "2026-03-05T00:00:00+00:00", createDate = "2026-03-01T00:00:00+00:00", categories = new() }), Token);
-            string path = "/tasks/" + (string)stored["id"];
+            StoredTask(floor, colleague, "Paint", "Low", "2026-03-05T00:00:00+00:00");
             var list = OpenTasks();
             var content = Field<Transform>(list, "TaskContent");
             TaskTrackerTask Row() { Host.Run(() => content.GetComponentsInChildren<TaskTrackerTask>().Length == 1); return content.GetComponentInChildren<TaskTrackerTask>(); }
@@ -329,9 +332,9 @@ namespace Program.Tests
             list.PopupHide();
             ExitFloor();
         }
-    
+
         [Fact]
-        public void TheTasksFilterShowsTheFloorsTasksByPriorityAndRemembersTheChoice()
+        public void TheTasksFilterShowsTheFloorsTasksByPriorityOrPastDueAndRemembersTheChoice()
         {
             var colleague = FloorWithColleague();
             var floor = UserData.CurrentFloorNode;
@@ -339,10 +342,8 @@ namespace Program.Tests
             ExitFloor();
             DesignWithBubblesService.Instance.StandAloneOpenME(UserData.CurrentWorkspaceNode.UuId, floor.UuId);
             Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>() != null, 30);
-            foreach (var (name, priority) in new[] { ("Wire the lights", "High"), ("Order chairs", "Low") })
-                m_App.Post("/tasks", JsonConvert.SerializeObject(new TaskModelPost { id = Guid.NewGuid().ToString(), name = name, description = "", nodeId = floor.UuId,
-                    nodeTypeId = RoleData.GetNodeTypeIdByName("Floor"), assigneeId = colleague, requesterId = colleague, statusId = TaskTrackerModel.TaskStatusLookUpByName("To Do").Item1,
-                    priorityId = TaskTrackerModel.TaskPriorityLookUpByName(priority).Item1, dueDate = "2099-03-05T00:00:00+00:00", createDate = "2026-03-01T00:00:00+00:00", categories = new() }), Token);
+            StoredTask(floor, colleague, "Wire the lights", "High", "2099-03-05T00:00:00+00:00");
+            StoredTask(floor, colleague, "Order chairs", "Low", "2020-03-05T00:00:00+00:00");
 
             var tasks = Field<Toggle>(UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>(), "ToggleTaskTrackerFilter");
             tasks.isOn = true;
@@ -355,8 +356,13 @@ namespace Program.Tests
             Choose(filter, "Dropdown2", "High");
             filter.OnDropdownChange(2);
             Host.Run(() => Shown().SequenceEqual(new[] { "Wire the lights" }));
+            Choose(filter, "Dropdown2", "All");
+            filter.OnDropdownChange(2);
+            Choose(filter, "Dropdown1", "Past Due");
+            filter.OnDropdownChange(1);
+            Host.Run(() => Shown().SequenceEqual(new[] { "Order chairs" }));
             // The choice is kept for this user: the show toggle, then each dropdown's index.
-            Assert.EndsWith(",0,0,2,0", PlayerPrefs.GetString(UserData.User.id + "_FendaTo_TaskFilter"));
+            Assert.EndsWith(",0,1,0,0", PlayerPrefs.GetString(UserData.User.id + "_FendaTo_TaskFilter"));
             ExitFloor();
         }
     }

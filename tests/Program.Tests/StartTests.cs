@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -30,7 +31,6 @@ namespace Program.Tests
         public readonly WebApplication Server;
         public readonly string Url, Data, Settings;
         const string Me = "program-tests";
-        static int s_Hosts;
         readonly HttpClient m_Http = new HttpClient(new HttpClientHandler { UseCookies = false });
 
         public AppHost()
@@ -51,16 +51,39 @@ namespace Program.Tests
             typeof(PopupManager).GetField("LocalInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             foreach (var f in typeof(RestService.NORMETOEndpoints).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
                 if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-            // A fresh process starts with an empty user record and no nodes, whatever an earlier class's logout left.
+            // A fresh process starts with an empty user record, whatever an earlier class's logout left, and messengers on its own event manager.
             UserData.User = new RestService.UserEntity();
             UserData.UINodes?.Clear();
+            UserData.MENodes?.Clear();
+            var current = (System.Collections.IDictionary)typeof(UserData).GetField("currentNodes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            foreach (var key in current.Keys.Cast<object>().ToList()) current[key] = null;
+            Renew(typeof(BasicContext).GetField("m_ContextMessenger", BindingFlags.Static | BindingFlags.NonPublic), null);
+            // Nor does it carry an earlier class's open floor and queued sync.
+            Bubbles_ME.FloorManager.FloorLoadedAndReady = false;
+            typeof(REST).GetField("BatchQueue", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Queue<REST.BatchType>());
+            typeof(REST).GetField("BatchTask", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
             EngineLoop.Attach();
             Start.Scenes.Register();
             SceneManager.LoadScene(Start.Scenes.First);
+            // REST's static constructor listens for the logout on that event manager: do what it does.
+            if (s_Started)
+            {
+                var messenger = new DraraVel.Eventing.ODD_Messenger();
+                Renew(typeof(REST).GetField("Messenger", BindingFlags.Static | BindingFlags.NonPublic), messenger);
+                messenger.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES", "", "");
+            }
+            s_Started = true;
             Host.Run(() => LoginShown, 30);
-            // REST's static constructor registers its logout listener once per process; a later host's managers are new.
-            if (s_Hosts++ > 0) BasicContext.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES");
+        }
+
+        static bool s_Started;
+
+        /// <summary>A static messenger replaced; the old one's finalizer must not unsubscribe its (static) listeners from the new manager.</summary>
+        static void Renew(FieldInfo field, object messenger)
+        {
+            if (field.GetValue(null) is object old) GC.SuppressFinalize(old);
+            field.SetValue(null, messenger);
         }
 
         public static bool LoginShown => PopupLogin.Instance != null && PopupLogin.Instance.isActiveAndEnabled;
@@ -68,6 +91,8 @@ namespace Program.Tests
         public JsonNode Get(string path, string token = null) => Send(HttpMethod.Get, path, null, token);
 
         public JsonNode Post(string path, string json = "{}", string token = null) => Send(HttpMethod.Post, path, json, token);
+
+        public JsonNode Delete(string path, string token = null) => Send(HttpMethod.Delete, path, null, token);
 
         public void ClearRequests() => Send(HttpMethod.Delete, "/test-admin/requests", null, null);
 
@@ -156,6 +181,8 @@ namespace Program.Tests
 
         public void Dispose()
         {
+            // The app's own logout, so this session's nodes don't reach the next class's start.
+            if (!LoginShown) ShowLogin();
             Environment.SetEnvironmentVariable("PROGRAM_RESOURCES", null);
             EngineLoop.Reset();
             ODD_Manager.ClearManagers();

@@ -76,16 +76,11 @@ namespace Start
 					Set(filter, "Dropdowns", Options(Many<TMP_Dropdown>(view, "Dropdown", 4), new string[0], new[] { "All", "Past Due" }, new[] { "All" }.Concat(TaskPriorities), new[] { "All" }.Concat(TaskStatuses)));
 				});
 			};
-			area.ME += () =>
+			area.ME += () => Create<TaskTrackerFilterManager>("TaskTrackerFilterManager", f =>
 			{
-				Create<TaskTrackerFilterManager>("TaskTrackerFilterManager", f =>
-				{
-					Set(f, "GetFloorTaskMaxRetry", 3);
-					Set(f, "GetTasksRetryWait", new[] { 5f, 10f, 20f });
-				});
-				// The editor's menu bar, with its Tasks toggle; another area may hold it already.
-				if (Object.FindObjectOfType<Bubbles_ME.MenuBar>() == null) Create<Bubbles_ME.MenuBar>("MenuBar");
-			};
+				Set(f, "GetFloorTaskMaxRetry", 3);
+				Set(f, "GetTasksRetryWait", new[] { 5f, 10f, 20f });
+			});
 		}
 
 		/// <summary>A task row of the lists: one marker per priority.</summary>

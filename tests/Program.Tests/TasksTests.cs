@@ -246,9 +246,9 @@ namespace Program.Tests
         }
 
         /// <summary>A task of the floor, assigned to the colleague, stored on the server as another device would.</summary>
-        void StoredTask(NodeModel floor, string colleague, string name, string priority, string due) =>
-            m_App.Post("/tasks", JsonConvert.SerializeObject(new TaskModelPost { id = Guid.NewGuid().ToString(), name = name, description = "", nodeId = floor.UuId,
-                nodeTypeId = RoleData.GetNodeTypeIdByName("Floor"), assigneeId = colleague, requesterId = UserData.User.id, statusId = TaskTrackerModel.TaskStatusLookUpByName("To Do").Item1,
+        void StoredTask(NodeModel floor, string colleague, string name, string priority, string due, string nodeId = null, string nodeType = "Floor") =>
+            m_App.Post("/tasks", JsonConvert.SerializeObject(new TaskModelPost { id = Guid.NewGuid().ToString(), name = name, description = "", nodeId = nodeId ?? floor.UuId,
+                nodeTypeId = RoleData.GetNodeTypeIdByName(nodeType), assigneeId = colleague, requesterId = UserData.User.id, statusId = TaskTrackerModel.TaskStatusLookUpByName("To Do").Item1,
                 priorityId = TaskTrackerModel.TaskPriorityLookUpByName(priority).Item1, dueDate = due, createDate = "2026-03-01T00:00:00+00:00", categories = new() }), Token);
 
         static TMP_Dropdown Choose(Component popup, string dropdown, string option)
@@ -334,15 +334,18 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheTasksFilterShowsTheFloorsTasksByPriorityOrPastDueAndRemembersTheChoice()
+        public void TheTasksFilterShowsTheFloorsTasksByPriorityOrPastDueHighlightsTheirIconAndRemembersTheChoice()
         {
             var colleague = FloorWithColleague();
             var floor = UserData.CurrentFloorNode;
+            // A smart icon on the floor, placed from another device.
+            var icon = Guid.NewGuid().ToString();
+            m_App.Post($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/batch", $"{{\"smartIcons\":[{{\"id\":\"{icon}\",\"name\":\"Misc_Bubble\",\"position\":\"AACAvwrXozwAAIBA\",\"rotation\":\"AAAAAAAAAAAAAAAAAACAPw==\",\"floorId\":\"{floor.UuId}\"}}]}}", Token);
             // Opened again, the floor comes with the colleague among its members.
             ExitFloor();
             DesignWithBubblesService.Instance.StandAloneOpenME(UserData.CurrentWorkspaceNode.UuId, floor.UuId);
             Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>() != null, 30);
-            StoredTask(floor, colleague, "Wire the lights", "High", "2099-03-05T00:00:00+00:00");
+            StoredTask(floor, colleague, "Wire the lights", "High", "2099-03-05T00:00:00+00:00", icon, "SmartIcon");
             StoredTask(floor, colleague, "Order chairs", "Low", "2020-03-05T00:00:00+00:00");
 
             var tasks = Field<Toggle>(UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>(), "ToggleTaskTrackerFilter");
@@ -356,11 +359,13 @@ namespace Program.Tests
             Choose(filter, "Dropdown2", "High");
             filter.OnDropdownChange(2);
             Host.Run(() => Shown().SequenceEqual(new[] { "Wire the lights" }));
+            var marker = UnityEngine.Object.FindObjectsOfType<BubbleMarker>().Single(m => m.Node?.UuId == icon);
+            Host.Run(() => !marker.Hide);
             Choose(filter, "Dropdown2", "All");
             filter.OnDropdownChange(2);
             Choose(filter, "Dropdown1", "Past Due");
             filter.OnDropdownChange(1);
-            Host.Run(() => Shown().SequenceEqual(new[] { "Order chairs" }));
+            Host.Run(() => Shown().SequenceEqual(new[] { "Order chairs" }) && marker.Hide);
             // The choice is kept for this user: the show toggle, then each dropdown's index.
             Assert.EndsWith(",0,1,0,0", PlayerPrefs.GetString(UserData.User.id + "_FendaTo_TaskFilter"));
             ExitFloor();

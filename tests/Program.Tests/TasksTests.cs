@@ -49,14 +49,15 @@ namespace Program.Tests
         }
 
         /// <summary>
-        /// A new account whose workspace the test made Pro (the app never does), logged in through PopupLogin once the
-        /// test's setup ran, with the workspace's chat channel subscribed.
+        /// A new account, named as account setup leaves it, whose workspace the test made Pro (the app never does), logged in
+        /// through PopupLogin once the test's setup ran, with the workspace's chat channel subscribed.
         /// </summary>
         string SignedInPro(Action<string> before = null)
         {
             var email = m_App.NewAccount();
             var (id, token) = ServerLogIn(email);
             m_Token = token;
+            Named(m_App, id, token, "Ada", "Lovelace");
             var workspace = (string)m_App.Get($"/users/{id}/workspaces", token)["workspaces"][0]["id"];
             m_App.Post($"/test-admin/workspaces/{workspace}/pro");
             before?.Invoke(workspace);
@@ -116,33 +117,39 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheChatOpensWithItsArchiveAndShowsAnotherMembersLiveMessageWithoutArchivingIt()
+        public void AProjectsChatOpensFromItsCardWithItsArchiveAndShowsAMembersLiveMessageWithoutArchivingIt()
         {
-            // Another member of a project in the workspace, with a name, who wrote in the chat before.
+            // Another member of a project in the workspace, with a name, who wrote in the project's chat before.
             var (other, otherToken) = ServerLogIn(m_App.NewAccount());
             Named(m_App, other, otherToken, "Bea", "Ortiz");
-            string Archive(string workspace, string text) => JsonConvert.SerializeObject(new CAPIChatArchive { id = Guid.NewGuid().ToString(), channel = workspace,
+            string project = null;
+            string Archive(string text) => JsonConvert.SerializeObject(new CAPIChatArchive { id = Guid.NewGuid().ToString(), channel = project,
                 message = JsonConvert.SerializeObject(new MessagePayloadEntity { id = Guid.NewGuid().ToString(), userId = other, message = text, timeStamp = "2026-03-05T08:48:00+00:00" }) });
             var workspace = SignedInPro(ws =>
             {
-                var project = (string)m_App.Post($"/workspaces/{ws}/projects", $"{{\"name\":\"Office\",\"workspaceId\":\"{ws}\"}}", m_Token)["projects"][0]["id"];
+                project = (string)m_App.Post($"/workspaces/{ws}/projects", $"{{\"name\":\"Office\",\"workspaceId\":\"{ws}\"}}", m_Token)["projects"][0]["id"];
                 m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{other}\"}}", m_Token);
-                var archived = JsonConvert.DeserializeObject<CAPIChatArchive>(Archive(ws, "Plan is uploaded"));
+                var archived = JsonConvert.DeserializeObject<CAPIChatArchive>(Archive("Plan is uploaded"));
                 m_App.Post("/chat/messages", JsonConvert.SerializeObject(new { archived.channel, message = UnityWebRequest.EscapeURL(archived.message) }), otherToken);
             });
 
-            var chat = OpenChat(workspace);
+            // The project card's chat button.
+            ProjectCard card = null;
+            Host.Run(() => (card = UnityEngine.Object.FindObjectsOfType<ProjectCard>().FirstOrDefault(c => c.Node?.UuId == project)) != null);
+            card.OnClickChat();
+            var chat = Popup<ChatPopup>();
             var content = Field<Transform>(chat, "MessageContent");
             Host.Run(() => content.GetComponentsInChildren<ChatMessage>().Length == 1);
             var first = content.GetComponentInChildren<ChatMessage>();
             Assert.Equal(("Plan is uploaded", "Bea Ortiz"), (Field<TextMeshProUGUI>(first, "Message").text, Field<TextMeshProUGUI>(first, "TMP_UserName").text));
 
+            // The member's device posts on the workspace's channel, for this project.
             var device = new AblyRealtime(new ClientOptions { Key = (string)m_App.Get("/realtime/key", otherToken)["ablyApiKey"], ClientId = other });
-            device.Channels.Get(workspace).PublishAsync("wrappedchat", Archive(workspace, "Doors next"));
+            device.Channels.Get(workspace).PublishAsync("wrappedchat", Archive("Doors next"));
             Host.Run(() => content.GetComponentsInChildren<ChatMessage>().Length == 2);
             Assert.Equal("Doors next", Field<TextMeshProUGUI>(content.GetComponentsInChildren<ChatMessage>()[1], "Message").text);
             for (int i = 0; i < 10; i++) EngineLoop.Step();
-            Assert.Single(m_App.Get($"/chat/{workspace}/messages/0/10", m_Token).AsArray());
+            Assert.Single(m_App.Get($"/chat/{project}/messages/0/10", m_Token).AsArray());
             device.Close();
             Close(chat);
         }

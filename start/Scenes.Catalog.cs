@@ -1,4 +1,4 @@
-// The start: what the catalogue and shopping parts of the app add to the scenes (the catalogue popup, the catalogue and purchase managers).
+// The start: what the catalogue, shopping and competition parts of the app add to the scenes (the catalogue popup, the catalogue and purchase managers, the competition cards and popups).
 using System.Collections.Generic;
 using System.Linq;
 using FendaTo.Framework;
@@ -14,9 +14,22 @@ namespace Start
 		{
 			// The golden bubble opens the catalogue popup by name.
 			area.Popups.Add(("Catalog", typeof(PopupCatalog)));
+			// A competition card's join button, and the editor's submit button, open these by name.
+			area.Popups.Add(("JoinCompetitionPopup", typeof(JoinCompetitionPopup)));
+			area.Popups.Add(("CompetitionSubmitYourEntry", typeof(CompetitionSubmitYourEntry)));
+			area.UI += canvas =>
+			{
+				// The workspace's card grid shows a card per competition.
+				var card = Prefab<CompetitionCard>("CompetitionCard");
+				card.gameObject.AddComponent<RestIntegration.NodeSync>();
+				Set(Object.FindObjectOfType<CardFactory>(), "CompetitionCardPrefab", card.gameObject);
+			};
 			area.Main += () =>
 			{
 				CatalogPopup();
+				// The submit popup lists a card per bubble.
+				foreach (var submit in PopupManager.GetPopup("CompetitionSubmitYourEntry").PhonePrefab.GetComponentsInChildren<CompetitionSubmitYourEntry>(true))
+					Set(submit, "CompetitionCardPrefab", Prefab<CompetitionBubbleCard>("CompetitionBubbleCard").gameObject);
 				// The vendors' cart service: a setting names it (VendorURL), else the local server's /vendor routes.
 				var vendor = BuildData.GetData("VendorURL");
 				if (string.IsNullOrEmpty(vendor)) vendor = BuildData.GetData("CAPIBaseURL") + "/vendor";

@@ -40,7 +40,7 @@ public class JoinCompetitionPopup : MyMonoBehaviour
         CompetitionAttribute timeline;
         CompetitionAttribute howToJoin;
 
-        desc = CompetitionsCardView.GetAttributeByType(Node.UuId, "Description");
+        desc = CardFactory.GetAttributeByType(Node.UuId, "Description");
         if (desc != null)
         {
             // Only the description is localized; the timeline and how-to-join text are shown as
@@ -52,11 +52,11 @@ public class JoinCompetitionPopup : MyMonoBehaviour
         TMP_DescriptionTitle.text = desc == null ? "" : desc.title ;
         TMP_DescriptionBody.text = desc == null ? "" : desc.text;
 
-        timeline = CompetitionsCardView.GetAttributeByType(Node.UuId, "Timeline");
+        timeline = CardFactory.GetAttributeByType(Node.UuId, "Timeline");
         TMP_TimelineTitle.text = timeline == null ? "" : timeline.title;
         TMP_TimelineBody.text = timeline == null ? "" : timeline.text;
 
-        howToJoin = CompetitionsCardView.GetAttributeByType(Node.UuId, "HowToJoin");
+        howToJoin = CardFactory.GetAttributeByType(Node.UuId, "HowToJoin");
         TMP_HowToJoinTitle.text = howToJoin == null ? "" : howToJoin.title;
         TMP_HowToJoinBody.text = howToJoin == null ? "" : howToJoin.text;
 
@@ -131,7 +131,7 @@ public class JoinCompetitionPopup : MyMonoBehaviour
         // raise with the result.
         APIService.BackgroundProcessAPIRequest(CAPINA.BuildWebRequest(
           NORMETOEndpoints.GetEndpointByNameNonAsyn("POST - CAPIJoinCompetitions"),
-          Method.POST, competition_uuid), eventResult);
+          Method.POST, competition_uuid, null, BuildData.GetClientInfo), eventResult);
     }
     public void PostJoinResult(string filter, object[] p)
     {
@@ -187,7 +187,7 @@ public class JoinCompetitionPopup : MyMonoBehaviour
         };
         // The request carries the current user's id, with the workspace passed as the query
         // parameter.
-        APIService.BackgroundProcessAPIRequest(CAPINA.BuildWebRequest(endpoint, Method.GET, UserData.User.id, param), eventResult);
+        APIService.BackgroundProcessAPIRequest(CAPINA.BuildWebRequest(endpoint, Method.GET, UserData.User.id, param, BuildData.GetClientInfo), eventResult);
     }
     public void GetNavigatorNodesResult(string filter, object[] p)
     {

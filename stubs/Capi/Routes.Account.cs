@@ -331,6 +331,22 @@ namespace Capi
                 w["isSubscriptionActive"] = true;
                 return Json(c.S.Bag(("workspaces", new[] { w })));
             }, Auth.None);
+            // A competition (made on the web app): its workspace, holding the template project and its floor, and the competition itself.
+            t.Map(null, "POST", "/test-admin/competitions", c =>
+            {
+                string workspace = Store.NewId(), template = Store.NewId(), floor = Store.NewId(), id = Store.NewId();
+                c.S.Nodes["workspaces"][workspace] = new JsonObject { ["id"] = workspace, ["workspaceId"] = workspace, ["name"] = c.B("name"), ["type"] = "Personal", ["lastSync"] = Store.Now(),
+                    ["imageId"] = "", ["attributesString"] = "", ["isInitialized"] = true, ["isSubscriptionActive"] = false, ["backgroundColor"] = "", ["storageUsed"] = 0 };
+                c.S.Nodes["projects"][template] = new JsonObject { ["id"] = template, ["workspaceId"] = workspace, ["name"] = c.B("name"), ["lastSync"] = Store.Now(), ["attributesString"] = "" };
+                c.S.Nodes["floors"][floor] = new JsonObject { ["id"] = floor, ["parentProjectId"] = template, ["name"] = "Floor 1", ["lastSync"] = Store.Now(), ["scaleFactor"] = 1 };
+                var competition = c.Body.DeepClone().AsObject();
+                competition["id"] = id;
+                competition["workspaceId"] = workspace;
+                competition["templateId"] = template;
+                competition["lastSync"] = Store.Now();
+                c.S.Nodes["competitions"][id] = competition;
+                return Json(competition.DeepClone());
+            }, Auth.None);
             t.Map(null, "POST", "/test-admin/unavailable", c => { c.S.Unavailable = c.Q("on") == "true"; return Ok(); }, Auth.None);
             // A project connected to the camera cloud (done on the web app): an account with the named cameras, and its token for the project.
             t.Map(null, "POST", "/test-admin/projects/{id}/cameras", c =>

@@ -86,7 +86,7 @@ namespace Capi
         static Reply Bag(Ctx c, string kind, IEnumerable<JsonObject> nodes) => Json(c.S.Bag((kind, nodes)));
 
         static Reply Workspaces(Ctx c) =>
-            Bag(c, "workspaces", c.S.Nodes["workspaces"].Values.Where(w => c.S.CanSee(c.User.Id, "workspaces", w)).ToList());
+            Json(c.S.Bag(("workspaces", c.S.Nodes["workspaces"].Values.Where(w => c.S.CanSee(c.User.Id, "workspaces", w)).ToList()), ("competitions", Competitions(c))));
 
         static Reply One(Ctx c, string kind, string id)
         {
@@ -289,7 +289,8 @@ namespace Capi
         static Reply Navigator(Ctx c)
         {
             string workspaceId = c.R("workspace_uuid");
-            var workspace = Visible(c, "workspaces", workspaceId);
+            // An entrant sees a competition's workspace with only their own entry in it.
+            var workspace = Visible(c, "workspaces", workspaceId) ?? (Competitions(c).Any(n => Store.Str(n, "workspaceId") == workspaceId && n["entry"] != null) ? c.S.Get("workspaces", workspaceId) : null);
             if (workspace == null) return NotFound("workspaces", workspaceId);
             IEnumerable<JsonObject> In(string kind) =>
                 c.S.Nodes[kind].Values.Where(n => c.S.WorkspaceIdOf(kind, n) == workspaceId && c.S.CanSee(c.User.Id, kind, n)).ToList();

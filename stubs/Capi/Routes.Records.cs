@@ -92,7 +92,7 @@ namespace Capi
             t.Map("GET - CAPIChatArchive", "GET", "/chat/{channel_uuid}/messages/{startIndex}/{maxLimit}", ChatHistory);
             t.Map("POST - CAPIChatArchive", "POST", "/chat/messages", ChatPost, Auth.User, new[] { "channel", "message" });
 
-            t.Map("GET - CAPIGetCompetitions", "GET", "/competitions", c => Json(c.S.Bag(("competitions", c.S.Nodes["competitions"].Values.ToList()))["competitions"].DeepClone()));
+            t.Map("GET - CAPIGetCompetitions", "GET", "/competitions", c => Json(c.S.Bag(("competitions", Competitions(c)))["competitions"].DeepClone()));
             t.Map("POST - CAPIJoinCompetitions", "POST", "/competitions/{comp_uuid}/join", c => Competition(c, "joined"));
             t.Map("POST - CAPISubmitCompetitions", "POST", "/competitions/{comp_uuid}/submit", c => Competition(c, "submitted"));
 
@@ -305,15 +305,44 @@ namespace Capi
             return Json(new JsonObject { ["id"] = r["id"]?.DeepClone(), ["channel"] = r["channel"]?.DeepClone(), ["message"] = r["message"]?.DeepClone() }, 201);
         }
 
+        /// <summary>The competitions, each with the user's own entry (null until they join).</summary>
+        static List<JsonObject> Competitions(Ctx c) => c.S.Nodes["competitions"].Values.Select(n =>
+        {
+            var o = n.DeepClone().AsObject();
+            o.Remove("entries");
+            o["entry"] = n["entries"]?[c.User.Id]?.DeepClone();
+            return o;
+        }).ToList();
+
+        /// <summary>Joining makes the user's entry: a copy of the template project (with its floors) in the competition's workspace, owned by the user. Submitting marks it.</summary>
         static Reply Competition(Ctx c, string what)
         {
             string id = c.R("comp_uuid");
             var competition = c.S.Get("competitions", id);
             if (competition == null) return NotFound("competitions", id);
-            var entry = competition["entry"] as JsonObject ?? new JsonObject();
-            entry[what] = true;
-            competition["entry"] = entry;
-            return Json(competition.DeepClone());
+            var entries = competition["entries"] as JsonObject ?? new JsonObject();
+            competition["entries"] = entries;
+            var entry = entries[c.User.Id] as JsonObject;
+            if (entry == null && what == "submitted") return Error(409, "Join the competition before submitting");
+            if (entry == null)
+            {
+                var template = c.S.Get("projects", Store.Str(competition, "templateId"));
+                if (template == null) return NotFound("projects", Store.Str(competition, "templateId"));
+                var project = template.DeepClone().AsObject();
+                project["id"] = Store.NewId();
+                c.S.Nodes["projects"][Store.Str(project, "id")] = project;
+                foreach (var floor in c.S.Nodes["floors"].Values.Where(f => Store.Str(f, "parentProjectId") == Store.Str(template, "id")).ToList())
+                {
+                    var copy = floor.DeepClone().AsObject();
+                    copy["id"] = Store.NewId();
+                    copy["parentProjectId"] = project["id"]?.DeepClone();
+                    c.S.Nodes["floors"][Store.Str(copy, "id")] = copy;
+                }
+                c.S.Assignments.Add(new Assignment { Id = Store.NewId(), NodeId = Store.Str(project, "id"), UserId = c.User.Id, LevelId = c.S.LevelId("Owner"), CreateDate = Store.Now() });
+                entries[c.User.Id] = entry = new JsonObject { ["submitted"] = false, ["projectId"] = project["id"]?.DeepClone() };
+            }
+            else if (what == "submitted") entry["submitted"] = true;
+            return Json(Competitions(c).First(n => Store.Str(n, "id") == id));
         }
     }
 }

@@ -1,6 +1,10 @@
 using System.Linq;
 using Bubbles;
+using RestIntegration;
+using TMPro;
+using UnityEngine.UI;
 using DraraVel.Context;
+using FendaTo.Framework;
 using UnityEngine;
 using Xunit;
 using static Program.Tests.AppHost;
@@ -79,6 +83,52 @@ namespace Program.Tests
             Assert.Equal("{\"items\":[]}", (string)m_App.Requests("POST", "/vendor/ixririx/carts")[0]["body"]);
             // The vendor refuses an empty cart, and the app opens no checkout page.
             Assert.False(EngineLoop.RunUntil(() => Application.OpenedURLs.Count > opened, 2));
+        }
+    }
+
+    /// <summary>
+    /// Design competitions, from the start: the workspace's grid shows each competition's card; joining, opening the
+    /// entry in the editor and submitting it, each through the handler its button calls.
+    /// </summary>
+    public class CompetitionTests : IClassFixture<AppHost>
+    {
+        readonly AppHost m_App;
+
+        public CompetitionTests(AppHost app) { m_App = app; }
+
+        static CompetitionCard Card(string id) =>
+            Object.FindObjectsOfType<CompetitionCard>().FirstOrDefault(c => c.isActiveAndEnabled && c.GetComponent<NodeSync>().Node?.UuId == id);
+
+        [Fact]
+        public void ACompetitionIsListedJoinedOpenedInTheEditorAndSubmitted()
+        {
+            var attributes = "{\\\"competitionData\\\":[{\\\"type\\\":\\\"HeadLine\\\",\\\"text\\\":\\\"Design a kitchen\\\"},{\\\"type\\\":\\\"Description\\\",\\\"title\\\":\\\"About\\\",\\\"text\\\":\\\"Bright and small\\\"}]}";
+            var id = (string)m_App.Post("/test-admin/competitions", "{\"name\":\"Kitchen Challenge\",\"terms\":\"Play fair\",\"attributesString\":\"" + attributes + "\"}")["id"];
+            // A named account (as account setup leaves it), logged in through the app.
+            var email = m_App.NewAccount();
+            var session = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
+            CollaborationTests.Named(m_App, (string)session["user_id"], (string)session["access_token"], "Ada", "Lovelace");
+            LogIn(email, Password);
+            Host.Run(() => Loaded(email) && !PopupManager.IsPopupVisible("ProgressBar"), 20);
+            CompetitionCard card = null;
+            Host.Run(() => (card = Card(id)) != null);
+            Assert.Equal("Kitchen Challenge", Field<TextMeshProUGUI>(card, "CompetitionTitle").text);
+            Assert.Equal("Design a kitchen", Field<TextMeshProUGUI>(card, "CompetitionHeadline").text);
+            Assert.True(Shown(card, "JoinCompetitionsButton"));
+
+            // Tapping a card not yet joined shows the join popup; the rules toggle enables Agree and Join.
+            card.OnClick();
+            var join = Popup<JoinCompetitionPopup>();
+            Host.Run(() => Field<TextMeshProUGUI>(join, "TMP_DescriptionBody").text == "Bright and small");
+            Assert.Equal("Play fair", Field<TextMeshProUGUI>(join, "TMP_Terms").text);
+            var toggle = new GameObject("Rules").AddComponent<Toggle>();
+            toggle.isOn = true;
+            join.ContestRulesToggle(toggle);
+            join.AgreeAndJoinButton();
+            Host.Run(() => Shown(card, "JoinedCompetitionsBanner") && join == null);
+            var entry = m_App.Get("/competitions", (string)session["access_token"])[0]["entry"];
+            Assert.False((bool)entry["submitted"]);
+            Assert.Equal((string)entry["projectId"], UserData.CurrentCompetitionNode.CompetitonProjectId);
         }
     }
 }

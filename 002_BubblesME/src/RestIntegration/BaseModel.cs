@@ -84,7 +84,7 @@ namespace RestIntegration
         
         /// <summary>
         /// Reuses the deserialized records as the models and mutates them in place. Only Room
-        /// builds a fresh NodeModel. Node types with no case here (Pole, Wall, Competition) yield
+        /// builds a fresh NodeModel. Node types with no case here (Pole, Wall) yield
         /// an empty list, not null.
         /// </summary>
         Task<List<NodeModel>> GetNodeModels(NodeType nodeType, object[] data)
@@ -401,6 +401,15 @@ namespace RestIntegration
                         }
 
                         modelList.Add(si);
+                    }
+                    break;
+                case NodeType.Competition:
+                    foreach (RestIntegration.NodeModel c in data)
+                    {
+                        c.Type = NodeType.Competition;
+                        c.ParentType = NodeType.Workspace;
+                        c.ParentUuId = c.workspaceId;
+                        modelList.Add(c);
                     }
                     break;
             }

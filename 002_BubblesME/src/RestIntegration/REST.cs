@@ -1204,7 +1204,15 @@ namespace RestIntegration
             CAPIBaseEntity capiBaseEntity = JsonConvert.DeserializeObject<CAPIBaseEntity>(result, JSONHelper.GetDefaultJSONSetting);
             if (baseModel.competitions != null)
                 for (int i = 0; i < baseModel.competitions.Count; i++)
+                {
                     baseModel.competitions[i].image = capiBaseEntity.competitions[i].image;
+                    // The user's entry, if any: joined, submitted and the entry's project.
+                    var entry = capiBaseEntity.competitions[i].entry;
+                    baseModel.competitions[i].IsJoined = entry != null;
+                    baseModel.competitions[i].IsSubmitted = entry != null && entry.submitted;
+                    baseModel.competitions[i].CompetitonProjectId = entry?.projectId;
+                    baseModel.competitions[i].Terms = capiBaseEntity.competitions[i].terms;
+                }
             if (baseModel.workspaces != null)
                 for (int i = 0; i < baseModel.workspaces.Count; i++)
                     baseModel.workspaces[i].image = capiBaseEntity.workspaces[i].image;

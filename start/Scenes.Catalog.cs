@@ -29,7 +29,15 @@ namespace Start
 				CatalogPopup();
 				// The submit popup lists a card per bubble.
 				foreach (var submit in PopupManager.GetPopup("CompetitionSubmitYourEntry").PhonePrefab.GetComponentsInChildren<CompetitionSubmitYourEntry>(true))
+				{
 					Set(submit, "CompetitionCardPrefab", Prefab<CompetitionBubbleCard>("CompetitionBubbleCard").gameObject);
+					// Submit waits for the names and phone number, as Agree and Join waits for the rules toggle.
+					submit.transform.Find("SubmitButton").GetComponent<Bubbles.Popups.Navigation.PopupButton>().isConditional = true;
+					// Its second page (the entry sent) shows once the server took it.
+					Hidden(submit.transform.Find("Page2"));
+				}
+				foreach (var join in PopupManager.GetPopup("JoinCompetitionPopup").PhonePrefab.GetComponentsInChildren<JoinCompetitionPopup>(true))
+					join.transform.Find("AgreeButton").GetComponent<Bubbles.Popups.Navigation.PopupButton>().isConditional = true;
 				// The vendors' cart service: a setting names it (VendorURL), else the local server's /vendor routes.
 				var vendor = BuildData.GetData("VendorURL");
 				if (string.IsNullOrEmpty(vendor)) vendor = BuildData.GetData("CAPIBaseURL") + "/vendor";

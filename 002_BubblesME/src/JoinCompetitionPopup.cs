@@ -189,12 +189,14 @@ public class JoinCompetitionPopup : MyMonoBehaviour
         // parameter.
         APIService.BackgroundProcessAPIRequest(CAPINA.BuildWebRequest(endpoint, Method.GET, UserData.User.id, param, BuildData.GetClientInfo), eventResult);
     }
-    public void GetNavigatorNodesResult(string filter, object[] p)
+    public async void GetNavigatorNodesResult(string filter, object[] p)
     {
         SimpleWebResult result = aja.ParseParam<SimpleWebResult>(p, 0);
 
         if (result.isSuccess)
         {
+            // The refreshed nodes (the entry's project and floors) are merged before the card hears of the join.
+            await REST.ProcessResult(result, RequestType.GetEntity);
             aja.SendMessage("COMPETITION_JOINED", "", "", Node.UuId);
         }
         else

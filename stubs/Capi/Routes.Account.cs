@@ -305,6 +305,9 @@ namespace Capi
 
         // ---- test-only admin routes, mapped only with the setting TestAdmin=true ----
 
+        /// <summary>A blank 1x1 PNG: the template floor's image.</summary>
+        const string BlankPng = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg==";
+
         public static void MapTestAdmin(Table t)
         {
             t.Map(null, "GET", "/test-admin/codes", c =>
@@ -331,14 +334,17 @@ namespace Capi
                 w["isSubscriptionActive"] = true;
                 return Json(c.S.Bag(("workspaces", new[] { w })));
             }, Auth.None);
-            // A competition (made on the web app): its workspace, holding the template project and its floor, and the competition itself.
+            // A competition (made on the web app): its workspace, holding the template project with its floor and plan, and the competition itself.
             t.Map(null, "POST", "/test-admin/competitions", c =>
             {
                 string workspace = Store.NewId(), template = Store.NewId(), floor = Store.NewId(), id = Store.NewId();
                 c.S.Nodes["workspaces"][workspace] = new JsonObject { ["id"] = workspace, ["workspaceId"] = workspace, ["name"] = c.B("name"), ["type"] = "Personal", ["lastSync"] = Store.Now(),
                     ["imageId"] = "", ["attributesString"] = "", ["isInitialized"] = true, ["isSubscriptionActive"] = false, ["backgroundColor"] = "", ["storageUsed"] = 0 };
                 c.S.Nodes["projects"][template] = new JsonObject { ["id"] = template, ["workspaceId"] = workspace, ["name"] = c.B("name"), ["lastSync"] = Store.Now(), ["attributesString"] = "" };
-                c.S.Nodes["floors"][floor] = new JsonObject { ["id"] = floor, ["parentProjectId"] = template, ["name"] = "Floor 1", ["lastSync"] = Store.Now(), ["scaleFactor"] = 1 };
+                string plan = Store.NewId(), extrusion = "{\"ImgWidth\":1024,\"ImgHeight\":1024,\"ScaleFactor\":1,\"WallPosition\":[],\"DoorPosition\":[],\"WindowPosition\":[],\"Ext\":false,\"TotalTime\":0,\"Rotation\":0}";
+                c.S.Nodes["floors"][floor] = new JsonObject { ["id"] = floor, ["parentProjectId"] = template, ["name"] = "Floor 1", ["lastSync"] = Store.Now(), ["scaleFactor"] = 1,
+                    ["lineZJson"] = Uri.EscapeDataString(extrusion), ["image"] = c.S.SaveImage(Convert.FromBase64String(BlankPng), "original", c.BaseUrl) };
+                c.S.Nodes["floorPlans"][plan] = new JsonObject { ["id"] = plan, ["floorId"] = floor, ["name"] = "Plan", ["widthSpacing"] = "1", ["heightSpacing"] = "1", ["uploadTime"] = Store.Now() };
                 var competition = c.Body.DeepClone().AsObject();
                 competition["id"] = id;
                 competition["workspaceId"] = workspace;

@@ -314,7 +314,7 @@ namespace Capi
             return o;
         }).ToList();
 
-        /// <summary>Joining makes the user's entry: a copy of the template project (with its floors) in the competition's workspace, owned by the user. Submitting marks it.</summary>
+        /// <summary>Joining makes the user's entry: a copy of the template project (with its floors and plans) in the competition's workspace, owned by the user. Submitting marks it.</summary>
         static Reply Competition(Ctx c, string what)
         {
             string id = c.R("comp_uuid");
@@ -337,6 +337,14 @@ namespace Capi
                     copy["id"] = Store.NewId();
                     copy["parentProjectId"] = project["id"]?.DeepClone();
                     c.S.Nodes["floors"][Store.Str(copy, "id")] = copy;
+                    foreach (var plan in c.S.Nodes["floorPlans"].Values.Where(fp => Store.Str(fp, "floorId") == Store.Str(floor, "id")).ToList())
+                    {
+                        var planCopy = plan.DeepClone().AsObject();
+                        planCopy["id"] = Store.NewId();
+                        planCopy["floorId"] = copy["id"]?.DeepClone();
+                        if (Store.Str(copy, "selectedFloorPlanId") == Store.Str(plan, "id")) copy["selectedFloorPlanId"] = planCopy["id"]?.DeepClone();
+                        c.S.Nodes["floorPlans"][Store.Str(planCopy, "id")] = planCopy;
+                    }
                 }
                 c.S.Assignments.Add(new Assignment { Id = Store.NewId(), NodeId = Store.Str(project, "id"), UserId = c.User.Id, LevelId = c.S.LevelId("Owner"), CreateDate = Store.Now() });
                 entries[c.User.Id] = entry = new JsonObject { ["submitted"] = false, ["projectId"] = project["id"]?.DeepClone() };

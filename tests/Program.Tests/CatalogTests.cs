@@ -5,6 +5,8 @@ using TMPro;
 using UnityEngine.UI;
 using DraraVel.Context;
 using FendaTo.Framework;
+using Bubbles.Popups.Navigation;
+using Bubbles_ME;
 using UnityEngine;
 using Xunit;
 using static Program.Tests.AppHost;
@@ -129,6 +131,30 @@ namespace Program.Tests
             var entry = m_App.Get("/competitions", (string)session["access_token"])[0]["entry"];
             Assert.False((bool)entry["submitted"]);
             Assert.Equal((string)entry["projectId"], UserData.CurrentCompetitionNode.CompetitonProjectId);
+
+            // Tapping the joined card opens the entry's floor (a copy of the template's) in the editor.
+            card.OnClick();
+            Host.Run(() => FloorManager.Instance != null && FloorManager.Instance.Ready && UserData.CurrentFloorNode?.ParentUuId == (string)entry["projectId"], 30);
+            Assert.True(UserData.CurrentWorkspaceNode.IsCompetition);
+
+            // The editor's submit button: the entry goes only with both names and a valid phone number.
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().PopupSubmitYourEntry();
+            var submit = Popup<CompetitionSubmitYourEntry>();
+            Type(submit, "FirstName", "Ada");
+            Type(submit, "LastName", "Lovelace");
+            Type(submit, "PhoneNumber", "555");
+            submit.ConditionalSubmitButtonCheck();
+            Assert.False(Field<PopupButton>(submit, "SubmitButton").IsActivated);
+            Type(submit, "PhoneNumber", "+1 201 555 0123");
+            submit.ConditionalSubmitButtonCheck();
+            Assert.True(Field<PopupButton>(submit, "SubmitButton").IsActivated);
+            submit.SubmitYouEntryButton();
+            Host.Run(() => Shown(submit, "Page2"));
+            Assert.True((bool)m_App.Get("/competitions", (string)session["access_token"])[0]["entry"]["submitted"]);
+
+            // Closing leaves the editor.
+            submit.ClosePopupButton();
+            Host.Run(() => FloorManager.Instance == null && !BubblesAppManager.IsMEActive);
         }
     }
 }

@@ -53,6 +53,14 @@ namespace Start
 				// The card grid: one prefab per node type, built into the grid's content by the factory.
 				var view = Create<CardView>("CardView", v => { v.transform.SetParent(canvas, false); v.gameObject.AddComponent<UnityEngine.UI.Image>(); });
 				Create<EmptyCardViewController>("EmptyCardView", e => e.transform.SetParent(canvas, false));
+				Create<SearchFiltering>("SearchFiltering", s =>
+				{
+					s.transform.SetParent(canvas, false);
+					// The type filter's options, in the order its handler reads them.
+					var types = Child(s, "TypeDropdownWorkspace").gameObject.AddComponent<TMPro.TMP_Dropdown>();
+					types.options.AddRange(new[] { "All", "Folders", "Projects", "Floors" }.Select(o => new TMPro.TMP_Dropdown.OptionData(o)));
+					Set(s, "TypeDropdownWorkspace", types);
+				});
 				Create<CardFactory>("CardFactory", f =>
 				{
 					f.transform.SetParent(canvas, false);

@@ -212,6 +212,26 @@ namespace Program.Tests
             Assert.True(AppHost.LoginShown);
         }
 
+        [Fact]
+        public void SearchShowsTheCardsWhoseNameMatchesAndTheTypeNarrowsThem()
+        {
+            SignedIn();
+            NewFolder("Plans");
+            NewFolder("Bills");
+            NewProject("Planner");
+            var search = Object.FindObjectOfType<SearchFiltering>();
+            search.OnInputChange(Type(search, "InputSearch", "PLAN"));
+            Host.Run(() => Shown("Plans") && Shown("Planner") && !Shown("Bills"));
+            var type = Field<TMP_Dropdown>(search, "TypeDropdownWorkspace");
+            type.value = 2;
+            search.OnDropdownChange(type);
+            Host.Run(() => !Shown("Plans") && Shown("Planner"));
+            search.ResetSearch();
+            Host.Run(() => !Shown("Bills") && Shown("Planner"));
+        }
+
+        static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;
+
         string NewProject(string name)
         {
             DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "CreateProject_Project");
@@ -219,7 +239,7 @@ namespace Program.Tests
             popup.SetProjectName(Input(name));
             popup.CreateProjectButton();
             var id = Card<ProjectCard>(name).Node.UuId;
-            Host.Run(() => !PopupManager.IsPopupVisible("CreateProject_Project"));
+            Host.Run(() => Object.FindObjectOfType<PopupCreateProject_Project>() == null);
             return id;
         }
 
@@ -229,7 +249,9 @@ namespace Program.Tests
             var popup = Popup<PopupNewFolder>();
             popup.SetFolderName(Input(name));
             popup.CreateFolder();
-            return Card<FolderCard>(name).Node.UuId;
+            var id = Card<FolderCard>(name).Node.UuId;
+            Host.Run(() => Object.FindObjectOfType<PopupNewFolder>() == null);
+            return id;
         }
 
         static T Card<T>(string title) where T : BaseCard

@@ -27,6 +27,9 @@ namespace Start
 				("DuplicateNode", typeof(DuplicateNode)),
 				("FloorCopyConfirm", typeof(PopupFloorCopyConfirm)),
 				("MoveNode", typeof(MoveNode.MoveNode)),
+				("ManagePeople", typeof(ManagePeople)),
+				("InviteViaEmail", typeof(InviteViaEmail)),
+				("InviteFromWorkspace", typeof(InviteFromWorkspace)),
 			});
 
 			area.Main += () =>
@@ -37,6 +40,10 @@ namespace Start
 				// The new floor popup's blank plan, which an empty floor takes as its image.
 				foreach (var floor in PopupScripts<PopupNewFloor>("NewFloor"))
 					Set(floor, "blankImage", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+				// A member's row in the people popup.
+				var member = Prefab<Member>("Member").gameObject;
+				foreach (var people in PopupScripts<ManagePeople>("ManagePeople"))
+					Set(people, "PersonPrefab", member);
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
 				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());

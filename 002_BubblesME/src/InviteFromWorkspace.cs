@@ -57,7 +57,7 @@ public class InviteFromWorkspace : MyMonoBehaviour
     public void OnSubmit()
     {
         // The empty string fills the email slot, which InviteViaEmail uses instead of a user id.
-        aja.SendMessage("InviteUserNode", UINode.id, "", selectedMem.UserID, selectedRoleId);
+        aja.SendMessage("InviteUserNode", new object[] { UINode.id, "", selectedMem.UserID, selectedRoleId });
         Close();
         // The progress bar opens only after this popup is hidden, so it is not closed along with
         // it.

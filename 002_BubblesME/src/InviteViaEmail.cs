@@ -38,7 +38,7 @@ public class InviteViaEmail : MyMonoBehaviour
         string email = input.text.TrimEnd('\u200B');
         // The user-id slot is left empty; an email invite is told apart from a member invite by
         // which slot is filled.
-        aja.SendMessage("InviteUserNode", node.id, email, "" , roleId);
+        aja.SendMessage("InviteUserNode", new object[] { node.id, email, "", roleId });
         Close();
         aja.SendMessage("ShowPopup", "", "", "ProgressBar");
     }

@@ -54,10 +54,10 @@ public class ManagePeople : MyMonoBehaviour
     void RefreshAllMembers()
     {
         aja.SendMessage("ShowPopup", "ProgressBar");
-        aja.SendMessage("GetNodeMembers", Node.id, "GetNodeMembersResponse");
+        aja.SendMessage("GetNodeMembers", new object[] { Node.id, "GetNodeMembersResponse" });
         // The two requests answer independently; OpenInviteFromWorkspace uses AllWorkspaceMembers,
         // which stays null until the workspace reply succeeds.
-        aja.SendMessage("GetNodeMembers", Node.workspaceId, "GetWorkspaceMembersResponse");
+        aja.SendMessage("GetNodeMembers", new object[] { Node.workspaceId, "GetWorkspaceMembersResponse" });
     }
 
     void GetNodeMembersResponse(string eventFilter, object[] p)
@@ -211,7 +211,7 @@ public class ManagePeople : MyMonoBehaviour
 
     public void OpenInviteViaEmail()
     {
-        aja.SendMessage("ShowPopup", "InviteViaEmail", Node);
+        aja.SendMessage("ShowPopup", "", "", "InviteViaEmail", Node);
     }
 
     public void OpenInviteFromWorkspace()
@@ -219,7 +219,7 @@ public class ManagePeople : MyMonoBehaviour
         // Workspace members who are not already confirmed on this node, compared by user rather
         // than by reference.
         NodeMember[] membersOnlyInWorkspace = AllWorkspaceMembers.Except(ConfirmedMembers, NodeMember.DistinctUsersComparer)?.ToArray();
-        aja.SendMessage("ShowPopup", "InviteFromWorkspace", membersOnlyInWorkspace, Node);
+        aja.SendMessage("ShowPopup", "", "", "InviteFromWorkspace", membersOnlyInWorkspace, Node);
     }
 
 

@@ -230,6 +230,25 @@ namespace Program.Tests
             Host.Run(() => !Shown("Bills") && Shown("Planner"));
         }
 
+        [Fact]
+        public void APersonInvitedByEmailIsAPendingMemberOfTheProject()
+        {
+            SignedIn();
+            var project = NewProject("House");
+            Card<ProjectCard>("House").PeopleClick();
+            var people = Popup<ManagePeople>();
+            Host.Run(() => people.GetComponentsInChildren<Member>().Length == 1);
+            people.OpenInviteViaEmail();
+            var invite = Popup<InviteViaEmail>();
+            var guest = NewEmail();
+            Type(invite, "input", guest);
+            invite.CheckIfButtonActivated();
+            invite.Send();
+            Host.Run(() => people.GetComponentsInChildren<Member>().Length == 2);
+            var pending = Server($"/nodes/{project}/members")["nodeMembers"]["pendingMembers"].AsArray();
+            Assert.Equal(guest, (string)pending.Single()["EmailAddress"]);
+        }
+
         static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;
 
         string NewProject(string name)

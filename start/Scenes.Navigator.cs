@@ -30,6 +30,8 @@ namespace Start
 				("ManagePeople", typeof(ManagePeople)),
 				("InviteViaEmail", typeof(InviteViaEmail)),
 				("InviteFromWorkspace", typeof(InviteFromWorkspace)),
+				("ProWorkspace", typeof(Workspaces.ProInstructions)),
+				("CreateProWorkspace", typeof(Workspaces.CreateProWorkspace)),
 			});
 
 			area.Main += () =>
@@ -44,6 +46,13 @@ namespace Start
 				var member = Prefab<Member>("Member").gameObject;
 				foreach (var people in PopupScripts<ManagePeople>("ManagePeople"))
 					Set(people, "PersonPrefab", member);
+				// The Pro workspace's buy button is coloured through its image.
+				foreach (var buy in PopupScripts<Workspaces.CreateProWorkspace>("CreateProWorkspace"))
+				{
+					var button = Child(buy, "BuyButton").gameObject.AddComponent<UnityEngine.UI.Button>();
+					button.image = button.gameObject.AddComponent<UnityEngine.UI.Image>();
+					Set(buy, "Button", button);
+				}
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
 				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());

@@ -60,7 +60,7 @@ namespace Program.Tests
         string m_Token;
 
         /// <summary>A new account whose profile has a name (set up as the account setup leaves it), logged in through the app.</summary>
-        void SignedIn()
+        string SignedIn()
         {
             var email = m_App.NewAccount();
             var session = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
@@ -70,6 +70,7 @@ namespace Program.Tests
             using (var http = new HttpClient(new HttpClientHandler { UseCookies = false })) Task.Run(() => http.SendAsync(patch)).Result.EnsureSuccessStatusCode();
             LogIn(email, Password);
             Host.Run(() => Loaded(email), 20);
+            return email;
         }
 
         static TMP_InputField Input(string text) => new GameObject("Input").AddComponent<TMP_InputField>().Also(i => i.text = text);
@@ -247,6 +248,19 @@ namespace Program.Tests
             Host.Run(() => people.GetComponentsInChildren<Member>().Length == 2);
             var pending = Server($"/nodes/{project}/members")["nodeMembers"]["pendingMembers"].AsArray();
             Assert.Equal(guest, (string)pending.Single()["EmailAddress"]);
+        }
+
+        [Fact]
+        public void BuyingAProWorkspaceOpensTheCheckoutPageAndWaitsUnpaid()
+        {
+            var email = SignedIn();
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "ProWorkspace");
+            Popup<Workspaces.ProInstructions>().OnClick();
+            var buy = Popup<Workspaces.CreateProWorkspace>();
+            buy.OnClick();
+            Assert.EndsWith("/checkout?email=" + System.Uri.EscapeDataString(email), Application.OpenedURLs.Last());
+            Assert.True(AppHost.Shown(buy, "Waiting") && !AppHost.Shown(buy, "MainPanel"));
+            Assert.Equal(new[] { "Personal" }, Server($"/users/{UserData.User.id}/workspaces")["workspaces"].AsArray().Select(w => (string)w["type"]));
         }
 
         static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;

@@ -27,8 +27,6 @@ namespace Start
 				("DuplicateNode", typeof(DuplicateNode)),
 				("FloorCopyConfirm", typeof(PopupFloorCopyConfirm)),
 				("MoveNode", typeof(MoveNode.MoveNode)),
-				("ManagePeople", typeof(ManagePeople)),
-				("InviteViaEmail", typeof(InviteViaEmail)),
 				("InviteFromWorkspace", typeof(InviteFromWorkspace)),
 				("ProWorkspace", typeof(Workspaces.ProInstructions)),
 				("CreateProWorkspace", typeof(Workspaces.CreateProWorkspace)),
@@ -36,16 +34,9 @@ namespace Start
 
 			area.Main += () =>
 			{
-				Create<TextureManager>("TextureManager");
+				if (Object.FindObjectOfType<TextureManager>() == null) Create<TextureManager>("TextureManager");
 				// Opens the project a scanned QR code or a deep link names.
 				Create<QRManager>("QRManager");
-				// The new floor popup's blank plan, which an empty floor takes as its image.
-				foreach (var floor in PopupScripts<PopupNewFloor>("NewFloor"))
-					Set(floor, "blankImage", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
-				// A member's row in the people popup.
-				var member = Prefab<Member>("Member").gameObject;
-				foreach (var people in PopupScripts<ManagePeople>("ManagePeople"))
-					Set(people, "PersonPrefab", member);
 				// The Pro workspace's buy button is coloured through its image.
 				foreach (var buy in PopupScripts<Workspaces.CreateProWorkspace>("CreateProWorkspace"))
 				{

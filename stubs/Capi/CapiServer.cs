@@ -56,6 +56,7 @@ namespace Capi
             var app = builder.Build();
             var table = new Table(app, new Store());
             Routes.Map(table);
+            table.S.Cameras.Map(app);
             if (string.Equals(app.Configuration["TestAdmin"], "true", StringComparison.OrdinalIgnoreCase))
             {
                 table.KeepRequests = true;
@@ -118,7 +119,7 @@ namespace Capi
                 lock (S.Gate)
                 {
                     if (KeepRequests) Record(http, c.Raw);
-                    reply = Prepare(c, auth) ?? Safe(handler, c);
+                    reply = S.Unavailable && !http.Request.Path.StartsWithSegments("/test-admin") ? Error(503, "Service unavailable") : Prepare(c, auth) ?? Safe(handler, c);
                 }
                 http.Response.StatusCode = reply.Status;
                 foreach (var cookie in reply.Cookies)

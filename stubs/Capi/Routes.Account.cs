@@ -15,6 +15,7 @@ namespace Capi
             MapAccount(t);
             MapNodes(t);
             MapRecords(t);
+            MapVendors(t);
         }
 
         static void MapAccount(Table t)
@@ -136,7 +137,7 @@ namespace Capi
             string id = Store.NewId();
             s.Nodes["workspaces"][id] = new JsonObject
             {
-                ["id"] = id, ["name"] = "Personal", ["type"] = "Personal", ["lastSync"] = Store.Now(), ["imageId"] = "",
+                ["id"] = id, ["workspaceId"] = id, ["name"] = "Personal", ["type"] = "Personal", ["lastSync"] = Store.Now(), ["imageId"] = "",
                 ["attributesString"] = "", ["isInitialized"] = false, ["subscriptionId"] = null, ["isSubscriptionActive"] = false,
                 ["backgroundColor"] = "", ["ownerId"] = user.Id, ["storageUsed"] = 0
             };
@@ -329,6 +330,18 @@ namespace Capi
                 w["subscriptionId"] = "test-subscription-" + Store.NewId();
                 w["isSubscriptionActive"] = true;
                 return Json(c.S.Bag(("workspaces", new[] { w })));
+            }, Auth.None);
+            t.Map(null, "POST", "/test-admin/unavailable", c => { c.S.Unavailable = c.Q("on") == "true"; return Ok(); }, Auth.None);
+            // A project connected to the camera cloud (done on the web app): an account with the named cameras, and its token for the project.
+            t.Map(null, "POST", "/test-admin/projects/{id}/cameras", c =>
+            {
+                var p = c.S.Get("projects", c.R("id"));
+                if (p == null) return NotFound("projects", c.R("id"));
+                var names = (c.Body["names"] as JsonArray ?? new JsonArray()).Select(n => n.ToString());
+                var token = new JsonObject { ["id"] = Store.NewId(), ["workspaceId"] = Store.Str(p, "workspaceId"), ["projectId"] = c.R("id"), ["url"] = c.Http.Request.Host.Value,
+                    ["port"] = c.Http.Request.Host.Port ?? 443, ["access_token"] = c.S.Cameras.AddAccount(names), ["expires_in"] = 3600 };
+                c.S.Rec("cameraTokens")[Store.Str(token, "id")] = token;
+                return Json(token.DeepClone());
             }, Auth.None);
             t.Map(null, "GET", "/test-admin/requests", c => Json(new JsonArray(c.S.RequestLog.Select(r => (JsonNode)r.DeepClone()).ToArray())), Auth.None);
             t.Map(null, "DELETE", "/test-admin/requests", c => { c.S.RequestLog.Clear(); return Ok(); }, Auth.None);

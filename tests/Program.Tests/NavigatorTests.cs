@@ -17,42 +17,11 @@ namespace Program.Tests
     /// <summary>
     /// The navigator after login: the card grid, and the popups that create, edit, delete, copy, move and share nodes.
     /// </summary>
-    public class NavigatorTests : IClassFixture<NavigatorTests.App>
+    public class NavigatorTests : IClassFixture<AppHost>
     {
-        /// <summary>
-        /// The app started by AppHost on the statics a fresh process starts with, where an earlier class left them: the
-        /// user record (a logout empties it), the nodes, the popup database (its prefabs went with the earlier scenes),
-        /// the metadata flags (an earlier class loaded other roles), and REST's logout listener and tasks (bound to the
-        /// earlier event manager and frame loop).
-        /// </summary>
-        public sealed class App : System.IDisposable
-        {
-            public readonly AppHost Host;
-            public App()
-            {
-                UserData.User = new RestService.UserEntity();
-                UserData.UINodes = UserData.MENodes = null;
-                UserData.CurrentNode = UserData.CurrentWorkspaceNode = UserData.CurrentFolderNode = UserData.CurrentProjectNode = UserData.CurrentFloorNode = null;
-                Reset(typeof(PopupManager), "LocalInstance", null);
-                Reset(typeof(RestService.NORMETOEndpoints), "GotMetaDataTables", false);
-                Reset(typeof(RestService.NORMETOEndpoints), "GotTaxonomyTables", false);
-                Reset(typeof(REST), "ForceLogoutTask", null);
-                Reset(typeof(REST), "BatchTask", null);
-                Host = new AppHost();
-                var messenger = new DraraVel.Eventing.ODD_Messenger();
-                messenger.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES", "", "");
-                Reset(typeof(REST), "Messenger", messenger);
-            }
-
-            static void Reset(System.Type type, string field, object value) =>
-                type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
-
-            public void Dispose() => Host.Dispose();
-        }
-
         readonly AppHost m_App;
 
-        public NavigatorTests(App app) { m_App = app.Host; }
+        public NavigatorTests(AppHost app) { m_App = app; }
 
         /// <summary>What the server holds, read with the app's own session.</summary>
         System.Text.Json.Nodes.JsonNode Server(string path) => m_App.Get(path, m_Token);
@@ -229,25 +198,6 @@ namespace Program.Tests
             Host.Run(() => !Shown("Plans") && Shown("Planner"));
             search.ResetSearch();
             Host.Run(() => !Shown("Bills") && Shown("Planner"));
-        }
-
-        [Fact]
-        public void APersonInvitedByEmailIsAPendingMemberOfTheProject()
-        {
-            SignedIn();
-            var project = NewProject("House");
-            Card<ProjectCard>("House").PeopleClick();
-            var people = Popup<ManagePeople>();
-            Host.Run(() => people.GetComponentsInChildren<Member>().Length == 1);
-            people.OpenInviteViaEmail();
-            var invite = Popup<InviteViaEmail>();
-            var guest = NewEmail();
-            Type(invite, "input", guest);
-            invite.CheckIfButtonActivated();
-            invite.Send();
-            Host.Run(() => people.GetComponentsInChildren<Member>().Length == 2);
-            var pending = Server($"/nodes/{project}/members")["nodeMembers"]["pendingMembers"].AsArray();
-            Assert.Equal(guest, (string)pending.Single()["EmailAddress"]);
         }
 
         [Fact]

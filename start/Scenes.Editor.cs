@@ -1,0 +1,85 @@
+// The editor's part of the scenes: opening a floor from the navigator (the NewFloor popup and the card factory that
+// loads the editor scene), and what the editor scene (TBubbles_ME) holds.
+using System.Linq;
+using Bubbles_ME;
+using Common.Manager;
+using FendaTo.Framework;
+using UnityEngine;
+
+namespace Start
+{
+	public static partial class Scenes
+	{
+		static partial void Editor(Area area)
+		{
+			// The navigator's area may hold these already.
+			foreach (var popup in new[] { ("NewFloor", typeof(PopupNewFloor)), ("MeAccountMenu", typeof(PopupMEAccountMenu)) })
+				if (!area.Popups.Any(p => p.name == popup.Item1)) area.Popups.Add(popup);
+			area.Main += () =>
+			{
+				// The popup's blank plan, a sprite asset.
+				foreach (var popup in PopupManager.GetPopup("NewFloor").TabletPrefab.GetComponentsInChildren<PopupNewFloor>(true))
+				{
+					Set(popup, "blankImage", BlankSprite());
+					// Its image button takes the cropper's result.
+					Set(popup.GetComponentInChildren<Bubbles_UI.UploadImage>(true), "UseUpdateNodeImage", true);
+				}
+				if (Object.FindObjectOfType<TextureManager>() == null)
+					Create<TextureManager>("TextureManager", t => { Set(t, "DefaultFolder", BlankSprite()); Set(t, "DefaultProject", BlankSprite()); });
+			};
+			area.UI += canvas =>
+			{
+				if (Object.FindObjectOfType<CardFactory>() == null) Create<CardFactory>("CardFactory", c => c.transform.SetParent(canvas, false));
+			};
+			area.ME += () =>
+			{
+				Create<DynamicPropsManager>("DynamicProps");
+				Create<WallTracing>("WallTracing", w =>
+				{
+					foreach (var model in new[] { "Pole", "Wall", "Door", "Window" }) Set(w, model + "Model", Model(model));
+				});
+				Create<FurnishingFactory>("FurnishingFactory", f =>
+				{
+					// Walls, windows and doors extruded from a plan or a capture are scaleable assets.
+					foreach (var model in new[] { "Wall", "Window", "Door" }) Set(f, model, Model(model, true));
+					Set(f, "Default_Asset", Model("DefaultAsset_WithBubble"));
+				});
+				Create<BubbleFactory>("BubbleFactory");
+				Create<RoomsFactory>("RoomsFactory");
+				Create<Bubbles_ME_UI.UIManager>("UIManager");
+				// The top-down camera that renders the plan's images.
+				Create<Camera>("BurnIn", c => c.gameObject.AddComponent<BurnIn>());
+				Create<FloorManager>("FloorManager");
+			};
+			// The AR and LiDAR scenes: the capture that hands its walls over.
+			area.AR += () =>
+			{
+				if (Object.FindObjectOfType<ExperienceHandler>() == null) Create<ExperienceHandler>("ExperienceHandler");
+			};
+		}
+
+		/// <summary>A model prefab the editor places for a node: its collider, renderer and node sync, its measurement widget (first child, hidden) and its structure overlay (last child).</summary>
+		static GameObject Model(string name, bool scaleable = false)
+		{
+			var root = new GameObject(name);
+			root.transform.SetParent(s_Prefabs, false);
+			Hidden(Child(root.transform, "Measurement"));
+			Child(Child(root.transform, "Structure"), "Overlay").gameObject.AddComponent<MeshRenderer>();
+			root.AddComponent<BoxCollider>();
+			root.AddComponent<MeshRenderer>();
+			var effects = root.AddComponent<CollisionEffects>();
+			effects.Scaleable = scaleable;
+			effects.StaticBubbles = new BubbleMarker[0];
+			root.AddComponent<RestIntegration.NodeSync>();
+			return root;
+		}
+
+		/// <summary>Art the first commit doesn't ship: a blank white image.</summary>
+		static Sprite BlankSprite(int width = 64, int height = 64)
+		{
+			var texture = new Texture2D(width, height);
+			texture.SetPixels(Enumerable.Repeat(Color.white, width * height).ToArray());
+			return Sprite.Create(texture, new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f));
+		}
+	}
+}

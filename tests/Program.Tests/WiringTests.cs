@@ -1,0 +1,230 @@
+using System;
+using System.IO;
+using System.Linq;
+using Bubbles_ME.Wiring;
+using EvnoTra.SecuritySystems;
+using EvnoTra.SecuritySystems.VLC;
+using DraraVel.Context;
+using FendaTo.Framework;
+using FendaTo.Wiring;
+using RestIntegration;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+using Xunit;
+using static Program.Tests.AppHost;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// Wiring (run types, paths, runs, the report), cameras, Wi-Fi, sensors and the IoT markers, through the editor's
+    /// toolbars and popups against the local server.
+    /// </summary>
+    public class WiringTests : IClassFixture<AppHost>
+    {
+        readonly AppHost m_App;
+
+        public WiringTests(AppHost app) { m_App = app; }
+
+        [Fact]
+        public void ARunTypeNeedsAName()
+        {
+            m_App.SignedIn();
+            BasicContext.SendMessage("ShowPopup", new object[] { "CreateRunType" });
+            var popup = Popup<PopupCreateRunType>();
+            Type(popup, "RunTypeName", "Cat6");
+            popup.OnChangeRunTypeName();
+            Type(popup, "RunTypeName", "");
+            popup.OnChangeRunTypeName();
+            Assert.False(Field<Button>(popup, "CreateRunTypeButton").interactable);
+        }
+
+        [Fact]
+        public void ARunOnANamedPathIsReportedWithThePathsLengthAndExportedToCsv()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var toolbar = WiringToolbar();
+            // A path segment placed on the floor, and selected.
+            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(2, 0, 3), Quaternion.identity, new Vector3(4, 1, 1)).GetComponent<BasePathSegmentNodeController>();
+            segment.SelectNode();
+            toolbar.ShowPathList(true);
+            toolbar.GetComponentInChildren<PathToolbar>(true).OnCreatePath();
+            var path = Popup<PopupCreatePath>();
+            Type(path, "PathName", "Trunk");
+            path.OnAddNewPath();
+            var name = BasePathSegmentNodeController.GetAllPaths().Single();
+            Assert.StartsWith("Trunk~:~", name);
+            Assert.Equal(4f, BasePathSegmentNodeController.GetPathLength(name), 3);
+
+            BasicContext.SendMessage("ShowPopup", "", "", new object[] { "CreateRun", name });
+            var run = Popup<PopupCreateRun>();
+            Type(run, "RunName", "Feed A");
+            run.OnAddNewRun();
+            Host.Run(() => Run.GetRunsByPath(name).Count == 1);
+            // The run is an asset of the floor on the server.
+            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["body"] ?? "").Contains("\"name\": \"Feed A\"")), 20);
+
+            toolbar.OnReportClick();
+            var report = Popup<Reports>();
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", m_App.Data);
+            report.OnExportRunsToCSV();
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
+            Assert.Equal("Type,Name,Length (ft)\nNone,Feed A,13.12336\n", File.ReadAllText(Path.Combine(m_App.Data, "runsData.csv")));
+        }
+
+        [Fact]
+        public void ARunOfANewTypeIsMadeInItsPopupAndRenamed()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            WiringToolbar();
+            BasicContext.SendMessage("ShowPopup", "", "", new object[] { "CreateRun", "" });
+            var create = Popup<PopupCreateRun>();
+            // The popup's new-type button.
+            create.OnAddNewRunType();
+            var newType = Popup<PopupCreateRunType>();
+            Type(newType, "RunTypeName", "Cat6");
+            newType.OnChangeRunTypeName();
+            newType.OnCreateRunType();
+            var dropdown = Field<TMPro.TMP_Dropdown>(create, "RunTypeDropdown");
+            Host.Run(() => dropdown.options.Count == 2);
+            var cat6 = WiringData.GetAllRunTypes().Single();
+            Assert.Contains(UserData.GetCurrentNode(NodeType.Workspace).id, (string)m_App.Requests("POST", "/run-types").Single()["body"]);
+
+            dropdown.value = 1;
+            Type(create, "RunName", "Feed A");
+            create.OnAddNewRun();
+            Host.Run(() => Run.GetRunByName("Feed A") != null);
+            var run = Run.GetRunByName("Feed A");
+            Assert.Equal(("Cat6", cat6.id), (run.RunType.name, run.typeId));
+
+            BasicContext.SendMessage("ShowPopup", "", "", "EditRun", run);
+            var edit = Popup<PopupEditRun>();
+            Type(edit, "RunName", "Feed B");
+            edit.OnUpdateRun();
+            Host.Run(() => (string)Stored(run.id)?["name"] == "Feed B", 20);
+        }
+
+        [Fact]
+        public void ARunOnNoPathIsAddedToTheSelectedPathFromItsRunsPopup()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var toolbar = WiringToolbar();
+            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(0, 0, 0), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
+            BasePathSegmentNodeController.CreatePath("Riser", new System.Collections.Generic.List<BasePathSegmentNodeController> { segment });
+            var run = Run.CreateRun("Feed C", WiringData.DefaultRunType.id, "");
+
+            // The toolbar's path list, then the path tools' runs button.
+            var paths = Field<TMPro.TMP_Dropdown>(toolbar, "PathDropdown");
+            Host.Run(() => paths.options.Count == 2);
+            paths.value = 1;
+            toolbar.OnSelectedPathChange();
+            toolbar.GetComponentInChildren<PathToolbar>(true).OnEditRuns();
+            var rows = Popup<ListRunAssignments>().GetComponentsInChildren<RunItem>();
+            Assert.Single(rows);
+            rows[0].OnAddRunToPath();
+            Assert.Equal("Riser", Run.GetRunByID(run.id).PrettyPathName);
+            Host.Run(() => Stored(run.id)?["attributesString"]?.ToString() == run.node.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        [Fact]
+        public void AProjectsCamerasGiveTheirFeedsWhichPlayFullScreen()
+        {
+            BuildData.Instance.SetData("EagleEyeScheme", "http");
+            EditorTests.OpenNewFloor(m_App);
+            // The project connected to the camera cloud, as its administrator does on the web app.
+            m_App.Post($"/test-admin/projects/{UserData.CurrentProjectNode.UuId}/cameras", "{\"names\":[\"Lobby\",\"Dock\"]}");
+
+            var cameras = SecuritySystemManager.FetchEagleEyeCameras();
+            Host.Run(() => cameras.IsCompleted);
+            Assert.Equal(new[] { "Lobby", "Dock" }, cameras.Result.Item2.Select(c => c.DeviceName));
+            var feeds = SecuritySystemManager.GetFeedURL(SecuritySystemType.EagleEye, "Dock");
+            Host.Run(() => feeds.IsCompleted);
+            var (code, preview, hd) = feeds.Result;
+            string esn = "esn=" + cameras.Result.Item2[1].DeviceId + "&access_token=";
+            Assert.Equal(200, code);
+            Assert.Contains("/media/streams/preview/rtsp?" + esn, preview);
+            Assert.Contains("/media/streams/main/rtsp?" + esn, hd);
+            var demo = SecuritySystemManager.GetFeedURL(SecuritySystemType.Demo, "Factory Camera");
+            Host.Run(() => demo.IsCompleted);
+            Assert.EndsWith("esn=demo", demo.Result.Item3);
+
+            // The billboard's tap on a playing feed.
+            BasicContext.SendMessage("ShowPopup", new object[] { "FullScreenCameraPopup", hd });
+            var stream = Field<CanvasVLCStream>(Popup<FullScreenCameraFeedPopup>(), "CanvasVLCStream");
+            Host.Run(() => Shown(stream, "LoadingIcon"));
+        }
+
+        [Fact]
+        public void AWifiAccessPointsRangeIsSetOnThePanelItsSelectionShows()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var point = FurnishingFactory.Instance.Create("WifiAccessPoint", new Point3(1, 0, 1), Quaternion.identity, Vector3.zero).GetComponent<BaseWifiController>();
+            point.SelectNode();
+            WifiRange panel = null;
+            Host.Run(() => (panel = Object.FindObjectOfType<WifiRange>()) != null);
+            var range = Field<SettingsControls.SettingsSlider>(panel, "SignalRangeSlider");
+            Assert.Equal((7f, 1f, 100f), (range.Value, range.MinValue, range.MaxValue));
+
+            range.GetComponent<Slider>().value = 25;
+            Assert.Equal(25f, point.AccessPointRadius);
+            Assert.Equal(25f, point.GetObjectProperty("AccessPointRadius", 0f));
+            // The server keeps the attributes the app holds for the point.
+            Host.Run(() => Stored(point.UniqueId)?["attributesString"]?.ToString() == point.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        [Fact]
+        public void ASmartDoorLocksMarkerIsMadeForItAndATapTurnsItsLockOver()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var door = FurnishingFactory.Instance.Create("SmartDoorLock", new Point3(3, 0, 2), Quaternion.identity, Vector3.zero);
+            Telnelia.DoorLockUnlock marker = null;
+            Host.Run(() => (marker = Object.FindObjectOfType<Telnelia.DoorLockUnlock>()) != null);
+            Assert.True(Shown(marker, "Lock"));
+            Assert.Equal(door.transform.position, marker.transform.position);
+
+            // The touch manager's release on the marker names the object it hit.
+            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", marker.name, "TouchManager");
+            Assert.False(Shown(marker, "Lock"));
+            Assert.True(Shown(marker, "Unlock"));
+        }
+
+        [Fact]
+        public void ASensorsActiveSensorIsPickedFromItsPropertiesAndKeptOnTheServer()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var sensor = FurnishingFactory.Instance.Create("Sensor", new Point3(1, 0, 4), Quaternion.identity, Vector3.zero).GetComponent<Sensors.BaseSensorController>();
+            Assert.Equal("Humidity", sensor.Sensor.Name);
+
+            // The properties panel lists the selected sensor's sensors; the user picks the temperature row.
+            BasicContext.SendMessage("SetPropertiesSensors", sensor);
+            PropertySensor[] rows = null;
+            Host.Run(() => (rows = Object.FindObjectOfType<PropertiesSensors>(true).GetComponentsInChildren<PropertySensor>(true)).Length == 6);
+            var toggle = Field<Toggle>(rows[2], "ToggleActive");
+            toggle.isOn = true;
+            rows[2].OnSetActive(toggle);
+            Host.Run(() => sensor.Sensor.Name == "Temperature");
+            Assert.Contains("\"CurrentSensor\":1", sensor.GetObjectProperty<string>("sensor"));
+            Host.Run(() => Stored(sensor.UniqueId)?["attributesString"]?.ToString() == sensor.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        /// <summary>The menu bar's wiring toggle: the toolbar, once it has loaded the workspace's run types.</summary>
+        WiringToolbar WiringToolbar()
+        {
+            int loads = m_App.Requests("GET").Count(r => ((string)r["path"]).StartsWith("/run-types/"));
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "WiringToolbar");
+            var toolbar = Popup<WiringToolbar>();
+            Host.Run(() => m_App.Requests("GET").Count(r => ((string)r["path"]).StartsWith("/run-types/")) > loads);
+            EngineLoop.Step();
+            return toolbar;
+        }
+
+        /// <summary>An asset of the open floor as the server keeps it.</summary>
+        System.Text.Json.Nodes.JsonNode Stored(string assetId)
+        {
+            var token = m_App.Requests().Select(r => System.Text.RegularExpressions.Regex.Match(Cookie(r) ?? "", "accessToken=([^;]+)")).Last(m => m.Success).Groups[1].Value;
+            var floor = UserData.CurrentFloorNode;
+            var assets = m_App.Get($"/workspaces/{UserData.GetCurrentNode(NodeType.Workspace).id}/floors/{floor.UuId}/assets", token)["assets"].AsArray();
+            return assets.FirstOrDefault(a => (string)a["id"] == assetId);
+        }
+    }
+}

@@ -4,15 +4,15 @@ using System.Net.Http;
 using System.Text;
 using Bubbles;
 using Bubbles_ME;
-using TaskTracker;
-using FendaTo.Framework;
-using IO.Ably;
 using DraraVel.Eventing;
 using DraraVel.Network;
+using FendaTo.Framework;
 using FendaTo.Library;
+using IO.Ably;
 using Newtonsoft.Json;
 using RestIntegration;
 using RestService;
+using TaskTracker;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -39,7 +39,6 @@ namespace Program.Tests
             return ((string)server["user_id"], (string)server["access_token"]);
         }
 
-        /// <summary>A new account whose workspace the test made Pro (the app never does), logged in through PopupLogin.</summary>
         /// <summary>The user's name, as account setup stores it.</summary>
         internal static void Named(AppHost app, string id, string token, string first, string last)
         {
@@ -49,11 +48,16 @@ namespace Program.Tests
             http.Send(patch);
         }
 
+        /// <summary>
+        /// A new account, named as account setup leaves it, whose workspace the test made Pro (the app never does), logged in
+        /// through PopupLogin once the test's setup ran, with the workspace's chat channel subscribed.
+        /// </summary>
         string SignedInPro(Action<string> before = null)
         {
             var email = m_App.NewAccount();
             var (id, token) = ServerLogIn(email);
             m_Token = token;
+            Named(m_App, id, token, "Ada", "Lovelace");
             var workspace = (string)m_App.Get($"/users/{id}/workspaces", token)["workspaces"][0]["id"];
             m_App.Post($"/test-admin/workspaces/{workspace}/pro");
             before?.Invoke(workspace);
@@ -111,39 +115,45 @@ namespace Program.Tests
             other.Close();
             Close(chat);
         }
-    
+
         [Fact]
-        public void TheChatOpensWithItsArchiveAndShowsAnotherMembersLiveMessageWithoutArchivingIt()
+        public void AProjectsChatOpensFromItsCardWithItsArchiveAndShowsAMembersLiveMessageWithoutArchivingIt()
         {
-            // Another member of a project in the workspace, with a name, who wrote in the chat before.
+            // Another member of a project in the workspace, with a name, who wrote in the project's chat before.
             var (other, otherToken) = ServerLogIn(m_App.NewAccount());
             Named(m_App, other, otherToken, "Bea", "Ortiz");
-            string Archive(string workspace, string text) => JsonConvert.SerializeObject(new CAPIChatArchive { id = Guid.NewGuid().ToString(), channel = workspace,
+            string project = null;
+            string Archive(string text) => JsonConvert.SerializeObject(new CAPIChatArchive { id = Guid.NewGuid().ToString(), channel = project,
                 message = JsonConvert.SerializeObject(new MessagePayloadEntity { id = Guid.NewGuid().ToString(), userId = other, message = text, timeStamp = "2026-03-05T08:48:00+00:00" }) });
             var workspace = SignedInPro(ws =>
             {
-                var project = (string)m_App.Post($"/workspaces/{ws}/projects", $"{{\"name\":\"Office\",\"workspaceId\":\"{ws}\"}}", m_Token)["projects"][0]["id"];
+                project = (string)m_App.Post($"/workspaces/{ws}/projects", $"{{\"name\":\"Office\",\"workspaceId\":\"{ws}\"}}", m_Token)["projects"][0]["id"];
                 m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{other}\"}}", m_Token);
-                var archived = JsonConvert.DeserializeObject<CAPIChatArchive>(Archive(ws, "Plan is uploaded"));
+                var archived = JsonConvert.DeserializeObject<CAPIChatArchive>(Archive("Plan is uploaded"));
                 m_App.Post("/chat/messages", JsonConvert.SerializeObject(new { archived.channel, message = UnityWebRequest.EscapeURL(archived.message) }), otherToken);
             });
 
-            var chat = OpenChat(workspace);
+            // The project card's chat button.
+            ProjectCard card = null;
+            Host.Run(() => (card = UnityEngine.Object.FindObjectsOfType<ProjectCard>().FirstOrDefault(c => c.Node?.UuId == project)) != null);
+            card.OnClickChat();
+            var chat = Popup<ChatPopup>();
             var content = Field<Transform>(chat, "MessageContent");
             Host.Run(() => content.GetComponentsInChildren<ChatMessage>().Length == 1);
             var first = content.GetComponentInChildren<ChatMessage>();
             Assert.Equal(("Plan is uploaded", "Bea Ortiz"), (Field<TextMeshProUGUI>(first, "Message").text, Field<TextMeshProUGUI>(first, "TMP_UserName").text));
 
+            // The member's device posts on the workspace's channel, for this project.
             var device = new AblyRealtime(new ClientOptions { Key = (string)m_App.Get("/realtime/key", otherToken)["ablyApiKey"], ClientId = other });
-            device.Channels.Get(workspace).PublishAsync("wrappedchat", Archive(workspace, "Doors next"));
+            device.Channels.Get(workspace).PublishAsync("wrappedchat", Archive("Doors next"));
             Host.Run(() => content.GetComponentsInChildren<ChatMessage>().Length == 2);
             Assert.Equal("Doors next", Field<TextMeshProUGUI>(content.GetComponentsInChildren<ChatMessage>()[1], "Message").text);
             for (int i = 0; i < 10; i++) EngineLoop.Step();
-            Assert.Single(m_App.Get($"/chat/{workspace}/messages/0/10", m_Token).AsArray());
+            Assert.Single(m_App.Get($"/chat/{project}/messages/0/10", m_Token).AsArray());
             device.Close();
             Close(chat);
         }
-    
+
         [Fact]
         public void AColleagueInvitedByEmailFromThePeopleListIsAMemberOnTheServerAndInTheList()
         {
@@ -192,10 +202,7 @@ namespace Program.Tests
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<ChatChannelSubscriber>());
         }
     }
-}
 
-namespace Program.Tests
-{
     /// <summary>
     /// The task tracker of a floor open in the editor: tasks created, edited and deleted through its popups, their lists and
     /// filters, against the local server.
@@ -245,6 +252,12 @@ namespace Program.Tests
             return edit;
         }
 
+        /// <summary>A task of the floor, assigned to the colleague, stored on the server as another device would.</summary>
+        void StoredTask(NodeModel floor, string colleague, string name, string priority, string due, string nodeId = null, string nodeType = "Floor") =>
+            m_App.Post("/tasks", JsonConvert.SerializeObject(new TaskModelPost { id = Guid.NewGuid().ToString(), name = name, description = "", nodeId = nodeId ?? floor.UuId,
+                nodeTypeId = RoleData.GetNodeTypeIdByName(nodeType), assigneeId = colleague, requesterId = UserData.User.id, statusId = TaskTrackerModel.TaskStatusLookUpByName("To Do").Item1,
+                priorityId = TaskTrackerModel.TaskPriorityLookUpByName(priority).Item1, dueDate = due, createDate = "2026-03-01T00:00:00+00:00", categories = new() }), Token);
+
         static TMP_Dropdown Choose(Component popup, string dropdown, string option)
         {
             var d = Field<TMP_Dropdown>(popup, dropdown);
@@ -289,17 +302,14 @@ namespace Program.Tests
             list.PopupHide();
             ExitFloor();
         }
-    
+
         [Fact]
         public void ATaskIsEditedFromItsRowItsStatusChangedInTheRowAndDeleted()
         {
             var colleague = FloorWithColleague();
             var floor = UserData.CurrentFloorNode;
             string Id(string status) => TaskTrackerModel.TaskStatusLookUpByName(status).Item1;
-            var stored = m_App.Post("/tasks", JsonConvert.SerializeObject(new TaskModelPost { id = Guid.NewGuid().ToString(), name = "Paint", description = "", nodeId = floor.UuId,
-                nodeTypeId = RoleData.GetNodeTypeIdByName("Floor"), assigneeId = colleague, requesterId = UserData.User.id, statusId = Id("To Do"),
-                priorityId = TaskTrackerModel.TaskPriorityLookUpByName("Low").Item1, dueDate = "2026-03-05T00:00:00+00:00", createDate = "2026-03-01T00:00:00+00:00", categories = new() }), Token);
-            string path = "/tasks/" + (string)stored["id"];
+            StoredTask(floor, colleague, "Paint", "Low", "2026-03-05T00:00:00+00:00");
             var list = OpenTasks();
             var content = Field<Transform>(list, "TaskContent");
             TaskTrackerTask Row() { Host.Run(() => content.GetComponentsInChildren<TaskTrackerTask>().Length == 1); return content.GetComponentInChildren<TaskTrackerTask>(); }
@@ -329,20 +339,21 @@ namespace Program.Tests
             list.PopupHide();
             ExitFloor();
         }
-    
+
         [Fact]
-        public void TheTasksFilterShowsTheFloorsTasksByPriorityAndRemembersTheChoice()
+        public void TheTasksFilterShowsTheFloorsTasksByPriorityOrPastDueHighlightsTheirIconAndRemembersTheChoice()
         {
             var colleague = FloorWithColleague();
             var floor = UserData.CurrentFloorNode;
+            // A smart icon on the floor, placed from another device.
+            var icon = Guid.NewGuid().ToString();
+            m_App.Post($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/batch", $"{{\"smartIcons\":[{{\"id\":\"{icon}\",\"name\":\"Misc_Bubble\",\"position\":\"AACAvwrXozwAAIBA\",\"rotation\":\"AAAAAAAAAAAAAAAAAACAPw==\",\"floorId\":\"{floor.UuId}\"}}]}}", Token);
             // Opened again, the floor comes with the colleague among its members.
             ExitFloor();
             DesignWithBubblesService.Instance.StandAloneOpenME(UserData.CurrentWorkspaceNode.UuId, floor.UuId);
             Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>() != null, 30);
-            foreach (var (name, priority) in new[] { ("Wire the lights", "High"), ("Order chairs", "Low") })
-                m_App.Post("/tasks", JsonConvert.SerializeObject(new TaskModelPost { id = Guid.NewGuid().ToString(), name = name, description = "", nodeId = floor.UuId,
-                    nodeTypeId = RoleData.GetNodeTypeIdByName("Floor"), assigneeId = colleague, requesterId = colleague, statusId = TaskTrackerModel.TaskStatusLookUpByName("To Do").Item1,
-                    priorityId = TaskTrackerModel.TaskPriorityLookUpByName(priority).Item1, dueDate = "2099-03-05T00:00:00+00:00", createDate = "2026-03-01T00:00:00+00:00", categories = new() }), Token);
+            StoredTask(floor, colleague, "Wire the lights", "High", "2099-03-05T00:00:00+00:00", icon, "SmartIcon");
+            StoredTask(floor, colleague, "Order chairs", "Low", "2020-03-05T00:00:00+00:00");
 
             var tasks = Field<Toggle>(UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>(), "ToggleTaskTrackerFilter");
             tasks.isOn = true;
@@ -355,8 +366,15 @@ namespace Program.Tests
             Choose(filter, "Dropdown2", "High");
             filter.OnDropdownChange(2);
             Host.Run(() => Shown().SequenceEqual(new[] { "Wire the lights" }));
+            var marker = UnityEngine.Object.FindObjectsOfType<BubbleMarker>().Single(m => m.Node?.UuId == icon);
+            Host.Run(() => !marker.Hide);
+            Choose(filter, "Dropdown2", "All");
+            filter.OnDropdownChange(2);
+            Choose(filter, "Dropdown1", "Past Due");
+            filter.OnDropdownChange(1);
+            Host.Run(() => Shown().SequenceEqual(new[] { "Order chairs" }) && marker.Hide);
             // The choice is kept for this user: the show toggle, then each dropdown's index.
-            Assert.EndsWith(",0,0,2,0", PlayerPrefs.GetString(UserData.User.id + "_FendaTo_TaskFilter"));
+            Assert.EndsWith(",0,1,0,0", PlayerPrefs.GetString(UserData.User.id + "_FendaTo_TaskFilter"));
             ExitFloor();
         }
     }

@@ -63,8 +63,8 @@ namespace Start
 				Create<SearchFiltering>("SearchFiltering", s =>
 				{
 					s.transform.SetParent(canvas, false);
-					// The type filter's options, in the order its handler reads them.
-					var types = Child(s, "TypeDropdownWorkspace").gameObject.AddComponent<TMPro.TMP_Dropdown>();
+					// The type filter, in a container of its own that a project's view hides; its options in the order its handler reads them.
+					var types = Child(Child(s, "TypeFilter"), "TypeDropdownWorkspace").gameObject.AddComponent<TMPro.TMP_Dropdown>();
 					types.options.AddRange(new[] { "All", "Folders", "Projects", "Floors" }.Select(o => new TMPro.TMP_Dropdown.OptionData(o)));
 					Set(s, "TypeDropdownWorkspace", types);
 				});

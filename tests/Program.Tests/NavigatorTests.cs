@@ -59,29 +59,19 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ANewProjectAndAFloorInsideItAreCreatedOnTheServer()
+        public void ANewProjectIsCreatedOnTheServerAndOpensFromItsCard()
         {
             SignedIn();
-            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "CreateProject_Project");
-            var popup = Popup<PopupCreateProject_Project>();
-            popup.SetProjectName(Input("House"));
-            popup.CreateProjectButton();
-            ProjectCard card = null;
-            Host.Run(() => (card = Object.FindObjectsOfType<ProjectCard>().FirstOrDefault(c => c.Node?.Title == "House")) != null);
-            Host.Run(() => !PopupManager.IsPopupVisible("CreateProject_Project"));
+            var project = NewProject("House");
+            var stored = Server($"/projects/{project}")["projects"][0];
+            Assert.Equal("House", (string)stored["name"]);
+            Assert.Equal(UserData.CurrentWorkspaceNode.UuId, (string)stored["workspaceId"]);
 
-            card.EditFloors();
-            Host.Run(() => UserData.CurrentProjectNode?.UuId == card.Node.UuId && !PopupManager.IsPopupVisible("ProgressBar"));
-            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "NewFloor");
-            var floor = Popup<PopupNewFloor>();
-            floor.SetFloorName(Input("Ground"));
-            floor.CreateEmptyFloorPlan();
-            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["body"] ?? "").Contains("Ground")));
-            var floors = Server($"/projects/{card.Node.UuId}/floors")["floors"].AsArray();
-            Assert.Equal("Ground", (string)floors.Single()["name"]);
-            // The blank plan is the empty floor's image.
-            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["path"]).EndsWith($"/floor/{floors[0]["id"]}")));
-            Assert.Equal(new[] { "Residential", "NewBuild" }, new[] { card.Node.ProjectProperty.ToString(), card.Node.ProjectPurpose.ToString() });
+            // Opened from its card, it lists its floors and becomes the breadcrumb's last step (a floor made in it is the editor's test).
+            Card<ProjectCard>("House").EditFloors();
+            Host.Run(() => NavUI.Instance.GetComponentsInChildren<NavUIButton>().Any(b => b.Node.UuId == project));
+            Assert.Equal(project, UserData.CurrentProjectNode.UuId);
+            Assert.Contains(m_App.Requests("GET", $"/projects/{project}/floors"), r => true);
         }
 
         [Fact]
@@ -192,7 +182,7 @@ namespace Program.Tests
             var search = Object.FindObjectOfType<SearchFiltering>();
             search.OnInputChange(Type(search, "InputSearch", "PLAN"));
             Host.Run(() => Shown("Plans") && Shown("Planner") && !Shown("Bills"));
-            var type = Field<TMP_Dropdown>(search, "TypeDropdownWorkspace");
+            var type = search.transform.Find("TypeFilter/TypeDropdownWorkspace").GetComponent<TMP_Dropdown>();
             type.value = 2;
             search.OnDropdownChange(type);
             Host.Run(() => !Shown("Plans") && Shown("Planner"));

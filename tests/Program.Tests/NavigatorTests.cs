@@ -34,7 +34,7 @@ namespace Program.Tests
             var email = m_App.NewAccount();
             var session = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
             m_Token = (string)session["access_token"];
-            var patch = new HttpRequestMessage(HttpMethod.Patch, $"{m_App.Url}/users/{session["user_id"]}") { Content = new StringContent("{\"given_name\":\"Ada\"}", Encoding.UTF8, "application/json") };
+            var patch = new HttpRequestMessage(HttpMethod.Patch, $"{m_App.Url}/users/{session["user_id"]}") { Content = new StringContent("{\"given_name\":\"Ada\",\"isInitialized\":true}", Encoding.UTF8, "application/json") };
             patch.Headers.Add("Cookie", "accessToken=" + m_Token);
             using (var http = new HttpClient(new HttpClientHandler { UseCookies = false })) Task.Run(() => http.SendAsync(patch)).Result.EnsureSuccessStatusCode();
             LogIn(email, Password);

@@ -36,10 +36,6 @@ namespace Start
 				("Notifications", typeof(PopupNotifications)),
 				("MessageCenter", typeof(PopupMessageCenter)),
 				("SomethingWentWrong", typeof(PopupSomethingWentWrong)),
-				("PreMeFTUX", typeof(FTUX)),
-				("MeFTUX", typeof(MeFTUX)),
-				("MeFTUXCS3D", typeof(MeFTUX)),
-				("CompetitionFTUX", typeof(CompetitionFTUX)),
 			});
 
 			area.Main += () =>
@@ -64,9 +60,6 @@ namespace Start
 				foreach (var popup in new[] { "AccountSetup", "UserImage" })
 					foreach (var button in PopupManager.GetPopup(popup).TabletPrefab.GetComponentsInChildren<PopupButton>(true))
 						if (ShellField(button, "core") is PopupButtonCore core && core.button == null) Wire(core, button, 0);
-				// The editor's help pages close and link through the help buttons.
-				foreach (var popup in new[] { "MeFTUX", "MeFTUXCS3D", "CompetitionFTUX" })
-					foreach (var view in PopupManager.GetPopup(popup).TabletPrefab.GetComponent<PopupBase>().Views) Wired<FTUX>(view);
 				// The progress bar shows the service's loading message or the editor's progress.
 				foreach (var view in PopupManager.GetPopup(PopupName.ProgressBar).TabletPrefab.GetComponent<PopupBase>().Views)
 					if (view.GetComponent<PopupProgressBar>() == null) Wired<PopupProgressBar>(view);

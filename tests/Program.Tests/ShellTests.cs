@@ -283,33 +283,9 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheEditorsHelpShowsOnTheFirstFloorAndAgainFromTheAccountMenu()
-        {
-            EditorTests.OpenNewFloor(m_App);
-            Host.Run(() => PopupManager.IsPopupVisible("MeFTUX"));
-            Assert.True(UserData.GetUserRecord().FTUXME);
-            Popup<FTUX>().CloseFTUXButton();
-            Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));
-
-            BasicContext.SendMessage("ShowPopup", "MeAccountMenu");
-            Popup<PopupMEAccountMenu>().QuickHelpGuideButton();
-            Host.Run(() => PopupManager.IsPopupVisible("MeFTUX") && !PopupManager.IsPopupVisible("MeAccountMenu"));
-            var opened = Application.OpenedURLs.Count;
-            Popup<FTUX>().OpenSupportURLButton();
-            Host.Run(() => Application.OpenedURLs.Count > opened);
-            Handover("/support");
-            Popup<FTUX>().CloseFTUXButton();
-            Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));
-        }
-
-        [Fact]
         public void SomethingWentWrongInTheEditorClosesTheEditor()
         {
             EditorTests.OpenNewFloor(m_App);
-            // The first floor's help comes first; the user closes it.
-            Host.Run(() => PopupManager.IsPopupVisible("MeFTUX"));
-            Popup<FTUX>().CloseFTUXButton();
-            Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));
             Show<PopupSomethingWentWrong>("SomethingWentWrong").Close();
             Host.Run(() => !BubblesAppManager.IsMEActive && Bubbles_ME.FloorManager.Instance == null && !PopupManager.IsPopupVisible("SomethingWentWrong"));
         }

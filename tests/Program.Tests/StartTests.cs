@@ -146,7 +146,8 @@ namespace Program.Tests
             if (!LoginShown)
             {
                 BasicContext.SendMessageImmediate("LOGOUT_RUN_ALL_BATCH_ROUTES");
-                Host.Run(() => LoginShown);
+                // The next login's workspaces wait for no sync still running: the app drops that request meanwhile.
+                Host.Run(() => LoginShown && (DesignWithBubblesService.Instance == null || !Shown(DesignWithBubblesService.Instance, "BatchSyncIcon")));
             }
             return PopupLogin.Instance;
         }

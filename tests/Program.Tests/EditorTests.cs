@@ -131,14 +131,14 @@ namespace Program.Tests
         }
     
         [Fact]
-        public void AnARCaptureIsHandedOverAsANewFloorWhoseWallsAreSavedAndWhosePlanIsBurntInAndItOpensAgainForEditing()
+        public void AnARCaptureIsHandedOverAsANewFloorWhoseWallsAreSavedWithItsImageAsFloorPlanAndItOpensAgainForEditing()
         {
             Capture(m_App, "Captured", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
             Assert.Null(UnityEngine.Object.FindObjectOfType<ExperienceHandler>());
             var floor = UserData.CurrentFloorNode;
             Assert.Equal(2, JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData).WallPosition.Count);
             var workspace = UserData.CurrentWorkspaceNode.UuId;
-            // The walls and the floor's base are created on the server in one batch; the plan rendered from them is its floor plan.
+            // The walls and the floor's base are created on the server in one batch; the capture's image is its floor plan.
             Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0 && floor.MyFloorPlans?.Count == 1);
             var batch = (string)m_App.Requests("POST", $"/workspaces/{workspace}/batch").Single()["body"];
             Assert.Equal(2, batch.Split("\"prefabName\": \"Wall\"").Length - 1);

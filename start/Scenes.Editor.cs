@@ -77,6 +77,7 @@ namespace Start
 			root.AddComponent<MeshRenderer>();
 			var effects = root.AddComponent<CollisionEffects>();
 			effects.Scaleable = scaleable;
+			effects.AssetTypeId = "";
 			effects.StaticBubbles = new BubbleMarker[0];
 			root.AddComponent<RestIntegration.NodeSync>();
 			if (controller != null) root.AddComponent(controller);

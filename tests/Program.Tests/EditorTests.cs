@@ -45,6 +45,9 @@ namespace Program.Tests
         static PopupNewFloor NewFloorPopup(AppHost app, string name)
         {
             CloseFloor();
+            // The sync icon gone: the last session's batches are done before its user logs out.
+            var sync = (GameObject)typeof(DesignWithBubblesService).GetField("BatchSyncIcon", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(DesignWithBubblesService.Instance);
+            Host.Run(() => !sync.activeSelf, 20);
             s_Loaded = false;
             BasicContext.AddMessageListener((f, p) => s_Loaded = true, "MELoadedAndReady");
             var email = app.NewAccount();
@@ -67,9 +70,13 @@ namespace Program.Tests
         public static void CloseFloor()
         {
             if (FloorManager.Instance == null) return;
+            bool listed = false;
+            BasicContext.AddMessageListener((f, p) => listed = true, "GetProjectFloorsResult");
             BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
             Popup<PopupMEAccountMenu>().CheckNodeExists();
-            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
+            // Closed, and the project's floors listed again.
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null && listed);
+            for (int i = 0; i < 10; i++) EngineLoop.Step();
         }
 
         /// <summary>A new floor from an AR capture whose anchor went through the corners given, open in the editor.</summary>
@@ -239,6 +246,33 @@ namespace Program.Tests
             Assert.Equal(12f, room.RoomNode.RoomData.GetRoomAreaInMeters(), 1);
             Assert.Equal(4, room.RoomNode.borderWalls.Length);
             Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)), 20);
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)), 20);
+        }
+    
+        [Fact]
+        public void APeersNodeIsCreatedAndDeletedHereAsTheNetworkLayerHandsItOver()
+        {
+            OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0);
+            m_App.ClearRequests();
+            var peer = Guid.NewGuid().ToString();
+            var wall = new NodeModel { UuId = Guid.NewGuid().ToString(), Title = "Peer wall", PrefabName = "Wall", Type = NodeType.Asset,
+                Position = new Point3(1, 1, 1), Rotation = Point4.identity, Scale = new Point3(2, 2.7f, 0.15f),
+                ParentUuId = UserData.CurrentFloorNode.UuId, ParentType = NodeType.Floor, LinkedFloorUUID = UserData.CurrentFloorNode.UuId };
+
+            // What BaseServerAbstractionLayer hands on from a peer's packet: the message under the peer's id.
+            BasicContext.SendMessage("NetworkSyncAndCreateAssetNode", "Furnishing", peer, JsonConvert.SerializeObject(new NetworkNodeModel(wall)));
+            GameObject made = null;
+            Host.Run(() => (made = GameObject.Find(wall.UuId)) != null && made.activeInHierarchy);
+            Assert.True(UserData.GetNode(NodeType.Asset, wall.UuId)?.IsNetworkCreated);
+
+            BasicContext.SendMessage("NetworkNodeDeleted", wall.UuId, peer);
+            Host.Run(() => made == null);
+            Assert.Null(UserData.GetNode(NodeType.Asset, wall.UuId));
+            // The peer made it on the server; this side's delete of a node it did not make locally still goes out.
+            Assert.DoesNotContain(m_App.Requests("POST", $"/workspaces/{workspace}/batch"), r => ((string)r["body"]).Contains(wall.UuId));
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch-delete").Any(r => ((string)r["body"]).Contains(wall.UuId)));
         }
     }
 }

@@ -44,6 +44,8 @@ namespace Start
 				{
 					var panels = new[] { "Paths", "Runs", "Extend", "AddPath", "ConnectPath" }.Select(n => Hidden(Child(t, n + "SubUI")).GetComponent<RectTransform>()).ToArray();
 					Set(t, "SubUITransform", panels);
+					// The run type list holds its first entry before the workspace's types load.
+					t.transform.Find("RunTypeDropdown").GetComponent<TMP_Dropdown>().options.Add(new TMP_Dropdown.OptionData("All"));
 					Wire(panels[0].gameObject.AddComponent<PathToolbar>(), 1);
 				});
 				// The path's runs and the runs on no path, one row each.

@@ -29,7 +29,7 @@ namespace Program.Tests
         [Fact]
         public void ARunTypeNeedsAName()
         {
-            m_App.SignedIn();
+            OpenFloor();
             BasicContext.SendMessage("ShowPopup", new object[] { "CreateRunType" });
             var popup = Popup<PopupCreateRunType>();
             Type(popup, "RunTypeName", "Cat6");
@@ -37,12 +37,14 @@ namespace Program.Tests
             Type(popup, "RunTypeName", "");
             popup.OnChangeRunTypeName();
             Assert.False(Field<Button>(popup, "CreateRunTypeButton").interactable);
+            popup.OnClose();
+            Host.Run(() => PopupManager.GetPopup("CreateRunType").InstantiatedGameObject == null);
         }
 
         [Fact]
         public void ARunOnANamedPathIsReportedWithThePathsLengthAndExportedToCsv()
         {
-            EditorTests.OpenNewFloor(m_App);
+            OpenFloor();
             var toolbar = WiringToolbar();
             // A path segment placed on the floor, and selected.
             var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(2, 0, 3), Quaternion.identity, new Vector3(4, 1, 1)).GetComponent<BasePathSegmentNodeController>();
@@ -52,7 +54,7 @@ namespace Program.Tests
             var path = Popup<PopupCreatePath>();
             Type(path, "PathName", "Trunk");
             path.OnAddNewPath();
-            var name = BasePathSegmentNodeController.GetAllPaths().Single();
+            var name = BasePathSegmentNodeController.GetAllPaths().Single(p => p.StartsWith("Trunk~:~"));
             Assert.StartsWith("Trunk~:~", name);
             Assert.Equal(4f, BasePathSegmentNodeController.GetPathLength(name), 3);
 
@@ -62,20 +64,24 @@ namespace Program.Tests
             run.OnAddNewRun();
             Host.Run(() => Run.GetRunsByPath(name).Count == 1);
             // The run is an asset of the floor on the server.
-            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["body"] ?? "").Contains("\"name\": \"Feed A\"")), 20);
+            Host.Run(() => (string)Stored(Run.GetRunsByPath(name)[0].id)?["name"] == "Feed A", 20);
 
             toolbar.OnReportClick();
             var report = Popup<Reports>();
             Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", m_App.Data);
             report.OnExportRunsToCSV();
             Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
-            Assert.Equal("Type,Name,Length (ft)\nNone,Feed A,13.12336\n", File.ReadAllText(Path.Combine(m_App.Data, "runsData.csv")));
+            var csv = File.ReadAllLines(Path.Combine(m_App.Data, "runsData.csv"));
+            Assert.Equal("Type,Name,Length (ft)", csv[0]);
+            Assert.Contains("None,Feed A,13.12336", csv);
+            report.OnClose();
+            CloseToolbar();
         }
 
         [Fact]
         public void ARunOfANewTypeIsMadeInItsPopupAndRenamed()
         {
-            EditorTests.OpenNewFloor(m_App);
+            OpenFloor();
             WiringToolbar();
             BasicContext.SendMessage("ShowPopup", "", "", new object[] { "CreateRun", "" });
             var create = Popup<PopupCreateRun>();
@@ -86,28 +92,29 @@ namespace Program.Tests
             newType.OnChangeRunTypeName();
             newType.OnCreateRunType();
             var dropdown = Field<TMPro.TMP_Dropdown>(create, "RunTypeDropdown");
-            Host.Run(() => dropdown.options.Count == 2);
-            var cat6 = WiringData.GetAllRunTypes().Single();
+            Host.Run(() => dropdown.options.Any(o => o.text == "Cat6"));
+            var cat6 = WiringData.GetAllRunTypes().Single(t => t.name == "Cat6");
             Assert.Contains(UserData.GetCurrentNode(NodeType.Workspace).id, (string)m_App.Requests("POST", "/run-types").Single()["body"]);
 
-            dropdown.value = 1;
-            Type(create, "RunName", "Feed A");
+            dropdown.value = dropdown.options.FindIndex(o => o.text == "Cat6");
+            Type(create, "RunName", "Feed D");
             create.OnAddNewRun();
-            Host.Run(() => Run.GetRunByName("Feed A") != null);
-            var run = Run.GetRunByName("Feed A");
+            Host.Run(() => Run.GetRunByName("Feed D") != null);
+            var run = Run.GetRunByName("Feed D");
             Assert.Equal(("Cat6", cat6.id), (run.RunType.name, run.typeId));
 
             BasicContext.SendMessage("ShowPopup", "", "", "EditRun", run);
             var edit = Popup<PopupEditRun>();
-            Type(edit, "RunName", "Feed B");
+            Type(edit, "RunName", "Feed E");
             edit.OnUpdateRun();
-            Host.Run(() => (string)Stored(run.id)?["name"] == "Feed B", 20);
+            Host.Run(() => (string)Stored(run.id)?["name"] == "Feed E", 20);
+            CloseToolbar();
         }
 
         [Fact]
         public void ARunOnNoPathIsAddedToTheSelectedPathFromItsRunsPopup()
         {
-            EditorTests.OpenNewFloor(m_App);
+            OpenFloor();
             var toolbar = WiringToolbar();
             var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(0, 0, 0), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
             BasePathSegmentNodeController.CreatePath("Riser", new System.Collections.Generic.List<BasePathSegmentNodeController> { segment });
@@ -115,13 +122,14 @@ namespace Program.Tests
 
             // The toolbar's path list, then the path tools' runs button.
             var paths = Field<TMPro.TMP_Dropdown>(toolbar, "PathDropdown");
-            Host.Run(() => paths.options.Count == 2);
-            paths.value = 1;
+            Host.Run(() => paths.options.Any(o => o.text == "Riser"));
+            paths.value = paths.options.FindIndex(o => o.text == "Riser");
             toolbar.OnSelectedPathChange();
             toolbar.GetComponentInChildren<PathToolbar>(true).OnEditRuns();
-            var rows = Popup<ListRunAssignments>().GetComponentsInChildren<RunItem>();
-            Assert.Single(rows);
-            rows[0].OnAddRunToPath();
+            var row = Popup<ListRunAssignments>().GetComponentsInChildren<RunItem>().Single(r => Field<TMPro.TMP_InputField>(r, "RunName").text == "Feed C");
+            row.OnAddRunToPath();
+            row.GetComponentInParent<UIPopup>().CloseMe();
+            CloseToolbar();
             Assert.Equal("Riser", Run.GetRunByID(run.id).PrettyPathName);
             Host.Run(() => Stored(run.id)?["attributesString"]?.ToString() == run.node.NodeSyncComponent.Node.attributesString, 20);
         }
@@ -130,7 +138,7 @@ namespace Program.Tests
         public void AProjectsCamerasGiveTheirFeedsWhichPlayFullScreen()
         {
             BuildData.Instance.SetData("EagleEyeScheme", "http");
-            EditorTests.OpenNewFloor(m_App);
+            OpenFloor();
             // The project connected to the camera cloud, as its administrator does on the web app.
             m_App.Post($"/test-admin/projects/{UserData.CurrentProjectNode.UuId}/cameras", "{\"names\":[\"Lobby\",\"Dock\"]}");
 
@@ -152,12 +160,13 @@ namespace Program.Tests
             BasicContext.SendMessage("ShowPopup", new object[] { "FullScreenCameraPopup", hd });
             var stream = Field<CanvasVLCStream>(Popup<FullScreenCameraFeedPopup>(), "CanvasVLCStream");
             Host.Run(() => Shown(stream, "LoadingIcon"));
+            stream.GetComponentInParent<UIPopup>().CloseMe();
         }
 
         [Fact]
         public void AWifiAccessPointsRangeIsSetOnThePanelItsSelectionShows()
         {
-            EditorTests.OpenNewFloor(m_App);
+            OpenFloor();
             var point = FurnishingFactory.Instance.Create("WifiAccessPoint", new Point3(1, 0, 1), Quaternion.identity, Vector3.zero).GetComponent<BaseWifiController>();
             point.SelectNode();
             WifiRange panel = null;
@@ -175,7 +184,7 @@ namespace Program.Tests
         [Fact]
         public void ASmartDoorLocksMarkerIsMadeForItAndATapTurnsItsLockOver()
         {
-            EditorTests.OpenNewFloor(m_App);
+            OpenFloor();
             var door = FurnishingFactory.Instance.Create("SmartDoorLock", new Point3(3, 0, 2), Quaternion.identity, Vector3.zero);
             Telnelia.DoorLockUnlock marker = null;
             Host.Run(() => (marker = Object.FindObjectOfType<Telnelia.DoorLockUnlock>()) != null);
@@ -191,7 +200,7 @@ namespace Program.Tests
         [Fact]
         public void ASensorsActiveSensorIsPickedFromItsPropertiesAndKeptOnTheServer()
         {
-            EditorTests.OpenNewFloor(m_App);
+            OpenFloor();
             var sensor = FurnishingFactory.Instance.Create("Sensor", new Point3(1, 0, 4), Quaternion.identity, Vector3.zero).GetComponent<Sensors.BaseSensorController>();
             Assert.Equal("Humidity", sensor.Sensor.Name);
 
@@ -210,21 +219,43 @@ namespace Program.Tests
         /// <summary>The menu bar's wiring toggle: the toolbar, once it has loaded the workspace's run types.</summary>
         WiringToolbar WiringToolbar()
         {
-            int loads = m_App.Requests("GET").Count(r => ((string)r["path"]).StartsWith("/run-types/"));
+            m_App.ClearRequests();
             BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "WiringToolbar");
             var toolbar = Popup<WiringToolbar>();
-            Host.Run(() => m_App.Requests("GET").Count(r => ((string)r["path"]).StartsWith("/run-types/")) > loads);
+            Host.Run(() => m_App.Requests("GET").Any(r => ((string)r["path"]).StartsWith("/run-types/")));
             EngineLoop.Step();
             return toolbar;
         }
 
-        /// <summary>An asset of the open floor as the server keeps it.</summary>
+        /// <summary>The class's floor: opened for a new user by the first test that needs one, then kept open.</summary>
+        void OpenFloor()
+        {
+            if (s_FloorHost == m_App && Bubbles_ME.FloorManager.Instance != null) return;
+            EditorTests.OpenNewFloor(m_App);
+            s_FloorHost = m_App;
+        }
+
+        static AppHost s_FloorHost;
+
+        /// <summary>The wiring toolbar hidden, as the editor's exit hides it.</summary>
+        static void CloseToolbar()
+        {
+            BasicContext.SendMessage("HidePopup", "", "", "WiringToolbar");
+            Host.Run(() => PopupManager.GetPopup("WiringToolbar").InstantiatedGameObject == null);
+        }
+
+        /// <summary>An asset of the open floor as the server keeps it (read with a session of the same user).</summary>
         System.Text.Json.Nodes.JsonNode Stored(string assetId)
         {
-            var token = m_App.Requests().Select(r => System.Text.RegularExpressions.Regex.Match(Cookie(r) ?? "", "accessToken=([^;]+)")).Last(m => m.Success).Groups[1].Value;
-            var floor = UserData.CurrentFloorNode;
-            var assets = m_App.Get($"/workspaces/{UserData.GetCurrentNode(NodeType.Workspace).id}/floors/{floor.UuId}/assets", token)["assets"].AsArray();
+            if (m_TokenUser != UserData.User.email)
+            {
+                m_Token = (string)m_App.Post("/auth/login", $"{{\"email\":\"{UserData.User.email}\",\"password\":\"{Password}\"}}")["access_token"];
+                m_TokenUser = UserData.User.email;
+            }
+            var assets = m_App.Get($"/workspaces/{UserData.GetCurrentNode(NodeType.Workspace).id}/floors/{UserData.CurrentFloorNode.UuId}/assets", m_Token)["assets"].AsArray();
             return assets.FirstOrDefault(a => (string)a["id"] == assetId);
         }
+
+        string m_Token, m_TokenUser;
     }
 }

@@ -15,6 +15,7 @@ namespace Capi
             MapAccount(t);
             MapNodes(t);
             MapRecords(t);
+            MapVendors(t);
         }
 
         static void MapAccount(Table t)
@@ -136,7 +137,7 @@ namespace Capi
             string id = Store.NewId();
             s.Nodes["workspaces"][id] = new JsonObject
             {
-                ["id"] = id, ["name"] = "Personal", ["type"] = "Personal", ["lastSync"] = Store.Now(), ["imageId"] = "",
+                ["id"] = id, ["workspaceId"] = id, ["name"] = "Personal", ["type"] = "Personal", ["lastSync"] = Store.Now(), ["imageId"] = "",
                 ["attributesString"] = "", ["isInitialized"] = false, ["subscriptionId"] = null, ["isSubscriptionActive"] = false,
                 ["backgroundColor"] = "", ["ownerId"] = user.Id, ["storageUsed"] = 0
             };
@@ -330,6 +331,7 @@ namespace Capi
                 w["isSubscriptionActive"] = true;
                 return Json(c.S.Bag(("workspaces", new[] { w })));
             }, Auth.None);
+            t.Map(null, "POST", "/test-admin/unavailable", c => { c.S.Unavailable = c.Q("on") == "true"; return Ok(); }, Auth.None);
             // A project connected to the camera cloud (done on the web app): an account with the named cameras, and its token for the project.
             t.Map(null, "POST", "/test-admin/projects/{id}/cameras", c =>
             {

@@ -56,7 +56,12 @@ namespace UnityEngine
 		public static event Action quitting;
 		public static event Action<bool> focusChanged;
 		public static event Action<string> deepLinkActivated;
-		internal static void RaiseLog(string text, string stack, LogType type) { logMessageReceived?.Invoke(text, stack, type); logMessageReceivedThreaded?.Invoke(text, stack, type); }
+		// As in Unity, logMessageReceived hears the main thread only; logMessageReceivedThreaded hears every thread.
+		internal static void RaiseLog(string text, string stack, LogType type)
+		{
+			if (EngineLoop.MainThread == null || System.Threading.Thread.CurrentThread == EngineLoop.MainThread) logMessageReceived?.Invoke(text, stack, type);
+			logMessageReceivedThreaded?.Invoke(text, stack, type);
+		}
 
 		/// <summary>Host setting: PROGRAM_DATA_PATH names the folder; by default a folder under the user's local data.</summary>
 		public static string persistentDataPath
@@ -72,7 +77,9 @@ namespace UnityEngine
 		public static string temporaryCachePath { get { var p = Path.Combine(Path.GetTempPath(), "Program"); Directory.CreateDirectory(p); return p; } }
 		public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 		public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-		public static string absoluteURL => "";
+		public static string absoluteURL { get; private set; } = "";
+		/// <summary>Host: the system opens the app with a deep link (not a Unity API).</summary>
+		public static void OpenDeepLink(string url) { absoluteURL = url; deepLinkActivated?.Invoke(url); }
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static bool isEditor => false;
 		public static bool isPlaying => true;

@@ -153,6 +153,9 @@ namespace UnityEngine
 		public bool activeSelf => m_ActiveSelf;
 		public bool activeInHierarchy => !m_Destroyed && m_ActiveSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		public bool active { get => activeInHierarchy; set => SetActive(value); }
+		internal bool m_AssetHolder;
+		// Component lookups find a prefab asset's objects, as on Unity's assets, though their holder keeps them from waking.
+		bool LookupActive => !m_Destroyed && m_ActiveSelf && (transform.parent == null || transform.parent.gameObject.m_AssetHolder || transform.parent.gameObject.LookupActive);
 
 		internal void MoveToScene(Scene s) { foreach (var t in transform.SelfAndDescendants()) t.gameObject.m_Scene = s; }
 
@@ -237,21 +240,10 @@ namespace UnityEngine
 			var list = new List<Component>();
 			foreach (var t in transform.SelfAndDescendants())
 			{
-				if (!includeInactive && !t.gameObject.activeInHierarchy && !ActiveAsset(t.gameObject)) continue;
+				if (!includeInactive && !t.gameObject.LookupActive) continue;
 				list.AddRange(t.gameObject.GetComponents(type));
 			}
 			return list.ToArray();
-		}
-		/// <summary>
-		/// A prefab asset: under the host's inactive root of assets, kept past scene loads. As in Unity, it counts as active
-		/// by its own flags.
-		/// </summary>
-		static bool ActiveAsset(GameObject go)
-		{
-			var root = go.transform.root;
-			if (root.gameObject.activeSelf || !go.scene.Equals(SceneManagement.SceneManager.DontDestroyOnLoadScene)) return false;
-			for (var t = go.transform; t != root; t = t.parent) if (!t.gameObject.activeSelf) return false;
-			return true;
 		}
 		public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 		public T GetComponentInParent<T>(bool includeInactive) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
@@ -259,7 +251,7 @@ namespace UnityEngine
 		{
 			var list = new List<T>();
 			for (var t = transform; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
+				if (includeInactive || t.gameObject.LookupActive) list.AddRange(t.gameObject.GetComponents<T>());
 			return list.ToArray();
 		}
 		public bool CompareTag(string t) => tag == t;
@@ -583,7 +575,9 @@ namespace UnityEngine
 
 		internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
 		{
-			foreach (var f in Fields(src.GetType())) f.SetValue(dst, Remap(f.GetValue(src), map));
+			// Collections Unity never serializes (dictionaries, sets, queues) keep the copy's own, from its initializer.
+			foreach (var f in Fields(src.GetType()))
+				if (!(f.GetValue(src) is IEnumerable e) || e is Object || e is string || e is IList) f.SetValue(dst, Remap(f.GetValue(src), map));
 		}
 
 		static object Remap(object v, Dictionary<Object, Object> map, int depth = 0)

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Bubbles;
 using Bubbles_ME;
+using DraraVel;
 using DraraVel.Context;
 using Newtonsoft.Json;
 using RestIntegration;
@@ -62,12 +63,30 @@ namespace Program.Tests
             return popup;
         }
 
-        /// <summary>The open floor, if any, closed by the editor's exit button.</summary>
+        /// <summary>The open floor, if any, closed by the account menu's exit (the floor and its project checked on the server).</summary>
         public static void CloseFloor()
         {
             if (FloorManager.Instance == null) return;
-            FloorManager.Instance.ButtonExit();
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().CheckNodeExists();
             Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
+        }
+
+        /// <summary>A new floor from an AR capture whose anchor went through the corners given, open in the editor.</summary>
+        static void Capture(AppHost app, string name, params Vector3[] corners)
+        {
+            var popup = NewFloorPopup(app, name);
+            popup.LoadAR();
+            ExperienceHandler capture = null;
+            Host.Run(() => (capture = UnityEngine.Object.FindObjectOfType<ExperienceHandler>()) != null);
+            var anchor = UnityEngine.Object.FindObjectOfType<AnchorPoint>();
+            foreach (var corner in corners)
+            {
+                anchor.transform.position = corner;
+                capture.AddCorner();
+            }
+            capture.ARDone(true);
+            Host.Run(() => Ready(name), 30);
         }
 
         static bool s_Loaded;
@@ -114,19 +133,7 @@ namespace Program.Tests
         [Fact]
         public void AnARCaptureIsHandedOverAsANewFloorWhoseWallsAreSavedAndWhosePlanIsBurntInAndItOpensAgainForEditing()
         {
-            var popup = NewFloorPopup(m_App, "Captured");
-            popup.LoadAR();
-            ExperienceHandler capture = null;
-            Host.Run(() => (capture = UnityEngine.Object.FindObjectOfType<ExperienceHandler>()) != null);
-            var anchor = UnityEngine.Object.FindObjectOfType<AnchorPoint>();
-            foreach (var corner in new[] { new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3) })
-            {
-                anchor.transform.position = corner;
-                capture.AddCorner();
-            }
-            capture.ARDone(true);
-
-            Host.Run(() => Ready("Captured"), 30);
+            Capture(m_App, "Captured", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
             Assert.Null(UnityEngine.Object.FindObjectOfType<ExperienceHandler>());
             var floor = UserData.CurrentFloorNode;
             Assert.Equal(2, JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData).WallPosition.Count);
@@ -164,6 +171,74 @@ namespace Program.Tests
             Assert.Empty(m_App.Requests("PATCH", $"/workspaces/{workspace}/batch"));
             Host.Run(() => m_App.Requests("PATCH", $"/workspaces/{workspace}/batch").Length > 0, 30);
             Host.Run(() => StoredPosition() != before);
+        }
+    
+        [Fact]
+        public void AFloorRemovedMeanwhileIsDetectedOnExitAndTheEditorClosesWithoutReloadingTheProject()
+        {
+            var floor = OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            m_App.Delete($"/workspaces/{workspace}/floors/{floor.UuId}", token);
+            m_App.ClearRequests();
+
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().CheckNodeExists();
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null);
+            Assert.Equal(2, m_App.Requests("POST", "/nodes/exists").Length);
+            Assert.DoesNotContain(m_App.Requests("GET"), r => ((string)r["path"]).Contains("/floors"));
+            // The navigator went to what is shared with the user; back to the workspace (NavUI's own listener, which nothing in
+            // the first commit sends: without it the flags stay set for the next floor).
+            Host.Run(() => NavUI.Instance.IsOnSharedWithMe && NavUI.Instance.FromSharedWithMe);
+            BasicContext.SendMessageImmediate("CloseShareWithMeView", false);
+        }
+
+        [Fact]
+        public void APlanImageFloorWithoutAnImageIsNotMade()
+        {
+            var popup = NewFloorPopup(m_App, "No image");
+            m_App.ClearRequests();
+            popup.SetFloorImage();
+            for (int i = 0; i < 30; i++) EngineLoop.Step();
+            Assert.Empty(m_App.Requests("POST"));
+            Assert.True(FloorManager.Instance == null);
+            Assert.True(popup.isActiveAndEnabled);
+            popup.Cancel();
+            Host.Run(() => UnityEngine.Object.FindObjectOfType<PopupNewFloor>() == null);
+        }
+    
+        [Fact]
+        public void ARescaleIsSavedOnTheFloorAndTheChosenUnitStaysForTheNextOpening()
+        {
+            var floor = OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            Bubbles_ME_UI.UIManager.Instance.SetGridScale("Feet");
+            // What the measurement's rescale sends to everyone on the floor.
+            BaseServerAbstractionLayer.DispatchNetworkMessage("SetWorldScale", "", BasicContext.LocalClientIDString, 2f);
+            Host.Run(() => (double?)m_App.Get($"/floors/{floor.UuId}", token)["floors"][0]["scaleFactor"] == 2 && m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0);
+
+            CloseFloor();
+            s_Loaded = false;
+            DesignWithBubblesService.Instance.StandAloneOpenME(workspace, floor.UuId);
+            Host.Run(() => Ready("Ground floor"), 30);
+            Assert.Equal(2f, UserData.CurrentFloorNode.MEScaleFactor);
+            Assert.Equal(3.28084f, Bubbles_ME_UI.UIManager.Instance.CurrentMeasurementScale);
+        }
+    
+        [Fact]
+        public void RoomsAreFoundFromTheWallsWithTheirAreaAndSavedOnTheServer()
+        {
+            Capture(m_App, "Flat", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3), new Vector3(0, 0, 0));
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            Host.Run(() => UnityEngine.Object.FindObjectsOfType<BaseWallController>().Length == 4);
+
+            RoomsFactory.Instance.ShowRooms(true);
+            Host.Run(() => UserData.MENodes.TryGetValue(NodeType.Room, out var found) && found.Count == 1, 20);
+            var room = UserData.MENodes[NodeType.Room].Values.Single().NodeSync.GetComponent<RoomController>();
+            Assert.Equal(12f, room.RoomNode.RoomData.GetRoomAreaInMeters(), 1);
+            Assert.Equal(4, room.RoomNode.borderWalls.Length);
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)), 20);
         }
     }
 }

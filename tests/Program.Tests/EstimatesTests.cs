@@ -1,0 +1,268 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Bubbles;
+using Bubbles.Popups;
+using Bubbles_ME;
+using Bubbles_ME.Products;
+using DraraVel.Context;
+using FendaTo.Framework;
+using QuavoLio.Products;
+using Estimates;
+using RestIntegration;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static Program.Tests.AppHost;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The products hub, estimates and the design board, through the editor's popups against the local server.
+    /// </summary>
+    public class EstimatesTests : IClassFixture<AppHost>
+    {
+        readonly AppHost m_App;
+
+        public EstimatesTests(AppHost app) { m_App = app; }
+
+        static NodeModel s_Floor;
+
+        /// <summary>The class's floor, open in the editor: made once for a new user, as the editor's tests make one.</summary>
+        NodeModel Floor() => s_Floor != null && BubblesAppManager.IsMEActive && UserData.CurrentFloorNode == s_Floor ? s_Floor : s_Floor = Captured(m_App);
+
+        /// <summary>A new floor captured in AR with walls 4 m and 3 m long (the NewFloor popup as the editor's tests show it), open in the editor.</summary>
+        static NodeModel Captured(AppHost app)
+        {
+            var popup = (PopupNewFloor)typeof(EditorTests).GetMethod("NewFloorPopup", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { app, "Captured" });
+            popup.LoadAR();
+            ExperienceHandler capture = null;
+            Host.Run(() => (capture = Object.FindObjectOfType<ExperienceHandler>()) != null);
+            var anchor = Object.FindObjectOfType<AnchorPoint>();
+            foreach (var corner in new[] { new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3) })
+            {
+                anchor.transform.position = corner;
+                capture.AddCorner();
+            }
+            capture.ARDone(true);
+            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UserData.CurrentFloorNode?.Title == "Captured" && BaseNodeController.BaseNodes.Count(n => n.TemplateName == "Wall") == 2, 30);
+            return UserData.CurrentFloorNode;
+        }
+
+        [Fact]
+        public void ProductsAndCategoriesAreCreatedEditedAndDeleted()
+        {
+            Floor();
+            // The menu bar's products toggle.
+            BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
+            var explorer = Popup<ProductExplorer>();
+            explorer.OnOpenProductSetsCatalog();
+            var list = Popup<ProductListCatalogs>();
+
+            list.OnCatagories();
+            var categories = Popup<ProductsCategories>();
+            categories.OnCreateCategory();
+            var category = Popup<ProductsCategoryEdit>();
+            category.OnNameChange(Type(category, "CategoryName", "Lighting"));
+            category.OnCreateCategory();
+            Host.Run(() => ProductData.GetAllProductCategories()?.Any(c => c.name == "Lighting") == true);
+
+            list.OnNewProduct();
+            var create = Popup<ProductsCreate>();
+            Host.Run(() => Field<TMP_Dropdown>(create, "Category").options.Count == 2);
+            create.OnBrandNameChange(Type(create, "BrandName", "Acme"));
+            create.OnBrandCodeChange(Type(create, "BrandCode", "AC"));
+            create.OnModelNameChange(Type(create, "ModelName", "Lamp"));
+            create.OnModelNumberChange(Type(create, "ModelNumber", "L-1"));
+            var dropdown = Field<TMP_Dropdown>(create, "Category");
+            dropdown.value = 1;
+            create.OnCategoryChange(dropdown);
+            create.OnCreateProduct();
+            Host.Run(() => list.transform.Find("ProductContent").childCount == 1);
+            var product = ProductData.GetAllProducts().Single();
+            Assert.Equal(ProductData.GetAllProductCategories().Single().id, product.productCategoryId);
+            Assert.Equal(UserData.CurrentWorkspaceNode.id, product.nodeId);
+
+            // Edited from its row, then deleted after the confirmation.
+            list.transform.Find("ProductContent").GetChild(0).GetComponent<ProductItem>().OnEdit();
+            var edit = Popup<ProductsCreate>();
+            Assert.Equal("Lamp", Field<TMP_InputField>(edit, "ModelName").text);
+            edit.OnModelNameChange(Type(edit, "ModelName", "Floor lamp"));
+            edit.OnSaveProduct();
+            Host.Run(() => ProductData.GetAllProducts()?.Single().modelName == "Floor lamp" && Object.FindObjectOfType<ProductsCreate>() == null);
+            list.transform.Find("ProductContent").GetChild(0).GetComponent<ProductItem>().OnEdit();
+            Popup<ProductsCreate>().OnDeleteProduct();
+            Popup<MessageWithOptions>().OnYes();
+            Host.Run(() => ProductData.GetAllProducts() == null && list.transform.Find("ProductContent").childCount == 0);
+            categories.OnClose();
+            list.OnClose();
+            explorer.OnClose();
+            Host.Run(() => !PopupManager.IsPopupVisible("ProductExplorer") && !PopupManager.IsPopupVisible("ProductsListCatalogs"));
+        }
+
+        [Fact]
+        public void TheEstimateSummaryListsEachOptionAndSavesAnOptionsPricesOnTheFloor()
+        {
+            var floor = Floor();
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowEstimateMaterials();
+            var summary = Popup<EstimateMaterials>();
+            MaterialGroupItem[] rows = null;
+            Host.Run(() => (rows = summary.GetComponentsInChildren<MaterialGroupItem>()).Length == 5 && Field<TMP_Text>(rows[0], "TextField1").text == "22.97 lf");
+            Assert.Equal(new[] { "2x4", "2x6", "2x8", "1/2 in", "5/8 in" }, rows.Select(r => Field<TMP_Text>(r, "ItemName").text));
+
+            // The 2x4's settings: a labour price typed and saved on the floor.
+            rows[0].OpenItemSettingsPopup();
+            var settings = Popup<EstimateSummarySetting>();
+            var prices = settings.GetComponentsInChildren<TMP_InputField>();
+            // The row's quantity, shared out by the distribution through the option's formula.
+            var linearFeet = settings.GetComponentsInChildren<ConfigCustomFormula>().First().GetComponent<TMP_Text>();
+            Assert.Equal("22.97 lf", linearFeet.text);
+            Assert.Equal("100", prices[0].text);
+            prices[0].text = "50";
+            Host.Run(() => linearFeet.text == "11.49 lf");
+            prices.Last().text = "12.5";
+            settings.SaveOptionSettings();
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            Host.Run(() => ((string)m_App.Get($"/floors/{floor.UuId}", token)["floors"][0]["attributesString"] ?? "").Contains("12.5"));
+            var saved = EstimateSummarySetting.LoadOptionSettings().SummaryConfig[EstimateData.GetOptionId(EstimateData.eEstimateOption._2x4)];
+            Assert.Equal("12.5", saved.Values.Single()[EstimateData.GetOptionSettingId(EstimateData.eEstimateOptionSetting.Labor_Price)]);
+            Host.Run(() => !PopupManager.IsPopupVisible("EstimationsSummaryOptionSetting"));
+            // The summary, refreshed: half the 2x4's quantity at the labour price.
+            Host.Run(() => Field<TMP_Text>(summary.GetComponentsInChildren<MaterialGroupItem>()[0], "TextField3").text == 143.54f.ToString("C"));
+            summary.OnClose();
+            Host.Run(() => Object.FindObjectOfType<EstimateMaterials>() == null);
+        }
+
+        [Fact]
+        public void TheDesignBoardShowsTheFloorAndSavesItsPdfFromTheServer()
+        {
+            var floor = Floor();
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().Popup_DesignBoard();
+            var board = Popup<DesignBoard>();
+            Assert.Equal(floor.Title, Field<TMP_Text>(board, "FloorHeader").text);
+            Assert.Equal(0f.ToString("C2"), board.GetComponentInChildren<DesignBoardTotalCosts>().transform.Find("TotalPrice").GetComponent<TMP_Text>().text);
+            var folder = Path.Combine(m_App.Data, "saved");
+            Directory.CreateDirectory(folder);
+            System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", folder);
+            board.OnShare();
+            var pdf = Path.Combine(folder, floor.Title + "DesignBoard.pdf");
+            Host.Run(() => File.Exists(pdf));
+            System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
+            Assert.Contains($"(Design board: {floor.Title})", File.ReadAllText(pdf));
+        }
+
+        /// <summary>A product of the workspace, made on the server.</summary>
+        string NewProduct(string model)
+        {
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            return (string)m_App.Post("/products", $"{{\"nodeId\":\"{UserData.CurrentWorkspaceNode.id}\",\"nodeTypeId\":\"{RoleData.GetNodeTypeIdByName("Workspace")}\",\"brandName\":\"Acme\",\"brandCode\":\"AC\",\"modelName\":\"{model}\",\"modelNumber\":\"M-1\",\"description\":\"{model}\"}}", token)["id"];
+        }
+
+        [Fact]
+        public void AProductSetIsMadeWithAProductThenCopiedIntoTheProject()
+        {
+            Floor();
+            var lamp = NewProduct("Lamp");
+            BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
+            Popup<ProductExplorer>().OnOpenProductSetsCatalog();
+            var catalog = Popup<ProductSetListCatalog>();
+            catalog.OnNewProductSet();
+            var create = Popup<ProductSetCreate>();
+            Type(create, "ProductSetNameInputField", "Kitchen");
+            create.UpdateProductSetName();
+
+            create.OnAddProductToSet();
+            var assign = Popup<AssignProduct>();
+            ProductItem row = null;
+            Host.Run(() => (row = assign.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == "Lamp")) != null);
+            var toggle = Field<UnityEngine.UI.Toggle>(row, "ThisItemToggle");
+            toggle.isOn = true;
+            row.OnSelected(toggle);
+            Host.Run(() => Field<UnityEngine.UI.Button>(assign, "ButtonAddProduct").interactable);
+            assign.OnQtyAdd();
+            assign.OnAddProduct();
+            Host.Run(() => create.GetComponentsInChildren<QtyCounter>().Length == 1);
+            create.OnCreateProductSet();
+            Host.Run(() => catalog.GetComponentsInChildren<ProductSetItem>().Length == 1);
+            var set = ProductData.GetAllProductSets().Single();
+            Assert.Equal(("Kitchen", UserData.CurrentProjectNode.id), (set.name, set.nodeId));
+            Assert.Equal((lamp, 2), (set.productSetContents.Single().productId, set.productSetContents.Single().quantity));
+
+            catalog.OnCopyProductSet();
+            var copy = Popup<CopyProductSet>();
+            ProductSetItem source = null;
+            Host.Run(() => (source = copy.GetComponentsInChildren<ProductSetItem>().FirstOrDefault()) != null);
+            var pick = Field<UnityEngine.UI.Toggle>(source, "Toggle");
+            pick.isOn = true;
+            source.OnSelected(pick);
+            Host.Run(() => Field<UnityEngine.UI.Button>(copy, "CopyProductSetButton").interactable);
+            copy.OnCopyProductSet();
+            Host.Run(() => catalog.GetComponentsInChildren<ProductSetItem>().Length == 2);
+            Assert.All(ProductData.GetAllProductSets(), s => Assert.Equal(lamp, s.productSetContents.Single().productId));
+            catalog.OnClose();
+        }
+
+        [Fact]
+        public void TheBillOfMaterialsListsTheSheetsOfTheSkuChosenForAnOption()
+        {
+            Floor();
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowEstimateMaterials();
+            var summary = Popup<EstimateMaterials>();
+            Host.Run(() => Field<TMP_Text>(summary, "TotalCostGUI").text != "");
+            var halfInch = summary.GetComponentsInChildren<MaterialGroupItem>()[3];
+            Assert.Equal("206.69 sqft", Field<TMP_Text>(halfInch, "TextField1").text);
+
+            // The 1/2 in drywall's SKU picked from the setting group's SKUs: its cost is the materials price.
+            halfInch.OpenItemSettingsPopup();
+            var settings = Popup<EstimateSummarySetting>();
+            var sku = settings.GetComponentInChildren<TMP_Dropdown>();
+            Assert.Equal(new[] { "custom", "Stud 2x4x8" }, sku.options.Select(o => o.text));
+            sku.value = 1;
+            Host.Run(() => settings.GetComponentsInChildren<TMP_InputField>()[1].text == "4.25");
+            settings.SaveOptionSettings();
+
+            summary.OpenBillOfMaterials();
+            var bill = Popup<EstimateBillOfMaterials>();
+            BillOfMatsGroup row = null;
+            Host.Run(() => (row = bill.GetComponentInChildren<BillOfMatsGroup>()) != null);
+            Assert.Equal(("Captured", "ST-248", "207", "sheets"), (Field<TMP_Text>(bill, "floorNameTextField").text, Field<TMP_Text>(row, "SKU").text, Field<TextWithUnits>(row, "Qty").valueField.text, Field<TextWithUnits>(row, "Qty").unitsField.text));
+            Assert.Equal((207 * 4.25f).ToString("N2"), Field<TextWithUnits>(row, "MaterialCost").valueField.text);
+            summary.OnClose();
+            Host.Run(() => Object.FindObjectOfType<EstimateMaterials>() == null);
+        }
+
+        /// <summary>Whether the server marks the product a favourite in the project, as the app fetches it.</summary>
+        static bool Favourite(string product)
+        {
+            var fetch = ProductData.UpdateProducts();
+            Host.Run(() => fetch.IsCompleted);
+            return ProductData.GetProductById(product).isFavorite;
+        }
+
+        [Fact]
+        public void AProductIsFavouredAndUnfavouredInTheProject()
+        {
+            Floor();
+            var chair = NewProduct("Chair");
+            BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
+            var explorer = Popup<ProductExplorer>();
+            explorer.OnOpenProductFavorites();
+            var favourites = Popup<AssignProduct>();
+            ProductItem row = null;
+            Host.Run(() => (row = favourites.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == "Chair")) != null);
+            var star = Field<UnityEngine.UI.Toggle>(row, "FavoriteToggle");
+            Assert.True(star.interactable);
+
+            star.isOn = true;
+            row.OnEditFavorite();
+            Host.Run(() => star.interactable);
+            Assert.True(Favourite(chair));
+            star.isOn = false;
+            row.OnEditFavorite();
+            Host.Run(() => star.interactable);
+            Assert.False(Favourite(chair));
+            favourites.OnClose();
+            explorer.OnClose();
+        }
+    }
+}

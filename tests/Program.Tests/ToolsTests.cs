@@ -1,0 +1,247 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Bubbles;
+using Bubbles.UI.ME;
+using Bubbles.UI.ME.Managers;
+using Bubbles_ME;
+using DraraVel.Context;
+using FendaTo.Framework;
+using RestIntegration;
+using UnityEngine;
+using Xunit;
+using static Program.Tests.AppHost;
+
+namespace Program.Tests
+{
+    /// <summary>The floor editor's tools on an open floor: placing, selecting, moving, deleting, annotating, layers, measuring.</summary>
+    public class ToolsTests : IClassFixture<AppHost>
+    {
+        readonly AppHost m_App;
+
+        public ToolsTests(AppHost app) { m_App = app; }
+
+        /// <summary>A new user's new floor, open in the editor.</summary>
+        NodeModel OpenFloor()
+        {
+            // An earlier test's floor closed, and the project view it returns to loaded, before the next user logs in.
+            EditorTests.CloseFloor();
+            EngineLoop.RunUntil(() => false, 1);
+            var floor = EditorTests.OpenNewFloor(m_App);
+            Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            return floor;
+        }
+
+        /// <summary>The session's access token, as the app sent it after logging in.</summary>
+        string Token;
+
+        /// <summary>The floor's nodes on the server, of one kind (assets, smartIcons, ...).</summary>
+        JsonObject[] OnServer(string kind) =>
+            (m_App.Get($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{UserData.CurrentFloorNode.UuId}/descendants", Token)[kind]?.AsArray() ?? new JsonArray())
+                .Select(n => n.AsObject()).ToArray();
+
+        /// <summary>A vector as the app stores it on the server: three floats, Base64.</summary>
+        static Vector3 Vector(string base64)
+        {
+            var b = Convert.FromBase64String(base64);
+            return new Vector3(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4), BitConverter.ToSingle(b, 8));
+        }
+
+        /// <summary>What the touch manager sends on a release over the floor at a point: the ray down onto it.</summary>
+        static void TapFloor(Vector3 at) =>
+            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), at, false, Quaternion.identity, null);
+
+        /// <summary>A creation tool picked from its button's sub-ribbon in the Edit ribbon.</summary>
+        static void PickTool(string button)
+        {
+            var item = ToolbarManager.Instance.CurrentRibbon.Items.Single(i => i.name.StartsWith(button));
+            if (item.IsOff) item.OnToggle();
+            var tool = item.AssociatedSubRibbon.GetComponentInChildren<METoggleSubRibbon>(true);
+            Host.Run(() => tool.isActiveAndEnabled);
+            tool.OnToggle();
+        }
+
+        /// <summary>The Furniture sub-ribbon's chair tool, and a tap on the floor: the placed chair.</summary>
+        static BaseNodeController PlaceChair(Vector3 at)
+        {
+            PickTool("Furniture");
+            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
+            TapFloor(at);
+            return UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Last(n => n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+        }
+
+        /// <summary>What the touch manager sends for a touch on a node and its release (after a drag to a point, when given).</summary>
+        static void Touch(BaseNodeController node, Vector3? dragTo = null)
+        {
+            var at = node.transform.position;
+            BasicContext.SendMessageImmediate("SELECT_OBJECT", node.UniqueId, "TouchManager", "", "Untagged", node.gameObject, at, Vector2.zero);
+            if (dragTo != null) BasicContext.SendMessageImmediate("TOUCH_MOVING", node.UniqueId, dragTo.Value, node.gameObject, Vector2.zero, dragTo.Value, Vector2.zero);
+            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", node.UniqueId, "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), dragTo ?? at, dragTo != null, Quaternion.identity, node);
+        }
+
+        [Fact]
+        public void AFurnishingToolAndATapOnTheFloorPlaceTheAssetOnTheServer()
+        {
+            OpenFloor();
+            PlaceChair(new Vector3(2, 0, 3));
+
+            JsonObject chairOnServer = null;
+            Host.Run(() => (chairOnServer = OnServer("assets").FirstOrDefault(a => (string)a["prefabName"] == "Chair")) != null, 20);
+            Assert.Equal(new Vector3(2, 0, 3), Vector((string)chairOnServer["position"]));
+            Assert.False(FurnishingFactory.Instance.IsFactoryActive);
+        }
+
+        [Fact]
+        public void ATappedAssetIsSelectedDraggedToItsNewPlaceAndDeletedFromTheMenuBar()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(2, 0, 3));
+            var id = chair.UniqueId;
+            // Created on the server, and the app has its reply.
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+
+            Touch(chair);
+            Assert.True(chair.IsSelected);
+            Touch(chair, new Vector3(5, 0, 1));
+            Host.Run(() => Vector((string)OnServer("assets").Single(a => (string)a["id"] == id)["position"]) == new Vector3(5, 0, 1), 20);
+
+            UnityEngine.Object.FindObjectOfType<MenuBar>().OnClickedDelete();
+            Host.Run(() => OnServer("assets").All(a => (string)a["id"] != id), 20);
+            Assert.Null(UserData.GetNode(NodeType.Asset, id));
+        }
+    
+        [Fact]
+        public void ACustomLayerMadeInTheLayersPanelIsANodeOnTheServer()
+        {
+            OpenFloor();
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            Popup<Layers.Layers>().CreateCustomLayer();
+            var create = Popup<Layers.PopupCreateLayer>();
+            Type(create, "LayerName", "Cabling");
+            create.OnCreateLayer();
+
+            var layer = Layers.Layer.Instance.LayerList.Last();
+            Host.Run(() => OnServer("assets").Any(a => (string)a["id"] == layer), 20);
+            Assert.Equal("Cabling", Layers.Layer.LayerModelList.Single(l => l.id == layer).name);
+            Assert.False(PopupManager.IsPopupVisible("Create Layer Popup"));
+        }
+    
+        [Fact]
+        public void ABubbleToolAndATapPlaceASmartIconOnTheServer()
+        {
+            OpenFloor();
+            PickTool("SmartIcons");
+            Host.Run(() => BubbleFactory.Instance.IsFactoryActive);
+            TapFloor(new Vector3(-1, 0, 4));
+
+            JsonObject bubble = null;
+            Host.Run(() => (bubble = OnServer("smartIcons").FirstOrDefault(b => (string)b["name"] == "Misc_Bubble")) != null, 20);
+            Assert.Equal(new Vector3(-1, 0.02f, 4), Vector((string)bubble["position"]));
+            Assert.Equal(UserData.CurrentFloorNode.UuId, (string)bubble["parentNodeId"]);
+        }
+    
+        [Fact]
+        public void ATextAnnotationPlacedAndEditedInItsPopupKeepsItsTextOnTheServer()
+        {
+            OpenFloor();
+            PickTool("Annotations");
+            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
+            TapFloor(new Vector3(1, 0, 1));
+            var note = UnityEngine.Object.FindObjectsOfType<BaseAnnotationController>().Single(n => n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            Host.Run(() => !note.NodeSyncComponent.Node.IsLocal, 20);
+            string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == note.UniqueId)["attributesString"];
+            var before = Stored();
+
+            BasicContext.SendMessage("EditAnnotation", note.UniqueId);
+            var popup = Popup<Annotations.PopupAnnotations>();
+            Type(popup, "InputText", "Mind the step");
+            popup.OnAnnotationChange();
+            popup.OnClick();
+
+            Host.Run(() => Stored() != before, 20);
+            Assert.Equal("Mind the step", note.GetObjectProperty<string>("AnnotationText", ""));
+            Assert.False(PopupManager.IsPopupVisible("Annotations"));
+        }
+    
+        [Fact]
+        public void ASelectedAssetRenamedInThePropertiesPanelHasItsNewNameOnTheServer()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(0, 0, 2));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            Touch(chair);
+
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowProperties();
+            var name = Popup<Properties.Properties>().GetComponentInChildren<AttributeInput>();
+            name.UpdateAttributeValue(Type(name, "TextValue", "Reading chair"));
+
+            Host.Run(() => (string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["name"] == "Reading chair", 20);
+        }
+    
+        [Fact]
+        public void ALengthTypedInTheMeasurementPopupRescalesTheFloorOnTheServer()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(0, 0, 0));
+            Touch(chair);
+            // What a measurement label sends when tapped: its length (1 m), in metres, the measured node.
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ME-Measurements", 1f, true, false, false, chair);
+            var popup = Popup<PopupMeasurements>();
+            Assert.Equal("1.00", popup.InputMeters.text);
+
+            popup.InputMeters.text = "2.5";
+            popup.UpdateScale();
+
+            Host.Run(() => (double?)m_App.Get($"/floors/{UserData.CurrentFloorNode.UuId}", Token)["floors"][0]["scaleFactor"] == 2.5, 20);
+            Assert.Equal(2.5f, BubblesAppManager.CurrentWorldScale);
+        }
+    
+        [Fact]
+        public void ADoubleTapCopiesTheSelectedAssetAndBothAreMultiSelectedAndDeleted()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(2, 0, 2));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            Touch(chair);
+
+            // What the touch manager sends for a double tap on the floor.
+            var at = new Vector3(-3, 0, 2);
+            BasicContext.SendMessageImmediate("DoubleTap", "Floor", "TouchManager", "Floor", at, new Ray(at + Vector3.up * 10, Vector3.down));
+            var copy = UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Single(n => n != chair && n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            Host.Run(() => OnServer("assets").Any(a => (string)a["id"] == copy.UniqueId && Vector((string)a["position"]).x == -3), 20);
+
+            var menu = UnityEngine.Object.FindObjectOfType<MenuBar>();
+            var multi = new GameObject("MultiSelect").AddComponent<UnityEngine.UI.Toggle>();
+            multi.isOn = true;
+            menu.OnToggleMultiSelect(multi);
+            // The copy is selected; a tap on the first chair adds it.
+            Assert.True(copy.IsSelected);
+            Touch(chair);
+            Assert.Equal(new[] { chair, copy }.OrderBy(n => n.UniqueId), BaseNodeController.MultiSelectList.OrderBy(n => n.UniqueId));
+            menu.OnClickedDelete();
+            Host.Run(() => !OnServer("assets").Any(a => (string)a["prefabName"] == "Chair"), 20);
+            multi.isOn = false;
+            menu.OnToggleMultiSelect(multi);
+        }
+    
+        [Fact]
+        public void ALayerWithoutANameIsNotMade()
+        {
+            OpenFloor();
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            Popup<Layers.Layers>().CreateCustomLayer();
+            var create = Popup<Layers.PopupCreateLayer>();
+            var layers = Layers.Layer.Instance.LayerList.Count;
+            var assets = OnServer("assets").Length;
+
+            Type(create, "LayerName", "");
+            create.OnCreateLayer();
+
+            for (int i = 0; i < 60; i++) EngineLoop.Step();
+            Assert.Equal(layers, Layers.Layer.Instance.LayerList.Count);
+            Assert.Equal(assets, OnServer("assets").Length);
+            Assert.True(PopupManager.IsPopupVisible("Create Layer Popup"));
+            create.OnClose();
+        }
+    }
+}

@@ -75,6 +75,9 @@ namespace Start
 				// A sensor, and the properties panel's list of its sensors (one row each, and a tolerance test row).
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "Sensor")) FurnishingFactory.Instance.Furnishings.Add(Asset<Sensors.BaseSensorController>("Sensor"));
 				if (Object.FindObjectOfType<PropertiesSensors>(true) == null) Create<PropertiesSensors>("PropertiesSensors", p => Set(p, "SensorPrefab", Prefab<PropertySensor>("PropertySensor").gameObject));
+				// A security camera, and its view settings panel (field of view in degrees), which the camera's selection shows.
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "SecurityCamera")) FurnishingFactory.Instance.Furnishings.Add(Asset<BaseCameraController>("SecurityCamera"));
+				if (Object.FindObjectOfType<CameraViewSettings>(true) == null) Create<CameraViewSettings>("CameraViewSettings", c => Set(c, "FOVSlider", Slider(c, SettingsControls.SettingType.Camera, "FOV")));
 				if (Object.FindObjectOfType<WifiRange>(true) == null) Create<WifiRange>("WifiRange", r => Set(r, "RadiusSlider", Slider(r, SettingsControls.SettingType.Wifi, "Signal Range")));
 			};
 		}

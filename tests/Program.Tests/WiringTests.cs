@@ -198,6 +198,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ACamerasFieldOfViewIsSetOnThePanelItsSelectionShows()
+        {
+            OpenFloor();
+            var camera = FurnishingFactory.Instance.Create("SecurityCamera", new Point3(2, 0, 1), Quaternion.identity, Vector3.zero).GetComponent<BaseCameraController>();
+            camera.SelectNode();
+            CameraViewSettings panel = null;
+            Host.Run(() => (panel = Object.FindObjectOfType<CameraViewSettings>()) != null);
+            var fov = Field<SettingsControls.SettingsSlider>(panel, "FOVSlider");
+            Assert.Equal((camera.FOV, 10f, 160f), (fov.Value, fov.MinValue, fov.MaxValue));
+
+            fov.GetComponent<Slider>().value = 90;
+            Assert.Equal(90f, camera.FOV);
+            Host.Run(() => Stored(camera.UniqueId)?["attributesString"]?.ToString() == camera.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        [Fact]
         public void ASensorsActiveSensorIsPickedFromItsPropertiesAndKeptOnTheServer()
         {
             OpenFloor();

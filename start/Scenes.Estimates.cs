@@ -26,6 +26,8 @@ namespace Start
 				("ProductSetCreate", typeof(ProductSetCreate)),
 				("AssignProduct", typeof(AssignProduct)),
 				("CopyProductSet", typeof(CopyProductSet)),
+				("NodeProducts", typeof(NodeProducts)),
+				("ProductsReport", typeof(ProductsReport)),
 				("Materials", typeof(EstimateMaterials)),
 				("EstimationsSummaryOptionSetting", typeof(EstimateSummarySetting)),
 				("BillOfMaterials", typeof(EstimateBillOfMaterials)),
@@ -50,6 +52,17 @@ namespace Start
 				PopupScript<ProductSetCreate>("ProductSetCreate", s => Set(s, "ProductItemPrefab", product.gameObject));
 				PopupScript<AssignProduct>("AssignProduct", s => Set(s, "ProductPrefab", product.gameObject));
 				PopupScript<CopyProductSet>("CopyProductSet", s => { Set(s, "ProductSetItemPrefab", set.gameObject); Set(s, "ProductItemPrefab", product.gameObject); });
+				// An asset's assignments stand alone here, outside the properties panel.
+				var header = Prefab<ProductAssetHeaderItem>("ProductAssetHeaderItem");
+				PopupScript<NodeProducts>("NodeProducts", s =>
+				{
+					UnityEngine.Object.DestroyImmediate(s.transform.Find("assetProperties").gameObject);
+					Set(s, "assetProperties", null);
+					Set(s, "ProductItemPrefab", product.gameObject);
+					Set(s, "ProductSetItemPrefab", set.gameObject);
+					Set(s, "AssetHeaderPrefab", header.gameObject);
+				});
+				PopupScript<ProductsReport>("ProductsReport", s => Set(s, "ProductReportItemPrefab", product.gameObject));
 				PopupScript<ProductsCategories>("ProductsCategories", s => Set(s, "CategoryPrefab", Prefab<ProductCategory>("ProductCategory").gameObject));
 
 				// The estimate summary: a block per category with a row per option, its columns indexed by the summary's attributes.

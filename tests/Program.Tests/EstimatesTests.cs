@@ -264,5 +264,39 @@ namespace Program.Tests
             favourites.OnClose();
             explorer.OnClose();
         }
+
+        [Fact]
+        public void AProductAssignedToAWallIsCountedInTheProductsReportAndItsCsv()
+        {
+            Floor();
+            var bulb = NewProduct("Bulb");
+            var wall = BaseNodeController.BaseNodes.First(n => n.TemplateName == "Wall");
+            // The wall's products, as its properties panel opens them.
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", new object[] { "NodeProducts", wall });
+            var products = Popup<NodeProducts>();
+            products.OnAddProduct();
+            var assign = Popup<AssignProduct>();
+            ProductItem row = null;
+            Host.Run(() => (row = assign.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == "Bulb")) != null);
+            var toggle = Field<UnityEngine.UI.Toggle>(row, "ThisItemToggle");
+            toggle.isOn = true;
+            row.OnSelected(toggle);
+            Host.Run(() => Field<UnityEngine.UI.Button>(assign, "ButtonAddProduct").interactable);
+            assign.OnQtyAdd();
+            assign.OnAddProduct();
+            Host.Run(() => ProductService.GetAllProductAssignments(wall)?.ContainsKey(bulb) == true);
+            Assert.Equal(2, ProductService.GetAllProductAssignments(wall)[bulb].quantity);
+
+            BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
+            Popup<ProductExplorer>().OnOpenProductsReport();
+            var report = Popup<ProductsReport>();
+            Host.Run(() => report.GetComponentsInChildren<ProductItem>().Any(r => Field<TMP_Text>(r, "ModelName").text == "Bulb"));
+            var folder = Path.Combine(m_App.Data, "report");
+            Directory.CreateDirectory(folder);
+            System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", folder);
+            report.ExportToCSV();
+            System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
+            Assert.StartsWith("2,", File.ReadAllLines(Path.Combine(folder, "assigned-products.csv")).Single(l => l.EndsWith(",Bulb,Bulb,M-1")));
+        }
     }
 }

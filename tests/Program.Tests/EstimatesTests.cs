@@ -298,5 +298,22 @@ namespace Program.Tests
             System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
             Assert.StartsWith("2,", File.ReadAllLines(Path.Combine(folder, "assigned-products.csv")).Single(l => l.EndsWith(",Bulb,Bulb,M-1")));
         }
+
+        [Fact]
+        public void AProductWithoutItsModelNumberCannotBeCreated()
+        {
+            Floor();
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ProductsCreate");
+            var create = Popup<ProductsCreate>();
+            create.OnBrandNameChange(Type(create, "BrandName", "Acme"));
+            create.OnBrandCodeChange(Type(create, "BrandCode", "AC"));
+            create.OnModelNameChange(Type(create, "ModelName", "Fan"));
+            var button = Field<UnityEngine.UI.Button>(create, "ButtonCreateProduct");
+            Host.Run(() => Object.FindObjectOfType<ProductsCreate>() == create && Field<TMP_Dropdown>(create, "Category").options.Count > 0);
+            Assert.False(button.interactable);
+            create.OnModelNumberChange(Type(create, "ModelNumber", "F-1"));
+            Assert.True(button.interactable);
+            create.OnClose();
+        }
     }
 }

@@ -42,7 +42,7 @@ namespace Program.Tests
         }
 
         /// <summary>A new account signed in with a project of its own (made on the server, chosen as its card does), and the NewFloor popup named.</summary>
-        static PopupNewFloor NewFloorPopup(AppHost app, string name)
+        public static PopupNewFloor NewFloorPopup(AppHost app, string name)
         {
             CloseFloor();
             // The sync icon gone: the last session's batches are done before its user logs out.

@@ -36,6 +36,15 @@ namespace Start
 					Part<AttributeInput>(properties.transform, "NameInput", a => { Set(a, "Key", "Name"); Set(a, "PropertiesField", true); });
 				foreach (var create in PopupManager.GetPopup("Create Layer Popup").TabletPrefab.GetComponentsInChildren<Layers.PopupCreateLayer>(true)) Set(create, "UIPopup", create.GetComponent<UIPopup>());
 			};
+			// The AR drawing UI, on the capture that collects what it draws.
+			area.AR += () =>
+			{
+				var capture = Object.FindObjectOfType<ExperienceHandler>();
+				if (capture == null || Object.FindObjectOfType<AR_UI.UIManager>() != null) return;
+				var ui = Create<AR_UI.UIManager>("ARUIManager", u => { u.ExperienceHandler = capture; u.AnchorPoint = Object.FindObjectOfType<AnchorPoint>(); });
+				// The finish button's title: grey while disabled, white once enabled.
+				ui.ButtonFinishedDrawing.colors = new[] { Color.gray, Color.white };
+			};
 			area.ME += () =>
 			{
 				// The floor's collider: taps on the 3D view land on it.

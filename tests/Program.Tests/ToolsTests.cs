@@ -243,5 +243,36 @@ namespace Program.Tests
             Assert.True(PopupManager.IsPopupVisible("Create Layer Popup"));
             create.OnClose();
         }
+    
+        [Fact]
+        public void WallsAndAnOpeningDrawnInTheARUIWithAnUndoAndRedoAreHandedOverAsExtrusionData()
+        {
+            EditorTests.CloseFloor();
+            m_App.SignedIn();
+            BasicContext.SendMessage("LoadScene_AR");
+            AR_UI.UIManager ui = null;
+            Host.Run(() => (ui = UnityEngine.Object.FindObjectOfType<AR_UI.UIManager>()) != null);
+            string drawn = null;
+            BasicContext.AddMessageListener((f, p) => drawn = (string)p[0], "AR_DONE");
+
+            // The device places the anchor; each Add button press takes a corner there.
+            void Corner(float x, float z, Action add) { ui.AnchorPoint.transform.position = new Vector3(x, 0, z); add(); }
+            Corner(0, 0, ui.AddWall);
+            Corner(4, 0, ui.AddWall);
+            Corner(4, 3, ui.AddWall);
+            ui.Undo();
+            Assert.True(ui.ButtonRedo.interactable);
+            ui.Redo();
+            Assert.False(ui.ButtonRedo.interactable);
+            ui.AddOpening();
+            Corner(0, 3, ui.AddWall);
+            ui.ExtrudeDrawing();
+
+            Host.Run(() => drawn != null);
+            var extrusion = Newtonsoft.Json.JsonConvert.DeserializeObject<Extruded_Json>(drawn);
+            Assert.Equal(2, extrusion.WallPosition.Count);
+            Assert.Equal(new[] { 4f, 3f, 0f, 3f }, extrusion.WindowPosition.Single().WallPair.Points.SelectMany(p => new[] { p.x, p.y }));
+            Host.Run(() => UnityEngine.Object.FindObjectOfType<AR_UI.UIManager>() == null);
+        }
     }
 }

@@ -274,5 +274,28 @@ namespace Program.Tests
             Assert.Equal(new[] { 4f, 3f, 0f, 3f }, extrusion.WindowPosition.Single().WallPair.Points.SelectMany(p => new[] { p.x, p.y }));
             Host.Run(() => UnityEngine.Object.FindObjectOfType<AR_UI.UIManager>() == null);
         }
+    
+        [Fact]
+        public void AnAssetAnotherUserPlacedIsBuiltFromTheNetworkMessageAndNotCreatedAgain()
+        {
+            OpenFloor();
+            // What another user's factory sends to the floor's peers for a chair it placed.
+            var theirs = NodeFactory.CreateLocalNode(NodeType.Asset, "Chair", UserData.CurrentFloorNode.UuId, NodeType.Floor, Guid.NewGuid().ToString(), "");
+            theirs.PrefabName = "Chair";
+            theirs.Position = new Point3(new Vector3(3, 0, -2));
+            theirs.Rotation = Point4.identity;
+            var message = Newtonsoft.Json.JsonConvert.SerializeObject(new NetworkNodeModel(theirs));
+            BasicContext.SendMessageImmediate("NetworkSyncAndCreateAssetNode", "Furnishing", Guid.NewGuid().ToString(), message);
+
+            var chair = UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Single(n => n.UniqueId == theirs.UuId);
+            Assert.Equal(new Vector3(3, 0, -2), chair.transform.position);
+            Assert.True(UserData.GetNode(NodeType.Asset, theirs.UuId).IsNetworkCreated);
+            for (int i = 0; i < 120; i++) EngineLoop.Step();
+            Assert.DoesNotContain(OnServer("assets"), a => (string)a["id"] == theirs.UuId);
+
+            // The same message sent by this user is its own, already built.
+            BasicContext.SendMessageImmediate("NetworkSyncAndCreateAssetNode", "Furnishing", BasicContext.LocalClientIDString, message.Replace(theirs.UuId, Guid.NewGuid().ToString()));
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<BaseNodeController>(), n => n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+        }
     }
 }

@@ -294,8 +294,9 @@ namespace Program.Tests
             Assert.DoesNotContain(OnServer("assets"), a => (string)a["id"] == theirs.UuId);
 
             // The same message sent by this user is its own, already built.
-            BasicContext.SendMessageImmediate("NetworkSyncAndCreateAssetNode", "Furnishing", BasicContext.LocalClientIDString, message.Replace(theirs.UuId, Guid.NewGuid().ToString()));
-            Assert.Single(UnityEngine.Object.FindObjectsOfType<BaseNodeController>(), n => n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            var mine = Guid.NewGuid().ToString();
+            BasicContext.SendMessageImmediate("NetworkSyncAndCreateAssetNode", "Furnishing", BasicContext.LocalClientIDString, message.Replace(theirs.UuId, mine));
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseNodeController>(), n => n.UniqueId == mine);
         }
     }
 }

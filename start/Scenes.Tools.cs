@@ -2,6 +2,7 @@
 // their creation tools, the menu bar, the properties panel, and the tools' popups.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Bubbles.UI.ME;
 using Bubbles.UI.ME.Managers;
 using Bubbles_ME;
@@ -77,6 +78,18 @@ namespace Start
 				// The layers button fades while its panel is open.
 				var layersButton = Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().transform.Find("LayersButton");
 				layersButton.GetComponent<UnityEngine.UI.Button>().targetGraphic = layersButton.gameObject.AddComponent<UnityEngine.UI.Image>();
+
+				// The rotation gizmo: its snap buttons each sit under a parent facing 0, 90, 180 or 270 degrees.
+				Create<RotateObjects>("RotateObjects", r =>
+				{
+					var buttons = new[] { 0, 90, 180, 270 }.Select(angle =>
+					{
+						var heading = Child(r, "Snap" + angle);
+						heading.rotation = Quaternion.Euler(0, angle, 0);
+						return Child(heading, "SnapButton").gameObject.AddComponent<SpriteRenderer>();
+					}).ToArray();
+					Set(r, "SnapButtons", buttons);
+				});
 
 				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
 				Create<MenuBar>("MenuBar");

@@ -47,6 +47,12 @@ namespace Program.Tests
             return new Vector3(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4), BitConverter.ToSingle(b, 8));
         }
 
+        static Quaternion Rotation(string base64)
+        {
+            var b = Convert.FromBase64String(base64);
+            return new Quaternion(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4), BitConverter.ToSingle(b, 8), BitConverter.ToSingle(b, 12));
+        }
+
         /// <summary>What the touch manager sends on a release over the floor at a point: the ray down onto it.</summary>
         static void TapFloor(Vector3 at) =>
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), at, false, Quaternion.identity, null);
@@ -297,6 +303,24 @@ namespace Program.Tests
             var mine = Guid.NewGuid().ToString();
             BasicContext.SendMessageImmediate("NetworkSyncAndCreateAssetNode", "Furnishing", BasicContext.LocalClientIDString, message.Replace(theirs.UuId, mine));
             Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseNodeController>(), n => n.UniqueId == mine);
+        }
+    
+        [Fact]
+        public void ASelectedAssetSnappedToNinetyDegreesKeepsItsRotationOnTheServer()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(1, 0, -1));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            // A tap on the floor drops the new chair's selection; a tap on the chair selects it, and the gizmo takes it.
+            TapFloor(new Vector3(5, 0, 5));
+            Touch(chair);
+            var gizmo = UnityEngine.Object.FindObjectOfType<RotateObjects>();
+            Host.Run(() => typeof(RotateObjects).GetField("RotationController", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(gizmo) != null);
+
+            gizmo.SnapRotation(gizmo.transform.Find("Snap90/SnapButton").gameObject);
+
+            Assert.Equal(90f, chair.transform.eulerAngles.y, 1);
+            Host.Run(() => Quaternion.Angle(Rotation((string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["rotation"]), Quaternion.Euler(0, 90, 0)) < 0.1f, 20);
         }
     }
 }

@@ -76,6 +76,15 @@ namespace Program.Tests
             return UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Last(n => n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
         }
 
+        /// <summary>The Annotations sub-ribbon's text tool, and a tap on the floor: the placed note.</summary>
+        static BaseAnnotationController PlaceNote(Vector3 at)
+        {
+            PickTool("Annotations");
+            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
+            TapFloor(at);
+            return UnityEngine.Object.FindObjectsOfType<BaseAnnotationController>().Single(n => n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+        }
+
         /// <summary>What the touch manager sends for a touch on a node and its release (after a drag to a point, when given).</summary>
         static void Touch(BaseNodeController node, Vector3? dragTo = null)
         {
@@ -150,10 +159,7 @@ namespace Program.Tests
         public void ATextAnnotationPlacedAndEditedInItsPopupKeepsItsTextOnTheServer()
         {
             OpenFloor();
-            PickTool("Annotations");
-            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
-            TapFloor(new Vector3(1, 0, 1));
-            var note = UnityEngine.Object.FindObjectsOfType<BaseAnnotationController>().Single(n => n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            var note = PlaceNote(new Vector3(1, 0, 1));
             Host.Run(() => !note.NodeSyncComponent.Node.IsLocal, 20);
             string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == note.UniqueId)["attributesString"];
             var before = Stored();
@@ -321,6 +327,22 @@ namespace Program.Tests
 
             Assert.Equal(90f, chair.transform.eulerAngles.y, 1);
             Host.Run(() => Quaternion.Angle(Rotation((string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["rotation"]), Quaternion.Euler(0, 90, 0)) < 0.1f, 20);
+        }
+    
+        [Fact]
+        public void TheMenuBarsAnnotationsToggleHidesAndShowsTheNotes()
+        {
+            OpenFloor();
+            var text = PlaceNote(new Vector3(-2, 0, -2)).GetComponentInChildren<TMPro.TextMeshPro>(true).gameObject;
+            Host.Run(() => text.activeSelf);
+            var menu = UnityEngine.Object.FindObjectOfType<MenuBar>();
+            var toggle = new GameObject("Annotations").AddComponent<UnityEngine.UI.Toggle>();
+
+            menu.OnToggleAnnotations(toggle);
+            Host.Run(() => !text.activeSelf);
+            toggle.isOn = true;
+            menu.OnToggleAnnotations(toggle);
+            Host.Run(() => text.activeSelf);
         }
     }
 }

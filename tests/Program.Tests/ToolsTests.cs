@@ -288,29 +288,18 @@ namespace Program.Tests
         }
     
         [Fact]
-        public void AnAssetAnotherUserPlacedIsBuiltFromTheNetworkMessageAndNotCreatedAgain()
+        public void ThePeersMessageForAnAssetThisUserPlacedIsNotBuiltAgain()
         {
             OpenFloor();
-            // What another user's factory sends to the floor's peers for a chair it placed.
-            var theirs = NodeFactory.CreateLocalNode(NodeType.Asset, "Chair", UserData.CurrentFloorNode.UuId, NodeType.Floor, Guid.NewGuid().ToString(), "");
-            theirs.PrefabName = "Chair";
-            theirs.Position = new Point3(new Vector3(3, 0, -2));
-            theirs.Rotation = Point4.identity;
-            var message = Newtonsoft.Json.JsonConvert.SerializeObject(new NetworkNodeModel(theirs));
-            BasicContext.SendMessageImmediate("NetworkSyncAndCreateAssetNode", "Furnishing", Guid.NewGuid().ToString(), message);
-
-            var chair = UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Single(n => n.UniqueId == theirs.UuId);
-            Assert.Equal(new Vector3(3, 0, -2), chair.transform.position);
-            Assert.True(UserData.GetNode(NodeType.Asset, theirs.UuId).IsNetworkCreated);
-            for (int i = 0; i < 120; i++) EngineLoop.Step();
-            Assert.DoesNotContain(OnServer("assets"), a => (string)a["id"] == theirs.UuId);
-
-            // The same message sent by this user is its own, already built.
-            var mine = Guid.NewGuid().ToString();
-            BasicContext.SendMessageImmediate("NetworkSyncAndCreateAssetNode", "Furnishing", BasicContext.LocalClientIDString, message.Replace(theirs.UuId, mine));
-            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseNodeController>(), n => n.UniqueId == mine);
+            // The message this user's factory sent to the floor's peers comes back under its own id (EditorTests builds a peer's).
+            var mine = NodeFactory.CreateLocalNode(NodeType.Asset, "Chair", UserData.CurrentFloorNode.UuId, NodeType.Floor, Guid.NewGuid().ToString(), "");
+            mine.PrefabName = "Chair";
+            mine.Position = new Point3(new Vector3(3, 0, -2));
+            mine.Rotation = Point4.identity;
+            BasicContext.SendMessageImmediate("NetworkSyncAndCreateAssetNode", "Furnishing", BasicContext.LocalClientIDString, Newtonsoft.Json.JsonConvert.SerializeObject(new NetworkNodeModel(mine)));
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseNodeController>(), n => n.UniqueId == mine.UuId);
         }
-    
+
         [Fact]
         public void ASelectedAssetSnappedToNinetyDegreesKeepsItsRotationOnTheServer()
         {

@@ -57,6 +57,10 @@ namespace Start
 				var factory = Object.FindObjectOfType<FurnishingFactory>();
 				var chair = Furnishing("Chair");
 				factory.Furnishings.Add(chair);
+				// A badge scanner: it blinks its tapped icon.
+				var scanner = Furnishing("BadgeScanner");
+				Wire(scanner.AddComponent<BadgeScanner>(), 0);
+				factory.Furnishings.Add(scanner);
 				// A text annotation: a furnishing whose controller is the annotation's.
 				var note = Furnishing("AnnotationText");
 				Wire(note.AddComponent<BaseAnnotationController>(), 0);

@@ -333,5 +333,22 @@ namespace Program.Tests
             menu.OnToggleAnnotations(toggle);
             Host.Run(() => text.activeSelf);
         }
+    
+        [Fact]
+        public void APlacedBadgeScannerBlinksItsTappedIconAtTheTimesSet()
+        {
+            OpenFloor();
+            var scanner = FurnishingFactory.Instance.Create("BadgeScanner", new Point3(new Vector3(0, 0, -3)), Quaternion.identity, Vector3.zero).GetComponent<BadgeScanner>();
+            var tapped = scanner.transform.Find("IconTapped").gameObject;
+            EngineLoop.Step();
+
+            BasicContext.SendMessage("BadgeScannerSetOnTappedTime", 2);
+            Host.Run(() => !tapped.activeSelf);
+            var start = Time.time;
+            Host.Run(() => tapped.activeSelf);
+            Assert.InRange(Time.time - start, 1.8f, 2.2f);
+            Host.Run(() => !tapped.activeSelf);
+            Assert.InRange(Time.time - start, 2.8f, 3.2f);
+        }
     }
 }

@@ -1,5 +1,6 @@
-// The floor editor's tools: the floor a tap lands on, the furnishing templates the factory places, the ribbons and
-// their creation tools, the menu bar, the properties panel, and the tools' popups.
+// The floor editor's tools: the floor a tap lands on, the templates the factories place, the ribbons and their
+// creation tools, the menu bar, the rotation gizmo, the tools' popups (layers, annotations, properties, measurements)
+// and the AR drawing UI.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,10 +32,10 @@ namespace Start
 					toggle.graphic = Child(toggle, "Checkmark").gameObject.AddComponent<UnityEngine.UI.Image>();
 				}
 				foreach (var layers in PopupManager.GetPopup("Layers").TabletPrefab.GetComponentsInChildren<Layers.Layers>(true)) Set(layers, "LayerPrefab", item);
-				// The create popup closes through its own view.
 				// The properties panel's name field renames the selected node.
 				foreach (var properties in PopupManager.GetPopup("Properties").TabletPrefab.GetComponentsInChildren<Properties.Properties>(true))
 					Part<AttributeInput>(properties.transform, "NameInput", a => { Set(a, "Key", "Name"); Set(a, "PropertiesField", true); });
+				// The create popup closes through its own view.
 				foreach (var create in PopupManager.GetPopup("Create Layer Popup").TabletPrefab.GetComponentsInChildren<Layers.PopupCreateLayer>(true)) Set(create, "UIPopup", create.GetComponent<UIPopup>());
 			};
 			// The AR drawing UI, on the capture that collects what it draws.

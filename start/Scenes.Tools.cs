@@ -62,6 +62,10 @@ namespace Start
 				var scanner = Furnishing("BadgeScanner");
 				Wire(scanner.AddComponent<BadgeScanner>(), 0);
 				factory.Furnishings.Add(scanner);
+				// A security camera: its controller keeps its view settings.
+				var camera = Furnishing("SecurityCamera");
+				Wire(camera.AddComponent<BaseCameraController>(), 0);
+				factory.Furnishings.Add(camera);
 				// A text annotation: a furnishing whose controller is the annotation's.
 				var note = Furnishing("AnnotationText");
 				Wire(note.AddComponent<BaseAnnotationController>(), 0);

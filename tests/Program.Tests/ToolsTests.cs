@@ -350,5 +350,22 @@ namespace Program.Tests
             Host.Run(() => !tapped.activeSelf);
             Assert.InRange(Time.time - start, 2.8f, 3.2f);
         }
+    
+        [Fact]
+        public void ASecurityCamerasFieldOfViewIsClampedAndSavedOnTheServer()
+        {
+            OpenFloor();
+            var camera = FurnishingFactory.Instance.Create("SecurityCamera", new Point3(new Vector3(2, 0, -2)), Quaternion.identity, Vector3.zero).GetComponent<BaseCameraController>();
+            Host.Run(() => !camera.NodeSyncComponent.Node.IsLocal, 20);
+            string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == camera.UniqueId)["attributesString"];
+            var before = Stored();
+
+            // What the camera settings' field-of-view control sends for the selected camera.
+            BasicContext.SendMessage("CameraFOVChanged", camera.UniqueId, 200f);
+            Host.Run(() => camera.FOV == 160);
+            Assert.Equal(160f, camera.GetObjectProperty("FOV", 0f));
+            // The app's timed save pushes it.
+            Host.Run(() => Stored() != before, 30);
+        }
     }
 }

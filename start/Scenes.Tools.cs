@@ -66,6 +66,10 @@ namespace Start
 				var camera = Furnishing("SecurityCamera");
 				Wire(camera.AddComponent<BaseCameraController>(), 0);
 				factory.Furnishings.Add(camera);
+				// A Wi-Fi access point: its controller scales its coverage sphere.
+				var wifi = Furnishing("WifiAccessPoint");
+				Wire(wifi.AddComponent<BaseWifiController>(), 0);
+				factory.Furnishings.Add(wifi);
 				// A text annotation: a furnishing whose controller is the annotation's.
 				var note = Furnishing("AnnotationText");
 				Wire(note.AddComponent<BaseAnnotationController>(), 0);

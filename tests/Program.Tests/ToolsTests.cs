@@ -367,5 +367,22 @@ namespace Program.Tests
             // The app's timed save pushes it.
             Host.Run(() => Stored() != before, 30);
         }
+    
+        [Fact]
+        public void AWifiAccessPointsRangeScalesItsCoverageIsClampedAndSaved()
+        {
+            OpenFloor();
+            var wifi = FurnishingFactory.Instance.Create("WifiAccessPoint", new Point3(new Vector3(-2, 0, 3)), Quaternion.identity, Vector3.zero).GetComponent<BaseWifiController>();
+            Host.Run(() => !wifi.NodeSyncComponent.Node.IsLocal, 20);
+            string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == wifi.UniqueId)["attributesString"];
+            var before = Stored();
+            var coverage = wifi.transform.Find("SignalRadius");
+
+            // What the Wi-Fi settings' range control sends for the selected access point, in feet.
+            BasicContext.SendMessage("WifiSignal_RangeChanged", wifi.UniqueId, 250f);
+            Host.Run(() => wifi.AccessPointRadius == 100);
+            Assert.Equal(2 * 30.48f, coverage.localScale.x, 2);
+            Host.Run(() => Stored() != before, 30);
+        }
     }
 }

@@ -70,6 +70,10 @@ namespace Start
 				var wifi = Furnishing("WifiAccessPoint");
 				Wire(wifi.AddComponent<BaseWifiController>(), 0);
 				factory.Furnishings.Add(wifi);
+				// A JumboTron screen: its controller keeps its mounting height.
+				var jumboTron = Furnishing("JumboTron");
+				Wire(jumboTron.AddComponent<BaseJumboTronController>(), 0);
+				factory.Furnishings.Add(jumboTron);
 				// A text annotation: a furnishing whose controller is the annotation's.
 				var note = Furnishing("AnnotationText");
 				Wire(note.AddComponent<BaseAnnotationController>(), 0);

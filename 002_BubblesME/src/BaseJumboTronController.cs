@@ -36,6 +36,12 @@ public class BaseJumboTronController : BaseNodeController
 
         base.Init(factory, uniqueID, templateName, newNode);
 
+        Messenger.AddMessageListener(OnNodeForceSelect, "ME_NODE_FORCE_SELECT", UniqueId);
+        Messenger.AddMessageListener(OnNodeSelection, "ME_ASSET_NODE_SELECTED", UniqueId);
+        Messenger.AddMessageListener(OnNodeDeSelection, "ME_ASSET_NODE_DESELECTED", UniqueId);
+        Messenger.AddMessageListener(OnAccessPointAltitudeChanged, "AssetAltitudeChanged", UniqueId);
+        Messenger.AddMessageListener(OnObjectPropertiesUpdated, "ObjectPropertiesUpdated", UniqueId);
+
         // Runs after base.Init so the saved property wins over the serialized default; going
         // through the setter clamps it and moves the node.
         AccessPointHeight = this.GetObjectProperty("AccessPointHeight", accessPointHeight);

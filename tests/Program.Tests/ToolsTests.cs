@@ -384,5 +384,19 @@ namespace Program.Tests
             Assert.Equal(2 * 30.48f, coverage.localScale.x, 2);
             Host.Run(() => Stored() != before, 30);
         }
+    
+        [Fact]
+        public void AJumboTronsMountingHeightMovesItAndIsStoredOnTheServer()
+        {
+            OpenFloor();
+            var screen = FurnishingFactory.Instance.Create("JumboTron", new Point3(new Vector3(4, 0, 4)), Quaternion.identity, Vector3.zero).GetComponent<BaseJumboTronController>();
+            Host.Run(() => !screen.NodeSyncComponent.Node.IsLocal, 20);
+
+            // What the height control sends for the selected screen, in feet.
+            BasicContext.SendMessage("AssetAltitudeChanged", screen.UniqueId, 10f);
+            Host.Run(() => screen.AccessPointHeight == 10);
+            Assert.Equal(3.048f, screen.transform.localPosition.y, 3);
+            Host.Run(() => Math.Abs(Vector((string)OnServer("assets").Single(a => (string)a["id"] == screen.UniqueId)["position"]).y - 3.048f) < 0.001f, 30);
+        }
     }
 }

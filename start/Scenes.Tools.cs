@@ -1,7 +1,9 @@
-// The floor editor's tools: the floor a tap lands on, the furnishing templates the factory places, the ribbons and
-// their creation tools, the menu bar, the properties panel, and the tools' popups.
+// The floor editor's tools: the floor a tap lands on, the templates the factories place, the ribbons and their
+// creation tools, the menu bar, the rotation gizmo, the tools' popups (layers, annotations, properties, measurements)
+// and the AR drawing UI.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Bubbles.UI.ME;
 using Bubbles.UI.ME.Managers;
 using Bubbles_ME;
@@ -30,11 +32,20 @@ namespace Start
 					toggle.graphic = Child(toggle, "Checkmark").gameObject.AddComponent<UnityEngine.UI.Image>();
 				}
 				foreach (var layers in PopupManager.GetPopup("Layers").TabletPrefab.GetComponentsInChildren<Layers.Layers>(true)) Set(layers, "LayerPrefab", item);
-				// The create popup closes through its own view.
 				// The properties panel's name field renames the selected node.
 				foreach (var properties in PopupManager.GetPopup("Properties").TabletPrefab.GetComponentsInChildren<Properties.Properties>(true))
 					Part<AttributeInput>(properties.transform, "NameInput", a => { Set(a, "Key", "Name"); Set(a, "PropertiesField", true); });
+				// The create popup closes through its own view.
 				foreach (var create in PopupManager.GetPopup("Create Layer Popup").TabletPrefab.GetComponentsInChildren<Layers.PopupCreateLayer>(true)) Set(create, "UIPopup", create.GetComponent<UIPopup>());
+			};
+			// The AR drawing UI, on the capture that collects what it draws.
+			area.AR += () =>
+			{
+				var capture = Object.FindObjectOfType<ExperienceHandler>();
+				if (capture == null || Object.FindObjectOfType<AR_UI.UIManager>() != null) return;
+				var ui = Create<AR_UI.UIManager>("ARUIManager", u => { u.ExperienceHandler = capture; u.AnchorPoint = Object.FindObjectOfType<AnchorPoint>(); });
+				// The finish button's title: grey while disabled, white once enabled.
+				ui.ButtonFinishedDrawing.colors = new[] { Color.gray, Color.white };
 			};
 			area.ME += () =>
 			{
@@ -47,6 +58,22 @@ namespace Start
 				var factory = Object.FindObjectOfType<FurnishingFactory>();
 				var chair = Furnishing("Chair");
 				factory.Furnishings.Add(chair);
+				// A badge scanner: it blinks its tapped icon.
+				var scanner = Furnishing("BadgeScanner");
+				Wire(scanner.AddComponent<BadgeScanner>(), 0);
+				factory.Furnishings.Add(scanner);
+				// A security camera: its controller keeps its view settings.
+				var camera = Furnishing("SecurityCamera");
+				Wire(camera.AddComponent<BaseCameraController>(), 0);
+				factory.Furnishings.Add(camera);
+				// A Wi-Fi access point: its controller scales its coverage sphere.
+				var wifi = Furnishing("WifiAccessPoint");
+				Wire(wifi.AddComponent<BaseWifiController>(), 0);
+				factory.Furnishings.Add(wifi);
+				// A JumboTron screen: its controller keeps its mounting height.
+				var jumboTron = Furnishing("JumboTron");
+				Wire(jumboTron.AddComponent<BaseJumboTronController>(), 0);
+				factory.Furnishings.Add(jumboTron);
 				// A text annotation: a furnishing whose controller is the annotation's.
 				var note = Furnishing("AnnotationText");
 				Wire(note.AddComponent<BaseAnnotationController>(), 0);
@@ -68,6 +95,18 @@ namespace Start
 				// The layers button fades while its panel is open.
 				var layersButton = Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().transform.Find("LayersButton");
 				layersButton.GetComponent<UnityEngine.UI.Button>().targetGraphic = layersButton.gameObject.AddComponent<UnityEngine.UI.Image>();
+
+				// The rotation gizmo: its snap buttons each sit under a parent facing 0, 90, 180 or 270 degrees.
+				Create<RotateObjects>("RotateObjects", r =>
+				{
+					var buttons = new[] { 0, 90, 180, 270 }.Select(angle =>
+					{
+						var heading = Child(r, "Snap" + angle);
+						heading.rotation = Quaternion.Euler(0, angle, 0);
+						return Child(heading, "SnapButton").gameObject.AddComponent<SpriteRenderer>();
+					}).ToArray();
+					Set(r, "SnapButtons", buttons);
+				});
 
 				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
 				Create<MenuBar>("MenuBar");

@@ -47,6 +47,12 @@ namespace Program.Tests
             return new Vector3(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4), BitConverter.ToSingle(b, 8));
         }
 
+        static Quaternion Rotation(string base64)
+        {
+            var b = Convert.FromBase64String(base64);
+            return new Quaternion(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4), BitConverter.ToSingle(b, 8), BitConverter.ToSingle(b, 12));
+        }
+
         /// <summary>What the touch manager sends on a release over the floor at a point: the ray down onto it.</summary>
         static void TapFloor(Vector3 at) =>
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), at, false, Quaternion.identity, null);
@@ -68,6 +74,15 @@ namespace Program.Tests
             Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
             TapFloor(at);
             return UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Last(n => n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+        }
+
+        /// <summary>The Annotations sub-ribbon's text tool, and a tap on the floor: the placed note.</summary>
+        static BaseAnnotationController PlaceNote(Vector3 at)
+        {
+            PickTool("Annotations");
+            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
+            TapFloor(at);
+            return UnityEngine.Object.FindObjectsOfType<BaseAnnotationController>().Single(n => n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
         }
 
         /// <summary>What the touch manager sends for a touch on a node and its release (after a drag to a point, when given).</summary>
@@ -144,10 +159,7 @@ namespace Program.Tests
         public void ATextAnnotationPlacedAndEditedInItsPopupKeepsItsTextOnTheServer()
         {
             OpenFloor();
-            PickTool("Annotations");
-            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
-            TapFloor(new Vector3(1, 0, 1));
-            var note = UnityEngine.Object.FindObjectsOfType<BaseAnnotationController>().Single(n => n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            var note = PlaceNote(new Vector3(1, 0, 1));
             Host.Run(() => !note.NodeSyncComponent.Node.IsLocal, 20);
             string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == note.UniqueId)["attributesString"];
             var before = Stored();
@@ -242,6 +254,149 @@ namespace Program.Tests
             Assert.Equal(assets, OnServer("assets").Length);
             Assert.True(PopupManager.IsPopupVisible("Create Layer Popup"));
             create.OnClose();
+        }
+    
+        [Fact]
+        public void WallsAndAnOpeningDrawnInTheARUIWithAnUndoAndRedoAreHandedOverAsExtrusionData()
+        {
+            EditorTests.CloseFloor();
+            m_App.SignedIn();
+            BasicContext.SendMessage("LoadScene_AR");
+            AR_UI.UIManager ui = null;
+            Host.Run(() => (ui = UnityEngine.Object.FindObjectOfType<AR_UI.UIManager>()) != null);
+            string drawn = null;
+            BasicContext.AddMessageListener((f, p) => drawn = (string)p[0], "AR_DONE");
+
+            // The device places the anchor; each Add button press takes a corner there.
+            void Corner(float x, float z, Action add) { ui.AnchorPoint.transform.position = new Vector3(x, 0, z); add(); }
+            Corner(0, 0, ui.AddWall);
+            Corner(4, 0, ui.AddWall);
+            Corner(4, 3, ui.AddWall);
+            ui.Undo();
+            Assert.True(ui.ButtonRedo.interactable);
+            ui.Redo();
+            Assert.False(ui.ButtonRedo.interactable);
+            ui.AddOpening();
+            Corner(0, 3, ui.AddWall);
+            ui.ExtrudeDrawing();
+
+            Host.Run(() => drawn != null);
+            var extrusion = Newtonsoft.Json.JsonConvert.DeserializeObject<Extruded_Json>(drawn);
+            Assert.Equal(2, extrusion.WallPosition.Count);
+            Assert.Equal(new[] { 4f, 3f, 0f, 3f }, extrusion.WindowPosition.Single().WallPair.Points.SelectMany(p => new[] { p.x, p.y }));
+            Host.Run(() => UnityEngine.Object.FindObjectOfType<AR_UI.UIManager>() == null);
+        }
+    
+        [Fact]
+        public void ThePeersMessageForAnAssetThisUserPlacedIsNotBuiltAgain()
+        {
+            OpenFloor();
+            // The message this user's factory sent to the floor's peers comes back under its own id (EditorTests builds a peer's).
+            var mine = NodeFactory.CreateLocalNode(NodeType.Asset, "Chair", UserData.CurrentFloorNode.UuId, NodeType.Floor, Guid.NewGuid().ToString(), "");
+            mine.PrefabName = "Chair";
+            mine.Position = new Point3(new Vector3(3, 0, -2));
+            mine.Rotation = Point4.identity;
+            BasicContext.SendMessageImmediate("NetworkSyncAndCreateAssetNode", "Furnishing", BasicContext.LocalClientIDString, Newtonsoft.Json.JsonConvert.SerializeObject(new NetworkNodeModel(mine)));
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseNodeController>(), n => n.UniqueId == mine.UuId);
+        }
+
+        [Fact]
+        public void ASelectedAssetSnappedToNinetyDegreesKeepsItsRotationOnTheServer()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(1, 0, -1));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            // A tap on the floor drops the new chair's selection; a tap on the chair selects it, and the gizmo takes it.
+            TapFloor(new Vector3(5, 0, 5));
+            Touch(chair);
+            var gizmo = UnityEngine.Object.FindObjectOfType<RotateObjects>();
+            Host.Run(() => typeof(RotateObjects).GetField("RotationController", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(gizmo) != null);
+
+            gizmo.SnapRotation(gizmo.transform.Find("Snap90/SnapButton").gameObject);
+
+            Assert.Equal(90f, chair.transform.eulerAngles.y, 1);
+            Host.Run(() => Quaternion.Angle(Rotation((string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["rotation"]), Quaternion.Euler(0, 90, 0)) < 0.1f, 20);
+        }
+    
+        [Fact]
+        public void TheMenuBarsAnnotationsToggleHidesAndShowsTheNotes()
+        {
+            OpenFloor();
+            var text = PlaceNote(new Vector3(-2, 0, -2)).GetComponentInChildren<TMPro.TextMeshPro>(true).gameObject;
+            Host.Run(() => text.activeSelf);
+            var menu = UnityEngine.Object.FindObjectOfType<MenuBar>();
+            var toggle = new GameObject("Annotations").AddComponent<UnityEngine.UI.Toggle>();
+
+            menu.OnToggleAnnotations(toggle);
+            Host.Run(() => !text.activeSelf);
+            toggle.isOn = true;
+            menu.OnToggleAnnotations(toggle);
+            Host.Run(() => text.activeSelf);
+        }
+    
+        [Fact]
+        public void APlacedBadgeScannerBlinksItsTappedIconAtTheTimesSet()
+        {
+            OpenFloor();
+            var scanner = FurnishingFactory.Instance.Create("BadgeScanner", new Point3(new Vector3(0, 0, -3)), Quaternion.identity, Vector3.zero).GetComponent<BadgeScanner>();
+            var tapped = scanner.transform.Find("IconTapped").gameObject;
+            EngineLoop.Step();
+
+            BasicContext.SendMessage("BadgeScannerSetOnTappedTime", 2);
+            Host.Run(() => !tapped.activeSelf);
+            var start = Time.time;
+            Host.Run(() => tapped.activeSelf);
+            Assert.InRange(Time.time - start, 1.8f, 2.2f);
+            Host.Run(() => !tapped.activeSelf);
+            Assert.InRange(Time.time - start, 2.8f, 3.2f);
+        }
+    
+        [Fact]
+        public void ASecurityCamerasFieldOfViewIsClampedAndSavedOnTheServer()
+        {
+            OpenFloor();
+            var camera = FurnishingFactory.Instance.Create("SecurityCamera", new Point3(new Vector3(2, 0, -2)), Quaternion.identity, Vector3.zero).GetComponent<BaseCameraController>();
+            Host.Run(() => !camera.NodeSyncComponent.Node.IsLocal, 20);
+            string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == camera.UniqueId)["attributesString"];
+            var before = Stored();
+
+            // What the camera settings' field-of-view control sends for the selected camera.
+            BasicContext.SendMessage("CameraFOVChanged", camera.UniqueId, 200f);
+            Host.Run(() => camera.FOV == 160);
+            Assert.Equal(160f, camera.GetObjectProperty("FOV", 0f));
+            // The app's timed save pushes it.
+            Host.Run(() => Stored() != before, 30);
+        }
+    
+        [Fact]
+        public void AWifiAccessPointsRangeScalesItsCoverageIsClampedAndSaved()
+        {
+            OpenFloor();
+            var wifi = FurnishingFactory.Instance.Create("WifiAccessPoint", new Point3(new Vector3(-2, 0, 3)), Quaternion.identity, Vector3.zero).GetComponent<BaseWifiController>();
+            Host.Run(() => !wifi.NodeSyncComponent.Node.IsLocal, 20);
+            string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == wifi.UniqueId)["attributesString"];
+            var before = Stored();
+            var coverage = wifi.transform.Find("SignalRadius");
+
+            // What the Wi-Fi settings' range control sends for the selected access point, in feet.
+            BasicContext.SendMessage("WifiSignal_RangeChanged", wifi.UniqueId, 250f);
+            Host.Run(() => wifi.AccessPointRadius == 100);
+            Assert.Equal(2 * 30.48f, coverage.localScale.x, 2);
+            Host.Run(() => Stored() != before, 30);
+        }
+    
+        [Fact]
+        public void AJumboTronsMountingHeightMovesItAndIsStoredOnTheServer()
+        {
+            OpenFloor();
+            var screen = FurnishingFactory.Instance.Create("JumboTron", new Point3(new Vector3(4, 0, 4)), Quaternion.identity, Vector3.zero).GetComponent<BaseJumboTronController>();
+            Host.Run(() => !screen.NodeSyncComponent.Node.IsLocal, 20);
+
+            // What the height control sends for the selected screen, in feet.
+            BasicContext.SendMessage("AssetAltitudeChanged", screen.UniqueId, 10f);
+            Host.Run(() => screen.AccessPointHeight == 10);
+            Assert.Equal(3.048f, screen.transform.localPosition.y, 3);
+            Host.Run(() => Math.Abs(Vector((string)OnServer("assets").Single(a => (string)a["id"] == screen.UniqueId)["position"]).y - 3.048f) < 0.001f, 30);
         }
     }
 }

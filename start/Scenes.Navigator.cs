@@ -27,16 +27,23 @@ namespace Start
 				("DuplicateNode", typeof(DuplicateNode)),
 				("FloorCopyConfirm", typeof(PopupFloorCopyConfirm)),
 				("MoveNode", typeof(MoveNode.MoveNode)),
+				("InviteFromWorkspace", typeof(InviteFromWorkspace)),
+				("ProWorkspace", typeof(Workspaces.ProInstructions)),
+				("CreateProWorkspace", typeof(Workspaces.CreateProWorkspace)),
 			});
 
 			area.Main += () =>
 			{
-				Create<TextureManager>("TextureManager");
+				if (Object.FindObjectOfType<TextureManager>() == null) Create<TextureManager>("TextureManager");
 				// Opens the project a scanned QR code or a deep link names.
 				Create<QRManager>("QRManager");
-				// The new floor popup's blank plan, which an empty floor takes as its image.
-				foreach (var floor in PopupScripts<PopupNewFloor>("NewFloor"))
-					Set(floor, "blankImage", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+				// The Pro workspace's buy button is coloured through its image.
+				foreach (var buy in PopupScripts<Workspaces.CreateProWorkspace>("CreateProWorkspace"))
+				{
+					var button = Child(buy, "BuyButton").gameObject.AddComponent<UnityEngine.UI.Button>();
+					button.image = button.gameObject.AddComponent<UnityEngine.UI.Image>();
+					Set(buy, "Button", button);
+				}
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
 				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());
@@ -53,6 +60,14 @@ namespace Start
 				// The card grid: one prefab per node type, built into the grid's content by the factory.
 				var view = Create<CardView>("CardView", v => { v.transform.SetParent(canvas, false); v.gameObject.AddComponent<UnityEngine.UI.Image>(); });
 				Create<EmptyCardViewController>("EmptyCardView", e => e.transform.SetParent(canvas, false));
+				Create<SearchFiltering>("SearchFiltering", s =>
+				{
+					s.transform.SetParent(canvas, false);
+					// The type filter, in a container of its own that a project's view hides; its options in the order its handler reads them.
+					var types = Child(Child(s, "TypeFilter"), "TypeDropdownWorkspace").gameObject.AddComponent<TMPro.TMP_Dropdown>();
+					types.options.AddRange(new[] { "All", "Folders", "Projects", "Floors" }.Select(o => new TMPro.TMP_Dropdown.OptionData(o)));
+					Set(s, "TypeDropdownWorkspace", types);
+				});
 				Create<CardFactory>("CardFactory", f =>
 				{
 					f.transform.SetParent(canvas, false);

@@ -34,7 +34,7 @@ namespace Program.Tests
         /// <summary>A new floor captured in AR with walls 4 m and 3 m long (the NewFloor popup as the editor's tests show it), open in the editor.</summary>
         static NodeModel Captured(AppHost app)
         {
-            var popup = (PopupNewFloor)typeof(EditorTests).GetMethod("NewFloorPopup", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { app, "Captured" });
+            var popup = EditorTests.NewFloorPopup(app, "Captured");
             popup.LoadAR();
             ExperienceHandler capture = null;
             Host.Run(() => (capture = Object.FindObjectOfType<ExperienceHandler>()) != null);
@@ -263,6 +263,57 @@ namespace Program.Tests
             Assert.False(Favourite(chair));
             favourites.OnClose();
             explorer.OnClose();
+        }
+
+        [Fact]
+        public void AProductAssignedToAWallIsCountedInTheProductsReportAndItsCsv()
+        {
+            Floor();
+            var bulb = NewProduct("Bulb");
+            var wall = BaseNodeController.BaseNodes.First(n => n.TemplateName == "Wall");
+            // The wall's products, as its properties panel opens them.
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", new object[] { "NodeProducts", wall });
+            var products = Popup<NodeProducts>();
+            products.OnAddProduct();
+            var assign = Popup<AssignProduct>();
+            ProductItem row = null;
+            Host.Run(() => (row = assign.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == "Bulb")) != null);
+            var toggle = Field<UnityEngine.UI.Toggle>(row, "ThisItemToggle");
+            toggle.isOn = true;
+            row.OnSelected(toggle);
+            Host.Run(() => Field<UnityEngine.UI.Button>(assign, "ButtonAddProduct").interactable);
+            assign.OnQtyAdd();
+            assign.OnAddProduct();
+            Host.Run(() => ProductService.GetAllProductAssignments(wall)?.ContainsKey(bulb) == true);
+            Assert.Equal(2, ProductService.GetAllProductAssignments(wall)[bulb].quantity);
+
+            BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
+            Popup<ProductExplorer>().OnOpenProductsReport();
+            var report = Popup<ProductsReport>();
+            Host.Run(() => report.GetComponentsInChildren<ProductItem>().Any(r => Field<TMP_Text>(r, "ModelName").text == "Bulb"));
+            var folder = Path.Combine(m_App.Data, "report");
+            Directory.CreateDirectory(folder);
+            System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", folder);
+            report.ExportToCSV();
+            System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
+            Assert.StartsWith("2,", File.ReadAllLines(Path.Combine(folder, "assigned-products.csv")).Single(l => l.EndsWith(",Bulb,Bulb,M-1")));
+        }
+
+        [Fact]
+        public void AProductWithoutItsModelNumberCannotBeCreated()
+        {
+            Floor();
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ProductsCreate");
+            var create = Popup<ProductsCreate>();
+            create.OnBrandNameChange(Type(create, "BrandName", "Acme"));
+            create.OnBrandCodeChange(Type(create, "BrandCode", "AC"));
+            create.OnModelNameChange(Type(create, "ModelName", "Fan"));
+            var button = Field<UnityEngine.UI.Button>(create, "ButtonCreateProduct");
+            Host.Run(() => Object.FindObjectOfType<ProductsCreate>() == create && Field<TMP_Dropdown>(create, "Category").options.Count > 0);
+            Assert.False(button.interactable);
+            create.OnModelNumberChange(Type(create, "ModelNumber", "F-1"));
+            Assert.True(button.interactable);
+            create.OnClose();
         }
     }
 }

@@ -17,42 +17,11 @@ namespace Program.Tests
     /// <summary>
     /// The navigator after login: the card grid, and the popups that create, edit, delete, copy, move and share nodes.
     /// </summary>
-    public class NavigatorTests : IClassFixture<NavigatorTests.App>
+    public class NavigatorTests : IClassFixture<AppHost>
     {
-        /// <summary>
-        /// The app started by AppHost on the statics a fresh process starts with, where an earlier class left them: the
-        /// user record (a logout empties it), the nodes, the popup database (its prefabs went with the earlier scenes),
-        /// the metadata flags (an earlier class loaded other roles), and REST's logout listener and tasks (bound to the
-        /// earlier event manager and frame loop).
-        /// </summary>
-        public sealed class App : System.IDisposable
-        {
-            public readonly AppHost Host;
-            public App()
-            {
-                UserData.User = new RestService.UserEntity();
-                UserData.UINodes = UserData.MENodes = null;
-                UserData.CurrentNode = UserData.CurrentWorkspaceNode = UserData.CurrentFolderNode = UserData.CurrentProjectNode = UserData.CurrentFloorNode = null;
-                Reset(typeof(PopupManager), "LocalInstance", null);
-                Reset(typeof(RestService.NORMETOEndpoints), "GotMetaDataTables", false);
-                Reset(typeof(RestService.NORMETOEndpoints), "GotTaxonomyTables", false);
-                Reset(typeof(REST), "ForceLogoutTask", null);
-                Reset(typeof(REST), "BatchTask", null);
-                Host = new AppHost();
-                var messenger = new DraraVel.Eventing.ODD_Messenger();
-                messenger.AddMessageListener(REST.LogOut_RunAllBatchRoutes, "LOGOUT_RUN_ALL_BATCH_ROUTES", "", "");
-                Reset(typeof(REST), "Messenger", messenger);
-            }
-
-            static void Reset(System.Type type, string field, object value) =>
-                type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
-
-            public void Dispose() => Host.Dispose();
-        }
-
         readonly AppHost m_App;
 
-        public NavigatorTests(App app) { m_App = app.Host; }
+        public NavigatorTests(AppHost app) { m_App = app; }
 
         /// <summary>What the server holds, read with the app's own session.</summary>
         System.Text.Json.Nodes.JsonNode Server(string path) => m_App.Get(path, m_Token);
@@ -60,16 +29,17 @@ namespace Program.Tests
         string m_Token;
 
         /// <summary>A new account whose profile has a name (set up as the account setup leaves it), logged in through the app.</summary>
-        void SignedIn()
+        string SignedIn()
         {
             var email = m_App.NewAccount();
             var session = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
             m_Token = (string)session["access_token"];
-            var patch = new HttpRequestMessage(HttpMethod.Patch, $"{m_App.Url}/users/{session["user_id"]}") { Content = new StringContent("{\"given_name\":\"Ada\"}", Encoding.UTF8, "application/json") };
+            var patch = new HttpRequestMessage(HttpMethod.Patch, $"{m_App.Url}/users/{session["user_id"]}") { Content = new StringContent("{\"given_name\":\"Ada\",\"isInitialized\":true}", Encoding.UTF8, "application/json") };
             patch.Headers.Add("Cookie", "accessToken=" + m_Token);
             using (var http = new HttpClient(new HttpClientHandler { UseCookies = false })) Task.Run(() => http.SendAsync(patch)).Result.EnsureSuccessStatusCode();
             LogIn(email, Password);
             Host.Run(() => Loaded(email), 20);
+            return email;
         }
 
         static TMP_InputField Input(string text) => new GameObject("Input").AddComponent<TMP_InputField>().Also(i => i.text = text);
@@ -89,29 +59,19 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ANewProjectAndAFloorInsideItAreCreatedOnTheServer()
+        public void ANewProjectIsCreatedOnTheServerAndOpensFromItsCard()
         {
             SignedIn();
-            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "CreateProject_Project");
-            var popup = Popup<PopupCreateProject_Project>();
-            popup.SetProjectName(Input("House"));
-            popup.CreateProjectButton();
-            ProjectCard card = null;
-            Host.Run(() => (card = Object.FindObjectsOfType<ProjectCard>().FirstOrDefault(c => c.Node?.Title == "House")) != null);
-            Host.Run(() => !PopupManager.IsPopupVisible("CreateProject_Project"));
+            var project = NewProject("House");
+            var stored = Server($"/projects/{project}")["projects"][0];
+            Assert.Equal("House", (string)stored["name"]);
+            Assert.Equal(UserData.CurrentWorkspaceNode.UuId, (string)stored["workspaceId"]);
 
-            card.EditFloors();
-            Host.Run(() => UserData.CurrentProjectNode?.UuId == card.Node.UuId && !PopupManager.IsPopupVisible("ProgressBar"));
-            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "NewFloor");
-            var floor = Popup<PopupNewFloor>();
-            floor.SetFloorName(Input("Ground"));
-            floor.CreateEmptyFloorPlan();
-            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["body"] ?? "").Contains("Ground")));
-            var floors = Server($"/projects/{card.Node.UuId}/floors")["floors"].AsArray();
-            Assert.Equal("Ground", (string)floors.Single()["name"]);
-            // The blank plan is the empty floor's image.
-            Host.Run(() => m_App.Requests("POST").Any(r => ((string)r["path"]).EndsWith($"/floor/{floors[0]["id"]}")));
-            Assert.Equal(new[] { "Residential", "NewBuild" }, new[] { card.Node.ProjectProperty.ToString(), card.Node.ProjectPurpose.ToString() });
+            // Opened from its card, it lists its floors and becomes the breadcrumb's last step (a floor made in it is the editor's test).
+            Card<ProjectCard>("House").EditFloors();
+            Host.Run(() => NavUI.Instance.GetComponentsInChildren<NavUIButton>().Any(b => b.Node.UuId == project));
+            Assert.Equal(project, UserData.CurrentProjectNode.UuId);
+            Assert.Contains(m_App.Requests("GET", $"/projects/{project}/floors"), r => true);
         }
 
         [Fact]
@@ -212,6 +172,39 @@ namespace Program.Tests
             Assert.True(AppHost.LoginShown);
         }
 
+        [Fact]
+        public void SearchShowsTheCardsWhoseNameMatchesAndTheTypeNarrowsThem()
+        {
+            SignedIn();
+            NewFolder("Plans");
+            NewFolder("Bills");
+            NewProject("Planner");
+            var search = Object.FindObjectOfType<SearchFiltering>();
+            search.OnInputChange(Type(search, "InputSearch", "PLAN"));
+            Host.Run(() => Shown("Plans") && Shown("Planner") && !Shown("Bills"));
+            var type = search.transform.Find("TypeFilter/TypeDropdownWorkspace").GetComponent<TMP_Dropdown>();
+            type.value = 2;
+            search.OnDropdownChange(type);
+            Host.Run(() => !Shown("Plans") && Shown("Planner"));
+            search.ResetSearch();
+            Host.Run(() => !Shown("Bills") && Shown("Planner"));
+        }
+
+        [Fact]
+        public void BuyingAProWorkspaceOpensTheCheckoutPageAndWaitsUnpaid()
+        {
+            var email = SignedIn();
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "ProWorkspace");
+            Popup<Workspaces.ProInstructions>().OnClick();
+            var buy = Popup<Workspaces.CreateProWorkspace>();
+            buy.OnClick();
+            Assert.EndsWith("/checkout?email=" + System.Uri.EscapeDataString(email), Application.OpenedURLs.Last());
+            Assert.True(AppHost.Shown(buy, "Waiting") && !AppHost.Shown(buy, "MainPanel"));
+            Assert.Equal(new[] { "Personal" }, Server($"/users/{UserData.User.id}/workspaces")["workspaces"].AsArray().Select(w => (string)w["type"]));
+        }
+
+        static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;
+
         string NewProject(string name)
         {
             DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "CreateProject_Project");
@@ -219,7 +212,7 @@ namespace Program.Tests
             popup.SetProjectName(Input(name));
             popup.CreateProjectButton();
             var id = Card<ProjectCard>(name).Node.UuId;
-            Host.Run(() => !PopupManager.IsPopupVisible("CreateProject_Project"));
+            Host.Run(() => Object.FindObjectOfType<PopupCreateProject_Project>() == null);
             return id;
         }
 
@@ -229,7 +222,9 @@ namespace Program.Tests
             var popup = Popup<PopupNewFolder>();
             popup.SetFolderName(Input(name));
             popup.CreateFolder();
-            return Card<FolderCard>(name).Node.UuId;
+            var id = Card<FolderCard>(name).Node.UuId;
+            Host.Run(() => Object.FindObjectOfType<PopupNewFolder>() == null);
+            return id;
         }
 
         static T Card<T>(string title) where T : BaseCard

@@ -53,6 +53,8 @@ namespace Program.Tests
             var email = app.NewAccount();
             var server = app.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
             string token = (string)server["access_token"], workspace = (string)app.Get($"/users/{server["user_id"]}/workspaces", token)["workspaces"][0]["id"];
+            // The account is set up (named and initialized), so the account setup popup doesn't open over the editor.
+            app.Patch($"/users/{server["user_id"]}", "{\"given_name\":\"Ada\",\"isInitialized\":true}", token);
             var project = (string)app.Post($"/workspaces/{workspace}/projects", $"{{\"id\":\"{Guid.NewGuid()}\",\"name\":\"House\",\"workspaceId\":\"{workspace}\"}}", token)["projects"][0]["id"];
             LogIn(email, Password);
             Host.Run(() => Loaded(email), 20);

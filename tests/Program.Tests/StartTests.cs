@@ -94,6 +94,8 @@ namespace Program.Tests
 
         public JsonNode Delete(string path, string token = null) => Send(HttpMethod.Delete, path, null, token);
 
+        public JsonNode Patch(string path, string json, string token = null) => Send(HttpMethod.Patch, path, json, token);
+
         public void ClearRequests() => Send(HttpMethod.Delete, "/test-admin/requests", null, null);
 
         JsonNode Send(HttpMethod method, string path, string json, string token)

@@ -24,12 +24,8 @@ namespace Start
 					// Its image button takes the cropper's result.
 					Set(popup.GetComponentInChildren<Bubbles_UI.UploadImage>(true), "UseUpdateNodeImage", true);
 				}
-				if (Object.FindObjectOfType<TextureManager>() == null)
-					Create<TextureManager>("TextureManager", t => { Set(t, "DefaultFolder", BlankSprite()); Set(t, "DefaultProject", BlankSprite()); });
-			};
-			area.UI += canvas =>
-			{
-				if (Object.FindObjectOfType<CardFactory>() == null) Create<CardFactory>("CardFactory", c => c.transform.SetParent(canvas, false));
+				// The node image cache, with its blank folder and project images.
+				Create<TextureManager>("TextureManager", t => { Set(t, "DefaultFolder", BlankSprite()); Set(t, "DefaultProject", BlankSprite()); });
 			};
 			area.ME += () =>
 			{

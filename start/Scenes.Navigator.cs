@@ -34,7 +34,6 @@ namespace Start
 
 			area.Main += () =>
 			{
-				if (Object.FindObjectOfType<TextureManager>() == null) Create<TextureManager>("TextureManager");
 				// Opens the project a scanned QR code or a deep link names.
 				Create<QRManager>("QRManager");
 				// The Pro workspace's buy button is coloured through its image.
@@ -72,6 +71,8 @@ namespace Start
 				{
 					f.transform.SetParent(canvas, false);
 					Set(f, "CardView", view);
+					// The global create menu is the canvas's own.
+					Set(f, "GlobalButtonFrame", canvas.GetComponentInChildren<Bubbles.GlobalButtonFrame>(true));
 					Set(f, "ProjectCardPrefab", Prefab<ProjectCard>("ProjectCard").gameObject);
 					Set(f, "FolderCardPrefab", Prefab<FolderCard>("FolderCard").gameObject);
 					Set(f, "FloorCardPrefab", Prefab<FloorCard>("FloorCard").gameObject);

@@ -40,7 +40,6 @@ namespace Start
 
 			area.Main += () =>
 			{
-				if (Object.FindObjectOfType<TextureManager>() == null) Create<TextureManager>("TextureManager");
 				ShellPopup<CreateWorkspace>("AccountSetup", setup =>
 				{
 					// Four page buttons and the two overlays of the image page.

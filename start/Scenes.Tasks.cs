@@ -28,6 +28,7 @@ namespace Start
 			area.Popups.Add(("TasksFilter", typeof(TasksFilterPopup)));
 			area.Popups.Add(("ManagePeople", typeof(ManagePeople)));
 			area.Popups.Add(("InviteViaEmail", typeof(InviteViaEmail)));
+			area.Popups.Add(("Bubble", typeof(PopupCreateBubble)));
 			area.Main += () =>
 			{
 				// One chat channel object per Pro workspace, made from a prefab under the networking manager.
@@ -69,6 +70,21 @@ namespace Start
 						view.transform.Find(button).SetParent(Child(view, button + "Row"), false);
 					var dueDate = view.transform.Find("DueDateDropdown").GetComponent<DatePickerDropDownTextMeshPro>();
 					dueDate.Label = Child(dueDate, "Label").gameObject.AddComponent<TextMeshProUGUI>();
+				});
+				// A smart icon's popup: its submenus (the fifth for tasks, the seventh for chat) and the icon's own task list,
+				// which listens from the popup's first frame on.
+				InPopup<PopupCreateBubble>("Bubble", (view, bubble) =>
+				{
+					var menus = Enumerable.Range(0, 7).Select(i => Child(view, i == 4 ? "Tasks" : i == 6 ? "Chat" : "SubMenu" + i).gameObject).ToList();
+					Set(bubble, "SubMenus", menus);
+					Set(bubble, "SettingsTitles", menus.Select(m => m.name).ToList());
+					Set(bubble, "MiscBubbleTypes", Many<Toggle>(view, "MiscBubbleType", 3));
+					Set(bubble, "ProductText", Enumerable.Range(0, 2).Select(i => Child(view, "ProductText" + i).gameObject).ToArray());
+					var tasks = Child(view, "TaskTracker").gameObject.AddComponent<TaskTrackerTasks>();
+					Set(tasks, "TaskPrefab", task.gameObject);
+					Set(tasks, "GetTaskMaxRetry", 3);
+					Set(tasks, "GetTasksRetryWait", new[] { 5f, 10f, 20f });
+					Wire(tasks, 0);
 				});
 				InPopup<TasksFilterPopup>("TasksFilter", (view, filter) =>
 				{

@@ -258,6 +258,20 @@ namespace Program.Tests
                 nodeTypeId = RoleData.GetNodeTypeIdByName(nodeType), assigneeId = colleague, requesterId = UserData.User.id, statusId = TaskTrackerModel.TaskStatusLookUpByName("To Do").Item1,
                 priorityId = TaskTrackerModel.TaskPriorityLookUpByName(priority).Item1, dueDate = due, createDate = "2026-03-01T00:00:00+00:00", categories = new() }), Token);
 
+        /// <summary>A floor with a colleague and a smart icon placed from another device, opened again; the colleague and the icon.</summary>
+        (string colleague, string icon) FloorWithIcon()
+        {
+            var colleague = FloorWithColleague();
+            var floor = UserData.CurrentFloorNode;
+            var icon = Guid.NewGuid().ToString();
+            m_App.Post($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/batch", $"{{\"smartIcons\":[{{\"id\":\"{icon}\",\"name\":\"Misc_Bubble\",\"position\":\"AACAvwrXozwAAIBA\",\"rotation\":\"AAAAAAAAAAAAAAAAAACAPw==\",\"floorId\":\"{floor.UuId}\"}}]}}", Token);
+            // Opened again, the floor comes with the icon and the colleague among its members.
+            ExitFloor();
+            DesignWithBubblesService.Instance.StandAloneOpenME(UserData.CurrentWorkspaceNode.UuId, floor.UuId);
+            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>() != null, 30);
+            return (colleague, icon);
+        }
+
         static TMP_Dropdown Choose(Component popup, string dropdown, string option)
         {
             var d = Field<TMP_Dropdown>(popup, dropdown);
@@ -341,17 +355,38 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ATaskMadeInASmartIconsPopupIsStoredForTheIconAndListedThere()
+        {
+            var (colleague, icon) = FloorWithIcon();
+            var controller = UnityEngine.Object.FindObjectsOfType<BaseBubbleNodeController>().Single(c => c.NodeSyncComponent?.Node?.UuId == icon);
+            controller.EditMarker();
+            var bubble = Popup<PopupCreateBubble>();
+            Field<Toggle>(bubble, "ToggleTasks").isOn = true;
+            bubble.SetSubMenu(4);
+            var tasks = bubble.GetComponentInChildren<TaskTrackerTasks>();
+            Host.Run(() => Field<Button>(tasks, "ButtonNewTask").interactable && Shown(tasks, "NoTasks"));
+
+            tasks.OnNewTask();
+            var edit = EditPopup();
+            edit.OnNameChange(Type(edit, "inputName", "Aim the camera"));
+            edit.OnAssignToChange(Choose(edit, "DropdownAssignment0", "Bea Ortiz"));
+            edit.OnCreateTask();
+            Host.Run(() => !PopupManager.IsPopupVisible("TaskTracker_EditTask"));
+
+            var task = m_App.Get($"/tasks/by-node/{icon}", Token)["tasks"].AsArray().Single();
+            Assert.Equal(("Aim the camera", RoleData.GetNodeTypeIdByName("SmartIcon"), colleague), ((string)task["name"], (string)task["nodeTypeId"], (string)task["assigneeId"]));
+            var content = Field<Transform>(tasks, "TaskContent");
+            Host.Run(() => content.GetComponentsInChildren<TaskTrackerTask>().Length == 1 && !Shown(tasks, "NoTasks"));
+            Assert.Equal("Aim the camera", Field<TextMeshProUGUI>(content.GetComponentInChildren<TaskTrackerTask>(), "TMP_TaskName").text);
+            bubble.PopupHide();
+            ExitFloor();
+        }
+
+        [Fact]
         public void TheTasksFilterShowsTheFloorsTasksByPriorityOrPastDueHighlightsTheirIconAndRemembersTheChoice()
         {
-            var colleague = FloorWithColleague();
+            var (colleague, icon) = FloorWithIcon();
             var floor = UserData.CurrentFloorNode;
-            // A smart icon on the floor, placed from another device.
-            var icon = Guid.NewGuid().ToString();
-            m_App.Post($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/batch", $"{{\"smartIcons\":[{{\"id\":\"{icon}\",\"name\":\"Misc_Bubble\",\"position\":\"AACAvwrXozwAAIBA\",\"rotation\":\"AAAAAAAAAAAAAAAAAACAPw==\",\"floorId\":\"{floor.UuId}\"}}]}}", Token);
-            // Opened again, the floor comes with the colleague among its members.
-            ExitFloor();
-            DesignWithBubblesService.Instance.StandAloneOpenME(UserData.CurrentWorkspaceNode.UuId, floor.UuId);
-            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>() != null, 30);
             StoredTask(floor, colleague, "Wire the lights", "High", "2099-03-05T00:00:00+00:00", icon, "SmartIcon");
             StoredTask(floor, colleague, "Order chairs", "Low", "2020-03-05T00:00:00+00:00");
 

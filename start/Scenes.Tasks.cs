@@ -92,6 +92,12 @@ namespace Start
 					Set(filter, "Dropdowns", Options(Many<TMP_Dropdown>(view, "Dropdown", 4), new string[0], new[] { "All", "Past Due" }, new[] { "All" }.Concat(TaskPriorities), new[] { "All" }.Concat(TaskStatuses)));
 				});
 			};
+			// What is shared with the user, one card each; fetching it also joins the chat channels of those workspaces.
+			area.UI += canvas => Create<SharedWithMe>("SharedWithMe", v =>
+			{
+				v.transform.SetParent(canvas, false);
+				Set(v, "SharedCardPrefab", Prefab<SharedFileCard>("SharedFileCard").gameObject);
+			});
 			area.ME += () => Create<TaskTrackerFilterManager>("TaskTrackerFilterManager", f =>
 			{
 				Set(f, "GetFloorTaskMaxRetry", 3);

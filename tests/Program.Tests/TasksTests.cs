@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Text;
 using Bubbles;
 using Bubbles_ME;
+using DraraVel.Context;
 using DraraVel.Eventing;
 using DraraVel.Network;
 using FendaTo.Framework;
@@ -61,13 +62,20 @@ namespace Program.Tests
             var workspace = (string)m_App.Get($"/users/{id}/workspaces", token)["workspaces"][0]["id"];
             m_App.Post($"/test-admin/workspaces/{workspace}/pro");
             before?.Invoke(workspace);
+            LogInSubscribed(email, workspace);
+            return workspace;
+        }
+
+        /// <summary>Logs in through PopupLogin, takes the step that opens the channel if any, and waits until it is subscribed.</summary>
+        static void LogInSubscribed(string email, string channel, Action open = null)
+        {
             var subscribed = false;
             var messenger = new ODD_Messenger();
-            messenger.AddMessageListener((f, p) => subscribed |= (string)p[0] == workspace, "NETChannelSubscribed");
+            messenger.AddMessageListener((f, p) => subscribed |= (string)p[0] == channel, "NETChannelSubscribed");
             LogIn(email, Password);
+            if (open != null) { Host.Run(() => Loaded(email), 20); open(); }
             Host.Run(() => Loaded(email) && subscribed, 20);
             messenger.Destroy();
-            return workspace;
         }
 
         /// <summary>The chat of the workspace's crumb, from its dropdown.</summary>
@@ -191,6 +199,22 @@ namespace Program.Tests
             var member = m_App.Get($"/nodes/{workspace}/members", token)["nodeMembers"]["members"].AsArray().Single(m => (string)m["EmailAddress"] == colleague);
             Assert.Equal(RoleData.GetRoleIdByName("Workspace", RoleData.eRoleLevel.Editor), (string)member["RoleID"]);
             people.Close();
+        }
+
+        [Fact]
+        public void AProjectSharedFromAProWorkspaceConnectsTheMemberToThatWorkspacesChatChannel()
+        {
+            var (owner, ownerToken) = ServerLogIn(m_App.NewAccount());
+            var workspace = (string)m_App.Get($"/users/{owner}/workspaces", ownerToken)["workspaces"][0]["id"];
+            m_App.Post($"/test-admin/workspaces/{workspace}/pro");
+            var project = (string)m_App.Post($"/workspaces/{workspace}/projects", $"{{\"name\":\"Office\",\"workspaceId\":\"{workspace}\"}}", ownerToken)["projects"][0]["id"];
+            var email = m_App.NewAccount();
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{ServerLogIn(email).id}\"}}", ownerToken);
+
+            // The member's own workspace is personal: the navigator's shared-with-me view, once opened, connects and subscribes.
+            LogInSubscribed(email, workspace, () => BasicContext.SendMessage("SharedWithMeButtonClicked"));
+            Assert.Equal("Project Office - Workspace Id " + workspace, UnityEngine.Object.FindObjectsOfType<ChatChannelSubscriber>().Single().name);
+            BasicContext.SendMessageImmediate("CloseShareWithMeView", false);
         }
 
         [Fact]

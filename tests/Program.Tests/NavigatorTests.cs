@@ -203,6 +203,20 @@ namespace Program.Tests
             Assert.Equal(new[] { "Personal" }, Server($"/users/{UserData.User.id}/workspaces")["workspaces"].AsArray().Select(w => (string)w["type"]));
         }
 
+        [Fact]
+        public void AFloorIsRenamedFromItsCardsSettings()
+        {
+            var floor = EditorTests.OpenNewFloor(m_App);
+            EditorTests.CloseFloor();
+            m_Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            Card<FloorCard>("Ground floor").EditFloor("");
+            var settings = Popup<PopupEditFloor>();
+            settings.SetName(Type(settings, "FloorName", "Attic"));
+            settings.OnClose();
+            Host.Run(() => (string)Server($"/floors/{floor.UuId}")["floors"][0]["name"] == "Attic");
+            Host.Run(() => !PopupManager.IsPopupVisible("EditFloor") && Field<TextMeshProUGUI>(Card<FloorCard>("Attic"), "FloorName").text == "Attic");
+        }
+
         static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;
 
         string NewProject(string name)

@@ -30,6 +30,7 @@ namespace Start
 				("InviteFromWorkspace", typeof(InviteFromWorkspace)),
 				("ProWorkspace", typeof(Workspaces.ProInstructions)),
 				("CreateProWorkspace", typeof(Workspaces.CreateProWorkspace)),
+				("WorkspacesMenu", typeof(WorkspacesMenu)),
 			});
 
 			area.Main += () =>
@@ -42,6 +43,14 @@ namespace Start
 					var button = Child(buy, "BuyButton").gameObject.AddComponent<UnityEngine.UI.Button>();
 					button.image = button.gameObject.AddComponent<UnityEngine.UI.Image>();
 					Set(buy, "Button", button);
+				}
+				// The workspaces menu holds the list of workspaces to switch to, one row per workspace.
+				var row = Prefab<Bubbles.Popups.Settings.PopupWorkspaceSettingsItem>("WorkspaceItem");
+				foreach (var menu in PopupScripts<WorkspacesMenu>("WorkspacesMenu"))
+				{
+					var list = Child(menu, "WorkspaceSettings").gameObject.AddComponent<Bubbles.Popups.Settings.PopupWorkspaceSettings>();
+					Set(list, "WorkspaceItemPrefab", row.gameObject);
+					Wire(list, 0);
 				}
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");

@@ -29,9 +29,9 @@ namespace Program.Tests
         string m_Token;
 
         /// <summary>A new account whose profile has a name (set up as the account setup leaves it), logged in through the app.</summary>
-        string SignedIn()
+        string SignedIn(string email = null)
         {
-            var email = m_App.NewAccount();
+            email ??= m_App.NewAccount();
             var session = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
             m_Token = (string)session["access_token"];
             var patch = new HttpRequestMessage(HttpMethod.Patch, $"{m_App.Url}/users/{session["user_id"]}") { Content = new StringContent("{\"given_name\":\"Ada\",\"isInitialized\":true}", Encoding.UTF8, "application/json") };
@@ -215,6 +215,31 @@ namespace Program.Tests
             settings.OnClose();
             Host.Run(() => (string)Server($"/floors/{floor.UuId}")["floors"][0]["name"] == "Attic");
             Host.Run(() => !PopupManager.IsPopupVisible("EditFloor") && Field<TextMeshProUGUI>(Card<FloorCard>("Attic"), "FloorName").text == "Attic");
+        }
+
+        [Fact]
+        public void AnotherWorkspaceIsChosenFromTheWorkspacesMenuAndItsProjectsAreShown()
+        {
+            // The user's own workspace holds a project; a colleague's Pro workspace, that the user is a member of, opens first.
+            var session = m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}");
+            string token = (string)session["access_token"], pro = (string)m_App.Get($"/users/{session["user_id"]}/workspaces", token)["workspaces"][0]["id"];
+            m_App.Post($"/test-admin/workspaces/{pro}/pro");
+            var email = m_App.NewAccount();
+            var mine = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
+            var workspace = (string)m_App.Get($"/users/{mine["user_id"]}/workspaces", (string)mine["access_token"])["workspaces"][0]["id"];
+            m_App.Post($"/workspaces/{workspace}/projects", $"{{\"name\":\"Office\",\"workspaceId\":\"{workspace}\"}}", (string)mine["access_token"]);
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{pro}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{mine["user_id"]}\"}}", token);
+            SignedIn(email);
+            Assert.Equal(pro, UserData.CurrentWorkspaceNode.UuId);
+
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "WorkspacesMenu");
+            var menu = Popup<WorkspacesMenu>();
+            Bubbles.Popups.Settings.PopupWorkspaceSettingsItem row = null;
+            Host.Run(() => (row = menu.GetComponentsInChildren<Bubbles.Popups.Settings.PopupWorkspaceSettingsItem>().FirstOrDefault(r => r.Node.UuId == workspace)) != null);
+            row.SelectedWorkspaceButton();
+            Card<ProjectCard>("Office");
+            Assert.Equal(workspace, UserData.CurrentWorkspaceNode.UuId);
+            Host.Run(() => !PopupManager.IsPopupVisible("WorkspacesMenu"));
         }
 
         static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;

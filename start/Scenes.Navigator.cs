@@ -65,6 +65,10 @@ namespace Start
 
 			area.UI += canvas =>
 			{
+				// The breadcrumb's dropdown: its delete button shows to who may delete the node, its sharing button only in a Pro workspace.
+				var crumb = (NavUIButton)typeof(NavUI).GetField("ButtonPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(canvas.GetComponentInChildren<NavUI>());
+				Restricted(crumb, "DeleteButton", false, BubblesPermissions.Action.ActionType.FolderDelete, BubblesPermissions.Action.ActionType.ProjectDelete);
+				Restricted(crumb, "SharingButton", true, BubblesPermissions.Action.ActionType.FolderOpenSharing, BubblesPermissions.Action.ActionType.ProjectOpenSharing);
 				// The card grid: one prefab per node type, built into the grid's content by the factory.
 				var view = Create<CardView>("CardView", v => { v.transform.SetParent(canvas, false); v.gameObject.AddComponent<UnityEngine.UI.Image>(); });
 				Create<EmptyCardViewController>("EmptyCardView", e => e.transform.SetParent(canvas, false));
@@ -87,6 +91,16 @@ namespace Start
 					Set(f, "FloorCardPrefab", Prefab<FloorCard>("FloorCard").gameObject);
 				});
 			};
+		}
+
+		static void Restricted(NavUIButton crumb, string name, bool proOnly, params BubblesPermissions.Action.ActionType[] actions)
+		{
+			var button = Child(crumb.transform.Find("DropDown"), name).gameObject;
+			button.AddComponent<UnityEngine.UI.Button>();
+			button.AddComponent<UnityEngine.UI.Image>();
+			var restricted = button.AddComponent<BubblesPermissions.PermissionRestrictedButton>();
+			Set(restricted, "ProWorkspaceOnly", proOnly);
+			Set(restricted, "StateRestrictions", new List<BubblesPermissions.PermissionRestrictedButton.PermissionRestrictedState> { new() { action = BubblesPermissions.PermissionRestrictedButton.PermissionRestrictedState.RestrictedStateType.IsVisible, permissionRequirements = actions.ToList() } });
 		}
 
 		/// <summary>The script of a popup's prefab, in each of its layouts (what its inspector holds).</summary>

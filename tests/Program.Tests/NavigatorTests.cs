@@ -242,6 +242,21 @@ namespace Program.Tests
             Host.Run(() => !PopupManager.IsPopupVisible("WorkspacesMenu"));
         }
 
+        [Fact]
+        public void TheBreadcrumbsDeleteButtonShowsToTheOwnerAndItsSharingButtonOnlyInAProWorkspace()
+        {
+            SignedIn();
+            var folder = NewFolder("Plans");
+            Card<FolderCard>("Plans").ShowFolderContent();
+            NavUIButton crumb = null;
+            Host.Run(() => (crumb = NavUI.Instance.GetComponentsInChildren<NavUIButton>().FirstOrDefault(b => b.Node.UuId == folder)) != null);
+            var delete = crumb.transform.Find("DropDown/DeleteButton");
+            crumb.DropDownToggle();
+            Host.Run(() => delete.GetComponent<UnityEngine.UI.Button>().interactable);
+            Assert.True(delete.GetComponent<UnityEngine.UI.Image>().enabled);
+            Assert.False(crumb.transform.Find("DropDown/SharingButton").gameObject.activeSelf);
+        }
+
         static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;
 
         string NewProject(string name)

@@ -31,6 +31,7 @@ namespace Start
 				("ProWorkspace", typeof(Workspaces.ProInstructions)),
 				("CreateProWorkspace", typeof(Workspaces.CreateProWorkspace)),
 				("WorkspacesMenu", typeof(WorkspacesMenu)),
+				("TransferOwnership", typeof(TransferOwnershipPopup)),
 			});
 
 			area.Main += () =>

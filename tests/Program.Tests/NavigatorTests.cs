@@ -257,6 +257,24 @@ namespace Program.Tests
             Assert.False(crumb.transform.Find("DropDown/SharingButton").gameObject.activeSelf);
         }
 
+        [Fact]
+        public void AProjectsOwnershipIsTransferredToAMember()
+        {
+            var colleague = (string)m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}")["user_id"];
+            SignedIn();
+            var project = NewProject("House");
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{colleague}\"}}", m_Token);
+            string Role(string user) => (string)Server($"/nodes/{project}/members")["nodeMembers"]["members"].AsArray().OrderByDescending(m => (bool)m["IsExplicit"]).First(m => (string)m["UserID"] == user)["RoleID"];
+            // The user owns it through the workspace.
+            var owner = Role(UserData.User.id);
+            Assert.NotEqual(owner, Role(colleague));
+
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "TransferOwnership", project, colleague);
+            Popup<TransferOwnershipPopup>().Submit();
+            Host.Run(() => Role(colleague) == owner);
+            Host.Run(() => !PopupManager.IsPopupVisible("TransferOwnership"));
+        }
+
         static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;
 
         string NewProject(string name)

@@ -246,10 +246,10 @@ namespace Program.Tests
         public void TheBreadcrumbsDeleteButtonShowsToTheOwnerAndItsSharingButtonOnlyInAProWorkspace()
         {
             SignedIn();
-            var folder = NewFolder("Plans");
-            Card<FolderCard>("Plans").ShowFolderContent();
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditFloors();
             NavUIButton crumb = null;
-            Host.Run(() => (crumb = NavUI.Instance.GetComponentsInChildren<NavUIButton>().FirstOrDefault(b => b.Node.UuId == folder)) != null);
+            Host.Run(() => (crumb = NavUI.Instance.GetComponentsInChildren<NavUIButton>().FirstOrDefault(b => b.Node.UuId == project)) != null);
             var delete = crumb.transform.Find("DropDown/DeleteButton");
             crumb.DropDownToggle();
             Host.Run(() => delete.GetComponent<UnityEngine.UI.Button>().interactable);

@@ -30,6 +30,8 @@ namespace Start
 				("InviteFromWorkspace", typeof(InviteFromWorkspace)),
 				("ProWorkspace", typeof(Workspaces.ProInstructions)),
 				("CreateProWorkspace", typeof(Workspaces.CreateProWorkspace)),
+				("WorkspacesMenu", typeof(WorkspacesMenu)),
+				("TransferOwnership", typeof(TransferOwnershipPopup)),
 			});
 
 			area.Main += () =>
@@ -42,6 +44,14 @@ namespace Start
 					var button = Child(buy, "BuyButton").gameObject.AddComponent<UnityEngine.UI.Button>();
 					button.image = button.gameObject.AddComponent<UnityEngine.UI.Image>();
 					Set(buy, "Button", button);
+				}
+				// The workspaces menu holds the list of workspaces to switch to, one row per workspace.
+				var row = Prefab<Bubbles.Popups.Settings.PopupWorkspaceSettingsItem>("WorkspaceItem");
+				foreach (var menu in PopupScripts<WorkspacesMenu>("WorkspacesMenu"))
+				{
+					var list = Child(menu, "WorkspaceSettings").gameObject.AddComponent<Bubbles.Popups.Settings.PopupWorkspaceSettings>();
+					Set(list, "WorkspaceItemPrefab", row.gameObject);
+					Wire(list, 0);
 				}
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
@@ -56,6 +66,10 @@ namespace Start
 
 			area.UI += canvas =>
 			{
+				// The breadcrumb's dropdown: its delete button shows to who may delete the node, its sharing button only in a Pro workspace.
+				var crumb = (NavUIButton)typeof(NavUI).GetField("ButtonPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(canvas.GetComponentInChildren<NavUI>());
+				Restricted(crumb, "DeleteButton", false, BubblesPermissions.Action.ActionType.FolderDelete, BubblesPermissions.Action.ActionType.ProjectDelete);
+				Restricted(crumb, "SharingButton", true, BubblesPermissions.Action.ActionType.FolderOpenSharing, BubblesPermissions.Action.ActionType.ProjectOpenSharing);
 				// The card grid: one prefab per node type, built into the grid's content by the factory.
 				var view = Create<CardView>("CardView", v => { v.transform.SetParent(canvas, false); v.gameObject.AddComponent<UnityEngine.UI.Image>(); });
 				Create<EmptyCardViewController>("EmptyCardView", e => e.transform.SetParent(canvas, false));
@@ -78,6 +92,16 @@ namespace Start
 					Set(f, "FloorCardPrefab", Prefab<FloorCard>("FloorCard").gameObject);
 				});
 			};
+		}
+
+		static void Restricted(NavUIButton crumb, string name, bool proOnly, params BubblesPermissions.Action.ActionType[] actions)
+		{
+			var button = Child(crumb.transform.Find("DropDown"), name).gameObject;
+			button.AddComponent<UnityEngine.UI.Button>();
+			button.AddComponent<UnityEngine.UI.Image>();
+			var restricted = button.AddComponent<BubblesPermissions.PermissionRestrictedButton>();
+			Set(restricted, "ProWorkspaceOnly", proOnly);
+			Set(restricted, "StateRestrictions", new List<BubblesPermissions.PermissionRestrictedButton.PermissionRestrictedState> { new() { action = BubblesPermissions.PermissionRestrictedButton.PermissionRestrictedState.RestrictedStateType.IsVisible, permissionRequirements = actions.ToList() } });
 		}
 
 		/// <summary>The script of a popup's prefab, in each of its layouts (what its inspector holds).</summary>

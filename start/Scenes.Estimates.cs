@@ -25,6 +25,9 @@ namespace Start
 				("MessageWithOptions", typeof(MessageWithOptions)),
 				("ProductSetCreate", typeof(ProductSetCreate)),
 				("AssignProduct", typeof(AssignProduct)),
+				("AssignProductSet", typeof(AssignProductSet)),
+				("ProductAssignedEdit", typeof(ProductAssignedEdit)),
+				("GenericMessagePopup", typeof(GenericMessagePopup)),
 				("CopyProductSet", typeof(CopyProductSet)),
 				("NodeProducts", typeof(NodeProducts)),
 				("ProductsReport", typeof(ProductsReport)),
@@ -51,6 +54,7 @@ namespace Start
 				});
 				PopupScript<ProductSetCreate>("ProductSetCreate", s => Set(s, "ProductItemPrefab", product.gameObject));
 				PopupScript<AssignProduct>("AssignProduct", s => Set(s, "ProductPrefab", product.gameObject));
+				PopupScript<AssignProductSet>("AssignProductSet", s => Set(s, "ProductSetPrefab", set.gameObject));
 				PopupScript<CopyProductSet>("CopyProductSet", s => { Set(s, "ProductSetItemPrefab", set.gameObject); Set(s, "ProductItemPrefab", product.gameObject); });
 				// An asset's assignments stand alone here, outside the properties panel.
 				var header = Prefab<ProductAssetHeaderItem>("ProductAssetHeaderItem");

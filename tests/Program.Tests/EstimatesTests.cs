@@ -300,6 +300,69 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AProductSetIsAssignedToAWall()
+        {
+            Floor();
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            var bath = (string)m_App.Post("/product-sets", $"{{\"nodeId\":\"{UserData.CurrentProjectNode.id}\",\"nodeTypeId\":\"{RoleData.GetNodeTypeIdByName("Project")}\",\"name\":\"Bath\"}}", token)["id"];
+            var wall = BaseNodeController.BaseNodes.Last(n => n.TemplateName == "Wall");
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", new object[] { "NodeProducts", wall });
+            var products = Popup<NodeProducts>();
+            products.OnAddProductSet();
+            var assign = Popup<AssignProductSet>();
+            ProductSetItem row = null;
+            Host.Run(() => (row = assign.GetComponentsInChildren<ProductSetItem>().FirstOrDefault()) != null);
+            var toggle = Field<UnityEngine.UI.Toggle>(row, "Toggle");
+            toggle.isOn = true;
+            row.OnSelected(toggle);
+            Host.Run(() => Field<UnityEngine.UI.Button>(assign, "ButtonAddProductSet").interactable);
+            assign.OnQtyAdd();
+            assign.OnAddProductSet();
+            Assert.Equal(2, ProductService.GetAllProductSetAssignments(wall)[bath].quantity);
+            Host.Run(() => !PopupManager.IsPopupVisible("AssignProductSet"));
+            products.OnClose();
+            // The set goes, so the class's other tests see only their own.
+            m_App.Delete("/product-sets/" + bath, token);
+            var fetch = ProductData.UpdateProductSets();
+            Host.Run(() => fetch.IsCompleted);
+        }
+
+        [Fact]
+        public void AWallsAssignmentIsCountedUpEditedAndRemoved()
+        {
+            Floor();
+            var fan = NewProduct("Fan");
+            var fetch = ProductData.UpdateProducts();
+            Host.Run(() => fetch.IsCompleted);
+            var wall = BaseNodeController.BaseNodes.First(n => n.TemplateName == "Wall");
+            ProductService.CreateProductAssignment(wall, new TruncatedProductAssignment { productId = fan, quantity = 1 });
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", new object[] { "NodeProducts", wall });
+            var products = Popup<NodeProducts>();
+            ProductItem row = null;
+            Host.Run(() => (row = products.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == "Fan")) != null);
+            // The row's counter, one up.
+            row.GetComponent<QtyCounter>().IncreaseQty();
+            Host.Run(() => ProductService.GetAllProductAssignments(wall)[fan].quantity == 2);
+
+            // The assignment's edit popup, as an assigned product's row opens it: notes typed and saved.
+            BasicContext.SendMessage("ShowPopup", "", "", new object[] { "ProductAssignedEdit", ProductData.GetProductById(fan), ProductService.GetAllProductAssignments(wall)[fan], wall });
+            var edit = Popup<ProductAssignedEdit>();
+            Host.Run(() => Field<TMP_InputField>(edit, "Qty").text == "2");
+            edit.OnAddQty();
+            edit.OnNotesChange(Type(edit, "Notes", "By the door"));
+            edit.OnSave();
+            Host.Run(() => !PopupManager.IsPopupVisible("ProductAssignedEdit"));
+            var saved = ProductService.GetAllProductAssignments(wall)[fan];
+            Assert.Equal((3, "By the door"), (saved.quantity, saved.notes));
+
+            Host.Run(() => (row = products.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == "Fan")) != null);
+            row.OnDeleteProductAssignment();
+            Popup<GenericMessagePopup>().OnRight();
+            Host.Run(() => !ProductService.GetAllProductAssignments(wall).ContainsKey(fan));
+            products.OnClose();
+        }
+
+        [Fact]
         public void AProductWithoutItsModelNumberCannotBeCreated()
         {
             Floor();

@@ -66,6 +66,17 @@ namespace Start
 					Set(s, "ProductSetItemPrefab", set.gameObject);
 					Set(s, "AssetHeaderPrefab", header.gameObject);
 				});
+				// The properties panel's old assignments: the node's server-side records, to be migrated into its attributes.
+				PopupScript<Properties.Properties>("Properties", p =>
+				{
+					var old = Child(p, "OldProductAssignments").gameObject.AddComponent<NodeProducts>();
+					Set(old, "assetProperties", p);
+					Set(old, "useOldAssignments", true);
+					Set(old, "ProductItemPrefab", product.gameObject);
+					Set(old, "ProductSetItemPrefab", set.gameObject);
+					Set(old, "AssetHeaderPrefab", header.gameObject);
+					Wire(old, 0);
+				});
 				PopupScript<ProductsReport>("ProductsReport", s => Set(s, "ProductReportItemPrefab", product.gameObject));
 				PopupScript<ProductsCategories>("ProductsCategories", s => Set(s, "CategoryPrefab", Prefab<ProductCategory>("ProductCategory").gameObject));
 

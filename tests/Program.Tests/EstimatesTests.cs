@@ -151,6 +151,15 @@ namespace Program.Tests
             Assert.Contains($"(Design board: {floor.Title})", File.ReadAllText(pdf));
         }
 
+        /// <summary>Removes a test's product from the server and the app, so the class's other tests see only their own.</summary>
+        void RemoveProduct(string id)
+        {
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            m_App.Delete("/products/" + id, token);
+            var fetch = ProductData.UpdateProducts();
+            Host.Run(() => fetch.IsCompleted);
+        }
+
         /// <summary>A product of the workspace, made on the server.</summary>
         string NewProduct(string model)
         {
@@ -360,6 +369,29 @@ namespace Program.Tests
             Popup<GenericMessagePopup>().OnRight();
             Host.Run(() => !ProductService.GetAllProductAssignments(wall).ContainsKey(fan));
             products.OnClose();
+            RemoveProduct(fan);
+        }
+
+        [Fact]
+        public void AWallsOldAssignmentsAreMigratedIntoItsAttributes()
+        {
+            Floor();
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            var shelf = NewProduct("Shelf");
+            var wall = BaseNodeController.BaseNodes.Last(n => n.TemplateName == "Wall");
+            var old = (string)m_App.Post("/product-assignments", $"{{\"nodeId\":\"{wall.NodeSyncComponent.Node.UuId}\",\"productId\":\"{shelf}\",\"quantity\":4,\"notes\":\"Old\"}}", token)["id"];
+            // The wall's properties panel, as its bubble opens it.
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "Properties", "AllowInput", wall);
+            var migrate = Popup<Properties.Properties>().GetComponentInChildren<NodeProducts>();
+            Host.Run(() => migrate.GetComponentsInChildren<ProductItem>().Any(r => Field<TMP_Text>(r, "ModelName").text == "Shelf"));
+            migrate.OnMigrateAssignments();
+            Popup<MessageWithOptions>().OnYes();
+            Host.Run(() => ProductService.GetAllProductAssignments(wall).ContainsKey(shelf) && m_App.Requests("DELETE", "/product-assignments/" + old).Length == 1);
+            Assert.Equal((4, "Old"), (ProductService.GetAllProductAssignments(wall)[shelf].quantity, ProductService.GetAllProductAssignments(wall)[shelf].notes));
+            Assert.Empty(m_App.Get($"/product-assignments/by-node/{RoleData.GetNodeTypeIdByName(wall.NodeSyncComponent.Node.Type.ToString())}/{wall.NodeSyncComponent.Node.UuId}", token)["productAssignments"].AsArray());
+            Popup<Properties.Properties>().OnClose();
+            Host.Run(() => !PopupManager.IsPopupVisible("Properties"));
+            RemoveProduct(shelf);
         }
 
         [Fact]

@@ -25,6 +25,9 @@ namespace Start
 				("MessageWithOptions", typeof(MessageWithOptions)),
 				("ProductSetCreate", typeof(ProductSetCreate)),
 				("AssignProduct", typeof(AssignProduct)),
+				("AssignProductSet", typeof(AssignProductSet)),
+				("ProductAssignedEdit", typeof(ProductAssignedEdit)),
+				("GenericMessagePopup", typeof(GenericMessagePopup)),
 				("CopyProductSet", typeof(CopyProductSet)),
 				("NodeProducts", typeof(NodeProducts)),
 				("ProductsReport", typeof(ProductsReport)),
@@ -51,6 +54,7 @@ namespace Start
 				});
 				PopupScript<ProductSetCreate>("ProductSetCreate", s => Set(s, "ProductItemPrefab", product.gameObject));
 				PopupScript<AssignProduct>("AssignProduct", s => Set(s, "ProductPrefab", product.gameObject));
+				PopupScript<AssignProductSet>("AssignProductSet", s => Set(s, "ProductSetPrefab", set.gameObject));
 				PopupScript<CopyProductSet>("CopyProductSet", s => { Set(s, "ProductSetItemPrefab", set.gameObject); Set(s, "ProductItemPrefab", product.gameObject); });
 				// An asset's assignments stand alone here, outside the properties panel.
 				var header = Prefab<ProductAssetHeaderItem>("ProductAssetHeaderItem");
@@ -61,6 +65,17 @@ namespace Start
 					Set(s, "ProductItemPrefab", product.gameObject);
 					Set(s, "ProductSetItemPrefab", set.gameObject);
 					Set(s, "AssetHeaderPrefab", header.gameObject);
+				});
+				// The properties panel's old assignments: the node's server-side records, to be migrated into its attributes.
+				PopupScript<Properties.Properties>("Properties", p =>
+				{
+					var old = Child(p, "OldProductAssignments").gameObject.AddComponent<NodeProducts>();
+					Set(old, "assetProperties", p);
+					Set(old, "useOldAssignments", true);
+					Set(old, "ProductItemPrefab", product.gameObject);
+					Set(old, "ProductSetItemPrefab", set.gameObject);
+					Set(old, "AssetHeaderPrefab", header.gameObject);
+					Wire(old, 0);
 				});
 				PopupScript<ProductsReport>("ProductsReport", s => Set(s, "ProductReportItemPrefab", product.gameObject));
 				PopupScript<ProductsCategories>("ProductsCategories", s => Set(s, "CategoryPrefab", Prefab<ProductCategory>("ProductCategory").gameObject));

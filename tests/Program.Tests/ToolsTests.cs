@@ -398,5 +398,26 @@ namespace Program.Tests
             Assert.Equal(3.048f, screen.transform.localPosition.y, 3);
             Host.Run(() => Math.Abs(Vector((string)OnServer("assets").Single(a => (string)a["id"] == screen.UniqueId)["position"]).y - 3.048f) < 0.001f, 30);
         }
+
+        [Fact]
+        public void TheMetresToggleSwitchesTheSettingsSlidersToMetresAndBack()
+        {
+            OpenFloor();
+            var panel = UnityEngine.Object.FindObjectOfType<WifiRange>(true);
+            var slider = panel.GetComponentInChildren<SettingsControls.SettingsSlider>(true);
+            slider.MaxValue = 100;
+            slider.Value = 50;
+            var toggle = new GameObject("Meters").AddComponent<UnityEngine.UI.Toggle>();
+
+            toggle.isOn = true;
+            panel.OnSetUseMeters(toggle);
+            Assert.True(BaseSettings.SettingsUseMeters);
+            Assert.Equal(30.48f, slider.MaxValue, 2);
+            Assert.Equal(15.24f, slider.Value, 2);
+            toggle.isOn = false;
+            panel.OnSetUseMeters(toggle);
+            Assert.False(BaseSettings.SettingsUseMeters);
+            Assert.Equal(100f, slider.MaxValue, 1);
+        }
     }
 }

@@ -74,6 +74,8 @@ namespace Start
 				var jumboTron = Furnishing("JumboTron");
 				Wire(jumboTron.AddComponent<BaseJumboTronController>(), 0);
 				factory.Furnishings.Add(jumboTron);
+				// The factory's door: its controller keeps its configuration and draws its swing and key icons.
+				Wire(factory.GetNodeTemplateByName("Door").GetComponent<BaseDoorController>(), 0);
 				// A text annotation: a furnishing whose controller is the annotation's.
 				var note = Furnishing("AnnotationText");
 				Wire(note.AddComponent<BaseAnnotationController>(), 0);

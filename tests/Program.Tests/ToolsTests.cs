@@ -8,6 +8,7 @@ using Bubbles_ME;
 using DraraVel.Context;
 using FendaTo.Framework;
 using RestIntegration;
+using Taxonomy;
 using UnityEngine;
 using Xunit;
 using static Program.Tests.AppHost;
@@ -418,6 +419,28 @@ namespace Program.Tests
             panel.OnSetUseMeters(toggle);
             Assert.False(BaseSettings.SettingsUseMeters);
             Assert.Equal(100f, slider.MaxValue, 1);
+        }
+
+        [Fact]
+        public void ADoorsConfigurationIsStoredAsTaxonomyIdsOnTheServer()
+        {
+            OpenFloor();
+            var door = FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(-4, 0, -4)), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
+            Host.Run(() => !door.NodeSyncComponent.Node.IsLocal, 20);
+            // The attributes as stored: a Base64 JSON string of the Base64 of the serialized properties.
+            string Stored() => System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(JsonNode.Parse(Convert.FromBase64String(
+                (string)OnServer("assets").Single(a => (string)a["id"] == door.UniqueId)["attributesString"])).GetValue<string>()));
+
+            // What the door's settings set: a double, sliding, keyed on both sides, frame and key side flipped.
+            door.Opening = BaseDoorController.DoorOpening.Double;
+            door.Mechanism = BaseDoorController.OpeningMechanisms.Sliding_Pocket;
+            door.KeyedDoor = BaseDoorController.KeyedSide.Both;
+            door.FlipDoorFrame();
+            door.FlipKeySide();
+            Assert.Equal(BaseDoorController.DoorOpening.Double, door.Opening);
+            Assert.Equal(BaseDoorController.KeyedSide.Both, door.KeyedDoor);
+            Host.Run(() => Stored().Contains(TaxonomyHelper.Door_HandingMechanismIds[(int)BaseDoorController.OpeningMechanisms.Sliding_Pocket])
+                && Stored().Contains(TaxonomyHelper.Door_ConfigurationAttributeIds[1]) && Stored().Contains("ForwardAxisFlipped"), 30);
         }
     }
 }

@@ -110,6 +110,18 @@ namespace Start
 					Set(r, "SnapButtons", buttons);
 				});
 
+				// The asset settings frame: four tabs (height, camera, Wi-Fi, multi-node) over five pages, sliding up for the selection.
+				Create<AssetSettingsFrame>("AssetSettingsFrame", a =>
+				{
+					Set(a, "TabButtons", Enumerable.Range(0, 4).Select(i => Child(a, "Tab" + i).gameObject.AddComponent<UnityEngine.UI.Image>()).ToArray());
+					Set(a, "UIFrames", new[] { "Height", "Camera", "Wifi", "MultiNode", "PathSegment" }.Select(n => Child(a, n).gameObject).ToArray());
+					Set(a, "Frame", Child(a, "Frame").gameObject.AddComponent<RectTransform>());
+					foreach (var (field, y) in new[] { ("HideYPosition", -300f), ("ShowHeightYPosition", 100f), ("ShowDualHeightYPosition", 150f), ("ShowCameraYPosition", 200f), ("ShowWifiYPosition", 150f) }) Set(a, field, y);
+					Set(a, "StepTime", 0.2f);
+					Set(a, "OnColor", Color.white);
+					Set(a, "OffColor", Color.gray);
+				});
+
 				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
 				Create<MenuBar>("MenuBar");
 			};

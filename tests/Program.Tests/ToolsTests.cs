@@ -442,5 +442,25 @@ namespace Program.Tests
             Host.Run(() => Stored().Contains(TaxonomyHelper.Door_HandingMechanismIds[(int)BaseDoorController.OpeningMechanisms.Sliding_Pocket])
                 && Stored().Contains(TaxonomyHelper.Door_ConfigurationAttributeIds[1]) && Stored().Contains("ForwardAxisFlipped"), 30);
         }
+
+        [Fact]
+        public void ASelectedWifiAccessPointShowsItsHeightAndRangeTabsAndItsSettingsSlideUp()
+        {
+            OpenFloor();
+            var wifi = FurnishingFactory.Instance.Create("WifiAccessPoint", new Point3(new Vector3(-3, 0, 2)), Quaternion.identity, Vector3.zero).GetComponent<BaseWifiController>();
+            Host.Run(() => !wifi.NodeSyncComponent.Node.IsLocal, 20);
+            var frame = UnityEngine.Object.FindObjectOfType<AssetSettingsFrame>();
+            var tabs = Enumerable.Range(0, 4).Select(i => frame.transform.Find("Tab" + i).gameObject).ToArray();
+
+            Touch(wifi);
+            Host.Run(() => !tabs[1].activeSelf);
+            Assert.Equal(new[] { true, false, true, false }, tabs.Select(t => t.activeSelf));
+            frame.OnWifiSettings();
+            Host.Run(() => Math.Abs(((RectTransform)frame.transform.Find("Frame")).anchoredPosition.y - 150) < 0.5f);
+            Assert.True(frame.transform.Find("Wifi").gameObject.activeSelf);
+            frame.OnVerticalMove();
+            Assert.True(frame.transform.Find("Height").gameObject.activeSelf);
+            Assert.False(frame.transform.Find("Wifi").gameObject.activeSelf);
+        }
     }
 }

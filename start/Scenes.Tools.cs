@@ -76,6 +76,10 @@ namespace Start
 				factory.Furnishings.Add(jumboTron);
 				// The factory's door: its controller keeps its configuration and draws its swing and key icons.
 				Wire(factory.GetNodeTemplateByName("Door").GetComponent<BaseDoorController>(), 0);
+				// A table, which the scale handles resize.
+				var table = Furnishing("Table");
+				table.GetComponent<CollisionEffects>().Scaleable = true;
+				factory.Furnishings.Add(table);
 				// A text annotation: a furnishing whose controller is the annotation's.
 				var note = Furnishing("AnnotationText");
 				Wire(note.AddComponent<BaseAnnotationController>(), 0);
@@ -121,6 +125,10 @@ namespace Start
 					Set(a, "OnColor", Color.white);
 					Set(a, "OffColor", Color.gray);
 				});
+
+				// The scale handles around a selected scaleable asset, and the object buttons that turn them on.
+				Create<ScaleObjects>("ScaleObjects", s => Set(s, "ScaleLines", Enumerable.Range(0, 4).Select(i => Child(s, "ScaleLine" + i)).ToArray()));
+				Create<ObjectUI_BottomRight>("ObjectUI_BottomRight");
 
 				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
 				Create<MenuBar>("MenuBar");

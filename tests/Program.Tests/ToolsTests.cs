@@ -462,5 +462,27 @@ namespace Program.Tests
             Assert.True(frame.transform.Find("Height").gameObject.activeSelf);
             Assert.False(frame.transform.Find("Wifi").gameObject.activeSelf);
         }
+
+        [Fact]
+        public void ASelectedAssetsRightHandleDraggedWidensItOnTheServer()
+        {
+            OpenFloor();
+            var table = FurnishingFactory.Instance.Create("Table", new Point3(new Vector3(3, 0, -3)), Quaternion.identity, Vector3.zero).GetComponent<BaseNodeController>();
+            Host.Run(() => !table.NodeSyncComponent.Node.IsLocal, 20);
+            var handles = UnityEngine.Object.FindObjectOfType<ScaleObjects>(true);
+
+            Touch(table);
+            EngineLoop.RunUntil(() => false, 1);
+            // The menu bar's scale button, once the tap's own messages are handled.
+            UnityEngine.Object.FindObjectOfType<MenuBar>().TurnOnScale(true);
+            Host.Run(() => handles.gameObject.activeSelf);
+            // What the touch manager sends for a drag of the right handle, on the scale markers' layer.
+            var right = handles.transform.Find("Right");
+            var to = right.position + handles.transform.right * 0.5f;
+            BasicContext.SendMessageImmediate("TOUCH_MOVING", "ScaleMarker", to, right.gameObject, Vector2.zero, to, Vector2.zero);
+            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "ScaleMarker", "TouchManager", new Ray(to + Vector3.up * 10, Vector3.down), to, true, Quaternion.identity, null);
+            Assert.True(table.transform.localScale.x > 1.1f);
+            Host.Run(() => Vector((string)OnServer("assets").Single(a => (string)a["id"] == table.UniqueId)["scale"]).x > 1.1f, 30);
+        }
     }
 }

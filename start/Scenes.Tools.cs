@@ -74,6 +74,12 @@ namespace Start
 				var jumboTron = Furnishing("JumboTron");
 				Wire(jumboTron.AddComponent<BaseJumboTronController>(), 0);
 				factory.Furnishings.Add(jumboTron);
+				// The factory's door: its controller keeps its configuration and draws its swing and key icons.
+				Wire(factory.GetNodeTemplateByName("Door").GetComponent<BaseDoorController>(), 0);
+				// A table, which the scale handles resize.
+				var table = Furnishing("Table");
+				table.GetComponent<CollisionEffects>().Scaleable = true;
+				factory.Furnishings.Add(table);
 				// A text annotation: a furnishing whose controller is the annotation's.
 				var note = Furnishing("AnnotationText");
 				Wire(note.AddComponent<BaseAnnotationController>(), 0);
@@ -107,6 +113,22 @@ namespace Start
 					}).ToArray();
 					Set(r, "SnapButtons", buttons);
 				});
+
+				// The asset settings frame: four tabs (height, camera, Wi-Fi, multi-node) over five pages, sliding up for the selection.
+				Create<AssetSettingsFrame>("AssetSettingsFrame", a =>
+				{
+					Set(a, "TabButtons", Enumerable.Range(0, 4).Select(i => Child(a, "Tab" + i).gameObject.AddComponent<UnityEngine.UI.Image>()).ToArray());
+					Set(a, "UIFrames", new[] { "Height", "Camera", "Wifi", "MultiNode", "PathSegment" }.Select(n => Child(a, n).gameObject).ToArray());
+					Set(a, "Frame", Child(a, "Frame").gameObject.AddComponent<RectTransform>());
+					foreach (var (field, y) in new[] { ("HideYPosition", -300f), ("ShowHeightYPosition", 100f), ("ShowDualHeightYPosition", 150f), ("ShowCameraYPosition", 200f), ("ShowWifiYPosition", 150f) }) Set(a, field, y);
+					Set(a, "StepTime", 0.2f);
+					Set(a, "OnColor", Color.white);
+					Set(a, "OffColor", Color.gray);
+				});
+
+				// The scale handles around a selected scaleable asset, and the object buttons that turn them on.
+				Create<ScaleObjects>("ScaleObjects", s => Set(s, "ScaleLines", Enumerable.Range(0, 4).Select(i => Child(s, "ScaleLine" + i)).ToArray()));
+				Create<ObjectUI_BottomRight>("ObjectUI_BottomRight");
 
 				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
 				Create<MenuBar>("MenuBar");

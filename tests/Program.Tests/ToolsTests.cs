@@ -8,6 +8,7 @@ using Bubbles_ME;
 using DraraVel.Context;
 using FendaTo.Framework;
 using RestIntegration;
+using Taxonomy;
 using UnityEngine;
 using Xunit;
 using static Program.Tests.AppHost;
@@ -397,6 +398,91 @@ namespace Program.Tests
             Host.Run(() => screen.AccessPointHeight == 10);
             Assert.Equal(3.048f, screen.transform.localPosition.y, 3);
             Host.Run(() => Math.Abs(Vector((string)OnServer("assets").Single(a => (string)a["id"] == screen.UniqueId)["position"]).y - 3.048f) < 0.001f, 30);
+        }
+
+        [Fact]
+        public void TheMetresToggleSwitchesTheSettingsSlidersToMetresAndBack()
+        {
+            OpenFloor();
+            var panel = UnityEngine.Object.FindObjectOfType<WifiRange>(true);
+            var slider = panel.GetComponentInChildren<SettingsControls.SettingsSlider>(true);
+            slider.MaxValue = 100;
+            slider.Value = 50;
+            var toggle = new GameObject("Meters").AddComponent<UnityEngine.UI.Toggle>();
+
+            toggle.isOn = true;
+            panel.OnSetUseMeters(toggle);
+            Assert.True(BaseSettings.SettingsUseMeters);
+            Assert.Equal(30.48f, slider.MaxValue, 2);
+            Assert.Equal(15.24f, slider.Value, 2);
+            toggle.isOn = false;
+            panel.OnSetUseMeters(toggle);
+            Assert.False(BaseSettings.SettingsUseMeters);
+            Assert.Equal(100f, slider.MaxValue, 1);
+        }
+
+        [Fact]
+        public void ADoorsConfigurationIsStoredAsTaxonomyIdsOnTheServer()
+        {
+            OpenFloor();
+            var door = FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(-4, 0, -4)), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
+            Host.Run(() => !door.NodeSyncComponent.Node.IsLocal, 20);
+            // The attributes as stored: a Base64 JSON string of the Base64 of the serialized properties.
+            string Stored() => System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(JsonNode.Parse(Convert.FromBase64String(
+                (string)OnServer("assets").Single(a => (string)a["id"] == door.UniqueId)["attributesString"])).GetValue<string>()));
+
+            // What the door's settings set: a double, sliding, keyed on both sides, frame and key side flipped.
+            door.Opening = BaseDoorController.DoorOpening.Double;
+            door.Mechanism = BaseDoorController.OpeningMechanisms.Sliding_Pocket;
+            door.KeyedDoor = BaseDoorController.KeyedSide.Both;
+            door.FlipDoorFrame();
+            door.FlipKeySide();
+            Assert.Equal(BaseDoorController.DoorOpening.Double, door.Opening);
+            Assert.Equal(BaseDoorController.KeyedSide.Both, door.KeyedDoor);
+            Host.Run(() => Stored().Contains(TaxonomyHelper.Door_HandingMechanismIds[(int)BaseDoorController.OpeningMechanisms.Sliding_Pocket])
+                && Stored().Contains(TaxonomyHelper.Door_ConfigurationAttributeIds[1]) && Stored().Contains("ForwardAxisFlipped"), 30);
+        }
+
+        [Fact]
+        public void ASelectedWifiAccessPointShowsItsHeightAndRangeTabsAndItsSettingsSlideUp()
+        {
+            OpenFloor();
+            var wifi = FurnishingFactory.Instance.Create("WifiAccessPoint", new Point3(new Vector3(-3, 0, 2)), Quaternion.identity, Vector3.zero).GetComponent<BaseWifiController>();
+            Host.Run(() => !wifi.NodeSyncComponent.Node.IsLocal, 20);
+            var frame = UnityEngine.Object.FindObjectOfType<AssetSettingsFrame>();
+            var tabs = Enumerable.Range(0, 4).Select(i => frame.transform.Find("Tab" + i).gameObject).ToArray();
+
+            Touch(wifi);
+            Host.Run(() => !tabs[1].activeSelf);
+            Assert.Equal(new[] { true, false, true, false }, tabs.Select(t => t.activeSelf));
+            frame.OnWifiSettings();
+            Host.Run(() => Math.Abs(((RectTransform)frame.transform.Find("Frame")).anchoredPosition.y - 150) < 0.5f);
+            Assert.True(frame.transform.Find("Wifi").gameObject.activeSelf);
+            frame.OnVerticalMove();
+            Assert.True(frame.transform.Find("Height").gameObject.activeSelf);
+            Assert.False(frame.transform.Find("Wifi").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ASelectedAssetsRightHandleDraggedWidensItOnTheServer()
+        {
+            OpenFloor();
+            var table = FurnishingFactory.Instance.Create("Table", new Point3(new Vector3(3, 0, -3)), Quaternion.identity, Vector3.zero).GetComponent<BaseNodeController>();
+            Host.Run(() => !table.NodeSyncComponent.Node.IsLocal, 20);
+            var handles = UnityEngine.Object.FindObjectOfType<ScaleObjects>(true);
+
+            Touch(table);
+            EngineLoop.RunUntil(() => false, 1);
+            // The menu bar's scale button, once the tap's own messages are handled.
+            UnityEngine.Object.FindObjectOfType<MenuBar>().TurnOnScale(true);
+            Host.Run(() => handles.gameObject.activeSelf);
+            // What the touch manager sends for a drag of the right handle, on the scale markers' layer.
+            var right = handles.transform.Find("Right");
+            var to = right.position + handles.transform.right * 0.5f;
+            BasicContext.SendMessageImmediate("TOUCH_MOVING", "ScaleMarker", to, right.gameObject, Vector2.zero, to, Vector2.zero);
+            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "ScaleMarker", "TouchManager", new Ray(to + Vector3.up * 10, Vector3.down), to, true, Quaternion.identity, null);
+            Assert.True(table.transform.localScale.x > 1.1f);
+            Host.Run(() => Vector((string)OnServer("assets").Single(a => (string)a["id"] == table.UniqueId)["scale"]).x > 1.1f, 30);
         }
     }
 }

@@ -49,6 +49,20 @@ namespace Program.Tests
             return UserData.CurrentFloorNode;
         }
 
+        /// <summary>A product picked by its model name in the assign popup, its quantity counted up to 2, and added.</summary>
+        static void AddInAssignPopup(string model)
+        {
+            var assign = Popup<AssignProduct>();
+            ProductItem row = null;
+            Host.Run(() => (row = assign.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == model)) != null);
+            var toggle = Field<UnityEngine.UI.Toggle>(row, "ThisItemToggle");
+            toggle.isOn = true;
+            row.OnSelected(toggle);
+            Host.Run(() => Field<UnityEngine.UI.Button>(assign, "ButtonAddProduct").interactable);
+            assign.OnQtyAdd();
+            assign.OnAddProduct();
+        }
+
         [Fact]
         public void ProductsAndCategoriesAreCreatedEditedAndDeleted()
         {
@@ -181,15 +195,7 @@ namespace Program.Tests
             create.UpdateProductSetName();
 
             create.OnAddProductToSet();
-            var assign = Popup<AssignProduct>();
-            ProductItem row = null;
-            Host.Run(() => (row = assign.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == "Lamp")) != null);
-            var toggle = Field<UnityEngine.UI.Toggle>(row, "ThisItemToggle");
-            toggle.isOn = true;
-            row.OnSelected(toggle);
-            Host.Run(() => Field<UnityEngine.UI.Button>(assign, "ButtonAddProduct").interactable);
-            assign.OnQtyAdd();
-            assign.OnAddProduct();
+            AddInAssignPopup("Lamp");
             Host.Run(() => create.GetComponentsInChildren<QtyCounter>().Length == 1);
             create.OnCreateProductSet();
             Host.Run(() => catalog.GetComponentsInChildren<ProductSetItem>().Length == 1);
@@ -284,15 +290,7 @@ namespace Program.Tests
             BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", new object[] { "NodeProducts", wall });
             var products = Popup<NodeProducts>();
             products.OnAddProduct();
-            var assign = Popup<AssignProduct>();
-            ProductItem row = null;
-            Host.Run(() => (row = assign.GetComponentsInChildren<ProductItem>().FirstOrDefault(r => Field<TMP_Text>(r, "ModelName").text == "Bulb")) != null);
-            var toggle = Field<UnityEngine.UI.Toggle>(row, "ThisItemToggle");
-            toggle.isOn = true;
-            row.OnSelected(toggle);
-            Host.Run(() => Field<UnityEngine.UI.Button>(assign, "ButtonAddProduct").interactable);
-            assign.OnQtyAdd();
-            assign.OnAddProduct();
+            AddInAssignPopup("Bulb");
             Host.Run(() => ProductService.GetAllProductAssignments(wall)?.ContainsKey(bulb) == true);
             Assert.Equal(2, ProductService.GetAllProductAssignments(wall)[bulb].quantity);
 

@@ -34,9 +34,7 @@ namespace Program.Tests
             email ??= m_App.NewAccount();
             var session = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
             m_Token = (string)session["access_token"];
-            var patch = new HttpRequestMessage(HttpMethod.Patch, $"{m_App.Url}/users/{session["user_id"]}") { Content = new StringContent("{\"given_name\":\"Ada\",\"isInitialized\":true}", Encoding.UTF8, "application/json") };
-            patch.Headers.Add("Cookie", "accessToken=" + m_Token);
-            using (var http = new HttpClient(new HttpClientHandler { UseCookies = false })) Task.Run(() => http.SendAsync(patch)).Result.EnsureSuccessStatusCode();
+            m_App.Patch($"/users/{session["user_id"]}", "{\"given_name\":\"Ada\",\"isInitialized\":true}", m_Token);
             LogIn(email, Password);
             Host.Run(() => Loaded(email), 20);
             return email;

@@ -43,10 +43,7 @@ namespace Program.Tests
         /// <summary>The user's name, as account setup stores it.</summary>
         internal static void Named(AppHost app, string id, string token, string first, string last)
         {
-            using var http = new HttpClient();
-            var patch = new HttpRequestMessage(HttpMethod.Patch, $"{app.Url}/users/{id}") { Content = new StringContent($"{{\"given_name\":\"{first}\",\"family_name\":\"{last}\"}}", Encoding.UTF8, "application/json") };
-            patch.Headers.Add("Cookie", "accessToken=" + token);
-            http.Send(patch);
+            app.Patch($"/users/{id}", $"{{\"given_name\":\"{first}\",\"family_name\":\"{last}\"}}", token);
         }
 
         /// <summary>

@@ -119,12 +119,5 @@ namespace Start
 		static Transform s_Filled;
 
 		static TextMeshProUGUI Text(Component owner, string name) => Child(owner, name).gameObject.AddComponent<TextMeshProUGUI>();
-
-		/// <summary>Fills a popup prefab's script in each of its layouts.</summary>
-		static void PopupScript<T>(string popup, Action<T> setup) where T : Component
-		{
-			foreach (var script in PopupManager.GetPopup(popup).PhonePrefab.GetComponentsInChildren<T>(true))
-				setup(script);
-		}
 	}
 }

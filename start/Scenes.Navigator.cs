@@ -103,8 +103,5 @@ namespace Start
 			Set(restricted, "ProWorkspaceOnly", proOnly);
 			Set(restricted, "StateRestrictions", new List<BubblesPermissions.PermissionRestrictedButton.PermissionRestrictedState> { new() { action = BubblesPermissions.PermissionRestrictedButton.PermissionRestrictedState.RestrictedStateType.IsVisible, permissionRequirements = actions.ToList() } });
 		}
-
-		/// <summary>The script of a popup's prefab, in each of its layouts (what its inspector holds).</summary>
-		static IEnumerable<T> PopupScripts<T>(string popup) where T : Component => PopupManager.GetPopup(popup).PhonePrefab.GetComponentsInChildren<T>(true);
 	}
 }

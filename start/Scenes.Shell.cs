@@ -40,7 +40,7 @@ namespace Start
 
 			area.Main += () =>
 			{
-				ShellPopup<CreateWorkspace>("AccountSetup", setup =>
+				PopupScript<CreateWorkspace>("AccountSetup", setup =>
 				{
 					// Four page buttons and the two overlays of the image page.
 					Set(setup, "NavButtons", ((PopupButton[])ShellField(setup, "NavButtons")).Concat(Enumerable.Range(1, 3).Select(i => Wired<PopupButton>(Child(setup, "NavButtons" + i)))).ToArray());
@@ -63,14 +63,14 @@ namespace Start
 				foreach (var view in PopupManager.GetPopup(PopupName.ProgressBar).TabletPrefab.GetComponent<PopupBase>().Views)
 					if (view.GetComponent<PopupProgressBar>() == null) Wired<PopupProgressBar>(view);
 				// The message center makes its rows, attachments and compose form from prefabs.
-				ShellPopup<PopupMessageCenter>("MessageCenter", center =>
+				PopupScript<PopupMessageCenter>("MessageCenter", center =>
 				{
 					center.MessageSelectPrefab = Prefab<MessageSelect>("MessageSelect").gameObject;
 					center.MessageImagePrefab = Prefab<MessageImage>("MessageImage").gameObject;
 					center.ComposeMessagePrefab = Prefab<ComposeMessageCenterPopup>("ComposeMessage").gameObject;
 				});
 				// A log entry's row holds its header, time, detail and stack lines.
-				ShellPopup<PopupLog>("Log", log =>
+				PopupScript<PopupLog>("Log", log =>
 				{
 					var row = Prefab<ButtonLog>("ButtonLog");
 					foreach (var line in new[] { "Header", "Time", "Detail", "Stack" }) Child(row, line).gameObject.AddComponent<TMPro.TextMeshProUGUI>();
@@ -104,12 +104,6 @@ namespace Start
 						}).ToList());
 				});
 			};
-		}
-
-		/// <summary>What a popup's prefab holds besides its script's own references, in each of its layouts.</summary>
-		static void ShellPopup<T>(string popup, System.Action<T> setup) where T : Component
-		{
-			foreach (var script in PopupManager.GetPopup(popup).TabletPrefab.GetComponentsInChildren<T>(true)) setup(script);
 		}
 
 		/// <summary>A script added to an object of a prefab, its references filled as the prefab's data would.</summary>

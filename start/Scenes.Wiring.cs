@@ -29,18 +29,18 @@ namespace Start
 				// What the popups' inspectors hold beyond plain references: the report's row prefab and frames, the feed's player.
 				var row = Prefab<ReportItem>("ReportItem");
 				Set(row, "Attributes", Enumerable.Range(0, 4).Select(i => Child(row, "Attribute" + i).gameObject.AddComponent<TextMeshProUGUI>()).ToArray());
-				InPopup<Reports>("WiringReport", r =>
+				PopupScript<Reports>("WiringReport", r =>
 				{
 					Set(r, "RunTypeItemPrefab", row.gameObject);
 					Set(r, "RunItemPrefab", row.gameObject);
 					Set(r, "Frames", new[] { Child(r, "RunTypesFrame").gameObject, Child(r, "RunsFrame").gameObject });
 				});
 				// Their UIPopup reference is the popup's own.
-				InPopup<PopupCreatePath>("CreatePath", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
-				InPopup<PopupCreateRun>("CreateRun", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
-				InPopup<PopupEditRun>("EditRun", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
+				PopupScript<PopupCreatePath>("CreatePath", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
+				PopupScript<PopupCreateRun>("CreateRun", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
+				PopupScript<PopupEditRun>("EditRun", p => Set(p, "UIPopup", p.GetComponent<UIPopup>()));
 				// The toolbar's panels slide in and out: paths (with the path tools), runs, extend, add path, connect path.
-				InPopup<WiringToolbar>("WiringToolbar", t =>
+				PopupScript<WiringToolbar>("WiringToolbar", t =>
 				{
 					var panels = new[] { "Paths", "Runs", "Extend", "AddPath", "ConnectPath" }.Select(n => Hidden(Child(t, n + "SubUI")).GetComponent<RectTransform>()).ToArray();
 					Set(t, "SubUITransform", panels);
@@ -50,8 +50,8 @@ namespace Start
 				});
 				// The path's runs and the runs on no path, one row each.
 				var runRow = Prefab<RunItem>("RunItem").gameObject;
-				InPopup<ListRunAssignments>("AddEditRun", l => { Set(l, "RunItemPrefab", runRow); Set(l, "NonAssignedRunItemPrefab", runRow); });
-				InPopup<FullScreenCameraFeedPopup>("FullScreenCameraPopup", p => Set(p, "_vlcStream", Stream<CanvasVLCStream>(p)));
+				PopupScript<ListRunAssignments>("AddEditRun", l => { Set(l, "RunItemPrefab", runRow); Set(l, "NonAssignedRunItemPrefab", runRow); });
+				PopupScript<FullScreenCameraFeedPopup>("FullScreenCameraPopup", p => Set(p, "_vlcStream", Stream<CanvasVLCStream>(p)));
 			};
 			area.ME += () =>
 			{
@@ -130,12 +130,6 @@ namespace Start
 			Wire(slider, 1);
 			go.SetActive(true);
 			return slider;
-		}
-
-		/// <summary>Sets up the script of a popup's prefab, in each of its layouts.</summary>
-		static void InPopup<T>(string popup, Action<T> setup) where T : Component
-		{
-			foreach (var script in PopupManager.GetPopup(popup).PhonePrefab.GetComponentsInChildren<T>(true)) setup(script);
 		}
 
 		/// <summary>A video player object under the owner, with its loading icon.</summary>

@@ -115,14 +115,6 @@ namespace Start
 			return c;
 		}
 
-		static object ShellField(object target, string field)
-		{
-			for (var t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-				if (f != null) return f.GetValue(target);
-			}
-			throw new System.MissingFieldException(target.GetType().Name, field);
-		}
+		static object ShellField(object target, string field) => FieldOf(target, field).GetValue(target);
 	}
 }

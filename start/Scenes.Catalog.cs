@@ -24,6 +24,16 @@ namespace Start
 				card.gameObject.AddComponent<RestIntegration.NodeSync>();
 				Set(Object.FindObjectOfType<CardFactory>(), "CompetitionCardPrefab", card.gameObject);
 			};
+			area.ME += () =>
+			{
+				// The chairs "see it now" places by the product's type, each holding the advice bubble that carries the product.
+				foreach (var type in new[] { "Chair_Small", "Chair_Medium", "Chair_Large" })
+				{
+					var chair = Furnishing(type);
+					chair.GetComponent<Bubbles_ME.CollisionEffects>().StaticBubbles = new[] { Part<Bubbles_ME.BubbleMarker>(chair.transform, "Bubble", b => b.gameObject.AddComponent<RestIntegration.NodeSync>()) };
+					FurnishingFactory.Instance.Furnishings.Add(chair);
+				}
+			};
 			area.Main += () =>
 			{
 				CatalogPopup();

@@ -232,7 +232,7 @@ public class BaseFactory : MyMonoBehaviour
         }
         return returnList;
     }
-    private void AddChildNodesToNodeModel(NodeModel n, GameObject nodeTemplate = null)
+    protected void AddChildNodesToNodeModel(NodeModel n, GameObject nodeTemplate = null)
     {
         if(nodeTemplate == null)
             nodeTemplate = GetNodeTemplateByName(n.PrefabName);

@@ -354,6 +354,7 @@ public class FurnishingFactory : BaseFactory
                 new RestIntegration.Point3(pos.x, pos.y, pos.z);
             newNode.Rotation = RestIntegration.Point4.identity;
             newNode.Scale = RestIntegration.Point3.one;
+            AddChildNodesToNodeModel(newNode);
 
             float budget = 0;
             // Sale items are budgeted at Price2, others at Price1, both truncated to whole units.
@@ -435,6 +436,7 @@ public class FurnishingFactory : BaseFactory
                     new RestIntegration.Point3(itemPos, 0.00001f);
                 childNode.Rotation = new RestIntegration.Point4 (furnishingGroup.Items[k].Rotation);
                 childNode.Scale = RestIntegration.Point3.one;
+                AddChildNodesToNodeModel(childNode);
 
                 float budget = 0;
                 if (item.OnSale)

@@ -57,6 +57,26 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void SeeItNowPlacesTheProductAtTheGoldenBubbleWithItsBubbleCarryingTheProduct()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            // What the golden bubble sends when tapped in the editor.
+            BasicContext.SendMessage("ShowPopup", "Catalog");
+            var catalog = Popup<PopupCatalog>();
+            CatalogProduct card = null;
+            Host.Run(() => (card = catalog.GroupParent.GetComponentsInChildren<CatalogProduct>().FirstOrDefault(p => p.Product.Id == "1001")) != null);
+            card.SeeItNowClick();
+            NodeModel chair = null;
+            Host.Run(() => (chair = UserData.MENodes[NodeType.Asset].Values.FirstOrDefault(n => n.PrefabName == "Chair_Small")) != null && catalog == null);
+            Assert.Equal(BubbleFactory.Instance.GoldenBubble.transform.position, chair.NodeSync.transform.position);
+            // Priced at the sale price; its advice bubble carries the product, in the cart.
+            Assert.Equal(69, chair.Budget);
+            var bubble = UserData.GetNode(chair.Children[0]);
+            Assert.Equal("1001", bubble.CatalogProduct.Id);
+            Assert.True(bubble.CatalogProduct.AddedToCart);
+        }
+
+        [Fact]
         public void ACartOfTheBubblesProductsIsMadeAtTheVendorAndItsCheckoutOpensUnpaid()
         {
             m_App.SignedIn();

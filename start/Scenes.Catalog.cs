@@ -48,6 +48,13 @@ namespace Start
 				}
 				foreach (var join in PopupManager.GetPopup("JoinCompetitionPopup").PhonePrefab.GetComponentsInChildren<JoinCompetitionPopup>(true))
 					join.transform.Find("AgreeButton").GetComponent<Bubbles.Popups.Navigation.PopupButton>().isConditional = true;
+				// The design board's line items: a row per smart icon, the projected total and the Buy Now button.
+				var line = Prefab<LineItem>("LineItem");
+				line.AddedButtons = new[] { Child(line, "Add").gameObject, Child(line, "Added").gameObject };
+				var total = Prefab<ProjectedTotal>("ProjectedTotal");
+				var buy = Prefab<BuyNow>("BuyNow");
+				buy.gameObject.AddComponent<Button>();
+				PopupScript<LineItems>("DesignBoard", l => { Set(l, "LineItemPrefab", line.gameObject); Set(l, "TotalPrefab", total.gameObject); Set(l, "BuyNow", buy.gameObject); });
 				// The vendors' cart service: a setting names it (VendorURL), else the local server's /vendor routes.
 				var vendor = BuildData.GetData("VendorURL");
 				if (string.IsNullOrEmpty(vendor)) vendor = BuildData.GetData("CAPIBaseURL") + "/vendor";

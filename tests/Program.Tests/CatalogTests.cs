@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Reflection;
+using Bubbles.Popups;
 using Bubbles;
 using RestIntegration;
 using TMPro;
@@ -56,24 +58,45 @@ namespace Program.Tests
             Assert.Equal(Prefs.Default, Prefs.GetStringPref("NORMETO_CatalogFlilter", false));
         }
 
-        [Fact]
-        public void SeeItNowPlacesTheProductAtTheGoldenBubbleWithItsBubbleCarryingTheProduct()
+        /// <summary>The golden bubble's catalogue, and a product's See It Now button: the chair placed.</summary>
+        static NodeModel SeeItNow(string product)
         {
-            EditorTests.OpenNewFloor(m_App);
             // What the golden bubble sends when tapped in the editor.
             BasicContext.SendMessage("ShowPopup", "Catalog");
             var catalog = Popup<PopupCatalog>();
             CatalogProduct card = null;
-            Host.Run(() => (card = catalog.GroupParent.GetComponentsInChildren<CatalogProduct>().FirstOrDefault(p => p.Product.Id == "1001")) != null);
+            Host.Run(() => (card = catalog.GroupParent.GetComponentsInChildren<CatalogProduct>().FirstOrDefault(p => p.Product.Id == product)) != null);
             card.SeeItNowClick();
             NodeModel chair = null;
-            Host.Run(() => (chair = UserData.MENodes[NodeType.Asset].Values.FirstOrDefault(n => n.PrefabName == "Chair_Small")) != null && catalog == null);
+            Host.Run(() => (chair = UserData.MENodes[NodeType.Asset].Values.FirstOrDefault(n => n.PrefabName == card.Product.Type)) != null && catalog == null);
+            return chair;
+        }
+
+        [Fact]
+        public void SeeItNowPlacesTheProductAtTheGoldenBubbleWithItsBubbleCarryingTheProduct()
+        {
+            EditorTests.OpenNewFloor(m_App);
+            var chair = SeeItNow("1001");
             Assert.Equal(BubbleFactory.Instance.GoldenBubble.transform.position, chair.NodeSync.transform.position);
             // Priced at the sale price; its advice bubble carries the product, in the cart.
             Assert.Equal(69, chair.Budget);
             var bubble = UserData.GetNode(chair.Children[0]);
             Assert.Equal("1001", bubble.CatalogProduct.Id);
             Assert.True(bubble.CatalogProduct.AddedToCart);
+        }
+
+        [Fact]
+        public void TheDesignBoardListsTheFloorsBubblesWithTheTotalAndBuyNow()
+        {
+            // A floor captured as one room, with a chair seen in it.
+            typeof(EditorTests).GetMethod("Capture", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { m_App, "Flat", new[] { Vector3.zero, new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3), Vector3.zero } });
+            var chair = SeeItNow("1002");
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().Popup_DesignBoard();
+            var board = Popup<DesignBoard>();
+            var rows = board.GetComponentsInChildren<LineItem>();
+            Assert.Equal(new[] { UserData.GetNode(chair.Children[0]).Title }, rows.Select(r => r.TMPName.text));
+            Assert.Equal(0f.ToString("C2"), board.GetComponentInChildren<ProjectedTotal>().TMPTotal.text);
+            Assert.NotNull(board.GetComponentInChildren<BuyNow>());
         }
 
         [Fact]

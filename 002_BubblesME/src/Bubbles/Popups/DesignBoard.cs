@@ -163,11 +163,9 @@ namespace Bubbles.Popups
             bool allowShopping = LogManager.Instance.GetShopping();
             ShoppingButtons.SetActive(allowShopping);
 
-            // AssociatedFloorRooms is still null at this point, since it is only assigned later in
-            // CreateRoomsWithSmartIcons.
-            LineItems.Init(AssociatedFloorRooms);
-
             CreateRoomsWithSmartIcons();
+
+            LineItems.Init(AssociatedFloorRooms);
         }
 
         /// <summary>
@@ -185,7 +183,6 @@ namespace Bubbles.Popups
             GetAssetSmartIcons(ref smartIcons, null);
             AddSmartIcons(ref smartIcons, null);
 
-            // AssociatedFloorRooms is reset here but never filled in this method.
             AssociatedFloorRooms = new List<NodeModel>();
 
             if (smartIcons != null && smartIcons.Count > 0)
@@ -198,6 +195,7 @@ namespace Bubbles.Popups
             {
                 foreach (NodeModel room in LocalMENodes[NodeType.Room].Values.ToList())
                 {
+                    AssociatedFloorRooms.Add(room);
                     smartIcons = new List<NodeModel>();
 
                     GetAssetSmartIcons(ref smartIcons, room);

@@ -23,6 +23,15 @@ namespace Start
 				var card = Prefab<CompetitionCard>("CompetitionCard");
 				card.gameObject.AddComponent<RestIntegration.NodeSync>();
 				Set(Object.FindObjectOfType<CardFactory>(), "CompetitionCardPrefab", card.gameObject);
+				// The nav bar's competitions panel: a card per competition, shown when its button opens the panel.
+				Create<CompetitionsCardView>("CompetitionsCardView", v =>
+				{
+					v.transform.SetParent(canvas, false);
+					v.CompetitionCardPrefab = card.gameObject;
+					var view = Hidden(Child(v, "CardView"));
+					Set(v, "CardView", view);
+					v.CompetitionsCardPrefabParent = Child(view.transform, "Cards");
+				});
 			};
 			area.ME += () =>
 			{

@@ -41,7 +41,7 @@ public class CompetitionsCardView : MyMonoBehaviour
         AttributesList = new Dictionary<string, CompetitionAttributes>();
 
         // Start listens for the other calls, so messages sent before Start are not handled.
-        AddMessageListener(Init, "InitCompetition");
+        AddMessageListener(Init, "InitCompetitionCardView");
         AddMessageListener(ToggleThisPanel, "ShowCompetition");
         AddMessageListener(CloseCompetitionViewPanel, "CloseCompetitionViewPanel");
         AddMessageListener(LogOut, "LOGOUT");
@@ -52,15 +52,16 @@ public class CompetitionsCardView : MyMonoBehaviour
 
     private void Init(string messageName, params object[] p){
         
-        Dictionary<string, NodeModel> Competitions = UserData.UINodes[NodeType.Competition];
+        // A user's list may hold no competitions at all.
+        if (!UserData.UINodes.TryGetValue(NodeType.Competition, out Dictionary<string, NodeModel> Competitions)) return;
         Debug.Log($"[Compeitions] Competition Count [{Competitions.Count}]");
 
         foreach (KeyValuePair<string, NodeModel> CompetitionNode in Competitions)
         {
-            // Each competition's Attributes JSON is parsed into AttributesList under its uuid.
+            // Each competition's Attributes JSON is parsed into AttributesList under its uuid; one
+            // already shown keeps its card, as the navigator sends this on every update.
+            if (AttributesList.ContainsKey(CompetitionNode.Value.UuId)) continue;
             CompetitionAttributes DeserializedObj = JsonConvert.DeserializeObject<CompetitionAttributes>(CompetitionNode.Value.Attributes);
-            // Dictionary.Add throws on a uuid already present, so calling Init twice without
-            // LogOut fails.
             AttributesList.Add(CompetitionNode.Value.UuId, DeserializedObj);
             AddCompetitionCard(CompetitionNode.Value);
             // Only joined, unsubmitted competitions get their workspace loaded.

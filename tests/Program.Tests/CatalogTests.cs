@@ -144,11 +144,37 @@ namespace Program.Tests
         static CompetitionCard Card(string id) =>
             Object.FindObjectsOfType<CompetitionCard>().FirstOrDefault(c => c.isActiveAndEnabled && c.GetComponent<NodeSync>().Node?.UuId == id);
 
+        /// <summary>A competition made on the server, with its headline and description; its id.</summary>
+        string NewCompetition(string name, string headline)
+        {
+            var attributes = "{\\\"competitionData\\\":[{\\\"type\\\":\\\"HeadLine\\\",\\\"text\\\":\\\"" + headline + "\\\"},{\\\"type\\\":\\\"Description\\\",\\\"title\\\":\\\"About\\\",\\\"text\\\":\\\"Bright and small\\\"}]}";
+            return (string)m_App.Post("/test-admin/competitions", "{\"name\":\"" + name + "\",\"terms\":\"Play fair\",\"attributesString\":\"" + attributes + "\"}")["id"];
+        }
+
+        /// <summary>The user's entry in a competition, as the server keeps it.</summary>
+        System.Text.Json.Nodes.JsonNode Entry(string token, string id) => m_App.Get("/competitions", token).AsArray().Single(c => (string)c["id"] == id)["entry"];
+
+        [Fact]
+        public void TheNavBarsCompetitionsPanelShowsACardPerCompetition()
+        {
+            var id = NewCompetition("Garden Challenge", "Design a garden");
+            m_App.SignedIn();
+            // What the nav bar sends as it updates.
+            BasicContext.SendMessage("InitCompetitionCardView");
+            var view = Object.FindObjectOfType<CompetitionsCardView>();
+            Host.Run(() => view.CompetitionsCardPrefabParent.GetComponentsInChildren<CompetitionCard>(true).Any(c => c.GetComponent<NodeSync>().Node?.UuId == id));
+            var card = view.CompetitionsCardPrefabParent.GetComponentsInChildren<CompetitionCard>(true).Single(c => c.GetComponent<NodeSync>().Node.UuId == id);
+            Assert.Equal("Design a garden", Field<TextMeshProUGUI>(card, "CompetitionHeadline").text);
+            Assert.False(card.isActiveAndEnabled);
+            // What its competitions button broadcasts: the panel opens.
+            BasicContext.EventManager.BroadcastEventImmediate("ShowCompetition");
+            Assert.True(card.isActiveAndEnabled);
+        }
+
         [Fact]
         public void ACompetitionIsListedJoinedOpenedInTheEditorAndSubmitted()
         {
-            var attributes = "{\\\"competitionData\\\":[{\\\"type\\\":\\\"HeadLine\\\",\\\"text\\\":\\\"Design a kitchen\\\"},{\\\"type\\\":\\\"Description\\\",\\\"title\\\":\\\"About\\\",\\\"text\\\":\\\"Bright and small\\\"}]}";
-            var id = (string)m_App.Post("/test-admin/competitions", "{\"name\":\"Kitchen Challenge\",\"terms\":\"Play fair\",\"attributesString\":\"" + attributes + "\"}")["id"];
+            var id = NewCompetition("Kitchen Challenge", "Design a kitchen");
             // A named account (as account setup leaves it), logged in through the app.
             var email = m_App.NewAccount();
             var session = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
@@ -171,7 +197,7 @@ namespace Program.Tests
             join.ContestRulesToggle(toggle);
             join.AgreeAndJoinButton();
             Host.Run(() => Shown(card, "JoinedCompetitionsBanner") && join == null);
-            var entry = m_App.Get("/competitions", (string)session["access_token"])[0]["entry"];
+            var entry = Entry((string)session["access_token"], id);
             Assert.False((bool)entry["submitted"]);
             Assert.Equal((string)entry["projectId"], UserData.CurrentCompetitionNode.CompetitonProjectId);
 
@@ -193,7 +219,7 @@ namespace Program.Tests
             Assert.True(Field<PopupButton>(submit, "SubmitButton").IsActivated);
             submit.SubmitYouEntryButton();
             Host.Run(() => Shown(submit, "Page2"));
-            Assert.True((bool)m_App.Get("/competitions", (string)session["access_token"])[0]["entry"]["submitted"]);
+            Assert.True((bool)Entry((string)session["access_token"], id)["submitted"]);
 
             // Closing leaves the editor.
             submit.ClosePopupButton();

@@ -17,6 +17,8 @@ namespace Start
 			// A competition card's join button, and the editor's submit button, open these by name.
 			area.Popups.Add(("JoinCompetitionPopup", typeof(JoinCompetitionPopup)));
 			area.Popups.Add(("CompetitionSubmitYourEntry", typeof(CompetitionSubmitYourEntry)));
+			// The competition floor's help pages, shown as an entry opens in the editor (the shell's help popups may hold it).
+			if (!area.Popups.Any(p => p.name == "CompetitionFTUX")) area.Popups.Add(("CompetitionFTUX", typeof(CompetitionFTUX)));
 			area.UI += canvas =>
 			{
 				// The workspace's card grid shows a card per competition.
@@ -54,6 +56,12 @@ namespace Start
 					submit.transform.Find("SubmitButton").GetComponent<Bubbles.Popups.Navigation.PopupButton>().isConditional = true;
 					// Its second page (the entry sent) shows once the server took it.
 					Hidden(submit.transform.Find("Page2"));
+				}
+				// The help pages start on the first; the help buttons close them.
+				foreach (var view in PopupManager.GetPopup("CompetitionFTUX").PhonePrefab.GetComponent<PopupBase>().Views)
+				{
+					if (view.GetComponent<FTUX>() == null) Wire(view.gameObject.AddComponent<FTUX>(), 0);
+					foreach (var page in new[] { "Page2", "Page3" }) Hidden(view.transform.Find(page));
 				}
 				foreach (var join in PopupManager.GetPopup("JoinCompetitionPopup").PhonePrefab.GetComponentsInChildren<JoinCompetitionPopup>(true))
 					join.transform.Find("AgreeButton").GetComponent<Bubbles.Popups.Navigation.PopupButton>().isConditional = true;

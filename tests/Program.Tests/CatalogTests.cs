@@ -205,6 +205,10 @@ namespace Program.Tests
             card.OnClick();
             Host.Run(() => FloorManager.Instance != null && FloorManager.Instance.Ready && UserData.CurrentFloorNode?.ParentUuId == (string)entry["projectId"], 30);
             Assert.True(UserData.CurrentWorkspaceNode.IsCompetition);
+            // The competition's help shows as the entry opens; its close button hides it.
+            Host.Run(() => PopupManager.IsPopupVisible("CompetitionFTUX"));
+            Popup<FTUX>().CloseFTUXButton();
+            Host.Run(() => !PopupManager.IsPopupVisible("CompetitionFTUX"));
 
             // The editor's submit button: the entry goes only with both names and a valid phone number.
             Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().PopupSubmitYourEntry();

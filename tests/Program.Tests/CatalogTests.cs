@@ -83,6 +83,7 @@ namespace Program.Tests
             var bubble = UserData.GetNode(chair.Children[0]);
             Assert.Equal("1001", bubble.CatalogProduct.Id);
             Assert.True(bubble.CatalogProduct.AddedToCart);
+            EditorTests.CloseFloor();
         }
 
         [Fact]
@@ -97,6 +98,8 @@ namespace Program.Tests
             Assert.Equal(new[] { UserData.GetNode(chair.Children[0]).Title }, rows.Select(r => r.TMPName.text));
             Assert.Equal(0f.ToString("C2"), board.GetComponentInChildren<ProjectedTotal>().TMPTotal.text);
             Assert.NotNull(board.GetComponentInChildren<BuyNow>());
+            board.OnClose();
+            EditorTests.CloseFloor();
         }
 
         [Fact]

@@ -128,13 +128,9 @@ public class LineItems : MyMonoBehaviour
 
     private List<NodeModel> GetRoomBubbles()
     {
-        // Returns null when there are no SmartIcon nodes, and then CreateLineItems throws when it
-        // reads bubbles.Count.
-        List<NodeModel> bubbles = null;
+        List<NodeModel> bubbles = new List<NodeModel>();
         if (RestIntegration.UserData.MENodes.ContainsKey(NodeType.SmartIcon))
         {
-            bubbles = new List<NodeModel>();
-
             foreach (NodeModel child in RestIntegration.UserData.MENodes[NodeType.SmartIcon].Values.ToList())
             {
                 if (child.MyBubbleType != BubbleType.Project)

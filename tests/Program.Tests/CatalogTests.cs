@@ -89,15 +89,22 @@ namespace Program.Tests
         [Fact]
         public void TheDesignBoardListsTheFloorsBubblesWithTheTotalAndBuyNow()
         {
-            // A floor captured as one room, with a chair seen in it.
+            // A floor captured as one room: its board has the total and Buy Now, and no rows yet.
             typeof(EditorTests).GetMethod("Capture", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { m_App, "Flat", new[] { Vector3.zero, new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3), Vector3.zero } });
-            var chair = SeeItNow("1002");
-            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().Popup_DesignBoard();
+            var ui = Object.FindObjectOfType<Bubbles_ME_UI.UIManager>();
+            ui.Popup_DesignBoard();
             var board = Popup<DesignBoard>();
-            var rows = board.GetComponentsInChildren<LineItem>();
-            Assert.Equal(new[] { UserData.GetNode(chair.Children[0]).Title }, rows.Select(r => r.TMPName.text));
+            Assert.Empty(board.GetComponentsInChildren<LineItem>());
             Assert.Equal(0f.ToString("C2"), board.GetComponentInChildren<ProjectedTotal>().TMPTotal.text);
             Assert.NotNull(board.GetComponentInChildren<BuyNow>());
+            board.OnClose();
+            Host.Run(() => board == null);
+
+            // A chair seen in it: a row for its bubble.
+            var chair = SeeItNow("1002");
+            ui.Popup_DesignBoard();
+            board = Popup<DesignBoard>();
+            Assert.Equal(new[] { UserData.GetNode(chair.Children[0]).Title }, board.GetComponentsInChildren<LineItem>().Select(r => r.TMPName.text));
             board.OnClose();
             EditorTests.CloseFloor();
         }

@@ -1,4 +1,4 @@
-// The start: what the catalogue, shopping and competition parts of the app add to the scenes (the catalogue popup, the catalogue and purchase managers, the competition cards and popups).
+// The start: what the catalogue, shopping and competition parts of the app add to the scenes (the catalogue popup, the catalogue and purchase managers, the chairs "see it now" places, the design board's line items, the competition cards, panel and popups).
 using System.Collections.Generic;
 using System.Linq;
 using FendaTo.Framework;

@@ -52,8 +52,7 @@ public class CompetitionsCardView : MyMonoBehaviour
 
     private void Init(string messageName, params object[] p){
         
-        // A user's list may hold no competitions at all.
-        if (!UserData.UINodes.TryGetValue(NodeType.Competition, out Dictionary<string, NodeModel> Competitions)) return;
+        Dictionary<string, NodeModel> Competitions = UserData.UINodes[NodeType.Competition];
         Debug.Log($"[Compeitions] Competition Count [{Competitions.Count}]");
 
         foreach (KeyValuePair<string, NodeModel> CompetitionNode in Competitions)

@@ -32,6 +32,7 @@ namespace Start
 				("CreateProWorkspace", typeof(Workspaces.CreateProWorkspace)),
 				("WorkspacesMenu", typeof(WorkspacesMenu)),
 				("TransferOwnership", typeof(TransferOwnershipPopup)),
+				("RemoveAccess", typeof(RemoveAccessPopup)),
 			});
 
 			area.Main += () =>
@@ -53,6 +54,10 @@ namespace Start
 					Set(list, "WorkspaceItemPrefab", row.gameObject);
 					Wire(list, 0);
 				}
+				// The workspace invite's roles, a row each, picked by a touch.
+				var role = Prefab<RoleSelection>("RoleSelection");
+				role.gameObject.AddComponent<UnityEngine.UI.Button>();
+				PopupScript<InviteFromWorkspace>("InviteFromWorkspace", invite => Set(invite, "roleDropDownPrefab", role.gameObject));
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
 				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());

@@ -42,6 +42,6 @@ public class RoleSelection : MyMonoBehaviour
     {
         // The display name is sent along with the id so the headers can show it without another
         // lookup.
-        aja.SendMessage("RoleSelected", myRoleId, nameField.text);
+        aja.SendMessage("RoleSelected", "", "", myRoleId, nameField.text);
     }
 }

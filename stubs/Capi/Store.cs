@@ -121,6 +121,9 @@ namespace Capi
         public string LevelId(string levelName) =>
             Table("RoleLevel").First(kv => Str(kv.Value.AsObject(), "name") == levelName).Key;
 
+        /// <summary>A role on a node reaches the nodes below it, but a Member's: that one is shared node by node.</summary>
+        public bool Passes(string levelId) => levelId != LevelId("Member");
+
         public int Rank(string levelId) => (int)Table("RoleLevel")[levelId]["rank"].GetValue<int>();
 
         public string LevelOfRole(string roleId) =>
@@ -204,7 +207,7 @@ namespace Capi
             foreach (var (k, n) in Chain(kind, node))
             {
                 string id = Str(n, "id");
-                foreach (var a in Assignments.Where(a => !a.Pending && a.NodeId == id && a.UserId == userId))
+                foreach (var a in Assignments.Where(a => !a.Pending && a.NodeId == id && a.UserId == userId && (n == node || Passes(a.LevelId))))
                 {
                     if (best == null || Rank(a.LevelId) < Rank(best)) best = a.LevelId;
                 }
@@ -275,7 +278,7 @@ namespace Capi
                     {
                         if (id == nodeId) pending.Add(MemberJson(a, kind, nodeId, workspaceId));
                     }
-                    else
+                    else if (id == nodeId || Passes(a.LevelId))
                     {
                         members.Add((Rank(a.LevelId), MemberJson(a, kind, nodeId, workspaceId)));
                     }

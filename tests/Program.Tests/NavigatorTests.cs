@@ -273,6 +273,39 @@ namespace Program.Tests
             Host.Run(() => !PopupManager.IsPopupVisible("TransferOwnership"));
         }
 
+        [Fact]
+        public void AWorkspaceMemberIsInvitedToAProjectWithAChosenRoleAndUnsharedAgain()
+        {
+            var colleague = m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}");
+            m_App.Patch($"/users/{colleague["user_id"]}", "{\"given_name\":\"Bea\",\"family_name\":\"Ortiz\"}", (string)colleague["access_token"]);
+            SignedIn();
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            // A workspace member holds no role on its projects until one is shared with them.
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{workspace}\",\"roleId\":\"46af2ff0-1789-551a-afdc-eb57bc935d98\",\"userId\":\"{colleague["user_id"]}\"}}", m_Token);
+            var project = NewProject("House");
+            System.Text.Json.Nodes.JsonNode Member() => Server($"/nodes/{project}/members")["nodeMembers"]["members"].AsArray().FirstOrDefault(m => (string)m["UserID"] == (string)colleague["user_id"]);
+            Assert.Null(Member());
+
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "ManagePeople", UserData.GetNode(NodeType.Project, project));
+            var people = Popup<ManagePeople>();
+            Host.Run(() => new[] { "AllWorkspaceMembers", "ConfirmedMembers" }.All(f => typeof(ManagePeople).GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(people) != null));
+            people.OpenInviteFromWorkspace();
+            var invite = Popup<InviteFromWorkspace>();
+            Assert.Equal("Bea Ortiz", Field<TMP_Dropdown>(invite, "Dropdown").options.Single().text);
+            RoleSelection editor = null;
+            Host.Run(() => (editor = invite.GetComponentsInChildren<RoleSelection>().FirstOrDefault(r => Field<TextMeshProUGUI>(r, "nameField").text == "Editor")) != null);
+            editor.RoleSelected();
+            Host.Run(() => AppHost.Shown(editor, "MyCheck"));
+            invite.OnSubmit();
+            Host.Run(() => (string)Member()?["RoleID"] == "e049a3c8-de1c-50dd-9d4f-b33117cd5d68");
+
+            // Unshared: the member's access to the project is removed.
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "RemoveAccess", (string)Member()["RoleAssignmentID"], UserData.GetNode(NodeType.Project, project), false, "Bea Ortiz");
+            Popup<RemoveAccessPopup>().Submit();
+            Host.Run(() => Member() == null);
+            people.Close();
+        }
+
         static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;
 
         string NewProject(string name)

@@ -33,6 +33,8 @@ namespace Start
 				("WorkspacesMenu", typeof(WorkspacesMenu)),
 				("TransferOwnership", typeof(TransferOwnershipPopup)),
 				("RemoveAccess", typeof(RemoveAccessPopup)),
+				("EditImage", typeof(PopupEditImage)),
+				("CropUI", typeof(CropUI)),
 			});
 
 			area.Main += () =>
@@ -58,6 +60,18 @@ namespace Start
 				var role = Prefab<RoleSelection>("RoleSelection");
 				role.gameObject.AddComponent<UnityEngine.UI.Button>();
 				PopupScript<InviteFromWorkspace>("InviteFromWorkspace", invite => Set(invite, "roleDropDownPrefab", role.gameObject));
+				// The cropper: the picked image over its zoom bar, and an uploader of its own that takes the crop.
+				PopupScript<CropUI>("CropUI", crop =>
+				{
+					var frame = Child(crop, "Frame (Background)");
+					var layer = Child(Child(frame, "[] Image Container"), "ScalingLayer");
+					Child(layer, "Image").gameObject.AddComponent<UnityEngine.UI.Image>().gameObject.AddComponent<AspectRatioHelper>();
+					Child(Child(layer, "Selection"), "InvertedMask").gameObject.AddComponent<UnityEngine.UI.AspectRatioFitter>();
+					Child(Child(Child(frame, "[] Footer"), "Zoom"), "ScrollBar").gameObject.AddComponent<UnityEngine.UI.Scrollbar>();
+					var upload = crop.gameObject.AddComponent<Bubbles_UI.UploadImage>();
+					Set(upload, "UseUpdateNodeImage", true);
+					Wire(upload, 0);
+				});
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
 				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());

@@ -66,6 +66,7 @@ namespace UnityEngine
 		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
 		public Transform Find(string n)
 		{
+			if (n.StartsWith("/")) return GameObject.Find(n)?.transform;
 			var t = this;
 			foreach (var part in n.Split('/'))
 			{

@@ -306,6 +306,32 @@ namespace Program.Tests
             people.Close();
         }
 
+        [Fact]
+        public void AProjectsImagePickedFromAFileIsCroppedToTheCardsShapeAndUploaded()
+        {
+            SignedIn();
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            var settings = Popup<PopupEditProject>();
+            settings.ShowPopup_ProjectImage();
+            var file = System.IO.Path.Combine(m_App.Data, "plan.png");
+            System.IO.File.WriteAllBytes(file, new Texture2D(400, 100).EncodeToPNG());
+            System.Environment.SetEnvironmentVariable("PROGRAM_OPEN_FILE", file);
+            Popup<PopupEditImage>().UploadPhoto();
+            var crop = Popup<CropUI>();
+            System.Environment.SetEnvironmentVariable("PROGRAM_OPEN_FILE", null);
+            crop.ApplySelection();
+            System.Text.Json.Nodes.JsonNode image = null;
+            Host.Run(() => (image = Server($"/projects/{project}")["projects"][0]["image"]) != null);
+            var uploaded = new Texture2D(2, 2);
+            uploaded.LoadImage(new HttpClient().GetByteArrayAsync((string)image["url"]).Result);
+            Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
+            // The card shows it, kept in the device's image cache.
+            Host.Run(() => image["fileDupes"].AsArray().Any(d => Common.Manager.TextureManager.FileExistsInDataFolder((string)d["id"])));
+            settings.PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
+        }
+
         static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;
 
         string NewProject(string name)

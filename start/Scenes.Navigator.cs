@@ -35,6 +35,7 @@ namespace Start
 				("RemoveAccess", typeof(RemoveAccessPopup)),
 				("EditImage", typeof(PopupEditImage)),
 				("CropUI", typeof(CropUI)),
+				("NodeSelect", typeof(NodeSelect)),
 			});
 
 			area.Main += () =>
@@ -71,6 +72,12 @@ namespace Start
 					var upload = crop.gameObject.AddComponent<Bubbles_UI.UploadImage>();
 					Set(upload, "UseUpdateNodeImage", true);
 					Wire(upload, 0);
+				});
+				// The node picker: a dropdown and the id it picked for each level, workspace to smart icon.
+				PopupScript<NodeSelect>("NodeSelect", select =>
+				{
+					Set(select, "Dropdowns", Many<TMPro.TMP_Dropdown>(select, "Dropdown", 5));
+					Set(select, "SelectedNodeIds", Many<TMPro.TextMeshProUGUI>(select, "SelectedNodeId", 5));
 				});
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");

@@ -332,6 +332,27 @@ namespace Program.Tests
             Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
         }
 
+        [Fact]
+        public void TheNodePickerOffersOnlyProWorkspacesUntilToldOtherwiseAndHandsThePickedProjectToTheTaskTracker()
+        {
+            SignedIn();
+            var project = NewProject("House");
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "TaskTracker_Tasks");
+            var picker = Popup<NodeSelect>();
+            var workspaces = Field<TMP_Dropdown>(picker, "Dropdown0");
+            Host.Run(() => !AppHost.Shown(picker, "Spinner"));
+            Assert.Equal("Empty", workspaces.options.Single().text);
+
+            var proOnly = Field<UnityEngine.UI.Toggle>(picker, "ProWorkspacesOnly");
+            proOnly.isOn = false;
+            picker.OnToggleChange(proOnly);
+            Host.Run(() => Field<TMP_Dropdown>(picker, "Dropdown2").options.Single().text == "House" && !AppHost.Shown(picker, "Spinner"));
+            picker.OnNodeSelected();
+            var tasks = Popup<TaskTracker.TaskTracker_TaskPopup>();
+            Host.Run(() => Field<TextMeshProUGUI>(tasks, "SelectedNode").text == $"Selected Node: (Project) House - {project}");
+            tasks.PopupHide();
+        }
+
         static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;
 
         string NewProject(string name)

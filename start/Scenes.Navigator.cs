@@ -35,6 +35,7 @@ namespace Start
 				("RemoveAccess", typeof(RemoveAccessPopup)),
 				("EditImage", typeof(PopupEditImage)),
 				("CropUI", typeof(CropUI)),
+				("ImageURL", typeof(PopupImageUrl)),
 				("NodeSelect", typeof(NodeSelect)),
 			});
 
@@ -94,6 +95,8 @@ namespace Start
 			{
 				// The breadcrumb's dropdown: its delete button shows to who may delete the node, its sharing button only in a Pro workspace.
 				var crumb = (NavUIButton)typeof(NavUI).GetField("ButtonPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(canvas.GetComponentInChildren<NavUI>());
+				// A touch on a crumb goes back to its node.
+				Set(crumb, "NavButton", true);
 				Restricted(crumb, "DeleteButton", false, BubblesPermissions.Action.ActionType.FolderDelete, BubblesPermissions.Action.ActionType.ProjectDelete);
 				Restricted(crumb, "SharingButton", true, BubblesPermissions.Action.ActionType.FolderOpenSharing, BubblesPermissions.Action.ActionType.ProjectOpenSharing);
 				// The card grid: one prefab per node type, built into the grid's content by the factory.

@@ -100,6 +100,37 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AFolderThatHoldsAProjectIsNotDeleted()
+        {
+            SignedIn();
+            var folder = NewFolder("Plans");
+            Card<FolderCard>("Plans").ShowFolderContent();
+            NavUIButton crumb = null;
+            Host.Run(() => (crumb = NavUI.Instance.GetComponentsInChildren<NavUIButton>().FirstOrDefault(b => b.Node.UuId == folder)) != null);
+            NewProject("House");
+            crumb.DropDownToggle();
+            crumb.SettingsClick();
+            var settings = Popup<Bubbles_UI.PopupEditFolder>();
+            settings.ShowPopup_DeleteFolder();
+            Popup<CannotDeleteFolder>().PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("FolderSettings_CannotDelete"));
+            Assert.False(PopupManager.IsPopupVisible("DeleteNode"));
+            Assert.Equal(folder, (string)Server($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/root-nodes")["folders"].AsArray().Single()["id"]);
+
+            // Once its project is deleted, it is deleted too.
+            settings.OnClose();
+            Card<ProjectCard>("House").EditProject();
+            Popup<PopupEditProject>().ShowPopup_DeleteProject();
+            Popup<DeleteNode>().OnClickDeleteNode();
+            Host.Run(() => !PopupManager.IsPopupVisible("DeleteNode") && !PopupManager.IsPopupVisible("EditProject"));
+            crumb.DropDownToggle();
+            crumb.SettingsClick();
+            Popup<Bubbles_UI.PopupEditFolder>().ShowPopup_DeleteFolder();
+            Popup<DeleteNode>().OnClickDeleteNode();
+            Host.Run(() => Server($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/root-nodes")["folders"].AsArray().Count == 0 && UserData.CurrentFolderNode == null);
+        }
+
+        [Fact]
         public void AProjectIsRenamedDuplicatedAndDeletedFromItsSettings()
         {
             SignedIn();
@@ -330,6 +361,26 @@ namespace Program.Tests
             Host.Run(() => image["fileDupes"].AsArray().Any(d => Common.Manager.TextureManager.FileExistsInDataFolder((string)d["id"])));
             settings.PopupHide();
             Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
+        }
+
+        [Fact]
+        public void AnImageLinkWithoutHttpsIsRefused()
+        {
+            SignedIn();
+            NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            var settings = Popup<PopupEditProject>();
+            settings.ShowPopup_ProjectImage();
+            var image = Popup<PopupEditImage>();
+            image.ImageUrl();
+            var link = Popup<PopupImageUrl>();
+            Type(link, "urlField", "http://plans.example/house.png");
+            link.UrlInput();
+            Host.Run(() => Field<TextMeshProUGUI>(link, "InvalidUrl").enabled);
+            link.PopupHide();
+            image.Cancel();
+            settings.PopupHide();
+            Host.Run(() => !new[] { "ImageURL", "EditImage", "EditProject" }.Any(PopupManager.IsPopupVisible));
         }
 
         [Fact]

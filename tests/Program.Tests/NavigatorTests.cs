@@ -384,6 +384,29 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ProjectsSharedWithTheUserAreSortedByTheirNameEitherWay()
+        {
+            var owner = m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}");
+            var token = (string)owner["access_token"];
+            var workspace = (string)m_App.Get($"/users/{owner["user_id"]}/workspaces", token)["workspaces"][0]["id"];
+            var email = m_App.NewAccount();
+            var me = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}")["user_id"];
+            foreach (var name in new[] { "Barn", "Attic" })
+            {
+                var project = m_App.Post($"/workspaces/{workspace}/projects", $"{{\"name\":\"{name}\",\"workspaceId\":\"{workspace}\"}}", token)["projects"][0]["id"];
+                m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{me}\"}}", token);
+            }
+            SignedIn(email);
+            DraraVel.Context.BasicContext.SendMessage("SharedWithMeButtonClicked");
+            var shared = Object.FindObjectOfType<SharedWithMe>();
+            string[] Names() => Field<Transform>(shared, "Content").GetComponentsInChildren<SharedFileCard>().Select(c => c.Node.Title).ToArray();
+            Host.Run(() => Names().SequenceEqual(new[] { "Attic", "Barn" }));
+            shared.SortByName();
+            Host.Run(() => Names().SequenceEqual(new[] { "Barn", "Attic" }));
+            DraraVel.Context.BasicContext.SendMessageImmediate("CloseShareWithMeView", false);
+        }
+
+        [Fact]
         public void TheNodePickerOffersOnlyProWorkspacesUntilToldOtherwiseAndHandsThePickedProjectToTheTaskTracker()
         {
             SignedIn();

@@ -314,6 +314,10 @@ namespace Program.Tests
             // A workspace member holds no role on its projects until one is shared with them.
             m_App.Post("/role-assignments", $"{{\"nodeId\":\"{workspace}\",\"roleId\":\"46af2ff0-1789-551a-afdc-eb57bc935d98\",\"userId\":\"{colleague["user_id"]}\"}}", m_Token);
             var project = NewProject("House");
+            // The colleague's picture, as the account setup uploads it.
+            var picture = new HttpRequestMessage(HttpMethod.Post, $"{m_App.Url}/workspaces/{workspace}/images/user/{colleague["user_id"]}") { Content = new ByteArrayContent(new Texture2D(8, 8).EncodeToPNG()) };
+            picture.Headers.Add("Cookie", "accessToken=" + (string)colleague["access_token"]);
+            new HttpClient().Send(picture).EnsureSuccessStatusCode();
             System.Text.Json.Nodes.JsonNode Member() => Server($"/nodes/{project}/members")["nodeMembers"]["members"].AsArray().FirstOrDefault(m => (string)m["UserID"] == (string)colleague["user_id"]);
             Assert.Null(Member());
 
@@ -329,6 +333,10 @@ namespace Program.Tests
             Host.Run(() => AppHost.Shown(editor, "MyCheck"));
             invite.OnSubmit();
             Host.Run(() => (string)Member()?["RoleID"] == "e049a3c8-de1c-50dd-9d4f-b33117cd5d68");
+            // The people list shows the new member with their picture.
+            Member row = null;
+            Host.Run(() => (row = people.GetComponentsInChildren<Member>().FirstOrDefault(m => Field<TextMeshProUGUI>(m, "nameField").text == "Bea Ortiz")) != null && Field<UnityEngine.UI.Image>(row, "image").sprite != null);
+            Assert.False(AppHost.Shown(row, "InitialField"));
 
             // Unshared: the member's access to the project is removed.
             DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "RemoveAccess", (string)Member()["RoleAssignmentID"], UserData.GetNode(NodeType.Project, project), false, "Bea Ortiz");

@@ -32,6 +32,11 @@ namespace Start
 				("CreateProWorkspace", typeof(Workspaces.CreateProWorkspace)),
 				("WorkspacesMenu", typeof(WorkspacesMenu)),
 				("TransferOwnership", typeof(TransferOwnershipPopup)),
+				("RemoveAccess", typeof(RemoveAccessPopup)),
+				("EditImage", typeof(PopupEditImage)),
+				("CropUI", typeof(CropUI)),
+				("ImageURL", typeof(PopupImageUrl)),
+				("NodeSelect", typeof(NodeSelect)),
 			});
 
 			area.Main += () =>
@@ -53,6 +58,28 @@ namespace Start
 					Set(list, "WorkspaceItemPrefab", row.gameObject);
 					Wire(list, 0);
 				}
+				// The workspace invite's roles, a row each, picked by a touch.
+				var role = Prefab<RoleSelection>("RoleSelection");
+				role.gameObject.AddComponent<UnityEngine.UI.Button>();
+				PopupScript<InviteFromWorkspace>("InviteFromWorkspace", invite => Set(invite, "roleDropDownPrefab", role.gameObject));
+				// The cropper: the picked image over its zoom bar, and an uploader of its own that takes the crop.
+				PopupScript<CropUI>("CropUI", crop =>
+				{
+					var frame = Child(crop, "Frame (Background)");
+					var layer = Child(Child(frame, "[] Image Container"), "ScalingLayer");
+					Child(layer, "Image").gameObject.AddComponent<UnityEngine.UI.Image>().gameObject.AddComponent<AspectRatioHelper>();
+					Child(Child(layer, "Selection"), "InvertedMask").gameObject.AddComponent<UnityEngine.UI.AspectRatioFitter>();
+					Child(Child(Child(frame, "[] Footer"), "Zoom"), "ScrollBar").gameObject.AddComponent<UnityEngine.UI.Scrollbar>();
+					var upload = crop.gameObject.AddComponent<Bubbles_UI.UploadImage>();
+					Set(upload, "UseUpdateNodeImage", true);
+					Wire(upload, 0);
+				});
+				// The node picker: a dropdown and the id it picked for each level, workspace to smart icon.
+				PopupScript<NodeSelect>("NodeSelect", select =>
+				{
+					Set(select, "Dropdowns", Many<TMPro.TMP_Dropdown>(select, "Dropdown", 5));
+					Set(select, "SelectedNodeIds", Many<TMPro.TextMeshProUGUI>(select, "SelectedNodeId", 5));
+				});
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
 				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());
@@ -68,6 +95,8 @@ namespace Start
 			{
 				// The breadcrumb's dropdown: its delete button shows to who may delete the node, its sharing button only in a Pro workspace.
 				var crumb = (NavUIButton)typeof(NavUI).GetField("ButtonPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(canvas.GetComponentInChildren<NavUI>());
+				// A touch on a crumb goes back to its node.
+				Set(crumb, "NavButton", true);
 				Restricted(crumb, "DeleteButton", false, BubblesPermissions.Action.ActionType.FolderDelete, BubblesPermissions.Action.ActionType.ProjectDelete);
 				Restricted(crumb, "SharingButton", true, BubblesPermissions.Action.ActionType.FolderOpenSharing, BubblesPermissions.Action.ActionType.ProjectOpenSharing);
 				// The card grid: one prefab per node type, built into the grid's content by the factory.

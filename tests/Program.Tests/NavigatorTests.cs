@@ -100,6 +100,37 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AFolderThatHoldsAProjectIsNotDeleted()
+        {
+            SignedIn();
+            var folder = NewFolder("Plans");
+            Card<FolderCard>("Plans").ShowFolderContent();
+            NavUIButton crumb = null;
+            Host.Run(() => (crumb = NavUI.Instance.GetComponentsInChildren<NavUIButton>().FirstOrDefault(b => b.Node.UuId == folder)) != null);
+            NewProject("House");
+            crumb.DropDownToggle();
+            crumb.SettingsClick();
+            var settings = Popup<Bubbles_UI.PopupEditFolder>();
+            settings.ShowPopup_DeleteFolder();
+            Popup<CannotDeleteFolder>().PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("FolderSettings_CannotDelete"));
+            Assert.False(PopupManager.IsPopupVisible("DeleteNode"));
+            Assert.Equal(folder, (string)Server($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/root-nodes")["folders"].AsArray().Single()["id"]);
+
+            // Once its project is deleted, it is deleted too.
+            settings.OnClose();
+            Card<ProjectCard>("House").EditProject();
+            Popup<PopupEditProject>().ShowPopup_DeleteProject();
+            Popup<DeleteNode>().OnClickDeleteNode();
+            Host.Run(() => !PopupManager.IsPopupVisible("DeleteNode") && !PopupManager.IsPopupVisible("EditProject"));
+            crumb.DropDownToggle();
+            crumb.SettingsClick();
+            Popup<Bubbles_UI.PopupEditFolder>().ShowPopup_DeleteFolder();
+            Popup<DeleteNode>().OnClickDeleteNode();
+            Host.Run(() => Server($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/root-nodes")["folders"].AsArray().Count == 0 && UserData.CurrentFolderNode == null);
+        }
+
+        [Fact]
         public void AProjectIsRenamedDuplicatedAndDeletedFromItsSettings()
         {
             SignedIn();
@@ -271,6 +302,137 @@ namespace Program.Tests
             Popup<TransferOwnershipPopup>().Submit();
             Host.Run(() => Role(colleague) == owner);
             Host.Run(() => !PopupManager.IsPopupVisible("TransferOwnership"));
+        }
+
+        [Fact]
+        public void AWorkspaceMemberIsInvitedToAProjectWithAChosenRoleAndUnsharedAgain()
+        {
+            var colleague = m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}");
+            m_App.Patch($"/users/{colleague["user_id"]}", "{\"given_name\":\"Bea\",\"family_name\":\"Ortiz\"}", (string)colleague["access_token"]);
+            SignedIn();
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            // A workspace member holds no role on its projects until one is shared with them.
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{workspace}\",\"roleId\":\"46af2ff0-1789-551a-afdc-eb57bc935d98\",\"userId\":\"{colleague["user_id"]}\"}}", m_Token);
+            var project = NewProject("House");
+            // The colleague's picture, as the account setup uploads it.
+            var picture = new HttpRequestMessage(HttpMethod.Post, $"{m_App.Url}/workspaces/{workspace}/images/user/{colleague["user_id"]}") { Content = new ByteArrayContent(new Texture2D(8, 8).EncodeToPNG()) };
+            picture.Headers.Add("Cookie", "accessToken=" + (string)colleague["access_token"]);
+            new HttpClient().Send(picture).EnsureSuccessStatusCode();
+            System.Text.Json.Nodes.JsonNode Member() => Server($"/nodes/{project}/members")["nodeMembers"]["members"].AsArray().FirstOrDefault(m => (string)m["UserID"] == (string)colleague["user_id"]);
+            Assert.Null(Member());
+
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "ManagePeople", UserData.GetNode(NodeType.Project, project));
+            var people = Popup<ManagePeople>();
+            Host.Run(() => new[] { "AllWorkspaceMembers", "ConfirmedMembers" }.All(f => typeof(ManagePeople).GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(people) != null));
+            people.OpenInviteFromWorkspace();
+            var invite = Popup<InviteFromWorkspace>();
+            Assert.Equal("Bea Ortiz", Field<TMP_Dropdown>(invite, "Dropdown").options.Single().text);
+            RoleSelection editor = null;
+            Host.Run(() => (editor = invite.GetComponentsInChildren<RoleSelection>().FirstOrDefault(r => Field<TextMeshProUGUI>(r, "nameField").text == "Editor")) != null);
+            editor.RoleSelected();
+            Host.Run(() => AppHost.Shown(editor, "MyCheck"));
+            invite.OnSubmit();
+            Host.Run(() => (string)Member()?["RoleID"] == "e049a3c8-de1c-50dd-9d4f-b33117cd5d68");
+            // The people list shows the new member with their picture.
+            Member row = null;
+            Host.Run(() => (row = people.GetComponentsInChildren<Member>().FirstOrDefault(m => Field<TextMeshProUGUI>(m, "nameField").text == "Bea Ortiz")) != null && Field<UnityEngine.UI.Image>(row, "image").sprite != null);
+            Assert.False(AppHost.Shown(row, "InitialField"));
+
+            // Unshared: the member's access to the project is removed.
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "RemoveAccess", (string)Member()["RoleAssignmentID"], UserData.GetNode(NodeType.Project, project), false, "Bea Ortiz");
+            Popup<RemoveAccessPopup>().Submit();
+            Host.Run(() => Member() == null);
+            people.Close();
+        }
+
+        [Fact]
+        public void AProjectsImagePickedFromAFileIsCroppedToTheCardsShapeAndUploaded()
+        {
+            SignedIn();
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            var settings = Popup<PopupEditProject>();
+            settings.ShowPopup_ProjectImage();
+            var file = System.IO.Path.Combine(m_App.Data, "plan.png");
+            System.IO.File.WriteAllBytes(file, new Texture2D(400, 100).EncodeToPNG());
+            System.Environment.SetEnvironmentVariable("PROGRAM_OPEN_FILE", file);
+            Popup<PopupEditImage>().UploadPhoto();
+            var crop = Popup<CropUI>();
+            System.Environment.SetEnvironmentVariable("PROGRAM_OPEN_FILE", null);
+            crop.ApplySelection();
+            System.Text.Json.Nodes.JsonNode image = null;
+            Host.Run(() => (image = Server($"/projects/{project}")["projects"][0]["image"]) != null);
+            var uploaded = new Texture2D(2, 2);
+            uploaded.LoadImage(new HttpClient().GetByteArrayAsync((string)image["url"]).Result);
+            Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
+            // The card shows it, kept in the device's image cache.
+            Host.Run(() => image["fileDupes"].AsArray().Any(d => Common.Manager.TextureManager.FileExistsInDataFolder((string)d["id"])));
+            settings.PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
+        }
+
+        [Fact]
+        public void AnImageLinkWithoutHttpsIsRefused()
+        {
+            SignedIn();
+            NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            var settings = Popup<PopupEditProject>();
+            settings.ShowPopup_ProjectImage();
+            var image = Popup<PopupEditImage>();
+            image.ImageUrl();
+            var link = Popup<PopupImageUrl>();
+            Type(link, "urlField", "http://plans.example/house.png");
+            link.UrlInput();
+            Host.Run(() => Field<TextMeshProUGUI>(link, "InvalidUrl").enabled);
+            link.PopupHide();
+            image.Cancel();
+            settings.PopupHide();
+            Host.Run(() => !new[] { "ImageURL", "EditImage", "EditProject" }.Any(PopupManager.IsPopupVisible));
+        }
+
+        [Fact]
+        public void ProjectsSharedWithTheUserAreSortedByTheirNameEitherWay()
+        {
+            var owner = m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}");
+            var token = (string)owner["access_token"];
+            var workspace = (string)m_App.Get($"/users/{owner["user_id"]}/workspaces", token)["workspaces"][0]["id"];
+            var email = m_App.NewAccount();
+            var me = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}")["user_id"];
+            foreach (var name in new[] { "Barn", "Attic" })
+            {
+                var project = m_App.Post($"/workspaces/{workspace}/projects", $"{{\"name\":\"{name}\",\"workspaceId\":\"{workspace}\"}}", token)["projects"][0]["id"];
+                m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{me}\"}}", token);
+            }
+            SignedIn(email);
+            DraraVel.Context.BasicContext.SendMessage("SharedWithMeButtonClicked");
+            var shared = Object.FindObjectOfType<SharedWithMe>();
+            string[] Names() => Field<Transform>(shared, "Content").GetComponentsInChildren<SharedFileCard>().Select(c => c.Node.Title).ToArray();
+            Host.Run(() => Names().SequenceEqual(new[] { "Attic", "Barn" }));
+            shared.SortByName();
+            Host.Run(() => Names().SequenceEqual(new[] { "Barn", "Attic" }));
+            DraraVel.Context.BasicContext.SendMessageImmediate("CloseShareWithMeView", false);
+        }
+
+        [Fact]
+        public void TheNodePickerOffersOnlyProWorkspacesUntilToldOtherwiseAndHandsThePickedProjectToTheTaskTracker()
+        {
+            SignedIn();
+            var project = NewProject("House");
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "TaskTracker_Tasks");
+            var picker = Popup<NodeSelect>();
+            var workspaces = Field<TMP_Dropdown>(picker, "Dropdown0");
+            Host.Run(() => !AppHost.Shown(picker, "Spinner"));
+            Assert.Equal("Empty", workspaces.options.Single().text);
+
+            var proOnly = Field<UnityEngine.UI.Toggle>(picker, "ProWorkspacesOnly");
+            proOnly.isOn = false;
+            picker.OnToggleChange(proOnly);
+            Host.Run(() => Field<TMP_Dropdown>(picker, "Dropdown2").options.Single().text == "House" && !AppHost.Shown(picker, "Spinner"));
+            picker.OnNodeSelected();
+            var tasks = Popup<TaskTracker.TaskTracker_TaskPopup>();
+            Host.Run(() => Field<TextMeshProUGUI>(tasks, "SelectedNode").text == $"Selected Node: (Project) House - {project}");
+            tasks.PopupHide();
         }
 
         static bool Shown(string card) => Object.FindObjectsOfType<BaseCard>(true).Single(c => c.Node?.Title == card).gameObject.activeSelf;

@@ -54,6 +54,14 @@ namespace Start
 				// The top-down camera that renders the plan's images.
 				Create<Camera>("BurnIn", c => c.gameObject.AddComponent<BurnIn>());
 				Create<FloorManager>("FloorManager");
+				// The view: its camera rig (pivot, rotation, camera) and the touch manager that turns input into selections and drags.
+				Create<TouchManager>("TouchManager", t =>
+				{
+					t.CamPivot = Child(t, "CamPivot").gameObject;
+					t.CamRot = Child(t.CamPivot.transform, "CamRot").gameObject;
+					t.ViewCam = Child(t.CamRot.transform, "ViewCam").gameObject;
+					t.ViewCam.AddComponent<Camera>();
+				});
 			};
 			// The AR and LiDAR scenes: the capture that hands its walls over.
 			area.AR += () =>

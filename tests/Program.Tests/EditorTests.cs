@@ -276,5 +276,55 @@ namespace Program.Tests
             Assert.DoesNotContain(m_App.Requests("POST", $"/workspaces/{workspace}/batch"), r => ((string)r["body"]).Contains(wall.UuId));
             Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch-delete").Any(r => ((string)r["body"]).Contains(wall.UuId)));
         }
+    
+        /// <summary>A wall drawn on a new floor with the chain tool: two taps on the floor, as the touch manager records each (its double-tap info), handed to the tool.</summary>
+        NodeModel DrawWall()
+        {
+            OpenNewFloor(m_App);
+            WallTracing.Instance.SetModes(eME_Modes.Wall_Chain);
+            var touch = TouchManager.Instance;
+            foreach (var at in new[] { new Vector3(1, 0, 1), new Vector3(4, 0, 1) })
+            {
+                var screen = touch.ViewingCamera.WorldToScreenPoint(at);
+                touch.DoubleTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera) { TouchTag = "Floor" };
+                WallTracing.Instance.ManageWalls(WallType.Wall);
+            }
+            return UserData.MENodes[NodeType.Wall].Values.Single();
+        }
+
+        [Fact]
+        public void AWallIsDrawnBetweenTwoTapsWithTheChainTool()
+        {
+            var wall = DrawWall();
+            // Walls and poles drawn here are the editor's own nodes (the batch routes send assets, rooms and plans only).
+            Assert.Equal(2, UserData.MENodes[NodeType.Pole].Count);
+            Assert.Equal(3f, wall.NodeSync.transform.localScale.z, 1);
+            Assert.Equal(2.5f, wall.NodeSync.transform.position.x, 1);
+            Assert.Equal(wall.UuId, wall.GetEndPole().ConnectedWallsandPoles.Keys.Single());
+        }
+
+        [Fact]
+        public void AMovedPoleIsPutBackByUndoWithItsWall()
+        {
+            var wall = DrawWall();
+            var pole = wall.GetEndPole().NodeSync.transform;
+
+            // The end pole's marker dragged from where it stands to (4, 0, 5), as the touch manager records the drag, and let go.
+            var touch = TouchManager.Instance;
+            touch.SelectTap = touch.MovingTap = true;
+            touch.SingleTapInfo = touch.SelectTapInfo = new TouchInfo(0, Vector2.zero, touch.ViewingCamera) { TouchTag = "PoleMarker", RaycastedObject = pole.GetChild(0).gameObject, Info_IsSuccessful = true };
+            foreach (var z in new[] { 1, 5 })
+            {
+                var screen = touch.ViewingCamera.WorldToScreenPoint(new Vector3(4, 0, z));
+                touch.MovingTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera);
+                WallTracing.Instance.SelectObjects(z == 5);
+            }
+            Assert.Equal(5f, wall.NodeSync.transform.localScale.z, 1);
+
+            // The menu bar's undo.
+            NodeSync.Undo();
+            Assert.Equal(1f, pole.position.z, 1);
+            Assert.Equal(3f, wall.NodeSync.transform.localScale.z, 1);
+        }
     }
 }

@@ -15,6 +15,8 @@ namespace Start
 			// The navigator's area may hold these already.
 			foreach (var popup in new[] { ("NewFloor", typeof(PopupNewFloor)), ("MeAccountMenu", typeof(PopupMEAccountMenu)) })
 				if (!area.Popups.Any(p => p.name == popup.Item1)) area.Popups.Add(popup);
+			// The floor's plans, opened from the menu bar.
+			area.Popups.Add(("FloorPlans", typeof(FloorPlanPopup)));
 			area.Main += () =>
 			{
 				// The popup's blank plan, a sprite asset.
@@ -24,6 +26,18 @@ namespace Start
 					// Its image button takes the cropper's result.
 					Set(popup.GetComponentInChildren<Bubbles_UI.UploadImage>(true), "UseUpdateNodeImage", true);
 				}
+				// The plans' list: a row for each plan (its toggle, name field and delete buttons), its delete and export pages (hidden).
+				var row = Part<NewFloorPlanPrefab>(null, "FloorPlanRow", r => Child(r, "Toggle").gameObject.AddComponent<UnityEngine.UI.Toggle>());
+				PopupScript<FloorPlanPopup>("FloorPlans", popup =>
+				{
+					Set(popup, "FloorPlanObjectPrefab", row.gameObject);
+					foreach (var (page, script) in new[] { ("DeletePageContainer", typeof(DeletePage)), ("ExportPageContainer", typeof(ExportPage)) })
+					{
+						var container = (GameObject)FieldOf(popup, page).GetValue(popup);
+						Wire(container.AddComponent(script), 0);
+						container.SetActive(false);
+					}
+				});
 				// The node image cache, with its blank folder and project images.
 				Create<TextureManager>("TextureManager", t => { Set(t, "DefaultFolder", BlankSprite()); Set(t, "DefaultProject", BlankSprite()); });
 			};
@@ -37,7 +51,16 @@ namespace Start
 				Create<FurnishingFactory>("FurnishingFactory", f =>
 				{
 					// Walls, windows and doors extruded from a plan or a capture are scaleable assets.
-					Set(f, "Wall", Model("Wall", true, typeof(BaseWallController)));
+					var wall = Model("Wall", true, typeof(BaseWallController));
+					// Its end markers, which its controller finds by name (the burn-in sizes the plan from them), between its widget and its overlay.
+					foreach (var end in new[] { "MorphMarkerL", "MorphMarkerR" })
+					{
+						var marker = Child(wall.transform, end);
+						marker.SetSiblingIndex(1);
+						marker.gameObject.AddComponent<SphereCollider>();
+						marker.gameObject.AddComponent<SpriteRenderer>();
+					}
+					Set(f, "Wall", wall);
 					Set(f, "Window", Model("Window", true, typeof(BaseWindowController)));
 					Set(f, "Door", Model("Door", true, typeof(BaseDoorController)));
 					Set(f, "Default_Asset", Model("DefaultAsset_WithBubble"));
@@ -51,8 +74,14 @@ namespace Start
 					Set(r, "RoomObjPrefab", room.gameObject);
 				});
 				Create<Bubbles_ME_UI.UIManager>("UIManager");
-				// The top-down camera that renders the plan's images.
-				Create<Camera>("BurnIn", c => c.gameObject.AddComponent<BurnIn>());
+				// The top-down camera that renders the plan's images: it draws the walls (the factory's scaleable assets) and the poles.
+				Create<Camera>("BurnIn", c =>
+				{
+					var burnIn = c.gameObject.AddComponent<BurnIn>();
+					Set(burnIn, "AssetParent", Object.FindObjectOfType<FurnishingFactory>().ScaleableParent);
+					Set(burnIn, "PolesParent", FieldOf(Object.FindObjectOfType<WallTracing>(), "PolesParent").GetValue(Object.FindObjectOfType<WallTracing>()));
+					Wire(burnIn, 0);
+				});
 				Create<FloorManager>("FloorManager");
 				// The view: its camera rig (pivot, rotation, camera) and the touch manager that turns input into selections and drags.
 				Create<TouchManager>("TouchManager", t =>

@@ -147,12 +147,16 @@ namespace Program.Tests
             var floor = UserData.CurrentFloorNode;
             Assert.Equal(2, JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData).WallPosition.Count);
             var workspace = UserData.CurrentWorkspaceNode.UuId;
-            // The walls and the floor's base are created on the server in one batch; the capture's image is its floor plan.
+            // The walls and the floor's base are created on the server in one batch; the walls burnt into a top-down image are its
+            // floor plan, framed around the origin by their ends (8 m by 6 m, and a buffer), its image uploaded.
             Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0 && floor.MyFloorPlans?.Count == 1);
             var batch = (string)m_App.Requests("POST", $"/workspaces/{workspace}/batch").Single()["body"];
             Assert.Equal(2, batch.Split("\"prefabName\": \"Wall\"").Length - 1);
             Assert.Contains("\"Dynamic-Asset\"", batch);
-            Assert.Single(m_App.Requests("POST", $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans"));
+            var plan = JsonConvert.DeserializeObject<RestService.FloorPlanData>((string)m_App.Requests("POST", $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans").Single()["body"]);
+            Assert.Equal("Scanned Floor Plan", plan.name);
+            Assert.Equal((1.067f, 0.8f), ((float)Math.Round(float.Parse(plan.widthSpacing), 3), float.Parse(plan.heightSpacing)));
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/me-images/floorplan/{plan.id}").Length == 1);
 
             // Closed, then opened again from the project: the stored walls and plan come back from the server.
             CloseFloor();
@@ -203,6 +207,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AFloorWhoseProjectWasRemovedMeanwhileExitsToTheWorkspaceView()
+        {
+            OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            m_App.Delete($"/workspaces/{workspace}/projects/{UserData.CurrentProjectNode.UuId}", token);
+            m_App.ClearRequests();
+
+            // The account menu's exit: the floor, its project, then the workspace are checked; the workspace's projects are listed.
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().CheckNodeExists();
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null && m_App.Requests("GET", $"/workspaces/{workspace}/root-nodes").Length > 0);
+            Assert.Equal(3, m_App.Requests("POST", "/nodes/exists").Length);
+            Assert.Null(UserData.CurrentProjectNode);
+            Assert.Same(UserData.CurrentWorkspaceNode, UserData.CurrentNode);
+        }
+
+        [Fact]
         public void APlanImageFloorWithoutAnImageIsNotMade()
         {
             var popup = NewFloorPopup(m_App, "No image");
@@ -236,7 +258,7 @@ namespace Program.Tests
         }
     
         [Fact]
-        public void RoomsAreFoundFromTheWallsWithTheirAreaAndSavedOnTheServer()
+        public void RoomsAreFoundFromTheWallsWithTheirAreaAndSavedOnTheServerAndATouchedRoomIsRenamedOnItsCard()
         {
             Capture(m_App, "Flat", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3), new Vector3(0, 0, 0));
             var workspace = UserData.CurrentWorkspaceNode.UuId;
@@ -247,8 +269,16 @@ namespace Program.Tests
             var room = UserData.MENodes[NodeType.Room].Values.Single().NodeSync.GetComponent<RoomController>();
             Assert.Equal(12f, room.RoomNode.RoomData.GetRoomAreaInMeters(), 1);
             Assert.Equal(4, room.RoomNode.borderWalls.Length);
-            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)), 20);
-            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)), 20);
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)) && !room.RoomNode.IsLocal, 20);
+
+            // With the card cleared, the room touched, as the touch manager sends it: its card shows its area, and a name typed there is saved.
+            var card = UnityEngine.Object.FindObjectOfType<RoomDetails>();
+            card.ClearRoomDetailsCard();
+            BasicContext.SendMessageImmediate("SELECT_OBJECT", room.UniqueId, "TouchManager", "", "RoomPlane", room.gameObject, Vector3.zero, Vector2.zero);
+            Assert.Equal("129.17 ft<sup>2</sup> (12.00 m<sup>2</sup>)", Field<TMPro.TextMeshProUGUI>(card, "RoomAreaValue").text);
+            Field<TMPro.TMP_InputField>(card, "RoomName").text = "Kitchen";
+            card.UpdateRoomName();
+            Host.Run(() => m_App.Requests("PATCH", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains("Kitchen")), 20);
         }
     
         [Fact]
@@ -325,6 +355,58 @@ namespace Program.Tests
             NodeSync.Undo();
             Assert.Equal(1f, pole.position.z, 1);
             Assert.Equal(3f, wall.NodeSync.transform.localScale.z, 1);
+        }
+
+        [Fact]
+        public void AFloorPlanIsAddedFromTheListRenamedChosenExportedAndDeleted()
+        {
+            Capture(m_App, "Planned", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
+            var floor = UserData.CurrentFloorNode;
+            var plans = $"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{floor.UuId}/floor-plans";
+            Host.Run(() => floor.MyFloorPlans?.Count == 1 && m_App.Requests("POST", plans).Length == 1);
+            var scanned = floor.MyFloorPlans[0].id;
+
+            // The menu bar's button opens the list; its add button burns the walls into a new plan, listed once its image is up.
+            UnityEngine.Object.FindObjectOfType<MenuBar>().OpenFloorPlansButton();
+            var list = Popup<FloorPlanPopup>();
+            list.AddNewFloorPlanButton();
+            NewFloorPlanPrefab[] rows = null;
+            Host.Run(() => (rows = list.GetComponentsInChildren<NewFloorPlanPrefab>()).Length == 2 && m_App.Requests("POST", plans).Length == 2, 20);
+            var added = rows.Single(r => r.associatedFloorplan.UuId != scanned);
+            Assert.Equal("New Floor Plan", added.associatedFloorplan.Title);
+
+            // Renamed in its row's field, then the first plan chosen again: the floor keeps it on the server.
+            var name = new GameObject("Name").AddComponent<TMPro.TMP_InputField>();
+            name.text = "Upstairs";
+            added.EditFloorplanName(name);
+            Host.Run(() => m_App.Requests("PATCH", $"{plans}/{added.associatedFloorplan.UuId}").Any(r => ((string)r["body"]).Contains("Upstairs")));
+            bool patched = false;
+            BasicContext.AddMessageListener((f, p) => patched = true, "EditFloorPatched");
+            rows.Single(r => r != added).SelectThisOne(true);
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            Host.Run(() => patched && (string)m_App.Get($"/floors/{floor.UuId}", token)["floors"][0]["selectedFloorPlanId"] == scanned);
+
+            // Exported as an image, saved where the dialog points.
+            var folder = System.IO.Path.Combine(m_App.Data, "plans");
+            System.IO.Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", folder);
+            added.ExportButton();
+            Host.Run(() => list.GetComponentInChildren<ExportPage>() != null);
+            list.GetComponentInChildren<ExportPage>().ExportPDFButton();
+            var file = System.IO.Path.Combine(folder, "Upstairs_clean.png");
+            Host.Run(() => System.IO.File.Exists(file));
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
+            var image = new Texture2D(2, 2);
+            image.LoadImage(System.IO.File.ReadAllBytes(file));
+            Assert.Equal((1024, 768), (image.width, image.height));
+            list.CloseExportPageButton();
+
+            // Deleted from its delete page.
+            added.DeleteButton();
+            Host.Run(() => list.GetComponentInChildren<DeletePage>() != null);
+            list.BigDeleteButton();
+            Host.Run(() => m_App.Requests("DELETE", $"{plans}/{added.associatedFloorplan.UuId}").Length == 1);
+            Assert.Equal(scanned, UserData.CurrentFloorNode.MyFloorPlans.Single().id);
         }
     }
 }

@@ -60,6 +60,8 @@ namespace Start
 						marker.gameObject.AddComponent<SphereCollider>();
 						marker.gameObject.AddComponent<SpriteRenderer>();
 					}
+					// Its model: a unit box, which the wall's scale sizes.
+					wall.AddComponent<MeshFilter>().mesh = Box();
 					Set(f, "Wall", wall);
 					Set(f, "Window", Model("Window", true, typeof(BaseWindowController)));
 					Set(f, "Door", Model("Door", true, typeof(BaseDoorController)));
@@ -91,6 +93,14 @@ namespace Start
 					t.ViewCam = Child(t.CamRot.transform, "ViewCam").gameObject;
 					t.ViewCam.AddComponent<Camera>();
 				});
+				// The walk-through: a figure the furnishing factory places, whose camera (and its device parts) the head-mounted display
+				// takes over, and the camera settings panel it shows (made as the wiring area makes it, which then uses this one).
+				var figure = Furnishing("Figure");
+				figure.GetComponent<CollisionEffects>().VR = true;
+				Part<VRCam>(figure.transform, "VRCam").Post.profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+				FurnishingFactory.Instance.Furnishings.Add(figure);
+				var panel = Create<CameraViewSettings>("CameraViewSettings", c => Set(c, "FOVSlider", Slider(c, SettingsControls.SettingType.Camera, "FOV")));
+				Create<HeadMountedDisplay>("HeadMountedDisplay", h => h.CameraSettingsPanel = panel);
 			};
 			// The AR and LiDAR scenes: the capture that hands its walls over.
 			area.AR += () =>
@@ -115,6 +125,18 @@ namespace Start
 			root.AddComponent<RestIntegration.NodeSync>();
 			if (controller != null) root.AddComponent(controller);
 			return root;
+		}
+
+		/// <summary>A model the first commit doesn't ship: a unit box (its corners, and a normal pointing out of each).</summary>
+		static Mesh Box()
+		{
+			var corners = Enumerable.Range(0, 8).Select(i => new Vector3((i & 1) - 0.5f, (i >> 1 & 1) - 0.5f, (i >> 2 & 1) - 0.5f)).ToArray();
+			return new Mesh
+			{
+				vertices = corners,
+				normals = corners.Select(c => c.normalized).ToArray(),
+				triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 },
+			};
 		}
 
 		/// <summary>Art the first commit doesn't ship: a blank white image.</summary>

@@ -122,7 +122,11 @@ namespace UnityEngine
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type))
 				foreach (var so in ScriptableObject.s_Live.ToArray()) if (!so.m_Destroyed && type.IsInstanceOfType(so)) result.Add(so);
-			return result.ToArray();
+			// As in Unity, the array is of the type asked for (FindObjectsOfType(typeof(GameObject)) as GameObject[]).
+			if (!typeof(Object).IsAssignableFrom(type)) return result.ToArray();
+			var typed = (Object[])Array.CreateInstance(type, result.Count);
+			result.CopyTo(typed);
+			return typed;
 		}
 	}
 

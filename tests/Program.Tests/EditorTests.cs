@@ -408,5 +408,50 @@ namespace Program.Tests
             Host.Run(() => m_App.Requests("DELETE", $"{plans}/{added.associatedFloorplan.UuId}").Length == 1);
             Assert.Equal(scanned, UserData.CurrentFloorNode.MyFloorPlans.Single().id);
         }
+
+        [Fact]
+        public void TheSceneIsExportedFromTheAccountMenuAsUsdAndObjWithItsWalls()
+        {
+            Capture(m_App, "Exported", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
+            var folder = System.IO.Path.Combine(m_App.Data, "exports");
+            System.IO.Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", folder);
+            foreach (var format in new[] { "USD", "OBJ" })
+            {
+                // The menu's export button; the export runs once the menu has closed, and the save dialog names the floor.
+                BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+                Popup<PopupMEAccountMenu>().ExportScene(format);
+                Host.Run(() => System.IO.File.Exists(System.IO.Path.Combine(folder, "Exported." + format.ToLower())) && UnityEngine.Object.FindObjectOfType<PopupMEAccountMenu>() == null);
+            }
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
+            var usd = System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "Exported.usd"));
+            Assert.Contains("def Mesh \"Wall_1\"", usd);
+            Assert.DoesNotContain("def Mesh \"Wall_2\"", usd);
+            // Each wall's box: eight corners.
+            Assert.Equal(16, System.IO.File.ReadAllLines(System.IO.Path.Combine(folder, "Exported.obj")).Count(l => l.StartsWith("v ")));
+        }
+
+        [Fact]
+        public void AFiguresWalkThroughTakesItsCameraAndSavesTheHeightItIsRaisedTo()
+        {
+            OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var figure = FurnishingFactory.Instance.Create("Figure", new Point3(new Vector3(2, 0, 2)), Quaternion.identity, Vector3.zero).GetComponent<FendaTo.Framework.BaseNodeController>();
+            Host.Run(() => !figure.NodeSyncComponent.Node.IsLocal, 20);
+            var walk = UnityEngine.Object.FindObjectOfType<HeadMountedDisplay>();
+            // Selected (what the node sends), then the VR button: the figure's camera and its device parts run, the view's touches stop.
+            BasicContext.SendMessage("ME_ASSET_NODE_SELECTED", figure.UniqueId, figure, false, false, 1);
+            Host.Run(() => walk.VRButton.activeSelf);
+            walk.ToggleVRMode();
+            var camera = figure.GetComponentInChildren<VRCam>();
+            Assert.True(camera.VRCamera.enabled && camera.ARSession.enabled && camera.GyroPose.enabled && !TouchManager.Instance.enabled);
+
+            // The altitude button raises the figure a metre; its position is saved.
+            walk.OnAltitudeChange(1);
+            Assert.Equal(figure.transform.localPosition.y, figure.NodeSyncComponent.Node.Position.y, 3);
+            Host.Run(() => m_App.Requests("PATCH", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(figure.UniqueId)), 20);
+            walk.ToggleVRMode();
+            Assert.True(TouchManager.Instance.enabled && !camera.ARSession.enabled);
+        }
     }
 }

@@ -301,7 +301,7 @@ namespace Bubbles_ME
                 // only the fourth frame calls UpdatePosition.
                 if (moving)
                 {
-                    Node.UpdatePosition(this.transform.localPosition, true);
+                    Node.UpdatePosition(CurrentFigure.transform.localPosition, true);
                 }
 
                 return;
@@ -453,7 +453,7 @@ namespace Bubbles_ME
 
             if (!isMoving)
             {
-                Node.UpdatePosition(this.transform.localPosition, true);
+                Node.UpdatePosition(CurrentFigure.transform.localPosition, true);
             }
         }
 
@@ -554,7 +554,7 @@ namespace Bubbles_ME
             {
                 CurrentFigure.transform.Translate(new Vector3(0, (float) mod, 0));
                 UpdateAltitudeText();
-                Node.UpdatePosition(this.transform.localPosition, true);
+                Node.UpdatePosition(CurrentFigure.transform.localPosition, true);
             }
         }
 

@@ -453,5 +453,20 @@ namespace Program.Tests
             walk.ToggleVRMode();
             Assert.True(TouchManager.Instance.enabled && !camera.ARSession.enabled);
         }
+
+        [Fact]
+        public void TheViewTurnsToATopDownPlanAndBackToPerspective()
+        {
+            OpenNewFloor(m_App);
+            var view = TouchManager.Instance;
+            // The editor opens in 3D; the 2D button looks straight down on the plan through an orthographic camera.
+            Assert.True(BubblesAppManager.AppIs3D && !view.ViewingCamera.orthographic);
+            view.MoveTo2D();
+            Assert.True(view.Two_D && view.ViewingCamera.orthographic && !BubblesAppManager.AppIs3D);
+            Assert.Equal(-1f, view.ViewingCamera.transform.forward.y, 3);
+            view.MoveTo3D();
+            Assert.True(BubblesAppManager.AppIs3D && !view.ViewingCamera.orthographic);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(30, 180, 0), view.CamRot.transform.rotation) < 0.1f);
+        }
     }
 }

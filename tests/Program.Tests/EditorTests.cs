@@ -468,5 +468,21 @@ namespace Program.Tests
             Assert.True(BubblesAppManager.AppIs3D && !view.ViewingCamera.orthographic);
             Assert.True(Quaternion.Angle(Quaternion.Euler(30, 180, 0), view.CamRot.transform.rotation) < 0.1f);
         }
+
+        [Fact]
+        public void ATouchOnAnAssetIsTurnedIntoItsSelection()
+        {
+            OpenNewFloor(m_App);
+            var chair = FurnishingFactory.Instance.Create("Chair", new Point3(new Vector3(2, 0, 2)), Quaternion.identity, Vector3.zero, "", false).GetComponent<FendaTo.Framework.BaseNodeController>();
+            Assert.False(chair.IsSelected);
+            // A finger down on the chair and up again, as the touch manager's input records it (the object its ray hit).
+            var touch = TouchManager.Instance;
+            var screen = touch.ViewingCamera.WorldToScreenPoint(chair.transform.position);
+            touch.SingleTapInfo = touch.SelectTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera) { TouchTag = "Untagged", RaycastedObject = chair.gameObject };
+            touch.TouchCurrentlyDown = true;
+            touch.TouchCurrentlyDown = false;
+            Assert.Equal(chair.UniqueId, touch.SelectedObjectIdentifier);
+            Host.Run(() => chair.IsSelected);
+        }
     }
 }

@@ -80,8 +80,8 @@ namespace Start
 				Create<Camera>("BurnIn", c =>
 				{
 					var burnIn = c.gameObject.AddComponent<BurnIn>();
-					Set(burnIn, "AssetParent", Object.FindObjectOfType<FurnishingFactory>().ScaleableParent);
-					Set(burnIn, "PolesParent", FieldOf(Object.FindObjectOfType<WallTracing>(), "PolesParent").GetValue(Object.FindObjectOfType<WallTracing>()));
+					Set(burnIn, "AssetParent", FurnishingFactory.Instance.ScaleableParent);
+					Set(burnIn, "PolesParent", FieldOf(WallTracing.Instance, "PolesParent").GetValue(WallTracing.Instance));
 					Wire(burnIn, 0);
 				});
 				Create<FloorManager>("FloorManager");

@@ -76,12 +76,20 @@ namespace Start
 					Set(r, "RoomObjPrefab", room.gameObject);
 				});
 				Create<Bubbles_ME_UI.UIManager>("UIManager");
-				// The top-down camera that renders the plan's images: it draws the walls (the factory's scaleable assets) and the poles.
+				// The top-down camera that renders the plan's images: it draws the walls (among the factory's scaleable assets) and the poles.
 				Create<Camera>("BurnIn", c =>
 				{
 					var burnIn = c.gameObject.AddComponent<BurnIn>();
 					Set(burnIn, "AssetParent", FurnishingFactory.Instance.ScaleableParent);
 					Set(burnIn, "PolesParent", FieldOf(WallTracing.Instance, "PolesParent").GetValue(WallTracing.Instance));
+					// The symbols it draws over doors and windows, models sized to each opening.
+					foreach (var symbol in new[] { "WindowSymbol", "DoorSymbol" })
+					{
+						var model = new GameObject(symbol);
+						model.transform.SetParent(s_Prefabs, false);
+						model.AddComponent<MeshFilter>().mesh = Box();
+						Set(burnIn, symbol, model);
+					}
 					Wire(burnIn, 0);
 				});
 				Create<FloorManager>("FloorManager");

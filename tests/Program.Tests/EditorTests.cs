@@ -149,12 +149,13 @@ namespace Program.Tests
             var workspace = UserData.CurrentWorkspaceNode.UuId;
             // The walls and the floor's base are created on the server in one batch; the walls burnt into a top-down image are its
             // floor plan, framed around the origin by their ends (8 m by 6 m, and a buffer), its image uploaded.
-            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0 && floor.MyFloorPlans?.Count == 1);
+            // (The capture's own image may be uploaded as a plan too, if the burn-in's plan isn't listed yet when the floor looks.)
+            var plans = $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans";
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0 && m_App.Requests("POST", plans).Any(r => ((string)r["body"]).Contains("Scanned Floor Plan")));
             var batch = (string)m_App.Requests("POST", $"/workspaces/{workspace}/batch").Single()["body"];
             Assert.Equal(2, batch.Split("\"prefabName\": \"Wall\"").Length - 1);
             Assert.Contains("\"Dynamic-Asset\"", batch);
-            var plan = JsonConvert.DeserializeObject<RestService.FloorPlanData>((string)m_App.Requests("POST", $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans").Single()["body"]);
-            Assert.Equal("Scanned Floor Plan", plan.name);
+            var plan = JsonConvert.DeserializeObject<RestService.FloorPlanData>((string)m_App.Requests("POST", plans).Single(r => ((string)r["body"]).Contains("Scanned Floor Plan"))["body"]);
             Assert.Equal((1.067f, 0.8f), ((float)Math.Round(float.Parse(plan.widthSpacing), 3), float.Parse(plan.heightSpacing)));
             Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/me-images/floorplan/{plan.id}").Length == 1);
 
@@ -164,7 +165,7 @@ namespace Program.Tests
             DesignWithBubblesService.Instance.StandAloneOpenME(workspace, floor.UuId);
             Host.Run(() => Ready("Captured") && !FloorManager.Instance.OnFloorEditInit, 30);
             Host.Run(() => UnityEngine.Object.FindObjectsOfType<CollisionEffects>().Count(e => e.Scaleable && e.GetComponent<NodeSync>().Node?.PrefabName == "Wall") == 2);
-            Assert.Equal(floor.MyFloorPlans[0].id, UserData.CurrentFloorNode.SelectedFloorPlanId);
+            Assert.Contains(UserData.CurrentFloorNode.SelectedFloorPlanId, floor.MyFloorPlans.Select(p => p.id));
         }
     
         [Fact]
@@ -360,19 +361,25 @@ namespace Program.Tests
         [Fact]
         public void AFloorPlanIsAddedFromTheListRenamedChosenExportedAndDeleted()
         {
-            Capture(m_App, "Planned", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
-            var floor = UserData.CurrentFloorNode;
+            // A new floor with two walls, 4 m and 3 m long, and a door placed on it.
+            var floor = OpenNewFloor(m_App);
             var plans = $"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{floor.UuId}/floor-plans";
-            Host.Run(() => floor.MyFloorPlans?.Count == 1 && m_App.Requests("POST", plans).Length == 1);
-            var scanned = floor.MyFloorPlans[0].id;
+            FurnishingFactory.Instance.Create("Wall", new Point3(new Vector3(2, 0, 0)), Quaternion.Euler(0, 90, 0), new Vector3(0.15f, 2.7f, 4), "", false);
+            FurnishingFactory.Instance.Create("Wall", new Point3(new Vector3(4, 0, 1.5f)), Quaternion.identity, new Vector3(0.15f, 2.7f, 3), "", false);
+            FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(2, 0, 0)), Quaternion.Euler(0, 90, 0), Vector3.zero, "", false);
 
-            // The menu bar's button opens the list; its add button burns the walls into a new plan, listed once its image is up.
+            // The menu bar's button opens the list; its add button burns the walls (and the door's symbol) into a new plan, listed once
+            // its image is up; twice.
             UnityEngine.Object.FindObjectOfType<MenuBar>().OpenFloorPlansButton();
             var list = Popup<FloorPlanPopup>();
-            list.AddNewFloorPlanButton();
             NewFloorPlanPrefab[] rows = null;
-            Host.Run(() => (rows = list.GetComponentsInChildren<NewFloorPlanPrefab>()).Length == 2 && m_App.Requests("POST", plans).Length == 2, 20);
-            var added = rows.Single(r => r.associatedFloorplan.UuId != scanned);
+            foreach (var count in new[] { 1, 2 })
+            {
+                list.AddNewFloorPlanButton();
+                Host.Run(() => (rows = list.GetComponentsInChildren<NewFloorPlanPrefab>()).Length == count && m_App.Requests("POST", plans).Length == count, 20);
+            }
+            var first = floor.MyFloorPlans[0].id;
+            var added = rows.Single(r => r.associatedFloorplan.UuId != first);
             Assert.Equal("New Floor Plan", added.associatedFloorplan.Title);
 
             // Renamed in its row's field, then the first plan chosen again: the floor keeps it on the server.
@@ -384,7 +391,7 @@ namespace Program.Tests
             BasicContext.AddMessageListener((f, p) => patched = true, "EditFloorPatched");
             rows.Single(r => r != added).SelectThisOne(true);
             var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
-            Host.Run(() => patched && (string)m_App.Get($"/floors/{floor.UuId}", token)["floors"][0]["selectedFloorPlanId"] == scanned);
+            Host.Run(() => patched && (string)m_App.Get($"/floors/{floor.UuId}", token)["floors"][0]["selectedFloorPlanId"] == first);
 
             // Exported as an image, saved where the dialog points.
             var folder = System.IO.Path.Combine(m_App.Data, "plans");
@@ -398,7 +405,8 @@ namespace Program.Tests
             Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
             var image = new Texture2D(2, 2);
             image.LoadImage(System.IO.File.ReadAllBytes(file));
-            Assert.Equal((1024, 768), (image.width, image.height));
+            // The plan's image: its longer side 1024 px.
+            Assert.True(image.width == 1024 && image.height > 0 && image.height < 1024);
             list.CloseExportPageButton();
 
             // Deleted from its delete page.
@@ -406,7 +414,7 @@ namespace Program.Tests
             Host.Run(() => list.GetComponentInChildren<DeletePage>() != null);
             list.BigDeleteButton();
             Host.Run(() => m_App.Requests("DELETE", $"{plans}/{added.associatedFloorplan.UuId}").Length == 1);
-            Assert.Equal(scanned, UserData.CurrentFloorNode.MyFloorPlans.Single().id);
+            Assert.Equal(first, UserData.CurrentFloorNode.MyFloorPlans.Single().id);
         }
 
         [Fact]

@@ -147,12 +147,17 @@ namespace Program.Tests
             var floor = UserData.CurrentFloorNode;
             Assert.Equal(2, JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData).WallPosition.Count);
             var workspace = UserData.CurrentWorkspaceNode.UuId;
-            // The walls and the floor's base are created on the server in one batch; the capture's image is its floor plan.
-            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0 && floor.MyFloorPlans?.Count == 1);
+            // The walls and the floor's base are created on the server in one batch; the walls burnt into a top-down image are its
+            // floor plan, framed around the origin by their ends (8 m by 6 m, and a buffer), its image uploaded.
+            // (The capture's own image may be uploaded as a plan too, if the burn-in's plan isn't listed yet when the floor looks.)
+            var plans = $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans";
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0 && m_App.Requests("POST", plans).Any(r => ((string)r["body"]).Contains("Scanned Floor Plan")));
             var batch = (string)m_App.Requests("POST", $"/workspaces/{workspace}/batch").Single()["body"];
             Assert.Equal(2, batch.Split("\"prefabName\": \"Wall\"").Length - 1);
             Assert.Contains("\"Dynamic-Asset\"", batch);
-            Assert.Single(m_App.Requests("POST", $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans"));
+            var plan = JsonConvert.DeserializeObject<RestService.FloorPlanData>((string)m_App.Requests("POST", plans).Single(r => ((string)r["body"]).Contains("Scanned Floor Plan"))["body"]);
+            Assert.Equal((1.067f, 0.8f), ((float)Math.Round(float.Parse(plan.widthSpacing), 3), float.Parse(plan.heightSpacing)));
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/me-images/floorplan/{plan.id}").Length == 1);
 
             // Closed, then opened again from the project: the stored walls and plan come back from the server.
             CloseFloor();
@@ -160,7 +165,7 @@ namespace Program.Tests
             DesignWithBubblesService.Instance.StandAloneOpenME(workspace, floor.UuId);
             Host.Run(() => Ready("Captured") && !FloorManager.Instance.OnFloorEditInit, 30);
             Host.Run(() => UnityEngine.Object.FindObjectsOfType<CollisionEffects>().Count(e => e.Scaleable && e.GetComponent<NodeSync>().Node?.PrefabName == "Wall") == 2);
-            Assert.Equal(floor.MyFloorPlans[0].id, UserData.CurrentFloorNode.SelectedFloorPlanId);
+            Assert.Contains(UserData.CurrentFloorNode.SelectedFloorPlanId, floor.MyFloorPlans.Select(p => p.id));
         }
     
         [Fact]
@@ -203,6 +208,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AFloorWhoseProjectWasRemovedMeanwhileExitsToTheWorkspaceView()
+        {
+            OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            m_App.Delete($"/workspaces/{workspace}/projects/{UserData.CurrentProjectNode.UuId}", token);
+            m_App.ClearRequests();
+
+            // The account menu's exit: the floor, its project, then the workspace are checked; the workspace's projects are listed.
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().CheckNodeExists();
+            Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null && m_App.Requests("GET", $"/workspaces/{workspace}/root-nodes").Length > 0);
+            Assert.Equal(3, m_App.Requests("POST", "/nodes/exists").Length);
+            Assert.Null(UserData.CurrentProjectNode);
+            Assert.Same(UserData.CurrentWorkspaceNode, UserData.CurrentNode);
+        }
+
+        [Fact]
         public void APlanImageFloorWithoutAnImageIsNotMade()
         {
             var popup = NewFloorPopup(m_App, "No image");
@@ -236,7 +259,7 @@ namespace Program.Tests
         }
     
         [Fact]
-        public void RoomsAreFoundFromTheWallsWithTheirAreaAndSavedOnTheServer()
+        public void RoomsAreFoundFromTheWallsWithTheirAreaAndSavedOnTheServerAndATouchedRoomIsRenamedOnItsCard()
         {
             Capture(m_App, "Flat", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3), new Vector3(0, 0, 0));
             var workspace = UserData.CurrentWorkspaceNode.UuId;
@@ -247,8 +270,16 @@ namespace Program.Tests
             var room = UserData.MENodes[NodeType.Room].Values.Single().NodeSync.GetComponent<RoomController>();
             Assert.Equal(12f, room.RoomNode.RoomData.GetRoomAreaInMeters(), 1);
             Assert.Equal(4, room.RoomNode.borderWalls.Length);
-            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)), 20);
-            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)), 20);
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)) && !room.RoomNode.IsLocal, 20);
+
+            // With the card cleared, the room touched, as the touch manager sends it: its card shows its area, and a name typed there is saved.
+            var card = UnityEngine.Object.FindObjectOfType<RoomDetails>();
+            card.ClearRoomDetailsCard();
+            BasicContext.SendMessageImmediate("SELECT_OBJECT", room.UniqueId, "TouchManager", "", "RoomPlane", room.gameObject, Vector3.zero, Vector2.zero);
+            Assert.Equal("129.17 ft<sup>2</sup> (12.00 m<sup>2</sup>)", Field<TMPro.TextMeshProUGUI>(card, "RoomAreaValue").text);
+            Field<TMPro.TMP_InputField>(card, "RoomName").text = "Kitchen";
+            card.UpdateRoomName();
+            Host.Run(() => m_App.Requests("PATCH", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains("Kitchen")), 20);
         }
     
         [Fact]
@@ -275,6 +306,191 @@ namespace Program.Tests
             // The peer made it on the server; this side's delete of a node it did not make locally still goes out.
             Assert.DoesNotContain(m_App.Requests("POST", $"/workspaces/{workspace}/batch"), r => ((string)r["body"]).Contains(wall.UuId));
             Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch-delete").Any(r => ((string)r["body"]).Contains(wall.UuId)));
+        }
+    
+        /// <summary>A wall drawn on a new floor with the chain tool: two taps on the floor, as the touch manager records each (its double-tap info), handed to the tool.</summary>
+        NodeModel DrawWall()
+        {
+            OpenNewFloor(m_App);
+            WallTracing.Instance.SetModes(eME_Modes.Wall_Chain);
+            var touch = TouchManager.Instance;
+            foreach (var at in new[] { new Vector3(1, 0, 1), new Vector3(4, 0, 1) })
+            {
+                var screen = touch.ViewingCamera.WorldToScreenPoint(at);
+                touch.DoubleTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera) { TouchTag = "Floor" };
+                WallTracing.Instance.ManageWalls(WallType.Wall);
+            }
+            return UserData.MENodes[NodeType.Wall].Values.Single();
+        }
+
+        [Fact]
+        public void AWallIsDrawnBetweenTwoTapsWithTheChainTool()
+        {
+            var wall = DrawWall();
+            // Walls and poles drawn here are the editor's own nodes (the batch routes send assets, rooms and plans only).
+            Assert.Equal(2, UserData.MENodes[NodeType.Pole].Count);
+            Assert.Equal(3f, wall.NodeSync.transform.localScale.z, 1);
+            Assert.Equal(2.5f, wall.NodeSync.transform.position.x, 1);
+            Assert.Equal(wall.UuId, wall.GetEndPole().ConnectedWallsandPoles.Keys.Single());
+        }
+
+        [Fact]
+        public void AMovedPoleIsPutBackByUndoWithItsWall()
+        {
+            var wall = DrawWall();
+            var pole = wall.GetEndPole().NodeSync.transform;
+
+            // The end pole's marker dragged from where it stands to (4, 0, 5), as the touch manager records the drag, and let go.
+            var touch = TouchManager.Instance;
+            touch.SelectTap = touch.MovingTap = true;
+            touch.SingleTapInfo = touch.SelectTapInfo = new TouchInfo(0, Vector2.zero, touch.ViewingCamera) { TouchTag = "PoleMarker", RaycastedObject = pole.GetChild(0).gameObject, Info_IsSuccessful = true };
+            foreach (var z in new[] { 1, 5 })
+            {
+                var screen = touch.ViewingCamera.WorldToScreenPoint(new Vector3(4, 0, z));
+                touch.MovingTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera);
+                WallTracing.Instance.SelectObjects(z == 5);
+            }
+            Assert.Equal(5f, wall.NodeSync.transform.localScale.z, 1);
+
+            // The menu bar's undo.
+            NodeSync.Undo();
+            Assert.Equal(1f, pole.position.z, 1);
+            Assert.Equal(3f, wall.NodeSync.transform.localScale.z, 1);
+        }
+
+        [Fact]
+        public void AFloorPlanIsAddedFromTheListRenamedChosenExportedAndDeleted()
+        {
+            // A new floor with two walls, 4 m and 3 m long, and a door placed on it.
+            var floor = OpenNewFloor(m_App);
+            var plans = $"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{floor.UuId}/floor-plans";
+            FurnishingFactory.Instance.Create("Wall", new Point3(new Vector3(2, 0, 0)), Quaternion.Euler(0, 90, 0), new Vector3(0.15f, 2.7f, 4), "", false);
+            FurnishingFactory.Instance.Create("Wall", new Point3(new Vector3(4, 0, 1.5f)), Quaternion.identity, new Vector3(0.15f, 2.7f, 3), "", false);
+            FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(2, 0, 0)), Quaternion.Euler(0, 90, 0), Vector3.zero, "", false);
+
+            // The menu bar's button opens the list; its add button burns the walls (and the door's symbol) into a new plan, listed once
+            // its image is up; twice.
+            UnityEngine.Object.FindObjectOfType<MenuBar>().OpenFloorPlansButton();
+            var list = Popup<FloorPlanPopup>();
+            NewFloorPlanPrefab[] rows = null;
+            foreach (var count in new[] { 1, 2 })
+            {
+                list.AddNewFloorPlanButton();
+                Host.Run(() => (rows = list.GetComponentsInChildren<NewFloorPlanPrefab>()).Length == count && m_App.Requests("POST", plans).Length == count, 20);
+            }
+            var first = floor.MyFloorPlans[0].id;
+            var added = rows.Single(r => r.associatedFloorplan.UuId != first);
+            Assert.Equal("New Floor Plan", added.associatedFloorplan.Title);
+
+            // Renamed in its row's field, then the first plan chosen again: the floor keeps it on the server.
+            var name = new GameObject("Name").AddComponent<TMPro.TMP_InputField>();
+            name.text = "Upstairs";
+            added.EditFloorplanName(name);
+            Host.Run(() => m_App.Requests("PATCH", $"{plans}/{added.associatedFloorplan.UuId}").Any(r => ((string)r["body"]).Contains("Upstairs")));
+            bool patched = false;
+            BasicContext.AddMessageListener((f, p) => patched = true, "EditFloorPatched");
+            rows.Single(r => r != added).SelectThisOne(true);
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            Host.Run(() => patched && (string)m_App.Get($"/floors/{floor.UuId}", token)["floors"][0]["selectedFloorPlanId"] == first);
+
+            // Exported as an image, saved where the dialog points.
+            var folder = System.IO.Path.Combine(m_App.Data, "plans");
+            System.IO.Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", folder);
+            added.ExportButton();
+            Host.Run(() => list.GetComponentInChildren<ExportPage>() != null);
+            list.GetComponentInChildren<ExportPage>().ExportPDFButton();
+            var file = System.IO.Path.Combine(folder, "Upstairs_clean.png");
+            Host.Run(() => System.IO.File.Exists(file));
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
+            var image = new Texture2D(2, 2);
+            image.LoadImage(System.IO.File.ReadAllBytes(file));
+            // The plan's image: its longer side 1024 px.
+            Assert.True(image.width == 1024 && image.height > 0 && image.height < 1024);
+            list.CloseExportPageButton();
+
+            // Deleted from its delete page.
+            added.DeleteButton();
+            Host.Run(() => list.GetComponentInChildren<DeletePage>() != null);
+            list.BigDeleteButton();
+            Host.Run(() => m_App.Requests("DELETE", $"{plans}/{added.associatedFloorplan.UuId}").Length == 1);
+            Assert.Equal(first, UserData.CurrentFloorNode.MyFloorPlans.Single().id);
+        }
+
+        [Fact]
+        public void TheSceneIsExportedFromTheAccountMenuAsUsdAndObjWithItsWalls()
+        {
+            Capture(m_App, "Exported", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
+            var folder = System.IO.Path.Combine(m_App.Data, "exports");
+            System.IO.Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", folder);
+            foreach (var format in new[] { "USD", "OBJ" })
+            {
+                // The menu's export button; the export runs once the menu has closed, and the save dialog names the floor.
+                BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+                Popup<PopupMEAccountMenu>().ExportScene(format);
+                Host.Run(() => System.IO.File.Exists(System.IO.Path.Combine(folder, "Exported." + format.ToLower())) && UnityEngine.Object.FindObjectOfType<PopupMEAccountMenu>() == null);
+            }
+            Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
+            var usd = System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "Exported.usd"));
+            Assert.Contains("def Mesh \"Wall_1\"", usd);
+            Assert.DoesNotContain("def Mesh \"Wall_2\"", usd);
+            // Each wall's box: eight corners.
+            Assert.Equal(16, System.IO.File.ReadAllLines(System.IO.Path.Combine(folder, "Exported.obj")).Count(l => l.StartsWith("v ")));
+        }
+
+        [Fact]
+        public void AFiguresWalkThroughTakesItsCameraAndSavesTheHeightItIsRaisedTo()
+        {
+            OpenNewFloor(m_App);
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
+            var figure = FurnishingFactory.Instance.Create("Figure", new Point3(new Vector3(2, 0, 2)), Quaternion.identity, Vector3.zero).GetComponent<FendaTo.Framework.BaseNodeController>();
+            Host.Run(() => !figure.NodeSyncComponent.Node.IsLocal, 20);
+            var walk = UnityEngine.Object.FindObjectOfType<HeadMountedDisplay>();
+            // Selected (what the node sends), then the VR button: the figure's camera and its device parts run, the view's touches stop.
+            BasicContext.SendMessage("ME_ASSET_NODE_SELECTED", figure.UniqueId, figure, false, false, 1);
+            Host.Run(() => walk.VRButton.activeSelf);
+            walk.ToggleVRMode();
+            var camera = figure.GetComponentInChildren<VRCam>();
+            Assert.True(camera.VRCamera.enabled && camera.ARSession.enabled && camera.GyroPose.enabled && !TouchManager.Instance.enabled);
+
+            // The altitude button raises the figure a metre; its position is saved.
+            walk.OnAltitudeChange(1);
+            Assert.Equal(figure.transform.localPosition.y, figure.NodeSyncComponent.Node.Position.y, 3);
+            Host.Run(() => m_App.Requests("PATCH", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains(figure.UniqueId)), 20);
+            walk.ToggleVRMode();
+            Assert.True(TouchManager.Instance.enabled && !camera.ARSession.enabled);
+        }
+
+        [Fact]
+        public void TheViewTurnsToATopDownPlanAndBackToPerspective()
+        {
+            OpenNewFloor(m_App);
+            var view = TouchManager.Instance;
+            // The editor opens in 3D; the 2D button looks straight down on the plan through an orthographic camera.
+            Assert.True(BubblesAppManager.AppIs3D && !view.ViewingCamera.orthographic);
+            view.MoveTo2D();
+            Assert.True(view.Two_D && view.ViewingCamera.orthographic && !BubblesAppManager.AppIs3D);
+            Assert.Equal(-1f, view.ViewingCamera.transform.forward.y, 3);
+            view.MoveTo3D();
+            Assert.True(BubblesAppManager.AppIs3D && !view.ViewingCamera.orthographic);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(30, 180, 0), view.CamRot.transform.rotation) < 0.1f);
+        }
+
+        [Fact]
+        public void ATouchOnAnAssetIsTurnedIntoItsSelection()
+        {
+            OpenNewFloor(m_App);
+            var chair = FurnishingFactory.Instance.Create("Chair", new Point3(new Vector3(2, 0, 2)), Quaternion.identity, Vector3.zero, "", false).GetComponent<FendaTo.Framework.BaseNodeController>();
+            Assert.False(chair.IsSelected);
+            // A finger down on the chair and up again, as the touch manager's input records it (the object its ray hit).
+            var touch = TouchManager.Instance;
+            var screen = touch.ViewingCamera.WorldToScreenPoint(chair.transform.position);
+            touch.SingleTapInfo = touch.SelectTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera) { TouchTag = "Untagged", RaycastedObject = chair.gameObject };
+            touch.TouchCurrentlyDown = true;
+            touch.TouchCurrentlyDown = false;
+            Assert.Equal(chair.UniqueId, touch.SelectedObjectIdentifier);
+            Host.Run(() => chair.IsSelected);
         }
     }
 }

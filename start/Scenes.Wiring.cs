@@ -79,6 +79,8 @@ namespace Start
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "SecurityCamera")) FurnishingFactory.Instance.Furnishings.Add(Asset<BaseCameraController>("SecurityCamera"));
 				if (Object.FindObjectOfType<CameraViewSettings>(true) == null) Create<CameraViewSettings>("CameraViewSettings", c => Set(c, "FOVSlider", Slider(c, SettingsControls.SettingType.Camera, "FOV")));
 				if (Object.FindObjectOfType<WifiRange>(true) == null) Create<WifiRange>("WifiRange", r => Set(r, "RadiusSlider", Slider(r, SettingsControls.SettingType.Wifi, "Signal Range")));
+				// The access point's settings panel: its height, and its range.
+				if (Object.FindObjectOfType<WifiSettings>(true) == null) Create<WifiSettings>("WifiSettings", w => Set(w, "RadiusSlider", Slider(w, SettingsControls.SettingType.Wifi, "Signal Range")));
 			};
 		}
 

@@ -24,7 +24,7 @@ public class WifiSettings : BaseSettings
 
         Messenger.AddMessageListener(OnWifiSelected, "WifiSelected");
         Messenger.AddMessageListener(OnWifiDeSelected, "WifiDeSelected");
-        Messenger.AddMessageListener(OnSetControlValues, "SetControlValues", "Wifi");
+        Messenger.AddMessageListener(OnSetControlValues, "SetHeightControlValues", "Wifi");
         base.Init();
     }
 

@@ -173,6 +173,9 @@ namespace Program.Tests
             Host.Run(() => (panel = Object.FindObjectOfType<WifiRange>()) != null);
             var range = Field<SettingsControls.SettingsSlider>(panel, "SignalRangeSlider");
             Assert.Equal((7f, 1f, 100f), (range.Value, range.MinValue, range.MaxValue));
+            // The settings panel shows the point's height (feet) from the values the point sends.
+            var height = Field<SettingsControls.SettingsValue>(Object.FindObjectOfType<WifiSettings>(), "AltitudeValue");
+            Assert.Equal((7f, 1f, 15f), (height.Value, height.MinValue, height.MaxValue));
 
             range.GetComponent<Slider>().value = 25;
             Assert.Equal(25f, point.AccessPointRadius);

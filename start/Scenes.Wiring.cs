@@ -24,6 +24,7 @@ namespace Start
 			area.Popups.Add(("AddEditRun", typeof(ListRunAssignments)));
 			area.Popups.Add(("WiringReport", typeof(Reports)));
 			area.Popups.Add(("FullScreenCameraPopup", typeof(FullScreenCameraFeedPopup)));
+			area.Popups.Add(("ListWiringData", typeof(WiringListManager)));
 			area.Main += () =>
 			{
 				// What the popups' inspectors hold beyond plain references: the report's row prefab and frames, the feed's player.
@@ -51,6 +52,24 @@ namespace Start
 				// The path's runs and the runs on no path, one row each.
 				var runRow = Prefab<RunItem>("RunItem").gameObject;
 				PopupScript<ListRunAssignments>("AddEditRun", l => { Set(l, "RunItemPrefab", runRow); Set(l, "NonAssignedRunItemPrefab", runRow); });
+				// The wiring lists, one frame each: paths, runs and run types, with their rows.
+				var rows = new (string frame, Type list, string field, GameObject row)[]
+				{
+					("PathsFrame", typeof(ListPaths), "PathItemPrefab", Prefab<PathItem>("PathItem").gameObject),
+					("RunsFrame", typeof(ListRuns), "RunItemPrefab", runRow),
+					("RunTypesFrame", typeof(ListRunTypes), "RunTypeItemPrefab", Prefab<RunTypeItem>("RunTypeItem").gameObject),
+				};
+				PopupScript<WiringListManager>("ListWiringData", w =>
+				{
+					Set(w, "UIPopup", w.GetComponent<UIPopup>());
+					foreach (var (frame, list, field, row) in rows)
+					{
+						var l = (Component)w.transform.Find(frame).gameObject.AddComponent(list);
+						Set(l, field, row);
+						Set(l, "UIPopup", w.GetComponent<UIPopup>());
+						Wire(l, 1);
+					}
+				});
 				PopupScript<FullScreenCameraFeedPopup>("FullScreenCameraPopup", p => Set(p, "_vlcStream", Stream<CanvasVLCStream>(p)));
 			};
 			area.ME += () =>

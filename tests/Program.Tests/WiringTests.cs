@@ -112,6 +112,40 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ARunTypeMadeFromTheRunTypesListIsRenamedAndDeletedOnItsRow()
+        {
+            OpenFloor();
+            // The toolbar's run types button opens the wiring lists on their run types frame.
+            WiringToolbar().OnEditRunTypes();
+            var list = Popup<ListRunTypes>();
+            list.OnCreateNewRunType();
+            var popup = Popup<PopupCreateRunType>();
+            Type(popup, "RunTypeName", "Coax");
+            popup.OnChangeRunTypeName();
+            popup.OnCreateRunType();
+            RunTypeItem Row(string name) => list.GetComponentsInChildren<RunTypeItem>().SingleOrDefault(r => Field<TMPro.TMP_InputField>(r, "RunTypeName").text == name);
+            Host.Run(() => Row("Coax") != null);
+            var id = WiringData.GetAllRunTypes().Single(t => t.name == "Coax").id;
+
+            var row = Row("Coax");
+            Type(row, "RunTypeName", "Coax RG6");
+            row.OnRunTypeNameChange();
+            Host.Run(() => m_App.Requests("PATCH", "/run-types/" + id).Any());
+            var reload = WiringData.UpdateRunTypes();
+            Host.Run(() => reload.IsCompleted);
+            Assert.Equal("Coax RG6", WiringData.GetRunTypeById(id).name);
+
+            row.OnDeleteRunType();
+            Host.Run(() => Row("Coax RG6") == null);
+            Host.Run(() => m_App.Requests("DELETE", "/run-types/" + id).Any());
+            reload = WiringData.UpdateRunTypes();
+            Host.Run(() => reload.IsCompleted);
+            Assert.DoesNotContain(WiringData.GetAllRunTypes(), t => t.id == id);
+            list.GetComponentInParent<WiringListManager>().OnClose();
+            CloseToolbar();
+        }
+
+        [Fact]
         public void ARunOnNoPathIsAddedToTheSelectedPathFromItsRunsPopup()
         {
             OpenFloor();

@@ -146,6 +146,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void RunsOnNoPathAreAddedInBulkFromTheRunsList()
+        {
+            OpenFloor();
+            var toolbar = WiringToolbar();
+            toolbar.OnRunList();
+            var list = Popup<ListRuns>();
+            // The footer's type (the default, "None") and count, then its add button.
+            Type(list, "NoOfRunsTextInput", "3");
+            list.OnCreateNewUnassignedRuns();
+            Host.Run(() => list.GetComponentsInChildren<RunItem>().Count(r => Field<TMPro.TMP_InputField>(r, "RunName").text == "None - Run") == 3);
+            var runs = Run.GetAllRuns().Where(r => r.name == "None - Run").ToArray();
+            Assert.All(runs, r => Assert.Equal((WiringData.DefaultRunType.id, ""), (r.typeId, r.pathName)));
+            Host.Run(() => runs.All(r => Stored(r.id) != null), 20);
+            list.GetComponentInParent<WiringListManager>().OnClose();
+            CloseToolbar();
+        }
+
+        [Fact]
         public void ARunOnNoPathIsAddedToTheSelectedPathFromItsRunsPopup()
         {
             OpenFloor();

@@ -19,6 +19,7 @@ namespace Start
 			area.Popups.Add(("WiringToolbar", typeof(WiringToolbar)));
 			area.Popups.Add(("CreateRunType", typeof(PopupCreateRunType)));
 			area.Popups.Add(("CreatePath", typeof(PopupCreatePath)));
+			area.Popups.Add(("ExtendPath", typeof(PopupExtendPath)));
 			area.Popups.Add(("CreateRun", typeof(PopupCreateRun)));
 			area.Popups.Add(("EditRun", typeof(PopupEditRun)));
 			area.Popups.Add(("AddEditRun", typeof(ListRunAssignments)));

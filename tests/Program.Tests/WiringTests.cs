@@ -164,6 +164,29 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void APathIsExtendedToATappedSegmentOverTheSegmentsThatJoinIt()
+        {
+            OpenFloor();
+            var toolbar = WiringToolbar();
+            var segments = new[] { 0, 1, 2 }.Select(x => FurnishingFactory.Instance.Create("PathSegment", new Point3(x, 0, 9), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>()).ToArray();
+            // End to end, as the markers link when they snap together.
+            for (int i = 1; i < 3; i++)
+                segments[i].LeftMarkerController.AddLinkedMarker(segments[i - 1].RightMarkerController, segments[i - 1].RightMarkerController.GetComponent<Collider>());
+            BasePathSegmentNodeController.CreatePath("Spur", new System.Collections.Generic.List<BasePathSegmentNodeController> { segments[0] });
+            var name = BasePathSegmentNodeController.GetAllPaths().Single(p => p.StartsWith("Spur~:~"));
+            BasePathSegmentNodeController.SelectPath(name);
+
+            // The path tools' extend button, then a tap on the far segment.
+            toolbar.GetComponentInChildren<PathToolbar>(true).OnExtendPath();
+            Popup<PopupExtendPath>();
+            segments[2].SelectNode();
+            Host.Run(() => PopupManager.GetPopup("ExtendPath").InstantiatedGameObject == null);
+            Assert.All(segments, s => Assert.True(s.IsOnPath(name)));
+            Host.Run(() => Stored(segments[1].UniqueId)?["attributesString"]?.ToString() == segments[1].NodeSyncComponent.Node.attributesString, 20);
+            CloseToolbar();
+        }
+
+        [Fact]
         public void ARunOnNoPathIsAddedToTheSelectedPathFromItsRunsPopup()
         {
             OpenFloor();

@@ -127,7 +127,7 @@ namespace Bubbles_ME.Wiring {
 
         public void OnExtendPath()
         {
-
+            Messenger.SendMessage("ShowPopup", new string[] { "ExtendPath", BasePathSegmentNodeController.SelectedPath });
         }
         public void OnEditPath()
         {

@@ -99,6 +99,15 @@ namespace Start
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "SecurityCamera")) FurnishingFactory.Instance.Furnishings.Add(Asset<BaseCameraController>("SecurityCamera"));
 				if (Object.FindObjectOfType<CameraViewSettings>(true) == null) Create<CameraViewSettings>("CameraViewSettings", c => Set(c, "FOVSlider", Slider(c, SettingsControls.SettingType.Camera, "FOV")));
 				if (Object.FindObjectOfType<WifiRange>(true) == null) Create<WifiRange>("WifiRange", r => Set(r, "RadiusSlider", Slider(r, SettingsControls.SettingType.Wifi, "Signal Range")));
+				// A path segment's panel of its two end heights (feet), the second following the first while the sync toggle is on.
+				if (Object.FindObjectOfType<DualHeightAdjust>(true) == null) Create<DualHeightAdjust>("DualHeightAdjust", d =>
+				{
+					Set(d, "AltitudeValue", Value(d, "AltitudeValue", "DualAltitude"));
+					Set(d, "Altitude2Value", Value(d, "Altitude2Value", "DualAltitude2"));
+					var sync = Child(d, "SyncToggle").gameObject.AddComponent<UnityEngine.UI.Toggle>();
+					Set(d, "SyncToggle", sync);
+					sync.onValueChanged.AddListener(_ => d.ToggleSyncHeightValues(sync));
+				});
 				// The access point's settings panel: its height, and its range.
 				if (Object.FindObjectOfType<WifiSettings>(true) == null) Create<WifiSettings>("WifiSettings", w => Set(w, "RadiusSlider", Slider(w, SettingsControls.SettingType.Wifi, "Signal Range")));
 			};
@@ -152,6 +161,20 @@ namespace Start
 			Wire(slider, 1);
 			go.SetActive(true);
 			return slider;
+		}
+
+		/// <summary>A settings value (typed, or stepped by its buttons) whose changes are sent as "Asset" + NAME + "Changed" to the selected node.</summary>
+		static SettingsControls.SettingsValue Value(Component panel, string field, string setting)
+		{
+			var go = Child(panel, field).gameObject;
+			go.SetActive(false);
+			var value = go.AddComponent<SettingsControls.SettingsValue>();
+			Set(value, "SettingTypeIdentifier", SettingsControls.SettingType.Asset);
+			Set(value, "SettingSymbolIdentifier", SettingsControls.SettingSymbol.Feet);
+			value.SettingName = setting;
+			Wire(value, 1);
+			go.SetActive(true);
+			return value;
 		}
 
 		/// <summary>A video player object under the owner, with its loading icon.</summary>

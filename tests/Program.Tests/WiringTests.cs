@@ -260,6 +260,25 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ASegmentsEndHeightsAreSetTogetherOnThePanelItsSelectionShows()
+        {
+            OpenFloor();
+            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(5, 0, 5), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
+            segment.SelectNode();
+            DualHeightAdjust panel = null;
+            Host.Run(() => (panel = Object.FindObjectOfType<DualHeightAdjust>()) != null);
+            // Level ends keep the two heights in sync: the first end's value moves both.
+            Assert.True(Field<Toggle>(panel, "SyncToggle").isOn);
+            var first = Field<SettingsControls.SettingsValue>(panel, "AltitudeValue");
+            Host.Run(() => first.MaxValue == 15f);
+            Assert.Equal(segment.RightEdgeHeight, first.Value);
+            Type(first, "ValueObject", "6");
+            Assert.Equal((6f, 6f), (segment.RightEdgeHeight, segment.LeftEdgeHeight));
+            Assert.Equal(6f, Field<SettingsControls.SettingsValue>(panel, "Altitude2Value").Value);
+            Host.Run(() => Stored(segment.UniqueId)?["attributesString"]?.ToString() == segment.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        [Fact]
         public void ASmartDoorLocksMarkerIsMadeForItAndATapTurnsItsLockOver()
         {
             OpenFloor();

@@ -264,14 +264,14 @@ namespace Program.Tests
         {
             OpenFloor();
             var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(5, 0, 5), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
+            segment.SegmentHeight = 4;
             segment.SelectNode();
             DualHeightAdjust panel = null;
             Host.Run(() => (panel = Object.FindObjectOfType<DualHeightAdjust>()) != null);
+            var first = Field<SettingsControls.SettingsValue>(panel, "AltitudeValue");
+            Host.Run(() => Math.Abs(first.Value - 4f) < 0.01f);
             // Level ends keep the two heights in sync: the first end's value moves both.
             Assert.True(Field<Toggle>(panel, "SyncToggle").isOn);
-            var first = Field<SettingsControls.SettingsValue>(panel, "AltitudeValue");
-            Host.Run(() => first.MaxValue == 15f);
-            Assert.Equal(segment.RightEdgeHeight, first.Value);
             Type(first, "ValueObject", "6");
             Assert.Equal((6f, 6f), (segment.RightEdgeHeight, segment.LeftEdgeHeight));
             Assert.Equal(6f, Field<SettingsControls.SettingsValue>(panel, "Altitude2Value").Value);

@@ -76,6 +76,9 @@ namespace Start
 			area.ME += () =>
 			{
 				Create<SecuritySystemManager>("SecuritySystemManager");
+				// A smart icon's camera billboard: its feed plays on a screen in the view.
+				var billboard = Object.FindObjectOfType<BubbleFactory>()?.BubbleMarkerPrefab?.GetComponent<Bubbles_ME.BubbleMarker>().CameraBillboard;
+				if (billboard != null && FieldOf(billboard, "_vlcStream").GetValue(billboard) == null) Set(billboard, "_vlcStream", Stream<ObjectVLCStream>(billboard));
 				// The path segment the furnishing factory places: a one-metre run between its two end markers.
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "PathSegment")) FurnishingFactory.Instance.Furnishings.Add(PathSegment());
 				// A Wi-Fi access point, and its range panel (a radius slider in feet, or metres), which the point's selection shows.
@@ -177,11 +180,11 @@ namespace Start
 			return value;
 		}
 
-		/// <summary>A video player object under the owner, with its loading icon.</summary>
+		/// <summary>A video player object under the owner (on a UI image, or on a 3D object's renderer), with its loading icon.</summary>
 		static T Stream<T>(Component owner) where T : BaseVLCStream
 		{
 			var screen = Child(owner, typeof(T).Name).gameObject;
-			screen.AddComponent<UnityEngine.UI.RawImage>();
+			screen.AddComponent(typeof(T) == typeof(ObjectVLCStream) ? typeof(MeshRenderer) : typeof(UnityEngine.UI.RawImage));
 			var stream = screen.AddComponent<T>();
 			Wire(stream, 1);
 			return stream;

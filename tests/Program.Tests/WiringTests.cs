@@ -239,6 +239,30 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ASmartIconsBillboardPlaysTheDemoFeedWhileTheLayersCameraPreviewIsOn()
+        {
+            OpenFloor();
+            m_App.ClearRequests();
+            var icon = BubbleFactory.Instance.Create((GameObject)null, new Point3(2, 0, 6), Quaternion.identity, Vector3.one);
+            var billboard = icon.GetComponent<Bubbles_ME.BubbleMarker>().CameraBillboard;
+            var screen = Field<ObjectVLCStream>(billboard, "ObjectVLCStream");
+            // With no camera picked, the billboard fetches the demo feed, out of sight.
+            Host.Run(() => m_App.Requests("GET", "/security-cameras/credentials").Any());
+            Assert.False(screen.gameObject.activeSelf);
+
+            // The layers panel's camera feed toggle.
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            var layers = Popup<Layers.Layers>();
+            var feeds = Field<Toggle>(layers, "FeedToggle");
+            feeds.isOn = true;
+            layers.OnCameraPreviewToggle(feeds);
+            Host.Run(() => screen.gameObject.activeSelf && Shown(screen, "LoadingIcon"));
+            feeds.isOn = false;
+            layers.OnCameraPreviewToggle(feeds);
+            Host.Run(() => !screen.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void AWifiAccessPointsRangeIsSetOnThePanelItsSelectionShows()
         {
             OpenFloor();

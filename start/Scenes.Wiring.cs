@@ -96,7 +96,12 @@ namespace Start
 				Create<Telnelia.TelneliaFactory>("TelneliaFactory", f => Set(f, "InfoPrefabs", new[] { lockMarker.gameObject }));
 				Create<Telnelia.TelneliaManager>("TelneliaManager");
 				// A sensor, and the properties panel's list of its sensors (one row each, and a tolerance test row).
-				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "Sensor")) FurnishingFactory.Instance.Furnishings.Add(Asset<Sensors.BaseSensorController>("Sensor"));
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "Sensor"))
+				{
+					var sensor = Asset<Sensors.BaseSensorController>("Sensor");
+					SensorIcon(Child(sensor.transform, "SensorIcon").gameObject.AddComponent<SensorIconAsset_Sensor>());
+					FurnishingFactory.Instance.Furnishings.Add(sensor);
+				}
 				if (Object.FindObjectOfType<PropertiesSensors>(true) == null) Create<PropertiesSensors>("PropertiesSensors", p => Set(p, "SensorPrefab", Prefab<PropertySensor>("PropertySensor").gameObject));
 				// A security camera, and its view settings panel (field of view in degrees), which the camera's selection shows.
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "SecurityCamera")) FurnishingFactory.Instance.Furnishings.Add(Asset<BaseCameraController>("SecurityCamera"));
@@ -149,6 +154,17 @@ namespace Start
 			effects.SelfCol = asset.AddComponent<BoxCollider>();
 			Wire(asset.AddComponent<T>(), 1);
 			return asset;
+		}
+
+		/// <summary>A sensor's icon on the plan: its type's sprite, units and current value, coloured in or out of tolerance.</summary>
+		static void SensorIcon(SensorIconAsset_Sensor icon)
+		{
+			Set(icon, "SensorIcons", Enum.GetNames(typeof(Sensors.SensorType)).Select(n => Child(icon, n).gameObject.AddComponent<SpriteRenderer>()).ToArray());
+			Set(icon, "Units", Child(icon, "Units").gameObject.AddComponent<TextMeshPro>());
+			Set(icon, "CurrentValue", Child(icon, "CurrentValue").gameObject.AddComponent<TextMeshPro>());
+			Set(icon, "InTolerance", Color.green);
+			Set(icon, "OutTolerance", Color.red);
+			Wire(icon, 1);
 		}
 
 		/// <summary>A settings slider whose moves are sent as TYPE + NAME + "Changed" to the selected node.</summary>

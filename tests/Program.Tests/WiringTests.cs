@@ -353,6 +353,34 @@ namespace Program.Tests
             Host.Run(() => Stored(sensor.UniqueId)?["attributesString"]?.ToString() == sensor.NodeSyncComponent.Node.attributesString, 20);
         }
 
+        [Fact]
+        public void ASensorsIconShowsItsValueAndTurnsRedOutOfTolerance()
+        {
+            OpenFloor();
+            var sensor = FurnishingFactory.Instance.Create("Sensor", new Point3(3, 0, 8), Quaternion.identity, Vector3.zero).GetComponent<Sensors.BaseSensorController>();
+            var icon = sensor.GetComponentInChildren<SensorIconAsset_Sensor>(true);
+            // The layers panel's sensor icons toggle.
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            var layers = Popup<Layers.Layers>();
+            var toggle = Field<Toggle>(layers, "SensorToggle");
+            toggle.isOn = true;
+            layers.OnToggleSensorIcons(toggle);
+            Host.Run(() => icon.gameObject.activeSelf);
+            var value = Field<TMPro.TextMeshPro>(icon, "CurrentValue");
+            Assert.Equal(("%", "45", Color.green), (Field<TMPro.TextMeshPro>(icon, "Units").text, value.text, value.color));
+
+            // The properties panel's test row steps the humidity past its upper tolerance (60).
+            BasicContext.SendMessage("SetPropertiesSensors", sensor);
+            PropertySensor test = null;
+            Host.Run(() => (test = Object.FindObjectOfType<PropertiesSensors>(true).GetComponentsInChildren<PropertySensor>(true).ElementAtOrDefault(1)) != null);
+            for (int i = 0; i < 16; i++) test.OnChangeToleranceValue(true);
+            Host.Run(() => value.text == "61");
+            Assert.Equal(Color.red, value.color);
+            BasicContext.SendMessage("HidePopup", "", "", "Layers");
+            BasicContext.SendMessage("SetPropertiesSensorsNoSensors");
+            Host.Run(() => Object.FindObjectOfType<PropertiesSensors>(true).GetComponentsInChildren<PropertySensor>(true).Length == 0);
+        }
+
         /// <summary>The menu bar's wiring toggle: the toolbar, once it has loaded the workspace's run types.</summary>
         WiringToolbar WiringToolbar()
         {

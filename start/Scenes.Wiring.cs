@@ -102,7 +102,23 @@ namespace Start
 					SensorIcon(Child(sensor.transform, "SensorIcon").gameObject.AddComponent<SensorIconAsset_Sensor>());
 					FurnishingFactory.Instance.Furnishings.Add(sensor);
 				}
-				if (Object.FindObjectOfType<PropertiesSensors>(true) == null) Create<PropertiesSensors>("PropertiesSensors", p => Set(p, "SensorPrefab", Prefab<PropertySensor>("PropertySensor").gameObject));
+				// A door's sensor icon, which the properties panel's sensor toggle places on the door.
+				var doorTemplate = FurnishingFactory.Instance.GetNodeTemplateByName("Door")?.GetComponent<BaseDoorController>();
+				if (doorTemplate != null && (FieldOf(doorTemplate, "SensorPrefab").GetValue(doorTemplate) as GameObject)?.GetComponent<SensorIconAsset_Sensor>() == null)
+				{
+					var icon = Prefab<SensorIconAsset_Sensor>("DoorSensor");
+					SensorIcon(icon);
+					Set(doorTemplate, "SensorPrefab", icon.gameObject);
+					// The door's placed icon, which the door makes from that prefab when its sensor is turned on.
+					Object.Destroy(doorTemplate.SensorIcon);
+					doorTemplate.SensorIcon = null;
+				}
+				if (Object.FindObjectOfType<PropertiesSensors>(true) == null) Create<PropertiesSensors>("PropertiesSensors", p =>
+				{
+					Set(p, "SensorPrefab", Prefab<PropertySensor>("PropertySensor").gameObject);
+					// The enable-sensor toggle shows for doors only.
+					Set(p, "EnableSensor", Hidden(Child(p, "EnableSensor")));
+				});
 				// A security camera, and its view settings panel (field of view in degrees), which the camera's selection shows.
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "SecurityCamera")) FurnishingFactory.Instance.Furnishings.Add(Asset<BaseCameraController>("SecurityCamera"));
 				if (Object.FindObjectOfType<CameraViewSettings>(true) == null) Create<CameraViewSettings>("CameraViewSettings", c => Set(c, "FOVSlider", Slider(c, SettingsControls.SettingType.Camera, "FOV")));
@@ -160,8 +176,6 @@ namespace Start
 		static void SensorIcon(SensorIconAsset_Sensor icon)
 		{
 			Set(icon, "SensorIcons", Enum.GetNames(typeof(Sensors.SensorType)).Select(n => Child(icon, n).gameObject.AddComponent<SpriteRenderer>()).ToArray());
-			Set(icon, "Units", Child(icon, "Units").gameObject.AddComponent<TextMeshPro>());
-			Set(icon, "CurrentValue", Child(icon, "CurrentValue").gameObject.AddComponent<TextMeshPro>());
 			Set(icon, "InTolerance", Color.green);
 			Set(icon, "OutTolerance", Color.red);
 			Wire(icon, 1);

@@ -366,8 +366,8 @@ namespace Program.Tests
             toggle.isOn = true;
             layers.OnToggleSensorIcons(toggle);
             Host.Run(() => icon.gameObject.activeSelf);
-            var value = Field<TMPro.TextMeshPro>(icon, "CurrentValue");
-            Assert.Equal(("%", "45", Color.green), (Field<TMPro.TextMeshPro>(icon, "Units").text, value.text, value.color));
+            var value = Field<TMPro.TMP_Text>(icon, "CurrentValue");
+            Assert.Equal(("%", "45", Color.green), (Field<TMPro.TMP_Text>(icon, "Units").text, value.text, value.color));
 
             // The properties panel's test row steps the humidity past its upper tolerance (60).
             BasicContext.SendMessage("SetPropertiesSensors", sensor);
@@ -379,6 +379,26 @@ namespace Program.Tests
             BasicContext.SendMessage("HidePopup", "", "", "Layers");
             BasicContext.SendMessage("SetPropertiesSensorsNoSensors");
             Host.Run(() => Object.FindObjectOfType<PropertiesSensors>(true).GetComponentsInChildren<PropertySensor>(true).Length == 0);
+        }
+
+        [Fact]
+        public void ADoorsSensorTurnedOnInItsPropertiesGetsAnIconOnTheDoor()
+        {
+            OpenFloor();
+            var door = FurnishingFactory.Instance.Create("Door", new Point3(-4, 0, 6), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
+            BasicContext.SendMessage("SetPropertiesSensors", door);
+            var panel = Object.FindObjectOfType<PropertiesSensors>(true);
+            Host.Run(() => Shown(panel, "EnableSensor"));
+            var enable = Field<Toggle>(panel, "ToggleSensorEnabled");
+            enable.isOn = true;
+            panel.OnSensorEnabled(enable);
+            var icon = door.SensorIcon.GetComponent<SensorIconAsset_Sensor>();
+            Host.Run(() => icon.transform.position == door.transform.position);
+            Assert.Equal("45", Field<TMPro.TMP_Text>(icon, "CurrentValue").text);
+            Assert.True(door.SensorEnabled);
+            Host.Run(() => Stored(door.UniqueId)?["attributesString"]?.ToString() == door.NodeSyncComponent.Node.attributesString, 20);
+            BasicContext.SendMessage("SetPropertiesSensorsNoSensors");
+            Host.Run(() => panel.GetComponentsInChildren<PropertySensor>(true).Length == 0);
         }
 
         /// <summary>The menu bar's wiring toggle: the toolbar, once it has loaded the workspace's run types.</summary>

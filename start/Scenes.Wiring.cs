@@ -133,7 +133,13 @@ namespace Start
 					sync.onValueChanged.AddListener(_ => d.ToggleSyncHeightValues(sync));
 				});
 				// The access point's settings panel: its height, and its range.
-				if (Object.FindObjectOfType<WifiSettings>(true) == null) Create<WifiSettings>("WifiSettings", w => Set(w, "RadiusSlider", Slider(w, SettingsControls.SettingType.Wifi, "Signal Range")));
+				if (Object.FindObjectOfType<WifiSettings>(true) == null) Create<WifiSettings>("WifiSettings", w =>
+				{
+					Set(w, "RadiusSlider", Slider(w, SettingsControls.SettingType.Wifi, "Signal Range"));
+					Set(w, "AltitudeValue", Value(w, "AltitudeValue", "Altitude"));
+				});
+				// The mounting height panel (feet) that a selected access point, camera, screen or sensor shows.
+				if (Object.FindObjectOfType<HeightAdjust>(true) == null) Create<HeightAdjust>("HeightAdjust", h => Set(h, "AltitudeValue", Value(h, "AltitudeValue", "Altitude")));
 			};
 		}
 

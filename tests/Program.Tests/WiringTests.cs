@@ -303,6 +303,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ACamerasMountingHeightIsSetOnThePanelItsSelectionShows()
+        {
+            OpenFloor();
+            var camera = FurnishingFactory.Instance.Create("SecurityCamera", new Point3(6, 0, 2), Quaternion.identity, Vector3.zero).GetComponent<BaseCameraController>();
+            camera.CameraHeight = 5;
+            camera.SelectNode();
+            HeightAdjust panel = null;
+            Host.Run(() => (panel = Object.FindObjectOfType<HeightAdjust>()) != null);
+            var height = Field<SettingsControls.SettingsValue>(panel, "AltitudeValue");
+            Host.Run(() => (height.Value, height.MinValue, height.MaxValue) == (5f, 1f, 15f));
+            Type(height, "ValueObject", "9");
+            Assert.Equal((9f, 9f), (camera.CameraHeight, camera.GetObjectProperty("CameraHeight", 0f)));
+            Host.Run(() => Stored(camera.UniqueId)?["attributesString"]?.ToString() == camera.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        [Fact]
         public void ASmartDoorLocksMarkerIsMadeForItAndATapTurnsItsLockOver()
         {
             OpenFloor();

@@ -187,6 +187,35 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void APathIsRenamedWithItsRunsAndRemovedOnItsRowInThePathsList()
+        {
+            OpenFloor();
+            var toolbar = WiringToolbar();
+            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(8, 0, 8), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
+            BasePathSegmentNodeController.CreatePath("Drop", new System.Collections.Generic.List<BasePathSegmentNodeController> { segment });
+            var name = BasePathSegmentNodeController.GetAllPaths().Single(p => p.StartsWith("Drop~:~"));
+            var run = Run.CreateRun("Feed P", WiringData.DefaultRunType.id, name);
+
+            // The toolbar's paths button opens the wiring lists on their paths frame.
+            toolbar.ShowPathList(true);
+            var list = Popup<ListPaths>();
+            PathItem Row(string path) => list.GetComponentsInChildren<PathItem>().SingleOrDefault(r => Field<TMPro.TMP_InputField>(r, "PathName").text == path);
+            Host.Run(() => Row("Drop") != null);
+            var row = Row("Drop");
+            Type(row, "PathName", "Riser B");
+            row.OnPathNameChange();
+            Assert.True(segment.IsOnPath(name.Replace("Drop", "Riser B")));
+            Assert.Equal("Riser B", Run.GetRunByID(run.id).PrettyPathName);
+
+            row.OnRemovePath();
+            Host.Run(() => Row("Riser B") == null);
+            Assert.False(segment.IsOnPath(name.Replace("Drop", "Riser B")));
+            Assert.True(string.IsNullOrEmpty(Run.GetRunByID(run.id).pathName));
+            list.GetComponentInParent<WiringListManager>().OnClose();
+            CloseToolbar();
+        }
+
+        [Fact]
         public void ARunOnNoPathIsAddedToTheSelectedPathFromItsRunsPopup()
         {
             OpenFloor();

@@ -19,11 +19,13 @@ namespace Start
 			area.Popups.Add(("WiringToolbar", typeof(WiringToolbar)));
 			area.Popups.Add(("CreateRunType", typeof(PopupCreateRunType)));
 			area.Popups.Add(("CreatePath", typeof(PopupCreatePath)));
+			area.Popups.Add(("ExtendPath", typeof(PopupExtendPath)));
 			area.Popups.Add(("CreateRun", typeof(PopupCreateRun)));
 			area.Popups.Add(("EditRun", typeof(PopupEditRun)));
 			area.Popups.Add(("AddEditRun", typeof(ListRunAssignments)));
 			area.Popups.Add(("WiringReport", typeof(Reports)));
 			area.Popups.Add(("FullScreenCameraPopup", typeof(FullScreenCameraFeedPopup)));
+			area.Popups.Add(("ListWiringData", typeof(WiringListManager)));
 			area.Main += () =>
 			{
 				// What the popups' inspectors hold beyond plain references: the report's row prefab and frames, the feed's player.
@@ -51,11 +53,32 @@ namespace Start
 				// The path's runs and the runs on no path, one row each.
 				var runRow = Prefab<RunItem>("RunItem").gameObject;
 				PopupScript<ListRunAssignments>("AddEditRun", l => { Set(l, "RunItemPrefab", runRow); Set(l, "NonAssignedRunItemPrefab", runRow); });
+				// The wiring lists, one frame each: paths, runs and run types, with their rows.
+				var rows = new (string frame, Type list, string field, GameObject row)[]
+				{
+					("PathsFrame", typeof(ListPaths), "PathItemPrefab", Prefab<PathItem>("PathItem").gameObject),
+					("RunsFrame", typeof(ListRuns), "RunItemPrefab", runRow),
+					("RunTypesFrame", typeof(ListRunTypes), "RunTypeItemPrefab", Prefab<RunTypeItem>("RunTypeItem").gameObject),
+				};
+				PopupScript<WiringListManager>("ListWiringData", w =>
+				{
+					Set(w, "UIPopup", w.GetComponent<UIPopup>());
+					foreach (var (frame, list, field, row) in rows)
+					{
+						var l = (Component)w.transform.Find(frame).gameObject.AddComponent(list);
+						Set(l, field, row);
+						Set(l, "UIPopup", w.GetComponent<UIPopup>());
+						Wire(l, 1);
+					}
+				});
 				PopupScript<FullScreenCameraFeedPopup>("FullScreenCameraPopup", p => Set(p, "_vlcStream", Stream<CanvasVLCStream>(p)));
 			};
 			area.ME += () =>
 			{
 				Create<SecuritySystemManager>("SecuritySystemManager");
+				// A smart icon's camera billboard: its feed plays on a screen in the view.
+				var billboard = Object.FindObjectOfType<BubbleFactory>()?.BubbleMarkerPrefab?.GetComponent<Bubbles_ME.BubbleMarker>().CameraBillboard;
+				if (billboard != null && FieldOf(billboard, "_vlcStream").GetValue(billboard) == null) Set(billboard, "_vlcStream", Stream<ObjectVLCStream>(billboard));
 				// The path segment the furnishing factory places: a one-metre run between its two end markers.
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "PathSegment")) FurnishingFactory.Instance.Furnishings.Add(PathSegment());
 				// A Wi-Fi access point, and its range panel (a radius slider in feet, or metres), which the point's selection shows.
@@ -73,12 +96,50 @@ namespace Start
 				Create<Telnelia.TelneliaFactory>("TelneliaFactory", f => Set(f, "InfoPrefabs", new[] { lockMarker.gameObject }));
 				Create<Telnelia.TelneliaManager>("TelneliaManager");
 				// A sensor, and the properties panel's list of its sensors (one row each, and a tolerance test row).
-				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "Sensor")) FurnishingFactory.Instance.Furnishings.Add(Asset<Sensors.BaseSensorController>("Sensor"));
-				if (Object.FindObjectOfType<PropertiesSensors>(true) == null) Create<PropertiesSensors>("PropertiesSensors", p => Set(p, "SensorPrefab", Prefab<PropertySensor>("PropertySensor").gameObject));
+				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "Sensor"))
+				{
+					var sensor = Asset<Sensors.BaseSensorController>("Sensor");
+					SensorIcon(Child(sensor.transform, "SensorIcon").gameObject.AddComponent<SensorIconAsset_Sensor>());
+					FurnishingFactory.Instance.Furnishings.Add(sensor);
+				}
+				// A door's sensor icon, which the properties panel's sensor toggle places on the door.
+				var doorTemplate = FurnishingFactory.Instance.GetNodeTemplateByName("Door")?.GetComponent<BaseDoorController>();
+				if (doorTemplate != null && (FieldOf(doorTemplate, "SensorPrefab").GetValue(doorTemplate) as GameObject)?.GetComponent<SensorIconAsset_Sensor>() == null)
+				{
+					var icon = Prefab<SensorIconAsset_Sensor>("DoorSensor");
+					SensorIcon(icon);
+					Set(doorTemplate, "SensorPrefab", icon.gameObject);
+					// The door's placed icon, which the door makes from that prefab when its sensor is turned on.
+					Object.Destroy(doorTemplate.SensorIcon);
+					doorTemplate.SensorIcon = null;
+				}
+				if (Object.FindObjectOfType<PropertiesSensors>(true) == null) Create<PropertiesSensors>("PropertiesSensors", p =>
+				{
+					Set(p, "SensorPrefab", Prefab<PropertySensor>("PropertySensor").gameObject);
+					// The enable-sensor toggle shows for doors only.
+					Set(p, "EnableSensor", Hidden(Child(p, "EnableSensor")));
+				});
 				// A security camera, and its view settings panel (field of view in degrees), which the camera's selection shows.
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "SecurityCamera")) FurnishingFactory.Instance.Furnishings.Add(Asset<BaseCameraController>("SecurityCamera"));
 				if (Object.FindObjectOfType<CameraViewSettings>(true) == null) Create<CameraViewSettings>("CameraViewSettings", c => Set(c, "FOVSlider", Slider(c, SettingsControls.SettingType.Camera, "FOV")));
 				if (Object.FindObjectOfType<WifiRange>(true) == null) Create<WifiRange>("WifiRange", r => Set(r, "RadiusSlider", Slider(r, SettingsControls.SettingType.Wifi, "Signal Range")));
+				// A path segment's panel of its two end heights (feet), the second following the first while the sync toggle is on.
+				if (Object.FindObjectOfType<DualHeightAdjust>(true) == null) Create<DualHeightAdjust>("DualHeightAdjust", d =>
+				{
+					Set(d, "AltitudeValue", Value(d, "AltitudeValue", "DualAltitude"));
+					Set(d, "Altitude2Value", Value(d, "Altitude2Value", "DualAltitude2"));
+					var sync = Child(d, "SyncToggle").gameObject.AddComponent<UnityEngine.UI.Toggle>();
+					Set(d, "SyncToggle", sync);
+					sync.onValueChanged.AddListener(_ => d.ToggleSyncHeightValues(sync));
+				});
+				// The access point's settings panel: its height, and its range.
+				if (Object.FindObjectOfType<WifiSettings>(true) == null) Create<WifiSettings>("WifiSettings", w =>
+				{
+					Set(w, "RadiusSlider", Slider(w, SettingsControls.SettingType.Wifi, "Signal Range"));
+					Set(w, "AltitudeValue", Value(w, "AltitudeValue", "Altitude"));
+				});
+				// The mounting height panel (feet) that a selected access point, camera, screen or sensor shows.
+				if (Object.FindObjectOfType<HeightAdjust>(true) == null) Create<HeightAdjust>("HeightAdjust", h => Set(h, "AltitudeValue", Value(h, "AltitudeValue", "Altitude")));
 			};
 		}
 
@@ -117,6 +178,15 @@ namespace Start
 			return asset;
 		}
 
+		/// <summary>A sensor's icon on the plan: its type's sprite, units and current value, coloured in or out of tolerance.</summary>
+		static void SensorIcon(SensorIconAsset_Sensor icon)
+		{
+			Set(icon, "SensorIcons", Enum.GetNames(typeof(Sensors.SensorType)).Select(n => Child(icon, n).gameObject.AddComponent<SpriteRenderer>()).ToArray());
+			Set(icon, "InTolerance", Color.green);
+			Set(icon, "OutTolerance", Color.red);
+			Wire(icon, 1);
+		}
+
 		/// <summary>A settings slider whose moves are sent as TYPE + NAME + "Changed" to the selected node.</summary>
 		static SettingsControls.SettingsSlider Slider(Component panel, SettingsControls.SettingType type, string setting)
 		{
@@ -132,11 +202,25 @@ namespace Start
 			return slider;
 		}
 
-		/// <summary>A video player object under the owner, with its loading icon.</summary>
+		/// <summary>A settings value (typed, or stepped by its buttons) whose changes are sent as "Asset" + NAME + "Changed" to the selected node.</summary>
+		static SettingsControls.SettingsValue Value(Component panel, string field, string setting)
+		{
+			var go = Child(panel, field).gameObject;
+			go.SetActive(false);
+			var value = go.AddComponent<SettingsControls.SettingsValue>();
+			Set(value, "SettingTypeIdentifier", SettingsControls.SettingType.Asset);
+			Set(value, "SettingSymbolIdentifier", SettingsControls.SettingSymbol.Feet);
+			value.SettingName = setting;
+			Wire(value, 1);
+			go.SetActive(true);
+			return value;
+		}
+
+		/// <summary>A video player object under the owner (on a UI image, or on a 3D object's renderer), with its loading icon.</summary>
 		static T Stream<T>(Component owner) where T : BaseVLCStream
 		{
 			var screen = Child(owner, typeof(T).Name).gameObject;
-			screen.AddComponent<UnityEngine.UI.RawImage>();
+			screen.AddComponent(typeof(T) == typeof(ObjectVLCStream) ? typeof(MeshRenderer) : typeof(UnityEngine.UI.RawImage));
 			var stream = screen.AddComponent<T>();
 			Wire(stream, 1);
 			return stream;

@@ -112,6 +112,110 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ARunTypeMadeFromTheRunTypesListIsRenamedAndDeletedOnItsRow()
+        {
+            OpenFloor();
+            // The toolbar's run types button opens the wiring lists on their run types frame.
+            WiringToolbar().OnEditRunTypes();
+            var list = Popup<ListRunTypes>();
+            list.OnCreateNewRunType();
+            var popup = Popup<PopupCreateRunType>();
+            Type(popup, "RunTypeName", "Coax");
+            popup.OnChangeRunTypeName();
+            popup.OnCreateRunType();
+            RunTypeItem Row(string name) => list.GetComponentsInChildren<RunTypeItem>().SingleOrDefault(r => Field<TMPro.TMP_InputField>(r, "RunTypeName").text == name);
+            Host.Run(() => Row("Coax") != null);
+            var id = WiringData.GetAllRunTypes().Single(t => t.name == "Coax").id;
+
+            var row = Row("Coax");
+            Type(row, "RunTypeName", "Coax RG6");
+            row.OnRunTypeNameChange();
+            Host.Run(() => m_App.Requests("PATCH", "/run-types/" + id).Any());
+            var reload = WiringData.UpdateRunTypes();
+            Host.Run(() => reload.IsCompleted);
+            Assert.Equal("Coax RG6", WiringData.GetRunTypeById(id).name);
+
+            row.OnDeleteRunType();
+            Host.Run(() => Row("Coax RG6") == null);
+            Host.Run(() => m_App.Requests("DELETE", "/run-types/" + id).Any());
+            reload = WiringData.UpdateRunTypes();
+            Host.Run(() => reload.IsCompleted);
+            Assert.DoesNotContain(WiringData.GetAllRunTypes(), t => t.id == id);
+            list.GetComponentInParent<WiringListManager>().OnClose();
+            CloseToolbar();
+        }
+
+        [Fact]
+        public void RunsOnNoPathAreAddedInBulkFromTheRunsList()
+        {
+            OpenFloor();
+            var toolbar = WiringToolbar();
+            toolbar.OnRunList();
+            var list = Popup<ListRuns>();
+            // The footer's type (the default, "None") and count, then its add button.
+            Type(list, "NoOfRunsTextInput", "3");
+            list.OnCreateNewUnassignedRuns();
+            Host.Run(() => list.GetComponentsInChildren<RunItem>().Count(r => Field<TMPro.TMP_InputField>(r, "RunName").text == "None - Run") == 3);
+            var runs = Run.GetAllRuns().Where(r => r.name == "None - Run").ToArray();
+            Assert.All(runs, r => Assert.Equal((WiringData.DefaultRunType.id, ""), (r.typeId, r.pathName)));
+            Host.Run(() => runs.All(r => Stored(r.id) != null), 20);
+            list.GetComponentInParent<WiringListManager>().OnClose();
+            CloseToolbar();
+        }
+
+        [Fact]
+        public void APathIsExtendedToATappedSegmentOverTheSegmentsThatJoinIt()
+        {
+            OpenFloor();
+            var toolbar = WiringToolbar();
+            var segments = new[] { 0, 1, 2 }.Select(x => FurnishingFactory.Instance.Create("PathSegment", new Point3(x, 0, 9), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>()).ToArray();
+            // End to end, as the markers link when they snap together.
+            for (int i = 1; i < 3; i++)
+                segments[i].LeftMarkerController.AddLinkedMarker(segments[i - 1].RightMarkerController, segments[i - 1].RightMarkerController.GetComponent<Collider>());
+            BasePathSegmentNodeController.CreatePath("Spur", new System.Collections.Generic.List<BasePathSegmentNodeController> { segments[0] });
+            var name = BasePathSegmentNodeController.GetAllPaths().Single(p => p.StartsWith("Spur~:~"));
+            BasePathSegmentNodeController.SelectPath(name);
+
+            // The path tools' extend button, then a tap on the far segment.
+            toolbar.GetComponentInChildren<PathToolbar>(true).OnExtendPath();
+            Popup<PopupExtendPath>();
+            segments[2].SelectNode();
+            Host.Run(() => PopupManager.GetPopup("ExtendPath").InstantiatedGameObject == null);
+            Assert.All(segments, s => Assert.True(s.IsOnPath(name)));
+            Host.Run(() => Stored(segments[1].UniqueId)?["attributesString"]?.ToString() == segments[1].NodeSyncComponent.Node.attributesString, 20);
+            CloseToolbar();
+        }
+
+        [Fact]
+        public void APathIsRenamedWithItsRunsAndRemovedOnItsRowInThePathsList()
+        {
+            OpenFloor();
+            var toolbar = WiringToolbar();
+            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(8, 0, 8), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
+            BasePathSegmentNodeController.CreatePath("Drop", new System.Collections.Generic.List<BasePathSegmentNodeController> { segment });
+            var name = BasePathSegmentNodeController.GetAllPaths().Single(p => p.StartsWith("Drop~:~"));
+            var run = Run.CreateRun("Feed P", WiringData.DefaultRunType.id, name);
+
+            // The toolbar's paths button opens the wiring lists on their paths frame.
+            toolbar.ShowPathList(true);
+            var list = Popup<ListPaths>();
+            PathItem Row(string path) => list.GetComponentsInChildren<PathItem>().SingleOrDefault(r => Field<TMPro.TMP_InputField>(r, "PathName").text == path);
+            Host.Run(() => Row("Drop") != null);
+            var row = Row("Drop");
+            Type(row, "PathName", "Riser B");
+            row.OnPathNameChange();
+            Assert.True(segment.IsOnPath(name.Replace("Drop", "Riser B")));
+            Assert.Equal("Riser B", Run.GetRunByID(run.id).PrettyPathName);
+
+            row.OnRemovePath();
+            Host.Run(() => Row("Riser B") == null);
+            Assert.False(segment.IsOnPath(name.Replace("Drop", "Riser B")));
+            Assert.True(string.IsNullOrEmpty(Run.GetRunByID(run.id).pathName));
+            list.GetComponentInParent<WiringListManager>().OnClose();
+            CloseToolbar();
+        }
+
+        [Fact]
         public void ARunOnNoPathIsAddedToTheSelectedPathFromItsRunsPopup()
         {
             OpenFloor();
@@ -164,6 +268,30 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ASmartIconsBillboardPlaysTheDemoFeedWhileTheLayersCameraPreviewIsOn()
+        {
+            OpenFloor();
+            m_App.ClearRequests();
+            var icon = BubbleFactory.Instance.Create((GameObject)null, new Point3(2, 0, 6), Quaternion.identity, Vector3.one);
+            var billboard = icon.GetComponent<Bubbles_ME.BubbleMarker>().CameraBillboard;
+            var screen = Field<ObjectVLCStream>(billboard, "ObjectVLCStream");
+            // With no camera picked, the billboard fetches the demo feed, out of sight.
+            Host.Run(() => m_App.Requests("GET", "/security-cameras/credentials").Any());
+            Assert.False(screen.gameObject.activeSelf);
+
+            // The layers panel's camera feed toggle.
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            var layers = Popup<Layers.Layers>();
+            var feeds = Field<Toggle>(layers, "FeedToggle");
+            feeds.isOn = true;
+            layers.OnCameraPreviewToggle(feeds);
+            Host.Run(() => screen.gameObject.activeSelf && Shown(screen, "LoadingIcon"));
+            feeds.isOn = false;
+            layers.OnCameraPreviewToggle(feeds);
+            Host.Run(() => !screen.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void AWifiAccessPointsRangeIsSetOnThePanelItsSelectionShows()
         {
             OpenFloor();
@@ -173,12 +301,50 @@ namespace Program.Tests
             Host.Run(() => (panel = Object.FindObjectOfType<WifiRange>()) != null);
             var range = Field<SettingsControls.SettingsSlider>(panel, "SignalRangeSlider");
             Assert.Equal((7f, 1f, 100f), (range.Value, range.MinValue, range.MaxValue));
+            // The settings panel shows the point's height (feet) from the values the point sends.
+            var height = Field<SettingsControls.SettingsValue>(Object.FindObjectOfType<WifiSettings>(), "AltitudeValue");
+            Assert.Equal((7f, 1f, 15f), (height.Value, height.MinValue, height.MaxValue));
 
             range.GetComponent<Slider>().value = 25;
             Assert.Equal(25f, point.AccessPointRadius);
             Assert.Equal(25f, point.GetObjectProperty("AccessPointRadius", 0f));
             // The server keeps the attributes the app holds for the point.
             Host.Run(() => Stored(point.UniqueId)?["attributesString"]?.ToString() == point.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        [Fact]
+        public void ASegmentsEndHeightsAreSetTogetherOnThePanelItsSelectionShows()
+        {
+            OpenFloor();
+            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(5, 0, 5), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
+            segment.SegmentHeight = 4;
+            segment.SelectNode();
+            DualHeightAdjust panel = null;
+            Host.Run(() => (panel = Object.FindObjectOfType<DualHeightAdjust>()) != null);
+            var first = Field<SettingsControls.SettingsValue>(panel, "AltitudeValue");
+            Host.Run(() => Math.Abs(first.Value - 4f) < 0.01f);
+            // Level ends keep the two heights in sync: the first end's value moves both.
+            Assert.True(Field<Toggle>(panel, "SyncToggle").isOn);
+            Type(first, "ValueObject", "6");
+            Assert.Equal((6f, 6f), (segment.RightEdgeHeight, segment.LeftEdgeHeight));
+            Assert.Equal(6f, Field<SettingsControls.SettingsValue>(panel, "Altitude2Value").Value);
+            Host.Run(() => Stored(segment.UniqueId)?["attributesString"]?.ToString() == segment.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        [Fact]
+        public void ACamerasMountingHeightIsSetOnThePanelItsSelectionShows()
+        {
+            OpenFloor();
+            var camera = FurnishingFactory.Instance.Create("SecurityCamera", new Point3(6, 0, 2), Quaternion.identity, Vector3.zero).GetComponent<BaseCameraController>();
+            camera.CameraHeight = 5;
+            camera.SelectNode();
+            HeightAdjust panel = null;
+            Host.Run(() => (panel = Object.FindObjectOfType<HeightAdjust>()) != null);
+            var height = Field<SettingsControls.SettingsValue>(panel, "AltitudeValue");
+            Host.Run(() => (height.Value, height.MinValue, height.MaxValue) == (5f, 1f, 15f));
+            Type(height, "ValueObject", "9");
+            Assert.Equal((9f, 9f), (camera.CameraHeight, camera.GetObjectProperty("CameraHeight", 0f)));
+            Host.Run(() => Stored(camera.UniqueId)?["attributesString"]?.ToString() == camera.NodeSyncComponent.Node.attributesString, 20);
         }
 
         [Fact]
@@ -230,6 +396,54 @@ namespace Program.Tests
             Host.Run(() => sensor.Sensor.Name == "Temperature");
             Assert.Contains("\"CurrentSensor\":1", sensor.GetObjectProperty<string>("sensor"));
             Host.Run(() => Stored(sensor.UniqueId)?["attributesString"]?.ToString() == sensor.NodeSyncComponent.Node.attributesString, 20);
+        }
+
+        [Fact]
+        public void ASensorsIconShowsItsValueAndTurnsRedOutOfTolerance()
+        {
+            OpenFloor();
+            var sensor = FurnishingFactory.Instance.Create("Sensor", new Point3(3, 0, 8), Quaternion.identity, Vector3.zero).GetComponent<Sensors.BaseSensorController>();
+            var icon = sensor.GetComponentInChildren<SensorIconAsset_Sensor>(true);
+            // The layers panel's sensor icons toggle.
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            var layers = Popup<Layers.Layers>();
+            var toggle = Field<Toggle>(layers, "SensorToggle");
+            toggle.isOn = true;
+            layers.OnToggleSensorIcons(toggle);
+            Host.Run(() => icon.gameObject.activeSelf);
+            var value = Field<TMPro.TMP_Text>(icon, "CurrentValue");
+            Assert.Equal(("%", "45", Color.green), (Field<TMPro.TMP_Text>(icon, "Units").text, value.text, value.color));
+
+            // The properties panel's test row steps the humidity past its upper tolerance (60).
+            BasicContext.SendMessage("SetPropertiesSensors", sensor);
+            PropertySensor test = null;
+            Host.Run(() => (test = Object.FindObjectOfType<PropertiesSensors>(true).GetComponentsInChildren<PropertySensor>(true).ElementAtOrDefault(1)) != null);
+            for (int i = 0; i < 16; i++) test.OnChangeToleranceValue(true);
+            Host.Run(() => value.text == "61");
+            Assert.Equal(Color.red, value.color);
+            BasicContext.SendMessage("HidePopup", "", "", "Layers");
+            BasicContext.SendMessage("SetPropertiesSensorsNoSensors");
+            Host.Run(() => Object.FindObjectOfType<PropertiesSensors>(true).GetComponentsInChildren<PropertySensor>(true).Length == 0);
+        }
+
+        [Fact]
+        public void ADoorsSensorTurnedOnInItsPropertiesGetsAnIconOnTheDoor()
+        {
+            OpenFloor();
+            var door = FurnishingFactory.Instance.Create("Door", new Point3(-4, 0, 6), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
+            BasicContext.SendMessage("SetPropertiesSensors", door);
+            var panel = Object.FindObjectOfType<PropertiesSensors>(true);
+            Host.Run(() => Shown(panel, "EnableSensor"));
+            var enable = Field<Toggle>(panel, "ToggleSensorEnabled");
+            enable.isOn = true;
+            panel.OnSensorEnabled(enable);
+            var icon = door.SensorIcon.GetComponent<SensorIconAsset_Sensor>();
+            Host.Run(() => icon.transform.position == door.transform.position);
+            Assert.Equal("45", Field<TMPro.TMP_Text>(icon, "CurrentValue").text);
+            Assert.True(door.SensorEnabled);
+            Host.Run(() => Stored(door.UniqueId)?["attributesString"]?.ToString() == door.NodeSyncComponent.Node.attributesString, 20);
+            BasicContext.SendMessage("SetPropertiesSensorsNoSensors");
+            Host.Run(() => panel.GetComponentsInChildren<PropertySensor>(true).Length == 0);
         }
 
         /// <summary>The menu bar's wiring toggle: the toolbar, once it has loaded the workspace's run types.</summary>

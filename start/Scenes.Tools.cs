@@ -34,7 +34,23 @@ namespace Start
 				foreach (var layers in PopupManager.GetPopup("Layers").TabletPrefab.GetComponentsInChildren<Layers.Layers>(true)) Set(layers, "LayerPrefab", item);
 				// The properties panel's name field renames the selected node.
 				foreach (var properties in PopupManager.GetPopup("Properties").TabletPrefab.GetComponentsInChildren<Properties.Properties>(true))
+				{
 					Part<AttributeInput>(properties.transform, "NameInput", a => { Set(a, "Key", "Name"); Set(a, "PropertiesField", true); });
+					// A door's frame: its opening attributes (the single door's keyed side, a dropdown) and the handing panel of its mechanism.
+					var openings = Part<Properties.Openings>(properties.transform, "Openings", o =>
+					{
+						Set(o, "Properties", properties);
+						Set(o, "Handing", Part<Properties.Handing>(o.transform, "Handing", h =>
+						{
+							Set(h, "Key", Taxonomy.TaxonomyHelper.Door_HandingMechanismId);
+							Set(h, "Properties", properties);
+							Set(h, "OpeningMechanisms", new Properties.OpeningMechanism[0]);
+							Set(h, "FooterButtons", new[] { Hidden(Child(h, "Footer0")), Hidden(Child(h, "Footer1")) });
+						}));
+					});
+					Set(Part<AttributeInput>(openings.transform, "Keyed", a => Set(a, "Key", Taxonomy.TaxonomyHelper.Door_HandingSingleKeyedId)), "TextValue", null);
+					UIFrame(properties, openings);
+				}
 				// The create popup closes through its own view.
 				foreach (var create in PopupManager.GetPopup("Create Layer Popup").TabletPrefab.GetComponentsInChildren<Layers.PopupCreateLayer>(true)) Set(create, "UIPopup", create.GetComponent<UIPopup>());
 			};
@@ -74,8 +90,10 @@ namespace Start
 				var jumboTron = Furnishing("JumboTron");
 				Wire(jumboTron.AddComponent<BaseJumboTronController>(), 0);
 				factory.Furnishings.Add(jumboTron);
-				// The factory's door: its controller keeps its configuration and draws its swing and key icons.
-				Wire(factory.GetNodeTemplateByName("Door").GetComponent<BaseDoorController>(), 0);
+				// The factory's door: its controller keeps its configuration and draws its swing and key icons; the properties panel's own openings frame shows it.
+				var door = factory.GetNodeTemplateByName("Door").GetComponent<BaseDoorController>();
+				Wire(door, 0);
+				door.PropertiesUI = null;
 				// A table, which the scale handles resize.
 				var table = Furnishing("Table");
 				table.GetComponent<CollisionEffects>().Scaleable = true;
@@ -168,6 +186,9 @@ namespace Start
 			fx.gameObject.AddComponent<RestIntegration.NodeSync>();
 			return fx.gameObject;
 		}
+
+		/// <summary>A frame of the properties panel: hidden until the panel shows it for the selection.</summary>
+		static void UIFrame(Properties.Properties properties, Component frame) => ((List<GameObject>)FieldOf(properties, "UIFrames").GetValue(properties)).Add(Hidden(frame.transform));
 
 		/// <summary>A prefab part: a component on a new object under a parent (or the prefab root), set up, then wired.</summary>
 		static T Part<T>(Transform parent, string name, Action<T> setup = null) where T : Component

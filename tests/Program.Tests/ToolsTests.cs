@@ -36,16 +36,31 @@ namespace Program.Tests
         /// <summary>The session's access token, as the app sent it after logging in.</summary>
         string Token;
 
-        /// <summary>The floor's nodes on the server, of one kind (assets, smartIcons, ...).</summary>
-        JsonObject[] OnServer(string kind) =>
-            (m_App.Get($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{UserData.CurrentFloorNode.UuId}/descendants", Token)[kind]?.AsArray() ?? new JsonArray())
+        /// <summary>The floor's nodes on the server, of one kind (assets, smartIcons, rooms, ...), read with the session's access token.</summary>
+        internal static JsonObject[] OnServer(AppHost app, string token, string kind) =>
+            (app.Get($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{UserData.CurrentFloorNode.UuId}/descendants", token)[kind]?.AsArray() ?? new JsonArray())
                 .Select(n => n.AsObject()).ToArray();
+
+        JsonObject[] OnServer(string kind) => OnServer(m_App, Token, kind);
 
         /// <summary>A vector as the app stores it on the server: three floats, Base64.</summary>
         static Vector3 Vector(string base64)
         {
             var b = Convert.FromBase64String(base64);
             return new Vector3(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4), BitConverter.ToSingle(b, 8));
+        }
+
+        /// <summary>Waits for a condition on the server, asked once a second (the server's request log, which the tests read the session's token from, keeps the last 500 requests).</summary>
+        internal static void OnServerSoon(Func<bool> condition, float seconds = 30)
+        {
+            for (var end = Time.time + seconds; !condition(); EngineLoop.RunUntil(() => false, 1)) Assert.True(Time.time < end, "timed out");
+        }
+
+        /// <summary>A node's attributes as stored: a Base64 JSON string of the Base64 of the serialized properties ("" before any, or before the node).</summary>
+        internal static string Attributes(AppHost app, string token, BaseNodeController node, string kind = "assets")
+        {
+            var stored = (string)OnServer(app, token, kind).SingleOrDefault(a => (string)a["id"] == node.UniqueId)?["attributesString"];
+            return string.IsNullOrEmpty(stored) ? "" : System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(JsonNode.Parse(Convert.FromBase64String(stored)).GetValue<string>()));
         }
 
         static Quaternion Rotation(string base64)
@@ -87,7 +102,7 @@ namespace Program.Tests
         }
 
         /// <summary>What the touch manager sends for a touch on a node and its release (after a drag to a point, when given).</summary>
-        static void Touch(BaseNodeController node, Vector3? dragTo = null)
+        internal static void Touch(BaseNodeController node, Vector3? dragTo = null)
         {
             var at = node.transform.position;
             BasicContext.SendMessageImmediate("SELECT_OBJECT", node.UniqueId, "TouchManager", "", "Untagged", node.gameObject, at, Vector2.zero);
@@ -427,9 +442,7 @@ namespace Program.Tests
             OpenFloor();
             var door = FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(-4, 0, -4)), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
             Host.Run(() => !door.NodeSyncComponent.Node.IsLocal, 20);
-            // The attributes as stored: a Base64 JSON string of the Base64 of the serialized properties.
-            string Stored() => System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(JsonNode.Parse(Convert.FromBase64String(
-                (string)OnServer("assets").Single(a => (string)a["id"] == door.UniqueId)["attributesString"])).GetValue<string>()));
+            string Stored() => Attributes(m_App, Token, door);
 
             // What the door's settings set: a double, sliding, keyed on both sides, frame and key side flipped.
             door.Opening = BaseDoorController.DoorOpening.Double;
@@ -483,6 +496,29 @@ namespace Program.Tests
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "ScaleMarker", "TouchManager", new Ray(to + Vector3.up * 10, Vector3.down), to, true, Quaternion.identity, null);
             Assert.True(table.transform.localScale.x > 1.1f);
             Host.Run(() => Vector((string)OnServer("assets").Single(a => (string)a["id"] == table.UniqueId)["scale"]).x > 1.1f, 30);
+        }
+
+        [Fact]
+        public void ADoorsKeyedSidePickedInThePropertiesPanelIsStoredOnTheServer()
+        {
+            OpenFloor();
+            var door = FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(4, 0, -4)), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
+            Host.Run(() => !door.NodeSyncComponent.Node.IsLocal, 20);
+            Touch(door);
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowProperties();
+            var properties = Popup<Properties.Properties>();
+            var keyed = properties.GetComponentsInChildren<AttributeInput>().Single(a => a.MyKey == TaxonomyHelper.Door_HandingSingleKeyedId);
+            var dropdown = keyed.GetComponentInChildren<TMPro.TMP_Dropdown>();
+            Host.Run(() => dropdown.options.Count == 2);
+            Assert.Equal(BaseDoorController.KeyedSide.Left, door.KeyedDoor);
+
+            // The second option: not keyed.
+            dropdown.value = 1;
+            keyed.UpdateAttributeValue(dropdown);
+            Host.Run(() => door.KeyedDoor == BaseDoorController.KeyedSide.None);
+            properties.OnClose();
+            OnServerSoon(() => Attributes(m_App, Token, door).Contains(TaxonomyHelper.Door_HandingKeyedAttributeIds[1]));
+            Host.Run(() => UnityEngine.Object.FindObjectOfType<Properties.Properties>() == null);
         }
     }
 }

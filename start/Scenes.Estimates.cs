@@ -66,6 +66,8 @@ namespace Start
 					Set(s, "ProductSetItemPrefab", set.gameObject);
 					Set(s, "AssetHeaderPrefab", header.gameObject);
 				});
+				var option = Prefab<ConfigDropdown>("ConfigDropdown");
+				var configInput = Prefab<ConfigInput>("ConfigInput");
 				// The properties panel's old assignments: the node's server-side records, to be migrated into its attributes.
 				PopupScript<Properties.Properties>("Properties", p =>
 				{
@@ -76,6 +78,16 @@ namespace Start
 					Set(old, "ProductSetItemPrefab", set.gameObject);
 					Set(old, "AssetHeaderPrefab", header.gameObject);
 					Wire(old, 0);
+					// The wall and room options: a dropdown row per option category of the walls' or the room's mode (ids of the estimate metadata).
+					foreach (var (frame, mode) in new[] { (typeof(Properties.WallEstimates), "20747d4e-5846-4c48-a0a2-b4fac40867ca"), (typeof(RoomEstimates), "7bdaa990-b65c-4b02-bfd1-79db245b2f44") })
+					{
+						var options = Child(p, frame.Name).gameObject.AddComponent(frame);
+						Set(options, "ModeDataId", mode);
+						Set(options, "DropdownPrefab", option.gameObject);
+						Set(options, "TextInputPrefab", configInput.gameObject);
+						Wire(options, 0);
+						UIFrame(p, options);
+					}
 				});
 				PopupScript<ProductsReport>("ProductsReport", s => Set(s, "ProductReportItemPrefab", product.gameObject));
 				PopupScript<ProductsCategories>("ProductsCategories", s => Set(s, "CategoryPrefab", Prefab<ProductCategory>("ProductCategory").gameObject));

@@ -31,21 +31,21 @@ namespace Program.Tests
         /// <summary>The class's floor, open in the editor: made once for a new user, as the editor's tests make one.</summary>
         NodeModel Floor() => s_Floor != null && BubblesAppManager.IsMEActive && UserData.CurrentFloorNode == s_Floor ? s_Floor : s_Floor = Captured(m_App);
 
-        /// <summary>A new floor captured in AR with walls 4 m and 3 m long (the NewFloor popup as the editor's tests show it), open in the editor.</summary>
-        static NodeModel Captured(AppHost app)
+        /// <summary>A new floor captured in AR with walls 4 m and 3 m long, or through the corners given (the NewFloor popup as the editor's tests show it), open in the editor.</summary>
+        static NodeModel Captured(AppHost app, string name = "Captured", params Vector3[] corners)
         {
-            var popup = EditorTests.NewFloorPopup(app, "Captured");
+            var popup = EditorTests.NewFloorPopup(app, name);
             popup.LoadAR();
             ExperienceHandler capture = null;
             Host.Run(() => (capture = Object.FindObjectOfType<ExperienceHandler>()) != null);
             var anchor = Object.FindObjectOfType<AnchorPoint>();
-            foreach (var corner in new[] { new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3) })
+            foreach (var corner in corners.Length > 0 ? corners : new[] { new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3) })
             {
                 anchor.transform.position = corner;
                 capture.AddCorner();
             }
             capture.ARDone(true);
-            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UserData.CurrentFloorNode?.Title == "Captured" && BaseNodeController.BaseNodes.Count(n => n.TemplateName == "Wall") == 2, 30);
+            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UserData.CurrentFloorNode?.Title == name && BaseNodeController.BaseNodes.Count(n => n.TemplateName == "Wall") == System.Math.Max(2, corners.Length - 1), 30);
             return UserData.CurrentFloorNode;
         }
 
@@ -367,6 +367,7 @@ namespace Program.Tests
             Popup<GenericMessagePopup>().OnRight();
             Host.Run(() => !ProductService.GetAllProductAssignments(wall).ContainsKey(fan));
             products.OnClose();
+            Host.Run(() => Object.FindObjectOfType<NodeProducts>() == null);
             RemoveProduct(fan);
         }
 
@@ -407,6 +408,54 @@ namespace Program.Tests
             create.OnModelNumberChange(Type(create, "ModelNumber", "F-1"));
             Assert.True(button.interactable);
             create.OnClose();
+        }
+
+        /// <summary>The properties panel's option row of a category, its dropdown set to an option (shown with its units) and changed.</summary>
+        static void PickOption(string category, string option)
+        {
+            ConfigDropdown row = null;
+            Host.Run(() => (row = Popup<Properties.Properties>().GetComponentsInChildren<ConfigDropdown>().FirstOrDefault(r => Field<TMP_Text>(r, "Name").text == category)) != null);
+            var dropdown = Field<TMP_Dropdown>(row, "Dropdown");
+            dropdown.value = dropdown.options.FindIndex(o => o.text.StartsWith(option));
+            row.OnDropdownChange(dropdown.value);
+        }
+
+        [Fact]
+        public void AWallsLumberPickedInThePropertiesPanelIsStoredOnTheWall()
+        {
+            Floor();
+            var wall = BaseNodeController.BaseNodes.First(n => n.TemplateName == "Wall");
+            // A tap on the wall selects it for the estimate; its properties panel, as its bubble opens it.
+            ToolsTests.Touch(wall);
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "Properties", "AllowInput", wall);
+
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            PickOption("Lumber", "2x6");
+            Assert.Contains(EstimateData.GetOptionId(EstimateData.eEstimateOption._2x6), wall.GetObjectProperty("Settings", ""));
+            ToolsTests.OnServerSoon(() => ToolsTests.Attributes(m_App, token, wall).Contains(EstimateData.GetOptionId(EstimateData.eEstimateOption._2x6)));
+            Popup<Properties.Properties>().OnClose();
+            Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);
+        }
+
+        [Fact]
+        public void ARoomsDrywallPickedInThePropertiesPanelIsSetOnTheRoom()
+        {
+            Captured(m_App, "Flat", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3), new Vector3(0, 0, 0));
+            // The menu bar's rooms toggle, and what the touch manager sends for a touch on the room found.
+            RoomsFactory.Instance.ShowRooms(true);
+            RoomController room = null;
+            Host.Run(() => (room = Object.FindObjectOfType<RoomController>()) != null && !room.RoomNode.IsLocal, 20);
+            BasicContext.SendMessageImmediate("SELECT_OBJECT", room.UniqueId, "TouchManager", "", "Untagged", room.gameObject, room.transform.position, Vector2.zero);
+            Bubbles_ME_UI.UIManager.Instance.ShowProperties();
+            var batch = $"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/batch";
+            var patches = m_App.Requests("PATCH", batch).Length;
+
+            PickOption("Drywall", "5/8 in");
+            Assert.Contains("c61d72bb-d34d-5567-b688-e9153b2d69c9", room.GetObjectProperty("Settings", ""));
+            // The room's node goes to the server (its attributes don't: the room's controller never completes its init, so nothing serializes them).
+            ToolsTests.OnServerSoon(() => m_App.Requests("PATCH", batch).Skip(patches).Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)));
+            Popup<Properties.Properties>().OnClose();
+            Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);
         }
     }
 }

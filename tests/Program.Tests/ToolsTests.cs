@@ -520,5 +520,24 @@ namespace Program.Tests
             OnServerSoon(() => Attributes(m_App, Token, door).Contains(TaxonomyHelper.Door_HandingKeyedAttributeIds[1]));
             Host.Run(() => UnityEngine.Object.FindObjectOfType<Properties.Properties>() == null);
         }
+
+        [Fact]
+        public void ALayerHiddenInTheLayersPanelIsKeptInTheFloorBaseSettingsOnTheServer()
+        {
+            OpenFloor();
+            var floorBase = BaseFloorController.Instance;
+            Host.Run(() => !floorBase.NodeSyncComponent.Node.IsLocal, 20);
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            var item = Popup<Layers.Layers>().GetComponentInChildren<Layers.LayerItem>();
+            var hide = Field<UnityEngine.UI.Toggle>(item, "HideToggle");
+
+            hide.isOn = true;
+            item.OnShowItem();
+            Assert.False(floorBase.GetObjectProperty("default-ShowState", true));
+            // The app's timed save pushes the floor base's settings.
+            OnServerSoon(() => Attributes(m_App, Token, floorBase).Contains("default-ShowState"));
+            hide.isOn = false;
+            item.OnShowItem();
+        }
     }
 }

@@ -539,5 +539,21 @@ namespace Program.Tests
             hide.isOn = false;
             item.OnShowItem();
         }
+
+        [Fact]
+        public void APathSegmentsEndRaisedFromItsHeightControlTiltsItOnTheServer()
+        {
+            OpenFloor();
+            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(new Vector3(-4, 0, 4)), Quaternion.identity, new Vector3(4, 1, 1)).GetComponent<BasePathSegmentNodeController>();
+            Host.Run(() => !segment.NodeSyncComponent.Node.IsLocal, 20);
+
+            // What the dual height control sends for the selected segment's right end, in feet.
+            BasicContext.SendMessage("AssetDualAltitudeChanged", segment.UniqueId, 5f);
+            Host.Run(() => Math.Abs(segment.RightEdgeHeight - 5) < 0.01f);
+            Assert.Equal(0f, segment.LeftEdgeHeight, 2);
+            // Tilted up to its raised end, and saved so.
+            Assert.True(Quaternion.Angle(segment.transform.rotation, Quaternion.identity) > 10);
+            OnServerSoon(() => Quaternion.Angle(Rotation((string)OnServer("assets").Single(a => (string)a["id"] == segment.UniqueId)["rotation"]), segment.transform.rotation) < 0.1f);
+        }
     }
 }

@@ -105,6 +105,8 @@ namespace Start
 
 				// The smart-icon bubbles the bubble factory places.
 				Object.FindObjectOfType<BubbleFactory>().BubbleMarkerPrefab = Part<BubbleMarker>(null, "BubbleMarker", b => b.gameObject.AddComponent<RestIntegration.NodeSync>()).gameObject;
+				// The camera rig a marker's view request centres on it, its camera zoomed in.
+				Create<TaskTracker.TaskTrackerMoveCamera>("CameraRig", r => Set(r, "ZoomIn", -8f));
 
 				// The editor's toolbar: the Edit ribbon, whose buttons open sub-ribbons of creation tools.
 				Create<PanelsManager>("PanelsManager");

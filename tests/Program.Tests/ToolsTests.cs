@@ -555,5 +555,22 @@ namespace Program.Tests
             Assert.True(Quaternion.Angle(segment.transform.rotation, Quaternion.identity) > 10);
             OnServerSoon(() => Quaternion.Angle(Rotation((string)OnServer("assets").Single(a => (string)a["id"] == segment.UniqueId)["rotation"]), segment.transform.rotation) < 0.1f);
         }
+
+        [Fact]
+        public void ASmartIconsMarkerAskedForItsViewCentresTheCameraRigOnIt()
+        {
+            OpenFloor();
+            PickTool("SmartIcons");
+            Host.Run(() => BubbleFactory.Instance.IsFactoryActive);
+            TapFloor(new Vector3(3, 0, -4));
+            BubbleMarker marker = null;
+            Host.Run(() => (marker = UnityEngine.Object.FindObjectsOfType<BubbleMarker>().FirstOrDefault(m => m.Node != null && m.Node.ParentUuId == UserData.CurrentFloorNode.UuId)) != null);
+            var rig = UnityEngine.Object.FindObjectOfType<TaskTracker.TaskTrackerMoveCamera>();
+
+            // What a task's view button sends for its smart icon.
+            BasicContext.SendMessage("BubbleMarkerGetViewSphere", marker.Node.UuId);
+            Host.Run(() => rig.transform.position == marker.transform.position);
+            Assert.Equal(new Vector3(0, 0, -8), rig.transform.Find("Camera").localPosition);
+        }
     }
 }

@@ -572,5 +572,24 @@ namespace Program.Tests
             Host.Run(() => rig.transform.position == marker.transform.position);
             Assert.Equal(new Vector3(0, 0, -8), rig.transform.Find("Camera").localPosition);
         }
+
+        [Fact]
+        public void TheMenuBarsWifiAreaAndCameraConeTogglesHideAndShowThem()
+        {
+            OpenFloor();
+            var wifi = FurnishingFactory.Instance.Create("WifiAccessPoint", new Point3(new Vector3(-1, 0, -4)), Quaternion.identity, Vector3.zero).GetComponent<BaseWifiController>();
+            var camera = FurnishingFactory.Instance.Create("SecurityCamera", new Point3(new Vector3(1, 0, -4)), Quaternion.identity, Vector3.zero).GetComponent<BaseCameraController>();
+            GameObject area = wifi.transform.Find("SignalRadius").gameObject, cone = camera.transform.Find("VisibleViewFrustum").gameObject;
+            var menu = UnityEngine.Object.FindObjectOfType<MenuBar>();
+            var toggle = new GameObject("Toggle").AddComponent<UnityEngine.UI.Toggle>();
+
+            menu.OnWifiAreaToggle(toggle);
+            menu.OnCameraConeToggle(toggle);
+            Host.Run(() => !area.activeSelf && !cone.activeSelf);
+            toggle.isOn = true;
+            menu.OnWifiAreaToggle(toggle);
+            menu.OnCameraConeToggle(toggle);
+            Host.Run(() => area.activeSelf && cone.activeSelf);
+        }
     }
 }

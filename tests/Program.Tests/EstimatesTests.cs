@@ -68,7 +68,9 @@ namespace Program.Tests
         {
             Floor();
             // The menu bar's products toggle.
-            BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
+            var skus = new GameObject("SKUs").AddComponent<UnityEngine.UI.Toggle>();
+            skus.isOn = true;
+            Object.FindObjectOfType<MenuBar>().OnToggleSKUs(skus);
             var explorer = Popup<ProductExplorer>();
             explorer.OnOpenProductSetsCatalog();
             var list = Popup<ProductListCatalogs>();
@@ -442,7 +444,9 @@ namespace Program.Tests
         {
             Captured(m_App, "Flat", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3), new Vector3(0, 0, 0));
             // The menu bar's rooms toggle, and what the touch manager sends for a touch on the room found.
-            RoomsFactory.Instance.ShowRooms(true);
+            var menu = Object.FindObjectOfType<MenuBar>();
+            Field<UnityEngine.UI.Toggle>(menu, "RoomsToggle").isOn = true;
+            menu.OnRoomsToggle();
             RoomController room = null;
             Host.Run(() => (room = Object.FindObjectOfType<RoomController>()) != null && !room.RoomNode.IsLocal, 20);
             BasicContext.SendMessageImmediate("SELECT_OBJECT", room.UniqueId, "TouchManager", "", "Untagged", room.gameObject, room.transform.position, Vector2.zero);

@@ -591,5 +591,24 @@ namespace Program.Tests
             menu.OnCameraConeToggle(toggle);
             Host.Run(() => area.activeSelf && cone.activeSelf);
         }
+
+        [Fact]
+        public void ADoorAPeerSnapsToAWallIsLinkedToItKeepsItOnTheServerAndIsUnsnapped()
+        {
+            OpenFloor();
+            var wall = FurnishingFactory.Instance.Create("Wall", new Point3(new Vector3(0, 0, 6)), Quaternion.identity, new Vector3(4, 2.7f, 0.15f)).GetComponent<BaseNodeController>();
+            var door = FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(1, 0, 5)), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
+            Host.Run(() => !door.NodeSyncComponent.Node.IsLocal && !wall.NodeSyncComponent.Node.IsLocal, 20);
+            var peer = Guid.NewGuid().ToString();
+
+            // What the network layer hands on from a peer that snapped the door to the wall: the door's message under the peer's id.
+            BasicContext.SendMessageImmediate("SnapTo", door.UniqueId, peer, wall.UniqueId, new Vector3(1, 0, 6), Vector3.forward);
+            Assert.True(door.IsSnapped);
+            Assert.True(wall.ObjectConnected(door));
+            OnServerSoon(() => Attributes(m_App, Token, door).Contains(wall.UniqueId));
+            BasicContext.SendMessageImmediate("UnSnap", door.UniqueId, peer);
+            Assert.False(door.IsSnapped);
+            Assert.False(wall.ObjectConnected(door));
+        }
     }
 }

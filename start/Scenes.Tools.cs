@@ -37,10 +37,11 @@ namespace Start
 				{
 					Part<AttributeInput>(properties.transform, "NameInput", a => { Set(a, "Key", "Name"); Set(a, "PropertiesField", true); });
 					// A door's frame: its opening attributes (the single door's keyed side, a dropdown) and the handing panel of its mechanism.
+					Properties.Handing handing = null;
 					var openings = Part<Properties.Openings>(properties.transform, "Openings", o =>
 					{
 						Set(o, "Properties", properties);
-						Set(o, "Handing", Part<Properties.Handing>(o.transform, "Handing", h =>
+						Set(o, "Handing", handing = Part<Properties.Handing>(o.transform, "Handing", h =>
 						{
 							Set(h, "Key", Taxonomy.TaxonomyHelper.Door_HandingMechanismId);
 							Set(h, "Properties", properties);
@@ -48,6 +49,9 @@ namespace Start
 							Set(h, "FooterButtons", new[] { Hidden(Child(h, "Footer0")), Hidden(Child(h, "Footer1")) });
 						}));
 					});
+					// Its door is the panel's selection, taken when it starts.
+					Object.DestroyImmediate(handing.Node.gameObject);
+					handing.Node = null;
 					Set(Part<AttributeInput>(openings.transform, "Keyed", a => Set(a, "Key", Taxonomy.TaxonomyHelper.Door_HandingSingleKeyedId)), "TextValue", null);
 					UIFrame(properties, openings);
 				}
@@ -151,7 +155,11 @@ namespace Start
 				Create<ObjectUI_BottomRight>("ObjectUI_BottomRight");
 
 				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
-				Create<MenuBar>("MenuBar");
+				var menuBar = Create<MenuBar>("MenuBar");
+				// Its viewable-asset, camera and Wi-Fi menus, each opened by its toggle, their button frames sliding up.
+				ViewableMenu<ViewableAssetsMenu>("ToggleAssetButtons", menuBar.OnToggleViewableAssetsMenu);
+				ViewableMenu<ViewableCameraMenu>("ToggleCameraButtons", menuBar.OnToggleViewableCameraMenu);
+				ViewableMenu<ViewableWifiMenu>("ToggleCameraButtons", menuBar.OnToggleViewableWifiMenu);
 			};
 		}
 
@@ -188,6 +196,19 @@ namespace Start
 			fx.gameObject.AddComponent<RestIntegration.NodeSync>();
 			return fx.gameObject;
 		}
+
+		/// <summary>A menu the menu bar opens: its toggle wired to the menu bar's handler, its button frame 60 high, shown 80 up.</summary>
+		static void ViewableMenu<T>(string toggleField, Action<UnityEngine.UI.Toggle> handler) where T : Component => Create<T>(typeof(T).Name, m =>
+		{
+			var toggle = Child(m, toggleField).gameObject.AddComponent<UnityEngine.UI.Toggle>();
+			toggle.onValueChanged.AddListener(_ => handler(toggle));
+			Set(m, toggleField, toggle);
+			var frame = (RectTransform)Child(m, "ButtonFrame");
+			frame.sizeDelta = new Vector2(300, 60);
+			Set(m, "ButtonFrame", frame);
+			Set(m, "ShowYPosition", 80f);
+			Set(m, "StepTime", 0.2f);
+		});
 
 		/// <summary>A frame of the properties panel: hidden until the panel shows it for the selection.</summary>
 		static void UIFrame(Properties.Properties properties, Component frame) => ((List<GameObject>)FieldOf(properties, "UIFrames").GetValue(properties)).Add(Hidden(frame.transform));

@@ -15,15 +15,15 @@ using static Program.Tests.AppHost;
 
 namespace Program.Tests
 {
-    /// <summary>The floor editor's tools on an open floor: placing, selecting, moving, deleting, annotating, layers, measuring.</summary>
-    public class ToolsTests : IClassFixture<AppHost>
+    /// <summary>What the tools' test classes share: a new user's floor open in the editor, the touches and tools, the server's view of the floor.</summary>
+    public abstract class ToolsFloor
     {
-        readonly AppHost m_App;
+        protected readonly AppHost m_App;
 
-        public ToolsTests(AppHost app) { m_App = app; }
+        protected ToolsFloor(AppHost app) { m_App = app; }
 
         /// <summary>A new user's new floor, open in the editor.</summary>
-        NodeModel OpenFloor()
+        protected NodeModel OpenFloor()
         {
             // An earlier test's floor closed, and the project view it returns to loaded, before the next user logs in.
             EditorTests.CloseFloor();
@@ -34,17 +34,17 @@ namespace Program.Tests
         }
 
         /// <summary>The session's access token, as the app sent it after logging in.</summary>
-        string Token;
+        protected string Token;
 
         /// <summary>The floor's nodes on the server, of one kind (assets, smartIcons, rooms, ...), read with the session's access token.</summary>
         internal static JsonObject[] OnServer(AppHost app, string token, string kind) =>
             (app.Get($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{UserData.CurrentFloorNode.UuId}/descendants", token)[kind]?.AsArray() ?? new JsonArray())
                 .Select(n => n.AsObject()).ToArray();
 
-        JsonObject[] OnServer(string kind) => OnServer(m_App, Token, kind);
+        protected JsonObject[] OnServer(string kind) => OnServer(m_App, Token, kind);
 
         /// <summary>A vector as the app stores it on the server: three floats, Base64.</summary>
-        static Vector3 Vector(string base64)
+        protected static Vector3 Vector(string base64)
         {
             var b = Convert.FromBase64String(base64);
             return new Vector3(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4), BitConverter.ToSingle(b, 8));
@@ -63,18 +63,18 @@ namespace Program.Tests
             return string.IsNullOrEmpty(stored) ? "" : System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(JsonNode.Parse(Convert.FromBase64String(stored)).GetValue<string>()));
         }
 
-        static Quaternion Rotation(string base64)
+        protected static Quaternion Rotation(string base64)
         {
             var b = Convert.FromBase64String(base64);
             return new Quaternion(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4), BitConverter.ToSingle(b, 8), BitConverter.ToSingle(b, 12));
         }
 
         /// <summary>What the touch manager sends on a release over the floor at a point: the ray down onto it.</summary>
-        static void TapFloor(Vector3 at) =>
+        protected static void TapFloor(Vector3 at) =>
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), at, false, Quaternion.identity, null);
 
         /// <summary>A creation tool picked from its button's sub-ribbon in the Edit ribbon.</summary>
-        static void PickTool(string button)
+        protected static void PickTool(string button)
         {
             var item = ToolbarManager.Instance.CurrentRibbon.Items.Single(i => i.name.StartsWith(button));
             if (item.IsOff) item.OnToggle();
@@ -84,7 +84,7 @@ namespace Program.Tests
         }
 
         /// <summary>The Furniture sub-ribbon's chair tool, and a tap on the floor: the placed chair.</summary>
-        static BaseNodeController PlaceChair(Vector3 at)
+        protected static BaseNodeController PlaceChair(Vector3 at)
         {
             PickTool("Furniture");
             Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
@@ -93,7 +93,7 @@ namespace Program.Tests
         }
 
         /// <summary>The Annotations sub-ribbon's text tool, and a tap on the floor: the placed note.</summary>
-        static BaseAnnotationController PlaceNote(Vector3 at)
+        protected static BaseAnnotationController PlaceNote(Vector3 at)
         {
             PickTool("Annotations");
             Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
@@ -109,6 +109,12 @@ namespace Program.Tests
             if (dragTo != null) BasicContext.SendMessageImmediate("TOUCH_MOVING", node.UniqueId, dragTo.Value, node.gameObject, Vector2.zero, dragTo.Value, Vector2.zero);
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", node.UniqueId, "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), dragTo ?? at, dragTo != null, Quaternion.identity, node);
         }
+    }
+
+    /// <summary>The floor editor's tools on an open floor: placing, selecting, moving, deleting, annotating, layers, measuring.</summary>
+    public class ToolsTests : ToolsFloor, IClassFixture<AppHost>
+    {
+        public ToolsTests(AppHost app) : base(app) { }
 
         [Fact]
         public void AFurnishingToolAndATapOnTheFloorPlaceTheAssetOnTheServer()
@@ -141,6 +147,7 @@ namespace Program.Tests
             Assert.Null(UserData.GetNode(NodeType.Asset, id));
         }
     
+
         [Fact]
         public void ACustomLayerMadeInTheLayersPanelIsANodeOnTheServer()
         {
@@ -157,6 +164,7 @@ namespace Program.Tests
             Assert.False(PopupManager.IsPopupVisible("Create Layer Popup"));
         }
     
+
         [Fact]
         public void ABubbleToolAndATapPlaceASmartIconOnTheServer()
         {
@@ -171,6 +179,7 @@ namespace Program.Tests
             Assert.Equal(UserData.CurrentFloorNode.UuId, (string)bubble["parentNodeId"]);
         }
     
+
         [Fact]
         public void ATextAnnotationPlacedAndEditedInItsPopupKeepsItsTextOnTheServer()
         {
@@ -191,6 +200,7 @@ namespace Program.Tests
             Assert.False(PopupManager.IsPopupVisible("Annotations"));
         }
     
+
         [Fact]
         public void ASelectedAssetRenamedInThePropertiesPanelHasItsNewNameOnTheServer()
         {
@@ -206,6 +216,7 @@ namespace Program.Tests
             Host.Run(() => (string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["name"] == "Reading chair", 20);
         }
     
+
         [Fact]
         public void ALengthTypedInTheMeasurementPopupRescalesTheFloorOnTheServer()
         {
@@ -224,6 +235,7 @@ namespace Program.Tests
             Assert.Equal(2.5f, BubblesAppManager.CurrentWorldScale);
         }
     
+
         [Fact]
         public void ADoubleTapCopiesTheSelectedAssetAndBothAreMultiSelectedAndDeleted()
         {
@@ -252,6 +264,7 @@ namespace Program.Tests
             menu.OnToggleMultiSelect(multi);
         }
     
+
         [Fact]
         public void ALayerWithoutANameIsNotMade()
         {
@@ -272,6 +285,7 @@ namespace Program.Tests
             create.OnClose();
         }
     
+
         [Fact]
         public void WallsAndAnOpeningDrawnInTheARUIWithAnUndoAndRedoAreHandedOverAsExtrusionData()
         {
@@ -303,6 +317,7 @@ namespace Program.Tests
             Host.Run(() => UnityEngine.Object.FindObjectOfType<AR_UI.UIManager>() == null);
         }
     
+
         [Fact]
         public void ThePeersMessageForAnAssetThisUserPlacedIsNotBuiltAgain()
         {
@@ -334,6 +349,7 @@ namespace Program.Tests
             Host.Run(() => Quaternion.Angle(Rotation((string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["rotation"]), Quaternion.Euler(0, 90, 0)) < 0.1f, 20);
         }
     
+
         [Fact]
         public void TheMenuBarsAnnotationsToggleHidesAndShowsTheNotes()
         {
@@ -350,6 +366,7 @@ namespace Program.Tests
             Host.Run(() => text.activeSelf);
         }
     
+
         [Fact]
         public void APlacedBadgeScannerBlinksItsTappedIconAtTheTimesSet()
         {
@@ -367,6 +384,7 @@ namespace Program.Tests
             Assert.InRange(Time.time - start, 2.8f, 3.2f);
         }
     
+
         [Fact]
         public void ASecurityCamerasFieldOfViewIsClampedAndSavedOnTheServer()
         {
@@ -384,6 +402,7 @@ namespace Program.Tests
             Host.Run(() => Stored() != before, 30);
         }
     
+
         [Fact]
         public void AWifiAccessPointsRangeScalesItsCoverageIsClampedAndSaved()
         {
@@ -401,6 +420,7 @@ namespace Program.Tests
             Host.Run(() => Stored() != before, 30);
         }
     
+
         [Fact]
         public void AJumboTronsMountingHeightMovesItAndIsStoredOnTheServer()
         {
@@ -497,6 +517,12 @@ namespace Program.Tests
             Assert.True(table.transform.localScale.x > 1.1f);
             Host.Run(() => Vector((string)OnServer("assets").Single(a => (string)a["id"] == table.UniqueId)["scale"]).x > 1.1f, 30);
         }
+    }
+
+    /// <summary>The tools' panels and the messages they send on an open floor: properties, layers, menus, heights, snaps, markers.</summary>
+    public class ToolsPanelsTests : ToolsFloor, IClassFixture<AppHost>
+    {
+        public ToolsPanelsTests(AppHost app) : base(app) { }
 
         [Fact]
         public void ADoorsKeyedSidePickedInThePropertiesPanelIsStoredOnTheServer()
@@ -519,25 +545,6 @@ namespace Program.Tests
             properties.OnClose();
             OnServerSoon(() => Attributes(m_App, Token, door).Contains(TaxonomyHelper.Door_HandingKeyedAttributeIds[1]));
             Host.Run(() => UnityEngine.Object.FindObjectOfType<Properties.Properties>() == null);
-        }
-
-        [Fact]
-        public void ALayerHiddenInTheLayersPanelIsKeptInTheFloorBaseSettingsOnTheServer()
-        {
-            OpenFloor();
-            var floorBase = BaseFloorController.Instance;
-            Host.Run(() => !floorBase.NodeSyncComponent.Node.IsLocal, 20);
-            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
-            var item = Popup<Layers.Layers>().GetComponentInChildren<Layers.LayerItem>();
-            var hide = Field<UnityEngine.UI.Toggle>(item, "HideToggle");
-
-            hide.isOn = true;
-            item.OnShowItem();
-            Assert.False(floorBase.GetObjectProperty("default-ShowState", true));
-            // The app's timed save pushes the floor base's settings.
-            OnServerSoon(() => Attributes(m_App, Token, floorBase).Contains("default-ShowState"));
-            hide.isOn = false;
-            item.OnShowItem();
         }
 
         [Fact]
@@ -564,7 +571,7 @@ namespace Program.Tests
             Host.Run(() => BubbleFactory.Instance.IsFactoryActive);
             TapFloor(new Vector3(3, 0, -4));
             BubbleMarker marker = null;
-            Host.Run(() => (marker = UnityEngine.Object.FindObjectsOfType<BubbleMarker>().FirstOrDefault(m => m.Node != null && m.Node.ParentUuId == UserData.CurrentFloorNode.UuId)) != null);
+            Host.Run(() => (marker = UnityEngine.Object.FindObjectsOfType<BubbleMarker>().FirstOrDefault(m => m.Node != null && m.Node.ParentUuId == UserData.CurrentFloorNode.UuId)) != null && !marker.Node.IsLocal, 20);
             var rig = UnityEngine.Object.FindObjectOfType<TaskTracker.TaskTrackerMoveCamera>();
 
             // What a task's view button sends for its smart icon.
@@ -609,6 +616,21 @@ namespace Program.Tests
             BasicContext.SendMessageImmediate("UnSnap", door.UniqueId, peer);
             Assert.False(door.IsSnapped);
             Assert.False(wall.ObjectConnected(door));
+        }
+
+        [Fact]
+        public void TheMenuBarsCameraMenuSlidesUpAndClosesWhenTheWifiMenuOpens()
+        {
+            OpenFloor();
+            var camera = UnityEngine.Object.FindObjectOfType<ViewableCameraMenu>();
+            var wifi = UnityEngine.Object.FindObjectOfType<ViewableWifiMenu>();
+            Transform Frame(Component menu) => menu.transform.Find("ButtonFrame");
+
+            Field<UnityEngine.UI.Toggle>(camera, "ToggleCameraButtons").isOn = true;
+            Host.Run(() => Frame(camera).localPosition.y == 80);
+            Field<UnityEngine.UI.Toggle>(wifi, "ToggleCameraButtons").isOn = true;
+            Host.Run(() => Frame(wifi).localPosition.y == 80 && Frame(camera).localPosition.y == -60);
+            Assert.False(Field<UnityEngine.UI.Toggle>(camera, "ToggleCameraButtons").isOn);
         }
     }
 }

@@ -34,7 +34,27 @@ namespace Start
 				foreach (var layers in PopupManager.GetPopup("Layers").TabletPrefab.GetComponentsInChildren<Layers.Layers>(true)) Set(layers, "LayerPrefab", item);
 				// The properties panel's name field renames the selected node.
 				foreach (var properties in PopupManager.GetPopup("Properties").TabletPrefab.GetComponentsInChildren<Properties.Properties>(true))
+				{
 					Part<AttributeInput>(properties.transform, "NameInput", a => { Set(a, "Key", "Name"); Set(a, "PropertiesField", true); });
+					// A door's frame: its opening attributes (the single door's keyed side, a dropdown) and the handing panel of its mechanism.
+					Properties.Handing handing = null;
+					var openings = Part<Properties.Openings>(properties.transform, "Openings", o =>
+					{
+						Set(o, "Properties", properties);
+						Set(o, "Handing", handing = Part<Properties.Handing>(o.transform, "Handing", h =>
+						{
+							Set(h, "Key", Taxonomy.TaxonomyHelper.Door_HandingMechanismId);
+							Set(h, "Properties", properties);
+							Set(h, "OpeningMechanisms", new Properties.OpeningMechanism[0]);
+							Set(h, "FooterButtons", new[] { Hidden(Child(h, "Footer0")), Hidden(Child(h, "Footer1")) });
+						}));
+					});
+					// Its door is the panel's selection, taken when it starts.
+					Object.DestroyImmediate(handing.Node.gameObject);
+					handing.Node = null;
+					Set(Part<AttributeInput>(openings.transform, "Keyed", a => Set(a, "Key", Taxonomy.TaxonomyHelper.Door_HandingSingleKeyedId)), "TextValue", null);
+					UIFrame(properties, openings);
+				}
 				// The create popup closes through its own view.
 				foreach (var create in PopupManager.GetPopup("Create Layer Popup").TabletPrefab.GetComponentsInChildren<Layers.PopupCreateLayer>(true)) Set(create, "UIPopup", create.GetComponent<UIPopup>());
 			};
@@ -74,8 +94,10 @@ namespace Start
 				var jumboTron = Furnishing("JumboTron");
 				Wire(jumboTron.AddComponent<BaseJumboTronController>(), 0);
 				factory.Furnishings.Add(jumboTron);
-				// The factory's door: its controller keeps its configuration and draws its swing and key icons.
-				Wire(factory.GetNodeTemplateByName("Door").GetComponent<BaseDoorController>(), 0);
+				// The factory's door: its controller keeps its configuration and draws its swing and key icons; the properties panel's own openings frame shows it.
+				var door = factory.GetNodeTemplateByName("Door").GetComponent<BaseDoorController>();
+				Wire(door, 0);
+				door.PropertiesUI = null;
 				// A table, which the scale handles resize.
 				var table = Furnishing("Table");
 				table.GetComponent<CollisionEffects>().Scaleable = true;
@@ -87,6 +109,8 @@ namespace Start
 
 				// The smart-icon bubbles the bubble factory places.
 				Object.FindObjectOfType<BubbleFactory>().BubbleMarkerPrefab = Part<BubbleMarker>(null, "BubbleMarker", b => b.gameObject.AddComponent<RestIntegration.NodeSync>()).gameObject;
+				// The camera rig a marker's view request centres on it, its camera zoomed in.
+				Create<TaskTracker.TaskTrackerMoveCamera>("CameraRig", r => Set(r, "ZoomIn", -8f));
 
 				// The editor's toolbar: the Edit ribbon, whose buttons open sub-ribbons of creation tools.
 				Create<PanelsManager>("PanelsManager");
@@ -131,7 +155,11 @@ namespace Start
 				Create<ObjectUI_BottomRight>("ObjectUI_BottomRight");
 
 				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
-				Create<MenuBar>("MenuBar");
+				var menuBar = Create<MenuBar>("MenuBar");
+				// Its viewable-asset, camera and Wi-Fi menus, each opened by its toggle, their button frames sliding up.
+				ViewableMenu<ViewableAssetsMenu>("ToggleAssetButtons", menuBar.OnToggleViewableAssetsMenu);
+				ViewableMenu<ViewableCameraMenu>("ToggleCameraButtons", menuBar.OnToggleViewableCameraMenu);
+				ViewableMenu<ViewableWifiMenu>("ToggleCameraButtons", menuBar.OnToggleViewableWifiMenu);
 			};
 		}
 
@@ -168,6 +196,22 @@ namespace Start
 			fx.gameObject.AddComponent<RestIntegration.NodeSync>();
 			return fx.gameObject;
 		}
+
+		/// <summary>A menu the menu bar opens: its toggle wired to the menu bar's handler, its button frame 60 high, shown 80 up.</summary>
+		static void ViewableMenu<T>(string toggleField, Action<UnityEngine.UI.Toggle> handler) where T : Component => Create<T>(typeof(T).Name, m =>
+		{
+			var toggle = Child(m, toggleField).gameObject.AddComponent<UnityEngine.UI.Toggle>();
+			toggle.onValueChanged.AddListener(_ => handler(toggle));
+			Set(m, toggleField, toggle);
+			var frame = (RectTransform)Child(m, "ButtonFrame");
+			frame.sizeDelta = new Vector2(300, 60);
+			Set(m, "ButtonFrame", frame);
+			Set(m, "ShowYPosition", 80f);
+			Set(m, "StepTime", 0.2f);
+		});
+
+		/// <summary>A frame of the properties panel: hidden until the panel shows it for the selection.</summary>
+		static void UIFrame(Properties.Properties properties, Component frame) => ((List<GameObject>)FieldOf(properties, "UIFrames").GetValue(properties)).Add(Hidden(frame.transform));
 
 		/// <summary>A prefab part: a component on a new object under a parent (or the prefab root), set up, then wired.</summary>
 		static T Part<T>(Transform parent, string name, Action<T> setup = null) where T : Component

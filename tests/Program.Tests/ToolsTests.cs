@@ -15,15 +15,15 @@ using static Program.Tests.AppHost;
 
 namespace Program.Tests
 {
-    /// <summary>The floor editor's tools on an open floor: placing, selecting, moving, deleting, annotating, layers, measuring.</summary>
-    public class ToolsTests : IClassFixture<AppHost>
+    /// <summary>What the tools' test classes share: a new user's floor open in the editor, the touches and tools, the server's view of the floor.</summary>
+    public abstract class ToolsFloor
     {
-        readonly AppHost m_App;
+        protected readonly AppHost m_App;
 
-        public ToolsTests(AppHost app) { m_App = app; }
+        protected ToolsFloor(AppHost app) { m_App = app; }
 
         /// <summary>A new user's new floor, open in the editor.</summary>
-        NodeModel OpenFloor()
+        protected NodeModel OpenFloor()
         {
             // An earlier test's floor closed, and the project view it returns to loaded, before the next user logs in.
             EditorTests.CloseFloor();
@@ -34,32 +34,47 @@ namespace Program.Tests
         }
 
         /// <summary>The session's access token, as the app sent it after logging in.</summary>
-        string Token;
+        protected string Token;
 
-        /// <summary>The floor's nodes on the server, of one kind (assets, smartIcons, ...).</summary>
-        JsonObject[] OnServer(string kind) =>
-            (m_App.Get($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{UserData.CurrentFloorNode.UuId}/descendants", Token)[kind]?.AsArray() ?? new JsonArray())
+        /// <summary>The floor's nodes on the server, of one kind (assets, smartIcons, rooms, ...), read with the session's access token.</summary>
+        internal static JsonObject[] OnServer(AppHost app, string token, string kind) =>
+            (app.Get($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{UserData.CurrentFloorNode.UuId}/descendants", token)[kind]?.AsArray() ?? new JsonArray())
                 .Select(n => n.AsObject()).ToArray();
 
+        protected JsonObject[] OnServer(string kind) => OnServer(m_App, Token, kind);
+
         /// <summary>A vector as the app stores it on the server: three floats, Base64.</summary>
-        static Vector3 Vector(string base64)
+        protected static Vector3 Vector(string base64)
         {
             var b = Convert.FromBase64String(base64);
             return new Vector3(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4), BitConverter.ToSingle(b, 8));
         }
 
-        static Quaternion Rotation(string base64)
+        /// <summary>Waits for a condition on the server, asked once a second (the server's request log, which the tests read the session's token from, keeps the last 500 requests).</summary>
+        internal static void OnServerSoon(Func<bool> condition, float seconds = 30)
+        {
+            for (var end = Time.time + seconds; !condition(); EngineLoop.RunUntil(() => false, 1)) Assert.True(Time.time < end, "timed out");
+        }
+
+        /// <summary>A node's attributes as stored: a Base64 JSON string of the Base64 of the serialized properties ("" before any, or before the node).</summary>
+        internal static string Attributes(AppHost app, string token, BaseNodeController node, string kind = "assets")
+        {
+            var stored = (string)OnServer(app, token, kind).SingleOrDefault(a => (string)a["id"] == node.UniqueId)?["attributesString"];
+            return string.IsNullOrEmpty(stored) ? "" : System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(JsonNode.Parse(Convert.FromBase64String(stored)).GetValue<string>()));
+        }
+
+        protected static Quaternion Rotation(string base64)
         {
             var b = Convert.FromBase64String(base64);
             return new Quaternion(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4), BitConverter.ToSingle(b, 8), BitConverter.ToSingle(b, 12));
         }
 
         /// <summary>What the touch manager sends on a release over the floor at a point: the ray down onto it.</summary>
-        static void TapFloor(Vector3 at) =>
+        protected static void TapFloor(Vector3 at) =>
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), at, false, Quaternion.identity, null);
 
         /// <summary>A creation tool picked from its button's sub-ribbon in the Edit ribbon.</summary>
-        static void PickTool(string button)
+        protected static void PickTool(string button)
         {
             var item = ToolbarManager.Instance.CurrentRibbon.Items.Single(i => i.name.StartsWith(button));
             if (item.IsOff) item.OnToggle();
@@ -69,7 +84,7 @@ namespace Program.Tests
         }
 
         /// <summary>The Furniture sub-ribbon's chair tool, and a tap on the floor: the placed chair.</summary>
-        static BaseNodeController PlaceChair(Vector3 at)
+        protected static BaseNodeController PlaceChair(Vector3 at)
         {
             PickTool("Furniture");
             Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
@@ -78,7 +93,7 @@ namespace Program.Tests
         }
 
         /// <summary>The Annotations sub-ribbon's text tool, and a tap on the floor: the placed note.</summary>
-        static BaseAnnotationController PlaceNote(Vector3 at)
+        protected static BaseAnnotationController PlaceNote(Vector3 at)
         {
             PickTool("Annotations");
             Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
@@ -87,13 +102,19 @@ namespace Program.Tests
         }
 
         /// <summary>What the touch manager sends for a touch on a node and its release (after a drag to a point, when given).</summary>
-        static void Touch(BaseNodeController node, Vector3? dragTo = null)
+        internal static void Touch(BaseNodeController node, Vector3? dragTo = null)
         {
             var at = node.transform.position;
             BasicContext.SendMessageImmediate("SELECT_OBJECT", node.UniqueId, "TouchManager", "", "Untagged", node.gameObject, at, Vector2.zero);
             if (dragTo != null) BasicContext.SendMessageImmediate("TOUCH_MOVING", node.UniqueId, dragTo.Value, node.gameObject, Vector2.zero, dragTo.Value, Vector2.zero);
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", node.UniqueId, "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), dragTo ?? at, dragTo != null, Quaternion.identity, node);
         }
+    }
+
+    /// <summary>The floor editor's tools on an open floor: placing, selecting, moving, deleting, annotating, layers, measuring.</summary>
+    public class ToolsTests : ToolsFloor, IClassFixture<AppHost>
+    {
+        public ToolsTests(AppHost app) : base(app) { }
 
         [Fact]
         public void AFurnishingToolAndATapOnTheFloorPlaceTheAssetOnTheServer()
@@ -126,6 +147,7 @@ namespace Program.Tests
             Assert.Null(UserData.GetNode(NodeType.Asset, id));
         }
     
+
         [Fact]
         public void ACustomLayerMadeInTheLayersPanelIsANodeOnTheServer()
         {
@@ -142,6 +164,7 @@ namespace Program.Tests
             Assert.False(PopupManager.IsPopupVisible("Create Layer Popup"));
         }
     
+
         [Fact]
         public void ABubbleToolAndATapPlaceASmartIconOnTheServer()
         {
@@ -156,6 +179,7 @@ namespace Program.Tests
             Assert.Equal(UserData.CurrentFloorNode.UuId, (string)bubble["parentNodeId"]);
         }
     
+
         [Fact]
         public void ATextAnnotationPlacedAndEditedInItsPopupKeepsItsTextOnTheServer()
         {
@@ -176,6 +200,7 @@ namespace Program.Tests
             Assert.False(PopupManager.IsPopupVisible("Annotations"));
         }
     
+
         [Fact]
         public void ASelectedAssetRenamedInThePropertiesPanelHasItsNewNameOnTheServer()
         {
@@ -191,6 +216,7 @@ namespace Program.Tests
             Host.Run(() => (string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["name"] == "Reading chair", 20);
         }
     
+
         [Fact]
         public void ALengthTypedInTheMeasurementPopupRescalesTheFloorOnTheServer()
         {
@@ -209,6 +235,7 @@ namespace Program.Tests
             Assert.Equal(2.5f, BubblesAppManager.CurrentWorldScale);
         }
     
+
         [Fact]
         public void ADoubleTapCopiesTheSelectedAssetAndBothAreMultiSelectedAndDeleted()
         {
@@ -237,6 +264,7 @@ namespace Program.Tests
             menu.OnToggleMultiSelect(multi);
         }
     
+
         [Fact]
         public void ALayerWithoutANameIsNotMade()
         {
@@ -257,6 +285,7 @@ namespace Program.Tests
             create.OnClose();
         }
     
+
         [Fact]
         public void WallsAndAnOpeningDrawnInTheARUIWithAnUndoAndRedoAreHandedOverAsExtrusionData()
         {
@@ -288,6 +317,7 @@ namespace Program.Tests
             Host.Run(() => UnityEngine.Object.FindObjectOfType<AR_UI.UIManager>() == null);
         }
     
+
         [Fact]
         public void ThePeersMessageForAnAssetThisUserPlacedIsNotBuiltAgain()
         {
@@ -319,6 +349,7 @@ namespace Program.Tests
             Host.Run(() => Quaternion.Angle(Rotation((string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["rotation"]), Quaternion.Euler(0, 90, 0)) < 0.1f, 20);
         }
     
+
         [Fact]
         public void TheMenuBarsAnnotationsToggleHidesAndShowsTheNotes()
         {
@@ -335,6 +366,7 @@ namespace Program.Tests
             Host.Run(() => text.activeSelf);
         }
     
+
         [Fact]
         public void APlacedBadgeScannerBlinksItsTappedIconAtTheTimesSet()
         {
@@ -352,6 +384,7 @@ namespace Program.Tests
             Assert.InRange(Time.time - start, 2.8f, 3.2f);
         }
     
+
         [Fact]
         public void ASecurityCamerasFieldOfViewIsClampedAndSavedOnTheServer()
         {
@@ -369,6 +402,7 @@ namespace Program.Tests
             Host.Run(() => Stored() != before, 30);
         }
     
+
         [Fact]
         public void AWifiAccessPointsRangeScalesItsCoverageIsClampedAndSaved()
         {
@@ -386,6 +420,7 @@ namespace Program.Tests
             Host.Run(() => Stored() != before, 30);
         }
     
+
         [Fact]
         public void AJumboTronsMountingHeightMovesItAndIsStoredOnTheServer()
         {
@@ -427,9 +462,7 @@ namespace Program.Tests
             OpenFloor();
             var door = FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(-4, 0, -4)), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
             Host.Run(() => !door.NodeSyncComponent.Node.IsLocal, 20);
-            // The attributes as stored: a Base64 JSON string of the Base64 of the serialized properties.
-            string Stored() => System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(JsonNode.Parse(Convert.FromBase64String(
-                (string)OnServer("assets").Single(a => (string)a["id"] == door.UniqueId)["attributesString"])).GetValue<string>()));
+            string Stored() => Attributes(m_App, Token, door);
 
             // What the door's settings set: a double, sliding, keyed on both sides, frame and key side flipped.
             door.Opening = BaseDoorController.DoorOpening.Double;
@@ -483,6 +516,121 @@ namespace Program.Tests
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "ScaleMarker", "TouchManager", new Ray(to + Vector3.up * 10, Vector3.down), to, true, Quaternion.identity, null);
             Assert.True(table.transform.localScale.x > 1.1f);
             Host.Run(() => Vector((string)OnServer("assets").Single(a => (string)a["id"] == table.UniqueId)["scale"]).x > 1.1f, 30);
+        }
+    }
+
+    /// <summary>The tools' panels and the messages they send on an open floor: properties, layers, menus, heights, snaps, markers.</summary>
+    public class ToolsPanelsTests : ToolsFloor, IClassFixture<AppHost>
+    {
+        public ToolsPanelsTests(AppHost app) : base(app) { }
+
+        [Fact]
+        public void ADoorsKeyedSidePickedInThePropertiesPanelIsStoredOnTheServer()
+        {
+            OpenFloor();
+            var door = FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(4, 0, -4)), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
+            Host.Run(() => !door.NodeSyncComponent.Node.IsLocal, 20);
+            Touch(door);
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowProperties();
+            var properties = Popup<Properties.Properties>();
+            var keyed = properties.GetComponentsInChildren<AttributeInput>().Single(a => a.MyKey == TaxonomyHelper.Door_HandingSingleKeyedId);
+            var dropdown = keyed.GetComponentInChildren<TMPro.TMP_Dropdown>();
+            Host.Run(() => dropdown.options.Count == 2);
+            Assert.Equal(BaseDoorController.KeyedSide.Left, door.KeyedDoor);
+
+            // The second option: not keyed.
+            dropdown.value = 1;
+            keyed.UpdateAttributeValue(dropdown);
+            Host.Run(() => door.KeyedDoor == BaseDoorController.KeyedSide.None);
+            properties.OnClose();
+            OnServerSoon(() => Attributes(m_App, Token, door).Contains(TaxonomyHelper.Door_HandingKeyedAttributeIds[1]));
+            Host.Run(() => UnityEngine.Object.FindObjectOfType<Properties.Properties>() == null);
+        }
+
+        [Fact]
+        public void APathSegmentsEndRaisedFromItsHeightControlTiltsItOnTheServer()
+        {
+            OpenFloor();
+            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(new Vector3(-4, 0, 4)), Quaternion.identity, new Vector3(4, 1, 1)).GetComponent<BasePathSegmentNodeController>();
+            Host.Run(() => !segment.NodeSyncComponent.Node.IsLocal, 20);
+
+            // What the dual height control sends for the selected segment's right end, in feet.
+            BasicContext.SendMessage("AssetDualAltitudeChanged", segment.UniqueId, 5f);
+            Host.Run(() => Math.Abs(segment.RightEdgeHeight - 5) < 0.01f);
+            Assert.Equal(0f, segment.LeftEdgeHeight, 2);
+            // Tilted up to its raised end, and saved so.
+            Assert.True(Quaternion.Angle(segment.transform.rotation, Quaternion.identity) > 10);
+            OnServerSoon(() => Quaternion.Angle(Rotation((string)OnServer("assets").Single(a => (string)a["id"] == segment.UniqueId)["rotation"]), segment.transform.rotation) < 0.1f);
+        }
+
+        [Fact]
+        public void ASmartIconsMarkerAskedForItsViewCentresTheCameraRigOnIt()
+        {
+            OpenFloor();
+            PickTool("SmartIcons");
+            Host.Run(() => BubbleFactory.Instance.IsFactoryActive);
+            TapFloor(new Vector3(3, 0, -4));
+            BubbleMarker marker = null;
+            Host.Run(() => (marker = UnityEngine.Object.FindObjectsOfType<BubbleMarker>().FirstOrDefault(m => m.Node != null && m.Node.ParentUuId == UserData.CurrentFloorNode.UuId)) != null && !marker.Node.IsLocal, 20);
+            var rig = UnityEngine.Object.FindObjectOfType<TaskTracker.TaskTrackerMoveCamera>();
+
+            // What a task's view button sends for its smart icon.
+            BasicContext.SendMessage("BubbleMarkerGetViewSphere", marker.Node.UuId);
+            Host.Run(() => rig.transform.position == marker.transform.position);
+            Assert.Equal(new Vector3(0, 0, -8), rig.transform.Find("Camera").localPosition);
+        }
+
+        [Fact]
+        public void TheMenuBarsWifiAreaAndCameraConeTogglesHideAndShowThem()
+        {
+            OpenFloor();
+            var wifi = FurnishingFactory.Instance.Create("WifiAccessPoint", new Point3(new Vector3(-1, 0, -4)), Quaternion.identity, Vector3.zero).GetComponent<BaseWifiController>();
+            var camera = FurnishingFactory.Instance.Create("SecurityCamera", new Point3(new Vector3(1, 0, -4)), Quaternion.identity, Vector3.zero).GetComponent<BaseCameraController>();
+            GameObject area = wifi.transform.Find("SignalRadius").gameObject, cone = camera.transform.Find("VisibleViewFrustum").gameObject;
+            var menu = UnityEngine.Object.FindObjectOfType<MenuBar>();
+            var toggle = new GameObject("Toggle").AddComponent<UnityEngine.UI.Toggle>();
+
+            menu.OnWifiAreaToggle(toggle);
+            menu.OnCameraConeToggle(toggle);
+            Host.Run(() => !area.activeSelf && !cone.activeSelf);
+            toggle.isOn = true;
+            menu.OnWifiAreaToggle(toggle);
+            menu.OnCameraConeToggle(toggle);
+            Host.Run(() => area.activeSelf && cone.activeSelf);
+        }
+
+        [Fact]
+        public void ADoorAPeerSnapsToAWallIsLinkedToItKeepsItOnTheServerAndIsUnsnapped()
+        {
+            OpenFloor();
+            var wall = FurnishingFactory.Instance.Create("Wall", new Point3(new Vector3(0, 0, 6)), Quaternion.identity, new Vector3(4, 2.7f, 0.15f)).GetComponent<BaseNodeController>();
+            var door = FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(1, 0, 5)), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
+            Host.Run(() => !door.NodeSyncComponent.Node.IsLocal && !wall.NodeSyncComponent.Node.IsLocal, 20);
+            var peer = Guid.NewGuid().ToString();
+
+            // What the network layer hands on from a peer that snapped the door to the wall: the door's message under the peer's id.
+            BasicContext.SendMessageImmediate("SnapTo", door.UniqueId, peer, wall.UniqueId, new Vector3(1, 0, 6), Vector3.forward);
+            Assert.True(door.IsSnapped);
+            Assert.True(wall.ObjectConnected(door));
+            OnServerSoon(() => Attributes(m_App, Token, door).Contains(wall.UniqueId));
+            BasicContext.SendMessageImmediate("UnSnap", door.UniqueId, peer);
+            Assert.False(door.IsSnapped);
+            Assert.False(wall.ObjectConnected(door));
+        }
+
+        [Fact]
+        public void TheMenuBarsCameraMenuSlidesUpAndClosesWhenTheWifiMenuOpens()
+        {
+            OpenFloor();
+            var camera = UnityEngine.Object.FindObjectOfType<ViewableCameraMenu>();
+            var wifi = UnityEngine.Object.FindObjectOfType<ViewableWifiMenu>();
+            Transform Frame(Component menu) => menu.transform.Find("ButtonFrame");
+
+            Field<UnityEngine.UI.Toggle>(camera, "ToggleCameraButtons").isOn = true;
+            Host.Run(() => Frame(camera).localPosition.y == 80);
+            Field<UnityEngine.UI.Toggle>(wifi, "ToggleCameraButtons").isOn = true;
+            Host.Run(() => Frame(wifi).localPosition.y == 80 && Frame(camera).localPosition.y == -60);
+            Assert.False(Field<UnityEngine.UI.Toggle>(camera, "ToggleCameraButtons").isOn);
         }
     }
 }

@@ -127,7 +127,7 @@ namespace Program.Tests
             crumb.SettingsClick();
             Popup<Bubbles_UI.PopupEditFolder>().ShowPopup_DeleteFolder();
             Popup<DeleteNode>().OnClickDeleteNode();
-            Host.Run(() => Server($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/root-nodes")["folders"].AsArray().Count == 0 && UserData.CurrentFolderNode == null);
+            Host.Run(() => Server($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/root-nodes")["folders"].AsArray().Count == 0 && UserData.CurrentFolderNode == null && !PopupManager.IsPopupVisible("ProgressBar"));
         }
 
         [Fact]

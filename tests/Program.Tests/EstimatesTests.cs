@@ -456,10 +456,29 @@ namespace Program.Tests
 
             PickOption("Drywall", "5/8 in");
             Assert.Contains("c61d72bb-d34d-5567-b688-e9153b2d69c9", room.GetObjectProperty("Settings", ""));
-            // The room's node goes to the server (its attributes don't: the room's controller never completes its init, so nothing serializes them).
+            // The room's node goes to the server (its attributes don't: a room's property change only marks it dirty, and nothing pushes a room's properties).
             ToolsTests.OnServerSoon(() => m_App.Requests("PATCH", batch).Skip(patches).Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)));
             Popup<Properties.Properties>().OnClose();
             Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);
+        }
+
+        [Fact]
+        public void TwoWallsWithDifferentLumberSelectedTogetherBothTakeTheOptionPicked()
+        {
+            Floor();
+            var walls = BaseNodeController.BaseNodes.Where(n => n.TemplateName == "Wall").Take(2).ToArray();
+            // Each wall alone gets its lumber (a tap on the floor clears the selection), then both together ("Multiple").
+            foreach (var (wall, lumber) in new[] { (walls[0], "2x4"), (walls[1], "2x6"), (walls[0], "2x8") })
+            {
+                BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(Vector3.up * 10, Vector3.down), Vector3.zero, false, Quaternion.identity, null);
+                ToolsTests.Touch(wall);
+                if (lumber == "2x8") ToolsTests.Touch(walls[1]);
+                BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "Properties", "AllowInput", wall);
+                PickOption("Lumber", lumber);
+                Popup<Properties.Properties>().OnClose();
+                Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);
+            }
+            Assert.All(walls, w => Assert.Contains(EstimateData.GetOptionId(EstimateData.eEstimateOption._2x8), w.GetObjectProperty("Settings", "")));
         }
     }
 }

@@ -66,8 +66,8 @@ namespace Estimates
 
             Dropdown.ClearOptions();
 
-            // A placeholder at index 0 shifts every real option by one, and OnDropdownChange
-            // undoes that shift.
+            // A placeholder at index 0 shifts every real option by one; OnDropdownChange maps a
+            // pick of the placeholder to the first real option.
             if (MixedValues)
             {
                 Dropdown.options.Insert(0, new TMPro.TMP_Dropdown.OptionData("Multiple"));
@@ -174,7 +174,7 @@ namespace Estimates
             if (NoValue || MixedValues)
             {
                 // Selecting the placeholder itself (index 0) maps to the first real option.
-                index = (index > 0) ? index - 1 : 0;
+                index = (index > 0) ? index : 1;
             }
 
             string val = ((OptionDropdownData)Dropdown.options[index]).OptionData.id;

@@ -112,6 +112,17 @@ namespace Start
 				// The camera rig a marker's view request centres on it, its camera zoomed in.
 				Create<TaskTracker.TaskTrackerMoveCamera>("CameraRig", r => Set(r, "ZoomIn", -8f));
 
+				// The wall-length dimensions: the calculator walks the chain tool's poles (whose mesh gives their radius) and its labels,
+				// each three two-point lines and a text, are drawn under the dimensionator.
+				var poles = (GameObject)FieldOf(WallTracing.Instance, "PolesParent").GetValue(WallTracing.Instance);
+				((GameObject)FieldOf(WallTracing.Instance, "PoleModel").GetValue(WallTracing.Instance)).AddComponent<MeshFilter>().mesh = Box();
+				Create<ScaleCalculator>("ScaleCalculator", c => Set(c, "PolesParent", poles));
+				var label = new GameObject("Dimensionator");
+				label.transform.SetParent(s_Prefabs, false);
+				foreach (var line in new[] { "Primary", "Left", "Right" }) Child(label.transform, line).gameObject.AddComponent<LineRenderer>().positionCount = 2;
+				Part<TMPro.TextMeshPro>(label.transform, "Text");
+				Create<ScaleTreeDimensionator>("ScaleTree", d => Set(d, "DimensionatorPrefab", label));
+
 				// The editor's toolbar: the Edit ribbon, whose buttons open sub-ribbons of creation tools.
 				Create<PanelsManager>("PanelsManager");
 				var ribbon = Part<MERibbon>(null, "EditRibbon", r => Set(r, "ItemsPrefabs", new List<GameObject>

@@ -273,7 +273,7 @@ public class ScaleCalculator : MyMonoBehaviour
         points[1] = startAndEndOfSegment[1];
         points[2] = startAndEndOfSegment[0] + offset;
         points[3] = startAndEndOfSegment[1] + offset;
-        float realWorldScale = BubblesAppManager.CurrentWorldScale * Bubbles_ME.WallTracing.Instance.CurrentMeasurementScale / PolesParent.transform.localScale.x;
+        float realWorldScale = UIManager.MeasurementScale * BubblesAppManager.CurrentWorldScale * Bubbles_ME.WallTracing.Instance.CurrentMeasurementScale / PolesParent.transform.localScale.x;
         var lengthInMeters = realWorldScale * Vector3.Distance(startAndEndOfSegment[0], startAndEndOfSegment[1]);
         String wallLengthPrint = MeasurementToPrint(lengthInMeters);
 

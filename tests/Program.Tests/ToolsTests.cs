@@ -365,6 +365,25 @@ namespace Program.Tests
             menu.OnToggleAnnotations(toggle);
             Host.Run(() => text.activeSelf);
         }
+
+        [Fact]
+        public void ThreeWallsDrawnWithTheChainToolGetTheirLengthsOnceTheDimensionsAreOn()
+        {
+            OpenFloor();
+            // Three walls, 6, 4 and 6 m between pole centres, drawn by double taps with the chain tool; the dimensions' button turns the
+            // labels on, each the length between the poles' faces in the new user's feet and inches.
+            WallTracing.Instance.SetModes(eME_Modes.Wall_Chain);
+            var touch = TouchManager.Instance;
+            foreach (var at in new[] { new Vector3(-3, 0, -2), new Vector3(3, 0, -2), new Vector3(3, 0, 2), new Vector3(-3, 0, 2) })
+            {
+                var screen = touch.ViewingCamera.WorldToScreenPoint(at);
+                touch.DoubleTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera) { TouchTag = "Floor" };
+                WallTracing.Instance.ManageWalls(WallType.Wall);
+            }
+            UnityEngine.Object.FindObjectOfType<ScaleCalculator>().ToggleAnnotations();
+            var labels = UnityEngine.Object.FindObjectOfType<ScaleTreeDimensionator>().GetComponentsInChildren<TMPro.TextMeshPro>().Select(t => t.text).ToList();
+            Assert.Equal(new[] { "12'7\"", "19'2\"", "19'2\"" }, labels.OrderBy(t => t));
+        }
     
 
         [Fact]

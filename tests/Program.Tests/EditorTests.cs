@@ -147,12 +147,12 @@ namespace Program.Tests
             var floor = UserData.CurrentFloorNode;
             Assert.Equal(2, JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData).WallPosition.Count);
             var workspace = UserData.CurrentWorkspaceNode.UuId;
-            // The walls and the floor's base are created on the server in one batch; the walls burnt into a top-down image are its
+            // The walls and the floor's base are created on the server in batches; the walls burnt into a top-down image are its
             // floor plan, framed around the origin by their ends (8 m by 6 m, and a buffer), its image uploaded.
             // (The capture's own image may be uploaded as a plan too, if the burn-in's plan isn't listed yet when the floor looks.)
             var plans = $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans";
             Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0 && m_App.Requests("POST", plans).Any(r => ((string)r["body"]).Contains("Scanned Floor Plan")));
-            var batch = (string)m_App.Requests("POST", $"/workspaces/{workspace}/batch").Single()["body"];
+            var batch = string.Join("\n", m_App.Requests("POST", $"/workspaces/{workspace}/batch").Select(r => (string)r["body"]));
             Assert.Equal(2, batch.Split("\"prefabName\": \"Wall\"").Length - 1);
             Assert.Contains("\"Dynamic-Asset\"", batch);
             var plan = JsonConvert.DeserializeObject<RestService.FloorPlanData>((string)m_App.Requests("POST", plans).Single(r => ((string)r["body"]).Contains("Scanned Floor Plan"))["body"]);

@@ -78,22 +78,15 @@ namespace Start
 				var factory = Object.FindObjectOfType<FurnishingFactory>();
 				var chair = Furnishing("Chair");
 				factory.Furnishings.Add(chair);
-				// A badge scanner: it blinks its tapped icon.
-				var scanner = Furnishing("BadgeScanner");
-				Wire(scanner.AddComponent<BadgeScanner>(), 0);
-				factory.Furnishings.Add(scanner);
-				// A security camera: its controller keeps its view settings.
-				var camera = Furnishing("SecurityCamera");
-				Wire(camera.AddComponent<BaseCameraController>(), 0);
-				factory.Furnishings.Add(camera);
-				// A Wi-Fi access point: its controller scales its coverage sphere.
-				var wifi = Furnishing("WifiAccessPoint");
-				Wire(wifi.AddComponent<BaseWifiController>(), 0);
-				factory.Furnishings.Add(wifi);
-				// A JumboTron screen: its controller keeps its mounting height.
-				var jumboTron = Furnishing("JumboTron");
-				Wire(jumboTron.AddComponent<BaseJumboTronController>(), 0);
-				factory.Furnishings.Add(jumboTron);
+				// A badge scanner (it blinks its tapped icon), a security camera (its controller keeps its view settings), a Wi-Fi
+				// access point (its controller scales its coverage sphere) and a JumboTron screen (it keeps its mounting height).
+				foreach (var (name, controller) in new[] { ("BadgeScanner", typeof(BadgeScanner)), ("SecurityCamera", typeof(BaseCameraController)),
+					("WifiAccessPoint", typeof(BaseWifiController)), ("JumboTron", typeof(BaseJumboTronController)) })
+				{
+					var furnishing = Furnishing(name);
+					Wire(furnishing.AddComponent(controller), 0);
+					factory.Furnishings.Add(furnishing);
+				}
 				// The factory's door: its controller keeps its configuration and draws its swing and key icons; the properties panel's own openings frame shows it.
 				var door = factory.GetNodeTemplateByName("Door").GetComponent<BaseDoorController>();
 				Wire(door, 0);

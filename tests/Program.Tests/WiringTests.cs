@@ -168,12 +168,11 @@ namespace Program.Tests
         {
             OpenFloor();
             var toolbar = WiringToolbar();
-            var segments = new[] { 0, 1, 2 }.Select(x => FurnishingFactory.Instance.Create("PathSegment", new Point3(x, 0, 9), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>()).ToArray();
+            var segments = new[] { 0, 1, 2 }.Select(x => Segment(x, 0, 9)).ToArray();
             // End to end, as the markers link when they snap together.
             for (int i = 1; i < 3; i++)
                 segments[i].LeftMarkerController.AddLinkedMarker(segments[i - 1].RightMarkerController, segments[i - 1].RightMarkerController.GetComponent<Collider>());
-            BasePathSegmentNodeController.CreatePath("Spur", new System.Collections.Generic.List<BasePathSegmentNodeController> { segments[0] });
-            var name = BasePathSegmentNodeController.GetAllPaths().Single(p => p.StartsWith("Spur~:~"));
+            var name = NewPath("Spur", segments[0]);
             BasePathSegmentNodeController.SelectPath(name);
 
             // The path tools' extend button, then a tap on the far segment.
@@ -191,9 +190,8 @@ namespace Program.Tests
         {
             OpenFloor();
             var toolbar = WiringToolbar();
-            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(8, 0, 8), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
-            BasePathSegmentNodeController.CreatePath("Drop", new System.Collections.Generic.List<BasePathSegmentNodeController> { segment });
-            var name = BasePathSegmentNodeController.GetAllPaths().Single(p => p.StartsWith("Drop~:~"));
+            var segment = Segment(8, 0, 8);
+            var name = NewPath("Drop", segment);
             var run = Run.CreateRun("Feed P", WiringData.DefaultRunType.id, name);
 
             // The toolbar's paths button opens the wiring lists on their paths frame.
@@ -220,8 +218,8 @@ namespace Program.Tests
         {
             OpenFloor();
             var toolbar = WiringToolbar();
-            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(0, 0, 0), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
-            BasePathSegmentNodeController.CreatePath("Riser", new System.Collections.Generic.List<BasePathSegmentNodeController> { segment });
+            var segment = Segment(0, 0, 0);
+            NewPath("Riser", segment);
             var run = Run.CreateRun("Feed C", WiringData.DefaultRunType.id, "");
 
             // The toolbar's path list, then the path tools' runs button.
@@ -316,7 +314,7 @@ namespace Program.Tests
         public void ASegmentsEndHeightsAreSetTogetherOnThePanelItsSelectionShows()
         {
             OpenFloor();
-            var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(5, 0, 5), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
+            var segment = Segment(5, 0, 5);
             segment.SegmentHeight = 4;
             segment.SelectNode();
             DualHeightAdjust panel = null;
@@ -444,6 +442,16 @@ namespace Program.Tests
             Host.Run(() => Stored(door.UniqueId)?["attributesString"]?.ToString() == door.NodeSyncComponent.Node.attributesString, 20);
             BasicContext.SendMessage("SetPropertiesSensorsNoSensors");
             Host.Run(() => panel.GetComponentsInChildren<PropertySensor>(true).Length == 0);
+        }
+
+        static BasePathSegmentNodeController Segment(float x, float y, float z) =>
+            FurnishingFactory.Instance.Create("PathSegment", new Point3(x, y, z), Quaternion.identity, Vector3.zero).GetComponent<BasePathSegmentNodeController>();
+
+        /// <summary>A path made from its first segment, by its full name.</summary>
+        static string NewPath(string title, BasePathSegmentNodeController first)
+        {
+            BasePathSegmentNodeController.CreatePath(title, new System.Collections.Generic.List<BasePathSegmentNodeController> { first });
+            return BasePathSegmentNodeController.GetAllPaths().Single(p => p.StartsWith(title + "~:~"));
         }
 
         /// <summary>The menu bar's wiring toggle: the toolbar, once it has loaded the workspace's run types.</summary>

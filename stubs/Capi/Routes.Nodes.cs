@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
+using StbImageSharp;
 using static Capi.CapiServer;
 
 namespace Capi
@@ -547,42 +548,56 @@ namespace Capi
             return c.S.Files.TryGetValue(id, out var f) ? new Reply { Bytes = f.Bytes, ContentType = f.ContentType } : NotFound("files", id);
         }
 
-        /// <summary>What no service here can compute: the walls of a floor-plan image. The answer keeps the image's size and finds no walls.</summary>
+        /// <summary>The walls of a clean floor-plan drawing: each straight horizontal or vertical dark stroke, answered as its centre line in the image's pixels; no doors or windows.</summary>
         static Reply LineZ(Ctx c)
         {
-            var size = ImageSize(c.Raw);
-            if (size == null) return Error(422, "The body is not a PNG or JPEG image");
+            ImageResult image;
+            try { image = ImageResult.FromMemory(c.Raw, ColorComponents.RedGreenBlueAlpha); }
+            catch (Exception) { return Error(422, "The body is not a PNG or JPEG image"); }
+            int w = image.Width, h = image.Height;
+            byte[] d = image.Data;
+            bool Dark(int x, int y) { int i = (y * w + x) * 4; return d[i + 3] >= 128 && d[i] + d[i + 1] + d[i + 2] < 3 * 128; }
+            var walls = new JsonArray();
+            foreach (var (x0, y0, x1, y1) in Strokes(w, h, Dark).Concat(Strokes(h, w, (y, x) => Dark(x, y)).Select(s => (s.y0, s.x0, s.y1, s.x1))))
+            {
+                walls.Add(new JsonObject { ["WallPair"] = new JsonObject { ["Points"] = new JsonArray(new JsonObject { ["x"] = x0, ["y"] = y0 }, new JsonObject { ["x"] = x1, ["y"] = y1 }) } });
+            }
             return Json(new JsonObject
             {
-                ["ImgWidth"] = size.Value.w, ["ImgHeight"] = size.Value.h, ["ScaleFactor"] = 1,
-                ["WallPosition"] = new JsonArray(), ["DoorPosition"] = new JsonArray(), ["WindowPosition"] = new JsonArray(),
+                ["ImgWidth"] = w, ["ImgHeight"] = h, ["ScaleFactor"] = 1,
+                ["WallPosition"] = walls, ["DoorPosition"] = new JsonArray(), ["WindowPosition"] = new JsonArray(),
                 ["Ext"] = false, ["TotalTime"] = 0, ["Rotation"] = 0
             });
         }
 
-        static (int w, int h)? ImageSize(byte[] b)
+        const int MinStroke = 24;
+
+        /// <summary>
+        /// The strokes along the first axis: runs of at least MinStroke dark pixels, joined with the overlapping runs of the
+        /// lines next to them. Each gives its centre line, its ends half its thickness in from the stroke's, so that strokes
+        /// meeting at a corner share the end; one whose line is shorter than MinStroke (a blot) gives none.
+        /// </summary>
+        static IEnumerable<(float x0, float y0, float x1, float y1)> Strokes(int length, int lines, Func<int, int, bool> dark)
         {
-            if (b.Length >= 24 && b[0] == 0x89 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G')
+            var strokes = new List<int[]>();
+            for (int y = 0; y < lines; y++)
             {
-                return ((b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19], (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23]);
-            }
-            if (b.Length > 4 && b[0] == 0xFF && b[1] == 0xD8)
-            {
-                int i = 2;
-                while (i + 9 < b.Length)
+                for (int x = 0; x < length; x++)
                 {
-                    if (b[i] != 0xFF) { i++; continue; }
-                    int marker = b[i + 1];
-                    if (marker == 0xD8 || marker == 0x01 || (marker >= 0xD0 && marker <= 0xD7)) { i += 2; continue; }
-                    int length = (b[i + 2] << 8) | b[i + 3];
-                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-                    {
-                        return ((b[i + 7] << 8) | b[i + 8], (b[i + 5] << 8) | b[i + 6]);
-                    }
-                    i += 2 + length;
+                    if (!dark(x, y)) continue;
+                    int start = x;
+                    while (x + 1 < length && dark(x + 1, y)) x++;
+                    if (x - start + 1 < MinStroke) continue;
+                    var stroke = strokes.FirstOrDefault(s => s[3] == y - 1 && s[0] <= x && start <= s[1]);
+                    if (stroke == null) strokes.Add(new[] { start, x, y, y });
+                    else { stroke[0] = Math.Min(stroke[0], start); stroke[1] = Math.Max(stroke[1], x); stroke[3] = y; }
                 }
             }
-            return null;
+            foreach (var s in strokes)
+            {
+                float half = (s[3] - s[2]) / 2f, centre = (s[2] + s[3]) / 2f;
+                if (s[1] - s[0] - 2 * half >= MinStroke) yield return (s[0] + half, centre, s[1] - half, centre);
+            }
         }
 
         /// <summary>A one-page PDF listing what the floor holds.</summary>

@@ -124,19 +124,51 @@ namespace Program.Tests
             Assert.Equal(2, m_App.Requests("POST", "/nodes/exists").Length);
         }
     
-        [Fact]
-        public void ANewFloorFromAPlanImageIsExtrudedByTheServerAndKeepsTheImageAsItsFirstFloorPlan()
+        /// <summary>A plan drawn black on white, 100 by 80 pixels: a rectangle of 4-pixel strokes from (10, 10) to (89, 69) and an inner wall at x 50 to 53; its walls' centre lines are 76, 76, 56, 56 and 56 pixels long.</summary>
+        public static byte[] Plan()
         {
-            var png = new Texture2D(320, 200);
-            var floor = OpenNewFloor(m_App, "Scanned", png.EncodeToPNG());
+            var plan = new Texture2D(100, 80);
+            for (int x = 0; x < 100; x++)
+            {
+                for (int y = 0; y < 80; y++)
+                {
+                    bool wall = x >= 10 && x <= 89 && y >= 10 && y <= 69 && (x <= 13 || x >= 86 || (x >= 50 && x <= 53) || y <= 13 || y >= 66);
+                    plan.SetPixel(x, y, wall ? Color.black : Color.white);
+                }
+            }
+            return plan.EncodeToPNG();
+        }
+
+        [Fact]
+        public void ANewFloorFromAPlanImageGetsTheDrawnWallsWhichAreSavedAndShownAgainWhenItIsOpenedFromItsCard()
+        {
+            var floor = OpenNewFloor(m_App, "Scanned", Plan());
+            var workspace = UserData.CurrentWorkspaceNode.UuId;
             Host.Run(() => floor.MyFloorPlans?.Count == 1 && m_App.Requests("POST").Any(r => ((string)r["path"]).Contains("/floor-plans")));
 
             var extrusion = JsonConvert.DeserializeObject<Extruded_Json>(floor.ExtrusionData);
-            Assert.Equal((320f, 200f), (extrusion.ImgWidth, extrusion.ImgHeight));
+            Assert.Equal((100f, 80f), (extrusion.ImgWidth, extrusion.ImgHeight));
             Assert.Single(m_App.Requests("POST", "/linez/extrude"));
             var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
             var stored = m_App.Get($"/floors/{floor.UuId}", token)["floors"][0];
             Assert.False(string.IsNullOrEmpty((string)stored["imageId"]));
+
+            // The extrusion's walls, one "Wall" asset for each stroke, sent in the batches.
+            float[] Walls() => FendaTo.Framework.BaseNodeController.BaseNodes.Where(n => n.TemplateName == "Wall").Select(n => (float)Math.Round(n.transform.localScale.x, 2)).OrderBy(l => l).ToArray();
+            var drawn = new[] { 56f, 56f, 56f, 76f, 76f };
+            Assert.Equal(drawn, Walls());
+            Host.Run(() => string.Join("\n", m_App.Requests("POST", $"/workspaces/{workspace}/batch").Select(r => (string)r["body"])).Split("\"prefabName\": \"Wall\"").Length - 1 == 5);
+
+            // Closed, then opened from its card: the stored walls are shown again.
+            CloseFloor();
+            s_Loaded = false;
+            Assert.Empty(Walls());
+            FloorCard card = null;
+            Host.Run(() => (card = UnityEngine.Object.FindObjectsOfType<FloorCard>().FirstOrDefault(c => c.Node?.Title == "Scanned")) != null);
+            card.ExtrudeFloor();
+            Host.Run(() => Ready("Scanned") && !FloorManager.Instance.OnFloorEditInit, 30);
+            Host.Run(() => Walls().Length == 5);
+            Assert.Equal(drawn, Walls());
         }
     
         [Fact]

@@ -150,6 +150,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheEstimateOfAFloorFromADrawnPlanCountsTheExtrudedWalls()
+        {
+            s_Floor = null;
+            EditorTests.OpenNewFloor(m_App, "Drawn", EditorTests.Plan());
+            // The drawing's five walls, 320 pixels (metres) together, are 1049.87 feet of 2x4.
+            Host.Run(() => BaseNodeController.BaseNodes.Count(n => n.TemplateName == "Wall") == 5);
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowEstimateMaterials();
+            var summary = Popup<EstimateMaterials>();
+            Host.Run(() => summary.GetComponentsInChildren<MaterialGroupItem>().FirstOrDefault() is { } row && Field<TMP_Text>(row, "ItemName").text == "2x4" && Field<TMP_Text>(row, "TextField1").text == 1049.87f.ToString("N2") + " lf");
+            summary.OnClose();
+            Host.Run(() => Object.FindObjectOfType<EstimateMaterials>() == null);
+        }
+
+        [Fact]
         public void TheDesignBoardShowsTheFloorAndSavesItsPdfFromTheServer()
         {
             var floor = Floor();

@@ -152,7 +152,6 @@ namespace Program.Tests
         [Fact]
         public void TheEstimateOfAFloorFromADrawnPlanCountsTheExtrudedWalls()
         {
-            s_Floor = null;
             EditorTests.OpenNewFloor(m_App, "Drawn", EditorTests.Plan());
             // The drawing's five walls, 320 pixels (metres) together, are 1049.87 feet of 2x4.
             Host.Run(() => BaseNodeController.BaseNodes.Count(n => n.TemplateName == "Wall") == 5);

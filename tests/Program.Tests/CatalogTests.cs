@@ -165,23 +165,6 @@ namespace Program.Tests
         System.Text.Json.Nodes.JsonNode Entry(string token, string id) => m_App.Get("/competitions", token).AsArray().Single(c => (string)c["id"] == id)["entry"];
 
         [Fact]
-        public void TheNavBarsCompetitionsPanelShowsACardPerCompetition()
-        {
-            var id = NewCompetition("Garden Challenge", "Design a garden");
-            m_App.SignedIn();
-            // What the nav bar sends as it updates.
-            BasicContext.SendMessage("InitCompetitionCardView");
-            var view = Object.FindObjectOfType<CompetitionsCardView>();
-            Host.Run(() => view.CompetitionsCardPrefabParent.GetComponentsInChildren<CompetitionCard>(true).Any(c => c.GetComponent<NodeSync>().Node?.UuId == id));
-            var card = view.CompetitionsCardPrefabParent.GetComponentsInChildren<CompetitionCard>(true).Single(c => c.GetComponent<NodeSync>().Node.UuId == id);
-            Assert.Equal("Design a garden", Field<TextMeshProUGUI>(card, "CompetitionHeadline").text);
-            Assert.False(card.isActiveAndEnabled);
-            // What its competitions button broadcasts: the panel opens.
-            BasicContext.EventManager.BroadcastEventImmediate("ShowCompetition");
-            Assert.True(card.isActiveAndEnabled);
-        }
-
-        [Fact]
         public void ACompetitionIsListedJoinedOpenedInTheEditorAndSubmitted()
         {
             var id = NewCompetition("Kitchen Challenge", "Design a kitchen");

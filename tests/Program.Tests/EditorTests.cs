@@ -340,7 +340,10 @@ namespace Program.Tests
             Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch-delete").Any(r => ((string)r["body"]).Contains(wall.UuId)));
         }
     
-        /// <summary>A wall drawn on a new floor with the chain tool: two taps on the floor, as the touch manager records each (its double-tap info), handed to the tool.</summary>
+        /// <summary>
+        /// The wall tool's rules, not a job: nothing in the app starts the tool (README). A wall drawn on a new floor with its chain
+        /// mode: two taps on the floor, as the touch manager records each (its double-tap info), handed to the tool.
+        /// </summary>
         NodeModel DrawWall()
         {
             OpenNewFloor(m_App);
@@ -356,20 +359,13 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void AWallIsDrawnBetweenTwoTapsWithTheChainTool()
+        public void TheWallToolsRules_TwoTapsMakeAWallBetweenTwoPolesAndAPolesMoveIsUndoneWithIt()
         {
             var wall = DrawWall();
-            // Walls and poles drawn here are the editor's own nodes (the batch routes send assets, rooms and plans only).
             Assert.Equal(2, UserData.MENodes[NodeType.Pole].Count);
             Assert.Equal(3f, wall.NodeSync.transform.localScale.z, 1);
             Assert.Equal(2.5f, wall.NodeSync.transform.position.x, 1);
             Assert.Equal(wall.UuId, wall.GetEndPole().ConnectedWallsandPoles.Keys.Single());
-        }
-
-        [Fact]
-        public void AMovedPoleIsPutBackByUndoWithItsWall()
-        {
-            var wall = DrawWall();
             var pole = wall.GetEndPole().NodeSync.transform;
 
             // The end pole's marker dragged from where it stands to (4, 0, 5), as the touch manager records the drag, and let go.
@@ -384,7 +380,7 @@ namespace Program.Tests
             }
             Assert.Equal(5f, wall.NodeSync.transform.localScale.z, 1);
 
-            // The menu bar's undo.
+            // The undo (no caller in the app).
             NodeSync.Undo();
             Assert.Equal(1f, pole.position.z, 1);
             Assert.Equal(3f, wall.NodeSync.transform.localScale.z, 1);

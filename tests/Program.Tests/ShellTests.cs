@@ -174,10 +174,11 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheSessionsLogsAreRecordedUploadedAndShownInTheLogPopup()
+        public void TheLogRules_WithRecordingOnTheSessionsLogsAreWrittenUploadedOnRequestAndShownInTheLogPopup()
         {
             m_App.SignedIn();
-            // Recording is the log manager's inspector switch, off in the scene (on, every warning uploads the logs).
+            // A rule, not a job: recording is the log manager's inspector switch, off in the scene, and the upload's request comes
+            // from this test (README).
             LogManager.Instance.Record = true;
             LogManager.Instance.SetDelegate(true);
             var profile = Show<PopupProfileInfo>("AccountSettings_EditProfile");

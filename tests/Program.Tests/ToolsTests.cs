@@ -367,11 +367,12 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ThreeWallsDrawnWithTheChainToolGetTheirLengthsOnceTheDimensionsAreOn()
+        public void TheDimensionsRule_ChainToolWallsAreLabelledWithTheirLengthsBetweenThePolesFaces()
         {
             OpenFloor();
-            // Three walls, 6, 4 and 6 m between pole centres, drawn by double taps with the chain tool; the dimensions' button turns the
-            // labels on, each the length between the poles' faces in the new user's feet and inches.
+            // A rule, not a job: nothing in the app starts the chain tool or calls the dimensions' toggle (README). Three walls, 6, 4
+            // and 6 m between pole centres, drawn by double taps with the chain tool; the toggle turns the labels on, each the length
+            // between the poles' faces in the new user's feet and inches.
             WallTracing.Instance.SetModes(eME_Modes.Wall_Chain);
             var touch = TouchManager.Instance;
             foreach (var at in new[] { new Vector3(-3, 0, -2), new Vector3(3, 0, -2), new Vector3(3, 0, 2), new Vector3(-3, 0, 2) })

@@ -33,6 +33,7 @@ namespace Start
 				("WorkspacesMenu", typeof(WorkspacesMenu)),
 				("TransferOwnership", typeof(TransferOwnershipPopup)),
 				("RemoveAccess", typeof(RemoveAccessPopup)),
+				("ManageAccess", typeof(ManageAccessPopup)),
 				("EditImage", typeof(PopupEditImage)),
 				("CropUI", typeof(CropUI)),
 				("ImageURL", typeof(PopupImageUrl)),
@@ -58,10 +59,11 @@ namespace Start
 					Set(list, "WorkspaceItemPrefab", row.gameObject);
 					Wire(list, 0);
 				}
-				// The workspace invite's roles, a row each, picked by a touch.
+				// The roles the workspace invite and a member's access offer, a row each, picked by a touch.
 				var role = Prefab<RoleSelection>("RoleSelection");
 				role.gameObject.AddComponent<UnityEngine.UI.Button>();
 				PopupScript<InviteFromWorkspace>("InviteFromWorkspace", invite => Set(invite, "roleDropDownPrefab", role.gameObject));
+				PopupScript<ManageAccessPopup>("ManageAccess", access => Set(access, "roleDropDownPrefab", role.gameObject));
 				// The cropper: the picked image over its zoom bar, and an uploader of its own that takes the crop.
 				PopupScript<CropUI>("CropUI", crop =>
 				{

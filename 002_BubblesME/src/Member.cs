@@ -96,6 +96,6 @@ public class Member : MyMonoBehaviour
 
     public void ShowRoleDetails()
     {
-        aja.SendMessage("ShowPopup", "ManageAccess", RemoteUserID, RemoteUserEmail, Node, IsPending, OwnerId);
+        aja.SendMessage("ShowPopup", "", "", "ManageAccess", RemoteUserID, RemoteUserEmail, Node, IsPending, OwnerId);
     }
 }

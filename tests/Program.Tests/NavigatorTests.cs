@@ -287,9 +287,9 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void AProjectsOwnershipIsTransferredToAMember()
+        public void AProjectsOwnershipIsTransferredToAMemberFromTheirRowInThePeopleList()
         {
-            var colleague = (string)m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}")["user_id"];
+            var colleague = Colleague();
             SignedIn();
             var project = NewProject("House");
             m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{colleague}\"}}", m_Token);
@@ -298,10 +298,67 @@ namespace Program.Tests
             var owner = Role(UserData.User.id);
             Assert.NotEqual(owner, Role(colleague));
 
-            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "TransferOwnership", project, colleague);
+            Card<ProjectCard>("House").PeopleClick();
+            var people = Popup<ManagePeople>();
+            Access(people, "Bea Ortiz").OpenTransferOwnership();
             Popup<TransferOwnershipPopup>().Submit();
             Host.Run(() => Role(colleague) == owner);
             Host.Run(() => !PopupManager.IsPopupVisible("TransferOwnership"));
+            people.Close();
+        }
+
+        [Fact]
+        public void AMembersRoleIsChangedFromTheirRowInThePeopleList()
+        {
+            var colleague = Colleague();
+            SignedIn();
+            var project = NewProject("House");
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{colleague}\"}}", m_Token);
+
+            Card<ProjectCard>("House").PeopleClick();
+            var people = Popup<ManagePeople>();
+            var access = Access(people, "Bea Ortiz");
+            Assert.Equal("Editor", Field<TextMeshProUGUI>(access, "CurrentRole").text);
+            access.GetComponentsInChildren<RoleSelection>().Single(r => Field<TextMeshProUGUI>(r, "nameField").text == "Viewer").RoleSelected();
+            Host.Run(() => (string)Server($"/nodes/{project}/members")["nodeMembers"]["members"].AsArray().Single(m => (string)m["UserID"] == colleague)["RoleID"] == "a6b2051d-3cce-58ef-9cbd-aae9f8097b70");
+            // The list shows the new role.
+            Host.Run(() => people.GetComponentsInChildren<Member>().Any(m => Field<TextMeshProUGUI>(m, "nameField").text == "Bea Ortiz" && Field<TextMeshProUGUI>(m, "CurrentRole").text == "Viewer"));
+            people.Close();
+        }
+
+        [Fact]
+        public void APendingInviteIsRemovedFromItsRowInThePeopleList()
+        {
+            SignedIn();
+            var project = NewProject("House");
+            var email = NewEmail();
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"emailAddress\":\"{email}\"}}", m_Token);
+            Assert.Single(Server($"/nodes/{project}/members")["nodeMembers"]["pendingMembers"].AsArray());
+
+            Card<ProjectCard>("House").PeopleClick();
+            var people = Popup<ManagePeople>();
+            Access(people, email + " (pending)").OpenRemoveAccess();
+            Popup<RemoveAccessPopup>().Submit();
+            Host.Run(() => Server($"/nodes/{project}/members")["nodeMembers"]["pendingMembers"].AsArray().Count == 0);
+            Host.Run(() => people.GetComponentsInChildren<Member>().Length == 1);
+            people.Close();
+        }
+
+        /// <summary>Another account, named "Bea Ortiz" as account setup leaves it.</summary>
+        string Colleague()
+        {
+            var colleague = m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}");
+            m_App.Patch($"/users/{colleague["user_id"]}", "{\"given_name\":\"Bea\",\"family_name\":\"Ortiz\"}", (string)colleague["access_token"]);
+            return (string)colleague["user_id"];
+        }
+
+        /// <summary>A member's access, opened from their row in the people list.</summary>
+        static ManageAccessPopup Access(ManagePeople people, string name)
+        {
+            Member row = null;
+            Host.Run(() => (row = people.GetComponentsInChildren<Member>().FirstOrDefault(m => Field<TextMeshProUGUI>(m, "nameField").text == name)) != null);
+            row.ShowRoleDetails();
+            return Popup<ManageAccessPopup>();
         }
 
         [Fact]
@@ -338,8 +395,8 @@ namespace Program.Tests
             Host.Run(() => (row = people.GetComponentsInChildren<Member>().FirstOrDefault(m => Field<TextMeshProUGUI>(m, "nameField").text == "Bea Ortiz")) != null && Field<UnityEngine.UI.Image>(row, "image").sprite != null);
             Assert.False(AppHost.Shown(row, "InitialField"));
 
-            // Unshared: the member's access to the project is removed.
-            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "RemoveAccess", (string)Member()["RoleAssignmentID"], UserData.GetNode(NodeType.Project, project), false, "Bea Ortiz");
+            // Unshared from the member's row: their access to the project is removed.
+            Access(people, "Bea Ortiz").OpenRemoveAccess();
             Popup<RemoveAccessPopup>().Submit();
             Host.Run(() => Member() == null);
             people.Close();

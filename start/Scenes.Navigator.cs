@@ -44,6 +44,18 @@ namespace Start
 			{
 				// Opens the project a scanned QR code or a deep link names.
 				Create<QRManager>("QRManager");
+				// The main camera, whose camera screen takes a node's picture for the uploader that opens it.
+				Create<Camera>("Main Camera", c =>
+				{
+					c.tag = "MainCamera";
+					var open = c.gameObject.AddComponent<OpenCamera_Original>();
+					Wire(open, 0);
+					// Its screens show while a camera is open.
+					foreach (var screen in new[] { "_mobileCameraCanvas", "_tabletCameraCanvas", "_mobilePhotoPreviewWindow", "_tabletPhotoPreviewWindow" })
+						Hidden(open.transform.Find(screen));
+					Object.DestroyImmediate(open.transform.Find("UploadImage").gameObject);
+					Set(open, "UploadImage", null);
+				});
 				// The Pro workspace's buy button is coloured through its image.
 				foreach (var buy in PopupScripts<Workspaces.CreateProWorkspace>("CreateProWorkspace"))
 				{

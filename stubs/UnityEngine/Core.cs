@@ -104,9 +104,9 @@ namespace UnityEngine
 		static readonly Dictionary<LogType, StackTraceLogType> s_StackTrace = new Dictionary<LogType, StackTraceLogType>();
 		public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) { s_StackTrace[logType] = stackTraceType; }
 		public static StackTraceLogType GetStackTraceLogType(LogType logType) => s_StackTrace.TryGetValue(logType, out var t) ? t : StackTraceLogType.ScriptOnly;
-		// No camera or microphone here: authorization is never granted.
+		// As on a standalone player, where no permission is asked: authorization is always granted.
 		public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) => AsyncOperation.Done();
-		public static bool HasUserAuthorization(UserAuthorization mode) => false;
+		public static bool HasUserAuthorization(UserAuthorization mode) => true;
 		public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneManager.IsRegistered(levelName);
 	}
 	public enum ThreadPriority { Low, BelowNormal, Normal, High }

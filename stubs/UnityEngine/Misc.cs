@@ -1,4 +1,4 @@
-// Stand-in for smaller Unity engine pieces: Animator (keeps its parameters), SpriteRenderer, ParticleSystem, WebCamTexture (no device),
+// Stand-in for smaller Unity engine pieces: Animator (keeps its parameters), SpriteRenderer, ParticleSystem, WebCamTexture (a front and a back camera, blank frames),
 // external textures (no native frames), QualitySettings, UnityEngine.Device (Application, SystemInfo), Awaitable (completes on a later frame step).
 using System;
 using System.Collections.Generic;
@@ -50,7 +50,7 @@ namespace UnityEngine
 
 	public partial class WebCamTexture : Texture
 	{
-		public static WebCamDevice[] devices => new WebCamDevice[0];
+		public static WebCamDevice[] devices => new[] { new WebCamDevice { name = "Front Camera", isFrontFacing = true }, new WebCamDevice { name = "Back Camera" } };
 		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) { width = requestedWidth; height = requestedHeight; }
 		public bool videoVerticallyMirrored => false;
 		public void Play() { }

@@ -429,6 +429,31 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AProjectsPictureTakenWithTheCameraIsCroppedToTheCardsShapeAndUploaded()
+        {
+            SignedIn();
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            var settings = Popup<PopupEditProject>();
+            settings.TakePicture();
+            // The camera screen opens on the back camera; its buttons take the photo and use it.
+            var camera = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<OpenCamera_Original>();
+            Host.Run(() => AppHost.Shown(camera, "_tabletCameraCanvas"));
+            camera.TakePhotoButton();
+            Host.Run(() => AppHost.Shown(camera, "_tabletPhotoPreviewWindow"));
+            camera.UseThisPhotoButton();
+            Assert.False(AppHost.Shown(camera, "_tabletCameraCanvas"));
+            Popup<CropUI>().ApplySelection();
+            System.Text.Json.Nodes.JsonNode image = null;
+            Host.Run(() => (image = Server($"/projects/{project}")["projects"][0]["image"]) != null, 20);
+            var uploaded = new Texture2D(2, 2);
+            uploaded.LoadImage(new HttpClient().GetByteArrayAsync((string)image["url"]).Result);
+            Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
+            settings.PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
+        }
+
+        [Fact]
         public void AnImageLinkWithoutHttpsIsRefused()
         {
             SignedIn();

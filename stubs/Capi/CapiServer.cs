@@ -3,11 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
@@ -47,10 +51,12 @@ namespace Capi
     {
         static readonly JsonSerializerOptions Indented = new JsonSerializerOptions { WriteIndented = true };
 
-        /// <summary>Builds the server; run it with RunAsync, or StartAsync from a test. Settings: --urls, AccessTokenSeconds, TestAdmin, AppVersion:ios|Android|MacOS|Windows.</summary>
+        /// <summary>Builds the server; run it with RunAsync, or StartAsync from a test. Settings: --urls (http and https), CertificateFile, AccessTokenSeconds, TestAdmin, AppVersion:ios|Android|MacOS|Windows.</summary>
         public static WebApplication Build(string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
+            var certificate = Certificate(builder.Configuration["CertificateFile"]);
+            builder.WebHost.ConfigureKestrel(k => k.ConfigureHttpsDefaults(h => h.ServerCertificate = certificate));
             builder.Logging.AddSimpleConsole(o => o.SingleLine = true);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var app = builder.Build();
@@ -64,6 +70,24 @@ namespace Capi
             }
             app.MapGet("/app-schema", () => Results.Text(table.Schema.ToJsonString(Indented), "application/json"));
             return app;
+        }
+
+        /// <summary>
+        /// The https addresses' certificate, self-signed for the loopback names and made at each start; its public part (DER)
+        /// is written to the file named, for a device to trust as a root.
+        /// </summary>
+        static X509Certificate2 Certificate(string file)
+        {
+            using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+            var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddDnsName("localhost");
+            names.AddIpAddress(IPAddress.Loopback);
+            names.AddIpAddress(IPAddress.IPv6Loopback);
+            request.CertificateExtensions.Add(names.Build());
+            using var made = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+            if (!string.IsNullOrEmpty(file)) File.WriteAllBytes(file, made.RawData);
+            return X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pfx), null);
         }
 
         public sealed class Table

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Networking (UnityWebRequest and its handlers, WWWForm): sends real HTTP with System.Net.Http.HttpClient.
 // SendWebRequest starts the request in the background; when the response has arrived the operation completes (isDone, completed)
 // on the SynchronizationContext that SendWebRequest was called on (the engine's main thread), or at once where there is none.
+// https trusts the system's roots and the one PROGRAM_TRUSTED_CERT names, as a device with that root installed does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -240,7 +241,21 @@ namespace UnityEngine.Networking
 			var handler = new SocketsHttpHandler { UseCookies = false, AllowAutoRedirect = true, MaxAutomaticRedirections = 32, AutomaticDecompression = DecompressionMethods.All };
 			if (certificates != null)
 				handler.SslOptions.RemoteCertificateValidationCallback = (sender, cert, chain, errors) => cert != null && certificates.Validate(cert.GetRawCertData());
+			else
+				handler.SslOptions.RemoteCertificateValidationCallback = (sender, cert, chain, errors) => errors == SslPolicyErrors.None || errors == SslPolicyErrors.RemoteCertificateChainErrors && cert != null && InstalledRoot(cert);
 			return new HttpClient(handler) { Timeout = Timeout.InfiniteTimeSpan };
+		}
+
+		/// <summary>Host setting: PROGRAM_TRUSTED_CERT names a root certificate (DER) trusted beside the system's, as one installed on the device.</summary>
+		static bool InstalledRoot(X509Certificate certificate)
+		{
+			var file = Environment.GetEnvironmentVariable("PROGRAM_TRUSTED_CERT");
+			if (string.IsNullOrEmpty(file) || !File.Exists(file)) return false;
+			using var chain = new X509Chain();
+			chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+			chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+			chain.ChainPolicy.CustomTrustStore.Add(X509CertificateLoader.LoadCertificateFromFile(file));
+			return chain.Build(X509CertificateLoader.LoadCertificate(certificate.GetRawCertData()));
 		}
 	}
 

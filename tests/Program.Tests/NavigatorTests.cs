@@ -454,6 +454,34 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AProjectsImageLinkedFromTheServerOverHttpsIsCroppedToTheCardsShapeAndUploaded()
+        {
+            SignedIn();
+            // An image the server holds, linked by its https address.
+            var plans = NewProject("Plans");
+            var upload = new HttpRequestMessage(HttpMethod.Post, $"{m_App.Url}/workspaces/{UserData.CurrentWorkspaceNode.UuId}/images/project/{plans}") { Content = new ByteArrayContent(new Texture2D(400, 100).EncodeToPNG()) };
+            upload.Headers.Add("Cookie", "accessToken=" + m_Token);
+            new HttpClient().Send(upload).EnsureSuccessStatusCode();
+            var link = ((string)Server($"/projects/{plans}")["projects"][0]["image"]["url"]).Replace(m_App.Url, m_App.Server.Urls.First(u => u.StartsWith("https:")));
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            var settings = Popup<PopupEditProject>();
+            settings.ShowPopup_ProjectImage();
+            Popup<PopupEditImage>().ImageUrl();
+            var url = Popup<PopupImageUrl>();
+            Type(url, "urlField", link);
+            url.UrlInput();
+            Popup<CropUI>().ApplySelection();
+            System.Text.Json.Nodes.JsonNode image = null;
+            Host.Run(() => (image = Server($"/projects/{project}")["projects"][0]["image"]) != null);
+            var uploaded = new Texture2D(2, 2);
+            uploaded.LoadImage(new HttpClient().GetByteArrayAsync((string)image["url"]).Result);
+            Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
+            settings.PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
+        }
+
+        [Fact]
         public void AnImageLinkWithoutHttpsIsRefused()
         {
             SignedIn();

@@ -35,11 +35,14 @@ namespace Program.Tests
 
         public AppHost()
         {
-            Server = Capi.CapiServer.Build(new[] { "--urls", "http://127.0.0.1:0", "--TestAdmin", "true", "--Logging:LogLevel:Default", "Warning" });
-            Task.Run(() => Server.StartAsync()).Wait();
-            Url = Server.Urls.First();
             Settings = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Settings);
+            // The server's https certificate, installed on the device as a root.
+            var certificate = Path.Combine(Settings, "capi.cer");
+            Server = Capi.CapiServer.Build(new[] { "--urls", "http://127.0.0.1:0;https://127.0.0.1:0", "--CertificateFile", certificate, "--TestAdmin", "true", "--Logging:LogLevel:Default", "Warning" });
+            Task.Run(() => Server.StartAsync()).Wait();
+            Url = Server.Urls.First(u => u.StartsWith("http:"));
+            Environment.SetEnvironmentVariable("PROGRAM_TRUSTED_CERT", certificate);
             File.WriteAllText(Path.Combine(Settings, "BuildData.json"), "{\"EnvironmentVariables\":[{\"Name\":\"CAPIBaseURL\",\"Value\":\"" + Url +
                 "\"},{\"Name\":\"Environment\",\"Value\":\"local\"},{\"Name\":\"Version\",\"Value\":\"3.2.1\"},{\"Name\":\"CAPI_Version\",\"Value\":\"7\"}]}");
             Environment.SetEnvironmentVariable("PROGRAM_RESOURCES", Settings);

@@ -33,6 +33,7 @@ namespace Start
 				("WorkspacesMenu", typeof(WorkspacesMenu)),
 				("TransferOwnership", typeof(TransferOwnershipPopup)),
 				("RemoveAccess", typeof(RemoveAccessPopup)),
+				("ManageAccess", typeof(ManageAccessPopup)),
 				("EditImage", typeof(PopupEditImage)),
 				("CropUI", typeof(CropUI)),
 				("ImageURL", typeof(PopupImageUrl)),
@@ -43,6 +44,18 @@ namespace Start
 			{
 				// Opens the project a scanned QR code or a deep link names.
 				Create<QRManager>("QRManager");
+				// The main camera, whose camera screen takes a node's picture for the uploader that opens it.
+				Create<Camera>("Main Camera", c =>
+				{
+					c.tag = "MainCamera";
+					var open = c.gameObject.AddComponent<OpenCamera_Original>();
+					Wire(open, 0);
+					// Its screens show while a camera is open.
+					foreach (var screen in new[] { "_mobileCameraCanvas", "_tabletCameraCanvas", "_mobilePhotoPreviewWindow", "_tabletPhotoPreviewWindow" })
+						Hidden(open.transform.Find(screen));
+					Object.DestroyImmediate(open.transform.Find("UploadImage").gameObject);
+					Set(open, "UploadImage", null);
+				});
 				// The Pro workspace's buy button is coloured through its image.
 				foreach (var buy in PopupScripts<Workspaces.CreateProWorkspace>("CreateProWorkspace"))
 				{
@@ -58,10 +71,11 @@ namespace Start
 					Set(list, "WorkspaceItemPrefab", row.gameObject);
 					Wire(list, 0);
 				}
-				// The workspace invite's roles, a row each, picked by a touch.
+				// The roles the workspace invite and a member's access offer, a row each, picked by a touch.
 				var role = Prefab<RoleSelection>("RoleSelection");
 				role.gameObject.AddComponent<UnityEngine.UI.Button>();
 				PopupScript<InviteFromWorkspace>("InviteFromWorkspace", invite => Set(invite, "roleDropDownPrefab", role.gameObject));
+				PopupScript<ManageAccessPopup>("ManageAccess", access => Set(access, "roleDropDownPrefab", role.gameObject));
 				// The cropper: the picked image over its zoom bar, and an uploader of its own that takes the crop.
 				PopupScript<CropUI>("CropUI", crop =>
 				{

@@ -287,9 +287,9 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void AProjectsOwnershipIsTransferredToAMember()
+        public void AProjectsOwnershipIsTransferredToAMemberFromTheirRowInThePeopleList()
         {
-            var colleague = (string)m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}")["user_id"];
+            var colleague = Colleague();
             SignedIn();
             var project = NewProject("House");
             m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{colleague}\"}}", m_Token);
@@ -298,10 +298,67 @@ namespace Program.Tests
             var owner = Role(UserData.User.id);
             Assert.NotEqual(owner, Role(colleague));
 
-            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "TransferOwnership", project, colleague);
+            Card<ProjectCard>("House").PeopleClick();
+            var people = Popup<ManagePeople>();
+            Access(people, "Bea Ortiz").OpenTransferOwnership();
             Popup<TransferOwnershipPopup>().Submit();
             Host.Run(() => Role(colleague) == owner);
             Host.Run(() => !PopupManager.IsPopupVisible("TransferOwnership"));
+            people.Close();
+        }
+
+        [Fact]
+        public void AMembersRoleIsChangedFromTheirRowInThePeopleList()
+        {
+            var colleague = Colleague();
+            SignedIn();
+            var project = NewProject("House");
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{colleague}\"}}", m_Token);
+
+            Card<ProjectCard>("House").PeopleClick();
+            var people = Popup<ManagePeople>();
+            var access = Access(people, "Bea Ortiz");
+            Assert.Equal("Editor", Field<TextMeshProUGUI>(access, "CurrentRole").text);
+            access.GetComponentsInChildren<RoleSelection>().Single(r => Field<TextMeshProUGUI>(r, "nameField").text == "Viewer").RoleSelected();
+            Host.Run(() => (string)Server($"/nodes/{project}/members")["nodeMembers"]["members"].AsArray().Single(m => (string)m["UserID"] == colleague)["RoleID"] == "a6b2051d-3cce-58ef-9cbd-aae9f8097b70");
+            // The list shows the new role.
+            Host.Run(() => people.GetComponentsInChildren<Member>().Any(m => Field<TextMeshProUGUI>(m, "nameField").text == "Bea Ortiz" && Field<TextMeshProUGUI>(m, "CurrentRole").text == "Viewer"));
+            people.Close();
+        }
+
+        [Fact]
+        public void APendingInviteIsRemovedFromItsRowInThePeopleList()
+        {
+            SignedIn();
+            var project = NewProject("House");
+            var email = NewEmail();
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{project}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"emailAddress\":\"{email}\"}}", m_Token);
+            Assert.Single(Server($"/nodes/{project}/members")["nodeMembers"]["pendingMembers"].AsArray());
+
+            Card<ProjectCard>("House").PeopleClick();
+            var people = Popup<ManagePeople>();
+            Access(people, email + " (pending)").OpenRemoveAccess();
+            Popup<RemoveAccessPopup>().Submit();
+            Host.Run(() => Server($"/nodes/{project}/members")["nodeMembers"]["pendingMembers"].AsArray().Count == 0);
+            Host.Run(() => people.GetComponentsInChildren<Member>().Length == 1);
+            people.Close();
+        }
+
+        /// <summary>Another account, named "Bea Ortiz" as account setup leaves it.</summary>
+        string Colleague()
+        {
+            var colleague = m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}");
+            m_App.Patch($"/users/{colleague["user_id"]}", "{\"given_name\":\"Bea\",\"family_name\":\"Ortiz\"}", (string)colleague["access_token"]);
+            return (string)colleague["user_id"];
+        }
+
+        /// <summary>A member's access, opened from their row in the people list.</summary>
+        static ManageAccessPopup Access(ManagePeople people, string name)
+        {
+            Member row = null;
+            Host.Run(() => (row = people.GetComponentsInChildren<Member>().FirstOrDefault(m => Field<TextMeshProUGUI>(m, "nameField").text == name)) != null);
+            row.ShowRoleDetails();
+            return Popup<ManageAccessPopup>();
         }
 
         [Fact]
@@ -338,8 +395,8 @@ namespace Program.Tests
             Host.Run(() => (row = people.GetComponentsInChildren<Member>().FirstOrDefault(m => Field<TextMeshProUGUI>(m, "nameField").text == "Bea Ortiz")) != null && Field<UnityEngine.UI.Image>(row, "image").sprite != null);
             Assert.False(AppHost.Shown(row, "InitialField"));
 
-            // Unshared: the member's access to the project is removed.
-            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "RemoveAccess", (string)Member()["RoleAssignmentID"], UserData.GetNode(NodeType.Project, project), false, "Bea Ortiz");
+            // Unshared from the member's row: their access to the project is removed.
+            Access(people, "Bea Ortiz").OpenRemoveAccess();
             Popup<RemoveAccessPopup>().Submit();
             Host.Run(() => Member() == null);
             people.Close();
@@ -367,6 +424,59 @@ namespace Program.Tests
             Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
             // The card shows it, kept in the device's image cache.
             Host.Run(() => image["fileDupes"].AsArray().Any(d => Common.Manager.TextureManager.FileExistsInDataFolder((string)d["id"])));
+            settings.PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
+        }
+
+        [Fact]
+        public void AProjectsPictureTakenWithTheCameraIsCroppedToTheCardsShapeAndUploaded()
+        {
+            SignedIn();
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            var settings = Popup<PopupEditProject>();
+            settings.TakePicture();
+            // The camera screen opens on the back camera; its buttons take the photo and use it.
+            var camera = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<OpenCamera_Original>();
+            Host.Run(() => AppHost.Shown(camera, "_tabletCameraCanvas"));
+            camera.TakePhotoButton();
+            Host.Run(() => AppHost.Shown(camera, "_tabletPhotoPreviewWindow"));
+            camera.UseThisPhotoButton();
+            Assert.False(AppHost.Shown(camera, "_tabletCameraCanvas"));
+            Popup<CropUI>().ApplySelection();
+            System.Text.Json.Nodes.JsonNode image = null;
+            Host.Run(() => (image = Server($"/projects/{project}")["projects"][0]["image"]) != null, 20);
+            var uploaded = new Texture2D(2, 2);
+            uploaded.LoadImage(new HttpClient().GetByteArrayAsync((string)image["url"]).Result);
+            Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
+            settings.PopupHide();
+            Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
+        }
+
+        [Fact]
+        public void AProjectsImageLinkedFromTheServerOverHttpsIsCroppedToTheCardsShapeAndUploaded()
+        {
+            SignedIn();
+            // An image the server holds, linked by its https address.
+            var plans = NewProject("Plans");
+            var upload = new HttpRequestMessage(HttpMethod.Post, $"{m_App.Url}/workspaces/{UserData.CurrentWorkspaceNode.UuId}/images/project/{plans}") { Content = new ByteArrayContent(new Texture2D(400, 100).EncodeToPNG()) };
+            upload.Headers.Add("Cookie", "accessToken=" + m_Token);
+            new HttpClient().Send(upload).EnsureSuccessStatusCode();
+            var link = ((string)Server($"/projects/{plans}")["projects"][0]["image"]["url"]).Replace(m_App.Url, m_App.Server.Urls.First(u => u.StartsWith("https:")));
+            var project = NewProject("House");
+            Card<ProjectCard>("House").EditProject();
+            var settings = Popup<PopupEditProject>();
+            settings.ShowPopup_ProjectImage();
+            Popup<PopupEditImage>().ImageUrl();
+            var url = Popup<PopupImageUrl>();
+            Type(url, "urlField", link);
+            url.UrlInput();
+            Popup<CropUI>().ApplySelection();
+            System.Text.Json.Nodes.JsonNode image = null;
+            Host.Run(() => (image = Server($"/projects/{project}")["projects"][0]["image"]) != null);
+            var uploaded = new Texture2D(2, 2);
+            uploaded.LoadImage(new HttpClient().GetByteArrayAsync((string)image["url"]).Result);
+            Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
             settings.PopupHide();
             Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
         }

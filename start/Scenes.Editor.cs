@@ -67,7 +67,9 @@ namespace Start
 					Set(f, "Door", Model("Door", true, typeof(BaseDoorController)));
 					Set(f, "Default_Asset", Model("DefaultAsset_WithBubble"));
 				});
-				Create<BubbleFactory>("BubbleFactory");
+				var bubbles = Create<BubbleFactory>("BubbleFactory");
+				// Its golden and current markers in the scene are no camera icons: no feed billboard (which looks for a node's sync above it).
+				foreach (var marker in new[] { bubbles.GoldenBubble, bubbles.CurrentBubbleMarker }) Object.DestroyImmediate(marker.CameraBillboard.gameObject);
 				Create<RoomsFactory>("RoomsFactory", r =>
 				{
 					var room = Prefab<RoomController>("RoomObj");

@@ -97,7 +97,12 @@ namespace Start
 				factory.Furnishings.Add(table);
 				// A text annotation: a furnishing whose controller is the annotation's.
 				var note = Furnishing("AnnotationText");
-				Wire(note.AddComponent<BaseAnnotationController>(), 0);
+				var frame = note.AddComponent<BaseAnnotationController>();
+				Wire(frame, 0);
+				// Its frame's background and border: meshes drawn in the frame's opaque or transparent material.
+				var background = FieldOf(frame.Frame, "Background").GetValue(frame.Frame);
+				foreach (var part in new[] { "Background", "Border" }) ((MeshFilter)FieldOf(background, part).GetValue(background)).gameObject.AddComponent<MeshRenderer>();
+				foreach (var material in new[] { "OpaqueMaterial", "TransparentMaterial" }) Set(background, material, new Material(Shader.Find("Universal Render Pipeline/Lit")));
 				factory.Furnishings.Add(note);
 
 				// The smart-icon bubbles the bubble factory places.
@@ -160,6 +165,12 @@ namespace Start
 
 				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
 				var menuBar = Create<MenuBar>("MenuBar");
+				// A menu bar's transparency slider stands upright, or lies along a menu bar on the left: two sliders, each knowing both.
+				foreach (var bar in Object.FindObjectsOfType<MenuBar>())
+				{
+					var sliders = new[] { (TransparencySlider)FieldOf(bar, "Transparency").GetValue(bar), Create<TransparencySlider>("HorizontalTransparency", s => s.transform.SetParent(bar.transform, false)) };
+					foreach (var slider in sliders) { Set(slider, "VerticalSlider", sliders[0]); Set(slider, "HorizontalSlider", sliders[1]); }
+				}
 				// Its viewable-asset, camera and Wi-Fi menus, each opened by its toggle, their button frames sliding up.
 				ViewableMenu<ViewableAssetsMenu>("ToggleAssetButtons", menuBar.OnToggleViewableAssetsMenu);
 				ViewableMenu<ViewableCameraMenu>("ToggleCameraButtons", menuBar.OnToggleViewableCameraMenu);

@@ -478,6 +478,51 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void EachAssetTheToolsPlaceComesBackWhenTheFloorOpensAgainFromItsCard()
+        {
+            var floor = OpenNewFloor(m_App, "Furnished");
+            var floorBase = FloorManager.FloorBaseNode.UniqueId;
+            var exceptions = new System.Collections.Generic.List<string>();
+            Application.LogCallback logged = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text + "\n" + stack); };
+            Application.logMessageReceived += logged;
+            try
+            {
+                // Each creation tool of the Edit ribbon's buttons, and a tap on the floor a metre further on, as the touch manager sends it: each places its asset.
+                BaseFactory[] Factories() => UnityEngine.Object.FindObjectsOfType<BaseFactory>();
+                string[] Placed() => UnityEngine.Object.FindObjectsOfType<NodeSync>().Where(n => n.Node?.ParentUuId == floor.UuId && n.Node.UuId != floorBase).Select(n => n.Node.UuId).OrderBy(i => i).ToArray();
+                var at = new Vector3(-4, 0, 2);
+                foreach (var button in Bubbles.UI.ME.Managers.ToolbarManager.Instance.CurrentRibbon.Items)
+                {
+                    if (button.IsOff) button.OnToggle();
+                    foreach (var tool in button.AssociatedSubRibbon.GetComponentsInChildren<Bubbles.UI.ME.METoggleSubRibbon>(true))
+                    {
+                        var before = Placed().Length;
+                        Host.Run(() => tool.isActiveAndEnabled && !Factories().Any(f => f.IsFactoryActive));
+                        tool.OnToggle();
+                        Host.Run(() => Factories().Any(f => f.IsFactoryActive));
+                        at += Vector3.right;
+                        BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), at, false, Quaternion.identity, null);
+                        Assert.True(Placed().Length > before, tool.name);
+                    }
+                }
+                var placed = Placed();
+                Host.Run(() => placed.All(id => UnityEngine.Object.FindObjectsOfType<NodeSync>().Any(n => n.Node?.UuId == id && !n.Node.IsLocal)), 20);
+
+                // Closed from the account menu, then opened again with the open button on its card.
+                CloseFloor();
+                s_Loaded = false;
+                FloorCard card = null;
+                Host.Run(() => (card = UnityEngine.Object.FindObjectsOfType<FloorCard>().FirstOrDefault(c => c.Node?.Title == "Furnished")) != null);
+                card.ExtrudeFloor();
+                Host.Run(() => Ready("Furnished"), 30);
+                Host.Run(() => Placed().SequenceEqual(placed));
+                CloseFloor();
+            }
+            finally { Application.logMessageReceived -= logged; }
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
         public void ATouchOnAnAssetIsTurnedIntoItsSelection()
         {
             OpenNewFloor(m_App);

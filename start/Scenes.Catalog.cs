@@ -64,7 +64,12 @@ namespace Start
 					foreach (var page in new[] { "Page2", "Page3" }) Hidden(view.transform.Find(page));
 				}
 				foreach (var join in PopupManager.GetPopup("JoinCompetitionPopup").PhonePrefab.GetComponentsInChildren<JoinCompetitionPopup>(true))
-					join.transform.Find("AgreeButton").GetComponent<Bubbles.Popups.Navigation.PopupButton>().isConditional = true;
+				{
+					var agree = join.transform.Find("AgreeButton").GetComponent<Bubbles.Popups.Navigation.PopupButton>();
+					agree.isConditional = true;
+					// Off until the rules are ticked.
+					((Bubbles.Popups.Navigation.PopupButtonCore)FieldOf(agree, "core").GetValue(agree)).isInteractableByDefault = false;
+				}
 				// The design board's line items: a row per smart icon, the projected total and the Buy Now button.
 				var line = Prefab<LineItem>("LineItem");
 				line.AddedButtons = new[] { Child(line, "Add").gameObject, Child(line, "Added").gameObject };

@@ -80,6 +80,10 @@ namespace Start
 					Set(select, "Dropdowns", Many<TMPro.TMP_Dropdown>(select, "Dropdown", 5));
 					Set(select, "SelectedNodeIds", Many<TMPro.TextMeshProUGUI>(select, "SelectedNodeId", 5));
 				});
+				// The create buttons the new folder and floor popups turn off while the name is empty.
+				foreach (var folder in PopupScripts<PopupNewFolder>("NewFolder")) Set(FieldOf(folder, "CreateButton").GetValue(folder), "CanBeTurnedOff", true);
+				foreach (var floor in PopupScripts<PopupNewFloor>("NewFloor"))
+					foreach (var button in new[] { "CreateFloorButton", "CreateEmptyFloorButton", "UploadImageButton", "ARButton", "RoomPlanButton" }) Set(FieldOf(floor, button).GetValue(floor), "CanBeTurnedOff", true);
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
 				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());

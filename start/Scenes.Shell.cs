@@ -44,6 +44,8 @@ namespace Start
 				{
 					// Four page buttons and the two overlays of the image page.
 					Set(setup, "NavButtons", ((PopupButton[])ShellField(setup, "NavButtons")).Concat(Enumerable.Range(1, 3).Select(i => Wired<PopupButton>(Child(setup, "NavButtons" + i)))).ToArray());
+					// Its Next buttons turn off while a name is empty, and Finish while no role is picked.
+					foreach (var button in ((PopupButton[])ShellField(setup, "NavButtons")).Take(2).Append((PopupButton)ShellField(setup, "FinishButton"))) Set(button, "CanBeTurnedOff", true);
 					Set(setup, "Page3BackgroundButtonOverlays", new[] { Child(setup, "Overlay0").gameObject, Child(setup, "Overlay1").gameObject });
 					// The about-me roles are a page of the account setup, a row per role (one of them with a text field).
 					Wired<AboutMe>(Child(setup, "AboutMe"), a =>

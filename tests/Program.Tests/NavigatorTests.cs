@@ -57,6 +57,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheNewFolderPopupsCreateButtonIsOffWhileTheNameIsEmpty()
+        {
+            SignedIn();
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "NewFolder");
+            var popup = Popup<PopupNewFolder>();
+            var create = Field<Bubbles.Popups.Navigation.PopupButton>(popup, "CreateButton");
+            popup.CreateFolderButtonValidation(Input(""));
+            Assert.False(create.IsActivated);
+            popup.CreateFolderButtonValidation(Input("Plans"));
+            Assert.True(create.IsActivated);
+            popup.Cancel();
+            Host.Run(() => Object.FindObjectOfType<PopupNewFolder>() == null);
+        }
+
+        [Fact]
         public void ANewProjectIsCreatedOnTheServerAndOpensFromItsCard()
         {
             SignedIn();
@@ -80,6 +95,9 @@ namespace Program.Tests
             var card = Card<FolderCard>("Plans");
             card.ShowFolderSettings();
             var settings = Popup<Bubbles_UI.PopupEditFolder>();
+            // It stays open (it hides the progress bar, not itself).
+            EngineLoop.RunUntil(() => false, 1);
+            Assert.True(PopupManager.IsPopupVisible("FolderSettings"));
             settings.SetFolderName(Input("Drawings"));
             var rootNodes = $"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/root-nodes";
             Host.Run(() => (string)Server(rootNodes)["folders"][0]["name"] == "Drawings");

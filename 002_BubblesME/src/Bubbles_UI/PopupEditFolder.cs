@@ -31,7 +31,7 @@ namespace Bubbles_UI
             FolderName.text = EditNode.Title;
             // Closes this popup once deletion is confirmed elsewhere.
             aja.AddMessageListener(PopupHide, "ConfirmDeleteNode");
-            aja.SendMessage("HidePopup", "", "ProgressBar");
+            aja.SendMessage("HidePopup", "", "", "ProgressBar");
         }
 
         private void FilterButtonsWithPermissions()

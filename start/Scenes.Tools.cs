@@ -97,10 +97,10 @@ namespace Start
 				factory.Furnishings.Add(table);
 				// A text annotation: a furnishing whose controller is the annotation's.
 				var note = Furnishing("AnnotationText");
-				var frame = note.AddComponent<BaseAnnotationController>();
-				Wire(frame, 0);
+				var annotation = note.AddComponent<BaseAnnotationController>();
+				Wire(annotation, 0);
 				// Its frame's background and border: meshes drawn in the frame's opaque or transparent material.
-				var background = FieldOf(frame.Frame, "Background").GetValue(frame.Frame);
+				var background = FieldOf(annotation.Frame, "Background").GetValue(annotation.Frame);
 				foreach (var part in new[] { "Background", "Border" }) ((MeshFilter)FieldOf(background, part).GetValue(background)).gameObject.AddComponent<MeshRenderer>();
 				foreach (var material in new[] { "OpaqueMaterial", "TransparentMaterial" }) Set(background, material, new Material(Shader.Find("Universal Render Pipeline/Lit")));
 				factory.Furnishings.Add(note);

@@ -69,9 +69,10 @@ namespace Start
 			};
 			area.ME += () =>
 			{
-				// The floor's collider: taps on the 3D view land on it.
+				// The floor's collider: taps on the 3D view land on it (the touch counts what is tagged Floor).
 				var floor = new GameObject("Floor");
 				floor.layer = LayerMask.NameToLayer("Floor");
+				floor.tag = "Floor";
 				floor.AddComponent<BoxCollider>().size = new Vector3(200, 0, 200);
 
 				// The furnishings the factory places by name, each a node with its collision settings.
@@ -108,7 +109,13 @@ namespace Start
 				// The wall-length dimensions: the calculator walks the chain tool's poles (whose mesh gives their radius) and its labels,
 				// each three two-point lines and a text, are drawn under the dimensionator.
 				var poles = (GameObject)FieldOf(WallTracing.Instance, "PolesParent").GetValue(WallTracing.Instance);
-				((GameObject)FieldOf(WallTracing.Instance, "PoleModel").GetValue(WallTracing.Instance)).AddComponent<MeshFilter>().mesh = Box();
+				var pole = (GameObject)FieldOf(WallTracing.Instance, "PoleModel").GetValue(WallTracing.Instance);
+				pole.AddComponent<MeshFilter>().mesh = Box();
+				// Its marker, its first child, which the wall tool shows and hides, and which a touch takes by its tag to drag the pole.
+				var poleMarker = Child(pole.transform, "Marker");
+				poleMarker.SetSiblingIndex(0);
+				poleMarker.tag = "PoleMarker";
+				poleMarker.gameObject.AddComponent<SphereCollider>().isTrigger = true;
 				Create<ScaleCalculator>("ScaleCalculator", c => Set(c, "PolesParent", poles));
 				var label = new GameObject("Dimensionator");
 				label.transform.SetParent(s_Prefabs, false);

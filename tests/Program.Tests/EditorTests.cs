@@ -317,7 +317,7 @@ namespace Program.Tests
             foreach (var at in new[] { new Vector3(1, 0, 1), new Vector3(4, 0, 1) })
             {
                 var screen = touch.ViewingCamera.WorldToScreenPoint(at);
-                touch.DoubleTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera) { TouchTag = "Floor" };
+                touch.DoubleTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera);
                 WallTracing.Instance.ManageWalls(WallType.Wall);
             }
             return UserData.MENodes[NodeType.Wall].Values.Single();
@@ -343,7 +343,9 @@ namespace Program.Tests
             // The end pole's marker dragged from where it stands to (4, 0, 5), as the touch manager records the drag, and let go.
             var touch = TouchManager.Instance;
             touch.SelectTap = touch.MovingTap = true;
-            touch.SingleTapInfo = touch.SelectTapInfo = new TouchInfo(0, Vector2.zero, touch.ViewingCamera) { TouchTag = "PoleMarker", RaycastedObject = pole.GetChild(0).gameObject, Info_IsSuccessful = true };
+            var down = touch.ViewingCamera.WorldToScreenPoint(pole.position);
+            touch.SingleTapInfo = touch.SelectTapInfo = new TouchInfo(0, new Vector2(down.x, down.y), touch.ViewingCamera, true);
+            Assert.Equal("PoleMarker", touch.SelectTapInfo.TouchTag);
             foreach (var z in new[] { 1, 5 })
             {
                 var screen = touch.ViewingCamera.WorldToScreenPoint(new Vector3(4, 0, z));
@@ -486,7 +488,7 @@ namespace Program.Tests
             // A finger down on the chair and up again, as the touch manager's input records it (the object its ray hit).
             var touch = TouchManager.Instance;
             var screen = touch.ViewingCamera.WorldToScreenPoint(chair.transform.position);
-            touch.SingleTapInfo = touch.SelectTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera) { TouchTag = "Untagged", RaycastedObject = chair.gameObject };
+            touch.SingleTapInfo = touch.SelectTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera);
             touch.TouchCurrentlyDown = true;
             touch.TouchCurrentlyDown = false;
             Assert.Equal(chair.UniqueId, touch.SelectedObjectIdentifier);

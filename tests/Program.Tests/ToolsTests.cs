@@ -377,7 +377,7 @@ namespace Program.Tests
             foreach (var at in new[] { new Vector3(-3, 0, -2), new Vector3(3, 0, -2), new Vector3(3, 0, 2), new Vector3(-3, 0, 2) })
             {
                 var screen = touch.ViewingCamera.WorldToScreenPoint(at);
-                touch.DoubleTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera) { TouchTag = "Floor" };
+                touch.DoubleTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera);
                 WallTracing.Instance.ManageWalls(WallType.Wall);
             }
             UnityEngine.Object.FindObjectOfType<ScaleCalculator>().ToggleAnnotations();

@@ -52,6 +52,8 @@ namespace Start
 				{
 					// Walls, windows and doors extruded from a plan or a capture are scaleable assets.
 					var wall = Model("Wall", true, typeof(BaseWallController));
+					// Assets snap to its faces.
+					wall.GetComponent<CollisionEffects>().IsSnapPoint = true;
 					// Its end markers, which its controller finds by name (the burn-in sizes the plan from them), between its widget and its overlay.
 					foreach (var end in new[] { "MorphMarkerL", "MorphMarkerR" })
 					{

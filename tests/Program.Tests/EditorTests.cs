@@ -82,7 +82,7 @@ namespace Program.Tests
         }
 
         /// <summary>A new floor from an AR capture whose anchor went through the corners given, open in the editor.</summary>
-        static void Capture(AppHost app, string name, params Vector3[] corners)
+        internal static void Capture(AppHost app, string name, params Vector3[] corners)
         {
             var popup = NewFloorPopup(app, name);
             popup.LoadAR();

@@ -638,6 +638,46 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AChairDraggedNearACapturedWallSnapsToItsFaceAndKeepsItOnTheServer()
+        {
+            EditorTests.CloseFloor();
+            EditorTests.Capture(m_App, "Snapped", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
+            Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            var wall = UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Single(n => n.ControllerType == "Wall" && Math.Abs(n.transform.position.z) < 0.1f);
+            var chair = PlaceChair(new Vector3(-2, 0, 2));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+
+            // Selected, then dragged to 0.4 m off the wall's middle: its back is put against the wall's face (the wall 0.15 m thick, the chair 1 m deep).
+            Touch(chair);
+            Touch(chair, new Vector3(-2, 0, 0.4f));
+            Assert.Same(wall, chair.SnappedParent);
+            Assert.Equal(0.575f, chair.transform.position.z, 2);
+            Assert.True(wall.ObjectConnected(chair));
+            OnServerSoon(() => Attributes(m_App, Token, chair).Contains(wall.UniqueId));
+        }
+
+        [Fact]
+        public void AWallsEndDraggedNearAnotherWallsEndSnapsOntoItAndStaysLinked()
+        {
+            EditorTests.CloseFloor();
+            EditorTests.Capture(m_App, "Linked", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3));
+            Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            var walls = UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Where(n => n.ControllerType == "Wall").ToList();
+            BaseNodeController Wall(float x, float z) => walls.Single(w => Vector3.Distance(w.transform.position, new Vector3(x, w.transform.position.y, z)) < 0.1f);
+            BaseMorphMarkerNodeController End(BaseNodeController wall) => wall.MorphMarkers.Single(m => Math.Abs(m.transform.position.x) < 0.1f);
+            BaseNodeController first = Wall(-2, 0), last = Wall(-2, 3);
+            Host.Run(() => !first.NodeSyncComponent.Node.IsLocal, 20);
+
+            // The first wall selected, and its open end's marker dragged 10 cm off the last wall's open end and let go.
+            Touch(first);
+            var end = End(first);
+            Touch(end, new Vector3(0.1f, 0, 3));
+            Assert.Equal(End(last).transform.position, end.transform.position);
+            Assert.True(end.GetLinkedMarkers().ContainsValue(End(last)) && End(last).GetLinkedMarkers().ContainsValue(end));
+            OnServerSoon(() => Math.Abs(Vector((string)OnServer("assets").Single(a => (string)a["id"] == first.UniqueId)["scale"]).x - 5) < 0.01f);
+        }
+
+        [Fact]
         public void TheMenuBarsCameraMenuSlidesUpAndClosesWhenTheWifiMenuOpens()
         {
             OpenFloor();

@@ -651,7 +651,7 @@ namespace Program.Tests
             Touch(chair);
             Touch(chair, new Vector3(-2, 0, 0.4f));
             Assert.Same(wall, chair.SnappedParent);
-            Assert.Equal(0.575f, chair.transform.position.z, 2);
+            Assert.InRange(chair.transform.position.z, 0.57f, 0.58f);
             Assert.True(wall.ObjectConnected(chair));
             OnServerSoon(() => Attributes(m_App, Token, chair).Contains(wall.UniqueId));
         }

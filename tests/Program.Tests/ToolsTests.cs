@@ -668,7 +668,8 @@ namespace Program.Tests
             BaseNodeController first = Wall(-2, 0), last = Wall(-2, 3);
             Host.Run(() => !first.NodeSyncComponent.Node.IsLocal, 20);
 
-            // The first wall selected, and its open end's marker dragged 10 cm off the last wall's open end and let go.
+            // The first wall selected, and its open end's marker dragged 10 cm off the last wall's open end and let go: the end takes
+            // the other's place, the two are linked, and the wall, now 5 m across the room, is saved.
             Touch(first);
             var end = End(first);
             Touch(end, new Vector3(0.1f, 0, 3));

@@ -505,7 +505,8 @@ namespace Program.Tests
             var tabs = Enumerable.Range(0, 4).Select(i => frame.transform.Find("Tab" + i).gameObject).ToArray();
 
             Touch(wifi);
-            Host.Run(() => !tabs[1].activeSelf);
+            // The tap's own messages handled first.
+            EngineLoop.RunUntil(() => false, 1);
             Assert.Equal(new[] { true, false, true, false }, tabs.Select(t => t.activeSelf));
             frame.OnWifiSettings();
             Host.Run(() => Math.Abs(((RectTransform)frame.transform.Find("Frame")).anchoredPosition.y - 150) < 0.5f);

@@ -378,7 +378,7 @@ namespace Program.Tests
             foreach (var at in new[] { new Vector3(-3, 0, -2), new Vector3(3, 0, -2), new Vector3(3, 0, 2), new Vector3(-3, 0, 2) })
             {
                 var screen = touch.ViewingCamera.WorldToScreenPoint(at);
-                touch.DoubleTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera) { TouchTag = "Floor" };
+                touch.DoubleTapInfo = new TouchInfo(0, new Vector2(screen.x, screen.y), touch.ViewingCamera);
                 WallTracing.Instance.ManageWalls(WallType.Wall);
             }
             UnityEngine.Object.FindObjectOfType<ScaleCalculator>().ToggleAnnotations();
@@ -506,7 +506,8 @@ namespace Program.Tests
             var tabs = Enumerable.Range(0, 4).Select(i => frame.transform.Find("Tab" + i).gameObject).ToArray();
 
             Touch(wifi);
-            Host.Run(() => !tabs[1].activeSelf);
+            // The tap's own messages handled first.
+            EngineLoop.RunUntil(() => false, 1);
             Assert.Equal(new[] { true, false, true, false }, tabs.Select(t => t.activeSelf));
             frame.OnWifiSettings();
             Host.Run(() => Math.Abs(((RectTransform)frame.transform.Find("Frame")).anchoredPosition.y - 150) < 0.5f);
@@ -636,6 +637,47 @@ namespace Program.Tests
             BasicContext.SendMessageImmediate("UnSnap", door.UniqueId, peer);
             Assert.False(door.IsSnapped);
             Assert.False(wall.ObjectConnected(door));
+        }
+
+        [Fact]
+        public void AChairDraggedNearACapturedWallSnapsToItsFaceAndKeepsItOnTheServer()
+        {
+            EditorTests.CloseFloor();
+            EditorTests.Capture(m_App, "Snapped", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
+            Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            var wall = UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Single(n => n.ControllerType == "Wall" && Math.Abs(n.transform.position.z) < 0.1f);
+            var chair = PlaceChair(new Vector3(-2, 0, 2));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+
+            // Selected, then dragged to 0.4 m off the wall's middle: its back is put against the wall's face (the wall 0.15 m thick, the chair 1 m deep).
+            Touch(chair);
+            Touch(chair, new Vector3(-2, 0, 0.4f));
+            Assert.Same(wall, chair.SnappedParent);
+            Assert.InRange(chair.transform.position.z, 0.57f, 0.58f);
+            Assert.True(wall.ObjectConnected(chair));
+            OnServerSoon(() => Attributes(m_App, Token, chair).Contains(wall.UniqueId));
+        }
+
+        [Fact]
+        public void AWallsEndDraggedNearAnotherWallsEndSnapsOntoItAndStaysLinked()
+        {
+            EditorTests.CloseFloor();
+            EditorTests.Capture(m_App, "Linked", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3));
+            Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            var walls = UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Where(n => n.ControllerType == "Wall").ToList();
+            BaseNodeController Wall(float x, float z) => walls.Single(w => Vector3.Distance(w.transform.position, new Vector3(x, w.transform.position.y, z)) < 0.1f);
+            BaseMorphMarkerNodeController End(BaseNodeController wall) => wall.MorphMarkers.Single(m => Math.Abs(m.transform.position.x) < 0.1f);
+            BaseNodeController first = Wall(-2, 0), last = Wall(-2, 3);
+            Host.Run(() => !first.NodeSyncComponent.Node.IsLocal, 20);
+
+            // The first wall selected, and its open end's marker dragged 10 cm off the last wall's open end and let go: the end takes
+            // the other's place, the two are linked, and the wall, now 5 m across the room, is saved.
+            Touch(first);
+            var end = End(first);
+            Touch(end, new Vector3(0.1f, 0, 3));
+            Assert.Equal(End(last).transform.position, end.transform.position);
+            Assert.True(end.GetLinkedMarkers().ContainsValue(End(last)) && End(last).GetLinkedMarkers().ContainsValue(end));
+            OnServerSoon(() => Math.Abs(Vector((string)OnServer("assets").Single(a => (string)a["id"] == first.UniqueId)["scale"]).x - 5) < 0.01f);
         }
 
         [Fact]

@@ -1355,7 +1355,6 @@ namespace DraraVel
                 Instance.Messenger.SendNetworkMessage(
                     "NetworkPlayerConnected",
                     "",
-                    "",
                     BasicContext.LocalClientID,
                     BasicContext.SettingsManager.ServerIpAddress,
                     BasicContext.SettingsManager.ServerPort,
@@ -1392,7 +1391,6 @@ namespace DraraVel
             Instance.Messenger.SendInitNetworkMessage(
                 "NetworkPlayerConnected",
                 "",
-                "",
                 BasicContext.LocalClientID,
                 BasicContext.SettingsManager.ServerIpAddress,
                 BasicContext.SettingsManager.ServerPort,
@@ -1428,6 +1426,8 @@ namespace DraraVel
                 if (IsPeer)
                 {
                     IsServerInitComplete = true;
+                    // A peer is known to the others by the id it announces itself with.
+                    LocalPlayerNetworkID = BasicContext.LocalClientID;
                 }
 
                 if (OnServerConnectEvent != null)
@@ -1439,7 +1439,6 @@ namespace DraraVel
 
                 Instance.Messenger.SendInitNetworkMessage(
                     "NetworkPlayerConnected",
-                    "",
                     "",
                     BasicContext.LocalClientID,
                     BasicContext.SettingsManager.ServerIpAddress,

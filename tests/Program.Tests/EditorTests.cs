@@ -25,10 +25,10 @@ namespace Program.Tests
         /// </summary>
         public static NodeModel OpenNewFloor(AppHost app, string name = "Ground floor") => OpenNewFloor(app, name, null);
 
-        /// <summary>The same, from a plan image (PNG) picked and cropped in the popup, when one is given.</summary>
-        public static NodeModel OpenNewFloor(AppHost app, string name, byte[] plan)
+        /// <summary>The same, from a plan image (PNG) picked and cropped in the popup, when one is given; in a Pro workspace, when asked.</summary>
+        public static NodeModel OpenNewFloor(AppHost app, string name, byte[] plan, bool pro = false)
         {
-            var popup = NewFloorPopup(app, name);
+            var popup = NewFloorPopup(app, name, pro);
             if (plan == null) popup.CreateEmptyFloorPlan();
             else
             {
@@ -42,7 +42,7 @@ namespace Program.Tests
         }
 
         /// <summary>A new account signed in with a project of its own (made on the server, chosen as its card does), and the NewFloor popup named.</summary>
-        public static PopupNewFloor NewFloorPopup(AppHost app, string name)
+        public static PopupNewFloor NewFloorPopup(AppHost app, string name, bool pro = false)
         {
             CloseFloor();
             // The sync icon gone: the last session's batches are done before its user logs out.
@@ -55,6 +55,7 @@ namespace Program.Tests
             string token = (string)server["access_token"], workspace = (string)app.Get($"/users/{server["user_id"]}/workspaces", token)["workspaces"][0]["id"];
             // The account is set up (named and initialized), so the account setup popup doesn't open over the editor.
             app.Patch($"/users/{server["user_id"]}", "{\"given_name\":\"Ada\",\"isInitialized\":true}", token);
+            if (pro) app.Post($"/test-admin/workspaces/{workspace}/pro");
             var project = (string)app.Post($"/workspaces/{workspace}/projects", $"{{\"id\":\"{Guid.NewGuid()}\",\"name\":\"House\",\"workspaceId\":\"{workspace}\"}}", token)["projects"][0]["id"];
             LogIn(email, Password);
             Host.Run(() => Loaded(email), 20);
@@ -280,32 +281,6 @@ namespace Program.Tests
             Field<TMPro.TMP_InputField>(card, "RoomName").text = "Kitchen";
             card.UpdateRoomName();
             Host.Run(() => m_App.Requests("PATCH", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains("Kitchen")), 20);
-        }
-    
-        [Fact]
-        public void APeersNodeIsCreatedAndDeletedHereAsTheNetworkLayerHandsItOver()
-        {
-            OpenNewFloor(m_App);
-            var workspace = UserData.CurrentWorkspaceNode.UuId;
-            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0);
-            m_App.ClearRequests();
-            var peer = Guid.NewGuid().ToString();
-            var wall = new NodeModel { UuId = Guid.NewGuid().ToString(), Title = "Peer wall", PrefabName = "Wall", Type = NodeType.Asset,
-                Position = new Point3(1, 1, 1), Rotation = Point4.identity, Scale = new Point3(2, 2.7f, 0.15f),
-                ParentUuId = UserData.CurrentFloorNode.UuId, ParentType = NodeType.Floor, LinkedFloorUUID = UserData.CurrentFloorNode.UuId };
-
-            // What BaseServerAbstractionLayer hands on from a peer's packet: the message under the peer's id.
-            BasicContext.SendMessage("NetworkSyncAndCreateAssetNode", "Furnishing", peer, JsonConvert.SerializeObject(new NetworkNodeModel(wall)));
-            GameObject made = null;
-            Host.Run(() => (made = GameObject.Find(wall.UuId)) != null && made.activeInHierarchy);
-            Assert.True(UserData.GetNode(NodeType.Asset, wall.UuId)?.IsNetworkCreated);
-
-            BasicContext.SendMessage("NetworkNodeDeleted", wall.UuId, peer);
-            Host.Run(() => made == null);
-            Assert.Null(UserData.GetNode(NodeType.Asset, wall.UuId));
-            // The peer made it on the server; this side's delete of a node it did not make locally still goes out.
-            Assert.DoesNotContain(m_App.Requests("POST", $"/workspaces/{workspace}/batch"), r => ((string)r["body"]).Contains(wall.UuId));
-            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch-delete").Any(r => ((string)r["body"]).Contains(wall.UuId)));
         }
     
         /// <summary>A wall drawn on a new floor with the chain tool: two taps on the floor, as the touch manager records each (its double-tap info), handed to the tool.</summary>

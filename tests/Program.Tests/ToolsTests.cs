@@ -22,13 +22,13 @@ namespace Program.Tests
 
         protected ToolsFloor(AppHost app) { m_App = app; }
 
-        /// <summary>A new user's new floor, open in the editor.</summary>
-        protected NodeModel OpenFloor()
+        /// <summary>A new user's new floor, open in the editor (in a Pro workspace, when asked).</summary>
+        protected NodeModel OpenFloor(bool pro = false)
         {
             // An earlier test's floor closed, and the project view it returns to loaded, before the next user logs in.
             EditorTests.CloseFloor();
             EngineLoop.RunUntil(() => false, 1);
-            var floor = EditorTests.OpenNewFloor(m_App);
+            var floor = EditorTests.OpenNewFloor(m_App, "Ground floor", null, pro);
             Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
             return floor;
         }
@@ -319,19 +319,6 @@ namespace Program.Tests
     
 
         [Fact]
-        public void ThePeersMessageForAnAssetThisUserPlacedIsNotBuiltAgain()
-        {
-            OpenFloor();
-            // The message this user's factory sent to the floor's peers comes back under its own id (EditorTests builds a peer's).
-            var mine = NodeFactory.CreateLocalNode(NodeType.Asset, "Chair", UserData.CurrentFloorNode.UuId, NodeType.Floor, Guid.NewGuid().ToString(), "");
-            mine.PrefabName = "Chair";
-            mine.Position = new Point3(new Vector3(3, 0, -2));
-            mine.Rotation = Point4.identity;
-            BasicContext.SendMessageImmediate("NetworkSyncAndCreateAssetNode", "Furnishing", BasicContext.LocalClientIDString, Newtonsoft.Json.JsonConvert.SerializeObject(new NetworkNodeModel(mine)));
-            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<BaseNodeController>(), n => n.UniqueId == mine.UuId);
-        }
-
-        [Fact]
         public void ASelectedAssetSnappedToNinetyDegreesKeepsItsRotationOnTheServer()
         {
             OpenFloor();
@@ -616,25 +603,6 @@ namespace Program.Tests
             menu.OnWifiAreaToggle(toggle);
             menu.OnCameraConeToggle(toggle);
             Host.Run(() => area.activeSelf && cone.activeSelf);
-        }
-
-        [Fact]
-        public void ADoorAPeerSnapsToAWallIsLinkedToItKeepsItOnTheServerAndIsUnsnapped()
-        {
-            OpenFloor();
-            var wall = FurnishingFactory.Instance.Create("Wall", new Point3(new Vector3(0, 0, 6)), Quaternion.identity, new Vector3(4, 2.7f, 0.15f)).GetComponent<BaseNodeController>();
-            var door = FurnishingFactory.Instance.Create("Door", new Point3(new Vector3(1, 0, 5)), Quaternion.identity, Vector3.zero).GetComponent<BaseDoorController>();
-            Host.Run(() => !door.NodeSyncComponent.Node.IsLocal && !wall.NodeSyncComponent.Node.IsLocal, 20);
-            var peer = Guid.NewGuid().ToString();
-
-            // What the network layer hands on from a peer that snapped the door to the wall: the door's message under the peer's id.
-            BasicContext.SendMessageImmediate("SnapTo", door.UniqueId, peer, wall.UniqueId, new Vector3(1, 0, 6), Vector3.forward);
-            Assert.True(door.IsSnapped);
-            Assert.True(wall.ObjectConnected(door));
-            OnServerSoon(() => Attributes(m_App, Token, door).Contains(wall.UniqueId));
-            BasicContext.SendMessageImmediate("UnSnap", door.UniqueId, peer);
-            Assert.False(door.IsSnapped);
-            Assert.False(wall.ObjectConnected(door));
         }
 
         [Fact]

@@ -41,7 +41,7 @@ namespace Program.Tests
             return UserData.CurrentFloorNode;
         }
 
-        /// <summary>A new account signed in with a project of its own (made on the server, chosen as its card does), and the NewFloor popup named.</summary>
+        /// <summary>A new account signed in with a project of its own (made on the server, chosen as its card does), and the NewFloor popup named; its workspace made Pro by the server's test route, when asked.</summary>
         public static PopupNewFloor NewFloorPopup(AppHost app, string name, bool pro = false)
         {
             CloseFloor();

@@ -309,6 +309,33 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AProductAssignedToAWallReachesTheServerThoughItsFirstSendingWaitsOnALostConnection()
+        {
+            Floor();
+            var lamp = NewProduct("Desk lamp");
+            var wall = BaseNodeController.BaseNodes.Last(n => n.TemplateName == "Wall");
+            var lost = Field<PopupLostConnection>(DesignWithBubblesService.Instance, "LostConnectionPopup");
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", new object[] { "NodeProducts", wall });
+            var products = Popup<NodeProducts>();
+            products.OnAddProduct();
+            AddInAssignPopup("Desk lamp");
+            // The server out of reach as the wall is sent (a second later); the timed save runs while its popup waits.
+            m_App.Post("/test-admin/unavailable?on=true");
+            Host.Run(() => lost.gameObject.activeSelf);
+            var saved = false;
+            BasicContext.AddMessageListener((f, p) => saved = true, "SaveAllNodes");
+            Host.Run(() => saved);
+            m_App.Post("/test-admin/unavailable?on=false");
+            lost.RunRetryTask();
+
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            ToolsTests.OnServerSoon(() => ToolsTests.Attributes(m_App, token, wall).Contains(lamp));
+            products.OnClose();
+            Host.Run(() => Object.FindObjectOfType<NodeProducts>() == null && !lost.gameObject.activeSelf);
+            RemoveProduct(lamp);
+        }
+
+        [Fact]
         public void AProductSetIsAssignedToAWall()
         {
             Floor();

@@ -717,6 +717,7 @@ namespace RestIntegration
                     }
 
                     CAPIHelper.GetEntityData(node.PatchFields, node, ref batchBaseEntity);
+                    node.IsLocal = false;
                     nodeCount++;
                 }
             }
@@ -780,6 +781,8 @@ namespace RestIntegration
                     // entity each patch targets.
                     if (!node.PatchFields.Contains(NodeField.UUID)) node.PatchFields.Add(NodeField.UUID);
                     CAPIHelper.GetEntityData(node.PatchFields, node, ref entityForBatch);
+                    // Sent: a change made from here on marks the node again.
+                    node.IsPatch = false;
                     nodeCount++;
                 }
             }
@@ -1515,7 +1518,9 @@ namespace RestIntegration
                 {
                     UserData.AddLocalNode(node);
                 }
-                else
+                // A node changed after its request was sent keeps its newer state and its pending
+                // patch.
+                else if (!localNode.isPatch)
                 {
                     // Walk down field members
                     foreach (var field in node.GetType().GetFields())

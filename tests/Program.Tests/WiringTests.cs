@@ -204,6 +204,8 @@ namespace Program.Tests
             row.OnPathNameChange();
             Assert.True(segment.IsOnPath(name.Replace("Drop", "Riser B")));
             Assert.Equal("Riser B", Run.GetRunByID(run.id).PrettyPathName);
+            // The segment's new path name and the run's are stored.
+            Host.Run(() => Stored(segment.UniqueId) != null && new[] { segment, run.node }.All(n => ToolsTests.Attributes(m_App, m_Token, n).Contains("Riser B")), 20);
 
             row.OnRemovePath();
             Host.Run(() => Row("Riser B") == null);
@@ -220,20 +222,30 @@ namespace Program.Tests
             var toolbar = WiringToolbar();
             var segment = Segment(0, 0, 0);
             NewPath("Riser", segment);
-            var run = Run.CreateRun("Feed C", WiringData.DefaultRunType.id, "");
-
-            // The toolbar's path list, then the path tools' runs button.
             var paths = Field<TMPro.TMP_Dropdown>(toolbar, "PathDropdown");
             Host.Run(() => paths.options.Any(o => o.text == "Riser"));
+            var run = Run.CreateRun("Feed C", WiringData.DefaultRunType.id, "");
+            // The server out of reach as the new run is sent (a second later): the run is added to the path while its popup waits.
+            var lost = Field<RestIntegration.PopupLostConnection>(DesignWithBubblesService.Instance, "LostConnectionPopup");
+            m_App.Post("/test-admin/unavailable?on=true");
+            Host.Run(() => lost.gameObject.activeSelf);
+
+            // The toolbar's path list, then the path tools' runs button.
             paths.value = paths.options.FindIndex(o => o.text == "Riser");
             toolbar.OnSelectedPathChange();
             toolbar.GetComponentInChildren<PathToolbar>(true).OnEditRuns();
             var row = Popup<ListRunAssignments>().GetComponentsInChildren<RunItem>().Single(r => Field<TMPro.TMP_InputField>(r, "RunName").text == "Feed C");
             row.OnAddRunToPath();
             row.GetComponentInParent<UIPopup>().CloseMe();
+            var saved = false;
+            BasicContext.AddMessageListener((f, p) => saved = true, "SaveAllNodes");
+            Host.Run(() => saved);
+            m_App.Post("/test-admin/unavailable?on=false");
+            lost.RunRetryTask();
             CloseToolbar();
             Assert.Equal("Riser", Run.GetRunByID(run.id).PrettyPathName);
-            Host.Run(() => Stored(run.id)?["attributesString"]?.ToString() == run.node.NodeSyncComponent.Node.attributesString, 20);
+            Host.Run(() => Stored(run.id) != null && ToolsTests.Attributes(m_App, m_Token, run.node).Contains("Riser"), 20);
+            Host.Run(() => !lost.gameObject.activeSelf);
         }
 
         [Fact]

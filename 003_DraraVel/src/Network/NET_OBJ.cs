@@ -116,7 +116,8 @@ namespace DraraVel.Network
 					return true;
 				}
 
-				if (!object.Equals(PropertyDictionary[key], value))
+				// A collection changed in place is the stored object itself: it counts as changed.
+				if (value is System.Collections.ICollection || !object.Equals(PropertyDictionary[key], value))
 				{
 					PropertyDictionary[key] = value;
 					SerializeObjectProperties();

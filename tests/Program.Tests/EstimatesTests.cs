@@ -467,24 +467,44 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ARoomsDrywallPickedInThePropertiesPanelIsSetOnTheRoom()
+        public void ARoomsDrywallPickedInThePropertiesPanelIsStoredOnTheRoomAndShownWhenTheFloorOpensAgain()
         {
             Captured(m_App, "Flat", new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3), new Vector3(0, 0, 0));
             // The menu bar's rooms toggle, and what the touch manager sends for a touch on the room found.
-            var menu = Object.FindObjectOfType<MenuBar>();
-            Field<UnityEngine.UI.Toggle>(menu, "RoomsToggle").isOn = true;
-            menu.OnRoomsToggle();
-            RoomController room = null;
-            Host.Run(() => (room = Object.FindObjectOfType<RoomController>()) != null && !room.RoomNode.IsLocal, 20);
-            BasicContext.SendMessageImmediate("SELECT_OBJECT", room.UniqueId, "TouchManager", "", "Untagged", room.gameObject, room.transform.position, Vector2.zero);
-            Bubbles_ME_UI.UIManager.Instance.ShowProperties();
+            RoomController Room()
+            {
+                var menu = Object.FindObjectOfType<MenuBar>();
+                Field<UnityEngine.UI.Toggle>(menu, "RoomsToggle").isOn = true;
+                menu.OnRoomsToggle();
+                RoomController room = null;
+                Host.Run(() => (room = Object.FindObjectOfType<RoomController>()) != null && !room.RoomNode.IsLocal, 20);
+                BasicContext.SendMessageImmediate("SELECT_OBJECT", room.UniqueId, "TouchManager", "", "Untagged", room.gameObject, room.transform.position, Vector2.zero);
+                Bubbles_ME_UI.UIManager.Instance.ShowProperties();
+                return room;
+            }
+            var room = Room();
             var batch = $"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/batch";
             var patches = m_App.Requests("PATCH", batch).Length;
 
+            const string fiveEighths = "c61d72bb-d34d-5567-b688-e9153b2d69c9";
             PickOption("Drywall", "5/8 in");
-            Assert.Contains("c61d72bb-d34d-5567-b688-e9153b2d69c9", room.GetObjectProperty("Settings", ""));
-            // The room's node goes to the server (its attributes don't: a room's property change only marks it dirty, and nothing pushes a room's properties).
-            ToolsTests.OnServerSoon(() => m_App.Requests("PATCH", batch).Skip(patches).Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId)));
+            Assert.Contains(fiveEighths, room.GetObjectProperty("Settings", ""));
+            // The room's PATCH holds it in its attributes.
+            ToolsTests.OnServerSoon(() => m_App.Requests("PATCH", batch).Skip(patches).Any(r => ((string)r["body"]).Contains(room.RoomNode.UuId) && ((string)r["body"]).Contains(fiveEighths)));
+            Popup<Properties.Properties>().OnClose();
+            Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);
+
+            // The floor closed and opened again from its card: the room's panel shows the option.
+            EditorTests.CloseFloor();
+            FloorCard card = null;
+            Host.Run(() => (card = Object.FindObjectsOfType<FloorCard>().FirstOrDefault(c => c.Node?.Title == "Flat")) != null);
+            card.CheckNodeExists();
+            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && BubblesAppManager.IsMEActive && UserData.CurrentFloorNode?.Title == "Flat", 30);
+            Room();
+            ConfigDropdown row = null;
+            Host.Run(() => (row = Popup<Properties.Properties>().GetComponentsInChildren<ConfigDropdown>().FirstOrDefault(r => Field<TMP_Text>(r, "Name").text == "Drywall")) != null);
+            var dropdown = Field<TMP_Dropdown>(row, "Dropdown");
+            Assert.StartsWith("5/8 in", dropdown.options[dropdown.value].text);
             Popup<Properties.Properties>().OnClose();
             Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);
         }

@@ -220,6 +220,8 @@ namespace Estimates
             if (Room != null)
             {
                 RoomCtrl.SetObjectProperty<string>("Settings", resultData, true);
+                // The room's stored attributes, as the properties panel writes a room's name.
+                Room.attributesString = resultData;
                 if (RoomCtrl.NodeSyncComponent != null)
                 {
                     RoomCtrl.NodeSyncComponent.UpdateNodeData();

@@ -1,4 +1,4 @@
-// The start: what the catalogue, shopping and competition parts of the app add to the scenes (the catalogue popup, the catalogue and purchase managers, the chairs "see it now" places, the design board's line items, the competition cards, panel and popups).
+// The start: what the catalogue, shopping and competition parts of the app add to the scenes (the catalogue popup, the catalogue and purchase managers, the chairs and furniture sets "see it now" places, the design board's line items, the competition cards, panel and popups).
 using System.Collections.Generic;
 using System.Linq;
 using FendaTo.Framework;
@@ -44,6 +44,9 @@ namespace Start
 					chair.GetComponent<Bubbles_ME.CollisionEffects>().StaticBubbles = new[] { Part<Bubbles_ME.BubbleMarker>(chair.transform, "Bubble", b => b.gameObject.AddComponent<RestIntegration.NodeSync>()) };
 					FurnishingFactory.Instance.Furnishings.Add(chair);
 				}
+				// The furniture sets "see it now" places, each named by its set's id: a group of those chairs, side by side.
+				foreach (var (set, items) in new[] { ("SofaSet", new[] { "Chair_Large", "Chair_Medium", "Chair_Small" }), ("DiningSet", new[] { "Chair_Small", "Chair_Small", "Chair_Small", "Chair_Small" }) })
+					FurnishingFactory.Instance.Furnishings.Add(Part<FurnishingGroup>(null, set, g => g.Items = items.Select((item, i) => new Bubbles_ME.FurnishingGroupItemModel { Name = item, Position = new Vector3(i, 0, 0), Rotation = Quaternion.identity }).ToList()).gameObject);
 			};
 			area.Main += () =>
 			{

@@ -87,7 +87,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheDesignBoardListsTheFloorsBubblesWithTheTotalAndBuyNow()
+        public void TheDesignBoardListsTheBubblesAtTheirPricesAndItsBuyNowMakesTheirCartWhoseCheckoutOpensUnpaid()
         {
             // A floor captured as one room: its board has the total and Buy Now, and no rows yet.
             typeof(EditorTests).GetMethod("Capture", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { m_App, "Flat", new[] { Vector3.zero, new Vector3(4, 0, 0), new Vector3(4, 0, 3), new Vector3(0, 0, 3), Vector3.zero } });
@@ -96,34 +96,47 @@ namespace Program.Tests
             var board = Popup<DesignBoard>();
             Assert.Empty(board.GetComponentsInChildren<LineItem>());
             Assert.Equal(0f.ToString("C2"), board.GetComponentInChildren<ProjectedTotal>().TMPTotal.text);
-            Assert.NotNull(board.GetComponentInChildren<BuyNow>());
             board.OnClose();
             Host.Run(() => board == null);
 
-            // A chair seen in it: a row for its bubble.
-            var chair = SeeItNow("1002");
+            // Two chairs seen in it: a row for each one's bubble at its price (the sale price for the one on sale), and their total.
+            var chairs = new[] { SeeItNow("1001"), SeeItNow("1003") };
             ui.Popup_DesignBoard();
             board = Popup<DesignBoard>();
-            Assert.Equal(new[] { UserData.GetNode(chair.Children[0]).Title }, board.GetComponentsInChildren<LineItem>().Select(r => r.TMPName.text));
+            Assert.Equal(new[] { 69, 349 }, chairs.Select(c => c.Budget));
+            Assert.Equal(chairs.Select(c => (UserData.GetNode(c.Children[0]).Title, c.Budget.ToString("C2"))), board.GetComponentsInChildren<LineItem>().Select(r => (r.TMPName.text, r.TMPPrice.text)));
+            Assert.Equal(418f.ToString("C2"), board.GetComponentInChildren<ProjectedTotal>().TMPTotal.text);
+
+            // Buy Now: the vendor's cart holds both, and its checkout page opens, unpaid.
+            m_App.ClearRequests();
+            board.GetComponentInChildren<BuyNow>().OnClick();
+            Host.Run(() => Application.OpenedURLs.Any(u => u.Contains("/vendor/ixririx/checkout/")));
+            Assert.Equal("6f1c2a9e-3b7d-4e15-9a0c-1d2e3f405162", (string)m_App.Requests("POST", "/vendor/ixririx/carts").Single()["headers"]["x-site-region"]);
+            var cart = m_App.Get("/vendor/ixririx/carts/" + Application.OpenedURLs.Last().Split('/').Last());
+            Assert.Equal(new[] { "1001", "1003" }, cart["items"]["active"].AsArray().Select(i => (string)i["product"]["sku"]).OrderBy(x => x));
+            Assert.Equal("unpaid", (string)cart["status"]);
             board.OnClose();
             EditorTests.CloseFloor();
         }
 
         [Fact]
-        public void ACartOfTheBubblesProductsIsMadeAtTheVendorAndItsCheckoutOpensUnpaid()
+        public void SeeItNowForAFurnitureSetPlacesItsItemsBesideTheGoldenBubble()
         {
-            m_App.SignedIn();
-            m_App.ClearRequests();
-            // What CatalogManager.VendorPurchase sends for Buy Now: the vendor, then each product in the cart.
-            BasicContext.SendMessage("PurchaseManagerCreateCart", "", "", "IXRIRIX,1001,1004");
-            Host.Run(() => Application.OpenedURLs.Any(u => u.Contains("/vendor/ixririx/checkout/")));
-
-            var post = m_App.Requests("POST", "/vendor/ixririx/carts").Single();
-            Assert.Equal("6f1c2a9e-3b7d-4e15-9a0c-1d2e3f405162", (string)post["headers"]["x-site-region"]);
-            var uuid = Application.OpenedURLs.Last().Split('/').Last();
-            var cart = m_App.Get("/vendor/ixririx/carts/" + uuid);
-            Assert.Equal(new[] { "1001", "1004" }, cart["items"]["active"].AsArray().Select(i => (string)i["product"]["sku"]));
-            Assert.Equal("unpaid", (string)cart["status"]);
+            EditorTests.OpenNewFloor(m_App);
+            BasicContext.SendMessage("ShowPopup", "Catalog");
+            var catalog = Popup<PopupCatalog>();
+            CatalogProduct card = null;
+            Host.Run(() => (card = catalog.GroupParent.GetComponentsInChildren<CatalogProduct>().FirstOrDefault(p => p.Product.Id == "SofaSet")) != null);
+            card.SeeItNowClick();
+            NodeModel[] items = null;
+            Host.Run(() => (items = UserData.MENodes[NodeType.Asset].Values.Where(n => n.PrefabName.StartsWith("Chair_")).ToArray()).Length == 3 && items.All(i => UserData.GetNode(i.Children[0])?.CatalogProduct != null) && catalog == null);
+            // Each of the set's chairs, side by side from the golden bubble, its bubble carrying its product at its price.
+            var golden = BubbleFactory.Instance.GoldenBubble.transform;
+            Assert.Equal(new[] { "Chair_Large", "Chair_Medium", "Chair_Small" }, items.Select(i => i.PrefabName));
+            Assert.Equal(new[] { "Solna Lounge Chair", "Ekby Armchair", "Lund Side Chair" }, items.Select(i => UserData.GetNode(i.Children[0]).CatalogProduct.Name));
+            Assert.Equal(new[] { 549, 349, 69 }, items.Select(i => UserData.GetNode(i.Children[0]).Budget));
+            Assert.Equal(new[] { 0f, 1f, 2f }, items.Select(i => (float)System.Math.Round(golden.InverseTransformPoint(i.NodeSync.transform.position).x, 3)));
+            EditorTests.CloseFloor();
         }
 
         [Fact]

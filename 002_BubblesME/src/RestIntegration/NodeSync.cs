@@ -110,6 +110,8 @@ namespace RestIntegration
                     bubble.Rotation = Point4.identity;
                     bubble.MyBubbleType = SmartIconType.Design;
                     bubble.BubbleLocationCategory = SmartIconLocationCategory.None;
+                    // The advice bubble carries the budget its asset was given before this init.
+                    bubble.Budget = node.Budget;
                     // Bubbles take the parent's local or network flags, so they are registered in
                     // the same UserData collection as the parent.
                     bubble.IsLocal = node.IsLocal;

@@ -717,6 +717,7 @@ namespace RestIntegration
                     }
 
                     CAPIHelper.GetEntityData(node.PatchFields, node, ref batchBaseEntity);
+                    // Sent: a change made from here on is a patch.
                     node.IsLocal = false;
                     nodeCount++;
                 }

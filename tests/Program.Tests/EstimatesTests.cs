@@ -119,7 +119,8 @@ namespace Program.Tests
         [Fact]
         public void TheEstimateSummaryListsEachOptionAndSavesAnOptionsPricesOnTheFloor()
         {
-            var floor = Floor();
+            // A floor of its own: the other tests pick other options for the class floor's walls.
+            var floor = s_Floor = Captured(m_App);
             Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowEstimateMaterials();
             var summary = Popup<EstimateMaterials>();
             MaterialGroupItem[] rows = null;

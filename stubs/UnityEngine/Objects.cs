@@ -541,6 +541,21 @@ namespace UnityEngine
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) yield return f;
 		}
 
+		// The stand-in's own components and classes hold in their fields what the engine keeps for them.
+		static bool Engine(FieldInfo f) => f.DeclaringType.Assembly == typeof(Object).Assembly;
+
+		// What Unity serializes of a script: public or [SerializeField] fields, not [NonSerialized] or readonly, of a serializable type.
+		static bool Serialized(FieldInfo f) => (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsDefined(typeof(NonSerializedAttribute), true) && !f.IsInitOnly && SerializableType(f.FieldType, false);
+
+		static bool SerializableType(Type t, bool inCollection)
+		{
+			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+			if (t.IsArray) return !inCollection && t.GetArrayRank() == 1 && SerializableType(t.GetElementType(), true);
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return !inCollection && SerializableType(t.GetGenericArguments()[0], true);
+			if (typeof(Delegate).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface || t.IsPointer || (t.Namespace ?? "").StartsWith("System")) return false;
+			return (t.IsValueType && t.Assembly == typeof(Object).Assembly) || t.IsDefined(typeof(SerializableAttribute), false);
+		}
+
 		internal static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
 		{
 			var scene = SceneManager.SceneForNewObjects;
@@ -577,11 +592,47 @@ namespace UnityEngine
 			foreach (var (src, dst) in pending) CopyFields(src, dst, map);
 		}
 
+		// As Unity's Instantiate: the copy was constructed (its field initializers ran), then gets the original's serialized fields.
 		internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
 		{
+			foreach (var f in Fields(src.GetType())) CopyField(f, src, dst, map, 0);
+		}
+
+		static void CopyField(FieldInfo f, object src, object dst, Dictionary<Object, Object> map, int depth)
+		{
+			if (!Engine(f)) { if (Serialized(f)) f.SetValue(dst, Copy(f.GetValue(src), f.FieldType, map, depth)); }
 			// Collections Unity never serializes (dictionaries, sets, queues) keep the copy's own, from its initializer.
-			foreach (var f in Fields(src.GetType()))
-				if (!(f.GetValue(src) is IEnumerable e) || e is Object || e is string || e is IList) f.SetValue(dst, Remap(f.GetValue(src), map));
+			else if (!(f.GetValue(src) is IEnumerable e) || e is Object || e is string || e is IList) f.SetValue(dst, Remap(f.GetValue(src), map));
+		}
+
+		// A serialized value as Unity's serialization copies it: by its field's type, references inside the copied tree pointing
+		// at the copies, null strings, lists and classes made empty, classes to a depth of 10; an event without its code-added listeners.
+		static object Copy(object v, Type type, Dictionary<Object, Object> map, int depth)
+		{
+			if (typeof(Object).IsAssignableFrom(type)) return v is Object o && map.TryGetValue(o, out var m) ? m : v;
+			if (type.IsPrimitive || type.IsEnum || (type.IsValueType && type.Assembly == typeof(Object).Assembly)) return v;
+			if (type == typeof(string)) return v ?? "";
+			if (type.IsArray)
+			{
+				var arr = v as Array;
+				var copy = Array.CreateInstance(type.GetElementType(), arr?.Length ?? 0);
+				for (int i = 0; i < copy.Length; i++) copy.SetValue(Copy(arr.GetValue(i), type.GetElementType(), map, depth), i);
+				return copy;
+			}
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				var list = (IList)Activator.CreateInstance(type);
+				if (v != null) foreach (var item in (IList)v) list.Add(Copy(item, type.GetGenericArguments()[0], map, depth));
+				return list;
+			}
+			if (depth >= 10) return null;
+			var made = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+			if (made is Events.UnityEventBase || v == null) return made;
+			foreach (var f in AllFields(type))
+				if (Engine(f)) f.SetValue(made, Remap(f.GetValue(v), map, depth + 1));
+				else if (Serialized(f)) f.SetValue(made, Copy(f.GetValue(v), f.FieldType, map, depth + 1));
+			return made;
 		}
 
 		static object Remap(object v, Dictionary<Object, Object> map, int depth = 0)

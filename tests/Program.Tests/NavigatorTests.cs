@@ -149,6 +149,7 @@ namespace Program.Tests
             Card<ProjectCard>("COPY of Villa");
             Assert.Equal(new[] { "COPY of Villa", "Villa" }, Server($"/workspaces/{workspace}/root-nodes")["projects"].AsArray().Select(p => (string)p["name"]).OrderBy(n => n));
             copy.OkayButton();
+            Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
 
             Card<ProjectCard>("Villa").EditProject();
             Popup<PopupEditProject>().ShowPopup_DeleteProject();

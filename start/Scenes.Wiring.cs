@@ -70,6 +70,8 @@ namespace Start
 						Set(l, "UIPopup", w.GetComponent<UIPopup>());
 						Wire(l, 1);
 					}
+					// The run types' colour picker waits hidden until a row opens it.
+					Hidden(((GameObject)ShellField(w.GetComponentInChildren<ListRunTypes>(true), "ColorPickerFrame")).transform);
 				});
 				PopupScript<FullScreenCameraFeedPopup>("FullScreenCameraPopup", p => Set(p, "_vlcStream", Stream<CanvasVLCStream>(p)));
 			};

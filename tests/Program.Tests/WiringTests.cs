@@ -112,19 +112,23 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ARunTypeMadeFromTheRunTypesListIsRenamedAndDeletedOnItsRow()
+        public void ARunTypeMadeFromTheRunTypesListIsRenamedRecolouredAndDeletedOnItsRow()
         {
             OpenFloor();
             // The toolbar's run types button opens the wiring lists on their run types frame.
             WiringToolbar().OnEditRunTypes();
             var list = Popup<ListRunTypes>();
-            list.OnCreateNewRunType();
-            var popup = Popup<PopupCreateRunType>();
-            Type(popup, "RunTypeName", "Coax");
-            popup.OnChangeRunTypeName();
-            popup.OnCreateRunType();
             RunTypeItem Row(string name) => list.GetComponentsInChildren<RunTypeItem>().SingleOrDefault(r => Field<TMPro.TMP_InputField>(r, "RunTypeName").text == name);
-            Host.Run(() => Row("Coax") != null);
+            // Each new type rebuilds the list's rows.
+            foreach (var name in new[] { "Coax", "Cat6" })
+            {
+                list.OnCreateNewRunType();
+                var popup = Popup<PopupCreateRunType>();
+                Type(popup, "RunTypeName", name);
+                popup.OnChangeRunTypeName();
+                popup.OnCreateRunType();
+                Host.Run(() => Row(name) != null && PopupManager.GetPopup("CreateRunType").InstantiatedGameObject == null);
+            }
             var id = WiringData.GetAllRunTypes().Single(t => t.name == "Coax").id;
 
             var row = Row("Coax");
@@ -134,6 +138,17 @@ namespace Program.Tests
             var reload = WiringData.UpdateRunTypes();
             Host.Run(() => reload.IsCompleted);
             Assert.Equal("Coax RG6", WiringData.GetRunTypeById(id).name);
+
+            // Its colour button opens the list's colour picker; the colour picked there is the type's when the picker closes.
+            row.OnRunTypeColorChange();
+            Host.Run(() => Shown(list, "ColorPickerFrame"));
+            Field<HSVPicker.ColorPicker>(list, "ColorPicker").CurrentColor = Color.blue;
+            list.OnColorPickerClose();
+            Host.Run(() => m_App.Requests("PATCH", "/run-types/" + id).Count() == 2);
+            reload = WiringData.UpdateRunTypes();
+            Host.Run(() => reload.IsCompleted);
+            Assert.Equal(Color.blue, ColoredStringHelper.ParseHexToColor(WiringData.GetRunTypeById(id).color));
+            Assert.Equal(Color.blue, Field<Image>(row, "RunTypeColorImage").color);
 
             row.OnDeleteRunType();
             Host.Run(() => Row("Coax RG6") == null);

@@ -166,6 +166,25 @@ namespace Program.Tests
     
 
         [Fact]
+        public void HidingALayerFromItsRowHidesItsNodesAndTheFloorKeepsItsStateOnTheServer()
+        {
+            OpenFloor();
+            var chair = PlaceChair(new Vector3(2, 0, 3));
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowLayers();
+            var panel = Popup<Layers.Layers>();
+            Layers.LayerItem row = null;
+            Host.Run(() => (row = panel.GetComponentsInChildren<Layers.LayerItem>().FirstOrDefault(i => i.Model.itemType == Layers.Layer.ItemType.AutoLayer)) != null, 20);
+            var nodes = Layers.Layer.GetNodesByLayer(row.Model.id);
+            Assert.Contains(chair, nodes);
+            // The row's hide toggle, tapped.
+            Field<UnityEngine.UI.Toggle>(row, "HideToggle").isOn = true;
+            row.OnShowItem();
+            Assert.All(nodes, n => Assert.True(n.Hidden));
+            OnServerSoon(() => Attributes(m_App, Token, FloorManager.FloorBaseNode).Contains(row.Model.id + "-ShowState"));
+            PopupManager.HidePopup("Layers", true);
+        }
+
+        [Fact]
         public void ABubbleToolAndATapPlaceASmartIconOnTheServer()
         {
             OpenFloor();

@@ -37,6 +37,8 @@ namespace Start
 				("CropUI", typeof(CropUI)),
 				("ImageURL", typeof(PopupImageUrl)),
 				("NodeSelect", typeof(NodeSelect)),
+				// The notice that a node or workspace is gone, or that a move failed.
+				("CommonMessage", typeof(GenericMessagePopup)),
 			});
 
 			area.Main += () =>

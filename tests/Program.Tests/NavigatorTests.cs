@@ -248,7 +248,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void AnotherWorkspaceIsChosenFromTheWorkspacesMenuAndItsProjectsAreShown()
+        public void AnotherWorkspaceIsChosenFromTheWorkspacesMenuAndOneTheUserWasRemovedFromIsRefused()
         {
             // The user's own workspace holds a project; a colleague's Pro workspace, that the user is a member of, opens first.
             var session = m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}");
@@ -258,7 +258,7 @@ namespace Program.Tests
             var mine = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
             var workspace = (string)m_App.Get($"/users/{mine["user_id"]}/workspaces", (string)mine["access_token"])["workspaces"][0]["id"];
             m_App.Post($"/workspaces/{workspace}/projects", $"{{\"name\":\"Office\",\"workspaceId\":\"{workspace}\"}}", (string)mine["access_token"]);
-            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{pro}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{mine["user_id"]}\"}}", token);
+            var member = (string)m_App.Post("/role-assignments", $"{{\"nodeId\":\"{pro}\",\"roleId\":\"e049a3c8-de1c-50dd-9d4f-b33117cd5d68\",\"userId\":\"{mine["user_id"]}\"}}", token)["RoleAssignmentID"];
             SignedIn(email);
             Assert.Equal(pro, UserData.CurrentWorkspaceNode.UuId);
 
@@ -269,6 +269,19 @@ namespace Program.Tests
             row.SelectedWorkspaceButton();
             Card<ProjectCard>("Office");
             Assert.Equal(workspace, UserData.CurrentWorkspaceNode.UuId);
+            Host.Run(() => !PopupManager.IsPopupVisible("WorkspacesMenu"));
+
+            // Removed from the Pro workspace meanwhile, the user is refused it with a notice, and its row leaves the menu.
+            m_App.Delete("/role-assignments/" + member, token);
+            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "WorkspacesMenu");
+            menu = Popup<WorkspacesMenu>();
+            Host.Run(() => (row = menu.GetComponentsInChildren<Bubbles.Popups.Settings.PopupWorkspaceSettingsItem>().FirstOrDefault(r => r.Node.UuId == pro)) != null);
+            row.SelectedWorkspaceButton();
+            Host.Run(() => PopupManager.IsPopupVisible("CommonMessage") && !PopupManager.IsPopupVisible("ProgressBar"));
+            Host.Run(() => !menu.GetComponentsInChildren<Bubbles.Popups.Settings.PopupWorkspaceSettingsItem>().Any(r => r.Node.UuId == pro));
+            Popup<GenericMessagePopup>().OnOk();
+            Host.Run(() => !PopupManager.IsPopupVisible("CommonMessage"));
+            menu.PopupHide();
             Host.Run(() => !PopupManager.IsPopupVisible("WorkspacesMenu"));
         }
 

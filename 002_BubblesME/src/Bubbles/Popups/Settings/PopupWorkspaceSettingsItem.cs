@@ -205,6 +205,7 @@ namespace Bubbles.Popups.Settings
             }
             else // Refresh workspace list if not a valid member
             {
+                aja.SendMessage("HidePopup", "", "", "ProgressBar");
                 aja.SendMessage("UpdateWorkspaceItems");
                 var message = "Your Account has been removed from Workspace: " + Node.name;
                 aja.SendMessage("ShowPopup", new object[] { "CommonMessage", message });

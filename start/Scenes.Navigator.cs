@@ -76,6 +76,9 @@ namespace Start
 					Set(upload, "UseUpdateNodeImage", true);
 					Wire(upload, 0);
 				});
+				// The project image pages' two overlays, which a picked image hides.
+				PopupScript<PopupEditProject>("EditProject", p => Set(p, "DropdownBackgroundButtonOverlays", new[] { Child(p, "Overlay0").gameObject, Child(p, "Overlay1").gameObject }));
+				PopupScript<PopupCreateProject_Project>("CreateProject_Project", p => Set(p, "DropdownBackgroundButtonOverlays", new[] { Child(p, "Overlay0").gameObject, Child(p, "Overlay1").gameObject }));
 				// The node picker: a dropdown and the id it picked for each level, workspace to smart icon.
 				PopupScript<NodeSelect>("NodeSelect", select =>
 				{

@@ -381,6 +381,8 @@ namespace Program.Tests
             Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
             // The card shows it, kept in the device's image cache.
             Host.Run(() => image["fileDupes"].AsArray().Any(d => Common.Manager.TextureManager.FileExistsInDataFolder((string)d["id"])));
+            // The settings show the picture in place of the empty-image icon.
+            Host.Run(() => !AppHost.Shown(settings, "EmptyImageIcon"));
             settings.PopupHide();
             Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
         }

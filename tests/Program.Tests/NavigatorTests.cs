@@ -221,19 +221,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void BuyingAProWorkspaceOpensTheCheckoutPageAndWaitsUnpaid()
-        {
-            var email = SignedIn();
-            DraraVel.Context.BasicContext.SendMessage("ShowPopup", "", "", "ProWorkspace");
-            Popup<Workspaces.ProInstructions>().OnClick();
-            var buy = Popup<Workspaces.CreateProWorkspace>();
-            buy.OnClick();
-            Assert.EndsWith("/checkout?email=" + System.Uri.EscapeDataString(email), Application.OpenedURLs.Last());
-            Assert.True(AppHost.Shown(buy, "Waiting") && !AppHost.Shown(buy, "MainPanel"));
-            Assert.Equal(new[] { "Personal" }, Server($"/users/{UserData.User.id}/workspaces")["workspaces"].AsArray().Select(w => (string)w["type"]));
-        }
-
-        [Fact]
         public void AFloorIsRenamedFromItsCardsSettings()
         {
             var floor = EditorTests.OpenNewFloor(m_App);

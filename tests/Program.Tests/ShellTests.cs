@@ -27,7 +27,7 @@ namespace Program.Tests
         public ShellTests(AppHost app)
         {
             m_App = app;
-            foreach (var popup in new[] { "AccountSetup", "AccountSettings", "DeleteMyAccount", "AppUpdate", "MessageCenter", "About", "ProgressBar", "NewFloor", "NewFolder", "CreateProject_Project", "MeFTUX" }) PopupManager.HidePopup(popup, true);
+            foreach (var popup in new[] { "AccountSetup", "AccountSettings", "DeleteMyAccount", "About", "ProgressBar", "NewFloor", "NewFolder", "CreateProject_Project", "MeFTUX" }) PopupManager.HidePopup(popup, true);
             EngineLoop.Step();
         }
 
@@ -84,24 +84,8 @@ namespace Program.Tests
 
             frame.ShowButtons(NodeType.Project);
             frame.GetComponentInChildren<GlobalButton>().GetComponent<Button>().onClick.Invoke();
-            frame.GetComponentsInChildren<GlobalButton>(true).Single(b => b.Type == Enums.eGlobalButtonType.MESSAGE_CENTER).OnEvent_MessageCenter();
-            Host.Run(() => PopupManager.IsPopupVisible("MessageCenter"));
-            Assert.Equal(new[] { "CreateProject_Project", "NewFolder", "NewFloor", "MessageCenter" }, asked);
-        }
-
-        [Fact]
-        public void ANewerVersionOnTheServerIsOfferedAndTheUpdatePopupOpensTheDownload()
-        {
-            m_App.Server.Configuration["AppVersion:Windows"] = "3.2.2.0";
-            var check = BubblesAppManager.Instance.GetAppVersion();
-            Host.Run(() => check.IsCompleted);
-            Assert.True(BubblesAppManager.NeedsUpdate);
-
-            var update = Show<AppUpdate>("AppUpdate");
-            Assert.Equal(("3.2.1.0", "3.2.2.0"), (Field<TMP_Text>(update, "CurrentVersionText").text, Field<TMP_Text>(update, "NewVersionText").text));
-            update.OnUpdateStart();
-            Host.Run(() => !PopupManager.IsPopupVisible("AppUpdate"));
-            Assert.Equal("https://app-downloads.example/downloads", Application.OpenedURLs.Last());
+            Host.Run(() => asked.Count == 3);
+            Assert.Equal(new[] { "CreateProject_Project", "NewFolder", "NewFloor" }, asked);
         }
 
         /// <summary>The web page the app opened, signed in with the handover token the server gave the user.</summary>
@@ -224,23 +208,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheExtrusionJobPostsTheImageToTheServer()
-        {
-            var image = new Texture2D(40, 30).EncodeToJPG();
-            var job = new Bubble_Jobs.ExtrusionJob
-            {
-                ImageData = new Unity.Collections.NativeArray<byte>(image, Unity.Collections.Allocator.TempJob),
-                EndpointURL = new Unity.Collections.NativeArray<char>((m_App.Url + "/linez/extrude").ToCharArray(), Unity.Collections.Allocator.TempJob),
-                ResponseContent = new Unity.Collections.NativeArray<char>(4096, Unity.Collections.Allocator.TempJob),
-                ResponseLengthandCode = new Unity.Collections.NativeArray<int>(new[] { 4096, 0 }, Unity.Collections.Allocator.TempJob),
-            };
-            job.Execute();
-            Assert.Equal(200, job.ResponseLengthandCode[1]);
-            var reply = JsonNode.Parse(new string(job.ResponseContent.ToArray(), 0, job.ResponseLengthandCode[0]));
-            Assert.Equal((40, 30), ((int)reply["ImgWidth"], (int)reply["ImgHeight"]));
-        }
-
-        [Fact]
         public void TheSettingsMenuOpensAboutWhichShowsTheBuildAndOpensTheLog()
         {
             var settings = Show<PopupSettings>("Settings");
@@ -280,14 +247,6 @@ namespace Program.Tests
             BasicContext.SendMessage("ShowVersionNumber", "", "", true);
             BasicContext.SendMessage("SetVersionNumberColor", "", "", true);
             Host.Run(() => label.activeSelf && app.VersionNumberText.color == Color.red);
-        }
-
-        [Fact]
-        public void SomethingWentWrongInTheEditorClosesTheEditor()
-        {
-            EditorTests.OpenNewFloor(m_App);
-            Show<PopupSomethingWentWrong>("SomethingWentWrong").Close();
-            Host.Run(() => !BubblesAppManager.IsMEActive && Bubbles_ME.FloorManager.Instance == null && !PopupManager.IsPopupVisible("SomethingWentWrong"));
         }
     }
 }

@@ -595,14 +595,10 @@ namespace UnityEngine
 		// As Unity's Instantiate: the copy was constructed (its field initializers ran), then gets the original's serialized fields.
 		internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
 		{
-			foreach (var f in Fields(src.GetType())) CopyField(f, src, dst, map, 0);
-		}
-
-		static void CopyField(FieldInfo f, object src, object dst, Dictionary<Object, Object> map, int depth)
-		{
-			if (!Engine(f)) { if (Serialized(f)) f.SetValue(dst, Copy(f.GetValue(src), f.FieldType, map, depth)); }
-			// Collections Unity never serializes (dictionaries, sets, queues) keep the copy's own, from its initializer.
-			else if (!(f.GetValue(src) is IEnumerable e) || e is Object || e is string || e is IList) f.SetValue(dst, Remap(f.GetValue(src), map));
+			foreach (var f in Fields(src.GetType()))
+				if (!Engine(f)) { if (Serialized(f)) f.SetValue(dst, Copy(f.GetValue(src), f.FieldType, map, 0)); }
+				// Collections Unity never serializes (dictionaries, sets, queues) keep the copy's own, from its initializer.
+				else if (!(f.GetValue(src) is IEnumerable e) || e is Object || e is string || e is IList) f.SetValue(dst, Remap(f.GetValue(src), map));
 		}
 
 		// A serialized value as Unity's serialization copies it: by its field's type, references inside the copied tree pointing

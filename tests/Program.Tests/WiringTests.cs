@@ -120,7 +120,7 @@ namespace Program.Tests
             var list = Popup<ListRunTypes>();
             RunTypeItem Row(string name) => list.GetComponentsInChildren<RunTypeItem>().SingleOrDefault(r => Field<TMPro.TMP_InputField>(r, "RunTypeName").text == name);
             // Each new type rebuilds the list's rows.
-            foreach (var name in new[] { "Coax", "Cat6" })
+            foreach (var name in new[] { "Coax", "Fibre" })
             {
                 list.OnCreateNewRunType();
                 var popup = Popup<PopupCreateRunType>();

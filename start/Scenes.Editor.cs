@@ -60,8 +60,9 @@ namespace Start
 						marker.gameObject.AddComponent<SphereCollider>();
 						marker.gameObject.AddComponent<SpriteRenderer>();
 					}
-					// Its model: a unit box, which the wall's scale sizes.
+					// Its model: a unit box, which the wall's scale sizes; its length follows the floor's scale.
 					wall.AddComponent<MeshFilter>().mesh = Box();
+					wall.GetComponent<CollisionEffects>().ScaleWithWorld = true;
 					Set(f, "Wall", wall);
 					Set(f, "Window", Model("Window", true, typeof(BaseWindowController)));
 					Set(f, "Door", Model("Door", true, typeof(BaseDoorController)));
@@ -107,7 +108,7 @@ namespace Start
 				figure.GetComponent<CollisionEffects>().VR = true;
 				Part<VRCam>(figure.transform, "VRCam").Post.profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
 				FurnishingFactory.Instance.Furnishings.Add(figure);
-				var panel = Create<CameraViewSettings>("CameraViewSettings", c => Set(c, "FOVSlider", Slider(c, SettingsControls.SettingType.Camera, "FOV")));
+				var panel = Create<CameraViewSettings>("CameraViewSettings", CameraSliders);
 				Create<HeadMountedDisplay>("HeadMountedDisplay", h => h.CameraSettingsPanel = panel);
 			};
 			// The AR and LiDAR scenes: the capture that hands its walls over.

@@ -80,6 +80,10 @@ namespace Start
 					Set(select, "Dropdowns", Many<TMPro.TMP_Dropdown>(select, "Dropdown", 5));
 					Set(select, "SelectedNodeIds", Many<TMPro.TextMeshProUGUI>(select, "SelectedNodeId", 5));
 				});
+				// A popup button's core drives the button it sits on.
+				foreach (var (popup, _) in area.Popups)
+					foreach (var button in PopupScripts<Bubbles.Popups.Navigation.PopupButton>(popup))
+						if (FieldOf(button, "core").GetValue(button) is Bubbles.Popups.Navigation.PopupButtonCore core && core.button == null) core.button = button.GetComponent<UnityEngine.UI.Button>();
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
 				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());

@@ -80,12 +80,14 @@ namespace Start
 				factory.Furnishings.Add(chair);
 				// A badge scanner (it blinks its tapped icon), a security camera (its controller keeps its view settings), a Wi-Fi
 				// access point (its controller scales its coverage sphere) and a JumboTron screen (it keeps its mounting height).
+				var devices = new List<METoggleSubRibbon>();
 				foreach (var (name, controller) in new[] { ("BadgeScanner", typeof(BadgeScanner)), ("SecurityCamera", typeof(BaseCameraController)),
 					("WifiAccessPoint", typeof(BaseWifiController)), ("JumboTron", typeof(BaseJumboTronController)) })
 				{
 					var furnishing = Furnishing(name);
 					Wire(furnishing.AddComponent(controller), 0);
 					factory.Furnishings.Add(furnishing);
+					devices.Add(Tool(name, eME_Modes.End, furnishing));
 				}
 				// The factory's door: its controller keeps its configuration and draws its swing and key icons; the properties panel's own openings frame shows it.
 				var door = factory.GetNodeTemplateByName("Door").GetComponent<BaseDoorController>();
@@ -99,9 +101,15 @@ namespace Start
 				var note = Furnishing("AnnotationText");
 				Wire(note.AddComponent<BaseAnnotationController>(), 0);
 				factory.Furnishings.Add(note);
+				// Its object toolbar's button, which opens it for editing.
+				note.GetComponent<CollisionEffects>().MenuController.MenuItems = new[] { new DynamicMenu.DynamicMenuItem { IsEnabled = false, StateButtonInfo = new DynamicMenu.MenuStateButtonInfo { EnabledStateChangeMessage = "EditAnnotation" } } };
 
-				// The smart-icon bubbles the bubble factory places.
-				Object.FindObjectOfType<BubbleFactory>().BubbleMarkerPrefab = Part<BubbleMarker>(null, "BubbleMarker", b => b.gameObject.AddComponent<RestIntegration.NodeSync>()).gameObject;
+				// The smart-icon bubbles the bubble factory places, their markers tagged for a tap to open them; its current and
+				// golden markers are set as it places them.
+				var bubbles = Object.FindObjectOfType<BubbleFactory>();
+				bubbles.BubbleMarkerPrefab = Part<BubbleMarker>(null, "BubbleMarker", b => { b.gameObject.AddComponent<RestIntegration.NodeSync>(); b.tag = "BubbleMarker"; }).gameObject;
+				foreach (var marker in new[] { bubbles.GoldenBubble, bubbles.CurrentBubbleMarker }) Object.DestroyImmediate(marker.gameObject);
+				bubbles.GoldenBubble = bubbles.CurrentBubbleMarker = null;
 				// The camera rig a marker's view request centres on it, its camera zoomed in.
 				Create<TaskTracker.TaskTrackerMoveCamera>("CameraRig", r => Set(r, "ZoomIn", -8f));
 
@@ -116,13 +124,28 @@ namespace Start
 				Part<TMPro.TextMeshPro>(label.transform, "Text");
 				Create<ScaleTreeDimensionator>("ScaleTree", d => Set(d, "DimensionatorPrefab", label));
 
+				// The smart-icons button beside the ribbon: it opens its panel of the single and multiple bubble tools, and turns them off
+				// when the bubble factory closes the tool.
+				var smartIcons = Create<MEPanelSmartIcons>("PanelSmartIcons", p => Set(p, "Panel", p.GetComponent<RectTransform>()));
+				Create<METoggleSmartIcons>("SmartIcons", t =>
+				{
+					var open = t.gameObject.AddComponent<OpenPanelButton>();
+					Set(open, "TargetPanel", new[] { smartIcons.gameObject });
+					t.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(open.ClickOpenPanelButton);
+					Set(t, "PanelSmartIcons", smartIcons.gameObject);
+					Set(t, "OpenPanelButton", open);
+					Set(t, "ToolbarButtons", new List<METoggleSubRibbon> { Tool("Bubble", eME_Modes.Bubble_Single, null, smartIcons.transform), Tool("Bubbles", eME_Modes.Bubble_Multi, null, smartIcons.transform) });
+				});
+
 				// The editor's toolbar: the Edit ribbon, whose buttons open sub-ribbons of creation tools.
-				Create<PanelsManager>("PanelsManager");
+				Create<PanelsManager>("PanelsManager", p => Set(p, "Panels", new List<GameObject> { smartIcons.gameObject }));
 				var ribbon = Part<MERibbon>(null, "EditRibbon", r => Set(r, "ItemsPrefabs", new List<GameObject>
 				{
-					RibbonButton("Furniture", Tool("Chair", eME_Modes.End, chair)),
-					RibbonButton("SmartIcons", Tool("Bubble", eME_Modes.Bubble_Single)),
+					RibbonButton("Furniture", Tool("Chair", eME_Modes.End, chair), Tool("Table", eME_Modes.End, table)),
+					RibbonButton("Openings", Tool("Door", eME_Modes.Doors_24), Tool("Window", eME_Modes.Windows_36)),
 					RibbonButton("Annotations", Tool("Text", eME_Modes.AnnotationText, note)),
+					RibbonButton("Devices", devices.ToArray()),
+					RibbonButton("WalkThrough", Tool("Figure", eME_Modes.End, factory.GetNodeTemplateByName("Figure"))),
 				}));
 				Create<ToolbarManager>("ToolbarManager", t => Set(t, "RibbonPrefabs", new List<MERibbonPrefab> { new MERibbonPrefab { Type = eME_UIMode.Edit, Prefab = ribbon.gameObject } }));
 
@@ -158,8 +181,41 @@ namespace Start
 				Create<ScaleObjects>("ScaleObjects", s => Set(s, "ScaleLines", Enumerable.Range(0, 4).Select(i => Child(s, "ScaleLine" + i)).ToArray()));
 				Create<ObjectUI_BottomRight>("ObjectUI_BottomRight");
 
-				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on.
-				var menuBar = Create<MenuBar>("MenuBar");
+				// The menu bar: what a selected node's tools (delete, move locks, scale, multi-select) act on; its transparency control,
+				// a slider for each orientation, each knowing both.
+				var menuBar = Create<MenuBar>("MenuBar", m =>
+				{
+					var sliders = new[] { "VerticalTransparency", "HorizontalTransparency" }.Select(n => Child(m, n).gameObject.AddComponent<TransparencySlider>()).ToArray();
+					foreach (var slider in sliders)
+					{
+						Set(slider, "VerticalSlider", sliders[0]);
+						Set(slider, "HorizontalSlider", sliders[1]);
+						Wire(slider, 1);
+					}
+					Set(m, "Transparency", sliders[0]);
+				});
+				// It is the one the UI manager shows and hides.
+				var ui = Object.FindObjectOfType<Bubbles_ME_UI.UIManager>();
+				Object.DestroyImmediate(((MenuBar)FieldOf(ui, "MenuBar").GetValue(ui)).gameObject);
+				Set(ui, "MenuBar", menuBar);
+				// The object toolbar that slides up for a selected node: a button for each of the node's menu items (made from a hidden
+				// button), and its delete button.
+				Create<MenuBarToolBarMovesUp>("MenuBarToolBarMovesUp", t =>
+				{
+					var bar = new DynamicMenu.DynamicToolBar();
+					Wire(bar, t, 1);
+					foreach (var button in new[] { bar.DynamicButton, bar.ButtonDelete }) button.image = button.gameObject.AddComponent<UnityEngine.UI.Image>();
+					bar.DynamicButton.gameObject.SetActive(false);
+					Set(t, "DynamicToolBar", bar);
+				});
+				// The wall-length label that the measurement mode's scale toggle shows over the selected wall; a tap on it opens the
+				// measurement popup.
+				var scale = Child(ui, "scale").gameObject.AddComponent<UnityEngine.UI.Toggle>();
+				scale.onValueChanged.AddListener(_ => ui.ToggleMeasurementMode(scale));
+				var length = Part<WallMeasurementButton>(null, "WallMeasurementButton", l => { l.tag = "WallMeasurementButton"; l.buttonCollider = l.gameObject.AddComponent<BoxCollider>(); });
+				Object.DestroyImmediate(length.WallNode.gameObject);
+				length.WallNode = null;
+				Set(ui, "WallMeasurementUI", length.gameObject);
 				// Its viewable-asset, camera and Wi-Fi menus, each opened by its toggle, their button frames sliding up.
 				ViewableMenu<ViewableAssetsMenu>("ToggleAssetButtons", menuBar.OnToggleViewableAssetsMenu);
 				ViewableMenu<ViewableCameraMenu>("ToggleCameraButtons", menuBar.OnToggleViewableCameraMenu);
@@ -180,10 +236,17 @@ namespace Start
 			return Part<METoggleRibbon>(null, name, b => Set(b, "AssociatedSubRibbonPrefab", subRibbon.gameObject)).gameObject;
 		}
 
-		/// <summary>A creation tool: its mode, or a template for a tool without one.</summary>
-		static METoggleSubRibbon Tool(string name, eME_Modes mode, GameObject template = null)
+		/// <summary>The Edit ribbon's buttons, which the other areas add their tools to.</summary>
+		static List<GameObject> EditRibbon()
 		{
-			var tool = Part<METoggleSubRibbon>(null, name, t => { Set(t, "Mode", mode); Set(t, "ToolPrefab", template); });
+			var ribbon = ((List<MERibbonPrefab>)FieldOf(ToolbarManager.Instance, "RibbonPrefabs").GetValue(ToolbarManager.Instance)).Single(r => r.Type == eME_UIMode.Edit).Prefab;
+			return (List<GameObject>)FieldOf(ribbon.GetComponent<MERibbon>(), "ItemsPrefabs").GetValue(ribbon.GetComponent<MERibbon>());
+		}
+
+		/// <summary>A creation tool (in a prefab, or under a panel): its mode, or a template for a tool without one.</summary>
+		static METoggleSubRibbon Tool(string name, eME_Modes mode, GameObject template = null, Transform parent = null)
+		{
+			var tool = Part<METoggleSubRibbon>(parent, name, t => { Set(t, "Mode", mode); Set(t, "ToolPrefab", template); });
 			Set(tool, "ToolPrefab", template);
 			return tool;
 		}

@@ -102,6 +102,10 @@ namespace Start
 					SensorIcon(Child(sensor.transform, "SensorIcon").gameObject.AddComponent<SensorIconAsset_Sensor>());
 					FurnishingFactory.Instance.Furnishings.Add(sensor);
 				}
+				// The IoT devices' and the cable path's tools in the Edit ribbon.
+				GameObject Template(string name) => FurnishingFactory.Instance.GetNodeTemplateByName(name);
+				EditRibbon().Add(RibbonButton("IoT", Tool("SmartDoorLock", eME_Modes.End, Template("SmartDoorLock")), Tool("Sensor", eME_Modes.End, Template("Sensor"))));
+				EditRibbon().Add(RibbonButton("Paths", Tool("PathSegment", eME_Modes.End, Template("PathSegment"))));
 				// A door's sensor icon, which the properties panel's sensor toggle places on the door.
 				var doorTemplate = FurnishingFactory.Instance.GetNodeTemplateByName("Door")?.GetComponent<BaseDoorController>();
 				if (doorTemplate != null && (FieldOf(doorTemplate, "SensorPrefab").GetValue(doorTemplate) as GameObject)?.GetComponent<SensorIconAsset_Sensor>() == null)
@@ -119,9 +123,9 @@ namespace Start
 					// The enable-sensor toggle shows for doors only.
 					Set(p, "EnableSensor", Hidden(Child(p, "EnableSensor")));
 				});
-				// A security camera, and its view settings panel (field of view in degrees), which the camera's selection shows.
+				// A security camera, and its view settings panel, which the camera's selection shows.
 				if (!FurnishingFactory.Instance.Furnishings.Any(f => f.name == "SecurityCamera")) FurnishingFactory.Instance.Furnishings.Add(Asset<BaseCameraController>("SecurityCamera"));
-				if (Object.FindObjectOfType<CameraViewSettings>(true) == null) Create<CameraViewSettings>("CameraViewSettings", c => Set(c, "FOVSlider", Slider(c, SettingsControls.SettingType.Camera, "FOV")));
+				if (Object.FindObjectOfType<CameraViewSettings>(true) == null) Create<CameraViewSettings>("CameraViewSettings", CameraSliders);
 				if (Object.FindObjectOfType<WifiRange>(true) == null) Create<WifiRange>("WifiRange", r => Set(r, "RadiusSlider", Slider(r, SettingsControls.SettingType.Wifi, "Signal Range")));
 				// A path segment's panel of its two end heights (feet), the second following the first while the sync toggle is on.
 				if (Object.FindObjectOfType<DualHeightAdjust>(true) == null) Create<DualHeightAdjust>("DualHeightAdjust", d =>
@@ -185,6 +189,12 @@ namespace Start
 			Set(icon, "InTolerance", Color.green);
 			Set(icon, "OutTolerance", Color.red);
 			Wire(icon, 1);
+		}
+
+		/// <summary>The camera settings' sliders: its field of view (degrees), focal length and the view's ceiling height.</summary>
+		static void CameraSliders(CameraViewSettings panel)
+		{
+			foreach (var setting in new[] { "FOV", "FocalLength", "CeilingHeight" }) Set(panel, setting + "Slider", Slider(panel, SettingsControls.SettingType.Camera, setting));
 		}
 
 		/// <summary>A settings slider whose moves are sent as TYPE + NAME + "Changed" to the selected node.</summary>

@@ -112,6 +112,8 @@ public class CameraViewSettings : BaseSettings
                 PitchSlider.SetAffectedObject(bnc.UniqueId);
             if (SpeedSlider != null)
                 SpeedSlider.SetAffectedObject(bnc.UniqueId);
+            if (CeilingHeightSlider != null)
+                CeilingHeightSlider.SetAffectedObject(bnc.UniqueId);
 
             SettingsControl = Messenger.ParseParam<int>(p, 1);
 

@@ -82,7 +82,7 @@ namespace Program.Tests
         }
 
         /// <summary>A new floor from an AR capture whose anchor went through the corners given, open in the editor.</summary>
-        static void Capture(AppHost app, string name, params Vector3[] corners)
+        internal static NodeModel Capture(AppHost app, string name, params Vector3[] corners)
         {
             var popup = NewFloorPopup(app, name);
             popup.LoadAR();
@@ -96,6 +96,7 @@ namespace Program.Tests
             }
             capture.ARDone(true);
             Host.Run(() => Ready(name), 30);
+            return UserData.CurrentFloorNode;
         }
 
         static bool s_Loaded;

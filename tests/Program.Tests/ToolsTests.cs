@@ -22,13 +22,13 @@ namespace Program.Tests
 
         protected ToolsFloor(AppHost app) { m_App = app; }
 
-        /// <summary>A new user's new floor, open in the editor.</summary>
-        protected NodeModel OpenFloor()
+        /// <summary>A new user's new floor (or one captured in AR through the corners given), open in the editor.</summary>
+        protected NodeModel OpenFloor(params Vector3[] captured)
         {
             // An earlier test's floor closed, and the project view it returns to loaded, before the next user logs in.
             EditorTests.CloseFloor();
             EngineLoop.RunUntil(() => false, 1);
-            var floor = EditorTests.OpenNewFloor(m_App);
+            var floor = captured.Length == 0 ? EditorTests.OpenNewFloor(m_App) : EditorTests.Capture(m_App, "Captured", captured);
             Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
             return floor;
         }
@@ -73,32 +73,44 @@ namespace Program.Tests
         protected static void TapFloor(Vector3 at) =>
             BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), at, false, Quaternion.identity, null);
 
-        /// <summary>A creation tool picked from its button's sub-ribbon in the Edit ribbon.</summary>
-        protected static void PickTool(string button)
+        /// <summary>A creation tool (the first, or the one named) picked from its button's sub-ribbon in the Edit ribbon.</summary>
+        protected static void PickTool(string button, string name = null)
         {
             var item = ToolbarManager.Instance.CurrentRibbon.Items.Single(i => i.name.StartsWith(button));
             if (item.IsOff) item.OnToggle();
-            var tool = item.AssociatedSubRibbon.GetComponentInChildren<METoggleSubRibbon>(true);
+            var tool = item.AssociatedSubRibbon.GetComponentsInChildren<METoggleSubRibbon>(true).First(t => name == null || t.name == name);
             Host.Run(() => tool.isActiveAndEnabled);
             tool.OnToggle();
         }
 
-        /// <summary>The Furniture sub-ribbon's chair tool, and a tap on the floor: the placed chair.</summary>
-        protected static BaseNodeController PlaceChair(Vector3 at)
+        /// <summary>A tool picked from a button's sub-ribbon, and a tap on the floor: the node placed.</summary>
+        protected static BaseNodeController Place(string button, string tool, Vector3 at)
         {
-            PickTool("Furniture");
+            // The tool picked before is off.
+            Host.Run(() => !FurnishingFactory.Instance.IsFactoryActive);
+            PickTool(button, tool);
             Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
+            var before = UnityEngine.Object.FindObjectsOfType<BaseNodeController>();
             TapFloor(at);
-            return UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Last(n => n.TemplateName == "Chair" && n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            return UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Except(before).Single(n => n.GetComponent<NodeSync>()?.Node?.ParentUuId == UserData.CurrentFloorNode.UuId);
         }
 
+        /// <summary>The Furniture sub-ribbon's chair tool, and a tap on the floor: the placed chair.</summary>
+        protected static BaseNodeController PlaceChair(Vector3 at) => Place("Furniture", "Chair", at);
+
         /// <summary>The Annotations sub-ribbon's text tool, and a tap on the floor: the placed note.</summary>
-        protected static BaseAnnotationController PlaceNote(Vector3 at)
+        protected static BaseAnnotationController PlaceNote(Vector3 at) => (BaseAnnotationController)Place("Annotations", "Text", at);
+
+        /// <summary>The smart-icons button beside the ribbon, its single bubble tool, and a tap on the floor: the placed icon's marker.</summary>
+        protected static BubbleMarker PlaceBubble(Vector3 at)
         {
-            PickTool("Annotations");
-            Host.Run(() => FurnishingFactory.Instance.IsFactoryActive);
+            UnityEngine.Object.FindObjectOfType<METoggleSmartIcons>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            METoggleSubRibbon single = null;
+            Host.Run(() => (single = UnityEngine.Object.FindObjectsOfType<METoggleSubRibbon>().SingleOrDefault(t => t.name == "Bubble")) != null);
+            single.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Host.Run(() => BubbleFactory.Instance.IsFactoryActive);
             TapFloor(at);
-            return UnityEngine.Object.FindObjectsOfType<BaseAnnotationController>().Single(n => n.NodeSyncComponent.Node.ParentUuId == UserData.CurrentFloorNode.UuId);
+            return UnityEngine.Object.FindObjectsOfType<BubbleMarker>().Single(m => m.Node != null && m.Node.ParentUuId == UserData.CurrentFloorNode.UuId && m.Node.Title == "Misc_Bubble");
         }
 
         /// <summary>What the touch manager sends for a touch on a node and its release (after a drag to a point, when given).</summary>
@@ -117,15 +129,19 @@ namespace Program.Tests
         public ToolsTests(AppHost app) : base(app) { }
 
         [Fact]
-        public void AFurnishingToolAndATapOnTheFloorPlaceTheAssetOnTheServer()
+        public void TheRibbonsToolsAndATapOnTheFloorPlaceTheirAssetsOnTheServer()
         {
             OpenFloor();
             PlaceChair(new Vector3(2, 0, 3));
+            Place("Openings", "Door", new Vector3(-2, 0, 3));
+            Place("Devices", "BadgeScanner", new Vector3(0, 0, -3));
 
-            JsonObject chairOnServer = null;
-            Host.Run(() => (chairOnServer = OnServer("assets").FirstOrDefault(a => (string)a["prefabName"] == "Chair")) != null, 20);
-            Assert.Equal(new Vector3(2, 0, 3), Vector((string)chairOnServer["position"]));
-            Assert.False(FurnishingFactory.Instance.IsFactoryActive);
+            JsonObject[] placed = null;
+            Host.Run(() => (placed = OnServer("assets").Where(a => (string)a["prefabName"] != "Dynamic-Asset").ToArray()).Length == 3, 20);
+            Assert.Equal(new[] { ("BadgeScanner", new Vector3(0, 0, -3)), ("Chair", new Vector3(2, 0, 3)), ("Door", new Vector3(-2, 0, 3)) },
+                placed.Select(a => ((string)a["prefabName"], Vector((string)a["position"]))).OrderBy(a => a.Item1));
+            // Each tool is off once its asset is placed.
+            Assert.All(ToolbarManager.Instance.CurrentRibbon.Items, i => Assert.True(i.AssociatedSubRibbon == null || i.AssociatedSubRibbon.GetComponentsInChildren<METoggleSubRibbon>().All(t => t.IsOff)));
         }
 
         [Fact]
@@ -166,17 +182,24 @@ namespace Program.Tests
     
 
         [Fact]
-        public void ABubbleToolAndATapPlaceASmartIconOnTheServer()
+        public void ABubbleToolAndATapPlaceASmartIconOnTheServerTheToolTurnsOffAndTapsOnTheIconOpenIt()
         {
             OpenFloor();
-            PickTool("SmartIcons");
-            Host.Run(() => BubbleFactory.Instance.IsFactoryActive);
-            TapFloor(new Vector3(-1, 0, 4));
+            var marker = PlaceBubble(new Vector3(-1, 0, 4));
 
             JsonObject bubble = null;
             Host.Run(() => (bubble = OnServer("smartIcons").FirstOrDefault(b => (string)b["name"] == "Misc_Bubble")) != null, 20);
             Assert.Equal(new Vector3(-1, 0.02f, 4), Vector((string)bubble["position"]));
             Assert.Equal(UserData.CurrentFloorNode.UuId, (string)bubble["parentNodeId"]);
+            // The single tool is off once its icon is placed.
+            Host.Run(() => UnityEngine.Object.FindObjectsOfType<METoggleSubRibbon>().Single(t => t.name == "Bubble").IsOff && !BubbleFactory.Instance.IsFactoryActive);
+
+            // A tap on the icon readies it, the next opens its popup.
+            var icon = marker.GetComponent<BaseNodeController>();
+            Touch(icon);
+            EngineLoop.RunUntil(() => false, 0.5f);
+            Touch(icon);
+            Host.Run(() => PopupManager.IsPopupVisible("Bubble"));
         }
     
 
@@ -189,7 +212,12 @@ namespace Program.Tests
             string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == note.UniqueId)["attributesString"];
             var before = Stored();
 
-            BasicContext.SendMessage("EditAnnotation", note.UniqueId);
+            // Its object toolbar's button, shown when it is tapped.
+            Touch(note);
+            var toolbar = UnityEngine.Object.FindObjectOfType<MenuBarToolBarMovesUp>();
+            UnityEngine.UI.Button edit = null;
+            Host.Run(() => (edit = toolbar.GetComponentsInChildren<UnityEngine.UI.Button>().FirstOrDefault(b => b.name.StartsWith("DynamicButton"))) != null);
+            edit.onClick.Invoke();
             var popup = Popup<Annotations.PopupAnnotations>();
             Type(popup, "InputText", "Mind the step");
             popup.OnAnnotationChange();
@@ -218,21 +246,28 @@ namespace Program.Tests
     
 
         [Fact]
-        public void ALengthTypedInTheMeasurementPopupRescalesTheFloorOnTheServer()
+        public void ALengthTypedInTheMeasurementPopupOpenedFromAWallsLabelRescalesTheFloorOnTheServer()
         {
-            OpenFloor();
-            var chair = PlaceChair(new Vector3(0, 0, 0));
-            Touch(chair);
-            // What a measurement label sends when tapped: its length (1 m), in metres, the measured node.
-            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ME-Measurements", 1f, true, false, false, chair);
+            OpenFloor(new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
+            // A tap on a wall, and the measurement mode's scale toggle: the wall's length label shows over it (4 m, in the new user's feet).
+            var wall = BaseNodeController.BaseNodes.Single(n => n.TemplateName == "Wall" && Math.Abs(n.transform.localScale.x - 4) < 0.01f);
+            Touch(wall);
+            UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().transform.Find("scale").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+            WallMeasurementButton label = null;
+            Host.Run(() => (label = UnityEngine.Object.FindObjectOfType<WallMeasurementButton>()) != null);
+            Assert.Equal("13'1\"", label.TMPMeasurement.text);
+            EngineLoop.RunUntil(() => false, 1);
+            // What the touch manager sends for a tap on the label.
+            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "WallMeasurementButton", "TouchManager", new Ray(label.transform.position + Vector3.up * 10, Vector3.down), label.transform.position, false, Quaternion.identity, null);
             var popup = Popup<PopupMeasurements>();
-            Assert.Equal("1.00", popup.InputMeters.text);
+            Assert.Equal("13.1", popup.InputFeetInches.text);
 
-            popup.InputMeters.text = "2.5";
+            // Typed as 26'3": twice as long.
+            popup.InputFeetInches.text = "26.3";
             popup.UpdateScale();
 
-            Host.Run(() => (double?)m_App.Get($"/floors/{UserData.CurrentFloorNode.UuId}", Token)["floors"][0]["scaleFactor"] == 2.5, 20);
-            Assert.Equal(2.5f, BubblesAppManager.CurrentWorldScale);
+            Host.Run(() => Math.Abs((double)m_App.Get($"/floors/{UserData.CurrentFloorNode.UuId}", Token)["floors"][0]["scaleFactor"] - 2) < 0.001, 20);
+            Assert.Equal(2, BubblesAppManager.CurrentWorldScale, 3);
         }
     
 
@@ -354,8 +389,10 @@ namespace Program.Tests
         public void TheMenuBarsAnnotationsToggleHidesAndShowsTheNotes()
         {
             OpenFloor();
-            var text = PlaceNote(new Vector3(-2, 0, -2)).GetComponentInChildren<TMPro.TextMeshPro>(true).gameObject;
-            Host.Run(() => text.activeSelf);
+            var note = PlaceNote(new Vector3(-2, 0, -2));
+            var text = note.GetComponentInChildren<TMPro.TextMeshPro>(true).gameObject;
+            // Shown, and stored (a creation still on its way when the floor closes comes back into the next floor's nodes).
+            Host.Run(() => text.activeSelf && !note.NodeSyncComponent.Node.IsLocal, 20);
             var menu = UnityEngine.Object.FindObjectOfType<MenuBar>();
             var toggle = new GameObject("Annotations").AddComponent<UnityEngine.UI.Toggle>();
 
@@ -421,6 +458,26 @@ namespace Program.Tests
             Host.Run(() => Stored() != before, 30);
         }
     
+
+        [Fact]
+        public void ASelectedCamerasFocalLengthAndCeilingSlidersChangeItsViewAndAreSavedOnTheServer()
+        {
+            OpenFloor();
+            var camera = (BaseCameraController)Place("Devices", "SecurityCamera", new Vector3(2, 0, -2));
+            Host.Run(() => !camera.NodeSyncComponent.Node.IsLocal, 20);
+            var frustum = camera.transform.Find("VisibleViewFrustum");
+            var length = frustum.localScale.y;
+            Touch(camera);
+            var panel = UnityEngine.Object.FindObjectOfType<CameraViewSettings>(true);
+            Host.Run(() => panel.transform.Find("FocalLengthSlider").GetComponent<UnityEngine.UI.Slider>().maxValue == 50);
+
+            panel.transform.Find("FocalLengthSlider").GetComponent<UnityEngine.UI.Slider>().value = 30;
+            panel.transform.Find("CeilingHeightSlider").GetComponent<UnityEngine.UI.Slider>().value = 12;
+            Host.Run(() => camera.FocalLength == 30 && camera.FrustumCeilingHeight == 12);
+            Assert.Equal(2 * length, frustum.localScale.y, 2);
+            Assert.Equal((30f, 12f), (camera.GetObjectProperty("FocalLength", 0f), camera.GetObjectProperty("CeilingHeight", 0f)));
+            OnServerSoon(() => Attributes(m_App, Token, camera).Contains("FocalLength") && Attributes(m_App, Token, camera).Contains("CeilingHeight"));
+        }
 
         [Fact]
         public void AWifiAccessPointsRangeScalesItsCoverageIsClampedAndSaved()
@@ -519,7 +576,7 @@ namespace Program.Tests
         public void ASelectedAssetsRightHandleDraggedWidensItOnTheServer()
         {
             OpenFloor();
-            var table = FurnishingFactory.Instance.Create("Table", new Point3(new Vector3(3, 0, -3)), Quaternion.identity, Vector3.zero).GetComponent<BaseNodeController>();
+            var table = Place("Furniture", "Table", new Vector3(3, 0, -3));
             Host.Run(() => !table.NodeSyncComponent.Node.IsLocal, 20);
             var handles = UnityEngine.Object.FindObjectOfType<ScaleObjects>(true);
 
@@ -586,11 +643,8 @@ namespace Program.Tests
         public void ASmartIconsMarkerAskedForItsViewCentresTheCameraRigOnIt()
         {
             OpenFloor();
-            PickTool("SmartIcons");
-            Host.Run(() => BubbleFactory.Instance.IsFactoryActive);
-            TapFloor(new Vector3(3, 0, -4));
-            BubbleMarker marker = null;
-            Host.Run(() => (marker = UnityEngine.Object.FindObjectsOfType<BubbleMarker>().FirstOrDefault(m => m.Node != null && m.Node.ParentUuId == UserData.CurrentFloorNode.UuId)) != null && !marker.Node.IsLocal, 20);
+            var marker = PlaceBubble(new Vector3(3, 0, -4));
+            Host.Run(() => !marker.Node.IsLocal, 20);
             var rig = UnityEngine.Object.FindObjectOfType<TaskTracker.TaskTrackerMoveCamera>();
 
             // What a task's view button sends for its smart icon.

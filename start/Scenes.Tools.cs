@@ -104,12 +104,13 @@ namespace Start
 				// Its object toolbar's button, which opens it for editing.
 				note.GetComponent<CollisionEffects>().MenuController.MenuItems = new[] { new DynamicMenu.DynamicMenuItem { IsEnabled = false, StateButtonInfo = new DynamicMenu.MenuStateButtonInfo { EnabledStateChangeMessage = "EditAnnotation" } } };
 
-				// The smart-icon bubbles the bubble factory places, their markers tagged for a tap to open them; its current and
-				// golden markers are set as it places them.
+				// The smart-icon bubbles the bubble factory places, their markers tagged for a tap to open them; its golden bubble is a
+				// marker with its node as they are, its current marker is set as it places them.
 				var bubbles = Object.FindObjectOfType<BubbleFactory>();
 				bubbles.BubbleMarkerPrefab = Part<BubbleMarker>(null, "BubbleMarker", b => { b.gameObject.AddComponent<RestIntegration.NodeSync>(); b.tag = "BubbleMarker"; }).gameObject;
-				foreach (var marker in new[] { bubbles.GoldenBubble, bubbles.CurrentBubbleMarker }) Object.DestroyImmediate(marker.gameObject);
-				bubbles.GoldenBubble = bubbles.CurrentBubbleMarker = null;
+				bubbles.GoldenBubble.gameObject.AddComponent<RestIntegration.NodeSync>();
+				Object.DestroyImmediate(bubbles.CurrentBubbleMarker.gameObject);
+				bubbles.CurrentBubbleMarker = null;
 				// The camera rig a marker's view request centres on it, its camera zoomed in.
 				Create<TaskTracker.TaskTrackerMoveCamera>("CameraRig", r => Set(r, "ZoomIn", -8f));
 

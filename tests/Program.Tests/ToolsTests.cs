@@ -564,6 +564,8 @@ namespace Program.Tests
             Touch(wifi);
             Host.Run(() => !tabs[1].activeSelf);
             Assert.Equal(new[] { true, false, true, false }, tabs.Select(t => t.activeSelf));
+            // The Wi-Fi tab, once the tap's own messages are handled.
+            EngineLoop.RunUntil(() => false, 1);
             frame.OnWifiSettings();
             Host.Run(() => Math.Abs(((RectTransform)frame.transform.Find("Frame")).anchoredPosition.y - 150) < 0.5f);
             Assert.True(frame.transform.Find("Wifi").gameObject.activeSelf);

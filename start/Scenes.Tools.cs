@@ -101,6 +101,15 @@ namespace Start
 				var note = Furnishing("AnnotationText");
 				Wire(note.AddComponent<BaseAnnotationController>(), 0);
 				factory.Furnishings.Add(note);
+				// Its frame's background and border, a drawn box each, opaque or see-through.
+				var frame = note.GetComponentInChildren<Annotations.AnnotationFrame>(true);
+				var background = (Annotations.AnnotationBackground)FieldOf(frame, "Background").GetValue(frame);
+				foreach (var material in new[] { "OpaqueMaterial", "TransparentMaterial" }) Set(background, material, new Material(Shader.Find("Universal Render Pipeline/Lit")));
+				foreach (var filter in new[] { background.Background, background.Border })
+				{
+					filter.mesh = Box();
+					filter.gameObject.AddComponent<MeshRenderer>();
+				}
 				// Its object toolbar's button, which opens it for editing.
 				note.GetComponent<CollisionEffects>().MenuController.MenuItems = new[] { new DynamicMenu.DynamicMenuItem { IsEnabled = false, StateButtonInfo = new DynamicMenu.MenuStateButtonInfo { EnabledStateChangeMessage = "EditAnnotation" } } };
 

@@ -156,13 +156,13 @@ namespace Start
 				marker.localPosition = new Vector3(x, 0, 0);
 				marker.gameObject.AddComponent<SphereCollider>();
 				var fx = marker.gameObject.AddComponent<Bubbles_ME.CollisionEffects>();
-				Wire(fx, 1);
 				fx.StaticBubbles = new Bubbles_ME.BubbleMarker[0];
+				Wire(fx, 1);
 				Wire(marker.gameObject.AddComponent<BasePathSegmentPointController>(), 1);
 			}
 			var effects = segment.AddComponent<Bubbles_ME.CollisionEffects>();
-			Wire(effects, 1);
 			effects.StaticBubbles = new Bubbles_ME.BubbleMarker[0];
+			Wire(effects, 1);
 			effects.SelfCol = segment.AddComponent<BoxCollider>();
 			effects.SelfCol.size = new Vector3(1, 0.1f, 0.1f);
 			effects.Scaleable = effects.MultiSelect = true;
@@ -175,8 +175,8 @@ namespace Start
 		{
 			var asset = Prefab<RestIntegration.NodeSync>(name).gameObject;
 			var effects = asset.AddComponent<Bubbles_ME.CollisionEffects>();
-			Wire(effects, 1);
 			effects.StaticBubbles = new Bubbles_ME.BubbleMarker[0];
+			Wire(effects, 1);
 			effects.SelfCol = asset.AddComponent<BoxCollider>();
 			Wire(asset.AddComponent<T>(), 1);
 			return asset;

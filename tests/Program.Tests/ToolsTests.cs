@@ -135,10 +135,11 @@ namespace Program.Tests
             PlaceChair(new Vector3(2, 0, 3));
             Place("Openings", "Door", new Vector3(-2, 0, 3));
             Place("Devices", "BadgeScanner", new Vector3(0, 0, -3));
+            PlaceNote(new Vector3(1, 0, 1));
 
             JsonObject[] placed = null;
-            Host.Run(() => (placed = OnServer("assets").Where(a => (string)a["prefabName"] != "Dynamic-Asset").ToArray()).Length == 3, 20);
-            Assert.Equal(new[] { ("BadgeScanner", new Vector3(0, 0, -3)), ("Chair", new Vector3(2, 0, 3)), ("Door", new Vector3(-2, 0, 3)) },
+            Host.Run(() => (placed = OnServer("assets").Where(a => (string)a["prefabName"] != "Dynamic-Asset").ToArray()).Length == 4, 20);
+            Assert.Equal(new[] { ("AnnotationText", new Vector3(1, 0, 1)), ("BadgeScanner", new Vector3(0, 0, -3)), ("Chair", new Vector3(2, 0, 3)), ("Door", new Vector3(-2, 0, 3)) },
                 placed.Select(a => ((string)a["prefabName"], Vector((string)a["position"]))).OrderBy(a => a.Item1));
             // Each tool is off once its asset is placed.
             Assert.All(ToolbarManager.Instance.CurrentRibbon.Items, i => Assert.True(i.AssociatedSubRibbon == null || i.AssociatedSubRibbon.GetComponentsInChildren<METoggleSubRibbon>().All(t => t.IsOff)));

@@ -62,16 +62,15 @@ namespace Start
 						marker.gameObject.AddComponent<SphereCollider>();
 						marker.gameObject.AddComponent<SpriteRenderer>();
 					}
-					// Its model: a unit box, which the wall's scale sizes.
+					// Its model: a unit box, which the wall's scale sizes; its length follows the floor's scale.
 					wall.AddComponent<MeshFilter>().mesh = Box();
+					wall.GetComponent<CollisionEffects>().ScaleWithWorld = true;
 					Set(f, "Wall", wall);
 					Set(f, "Window", Model("Window", true, typeof(BaseWindowController)));
 					Set(f, "Door", Model("Door", true, typeof(BaseDoorController)));
 					Set(f, "Default_Asset", Model("DefaultAsset_WithBubble"));
 				});
-				var bubbles = Create<BubbleFactory>("BubbleFactory");
-				// Its golden and current markers in the scene are no camera icons: no feed billboard (which looks for a node's sync above it).
-				foreach (var marker in new[] { bubbles.GoldenBubble, bubbles.CurrentBubbleMarker }) Object.DestroyImmediate(marker.CameraBillboard.gameObject);
+				Create<BubbleFactory>("BubbleFactory");
 				Create<RoomsFactory>("RoomsFactory", r =>
 				{
 					var room = Prefab<RoomController>("RoomObj");
@@ -111,7 +110,7 @@ namespace Start
 				figure.GetComponent<CollisionEffects>().VR = true;
 				Part<VRCam>(figure.transform, "VRCam").Post.profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
 				FurnishingFactory.Instance.Furnishings.Add(figure);
-				var panel = Create<CameraViewSettings>("CameraViewSettings", c => Set(c, "FOVSlider", Slider(c, SettingsControls.SettingType.Camera, "FOV")));
+				var panel = Create<CameraViewSettings>("CameraViewSettings", CameraSliders);
 				Create<HeadMountedDisplay>("HeadMountedDisplay", h => h.CameraSettingsPanel = panel);
 			};
 			// The AR and LiDAR scenes: the capture that hands its walls over.

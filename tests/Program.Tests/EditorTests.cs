@@ -493,7 +493,7 @@ namespace Program.Tests
             Application.logMessageReceived += logged;
             try
             {
-                // Each creation tool of the Edit ribbon's buttons, and a tap on the floor a metre further on, as the touch manager sends it: each places its asset.
+                // Each creation tool of the Edit ribbon's buttons (and the smart-icons button's), and a tap on the floor a metre further on, as the touch manager sends it: each places its asset.
                 BaseFactory[] Factories() => UnityEngine.Object.FindObjectsOfType<BaseFactory>();
                 string[] Placed() => UnityEngine.Object.FindObjectsOfType<NodeSync>().Where(n => n.Node?.ParentUuId == floor.UuId && n.Node.UuId != floorBase).Select(n => n.Node.UuId).OrderBy(i => i).ToArray();
                 var at = new Vector3(-4, 0, 2);
@@ -511,6 +511,8 @@ namespace Program.Tests
                         Assert.True(Placed().Length > before, tool.name);
                     }
                 }
+                // and the smart-icons button's bubble tool.
+                ToolsFloor.PlaceBubble(at + Vector3.right);
                 var placed = Placed();
                 Host.Run(() => placed.All(id => UnityEngine.Object.FindObjectsOfType<NodeSync>().Any(n => n.Node?.UuId == id && !n.Node.IsLocal)), 20);
 

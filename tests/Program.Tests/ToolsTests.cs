@@ -102,7 +102,7 @@ namespace Program.Tests
         protected static BaseAnnotationController PlaceNote(Vector3 at) => (BaseAnnotationController)Place("Annotations", "Text", at);
 
         /// <summary>The smart-icons button beside the ribbon, its single bubble tool, and a tap on the floor: the placed icon's marker.</summary>
-        protected static BubbleMarker PlaceBubble(Vector3 at)
+        internal static BubbleMarker PlaceBubble(Vector3 at)
         {
             UnityEngine.Object.FindObjectOfType<METoggleSmartIcons>().GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             METoggleSubRibbon single = null;

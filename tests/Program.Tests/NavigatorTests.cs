@@ -421,6 +421,17 @@ namespace Program.Tests
             people.Close();
         }
 
+        /// <summary>The project's image once the server has it, cropped to the card's shape (1.84 wide for 1 high).</summary>
+        System.Text.Json.Nodes.JsonNode Uploaded(string project, float seconds = 10)
+        {
+            System.Text.Json.Nodes.JsonNode image = null;
+            Host.Run(() => (image = Server($"/projects/{project}")["projects"][0]["image"]) != null, seconds);
+            var uploaded = new Texture2D(2, 2);
+            uploaded.LoadImage(new HttpClient().GetByteArrayAsync((string)image["url"]).Result);
+            Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
+            return image;
+        }
+
         [Fact]
         public void AProjectsImagePickedFromAFileIsCroppedToTheCardsShapeAndUploaded()
         {
@@ -436,11 +447,7 @@ namespace Program.Tests
             var crop = Popup<CropUI>();
             System.Environment.SetEnvironmentVariable("PROGRAM_OPEN_FILE", null);
             crop.ApplySelection();
-            System.Text.Json.Nodes.JsonNode image = null;
-            Host.Run(() => (image = Server($"/projects/{project}")["projects"][0]["image"]) != null);
-            var uploaded = new Texture2D(2, 2);
-            uploaded.LoadImage(new HttpClient().GetByteArrayAsync((string)image["url"]).Result);
-            Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
+            var image = Uploaded(project);
             // The card shows it, kept in the device's image cache.
             Host.Run(() => image["fileDupes"].AsArray().Any(d => Common.Manager.TextureManager.FileExistsInDataFolder((string)d["id"])));
             // The settings show the picture in place of the empty-image icon.
@@ -465,11 +472,7 @@ namespace Program.Tests
             camera.UseThisPhotoButton();
             Assert.False(AppHost.Shown(camera, "_tabletCameraCanvas"));
             Popup<CropUI>().ApplySelection();
-            System.Text.Json.Nodes.JsonNode image = null;
-            Host.Run(() => (image = Server($"/projects/{project}")["projects"][0]["image"]) != null, 20);
-            var uploaded = new Texture2D(2, 2);
-            uploaded.LoadImage(new HttpClient().GetByteArrayAsync((string)image["url"]).Result);
-            Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
+            Uploaded(project, 20);
             settings.PopupHide();
             Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
         }
@@ -493,11 +496,7 @@ namespace Program.Tests
             Type(url, "urlField", link);
             url.UrlInput();
             Popup<CropUI>().ApplySelection();
-            System.Text.Json.Nodes.JsonNode image = null;
-            Host.Run(() => (image = Server($"/projects/{project}")["projects"][0]["image"]) != null);
-            var uploaded = new Texture2D(2, 2);
-            uploaded.LoadImage(new HttpClient().GetByteArrayAsync((string)image["url"]).Result);
-            Assert.Equal(1.84f, (float)uploaded.width / uploaded.height, 1);
+            Uploaded(project);
             settings.PopupHide();
             Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));
         }

@@ -59,7 +59,10 @@ namespace Start
 					{
 						var marker = Child(wall.transform, end);
 						marker.SetSiblingIndex(1);
-						marker.gameObject.AddComponent<SphereCollider>();
+						// A trigger, as a touch hits only triggers; twice the radius its controller gives it hidden (about a metre at the scale it sets).
+						var collider = marker.gameObject.AddComponent<SphereCollider>();
+						collider.isTrigger = true;
+						collider.radius = 0.25f;
 						marker.gameObject.AddComponent<SpriteRenderer>();
 					}
 					// Its model: a unit box, which the wall's scale sizes; its length follows the floor's scale.

@@ -117,7 +117,17 @@ namespace Start
 				// The smart-icon bubbles the bubble factory places, their markers tagged for a tap to open them; its golden bubble is a
 				// marker with its node as they are, its current marker is set as it places them.
 				var bubbles = Object.FindObjectOfType<BubbleFactory>();
-				bubbles.BubbleMarkerPrefab = Part<BubbleMarker>(null, "BubbleMarker", b => { b.gameObject.AddComponent<RestIntegration.NodeSync>(); b.tag = "BubbleMarker"; }).gameObject;
+				bubbles.BubbleMarkerPrefab = Part<BubbleMarker>(null, "BubbleMarker", b =>
+				{
+					b.gameObject.AddComponent<RestIntegration.NodeSync>();
+					b.tag = "BubbleMarker";
+					// Its marker, and under it the trigger collider a touch hits, tagged as the marker is (a touch takes the marker two levels up).
+					b.Marker = Child(b.transform, "Marker");
+					var collider = Child(b.Marker, "Collider").gameObject.AddComponent<SphereCollider>();
+					collider.isTrigger = true;
+					collider.tag = "BubbleMarker";
+					b.MarkerCol = collider;
+				}).gameObject;
 				bubbles.GoldenBubble.gameObject.AddComponent<RestIntegration.NodeSync>();
 				Object.DestroyImmediate(bubbles.CurrentBubbleMarker.gameObject);
 				bubbles.CurrentBubbleMarker = null;

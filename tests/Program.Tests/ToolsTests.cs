@@ -113,13 +113,20 @@ namespace Program.Tests
             return UnityEngine.Object.FindObjectsOfType<BubbleMarker>().Single(m => m.Node != null && m.Node.ParentUuId == UserData.CurrentFloorNode.UuId && m.Node.Title == "Misc_Bubble");
         }
 
-        /// <summary>What the touch manager sends for a touch on a node and its release (after a drag to a point, when given).</summary>
+        /// <summary>What the touch manager sends for a touch at a node's screen point and its release (after a drag to a point, when given):
+        /// the object its ray hit, that object's tag, and the identifier the manager takes from them.</summary>
         internal static void Touch(BaseNodeController node, Vector3? dragTo = null)
         {
             var at = node.transform.position;
-            BasicContext.SendMessageImmediate("SELECT_OBJECT", node.UniqueId, "TouchManager", "", "Untagged", node.gameObject, at, Vector2.zero);
-            if (dragTo != null) BasicContext.SendMessageImmediate("TOUCH_MOVING", node.UniqueId, dragTo.Value, node.gameObject, Vector2.zero, dragTo.Value, Vector2.zero);
-            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", node.UniqueId, "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), dragTo ?? at, dragTo != null, Quaternion.identity, node);
+            var camera = TouchManager.Instance.ViewingCamera;
+            var screen = camera.WorldToScreenPoint(at);
+            var touch = new TouchInfo(0, new Vector2(screen.x, screen.y), camera);
+            var hit = touch.RaycastedObject;
+            var owner = hit.TryGetComponent(out BaseNodeController own) ? own : hit.GetComponentInParent<BaseNodeController>();
+            var id = owner?.UniqueId ?? (string.IsNullOrEmpty(touch.TouchTag) || touch.TouchTag == "Untagged" ? touch.Obj_name : touch.TouchTag);
+            BasicContext.SendMessageImmediate("SELECT_OBJECT", id, "TouchManager", "", touch.TouchTag, hit, at, Vector2.zero);
+            if (dragTo != null) BasicContext.SendMessageImmediate("TOUCH_MOVING", id, dragTo.Value, hit, Vector2.zero, dragTo.Value, Vector2.zero);
+            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", id, "TouchManager", new Ray(at + Vector3.up * 10, Vector3.down), dragTo ?? at, dragTo != null, Quaternion.identity, owner);
         }
     }
 

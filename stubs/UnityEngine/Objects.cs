@@ -317,10 +317,12 @@ namespace UnityEngine
 					foreach (var c in go.m_Components.ToArray()) if (c is Behaviour b && b.m_IsEnabledLive) b.DoDisable(true);
 			foreach (var go in tree)
 				foreach (var c in go.m_Components.ToArray()) if (c is MonoBehaviour mb && mb.m_Awoken) mb.DoDestroy();
+			// Marked first, so that leaving an inactive parent wakes nothing.
+			foreach (var go in tree)
+				foreach (var c in go.m_Components) c.m_Destroyed = true;
 			transform.SetParent(null, true);
 			foreach (var go in tree)
 			{
-				foreach (var c in go.m_Components) c.m_Destroyed = true;
 				go.m_Destroyed = true;
 				s_All.Remove(go);
 			}

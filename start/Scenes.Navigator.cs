@@ -103,10 +103,7 @@ namespace Start
 				foreach (var folder in PopupScripts<PopupNewFolder>("NewFolder")) Set(FieldOf(folder, "CreateButton").GetValue(folder), "CanBeTurnedOff", true);
 				foreach (var floor in PopupScripts<PopupNewFloor>("NewFloor"))
 					foreach (var button in new[] { "CreateFloorButton", "CreateEmptyFloorButton", "UploadImageButton", "ARButton", "RoomPlanButton" }) Set(FieldOf(floor, button).GetValue(floor), "CanBeTurnedOff", true);
-				// A popup button's core drives the button it sits on.
-				foreach (var (popup, _) in area.Popups)
-					foreach (var button in PopupScripts<Bubbles.Popups.Navigation.PopupButton>(popup))
-						if (FieldOf(button, "core").GetValue(button) is Bubbles.Popups.Navigation.PopupButtonCore core && core.button == null) core.button = button.GetComponent<UnityEngine.UI.Button>();
+				foreach (var (popup, _) in area.Popups) PopupButtonCores(popup);
 				// The move popup's rows: the selected path, the breadcrumb and the tree, whose row shows one icon per node type.
 				var tree = Prefab<MoveNode.TreeNode>("TreeNode");
 				Set(tree, "Images", System.Enum.GetValues(typeof(NodeType)).Cast<NodeType>().Skip(1).Select(t => Child(tree, t.ToString()).gameObject).ToArray());

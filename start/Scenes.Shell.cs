@@ -57,10 +57,8 @@ namespace Start
 						Set(a, "MultiToggleItemPrefab", row.gameObject);
 					});
 				});
-				// The image pages' buttons, deeper than the scene data goes, get their button too.
-				foreach (var popup in new[] { "AccountSetup", "UserImage" })
-					foreach (var button in PopupManager.GetPopup(popup).TabletPrefab.GetComponentsInChildren<PopupButton>(true))
-						if (ShellField(button, "core") is PopupButtonCore core && core.button == null) Wire(core, button, 0);
+				// The image pages' buttons too.
+				foreach (var popup in new[] { "AccountSetup", "UserImage" }) PopupButtonCores(popup);
 				// The progress bar shows the service's loading message or the editor's progress.
 				foreach (var view in PopupManager.GetPopup(PopupName.ProgressBar).TabletPrefab.GetComponent<PopupBase>().Views)
 					if (view.GetComponent<PopupProgressBar>() == null) Wired<PopupProgressBar>(view);

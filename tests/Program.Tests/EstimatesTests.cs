@@ -61,6 +61,8 @@ namespace Program.Tests
             Host.Run(() => Field<UnityEngine.UI.Button>(assign, "ButtonAddProduct").interactable);
             assign.OnQtyAdd();
             assign.OnAddProduct();
+            // Closed, so that the next test's assign popup is not this one.
+            Host.Run(() => assign == null);
         }
 
         [Fact]

@@ -72,6 +72,9 @@ namespace Program.Tests
             return chair;
         }
 
+        /// <summary>A placed asset's advice bubble (the smart icon whose parent it is).</summary>
+        static NodeModel Bubble(NodeModel asset) => UserData.MENodes[NodeType.SmartIcon].Values.SingleOrDefault(b => b.ParentUuId == asset.UuId);
+
         [Fact]
         public void SeeItNowPlacesTheProductAtTheGoldenBubbleWithItsBubbleCarryingTheProduct()
         {
@@ -80,7 +83,7 @@ namespace Program.Tests
             Assert.Equal(BubbleFactory.Instance.GoldenBubble.transform.position, chair.NodeSync.transform.position);
             // Priced at the sale price; its advice bubble carries the product, in the cart.
             Assert.Equal(69, chair.Budget);
-            var bubble = UserData.GetNode(chair.Children[0]);
+            var bubble = Bubble(chair);
             Assert.Equal("1001", bubble.CatalogProduct.Id);
             Assert.True(bubble.CatalogProduct.AddedToCart);
             EditorTests.CloseFloor();
@@ -99,12 +102,12 @@ namespace Program.Tests
             board.OnClose();
             Host.Run(() => board == null);
 
-            // Two chairs seen in it: a row for each one's bubble at its price (the sale price for the one on sale), and their total.
+            // Two chairs seen in it, and saved: a row for each one's bubble at its price (the sale price for the one on sale), and their total.
             var chairs = new[] { SeeItNow("1001"), SeeItNow("1003") };
+            Host.Run(() => chairs.All(c => !c.IsLocal && !Bubble(c).IsLocal), 20);
             ui.Popup_DesignBoard();
             board = Popup<DesignBoard>();
-            Assert.Equal(new[] { 69, 349 }, chairs.Select(c => c.Budget));
-            Assert.Equal(chairs.Select(c => (UserData.GetNode(c.Children[0]).Title, c.Budget.ToString("C2"))), board.GetComponentsInChildren<LineItem>().Select(r => (r.TMPName.text, r.TMPPrice.text)));
+            Assert.Equal(new[] { ("Chair_Small_Bubble", 69f.ToString("C2")), ("Chair_Medium_Bubble", 349f.ToString("C2")) }, board.GetComponentsInChildren<LineItem>().Select(r => (r.TMPName.text, r.TMPPrice.text)));
             Assert.Equal(418f.ToString("C2"), board.GetComponentInChildren<ProjectedTotal>().TMPTotal.text);
 
             // Buy Now: the vendor's cart holds both, and its checkout page opens, unpaid.
@@ -129,12 +132,12 @@ namespace Program.Tests
             Host.Run(() => (card = catalog.GroupParent.GetComponentsInChildren<CatalogProduct>().FirstOrDefault(p => p.Product.Id == "SofaSet")) != null);
             card.SeeItNowClick();
             NodeModel[] items = null;
-            Host.Run(() => (items = UserData.MENodes[NodeType.Asset].Values.Where(n => n.PrefabName.StartsWith("Chair_")).ToArray()).Length == 3 && items.All(i => UserData.GetNode(i.Children[0])?.CatalogProduct != null) && catalog == null);
+            Host.Run(() => (items = UserData.MENodes[NodeType.Asset].Values.Where(n => n.PrefabName.StartsWith("Chair_")).ToArray()).Length == 3 && items.All(i => Bubble(i)?.CatalogProduct != null) && catalog == null);
             // Each of the set's chairs, side by side from the golden bubble, its bubble carrying its product at its price.
             var golden = BubbleFactory.Instance.GoldenBubble.transform;
             Assert.Equal(new[] { "Chair_Large", "Chair_Medium", "Chair_Small" }, items.Select(i => i.PrefabName));
-            Assert.Equal(new[] { "Solna Lounge Chair", "Ekby Armchair", "Lund Side Chair" }, items.Select(i => UserData.GetNode(i.Children[0]).CatalogProduct.Name));
-            Assert.Equal(new[] { 549, 349, 69 }, items.Select(i => UserData.GetNode(i.Children[0]).Budget));
+            Assert.Equal(new[] { "Solna Lounge Chair", "Ekby Armchair", "Lund Side Chair" }, items.Select(i => Bubble(i).CatalogProduct.Name));
+            Assert.Equal(new[] { 549, 349, 69 }, items.Select(i => Bubble(i).Budget));
             Assert.Equal(new[] { 0f, 1f, 2f }, items.Select(i => (float)System.Math.Round(golden.InverseTransformPoint(i.NodeSync.transform.position).x, 3)));
             EditorTests.CloseFloor();
         }

@@ -25,10 +25,10 @@ namespace Program.Tests
         /// </summary>
         public static NodeModel OpenNewFloor(AppHost app, string name = "Ground floor") => OpenNewFloor(app, name, null);
 
-        /// <summary>The same, from a plan image (PNG) picked and cropped in the popup, when one is given; in a Pro workspace, when asked.</summary>
-        public static NodeModel OpenNewFloor(AppHost app, string name, byte[] plan, bool pro = false)
+        /// <summary>The same, from a plan image (PNG) picked and cropped in the popup, when one is given; in a Pro workspace, when asked; after the account setup popup, when asked.</summary>
+        public static NodeModel OpenNewFloor(AppHost app, string name, byte[] plan, bool pro = false, bool setUp = false)
         {
-            var popup = NewFloorPopup(app, name, pro);
+            var popup = NewFloorPopup(app, name, pro, setUp);
             if (plan == null) popup.CreateEmptyFloorPlan();
             else
             {
@@ -41,8 +41,9 @@ namespace Program.Tests
             return UserData.CurrentFloorNode;
         }
 
-        /// <summary>A new account signed in with a project of its own (made on the server, chosen as its card does), and the NewFloor popup named; its workspace made Pro by the server's test route, when asked.</summary>
-        public static PopupNewFloor NewFloorPopup(AppHost app, string name, bool pro = false)
+        /// <summary>A new account signed in with a project of its own (made on the server, chosen as its card does), and the NewFloor popup named; its workspace made Pro by the server's test route, when asked;
+        /// set up in the account setup popup as a new user does, when asked, else on the server, so that popup doesn't open over the editor.</summary>
+        public static PopupNewFloor NewFloorPopup(AppHost app, string name, bool pro = false, bool setUp = false)
         {
             CloseFloor();
             // The sync icon gone: the last session's batches are done before its user logs out.
@@ -53,12 +54,18 @@ namespace Program.Tests
             var email = app.NewAccount();
             var server = app.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
             string token = (string)server["access_token"], workspace = (string)app.Get($"/users/{server["user_id"]}/workspaces", token)["workspaces"][0]["id"];
-            // The account is set up (named and initialized), so the account setup popup doesn't open over the editor.
-            app.Patch($"/users/{server["user_id"]}", "{\"given_name\":\"Ada\",\"isInitialized\":true}", token);
+            if (!setUp) app.Patch($"/users/{server["user_id"]}", "{\"given_name\":\"Ada\",\"isInitialized\":true}", token);
             if (pro) app.Post($"/test-admin/workspaces/{workspace}/pro");
             var project = (string)app.Post($"/workspaces/{workspace}/projects", $"{{\"id\":\"{Guid.NewGuid()}\",\"name\":\"House\",\"workspaceId\":\"{workspace}\"}}", token)["projects"][0]["id"];
             LogIn(email, Password);
             Host.Run(() => Loaded(email), 20);
+            if (setUp)
+            {
+                var setup = Popup<CreateWorkspace>();
+                Type(setup, "FirstName", "Ada");
+                setup.OnClick();
+                Host.Run(() => !FendaTo.Framework.PopupManager.IsPopupVisible("AccountSetup"));
+            }
             UserData.CurrentProjectNode = UserData.CurrentNode = UserData.GetNode(NodeType.Project, project);
 
             BasicContext.SendMessage("ShowPopup", "", "", "NewFloor");
@@ -101,6 +108,16 @@ namespace Program.Tests
         }
 
         static bool s_Loaded;
+
+        /// <summary>A closed floor opened again with the open button on its card in the project view, its stored nodes loaded.</summary>
+        public static void OpenFromCard(NodeModel floor)
+        {
+            s_Loaded = false;
+            FloorCard card = null;
+            Host.Run(() => (card = UnityEngine.Object.FindObjectsOfType<FloorCard>().FirstOrDefault(c => c.Node?.UuId == floor.UuId)) != null);
+            card.ExtrudeFloor();
+            Host.Run(() => Ready(floor.Title) && !FloorManager.Instance.OnFloorEditInit, 30);
+        }
 
         /// <summary>The editor has said it is loaded and ready (its grow animation done) for the floor named.</summary>
         static bool Ready(string name) => s_Loaded && FloorManager.FloorLoadedAndReady && FloorManager.Instance != null && FloorManager.Instance.Ready && UserData.CurrentFloorNode?.Title == name;
@@ -163,12 +180,8 @@ namespace Program.Tests
 
             // Closed, then opened from its card: the stored walls are shown again.
             CloseFloor();
-            s_Loaded = false;
             Assert.Empty(Walls());
-            FloorCard card = null;
-            Host.Run(() => (card = UnityEngine.Object.FindObjectsOfType<FloorCard>().FirstOrDefault(c => c.Node?.Title == "Scanned")) != null);
-            card.ExtrudeFloor();
-            Host.Run(() => Ready("Scanned") && !FloorManager.Instance.OnFloorEditInit, 30);
+            OpenFromCard(floor);
             Host.Run(() => Walls().Length == 5);
             Assert.Equal(drawn, Walls());
         }
@@ -518,11 +531,7 @@ namespace Program.Tests
 
                 // Closed from the account menu, then opened again with the open button on its card.
                 CloseFloor();
-                s_Loaded = false;
-                FloorCard card = null;
-                Host.Run(() => (card = UnityEngine.Object.FindObjectsOfType<FloorCard>().FirstOrDefault(c => c.Node?.Title == "Furnished")) != null);
-                card.ExtrudeFloor();
-                Host.Run(() => Ready("Furnished"), 30);
+                OpenFromCard(floor);
                 Host.Run(() => Placed().SequenceEqual(placed));
                 CloseFloor();
             }

@@ -36,12 +36,12 @@ namespace Program.Tests
         /// <summary>The session's access token, as the app sent it after logging in.</summary>
         protected string Token;
 
-        /// <summary>The floor's nodes on the server, of one kind (assets, smartIcons, rooms, ...), read with the session's access token.</summary>
-        internal static JsonObject[] OnServer(AppHost app, string token, string kind) =>
-            (app.Get($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{UserData.CurrentFloorNode.UuId}/descendants", token)[kind]?.AsArray() ?? new JsonArray())
+        /// <summary>The floor's nodes on the server (the open floor's, or the one named by its id), of one kind (assets, smartIcons, rooms, ...), read with the session's access token.</summary>
+        internal static JsonObject[] OnServer(AppHost app, string token, string kind, string floor = null) =>
+            (app.Get($"/workspaces/{UserData.CurrentWorkspaceNode.UuId}/floors/{floor ?? UserData.CurrentFloorNode.UuId}/descendants", token)[kind]?.AsArray() ?? new JsonArray())
                 .Select(n => n.AsObject()).ToArray();
 
-        protected JsonObject[] OnServer(string kind) => OnServer(m_App, Token, kind);
+        protected JsonObject[] OnServer(string kind, string floor = null) => OnServer(m_App, Token, kind, floor);
 
         /// <summary>A vector as the app stores it on the server: three floats, Base64.</summary>
         protected static Vector3 Vector(string base64)
@@ -398,6 +398,42 @@ namespace Program.Tests
             Host.Run(() => Quaternion.Angle(Rotation((string)OnServer("assets").Single(a => (string)a["id"] == chair.UniqueId)["rotation"]), Quaternion.Euler(0, 90, 0)) < 0.1f, 20);
         }
     
+
+        [Fact]
+        public void ANewUsersEditsASecondApartAfterTheAccountSetupAreOnTheServerAndTheReopenedFloor()
+        {
+            EditorTests.CloseFloor();
+            var floor = EditorTests.OpenNewFloor(m_App, "Ground floor", null, setUp: true);
+            Token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            var chair = PlaceChair(new Vector3(1, 0, -1));
+            var note = PlaceNote(new Vector3(-2, 0, -2));
+            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal && !note.NodeSyncComponent.Node.IsLocal, 20);
+            void ASecondLater() => EngineLoop.RunUntil(() => false, 1);
+
+            // Dragged, turned with the gizmo's 90° snap, copied with a double tap on the floor; the note deleted from the menu bar.
+            TapFloor(new Vector3(5, 0, 5));
+            Touch(chair);
+            Touch(chair, new Vector3(3, 0, 1));
+            ASecondLater();
+            var gizmo = UnityEngine.Object.FindObjectOfType<RotateObjects>();
+            gizmo.SnapRotation(gizmo.transform.Find("Snap90/SnapButton").gameObject);
+            ASecondLater();
+            var at = new Vector3(-3, 0, 2);
+            BasicContext.SendMessageImmediate("DoubleTap", "Floor", "TouchManager", "Floor", at, new Ray(at + Vector3.up * 10, Vector3.down));
+            ASecondLater();
+            Touch(note);
+            UnityEngine.Object.FindObjectOfType<MenuBar>().OnClickedDelete();
+            EditorTests.CloseFloor();
+
+            var placed = new[] { ("Chair", new Vector3(-3, 0, 2), 90f), ("Chair", new Vector3(3, 0, 1), 90f) };
+            OnServerSoon(() => OnServer("assets", floor.UuId).Where(a => (string)a["prefabName"] != "Dynamic-Asset").Select(a => ((string)a["prefabName"], Vector((string)a["position"]), Mathf.Round(Rotation((string)a["rotation"]).eulerAngles.y)))
+                .OrderBy(a => a.Item2.x).SequenceEqual(placed));
+            // The workspace's patch that the account setup flagged (its sync stamp alone) went out with them.
+            Assert.Contains(m_App.Requests("PATCH", "/workspaces/" + UserData.CurrentWorkspaceNode.UuId), r => JsonNode.Parse((string)r["body"]).AsObject().Count == 1);
+            EditorTests.OpenFromCard(floor);
+            Host.Run(() => UnityEngine.Object.FindObjectsOfType<BaseNodeController>().Where(n => n.TemplateName == "Chair" || n is BaseAnnotationController)
+                .Select(n => (n.TemplateName, n.transform.position, Mathf.Round(n.transform.eulerAngles.y))).OrderBy(n => n.position.x).SequenceEqual(placed));
+        }
 
         [Fact]
         public void TheMenuBarsAnnotationsToggleHidesAndShowsTheNotes()

@@ -174,9 +174,8 @@ namespace RestIntegration
             else
             {
                 localNode.IsPatch = true;
-                // The flag is also set on the stored copy in UserData, found by type and id. This
-                // throws if that entry is missing.
-                UserData.MENodes[localNode.Type][localNode.id].isPatch = true;
+                // The flag is also set on the stored copy in UserData, found by type and id.
+                UserData.GetNode(localNode.Type, localNode.id).isPatch = true;
             }
         }
         private static void PushLocalDataToRemote(NodeModel localNode, NodeModel remoteNode)
@@ -343,7 +342,7 @@ namespace RestIntegration
                 localNode.PatchFields = localFields;
 
                 localNode.IsLocal = false;
-                UserData.MENodes[localNode.Type][localNode.id] = localNode;
+                (UserData.IsUINode(localNode) ? UserData.UINodes : UserData.MENodes)[localNode.Type][localNode.id] = localNode;
             }
         }
 

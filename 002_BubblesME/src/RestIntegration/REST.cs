@@ -1523,13 +1523,15 @@ namespace RestIntegration
                 // patch.
                 else if (!localNode.isPatch)
                 {
+                    // A value the reply holds at the model's default ("0" for a budget) is one it didn't carry.
+                    var blank = new NodeModel();
                     // Walk down field members
                     foreach (var field in node.GetType().GetFields())
                     {
                         var responseValue = field.GetValue(node);
                         if (!(responseValue is bool) || (bool)responseValue == true)
                         {
-                            if(responseValue != null)
+                            if(responseValue != null && !Equals(responseValue, field.GetValue(blank)))
                                 // If of type boolean then it will not be deserialized if false
                                 field.SetValue(localNode, responseValue);
                         }
@@ -1541,7 +1543,7 @@ namespace RestIntegration
                         if (property.CanRead)
                         {
                             var responseValue = property.GetValue(node);
-                            if (responseValue != null && property.CanWrite)
+                            if (responseValue != null && property.CanWrite && !Equals(responseValue, property.GetValue(blank)))
                             {
                                 property.SetValue(localNode, responseValue);
                             }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy input: no device, so no touches, no keys or buttons down, the mouse at zero; the on-screen keyboard is absent.
+// Stand-in for Unity's legacy input: no device but a keyboard whose keys the host presses (PressKey), so no touches or buttons down, the mouse at zero; the on-screen keyboard is absent.
 using System;
 
 namespace UnityEngine
@@ -27,15 +27,20 @@ namespace UnityEngine
 		public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
 		public static Vector3 mousePosition => Vector3.zero;
 		public static Vector2 mouseScrollDelta => Vector2.zero;
-		public static bool anyKey => false;
+		public static bool anyKey => Time.frameCount == s_PressedFrame;
 		public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
-		public static bool GetKey(KeyCode key) => false;
-		public static bool GetKeyDown(KeyCode key) => false;
-		public static bool GetKeyUp(KeyCode key) => false;
+		public static bool GetKey(KeyCode key) => GetKeyDown(key);
+		public static bool GetKeyDown(KeyCode key) => key == s_Pressed && anyKey;
+		public static bool GetKeyUp(KeyCode key) => key == s_Pressed && Time.frameCount == s_PressedFrame + 1;
 		public static bool GetMouseButton(int button) => false;
 		public static bool GetMouseButtonDown(int button) => false;
 		public static bool GetMouseButtonUp(int button) => false;
 		public static float GetAxis(string axisName) => 0f;
+
+		static KeyCode s_Pressed;
+		static int s_PressedFrame = -1;
+		/// <summary>Not a Unity API, the host's part: a key of the keyboard pressed: down during the next frame, up in the one after.</summary>
+		public static void PressKey(KeyCode key) { s_Pressed = key; s_PressedFrame = Time.frameCount; }
 	}
 
 	public static class Cursor

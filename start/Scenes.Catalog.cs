@@ -60,8 +60,8 @@ namespace Start
 					// Its second page (the entry sent) shows once the server took it.
 					Hidden(submit.transform.Find("Page2"));
 				}
-				// The help pages start on the first; the help buttons close them.
-				foreach (var view in PopupManager.GetPopup("CompetitionFTUX").PhonePrefab.GetComponent<PopupBase>().Views)
+				// The help pages (the competition's, and the editor's) start on the first; the help buttons close them.
+				foreach (var view in new[] { "CompetitionFTUX", "MeFTUX" }.SelectMany(p => PopupManager.GetPopup(p).PhonePrefab.GetComponent<PopupBase>().Views))
 				{
 					if (view.GetComponent<FTUX>() == null) Wire(view.gameObject.AddComponent<FTUX>(), 0);
 					foreach (var page in new[] { "Page2", "Page3" }) Hidden(view.transform.Find(page));

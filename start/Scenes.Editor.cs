@@ -40,6 +40,8 @@ namespace Start
 				});
 				// The node image cache, with its blank folder and project images.
 				Create<TextureManager>("TextureManager", t => { Set(t, "DefaultFolder", BlankSprite()); Set(t, "DefaultProject", BlankSprite()); });
+				// The main scene's UI manager: it hides the scene's camera and canvas while the editor or AR is open, and shows the help after account setup.
+				Create<Bubbles_DoozyUI.UIManager>("UIManager", u => { u.MainCamera = Camera.main.gameObject; u.SceneCamera = Create<Camera>("SceneCamera").gameObject; u.MasterCanvas = Create<Canvas>("MasterCanvas").gameObject; });
 			};
 			area.ME += () =>
 			{

@@ -36,6 +36,10 @@ namespace Start
 				("Notifications", typeof(PopupNotifications)),
 				("MessageCenter", typeof(PopupMessageCenter)),
 				("SomethingWentWrong", typeof(PopupSomethingWentWrong)),
+				// The help: before the editor (after account setup), the editor's pages, and the other product's editor help.
+				("PreMeFTUX", typeof(FTUX)),
+				("MeFTUX", typeof(MeFTUX)),
+				("MeFTUXCS3D", typeof(FTUX)),
 			});
 
 			area.Main += () =>

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Same page stepping as CompetitionFTUX. Return moves forward and Escape moves back. A single
-/// Return press can still advance two pages in one frame, because the page checks run in sequence.
+/// First-use help pages for the editor, one page per press: Return moves forward, Escape moves
+/// back, and Return on the last page closes the popup.
 /// </summary>
 public class MeFTUX : MyMonoBehaviour {
     [SerializeField] GameObject Page1;
@@ -19,7 +19,7 @@ public class MeFTUX : MyMonoBehaviour {
         }
 
         // Page 2
-        if (Page2.activeSelf) {
+        else if (Page2.activeSelf) {
             if (Input.GetKeyDown(KeyCode.Return)) {
                 Page3.SetActive(true);
                 Page2.SetActive(false);
@@ -32,7 +32,7 @@ public class MeFTUX : MyMonoBehaviour {
         }
 
         // Page 3
-        if (Page3.activeSelf) {
+        else if (Page3.activeSelf) {
             if (Input.GetKeyDown(KeyCode.Escape)) {
                 Page2.SetActive(true);
                 Page3.SetActive(false);

@@ -4,6 +4,7 @@ using Bubbles;
 using Bubbles_ME;
 using DraraVel;
 using DraraVel.Context;
+using FendaTo.Framework;
 using Newtonsoft.Json;
 using RestIntegration;
 using UnityEngine;
@@ -37,7 +38,7 @@ namespace Program.Tests
                 Host.Run(() => popup.isImageSet);
                 popup.SetFloorImage();
             }
-            Host.Run(() => Ready(name), 30);
+            Opened(name);
             return UserData.CurrentFloorNode;
         }
 
@@ -96,8 +97,16 @@ namespace Program.Tests
                 capture.AddCorner();
             }
             capture.ARDone(true);
-            Host.Run(() => Ready(name), 30);
+            Opened(name);
             return UserData.CurrentFloorNode;
+        }
+
+        /// <summary>The floor named ready in the editor, and the help that a user's first floor shows closed with its button.</summary>
+        static void Opened(string name)
+        {
+            Host.Run(() => Ready(name) && PopupManager.IsPopupVisible("MeFTUX"), 30);
+            Popup<FTUX>().CloseFTUXButton();
+            Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));
         }
 
         static bool s_Loaded;
@@ -116,6 +125,9 @@ namespace Program.Tests
             Assert.Equal(project.UuId, (string)stored["floors"][0]["parentProjectId"]);
             Assert.True(BubblesAppManager.IsMEActive);
             Assert.NotNull(FloorManager.FloorBaseNode);
+            // The main scene's camera and canvas are hidden while the editor is open.
+            var main = UnityEngine.Object.FindObjectOfType<Bubbles_DoozyUI.UIManager>();
+            Assert.False(main.SceneCamera.activeSelf || main.MasterCanvas.activeSelf);
 
             m_App.ClearRequests();
             // The account menu's exit: the floor and its project are checked on the server first.
@@ -124,6 +136,43 @@ namespace Program.Tests
             Host.Run(() => !BubblesAppManager.IsMEActive && FloorManager.Instance == null && m_App.Requests("GET").Any(r => ((string)r["path"]).StartsWith($"/projects/{project.UuId}/floors")));
             Assert.Null(UnityEngine.Object.FindObjectOfType<WallTracing>());
             Assert.Equal(2, m_App.Requests("POST", "/nodes/exists").Length);
+            Assert.True(main.SceneCamera.activeSelf && main.MasterCanvas.activeSelf);
+        }
+
+        [Fact]
+        public void TheFirstFloorOpenedShowsTheHelpOnceWhosePagesStepAndTheAccountMenuShowsItAgain()
+        {
+            NewFloorPopup(m_App, "Ground floor").CreateEmptyFloorPlan();
+            Host.Run(() => Ready("Ground floor") && PopupManager.IsPopupVisible("MeFTUX"), 30);
+            // Marked shown on the user's record in the app's prefs.
+            Assert.Contains("\"FTUXME\":true", Encode.ToBase64Decode(PlayerPrefs.GetString("NORMETOUser")));
+            // Return steps on, Escape back, and Return on the last page closes it.
+            var help = Popup<MeFTUX>();
+            foreach (var (key, page) in new[] { (KeyCode.Return, "Page2"), (KeyCode.Return, "Page3"), (KeyCode.Escape, "Page2"), (KeyCode.Return, "Page3") })
+            {
+                Input.PressKey(key);
+                Host.Run(() => Shown(help, page) && new[] { "Page1", "Page2", "Page3" }.Count(p => Shown(help, p)) == 1);
+            }
+            Input.PressKey(KeyCode.Return);
+            Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));
+
+            // Not shown when a floor is opened again.
+            var floor = UserData.CurrentFloorNode;
+            CloseFloor();
+            s_Loaded = false;
+            FloorCard card = null;
+            Host.Run(() => (card = UnityEngine.Object.FindObjectsOfType<FloorCard>().FirstOrDefault(c => c.Node?.UuId == floor.UuId)) != null);
+            card.ExtrudeFloor();
+            Host.Run(() => Ready("Ground floor"), 30);
+            for (int i = 0; i < 30; i++) EngineLoop.Step();
+            Assert.False(PopupManager.IsPopupVisible("MeFTUX"));
+
+            // The account menu's quick help shows it again; its close button closes it.
+            BasicContext.SendMessage("ShowPopup", "", "", "MeAccountMenu");
+            Popup<PopupMEAccountMenu>().QuickHelpGuideButton();
+            Host.Run(() => PopupManager.IsPopupVisible("MeFTUX"));
+            Popup<FTUX>().CloseFTUXButton();
+            Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));
         }
     
         /// <summary>A plan drawn black on white, 100 by 80 pixels: a rectangle of 4-pixel strokes from (10, 10) to (89, 69) and an inner wall at x 50 to 53; its walls' centre lines are 76, 76, 56, 56 and 56 pixels long.</summary>

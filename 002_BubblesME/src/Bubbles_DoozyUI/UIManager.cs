@@ -41,8 +41,8 @@ namespace Bubbles_DoozyUI
         public void OpenME(string eventName, params object[] p)
         {
             // Only a loaded scene whose name contains "Bubbles_ME" hides the camera and canvas;
-            // other scene loads leave them as they are.
-            if (p.Length > 0 && ((string)p[0]).Contains("Bubbles_ME"))
+            // other scene loads leave them as they are. The name comes in the event type.
+            if (aja.ParseEventType(eventName).Contains("Bubbles_ME"))
             {
                 SetCameraState(false);
             }

@@ -65,7 +65,7 @@ namespace Program.Tests
                 var setup = Popup<CreateWorkspace>();
                 Type(setup, "FirstName", "Ada");
                 setup.OnClick();
-                Host.Run(() => !FendaTo.Framework.PopupManager.IsPopupVisible("AccountSetup"));
+                Host.Run(() => !PopupManager.IsPopupVisible("AccountSetup"));
             }
             UserData.CurrentProjectNode = UserData.CurrentNode = UserData.GetNode(NodeType.Project, project);
 
@@ -176,11 +176,7 @@ namespace Program.Tests
             // Not shown when a floor is opened again.
             var floor = UserData.CurrentFloorNode;
             CloseFloor();
-            s_Loaded = false;
-            FloorCard card = null;
-            Host.Run(() => (card = UnityEngine.Object.FindObjectsOfType<FloorCard>().FirstOrDefault(c => c.Node?.UuId == floor.UuId)) != null);
-            card.ExtrudeFloor();
-            Host.Run(() => Ready("Ground floor"), 30);
+            OpenFromCard(floor);
             for (int i = 0; i < 30; i++) EngineLoop.Step();
             Assert.False(PopupManager.IsPopupVisible("MeFTUX"));
 

@@ -63,6 +63,7 @@ namespace Capi
             var table = new Table(app, new Store());
             Routes.Map(table);
             table.S.Cameras.Map(app);
+            new Relay(table.S).Map(app);
             if (string.Equals(app.Configuration["TestAdmin"], "true", StringComparison.OrdinalIgnoreCase))
             {
                 table.KeepRequests = true;

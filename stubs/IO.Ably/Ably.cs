@@ -1,4 +1,4 @@
-// Stand-in for the IO.Ably realtime SDK (no registry serves it): client, options, messages, results and the in-process hub every client shares.
+// Stand-in for the IO.Ably realtime SDK (no registry serves it): client, options, messages, results and the in-process hub every client shares unless a relay is set (Relay.cs).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -103,6 +103,7 @@ namespace IO.Ably
             }
 
             Options = options;
+            Relay = Relay.For(this);
             Connection = new Connection(this);
             Channels = new RealtimeChannels(this);
 
@@ -113,6 +114,8 @@ namespace IO.Ably
         }
 
         internal ClientOptions Options { get; }
+
+        internal Relay Relay { get; }
 
         public Connection Connection { get; }
 
@@ -169,7 +172,7 @@ namespace IO.Ably
         }
     }
 
-    // The "service": channel history and the channel instances of every client in the process.
+    // The "service" when no relay is set: channel history and the channel instances of every client in the process.
     internal static class Hub
     {
         private static readonly object hubLock = new object();

@@ -1,4 +1,4 @@
-// Stand-in for the IO.Ably realtime SDK (no registry serves it): connection states, channels, publish/subscribe and history over the in-process hub.
+// Stand-in for the IO.Ably realtime SDK (no registry serves it): connection states, channels, publish/subscribe and history over the in-process hub, or the relay PROGRAM_REALTIME_URL names.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -95,9 +95,25 @@ namespace IO.Ably.Realtime
                 {
                     SetState(ConnectionState.Failed, new ErrorInfo("No key or token given"));
                 }
+                else if (client.Relay != null)
+                {
+                    client.Relay.Open();
+                }
                 else
                 {
                     SetState(ConnectionState.Connected, null);
+                }
+            }
+        }
+
+        // The relay's news of its socket, taken while the connection is still in the state it was sent from.
+        internal void Relayed(ConnectionState from, ConnectionState to, ErrorInfo reason)
+        {
+            lock (stateLock)
+            {
+                if (state == from)
+                {
+                    SetState(to, reason);
                 }
             }
         }
@@ -112,6 +128,7 @@ namespace IO.Ably.Realtime
                 }
 
                 SetState(ConnectionState.Closing, null);
+                client.Relay?.Close();
                 SetState(ConnectionState.Closed, null);
             }
         }
@@ -162,7 +179,7 @@ namespace IO.Ably.Realtime
                 }
             }
 
-            Hub.Join(channel);
+            channel.Join();
             return channel;
         }
 
@@ -244,8 +261,9 @@ namespace IO.Ably.Realtime
 
         public Task<Result> PublishAsync(string eventName, object data)
         {
+            // Queued while connecting, as Ably does (only the relay's connection is ever seen connecting).
             ConnectionState connectionState = client.Connection.State;
-            if (connectionState != ConnectionState.Connected)
+            if (connectionState != ConnectionState.Connected && connectionState != ConnectionState.Connecting)
             {
                 return Task.FromResult(new Result(new ErrorInfo("Cannot publish while the connection is " + connectionState)));
             }
@@ -266,17 +284,45 @@ namespace IO.Ably.Realtime
                 ClientId = client.Options.ClientId,
                 Timestamp = DateTimeOffset.UtcNow
             };
+            if (client.Relay != null)
+            {
+                return client.Relay.Publish(Name, message);
+            }
             Hub.Publish(Name, message);
 
             return Task.FromResult(new Result(null));
         }
 
-        public Task<PaginatedResult<Message>> HistoryAsync()
+        public async Task<PaginatedResult<Message>> HistoryAsync()
         {
-            return Task.FromResult(new PaginatedResult<Message>(Hub.History(Name)));
+            return new PaginatedResult<Message>(client.Relay != null ? await client.Relay.History(Name) : Hub.History(Name));
         }
 
-        // Runs on the publisher's thread; the handlers themselves run through the client's dispatcher.
+        internal void Join()
+        {
+            if (client.Relay != null)
+            {
+                client.Relay.Join(this);
+            }
+            else
+            {
+                Hub.Join(this);
+            }
+        }
+
+        private void Leave()
+        {
+            if (client.Relay != null)
+            {
+                client.Relay.Leave(this);
+            }
+            else
+            {
+                Hub.Leave(this);
+            }
+        }
+
+        // Runs on the publisher's thread (the relay's receiving one); the handlers themselves run through the client's dispatcher.
         internal void Deliver(Message message)
         {
             if (client.Connection.State != ConnectionState.Connected)
@@ -316,21 +362,21 @@ namespace IO.Ably.Realtime
             switch (connectionState)
             {
                 case ConnectionState.Connected:
-                    Hub.Join(this);
+                    Join();
                     lock (channelLock)
                     {
                         state = subscriptions.Count > 0 ? ChannelState.Attached : ChannelState.Initialized;
                     }
                     break;
                 case ConnectionState.Closed:
-                    Hub.Leave(this);
+                    Leave();
                     lock (channelLock)
                     {
                         state = ChannelState.Detached;
                     }
                     break;
                 case ConnectionState.Failed:
-                    Hub.Leave(this);
+                    Leave();
                     lock (channelLock)
                     {
                         state = ChannelState.Failed;

@@ -20,7 +20,7 @@ namespace Program.Tests
 {
     /// <summary>
     /// Two devices on one floor of a Pro workspace: the other device is played here by its own realtime client on the floor's
-    /// channel, speaking the framework's binary RPC packets as its network layer would.
+    /// channel, through the server's relay, speaking the framework's binary RPC packets as its network layer would.
     /// </summary>
     public class PeersTests : ToolsFloor, IClassFixture<AppHost>
     {
@@ -101,6 +101,10 @@ namespace Program.Tests
             var peer = Joined();
             Assert.True(BaseServerAbstractionLayer.MoreThanMeOnNetwork);
             Host.Run(() => peer.Messages("NetworkPlayerConnected").Any(m => BasicContext.LocalClientID.Equals(m.p[0])));
+            // Both went through the server's relay: its history of the channel holds the peer's and the app's messages.
+            var relayed = m_App.Get($"/realtime/channels/{UserData.CurrentFloorNode.UuId}:NETCOMM/messages?key={m_App.Get("/realtime/key", Token)["ablyApiKey"]}").AsArray().Select(m => (string)m["clientId"]);
+            Assert.Contains(peer.Id.ToString(), relayed);
+            Assert.Contains("NORMETO-local", relayed);
 
             // The floor closed: the app leaves under the same id.
             EditorTests.CloseFloor();

@@ -46,6 +46,8 @@ namespace Program.Tests
             File.WriteAllText(Path.Combine(Settings, "BuildData.json"), "{\"EnvironmentVariables\":[{\"Name\":\"CAPIBaseURL\",\"Value\":\"" + Url +
                 "\"},{\"Name\":\"Environment\",\"Value\":\"local\"},{\"Name\":\"Version\",\"Value\":\"3.2.1\"},{\"Name\":\"CAPI_Version\",\"Value\":\"7\"}]}");
             Environment.SetEnvironmentVariable("PROGRAM_RESOURCES", Settings);
+            // Realtime channels go through the server's relay, as between two devices.
+            Environment.SetEnvironmentVariable("PROGRAM_REALTIME_URL", Url);
             Data = Host.NewDataFolder();
             // A fresh process would load BuildData anew: drop what an earlier test class cached.
             foreach (var f in typeof(BuildData).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
@@ -190,6 +192,7 @@ namespace Program.Tests
             // The app's own logout, so this session's nodes don't reach the next class's start.
             if (!LoginShown) ShowLogin();
             Environment.SetEnvironmentVariable("PROGRAM_RESOURCES", null);
+            Environment.SetEnvironmentVariable("PROGRAM_REALTIME_URL", null);
             EngineLoop.Reset();
             ODD_Manager.ClearManagers();
             Task.Run(() => Server.StopAsync()).Wait();

@@ -1304,7 +1304,7 @@ namespace RestIntegration
 
             /// When conditions are met, FloorManager Instance will be created
             /// We need to wait for the Instance to have all data in place before creating rooms.
-            if (baseModel.assets != null && !UserData.MENodes.ContainsKey(NodeType.Room))
+            if (baseModel.assets != null && UserData.MENodes?.ContainsKey(NodeType.Room) != true)
             {
                 Messenger.SendMessage("FloorManagerCreateRooms");
             }

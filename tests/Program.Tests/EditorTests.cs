@@ -220,6 +220,7 @@ namespace Program.Tests
             // The extrusion's walls, one "Wall" asset for each stroke, sent in the batches.
             float[] Walls() => FendaTo.Framework.BaseNodeController.BaseNodes.Where(n => n.TemplateName == "Wall").Select(n => (float)Math.Round(n.transform.localScale.x, 2)).OrderBy(l => l).ToArray();
             var drawn = new[] { 56f, 56f, 56f, 76f, 76f };
+            Host.Run(() => Walls().Length == 5);
             Assert.Equal(drawn, Walls());
             Host.Run(() => string.Join("\n", m_App.Requests("POST", $"/workspaces/{workspace}/batch").Select(r => (string)r["body"])).Split("\"prefabName\": \"Wall\"").Length - 1 == 5);
 

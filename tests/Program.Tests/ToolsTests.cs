@@ -43,6 +43,9 @@ namespace Program.Tests
 
         protected JsonObject[] OnServer(string kind, string floor = null) => OnServer(m_App, Token, kind, floor);
 
+        /// <summary>Waits for the server to hold a placed node (the app marks it sent before the server answers).</summary>
+        protected void Saved(BaseNodeController node) => OnServerSoon(() => OnServer("assets").Any(a => (string)a["id"] == node.UniqueId));
+
         /// <summary>A vector as the app stores it on the server: three floats, Base64.</summary>
         protected static Vector3 Vector(string base64)
         {
@@ -158,8 +161,8 @@ namespace Program.Tests
             OpenFloor();
             var chair = PlaceChair(new Vector3(2, 0, 3));
             var id = chair.UniqueId;
-            // Created on the server, and the app has its reply.
-            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            // Created on the server.
+            Saved(chair);
 
             Touch(chair);
             Assert.True(chair.IsSelected);
@@ -235,7 +238,7 @@ namespace Program.Tests
         {
             OpenFloor();
             var note = PlaceNote(new Vector3(1, 0, 1));
-            Host.Run(() => !note.NodeSyncComponent.Node.IsLocal, 20);
+            Saved(note);
             string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == note.UniqueId)["attributesString"];
             var before = Stored();
 
@@ -261,7 +264,7 @@ namespace Program.Tests
         {
             OpenFloor();
             var chair = PlaceChair(new Vector3(0, 0, 2));
-            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            Saved(chair);
             Touch(chair);
 
             UnityEngine.Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().ShowProperties();
@@ -385,7 +388,7 @@ namespace Program.Tests
         {
             OpenFloor();
             var chair = PlaceChair(new Vector3(1, 0, -1));
-            Host.Run(() => !chair.NodeSyncComponent.Node.IsLocal, 20);
+            Saved(chair);
             // A tap on the floor drops the new chair's selection; a tap on the chair selects it, and the gizmo takes it.
             TapFloor(new Vector3(5, 0, 5));
             Touch(chair);
@@ -497,7 +500,7 @@ namespace Program.Tests
         {
             OpenFloor();
             var camera = FurnishingFactory.Instance.Create("SecurityCamera", new Point3(new Vector3(2, 0, -2)), Quaternion.identity, Vector3.zero).GetComponent<BaseCameraController>();
-            Host.Run(() => !camera.NodeSyncComponent.Node.IsLocal, 20);
+            Saved(camera);
             string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == camera.UniqueId)["attributesString"];
             var before = Stored();
 
@@ -535,7 +538,7 @@ namespace Program.Tests
         {
             OpenFloor();
             var wifi = FurnishingFactory.Instance.Create("WifiAccessPoint", new Point3(new Vector3(-2, 0, 3)), Quaternion.identity, Vector3.zero).GetComponent<BaseWifiController>();
-            Host.Run(() => !wifi.NodeSyncComponent.Node.IsLocal, 20);
+            Saved(wifi);
             string Stored() => (string)OnServer("assets").Single(a => (string)a["id"] == wifi.UniqueId)["attributesString"];
             var before = Stored();
             var coverage = wifi.transform.Find("SignalRadius");
@@ -553,7 +556,7 @@ namespace Program.Tests
         {
             OpenFloor();
             var screen = FurnishingFactory.Instance.Create("JumboTron", new Point3(new Vector3(4, 0, 4)), Quaternion.identity, Vector3.zero).GetComponent<BaseJumboTronController>();
-            Host.Run(() => !screen.NodeSyncComponent.Node.IsLocal, 20);
+            Saved(screen);
 
             // What the height control sends for the selected screen, in feet.
             BasicContext.SendMessage("AssetAltitudeChanged", screen.UniqueId, 10f);
@@ -629,7 +632,7 @@ namespace Program.Tests
         {
             OpenFloor();
             var table = Place("Furniture", "Table", new Vector3(3, 0, -3));
-            Host.Run(() => !table.NodeSyncComponent.Node.IsLocal, 20);
+            Saved(table);
             var handles = UnityEngine.Object.FindObjectOfType<ScaleObjects>(true);
 
             Touch(table);
@@ -680,7 +683,7 @@ namespace Program.Tests
         {
             OpenFloor();
             var segment = FurnishingFactory.Instance.Create("PathSegment", new Point3(new Vector3(-4, 0, 4)), Quaternion.identity, new Vector3(4, 1, 1)).GetComponent<BasePathSegmentNodeController>();
-            Host.Run(() => !segment.NodeSyncComponent.Node.IsLocal, 20);
+            Saved(segment);
 
             // What the dual height control sends for the selected segment's right end, in feet.
             BasicContext.SendMessage("AssetDualAltitudeChanged", segment.UniqueId, 5f);
@@ -753,7 +756,7 @@ namespace Program.Tests
             BaseNodeController Wall(float x, float z) => walls.Single(w => Vector3.Distance(w.transform.position, new Vector3(x, w.transform.position.y, z)) < 0.1f);
             BaseMorphMarkerNodeController End(BaseNodeController wall) => wall.MorphMarkers.Single(m => Math.Abs(m.transform.position.x) < 0.1f);
             BaseNodeController first = Wall(-2, 0), last = Wall(-2, 3);
-            Host.Run(() => !first.NodeSyncComponent.Node.IsLocal, 20);
+            Saved(first);
 
             // The first wall selected, and its open end's marker dragged 10 cm off the last wall's open end and let go: the end takes
             // the other's place, the two are linked, and the wall, now 5 m across the room, is saved.

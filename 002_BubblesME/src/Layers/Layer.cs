@@ -61,7 +61,8 @@ namespace Layers
 
         void OnMEClosing(string eventFilter, object[] p)
         {
-            ClearInstance();
+            // Only the current layer clears it: an earlier one, still listening, would make a new one at each close.
+            if (LocalInstance == this) ClearInstance();
         }
 
         /// <summary>

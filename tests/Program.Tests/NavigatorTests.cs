@@ -495,7 +495,10 @@ namespace Program.Tests
             var url = Popup<PopupImageUrl>();
             Type(url, "urlField", link);
             url.UrlInput();
-            Popup<CropUI>().ApplySelection();
+            // The cropper shows; the user crops a second later (the edit-project and edit-image popups' uploaders both fetch the link, and each shows it).
+            var crop = Popup<CropUI>();
+            EngineLoop.RunUntil(() => false, 1);
+            crop.ApplySelection();
             Uploaded(project);
             settings.PopupHide();
             Host.Run(() => !PopupManager.IsPopupVisible("EditProject"));

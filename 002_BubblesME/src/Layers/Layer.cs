@@ -61,8 +61,7 @@ namespace Layers
 
         void OnMEClosing(string eventFilter, object[] p)
         {
-            // Only the current layer clears it: an earlier one, still listening, would make a new one at each close.
-            if (LocalInstance == this) ClearInstance();
+            ClearInstance();
         }
 
         /// <summary>
@@ -72,6 +71,8 @@ namespace Layers
         private void Destroy()
         {
             RemoveAllAssets();
+            // A destroyed layer stops listening: left listening, it would make a new layer at every later close.
+            Messenger.RemoveMessageListener(OnMEClosing, "MEClosing");
             Layer.LocalInstance = null;
         }
 

@@ -28,13 +28,20 @@ namespace Program.Tests
 
         string m_Token;
 
-        /// <summary>A new account whose profile has a name (set up as the account setup leaves it), logged in through the app.</summary>
-        string SignedIn(string email = null)
+        /// <summary>A new account whose profile has a name (set up as the account setup leaves it).</summary>
+        string SetUp(string email = null)
         {
             email ??= m_App.NewAccount();
             var session = m_App.Post("/auth/login", $"{{\"email\":\"{email}\",\"password\":\"{Password}\"}}");
             m_Token = (string)session["access_token"];
             m_App.Patch($"/users/{session["user_id"]}", "{\"given_name\":\"Ada\",\"isInitialized\":true}", m_Token);
+            return email;
+        }
+
+        /// <summary>A set-up account logged in through the app.</summary>
+        string SignedIn(string email = null)
+        {
+            email = SetUp(email);
             LogIn(email, Password);
             Host.Run(() => Loaded(email), 20);
             return email;
@@ -191,12 +198,16 @@ namespace Program.Tests
             move.OnMoveNodeClick();
             Host.Run(() => (string)Server($"/projects/{project}")["projects"][0]["parentNodeId"] == folder);
             Host.Run(() => !PopupManager.IsPopupVisible("MoveNode") && !PopupManager.IsPopupVisible("EditProject"));
+            // The notice closed, home shows the folder reloaded from the server.
+            Popup<GenericMessagePopup>().OnOk();
+            Host.Run(() => !PopupManager.IsPopupVisible("CommonMessage") && Object.FindObjectsOfType<FolderCard>().Any(c => c.Node != null && c.Node == UserData.GetNode(NodeType.Folder, folder)));
         }
 
         [Fact]
         public void AProjectsDeepLinkOpenedAtTheLoginSignsInWithTheTypedAccount()
         {
-            var email = m_App.NewAccount();
+            // Set up, so that the account setup doesn't stay open under the next tests' popups (its image page's uploader takes their links).
+            var email = SetUp();
             var login = ShowLogin();
             Type(login, "UsernameInputField", email);
             Type(login, "PasswordInputField", Password);

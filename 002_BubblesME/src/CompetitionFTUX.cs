@@ -19,7 +19,7 @@ public class CompetitionFTUX : MyMonoBehaviour {
         }
 
         // Page 2
-        if (Page2.activeSelf) {
+        else if (Page2.activeSelf) {
             if (Input.GetKeyDown(KeyCode.Return)) {
                 Page3.SetActive(true);
                 Page2.SetActive(false);
@@ -31,7 +31,7 @@ public class CompetitionFTUX : MyMonoBehaviour {
         }
 
         // Page 3
-        if (Page3.activeSelf) {
+        else if (Page3.activeSelf) {
             if (Input.GetKeyDown(KeyCode.Escape)) {
                 Page2.SetActive(true);
                 Page3.SetActive(false);

@@ -214,9 +214,15 @@ namespace Program.Tests
             card.OnClick();
             Host.Run(() => FloorManager.Instance != null && FloorManager.Instance.Ready && UserData.CurrentFloorNode?.ParentUuId == (string)entry["projectId"], 30);
             Assert.True(UserData.CurrentWorkspaceNode.IsCompetition);
-            // The competition's help shows as the entry opens; its close button hides it.
+            // The competition's help shows as the entry opens; each Return steps one page, and closes it on the last.
             Host.Run(() => PopupManager.IsPopupVisible("CompetitionFTUX"));
-            Popup<FTUX>().CloseFTUXButton();
+            var help = Popup<CompetitionFTUX>();
+            foreach (var page in new[] { "Page2", "Page3" })
+            {
+                Input.PressKey(KeyCode.Return);
+                Host.Run(() => Shown(help, page) && new[] { "Page1", "Page2", "Page3" }.Count(p => Shown(help, p)) == 1);
+            }
+            Input.PressKey(KeyCode.Return);
             Host.Run(() => !PopupManager.IsPopupVisible("CompetitionFTUX"));
 
             // The editor's submit button: the entry goes only with both names and a valid phone number.

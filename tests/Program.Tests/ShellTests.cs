@@ -250,4 +250,35 @@ namespace Program.Tests
             Host.Run(() => label.activeSelf && app.VersionNumberText.color == Color.red);
         }
     }
+
+    /// <summary>The app of a build whose `ProductKey` setting names the default product.</summary>
+    public class DefaultProductApp : AppHost
+    {
+        public DefaultProductApp() : base(BuildData.ProductKey_DefaultUUID + ":product.example") { }
+    }
+
+    public class DefaultProductTests : IClassFixture<DefaultProductApp>
+    {
+        readonly AppHost m_App;
+
+        public DefaultProductTests(DefaultProductApp app) => m_App = app;
+
+        [Fact]
+        public void TheDefaultProductShowsItsHelpAfterTheAccountSetupAndItsOwnEditorHelpOnTheFirstFloor()
+        {
+            m_App.SignedIn();
+            var setup = Popup<CreateWorkspace>();
+            Type(setup, "FirstName", "Ada");
+            Type(setup, "LastName", "Lovelace");
+            setup.OnClick();
+            Host.Run(() => !PopupManager.IsPopupVisible("AccountSetup") && PopupManager.IsPopupVisible("PreMeFTUX"));
+            Popup<FTUX>().CloseFTUXButton();
+            Host.Run(() => !PopupManager.IsPopupVisible("PreMeFTUX"));
+
+            // Its product has no index of its own in the server's list, so the first floor shows the other editor help.
+            EditorTests.NewFloorPopup(m_App, "Ground floor").CreateEmptyFloorPlan();
+            Host.Run(() => PopupManager.IsPopupVisible("MeFTUXCS3D"), 30);
+            Assert.False(PopupManager.IsPopupVisible("MeFTUX"));
+        }
+    }
 }

@@ -26,14 +26,17 @@ namespace Program.Tests
     /// The server replacement on a loopback port, and the app started as the start starts it (its own scenes), once per class:
     /// the app's statics live for the process.
     /// </summary>
-    public sealed class AppHost : IDisposable
+    public class AppHost : IDisposable
     {
         public readonly WebApplication Server;
         public readonly string Url, Data, Settings;
         const string Me = "program-tests";
         readonly HttpClient m_Http = new HttpClient(new HttpClientHandler { UseCookies = false });
 
-        public AppHost()
+        public AppHost() : this(null) { }
+
+        /// <summary>The app of a build whose `ProductKey` setting names the product given.</summary>
+        protected AppHost(string productKey)
         {
             Settings = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Settings);
@@ -44,7 +47,8 @@ namespace Program.Tests
             Url = Server.Urls.First(u => u.StartsWith("http:"));
             Environment.SetEnvironmentVariable("PROGRAM_TRUSTED_CERT", certificate);
             File.WriteAllText(Path.Combine(Settings, "BuildData.json"), "{\"EnvironmentVariables\":[{\"Name\":\"CAPIBaseURL\",\"Value\":\"" + Url +
-                "\"},{\"Name\":\"Environment\",\"Value\":\"local\"},{\"Name\":\"Version\",\"Value\":\"3.2.1\"},{\"Name\":\"CAPI_Version\",\"Value\":\"7\"}]}");
+                "\"},{\"Name\":\"Environment\",\"Value\":\"local\"},{\"Name\":\"Version\",\"Value\":\"3.2.1\"},{\"Name\":\"CAPI_Version\",\"Value\":\"7\"}" +
+                (productKey == null ? "" : ",{\"Name\":\"ProductKey\",\"Value\":\"" + productKey + "\"}") + "]}");
             Environment.SetEnvironmentVariable("PROGRAM_RESOURCES", Settings);
             // Realtime channels go through the server's relay, as between two devices.
             Environment.SetEnvironmentVariable("PROGRAM_REALTIME_URL", Url);

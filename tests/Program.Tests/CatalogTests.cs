@@ -220,7 +220,7 @@ namespace Program.Tests
             foreach (var page in new[] { "Page2", "Page3" })
             {
                 Input.PressKey(KeyCode.Return);
-                Host.Run(() => Shown(help, page) && new[] { "Page1", "Page2", "Page3" }.Count(p => Shown(help, p)) == 1);
+                Host.Run(() => OnlyPageShown(help, page));
             }
             Input.PressKey(KeyCode.Return);
             Host.Run(() => !PopupManager.IsPopupVisible("CompetitionFTUX"));

@@ -168,7 +168,7 @@ namespace Program.Tests
             foreach (var (key, page) in new[] { (KeyCode.Return, "Page2"), (KeyCode.Return, "Page3"), (KeyCode.Escape, "Page2"), (KeyCode.Return, "Page3") })
             {
                 Input.PressKey(key);
-                Host.Run(() => Shown(help, page) && new[] { "Page1", "Page2", "Page3" }.Count(p => Shown(help, p)) == 1);
+                Host.Run(() => OnlyPageShown(help, page));
             }
             Input.PressKey(KeyCode.Return);
             Host.Run(() => !PopupManager.IsPopupVisible("MeFTUX"));

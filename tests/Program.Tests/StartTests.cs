@@ -130,6 +130,9 @@ namespace Program.Tests
 
         public static bool Shown(Component owner, string name) => owner.transform.Find(name).gameObject.activeSelf;
 
+        /// <summary>The help's page named is the only one of its three pages shown.</summary>
+        public static bool OnlyPageShown(Component help, string page) => new[] { "Page1", "Page2", "Page3" }.All(p => Shown(help, p) == (p == page));
+
         public static TMP_InputField Type(Component owner, string field, string text)
         {
             var input = Field<TMP_InputField>(owner, field);

@@ -39,7 +39,7 @@ namespace Start
 				("ImageURL", typeof(PopupImageUrl)),
 				("NodeSelect", typeof(NodeSelect)),
 				// The notice that a node or workspace is gone, or that a move failed.
-				("CommonMessage", typeof(GenericMessagePopup)),
+				("CommonMessage", typeof(CommonMessage)),
 			});
 
 			area.Main += () =>

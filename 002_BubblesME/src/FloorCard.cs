@@ -301,6 +301,6 @@ public class FloorCard : BaseCard
         // appears.
         aja.SendMessageImmediate("ConfirmDeleteNode", Node);
         string msg = "The Floor " + Node.name + " has been removed";
-        aja.SendMessage("ShowPopup", "CommonMessage", msg);
+        aja.SendMessage("ShowPopup", "", "", "CommonMessage", msg);
     }
 }

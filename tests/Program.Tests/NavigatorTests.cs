@@ -199,7 +199,7 @@ namespace Program.Tests
             Host.Run(() => (string)Server($"/projects/{project}")["projects"][0]["parentNodeId"] == folder);
             Host.Run(() => !PopupManager.IsPopupVisible("MoveNode") && !PopupManager.IsPopupVisible("EditProject"));
             // The notice closed, home shows the folder reloaded from the server.
-            Popup<GenericMessagePopup>().OnOk();
+            Popup<CommonMessage>().OnOk();
             Host.Run(() => !PopupManager.IsPopupVisible("CommonMessage") && Object.FindObjectsOfType<FolderCard>().Any(c => c.Node != null && c.Node == UserData.GetNode(NodeType.Folder, folder)));
         }
 
@@ -295,7 +295,9 @@ namespace Program.Tests
             row.SelectedWorkspaceButton();
             Host.Run(() => PopupManager.IsPopupVisible("CommonMessage") && !PopupManager.IsPopupVisible("ProgressBar"));
             Host.Run(() => !menu.GetComponentsInChildren<Bubbles.Popups.Settings.PopupWorkspaceSettingsItem>().Any(r => r.Node.UuId == pro));
-            Popup<GenericMessagePopup>().OnOk();
+            var notice = Popup<CommonMessage>();
+            Host.Run(() => Field<TextMeshProUGUI>(notice, "Message").text.Contains("has been removed"));
+            notice.OnOk();
             Host.Run(() => !PopupManager.IsPopupVisible("CommonMessage"));
             menu.PopupHide();
             Host.Run(() => !PopupManager.IsPopupVisible("WorkspacesMenu"));

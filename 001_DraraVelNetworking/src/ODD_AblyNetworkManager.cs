@@ -143,8 +143,9 @@ namespace DraraVel.Networking
                             case ConnectionState.Closed:
                                 break;
                             case ConnectionState.Connected:
-                                // Runs before IsConnected is set below, so NetSubscribe still sees
-                                // the old value here.
+                                // IsConnected is set before OnConnected, so NetSubscribe sees the
+                                // connection as up.
+                                IsConnected = true;
                                 OnConnected();
                                 break;
                             case ConnectionState.Disconnected:
@@ -505,13 +506,13 @@ namespace DraraVel.Networking
         }
 
         /// <summary>
-        /// Increments the shared counter but returns an all-zero Guid.
+        /// Increments the shared counter and returns a new random Guid.
         /// </summary>
         public override Guid GenerateNetworkID()
         {
             Net.uIDCounter++;
 
-            var uID = new Guid();
+            var uID = Guid.NewGuid();
 
             return uID;
         }

@@ -191,6 +191,8 @@ namespace Annotations
             this.aja.SendMessageImmediate("SetAnnotationBorderColor", this.NodeId, this.AnnotationBorderColor);
             this.aja.SendMessageImmediate("SetAnnotationBackgroundColor", this.NodeId, this.AnnotationBackgroundColor);
             this.aja.SendMessageImmediate("AnnotationShapeChange", this.NodeId, this.AnnotationFrameIndex);
+            this.aja.SendMessage("ShowAnnotationBackground", this.NodeId, "", this.ShowAnnotationBackground);
+            this.aja.SendMessage("ShowAnnotationBorder", this.NodeId, "", this.ShowAnnotationBorder);
             this.aja.SendMessage("AnnotationUpdate", this.NodeId, "", this.AnnotationText, this.AnnotationSize, true);
             PopupHide();
         }

@@ -393,8 +393,8 @@ public class AssetSettingsFrame : MyMonoBehaviour{
             if (CurrentFrameIndex != 4 && CurrentFrameIndex != 3)
             {
                 SetTabColorOff();
-                SetTabColorOn(0);
-                ShowUIFrames(0);
+                CurrentTabIndex = 3;
+                ShowUIFrames(frame);
                 MoveIn(yPosition);
             }
             else

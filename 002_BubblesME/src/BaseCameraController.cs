@@ -150,7 +150,7 @@ public class BaseCameraController : BaseNodeController
         Messenger.AddMessageListener(OnCameraViewSettingsChanged, "CameraViewSettingsChanged");
         Messenger.AddMessageListener(OnCameraDirectionShow, "CameraDirectionShow");
         Messenger.AddMessageListener(OnCameraConeShow, "CameraConeShow");
-        Messenger.AddMessageListener(OnCameraCeilingHeightChanged, "CameraCeilingHeightChanged");
+        Messenger.AddMessageListener(OnCameraCeilingHeightChanged, "CameraCeilingHeightChanged", UniqueId);
 		
 		Messenger.AddMessageListener(OnObjectPropertiesUpdated, "ObjectPropertiesUpdated", UniqueId);
 		Messenger.AddMessageListener(OnShowNodeDescriptors, "ShowNodeDescriptors", UniqueId);

@@ -112,13 +112,13 @@ public class BaseDoorController : BaseNodeController
     {
         get
         {
-            string handingId = GetObjectProperty<string>("OpeningHanding", TaxonomyHelper.Door_HandingAttributeIds[0]);
+            string handingId = GetObjectProperty<string>(TaxonomyHelper.Door_HandingId, TaxonomyHelper.Door_HandingAttributeIds[0]);
             return (DoorHanding)EstimateData.GetOpeningOptionEnumValue(handingId);
         }
-        // Handing is only applied to the markers, never written as a property. The getter reads
-        // "OpeningHanding" back, so what is shown and what is stored can differ.
+        // Handing is stored under the same property the getter and Init read back.
         set
         {
+            SetObjectProperty(TaxonomyHelper.Door_HandingId, TaxonomyHelper.Door_HandingAttributeIds[(int)value]);
             UpdateHanding(value);
             // Opening and the key markers depend on handing, so all three are refreshed in this
             // order after every change.
@@ -223,9 +223,13 @@ public class BaseDoorController : BaseNodeController
         set
         {
             SetObjectProperty("KeySideFlipped", value);
+            DoorHanding handing = Handing;
+            bool useBaseRotation = value
+                ? (handing == DoorHanding.LH || handing == DoorHanding.RH)
+                : (handing == DoorHanding.RHR || handing == DoorHanding.LHR);
             if (Key1Container != null)
             {
-                if (value)
+                if (useBaseRotation)
                     Key1Container.localRotation = Quaternion.Euler(0f, 0f, 0f);
                 else
                     Key1Container.localRotation = Quaternion.Euler(180f, 0f, 0f);
@@ -233,7 +237,7 @@ public class BaseDoorController : BaseNodeController
 
             if (Key2Container != null)
             {
-                if (value)
+                if (useBaseRotation)
                     Key2Container.localRotation = Quaternion.Euler(0f, 0f, 0f);
                 else
                     Key2Container.localRotation = Quaternion.Euler(180f, 0f, 0f);
@@ -271,6 +275,7 @@ public class BaseDoorController : BaseNodeController
             // must be assigned.
             Key1Container.gameObject.SetActive(value);
             Key2Container.gameObject.SetActive(value);
+            UpdateKeyedDoor(KeyedDoor, Handing, Opening);
         }
     }
 
@@ -316,10 +321,10 @@ public class BaseDoorController : BaseNodeController
             TaxonomyHelper.Door_HandingKeyedAttributeIds[0]);
         string doubleKeyedRight = GetObjectProperty<string>(TaxonomyHelper.Door_HandingDoubledKeyedRightId,
             TaxonomyHelper.Door_HandingKeyedAttributeIds[0]);
-        // The mechanism id, not a configuration id, is passed here as the first argument, because
-        // handingId was last reassigned above.
+        // The configuration id of the current opening is passed here as the first argument.
         KeyedDoor =
-            TaxonomyHelper.MapDoorHandingKeyedIdToDoorHandingKeyed(handingId, singleKeyed, doubleKeyedLeft,
+            TaxonomyHelper.MapDoorHandingKeyedIdToDoorHandingKeyed(
+                TaxonomyHelper.Door_ConfigurationAttributeIds[(int)Opening], singleKeyed, doubleKeyedLeft,
                 doubleKeyedRight);
 
         // This runs after Opening may have halved the swing scale. It multiplies the current z

@@ -153,7 +153,8 @@ public class BaseFactory : MyMonoBehaviour
         {
             // Height comes from the template rather than the hit point, keeping items at their
             // designed floor offset.
-            worldHitPos.y = nodeTemplate.transform.position.y;
+            if (nodeTemplate != null)
+                worldHitPos.y = nodeTemplate.transform.position.y;
 
             List<NodeModel> newTemplateModels = CreateObjectNodeModels(nodeTemplate, worldHitPos, rot, UserData.CurrentFloorNode.UuId, NodeType.Floor);
             foreach (var newNodeModel in newTemplateModels)
@@ -167,7 +168,7 @@ public class BaseFactory : MyMonoBehaviour
             }
             // In "End" mode the template name is sent instead of the mode to identify which button
             // to release.
-            App.SendMessage("DeactivateToolbarButton", "", "", ToolBarMode == "End" ? nodeTemplate.name : ToolBarMode);
+            App.SendMessage("DeactivateToolbarButton", "", "", ToolBarMode == "End" && nodeTemplate != null ? nodeTemplate.name : ToolBarMode);
         }
         return result;
     }

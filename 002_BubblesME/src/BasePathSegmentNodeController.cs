@@ -255,14 +255,11 @@ public class BasePathSegmentNodeController : BaseNodeController
         // SelectPath("") clears the selection and sends PathSelected with an empty name.
         if (SelectedPath != pathName)
         {
+            UnHighlightPath(SelectedPath, false);
+            SelectedPath = "";
             UnPaintAssets();
 
             SelectedPath = pathName;
-            if (select)
-            {
-                SelectCurrentPath();
-
-            }
 
             if (!string.IsNullOrEmpty(pathName))
             {
@@ -274,6 +271,12 @@ public class BasePathSegmentNodeController : BaseNodeController
                 {
                     HighlightPath(pathName, c);
                 }
+            }
+
+            if (select)
+            {
+                SelectCurrentPath();
+
             }
 
             BasicContext.SendMessageImmediate("PathSelected", pathName);
@@ -776,12 +779,12 @@ public class BasePathSegmentNodeController : BaseNodeController
             else
             {
                 //issues when attempting backwards search first need to end 1 way search if there is a loop
-                bool ableToSearch=true;
+                bool ableToSearch=false;
                 foreach (var segment in NextSegment)
                 {
-                    if (traverseString.Contains(segment.UniqueId))
+                    if (!traverseString.Contains(segment.UniqueId))
                     {
-                        ableToSearch = false;
+                        ableToSearch = true;
                         break;
                     }
                 }

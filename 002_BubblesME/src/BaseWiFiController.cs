@@ -107,7 +107,8 @@ public class BaseWifiController : BaseNodeController
         // Descriptors only show the area when the shared area toggle is also on.
         value = value && ShowArea;
 
-        ShowWifiArea(value);
+        if (SignalRadius != null)
+            SignalRadius.gameObject.SetActive(value);
     }
 
     /// <summary>

@@ -29,11 +29,11 @@ namespace Bubble_Jobs
             IRestResponse response = client.Execute(request);
             
             char[] responsecontentarray=response.Content.ToCharArray();
-            // Buffer sized to the caller's capacity. Content longer than that makes CopyTo throw.
+            // Buffer sized to the caller's capacity. Content longer than that is truncated.
             // CopyFrom needs ResponseContent to have exactly this length.
             char[] temp_response=new char[ResponseLengthandCode[0]];
             
-            responsecontentarray.CopyTo(temp_response,0);
+            Array.Copy(responsecontentarray,temp_response,Math.Min(responsecontentarray.Length,temp_response.Length));
             
             ResponseLengthandCode[0]=responsecontentarray.Length;
             ResponseLengthandCode[1]=(int)response.StatusCode;

@@ -212,6 +212,13 @@ namespace Bubbles
 			DraraVel.Context.BasicContext.AddMessageListener(SetVersionNumberColor, "SetVersionNumberColor");
 		} // end of Start()
 
+
+		private void OnEnable()
+		{
+			// Deactivating the manager stops its coroutines, so the loop starts again on each activation.
+			StartCoroutine(OrientationLoop());
+		} // end of OnEnable()
+
 		
 		private void Update()
 		{

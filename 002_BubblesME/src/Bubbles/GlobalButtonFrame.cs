@@ -68,21 +68,21 @@ namespace Bubbles
         {
             instance = this;
 
-            if (GlobalButtons == null)
+            if (GlobalButtons == null || GlobalButtons.Count == 0)
             {
                 // Falls back to direct children carrying GlobalButton when none were assigned in
                 // the inspector.
                 GlobalButtons = GetGlobalButtons();
             }
 
-            // Starts with workspace permissions; the coroutine waits until the current workspace
-            // node is loaded.
-            StartCoroutine(EnableGlobalButtonsIfPermitted(NodeType.Workspace));
-
             if (GlobalFrame == null)
             {
                 GlobalFrame = this.GetComponent<Image>();
             }
+
+            // Starts with workspace permissions; the coroutine waits until the current workspace
+            // node is loaded.
+            StartCoroutine(EnableGlobalButtonsIfPermitted(NodeType.Workspace));
 
             AddMessageListener(CloseGlobalButtonFrame, "CloseGlobalButtonFrame");
             AddMessageListener(ToggleEmptyLabel, "CardViewIsEmpty");

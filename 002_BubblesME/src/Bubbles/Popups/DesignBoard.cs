@@ -412,7 +412,7 @@ namespace Bubbles.Popups
 
         /// <summary>
         /// async void, so exceptions after the await are not observed by callers; the progress
-        /// popup is shown before the request and hidden only on the save or share path.
+        /// popup is shown before the request and hidden on the save or share path or on failure.
         /// </summary>
         public async void GetDesignBoardExport()
         {
@@ -433,8 +433,10 @@ namespace Bubbles.Popups
             }
             else
             {
-                // On failure the progress popup is not hidden and card buttons stay disabled.
+                // On failure the progress popup is hidden and card buttons are re-enabled.
                 Debug.Log($"Export Design Board Sharing Failed [{result.Code}:{result.Message}]");
+                aja.SendMessage("HidePopup", "ProgressBar");
+                aja.SendMessage("DesignBoard_Sharing", "", true);
             }
         }
 

@@ -65,18 +65,18 @@ namespace Bubbles.UI.ME
             aja.AddMessageListener(Deactivate, "DeactivateToolbarButton", "", "");
             aja.AddMessageListener(DeactivateWallButton, "DeactivateToolbarButtonWall", "", "");
 
+            // Runs before the forced click, so a forced toggle sees the prefab name when the
+            // inspector name is empty.
+            if (ToolPrefab != null && string.IsNullOrEmpty(ToolPrefabName))
+            {
+                ToolPrefabName = ToolPrefab.name;
+            }
+
             // ForceClick turns the button on at startup through the normal toggle path, so the
             // sibling shutdown and selection message fire as for a real click.
             if (ForceClick)
             {
                 OnToggle();
-            }
-
-            // Runs after the forced click, so a forced toggle sees the inspector name as set,
-            // possibly empty.
-            if (ToolPrefab != null && string.IsNullOrEmpty(ToolPrefabName))
-            {
-                ToolPrefabName = ToolPrefab.name;
             }
 
             SetSprite();
@@ -101,9 +101,9 @@ namespace Bubbles.UI.ME
 
         public void DeactivateWallButton(string messageName, params object[] p)
         {
-            // Any button whose mode matches is toggled, whether on or off; the cast throws if
+            // Only a button whose mode matches and that is currently on is toggled; the cast throws if
             // parameter 0 is not an eME_Modes.
-            if (p != null && p.Length > 0 && (eME_Modes)p[0] == Mode)
+            if (p != null && p.Length > 0 && (eME_Modes)p[0] == Mode && IsOn == true)
             {
                 OnToggle();
             }

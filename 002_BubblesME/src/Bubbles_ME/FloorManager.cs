@@ -577,7 +577,7 @@ namespace Bubbles_ME
             {
                 // This is the fallback scale from the sprite rect divided by 10. It is replaced by
                 // the spacing of the selected floor plan when one matches.
-                Vector3 updatedScaled = new Vector3(sprite.rect.x / 10f, 1, sprite.rect.y / 10f);
+                Vector3 updatedScaled = new Vector3(sprite.rect.width / 10f, 1, sprite.rect.height / 10f);
 
                 if (UserData.CurrentFloorNode?.MyFloorPlans != null)
                 {
@@ -603,7 +603,7 @@ namespace Bubbles_ME
 
             if (sprite != null)
             {
-                Vector3 updatedScaled = new Vector3(sprite.rect.x / 10f, 1, sprite.rect.y / 10f);
+                Vector3 updatedScaled = new Vector3(sprite.rect.width / 10f, 1, sprite.rect.height / 10f);
 
                 if (UserData.CurrentFloorNode?.MyFloorPlans != null)
                 {

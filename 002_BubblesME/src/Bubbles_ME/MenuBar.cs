@@ -263,7 +263,7 @@ namespace Bubbles_ME
         void On3DModeSet(string eventFilter, object[] p)
         {
             // Only a false first parameter (leaving 3D mode) forces the horizontal lock.
-            if (!aja.ParseParam<bool>(p, 0))
+            if (!aja.ParseParam<bool>(p, 0) && SelectedNode != null)
             {
                 TurnOnMoveLock(lockState.HORIZONTAL);
             }
@@ -599,8 +599,7 @@ namespace Bubbles_ME
 
         /// <summary>
         /// Resets both axis flags, then sets only the ones the node allows; if a node cannot take
-        /// the requested lock, no lock message is sent. In the horizontal case the message is sent
-        /// with both flags false.
+        /// the requested lock, no lock message is sent.
         /// </summary>
         public void TurnOnMoveLock(lockState _lock)
         {
@@ -615,6 +614,7 @@ namespace Bubbles_ME
                     // SelectedNode must be set before any lock call or this throws.
                     if (SelectedNode.HorizontalyLockable)
                     {
+                        LockHorizontal = true;
                         HorizontalLockButton.SetActive(true);
                         aja.SendMessage("LockMoveMentToPlane", OpenedByID, LockHorizontal, LockVertical);
                     }

@@ -73,8 +73,7 @@ namespace Bubbles_ME.Products
             // Disable input controls initially
             InputOverlay.SetActive(true);
             ButtonAddProductSet.interactable = false;
-            // Properties stay disabled while this popup is open and are re-enabled only after a
-            // successful assignment; closing by other paths leaves them disabled here.
+            // Properties stay disabled while this popup is open and are re-enabled when it closes.
             PopupManager.PropertiesEnabled = false;
 
             // Listeners and disabled controls are set up before the await so a selection event
@@ -87,17 +86,21 @@ namespace Bubbles_ME.Products
         /// </summary>
         private async Task GetAllProductSets()
         {
-            // The progress bar is hidden only after processing finishes; an exception from the
-            // update would leave it showing.
+            // The progress bar is hidden after processing finishes, or when the update throws.
             aja.SendMessage(BoomEvents.ShowPopup, Constants.NameOfPopup.DoNotForceDeselect, Constants.NameOfPopup.ProgressBar);
 
-            // Update the product sets data
-            await ProductData.UpdateProductSets();
+            try
+            {
+                // Update the product sets data
+                await ProductData.UpdateProductSets();
 
-            // Get and process the product sets
-            GetAndProcessProductSets();
-
-            aja.SendMessage(BoomEvents.HidePopup, Constants.NameOfPopup.ProgressBar);
+                // Get and process the product sets
+                GetAndProcessProductSets();
+            }
+            finally
+            {
+                aja.SendMessage(BoomEvents.HidePopup, Constants.NameOfPopup.ProgressBar);
+            }
         }
 
         /// <summary>
@@ -315,9 +318,9 @@ namespace Bubbles_ME.Products
 
                 if (!string.IsNullOrEmpty(input.text))
                 {
-                    // int.Parse throws on text that is not a whole number or does not fit in an
-                    // int; no lower bound is applied here, unlike OnQtySubtract.
-                    ProductSetAssignment.quantity = int.Parse(input.text);
+                    // Text that is not a positive whole number fitting in an int keeps the
+                    // previous quantity.
+                    ProductSetAssignment.quantity = int.TryParse(input.text, out var parsed) && parsed > 0 ? parsed : index;
                 }
                 else
                 {
@@ -381,6 +384,7 @@ namespace Bubbles_ME.Products
         /// </summary>
         public void OnClose()
         {
+            PopupManager.PropertiesEnabled = true;
             UIPopup.CloseMe();
         }
     }

@@ -99,7 +99,7 @@ namespace Bubbles_ME.Products
         private async Task<List<ProductSetModel>> GetAllWorkspaceProductSets()
         {
             var allWorkspaceProductSets = new List<ProductSetModel>();
-            // Pages are requested from 1 until the reported page equals totalPages; a failed call,
+            // Pages are requested from 1 until the reported page reaches totalPages; a failed call,
             // empty body or missing pagination stops the loop and keeps the pages read so far.
             bool gotAllPages = false;
             int pageNo = 1;
@@ -110,9 +110,9 @@ namespace Bubbles_ME.Products
                 if (!webResult.isSuccess || string.IsNullOrEmpty(webResult.Message)) break;
                 var result = JsonConvert.DeserializeObject<AllProductSetsModel>(webResult.Message);
                 if (result.pagination == null) break;
-                // The next page number follows the server's page value; if totalPages were never
-                // reached, for example totalPages 0 with page 1, the loop would keep requesting.
-                if (result.pagination.page == result.pagination.totalPages) gotAllPages = true;
+                // The next page number follows the server's page value; a page at or beyond
+                // totalPages, for example totalPages 0 with page 1, ends the loop.
+                if (result.pagination.page >= result.pagination.totalPages) gotAllPages = true;
                 else pageNo = result.pagination.page + 1;
                 if (result.data != null)
                 {

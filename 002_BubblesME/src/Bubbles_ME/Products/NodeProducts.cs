@@ -219,10 +219,11 @@ namespace Bubbles_ME.Products
                 return;
 
             //No reason to re-pull data from the asset that we're already updating assignments for.
-            if (Node != null && assetProperties.Node != null && assetProperties.Node.NodeSyncComponent != null && assetProperties.Node.NodeSyncComponent.Node != null &&  assetProperties.Node.NodeSyncComponent.Node.id == Node.id)            
+            if (Node != null && assetProperties != null && assetProperties.Node != null && assetProperties.Node.NodeSyncComponent != null && assetProperties.Node.NodeSyncComponent.Node != null &&  assetProperties.Node.NodeSyncComponent.Node.id == Node.id)            
                 return;
 
-            UpdateProductNode();
+            if (assetProperties != null)
+                UpdateProductNode();
             
             GetAllNodeProductAssignments();
             GetAllNodeProductSetAssignments();
@@ -338,7 +339,7 @@ namespace Bubbles_ME.Products
                 {
                     // Products that are already assigned directly are skipped, and duplicates
                     // across sets are listed once, so each product is fetched at most once.
-                    if (!ProductAssignments.ContainsKey(productSetContent.productId) && !neededProductIds.Contains(productSetContent.productId))
+                    if ((ProductAssignments == null || !ProductAssignments.ContainsKey(productSetContent.productId)) && !neededProductIds.Contains(productSetContent.productId))
                         neededProductIds.Add(productSetContent.productId);
                 }
             }
@@ -426,7 +427,7 @@ namespace Bubbles_ME.Products
             if (ProductSetsTabTitle != null)
                 ProductSetsTabTitle.text = $"Product Sets ({ProductSetAssignments.Count})";
             if (ProductsTabTitle != null)
-                ProductsTabTitle.text = $"Products ({ProductAssignments.Count + ProductItemsFromSet.Count})";
+                ProductsTabTitle.text = $"Products ({(ProductAssignments != null ? ProductAssignments.Count : 0) + ProductItemsFromSet.Count})";
         }
 
         async void GetAllNodeProductSetAssignments(string filter = "", object[] p = null)

@@ -646,9 +646,18 @@ namespace Bubbles_ME.Products
                     notes = productAssignment.notes
                 };
 
+                var existed = !string.IsNullOrEmpty(model.productId) && GetAllProductAssignments(nodeController).ContainsKey(model.productId);
                 if (CreateProductAssignment(nodeController, model))
                 {
-                    await RestService.CAPI.DeleteProductAssignment(RestIntegration.UserData.User.id, productAssignment.id, BuildData.GetClientInfo);
+                    var deleteResult = await RestService.CAPI.DeleteProductAssignment(RestIntegration.UserData.User.id, productAssignment.id, BuildData.GetClientInfo);
+                    // The backend record remains, so the local copy is taken back out to keep a later run from adding it again
+                    if (!deleteResult.isSuccess)
+                    {
+                        if (existed)
+                            CreateProductAssignment(nodeController, new TruncatedProductAssignment { productId = model.productId, quantity = -model.quantity });
+                        else
+                            DeleteProductAssignment(nodeController, model.productId);
+                    }
                 }
             }
         }
@@ -678,9 +687,18 @@ namespace Bubbles_ME.Products
                     quantity = productSetAssignment.quantity
                 };
 
+                var existed = !string.IsNullOrEmpty(model.productSetId) && GetAllProductSetAssignments(nodeController).ContainsKey(model.productSetId);
                 if (CreateProductSetAssignment(nodeController, model))
                 {
-                    await RestService.CAPI.DeleteProductSetAssignment(RestIntegration.UserData.User.id, productSetAssignment.id, BuildData.GetClientInfo);
+                    var deleteResult = await RestService.CAPI.DeleteProductSetAssignment(RestIntegration.UserData.User.id, productSetAssignment.id, BuildData.GetClientInfo);
+                    // The backend record remains, so the local copy is taken back out to keep a later run from adding it again
+                    if (!deleteResult.isSuccess)
+                    {
+                        if (existed)
+                            CreateProductSetAssignment(nodeController, new TruncatedProductSetAssignment { productSetId = model.productSetId, quantity = -model.quantity });
+                        else
+                            DeleteProductSetAssignment(nodeController, model.productSetId);
+                    }
                 }
             }
         }

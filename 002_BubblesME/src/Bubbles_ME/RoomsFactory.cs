@@ -264,7 +264,6 @@ namespace Bubbles_ME
             {
                 // entering section using async functions
                 // initiate the CancellationTokenSource just before async functions get called
-                AsyncCancellationTokenSource = new CancellationTokenSource();
                 // updates progress bar from async function
                 IProgress<float> progress = new Progress<float>((float p) => { UIManager.Instance.SetRoomsProgressBar(true, 0.8f * (p)); });
 
@@ -274,10 +273,11 @@ namespace Bubbles_ME
                 if (UpdateTask == null || UpdateTask.IsCompleted || UpdateTask.IsCanceled)
                 {
                     // A task that is still running is reused and awaited rather than started
-                    // again. Its results are taken even though the token source below is replaced
-                    // for this call.
+                    // again, together with the token source that was created for it.
+                    AsyncCancellationTokenSource = new CancellationTokenSource();
                     UpdateTask = RoomsUtils.GenerateWallEndsAsync(mergeDetectionRadius, maxUpdates, progress, AsyncCancellationTokenSource.Token); // generate dictionaries (do not await yet)
                 }
+                CancellationTokenSource tokenSource = AsyncCancellationTokenSource;
                 
                 try
                 {
@@ -294,8 +294,11 @@ namespace Bubbles_ME
                     // The source is disposed and cleared on success, failure and cancellation
                     // alike. A later WallsUpdated therefore has nothing to cancel until the next
                     // update creates a new source.
-                    AsyncCancellationTokenSource.Dispose();
-                    AsyncCancellationTokenSource = null;
+                    if (AsyncCancellationTokenSource == tokenSource)
+                    {
+                        AsyncCancellationTokenSource = null;
+                    }
+                    tokenSource?.Dispose();
                 }
                 
                 watch.Stop();

@@ -188,11 +188,11 @@ namespace Bubbles_ME
 
                 // Rounding to four decimals damps floating-point noise, so axis-aligned walls get
                 // an exact 0 for one term.
-                float diagSqOffsetX1 = Mathf.Round(diagSqOffset * Mathf.Cos(diagSqDiagTheta) * 10000f) / 10000f;
-                float diagSqOffsetZ1 = Mathf.Round(diagSqOffset * Mathf.Sin(diagSqDiagTheta) * 10000f) / 10000f;
+                float diagSqOffsetX1 = Mathf.Round(diagSqOffset * Mathf.Abs(Mathf.Cos(diagSqDiagTheta)) * 10000f) / 10000f;
+                float diagSqOffsetZ1 = Mathf.Round(diagSqOffset * Mathf.Abs(Mathf.Sin(diagSqDiagTheta)) * 10000f) / 10000f;
 
-                float diagSqOffsetX2 = Mathf.Round(diagSqOffset * Mathf.Sin(diagSqDiagTheta) * 10000f) / 10000f;
-                float diagSqOffsetZ2 = Mathf.Round(diagSqOffset * Mathf.Cos(diagSqDiagTheta) * 10000f) / 10000f;
+                float diagSqOffsetX2 = Mathf.Round(diagSqOffset * Mathf.Abs(Mathf.Sin(diagSqDiagTheta)) * 10000f) / 10000f;
+                float diagSqOffsetZ2 = Mathf.Round(diagSqOffset * Mathf.Abs(Mathf.Cos(diagSqDiagTheta)) * 10000f) / 10000f;
 
                 float diagSqOffsetX = diagSqOffsetX1 > diagSqOffsetX2 ? diagSqOffsetX1 : diagSqOffsetX2;
                 float diagSqOffsetZ = diagSqOffsetZ1 > diagSqOffsetZ2 ? diagSqOffsetZ1 : diagSqOffsetZ2;

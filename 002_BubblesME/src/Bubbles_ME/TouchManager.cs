@@ -49,6 +49,7 @@ namespace Bubbles_ME
                         // Starts at zero so a touch that hits nothing is projected onto the ground
                         // height, not onto the last object's height.
                         TouchOffsetHeight = 0;
+                        LastTouchedNodeController = null;
                         if (SelectTapInfo != null && SelectTapInfo.RaycastedObject != null)
                         {
                             GameObject touchedObj = SelectTapInfo.RaycastedObject;
@@ -565,7 +566,7 @@ namespace Bubbles_ME
             }
             // The mouse stands in as touch 0 when not on a handheld device. Real touches are
             // handled below as well.
-            if (!IsUnitySimulator) // Allows for testing in unity editor
+            if (IsUnitySimulator) // Allows for testing in unity editor
             {
                 MouseMockInput();
             }
@@ -627,6 +628,9 @@ namespace Bubbles_ME
                 NEW_DoubleTapTimer = 0;
                 TouchUpWaiting = false;
                 IsDoubleTap = false;
+                MovingTap = false;
+                SelectTap = false;
+                SingleTapTimer = 0f;
                 SingleTapInfo = new TouchInfo(0, TouchPosition, ViewingCamera);
 
                 // Presses over UI return before the camera state and selection are set.

@@ -1502,6 +1502,7 @@ public class WallTracing : MyMonoBehaviour {
     // The chain's current pole may have been deleted, so it is cleared and the next tap starts a
     // new chain.
     CurrLocalSelectedPole = null;
+    NewChain = true;
   }
 
   //==============
@@ -1733,10 +1734,9 @@ public class WallTracing : MyMonoBehaviour {
 
     List<NodeModel> wallNodes = UserData.MENodes[NodeType.Wall].Values.ToList();
 
-    // Every wall is shown here and again by ShowAllWalls, which raises SelectedWallCount twice per
-    // wall.
+    // Every wall is selected here and shown once by ShowAllWalls, which raises SelectedWallCount
+    // once per wall.
     foreach (NodeModel wallNode in wallNodes) {
-      ShowWall(wallNode);
       Bubbles_ME_Data.MEData.SelectObject(wallNode);
     }
 

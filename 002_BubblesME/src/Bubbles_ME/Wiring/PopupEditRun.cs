@@ -192,6 +192,7 @@ namespace Bubbles_ME.Wiring {
             Run.UpdateRun(CurrentRun);
 
             PopupManager.PropertiesEnabled = true;
+            PopupManager.AllowInputOverUI = true;
 
             UIPopup.CloseMe();
         }

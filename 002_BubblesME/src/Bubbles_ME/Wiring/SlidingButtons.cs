@@ -84,9 +84,9 @@ namespace Bubbles_ME.Wiring
             if (CurrentComponent != null)
             {
                 // The colour is read before the fade below starts, so the sub-UI message is only
-                // sent when switching to a different tab. This reads Text without the null check
-                // used elsewhere.
-                if (CurrentComponent.Text.color != CurrentComponent.OnColor)
+                // sent when switching to a different tab. Text is read, or Image when Text is
+                // null.
+                if ((CurrentComponent.Text != null ? CurrentComponent.Text.color : CurrentComponent.Image != null ? CurrentComponent.Image.color : CurrentComponent.OnColor) != CurrentComponent.OnColor)
                 {
                     // Index 1 shows Paths and hides Runs; index 2 the reverse. Index 0 sends no
                     // sub-UI message.

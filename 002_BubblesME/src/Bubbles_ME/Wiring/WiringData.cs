@@ -126,9 +126,14 @@ namespace Bubbles_ME.Wiring
         public static async Task<bool> CreateRunType(RunType newRunType)
         {
             SimpleWebResult rResult = await CAPI.CreateRunType(UserData.User.id, newRunType, BuildData.GetClientInfo);
-            // Parsed before the success check, so a failure body is parsed as well.
+            // Parsed only after the success check, so a failure body is not parsed.
+            if (!rResult.isSuccess || string.IsNullOrEmpty(rResult.Message))
+            {
+                return false;
+            }
+
             RunType newRunResult = JsonConvert.DeserializeObject<RunType>(rResult.Message);
-            if (rResult.isSuccess)
+            if (newRunResult != null)
             {
                 newRunType.id = newRunResult.id;
                 AddLocalRunType(newRunType);

@@ -543,7 +543,7 @@ namespace Bubbles_ME.Wiring
 
                 }
 
-                if (type == WiringData.DefaultRunType)
+                if (type == WiringData.DefaultRunType || type == WiringData.AllRunTypes)
                 {
                     runs = Run.GetAllRuns();
                 }

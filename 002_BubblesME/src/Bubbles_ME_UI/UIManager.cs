@@ -362,7 +362,7 @@ namespace Bubbles_ME_UI
         public void OnShowWallMeasurements (string filter, params object[] p)
         {
             bool show = aja.ParseParam<bool>(p, 0);
-            BaseNodeController selectedWall= aja.ParseParam<BaseNodeController>(p, 0);
+            BaseNodeController selectedWall= aja.ParseParam<BaseNodeController>(p, 1);
             if(show)
                 CreateWallMeasurement(selectedWall);
             else

@@ -237,8 +237,11 @@ public class BurnIn : MyMonoBehaviour
 		{
 			foreach (var rend in wall.Key.GetComponentsInChildren<Renderer>())
 			{
-				// Restores to every child renderer, not only the one that was recolored.
+				// Restores only the first renderer carrying the wall material, the one that was recolored.
+				if (rend.sharedMaterial != WallMaterial)
+					continue;
 				rend.sharedMaterial = wall.Value;
+				break;
 			}
 		}
 		previousWallColors = null;
@@ -434,8 +437,8 @@ public class BurnIn : MyMonoBehaviour
 
 			if (addToMenu)
 			{
-				// The pivot is in pixels, using the height for both axes.
-				var sprite = Sprite.Create(capture, new Rect(0, 0, capture.width, capture.height), new Vector2(capture.height / 2f, capture.height / 2f));
+				// The pivot is normalized, placing it at the centre of the sprite.
+				var sprite = Sprite.Create(capture, new Rect(0, 0, capture.width, capture.height), new Vector2(0.5f, 0.5f));
 
 				Bubbles_ME.FloorManager.Instance.SetSprite(sprite);
 

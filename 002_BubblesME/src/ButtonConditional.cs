@@ -24,11 +24,13 @@ public class ButtonConditional : MonoBehaviour
 
     [SerializeField] bool BlueButton = true; // Is this the blue main action on a popup? If not, white.
     [SerializeField] Color GrayTextColor = new Color32(112, 112, 112, 255); //since not all popups have the same exact text colors
+    Color defaultLabelColor;
 
     void Awake()
     {//- Awake
         // Buttons start disabled and white unless skipInitOnAwake is set, so ShowWithCondition
         // must enable them.
+        defaultLabelColor = ButtonLabel.color;
         if (!skipInitOnAwake)
         {
             Button.interactable = false;
@@ -56,7 +58,7 @@ public class ButtonConditional : MonoBehaviour
             // A non-blue button keeps its current image color when enabled.
             if(BlueButton)
                 SetBlueButton();
-            ButtonLabel.color = Color.white;
+            ButtonLabel.color = BlueButton ? Color.white : defaultLabelColor;
         }
      
     }

@@ -25,9 +25,9 @@ public class ButtonLog : MonoBehaviour
 		if (!string.IsNullOrEmpty(log.Event.EventStackTrace))
 		{
 			// Line 0 of the trace is skipped and only the second line is shown; a trace without a
-			// newline has no element 1.
+			// newline shows its only line.
 			var stacks = log.Event.EventStackTrace.Split('\n');
-			stackM = "StackTrace: " + stacks[1];
+			stackM = "StackTrace: " + (stacks.Length > 1 ? stacks[1] : stacks[0]);
 		}
 		// Expects at least four TextMeshProUGUI children in hierarchy order: header, time, detail,
 		// stack.

@@ -66,6 +66,7 @@ public class ButtonSub : MyMonoBehaviour
             }
             else
                 data = string.Format("{0}", SubCategory);
+            aja.SendMessage(message, data);
         }
     }
 
@@ -103,7 +104,7 @@ public class ButtonSub : MyMonoBehaviour
     {
         // Toggling through OnClick keeps Active in step with the broadcast message rather than
         // forcing it off.
-        if ((eME_UICategory)Enum.Parse(typeof(eME_UICategory), CallbackObject.PassThruData) == SubCategory)
+        if (Active && (eME_UICategory)Enum.Parse(typeof(eME_UICategory), CallbackObject.PassThruData) == SubCategory)
         {
             OnClick();
         }

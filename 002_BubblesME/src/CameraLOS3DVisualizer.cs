@@ -364,7 +364,7 @@ public class CameraLOS3DVisualizer : MonoBehaviour
         }
 
         rimPoints = hits
-            .Where(h => h.ClippedByFloor && h.WorldPoint.y <= MIN_Y_DIRECTION + DEGENERATE_TOLERANCE)
+            .Where(h => h.ClippedByFloor && h.WorldPoint.y <= MIN_Y_DIRECTION + COLLINEARITY_TOLERANCE)
             .OrderBy(h => h.Angle)
             .Select(h => h.WorldPoint)
             .ToList();
@@ -533,6 +533,8 @@ public class CameraLOS3DVisualizer : MonoBehaviour
             hitDistance = hit.distance;
             hitNormal = hit.normal;
             hitPoint = hit.point;
+            clippedByCeiling = false;
+            clippedByFloor = false;
         }
     }
 

@@ -175,7 +175,10 @@ public class CameraVisionCone : MonoBehaviour
         if (_coneMaterial != null)
         {
             _meshRenderer.sharedMaterial = _coneMaterial;
-            _coneMaterial.SetColor("_Color", _coneColor);
+            MaterialPropertyBlock block = new MaterialPropertyBlock();
+            _meshRenderer.GetPropertyBlock(block);
+            block.SetColor("_Color", _coneColor);
+            _meshRenderer.SetPropertyBlock(block);
         }
     }
 
@@ -189,11 +192,12 @@ public class CameraVisionCone : MonoBehaviour
     /// <returns>True if the vision cone is within the camera's frustum, otherwise false.</returns>
     private bool IsWithinCameraFrustum()
     {
-        // Uses Camera.main, which must exist. The bounds are in local space, so only the centre is
-        // moved to world position; rotation and scale are ignored.
+        // Uses Camera.main, which must exist. The renderer bounds are in world space, so position,
+        // rotation and scale are all taken into account.
         _frustumPlanes = GeometryUtility.CalculateFrustumPlanes(Camera.main);
-        _coneBounds = _meshFilter.mesh.bounds;
-        _coneBounds.center = transform.position + _meshFilter.mesh.bounds.center;
+        _coneBounds = _meshRenderer.bounds;
+        if (_coneMesh.vertexCount == 0)
+            _coneBounds = new Bounds(transform.position, Vector3.one * (_focalLength * 2f));
 
         bool withinFrustum = GeometryUtility.TestPlanesAABB(_frustumPlanes, _coneBounds);
         // When _clearOffScreenMesh is off, an off-screen cone keeps its last mesh and skips
@@ -432,7 +436,8 @@ public class CameraVisionCone : MonoBehaviour
         float desiredHeight = Mathf.Max(_ceilingHeight, transform.position.y + 0.1f);
 
         // Skip the costly transform changes if nothing has moved.
-        if (Mathf.Approximately(_ceilingColliderGO.transform.position.y, desiredHeight))
+        if (Mathf.Approximately(_ceilingColliderGO.transform.position.y, desiredHeight)
+            && Mathf.Approximately(_ceilingCollider.size.x, _focalLength * 2f))
             return;
 
         // One call → no double position → no collider rebuild loop.

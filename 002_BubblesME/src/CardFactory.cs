@@ -600,6 +600,7 @@ public class CardFactory : MyMonoBehaviour
                 }
                 else
                 {
+                    AttributesList[competition.Value.UuId] = JsonConvert.DeserializeObject<CompetitionAttributes>(competition.Value.Attributes);
                     CardView.Cards[competition.Value.UuId][0].SetActive(true);
                 }
             }

@@ -66,7 +66,7 @@ public class CatalogProduct : MyMonoBehaviour
 
         if (on)
         {
-            if (-corners[0].y < screen.yMin)
+            if (corners[0].y < screen.yMin)
             {
                 offset.y = screen.yMin - corners[0].y;
             }
@@ -111,8 +111,8 @@ public class CatalogProduct : MyMonoBehaviour
         if (TMPName != null)
             TMPName.text = product.Name;
 
-        // Cache key used for reading and writing this card's image; FlushTextureFromTextureManager
-        // and the preload path build a different key from CatalogId.
+        // Cache key used for reading and writing this card's image; the preload path builds a
+        // different key from CatalogId.
         TextureName = "AllProducts_" + Product.Name + "_" + Product.Id;
 
         // ImageUrls is comma-separated; only the first entry is downloaded.
@@ -173,7 +173,7 @@ public class CatalogProduct : MyMonoBehaviour
 
     public void FlushTextureFromTextureManager()
     {
-        var textureName = Product.CatalogId + "_" + Product.Name + "_" + Product.Id;
+        var textureName = TextureName;
         if (ProgressBar != null)
         {
             // The texture is only destroyed once loading finished, shown by the progress bar being

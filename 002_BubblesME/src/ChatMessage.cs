@@ -77,7 +77,7 @@ public class ChatMessage : MyMonoBehaviour
         }
         else
         {
-            UpdateRemoteSprite(user.id);
+            UpdateRemoteSprite(user.image.id);
         }
     }
 

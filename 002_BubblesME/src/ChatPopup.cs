@@ -46,6 +46,7 @@ public class ChatPopup : MyMonoBehaviour
     private Dictionary<string, MessagePayloadEntity> ChatList;
     private ChatMessage PrevChat;
     private bool SkipScroll = false;
+    private bool IsFetchingHistory = false;
 
     // I N I T 
     private void Start()
@@ -138,12 +139,21 @@ public class ChatPopup : MyMonoBehaviour
 
     public async void GetChatHistory()
     {
-        if (Node == null)
+        if (Node == null || IsFetchingHistory)
         {
             return;
         }
 
-        SimpleWebResult result = await REST.GetChatHistoryById(Node.UuId, HistoryStartIndex, HistoryMaxLimit);
+        IsFetchingHistory = true;
+        SimpleWebResult result;
+        try
+        {
+            result = await REST.GetChatHistoryById(Node.UuId, HistoryStartIndex, HistoryMaxLimit);
+        }
+        finally
+        {
+            IsFetchingHistory = false;
+        }
 
         if (result != null)
         {
@@ -234,10 +244,13 @@ public class ChatPopup : MyMonoBehaviour
                     }
                     else
                     {
-                        MessageInput.text = "";
+                        if (message.userId == User.id)
+                        {
+                            MessageInput.text = "";
 
-                        ButtonSend.interactable = false;
-                        ActivateAction = false;
+                            ButtonSend.interactable = false;
+                            ActivateAction = false;
+                        }
 
                         if (!ChatList.ContainsKey(chatArchiveModel.id))
                         {

@@ -10,12 +10,15 @@ namespace Common.Manager
 	public class SafeAreaManager : MyMonoBehaviour
 	{
 		private RectTransform rectTransform;
+
+		private Vector3 initialLocalPosition;
 		
 		public bool isPortrait;
 
 		private void Start()
 		{
 			rectTransform = GetComponent<RectTransform>();
+			initialLocalPosition = rectTransform.localPosition;
 			StartCoroutine(apply());
 		}
 
@@ -95,6 +98,7 @@ namespace Common.Manager
 			var positionOffset = new Vector3(0,portraitTopOffset,0);
 			//Push desired transform offset for our object, negative due to canvas not being visable in editor.
 			var rect = rectTransform;
+			rect.localPosition = initialLocalPosition;
 			rect.position -= positionOffset;
 		}
 	}

@@ -168,7 +168,8 @@ namespace Common.Manager
 				}
 
 				FileCopyFromDataFolder(source, destination);
-				FileDeleteFromDataFolder(source);
+				if (FileExistsInDataFolder(destination))
+					FileDeleteFromDataFolder(source);
 			}
 		}
 
@@ -260,7 +261,7 @@ namespace Common.Manager
 				if (File.Exists(file))
 				{
 					var newFile = Application.persistentDataPath + "/" + ImageDataFolder + "/" + dest + ".png";
-					File.Copy(file, newFile);
+					File.Copy(file, newFile, true);
 				}
 			}
 			catch (Exception e)

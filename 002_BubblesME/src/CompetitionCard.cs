@@ -215,21 +215,25 @@ public class CompetitionCard : MyMonoBehaviour
 
     public void OpenButton()
     {// -OpenButton
-        // Inputs are disabled before loading. Nothing in this method turns them back on.
+        // Inputs are disabled before loading, and turned back on if nothing can be opened.
         ButtonPressManagerUpdate(false);
 
         UserData.CurrentCompetitionNode = Node;
         UserData.CurrentWorkspaceNode = UserData.GetNode(NodeType.Workspace, Node.ParentUuId);
-        UserData.CurrentWorkspaceNode.IsCompetition = true;
         if (UserData.CurrentWorkspaceNode != null)
         {
+            UserData.CurrentWorkspaceNode.IsCompetition = true;
             UserData.CurrentProjectNode = UserData.GetNode(NodeType.Project, Node.CompetitonProjectId);
         }
-        if (UserData.CurrentProjectNode != null)
+        if (UserData.CurrentWorkspaceNode != null && UserData.CurrentProjectNode != null)
         {
             SendMessage("ShowPopup", new object[] { "ProgressBar" });
             // This is called by method name, so renaming LoadCompetitions silently stops the load.
             Invoke("LoadCompetitions", .1f);
+        }
+        else
+        {
+            ButtonPressManagerUpdate(true);
         }
         
     }
@@ -237,7 +241,7 @@ public class CompetitionCard : MyMonoBehaviour
     void LoadCompetitions()
     {
         // Only the first child floor is opened. With no children nothing loads, and the progress
-        // popup shown earlier stays up.
+        // popup shown earlier is hidden again.
         if (UserData.CurrentProjectNode.Children.Count >= 1)
         {
             DesignWithBubblesService.Instance.ShowLoadingMessage = false;
@@ -247,6 +251,11 @@ public class CompetitionCard : MyMonoBehaviour
             UserData.CurrentNode = UserData.CurrentFloorNode;
 
             GetNodesAndOpenME();
+        }
+        else
+        {
+            ButtonPressManagerUpdate(true);
+            SendMessage("HidePopup");
         }
     }
 
@@ -262,6 +271,8 @@ public class CompetitionCard : MyMonoBehaviour
 
         if (!await REST.GetMEEntities(UserData.User.id, UserData.CurrentWorkspaceNode.UuId, UserData.CurrentFloorNode.UuId))
         {
+            ButtonPressManagerUpdate(true);
+            SendMessage("HidePopup");
             return;
         }
         SendMessage("FloorEditME");

@@ -18,7 +18,7 @@ public class CompetitionsCardView : MyMonoBehaviour
     public static Dictionary<string, CompetitionAttributes> AttributesList;
     public GameObject CompetitionCardPrefab;
     public Transform CompetitionsCardPrefabParent;
-    private UnityEngine.UI.Image Background;
+    [SerializeField] private UnityEngine.UI.Image Background;
     [SerializeField] private GameObject CardView;
     
     public override void Awake(){

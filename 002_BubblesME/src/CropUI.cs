@@ -303,7 +303,7 @@ public class CropUI : MyMonoBehaviour
         float heightZoom = 1 - ((container.height / selectorRect.height) - 1);
 
         // zoomVal is set as well, so Update does not treat this change as a new zoom and rescale.
-        zoomVal = Mathf.Max(widthZoom, heightZoom);
+        zoomVal = Mathf.Max(0.01f, Mathf.Max(widthZoom, heightZoom));
         Zoom.value = zoomVal;
     }
 

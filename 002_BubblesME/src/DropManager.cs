@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Bubbles_ME;
 using UnityEngine;
 
@@ -103,7 +104,7 @@ public class DropManager : MonoBehaviour
         {
             // Skips inactive entries; the in-progress drop is hidden whenever no single touch is
             // held.
-            if (dropsAdded[i].activeSelf && dropsAdded[i] != CurrentDrop)
+            if (dropsAdded[i].activeSelf && !CurrentDrop.transform.IsChildOf(dropsAdded[i].transform))
             {
                 Destroy(dropsAdded[i]);
                 dropsAdded.RemoveAt(i);
@@ -216,17 +217,17 @@ public class DropManager : MonoBehaviour
                         CurrentDrop.transform.position = tempAnchor;
                         CurrentDrop.transform.localScale = new Vector3(DropWidth, DropHeight, ScaleBuffer + Vector3.Distance(hit.point, new Vector3(currentAnchor.x, hit.point.y, currentAnchor.z)));
 
-                        // An axis counts as near the grid when its fraction, from the last three
-                        // characters of the 2-decimal string, is above 0.88 or below 0.12. 3.93
+                        // An axis counts as near the grid when its fraction, from the decimal
+                        // point onward in the 2-decimal string, is above 0.88 or below 0.12. 3.93
                         // gives ".93" and snaps to 4. A string without "." is already whole.
-                        string x = System.Math.Round(hit.point.x, 2).ToString();
-                        string z = System.Math.Round(hit.point.z, 2).ToString();
+                        string x = System.Math.Round(hit.point.x, 2).ToString(CultureInfo.InvariantCulture);
+                        string z = System.Math.Round(hit.point.z, 2).ToString(CultureInfo.InvariantCulture);
 
                         if (z.Contains("."))
                         {
-                            z = z.Substring(z.Length - 3, 3);
+                            z = z.Substring(z.IndexOf('.'));
                             
-                            if (float.TryParse(z, out float val) && (val > 0.88f || val < 0.12))
+                            if (float.TryParse(z, NumberStyles.Float, CultureInfo.InvariantCulture, out float val) && (val > 0.88f || val < 0.12))
                             {
                                 numDecimals++;
                             }
@@ -236,9 +237,9 @@ public class DropManager : MonoBehaviour
 
                         if (x.Contains("."))
                         {
-                            x = x.Substring(x.Length - 3, 3);
+                            x = x.Substring(x.IndexOf('.'));
                             
-                            if (float.TryParse(x, out float val) &&(val > 0.88 || val < 0.12))
+                            if (float.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out float val) &&(val > 0.88 || val < 0.12))
                             {
                                 numDecimals++;
                             }
@@ -290,14 +291,14 @@ public class DropManager : MonoBehaviour
                         temp.y -= 0.1f;
                         hit.point = temp;
 
-                        string x = System.Math.Round(hit.point.x, 2).ToString();
-                        string z = System.Math.Round(hit.point.z, 2).ToString();
+                        string x = System.Math.Round(hit.point.x, 2).ToString(CultureInfo.InvariantCulture);
+                        string z = System.Math.Round(hit.point.z, 2).ToString(CultureInfo.InvariantCulture);
 
                         if (z.Contains("."))
                         {
-                            z = z.Substring(z.Length - 3, 3);
+                            z = z.Substring(z.IndexOf('.'));
                             
-                            if (float.TryParse(z, out float val) && (val > 0.88f || val < 0.12))
+                            if (float.TryParse(z, NumberStyles.Float, CultureInfo.InvariantCulture, out float val) && (val > 0.88f || val < 0.12))
                             {
                                 numDecimals++;
                             }
@@ -307,9 +308,9 @@ public class DropManager : MonoBehaviour
 
                         if (x.Contains("."))
                         {
-                            x = x.Substring(x.Length - 3, 3);
+                            x = x.Substring(x.IndexOf('.'));
                             
-                            if (float.TryParse(x, out float val) &&(val > 0.88f || val < 0.12))
+                            if (float.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out float val) &&(val > 0.88f || val < 0.12))
                             {
                                 numDecimals++;
                             }

@@ -134,8 +134,7 @@ namespace DynamicMenu
         {
             int initState = 0;
 
-            // Returns the index of the first valid state; if none is valid it returns the array
-            // length, one past the end.
+            // Returns the index of the first valid state; if none is valid it returns state 0.
             foreach (Bubbles_ME.CollisionEffects.CollisionState cs in StateButtonInfo.InitialMultiStateEnabledStates)
             {
                 if (BNC.IsStateValid(cs) == true)
@@ -145,7 +144,7 @@ namespace DynamicMenu
                 initState++;
             }
 
-            return initState;
+            return initState >= StateButtonInfo.InitialMultiStateEnabledStates.Length ? 0 : initState;
         }
 
         /// <summary>

@@ -240,7 +240,8 @@ namespace Estimates
 
             if (EstimateModelData == null)
             {
-                temp = new EstimateModels();
+                EstimateModelData = new EstimateModels();
+                temp = EstimateModelData;
             }
             else
             {

@@ -417,7 +417,7 @@ namespace Estimates
 
             // An opening can add to two options: the header lumber chosen from its span, and the
             // option the host wall selects. It contributes if either one matches.
-            string firstColLumberId = GetWindowSpanHeaderLumberId(spanInInches);
+            string firstColLumberId = asset.TemplateName == "Door" ? GetDoorSpanHeaderLumberId(spanInInches) : GetWindowSpanHeaderLumberId(spanInInches);
 
             string secondColLumberId = selectedOptionId;
 

@@ -668,6 +668,7 @@ namespace Estimates
             else
             {
                 nodeAttributes = JsonConvert.DeserializeObject<SummaryAttributes>(UserData.CurrentFloorNode.Attributes);
+                if (nodeAttributes.SummaryConfig == null) nodeAttributes.SummaryConfig = new Dictionary<string, Dictionary<string, Dictionary<string, string>>>();
                 if (nodeAttributes.SummaryConfig.ContainsKey(OptionData.id))
                 {
                     nodeAttributes.SummaryConfig[OptionData.id] = settings;

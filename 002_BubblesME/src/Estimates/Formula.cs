@@ -61,7 +61,17 @@ namespace Estimates
 						valsStack.Push(t);
 
 						//get all variables inside the parentheses
-						foreach(string v in ((Formula)t.Data).GetVariables())
+						System.Collections.Generic.List<string> innerVariables = ((Formula)t.Data).GetVariables();
+						if (innerVariables == null)
+						{
+							UnityEngine.Debug.LogError("Formula Creation Error: Invalid Syntax.\nThe formula inside the brackets is invalid.");
+
+							_operations = null;
+							_terms = null;
+							_variables = null;
+							return;
+						}
+						foreach(string v in innerVariables)
 						{
 							if (!_variables.ContainsKey(v))
 								_variables.Add(v, 0);
@@ -161,8 +171,8 @@ namespace Estimates
 						case '6':
 						case '7':
 						case '8':
-						// Tokens starting with a digit are parsed as float, so the current
-						// culture's decimal separator applies.
+						// Tokens starting with a digit are parsed as float with the invariant
+						// culture, so '.' is the decimal separator.
 						case '9':
 							valsStack.Push(new Term(TermType.Constant, elements[i]));
 							break;
@@ -178,12 +188,13 @@ namespace Estimates
 					//if we have the operator, add it to the stack, and calculate anything on the stack that has a higher precedence than it
 					if (top != Operation.None)
 					{
-						// Pending operators of equal or higher rank in the Operation enum are
-						// flushed first. Addition ranks above Subtraction, so "a - b + c" flushes
-						// "-" before pushing "+".
-						if (opsStack.Count != 0 && opsStack.Peek() >= top)
+						// Pending operators of equal or higher precedence are flushed first.
+						// Addition and Subtraction share a level, so "a - b + c" flushes "-"
+						// before pushing "+".
+						if (opsStack.Count != 0 && Precedence(opsStack.Peek()) >= Precedence(top))
 						{
-							while (opsStack.Count != 0 && opsStack.Peek() >= top)
+							bool leftOperand = false;
+							while (opsStack.Count != 0 && Precedence(opsStack.Peek()) >= Precedence(top))
 							{
 								_operations.Add(opsStack.Pop());
 
@@ -195,6 +206,14 @@ namespace Estimates
 									_terms.Add(valsStack.Pop());
 
 								_terms.Add(tempTerm);
+
+								// Later values are left operands, so a - result is computed as (result - a) * -1.
+								if (leftOperand && _operations[_operations.Count - 1] == Operation.Subtraction)
+								{
+									_operations.Add(Operation.Multiplication);
+									_terms.Add(new Term(TermType.Constant, "-1"));
+								}
+								leftOperand = true;
 							}
 						}
 						opsStack.Push(top);
@@ -205,6 +224,7 @@ namespace Estimates
 			//whatever is left on the stack, calculate it
 			if (opsStack.Count != 0)
 			{
+				bool leftOperand = false;
 				while (opsStack.Count != 0)
 				{
 					_operations.Add(opsStack.Pop());
@@ -215,6 +235,14 @@ namespace Estimates
 						_terms.Add(valsStack.Pop());
 
 					_terms.Add(tempTerm);
+
+					// Later values are left operands, so a - result is computed as (result - a) * -1.
+					if (leftOperand && _operations[_operations.Count - 1] == Operation.Subtraction)
+					{
+						_operations.Add(Operation.Multiplication);
+						_terms.Add(new Term(TermType.Constant, "-1"));
+					}
+					leftOperand = true;
 				}
 			}
 
@@ -338,6 +366,22 @@ namespace Estimates
 		float Divide(float a, float b) => a / b;
 		float Modulus(float a, float b) => a % b;
 		float Power(float a, float b) => UnityEngine.Mathf.Pow(a, b);
+
+		private static int Precedence(Operation op)
+		{
+			switch (op)
+			{
+				case Operation.Subtraction:
+				case Operation.Addition:
+					return 1;
+				case Operation.Modulas:
+				case Operation.Division:
+				case Operation.Multiplication:
+					return 2;
+				default:
+					return (int)op;
+			}
+		}
 		#endregion
 
 		#region Private Stuff
@@ -357,7 +401,7 @@ namespace Estimates
 				switch (termType)
 				{
 					case TermType.Constant:
-						Data = float.Parse(data);
+						Data = float.Parse(data, System.Globalization.CultureInfo.InvariantCulture);
 						break;
 					case TermType.Variable:
 						Data = data;

@@ -166,8 +166,8 @@ namespace EvnoTra.SecuritySystems.Cameras
                     if (fetchCamerasResponseCode == 200)
                     {
                         // On the first run, the saved camera is restored by name. If no option
-                        // matches, the dropdown keeps its current value and no camera is selected,
-                        // so ApplyCamera below still sees the previous _selectedCamera.
+                        // matches, the dropdown keeps its current value, and the camera shown there
+                        // is the one ApplyCamera below uses.
                         if (isInitExecution)
                         {
                             for (int i = 0; i < _cameraDropdown.options.Count; i++)
@@ -189,6 +189,9 @@ namespace EvnoTra.SecuritySystems.Cameras
                             _cameraDropdown.value = 1;
                             _cameraDropdown.RefreshShownValue();
                         }
+
+                        if (_cameraDropdown.options.Count > 0 && _cameraDropdown.options[_cameraDropdown.value] is CameraOptionData shownCamera)
+                            _selectedCamera = shownCamera.CameraData;
                     }
                     else
                     {

@@ -81,14 +81,15 @@ namespace EvnoTra.SecuritySystems.ExternalAPI
                 {
                     // Several concurrent 401s share one auth request through GetAuthData.
                     var authResult = await GetAuthData(userId, projectId);
-                    if (authResult.isSuccess)
+                    requestData.RetryCount++;
+                    if (authResult.isSuccess && requestData.RetryCount < requestData.MaxRetryCount)
                     {
                         var authData = JsonConvert.DeserializeObject<CameraAuthData>(authResult.Message);
                         UpdateAuthData(authData.url, authData.access_token);
                         // The stored request keeps its headers, so the new token must be written
                         // into it before retrying.
                         UpdateAccessToken(requestData);
-                        // A new 401 after refresh refreshes again with no limit.
+                        // A new 401 after refresh refreshes again until the retry limit is reached.
                         return await PerformRequest(userId, projectId, requestData);
                     }
 

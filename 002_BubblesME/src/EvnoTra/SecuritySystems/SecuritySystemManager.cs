@@ -50,6 +50,7 @@ namespace EvnoTra.SecuritySystems
                         return (asyncCode, null, null);
                     }
 
+                    if (cameras != null)
                     foreach (var c in cameras)
                         if (c.DeviceName == cameraId)
                             return await GetEagleEyeCameraFeedURLs(c, feedFormat);
@@ -75,7 +76,7 @@ namespace EvnoTra.SecuritySystems
             if (InitSource == SecuritySystemType.EagleEye)
             {
                 var (responseCode, cameras) = await FetchEagleEyeCameras();
-                if (responseCode != 200)
+                if (responseCode != 200 || cameras == null || cameras.Length == 0)
                 {
                     var (code, url) = await GetPublicInitFeedURL();
                     // When both the cloud service and the public feed fail, the cloud service's
@@ -89,9 +90,10 @@ namespace EvnoTra.SecuritySystems
                     return (code, "", url);
                 }
 
-                // The startup camera is the second entry of the fetched list.
-                InitCameraName = cameras[1].DeviceName;
-                return await GetEagleEyeCameraFeedURLs(cameras[1], feedFormat);
+                // The startup camera is the second entry of the fetched list, or the only one.
+                var initCamera = cameras[cameras.Length > 1 ? 1 : 0];
+                InitCameraName = initCamera.DeviceName;
+                return await GetEagleEyeCameraFeedURLs(initCamera, feedFormat);
             }
 
             InitCameraName = "Factory Camera";

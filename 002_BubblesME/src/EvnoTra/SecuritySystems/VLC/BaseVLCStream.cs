@@ -371,7 +371,7 @@ namespace EvnoTra.SecuritySystems.VLC
                     if (checkTime - startTime > RESTART_TIMEOUT_IN_SEC)
                     {
                         //player has timed out, pusblish the error
-                        if (checkTime - origTime > PLAYER_TIMEOUT_IN_SEC)
+                        if (startTime > origTime && checkTime - origTime > PLAYER_TIMEOUT_IN_SEC)
                         {
                             // Stop ends this coroutine, so the restart below is not reached after
                             // an error.

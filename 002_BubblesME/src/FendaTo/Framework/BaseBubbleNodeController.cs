@@ -130,8 +130,11 @@ namespace FendaTo.Framework
                     {
                         Vector3? position = SpacialFunctions.GetWorldPositionVector(TM.ViewingCamera.ScreenPointToRay(TM.MovingTapInfo.TouchPosition - TM.SingleTapInfo.TouchObjOffset), MEData.All3DHitMask);
                         Quaternion rotation = TM.FindRotationToPlane(MEData.All3DHitMask);
-                        CurrentBubbleMarker.SetMyPosition(position.Value, rotation);
-                        IsMoving = true;
+                        if (position.HasValue)
+                        {
+                            CurrentBubbleMarker.SetMyPosition(position.Value, rotation);
+                            IsMoving = true;
+                        }
                     }
                 }
             }
@@ -198,6 +201,8 @@ namespace FendaTo.Framework
         { 
             if (isSelected)
             {
+                // Set before the tap so an editor opened by the tap can deselect the node.
+                IsSelected = true;
                 // Right after a long-touch expand, the release that follows must not count as a
                 // tap, or it would collapse or open the editor at once.
                 if (!IsJustExpanded)
@@ -214,9 +219,9 @@ namespace FendaTo.Framework
                 }
                 BubbleCollapse();
                 NotifyDeselected();
+                // IsSelected is updated only after the deselect work has run.
+                IsSelected = false;
             }
-            // IsSelected is updated only after the tap or deselect work has run.
-            IsSelected = isSelected;
         }
         public void BubbleCollapse()
         {

@@ -566,12 +566,15 @@ namespace FendaTo.Framework
 		{
 			LinkSnappedMarkers(clearLinks, sendToNetwork);
 			AffectedNodeParent.UpdateSyncData();
-			foreach(BaseMorphMarkerNodeController t in LinkedMarkers.Values)
+			BaseMorphMarkerNodeController[] linked = new BaseMorphMarkerNodeController[LinkedMarkers.Count];
+			LinkedMarkers.Values.CopyTo(linked, 0);
+			foreach(BaseMorphMarkerNodeController t in linked)
 			{
 				if(t != null)
 				{
 					t.ResetConnections(true);
-					t.SyncMarkers(clearLinks, sendToNetwork);
+					t.LinkSnappedMarkers(clearLinks, sendToNetwork);
+					t.AffectedNodeParent.UpdateSyncData();
 				}
 			}
 		}
@@ -1144,9 +1147,8 @@ namespace FendaTo.Framework
 			if(Vector3.Distance(transform.position, InverseMarkerTransform.position) < AffectedNodeParent.MinimumMeters)
 			{
 				Vector3 dir = InverseMarkerTransform.position - transform.position;
-				// The direction is not normalized, so the step is the gap times MinimumMeters, not
-				// MinimumMeters itself.
-				transform.position = InverseMarkerTransform.position + (dir * AffectedNodeParent.MinimumMeters);
+				// The marker is placed MinimumMeters from the inverse marker, on its own side.
+				transform.position = InverseMarkerTransform.position - (dir.normalized * AffectedNodeParent.MinimumMeters);
 			}
 		}
 

@@ -2033,8 +2033,8 @@ namespace FendaTo.Framework
                     Alpha = val;
                     SetMaterial = IsSelected ? CollisionFX.HighlightTransparentMaterial : CollisionFX.TransparentMaterial;
                     Color c = SetMaterial.color;
-                    // Min(Max(val, 1), 0.1) always gives 0.1, whatever val is.
-                    c.a = MathUtils.Min(MathUtils.Max(val, 1), 0.1f);
+                    // Keeps the alpha between 0.1 and 1.
+                    c.a = MathUtils.Max(MathUtils.Min(val, 1), 0.1f);
                     SetMaterial.color = c;
                     if (BooleanRenderer != null)
                         BooleanRenderer.material = SetMaterial;
@@ -2062,9 +2062,11 @@ namespace FendaTo.Framework
                         if(BooleanRenderer != null)
                             BooleanRenderer.material = SetMaterial;
 
-                        // Restores only the first renderer; the others keep the transparent
-                        // material.
-                        OrgMeshRenderer[0].material = SetMaterial;
+                        // Restores every renderer.
+                        foreach (MeshRenderer renderer in OrgMeshRenderer)
+                        {
+                            renderer.material = SetMaterial;
+                        }
 
                         CollisionFX.SelfCol.isTrigger = true;
                     }
@@ -2340,6 +2342,7 @@ namespace FendaTo.Framework
                 {
                     node.SelectNode(false, false);
                 }
+                SelectedNode = null;
             }
             else if (SelectedNode != null)
             {
@@ -2415,8 +2418,9 @@ namespace FendaTo.Framework
         }
 
         /// <summary>
-        /// Only a selected node, or a delete sent by a marker, removes itself. The wall and
-        /// annotation follow-ups run whenever the count and lock checks pass.
+        /// Only a selected node, or a delete sent by a marker, removes itself. The wall follow-up
+        /// runs only for a node that removed itself; the annotation follow-up runs whenever the
+        /// count and lock checks pass.
         /// </summary>
         protected virtual void OnDeleteNode(string eventFilter, params object[] p)
         {
@@ -2424,13 +2428,14 @@ namespace FendaTo.Framework
             {
                 string sentFromMe = eventFilter.ParseEventName();
                 string senderType = eventFilter.ParseEventSender();
-                if (IsSelected || senderType == "MorphMarker")
+                bool deleted = IsSelected || senderType == "MorphMarker";
+                if (deleted)
                 {
                     DeleteNode();
                 }
                 if (Node.Type == NodeType.Asset)
                 {
-                    if (Node.PrefabName == "Wall")
+                    if (deleted && Node.PrefabName == "Wall")
                     {
                         Estimates.EstimateData.RemoveBaseNodeWall(this);
                         Messenger.SendMessage("PropertiesUpdate");
@@ -3974,7 +3979,7 @@ namespace FendaTo.Framework
             foreach (Collider collision in allCollisions)
             {
                 if (collision == null)
-                    break;
+                    continue;
                 if (collision != null && collision.TryGetComponent<BaseNodeController>(out var collisionController))
                 {
                     baseNodes.Add(collisionController);

@@ -148,11 +148,11 @@ namespace FendaTo.Framework.Input
             switch (index)
             {
                 case 0:
-                    return BIM.UI.Click.ReadValue<bool>();
+                    return BIM.UI.Click.ReadValue<float>() > 0f;
                 case 1:
-                    return BIM.UI.RightClick.ReadValue<bool>();
+                    return BIM.UI.RightClick.ReadValue<float>() > 0f;
                 case 2:
-                    return BIM.UI.MiddleClick.ReadValue<bool>();
+                    return BIM.UI.MiddleClick.ReadValue<float>() > 0f;
             }
 
             return false;

@@ -22,7 +22,7 @@ namespace FendaTo.Services
         #region Private methods
 
         /// <summary>
-        /// Always returns false, and exceptions end up only in the unobserved task.
+        /// Always returns false; a request that throws is logged and broadcast as a failed result (code 0).
         /// </summary>
         private static async Task<bool> APIRequester(params object[] p)
         {
@@ -35,7 +35,16 @@ namespace FendaTo.Services
 
         private static async Task PerformAPIRequest(RequestData request, string returnEvent, string eventType)
         {
-            SimpleWebResult result = await CAPI.PerformRequest(RestIntegration.UserData.User.id, request, RestIntegration.REST.BubblesClientInfo);
+            SimpleWebResult result;
+            try
+            {
+                result = await CAPI.PerformRequest(RestIntegration.UserData.User.id, request, RestIntegration.REST.BubblesClientInfo);
+            }
+            catch (System.Exception e)
+            {
+                UnityEngine.Debug.LogException(e);
+                result = new SimpleWebResult();
+            }
             // An empty eventType broadcasts only the result; otherwise eventType is sent ahead of
             // the result.
             if (string.IsNullOrEmpty(eventType))

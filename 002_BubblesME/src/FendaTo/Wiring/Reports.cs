@@ -5,6 +5,7 @@ using DraraVel.Context;
 using SFB;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -162,10 +163,9 @@ namespace FendaTo.Wiring
                 RunTypeModels = Run.GetRunsByType(typeId, false);
                 foreach (RunModel model in RunTypeModels)
                 {
-                    // Each row is one run but shows the type total from GetTotalLengthById, not
-                    // the length of that run.
+                    // Each row is one run and shows the length of that run.
                     item = new RunTypeItemData() { Type = runType, NumberOfRuns = "1" };
-                    (item.TotalLength, item.Units) = GetTotalLengthById(typeId);
+                    (item.TotalLength, item.Units) = GetTotalLengthByPath(model.pathName);
                     RunTypeData.Rows.Add(item);
                 }                
             }
@@ -308,24 +308,30 @@ namespace FendaTo.Wiring
 
         public void OnExportRunsToCSV()
         {
-            // The header always says feet, but TotalLength is written in whatever unit is chosen
-            // in settings. Fields are not quoted, so a comma in a name shifts the columns.
-            string data = "Type,Name,Length (ft)\n";
+            // The header names the unit chosen in settings, the same unit TotalLength is written
+            // in. A text field holding a comma or quote is quoted, so it stays in its column.
+            string data = "Type,Name,Length (" + (BaseSettings.SettingsUseMeters ? "m" : "ft") + ")\n";
             for (int i = 0; i < RunData.Rows.Count; i++)
             {
                 RunItemData itemData = RunData.Rows[i];
-                data += String.Format("{0},{1},{2}\n", itemData.Type, itemData.Name, itemData.TotalLength);
+                data += String.Format(CultureInfo.InvariantCulture, "{0},{1},{2}\n", CsvField(itemData.Type), CsvField(itemData.Name), itemData.TotalLength);
             }
             SaveExport("runsData", data);
         }
 
+        private static string CsvField(string value)
+        {
+            value = value ?? "";
+            return value.IndexOfAny(new[] { ',', '"', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";
+        }
+
         public void OnExportRunTypesToCSV()
         {
-            string data = "Type,Runs,Length (ft)\n";
+            string data = "Type,Runs,Length (" + (BaseSettings.SettingsUseMeters ? "m" : "ft") + ")\n";
             for (int i = 0; i < RunTypeData.Rows.Count; i++)
             {
                 RunTypeItemData itemData = RunTypeData.Rows[i];
-                data += String.Format("{0},{1},{2}\n", itemData.Type, itemData.NumberOfRuns, itemData.TotalLength);
+                data += String.Format(CultureInfo.InvariantCulture, "{0},{1},{2}\n", CsvField(itemData.Type), itemData.NumberOfRuns, itemData.TotalLength);
             }
             SaveExport("runTypesData", data);
         }

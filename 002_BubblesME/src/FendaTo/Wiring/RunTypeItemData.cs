@@ -31,7 +31,7 @@ namespace FendaTo.Wiring
 
             // The length is rounded with thousands separators: 1234.6 becomes "1,235" and 0
             // becomes "0".
-            retVal.Add(TotalLength.ToString("###,##0") + " " + Units);
+            retVal.Add(TotalLength.ToString("###,##0"));
             if (!string.IsNullOrEmpty(Units))
             {
                 retVal.Add(Units);

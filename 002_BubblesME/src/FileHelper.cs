@@ -13,8 +13,8 @@ public class FileHelper
     private static bool VendorSubfolderCreated = false;
 
     /// <summary>
-    /// Writes to Data/Json next to the Assets folder. OpenWrite does not truncate, so a shorter
-    /// JSON leaves old bytes at the end. ASCII encoding turns non-ASCII characters into '?'.
+    /// Writes to Data/Json next to the Assets folder. Any existing content is replaced, and the
+    /// text is written as UTF-8.
     /// </summary>
     public static void Write(object c, string fileName)
     {
@@ -26,8 +26,8 @@ public class FileHelper
         {
             Directory.CreateDirectory(folder);
         }
-        FileStream fs = File.OpenWrite(FileNameWithPath(folder, fileName));
-        byte[] data = Encoding.ASCII.GetBytes(json);
+        FileStream fs = File.Create(FileNameWithPath(folder, fileName));
+        byte[] data = Encoding.UTF8.GetBytes(json);
         fs.Write(data, 0, data.Length);
         fs.Close();
     }

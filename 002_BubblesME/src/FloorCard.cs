@@ -196,7 +196,7 @@ public class FloorCard : BaseCard
     public void InitSync(NodeModel node)
     {
         Node = node;
-        SettingsButton.SetActive(true);
+        FilterButtonsWithPermissions();
         FloorName.text = node.Title ?? "";
     }
     public void SetCardName(string name)

@@ -27,6 +27,7 @@ namespace Folders
         /// </summary>
         void OnEnable()
         {
+            if (Node == null) { return; }
             RestIntegration.NodeModel node = RestIntegration.UserData.GetNode(RestIntegration.NodeType.Folder, Node.id);
             if (node != null)
             {

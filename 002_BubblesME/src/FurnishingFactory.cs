@@ -367,6 +367,10 @@ public class FurnishingFactory : BaseFactory
                 budget = (int)product.Price1;
             }
             RestIntegration.NodeSync node = CreateAssetNode(newNode, true, budget);
+            if (node == null)
+            {
+                return;
+            }
 
             node.UpdateNodeData();
             product.AddedToCart = true;
@@ -391,6 +395,7 @@ public class FurnishingFactory : BaseFactory
             {
                 Debug.LogWarning("^^^^^ Furnishing Factory - Missing Prefab: [" + product.Id + "] ^^^^^");
                 aja.SendMessage("ShowPopup", new object[] { "MissingAssetsPopup" });
+                return;
             }
 
             List<CatalogProductEntity> products = CatalogManager.Instance.GetProductListFromSet(product.Id);
@@ -448,6 +453,11 @@ public class FurnishingFactory : BaseFactory
                     budget = (int)item.Price1;
                 }
                 RestIntegration.NodeSync node = CreateAssetNode(childNode, true, budget);
+                if (node == null)
+                {
+                    k += 1;
+                    continue;
+                }
 
                 node.UpdateNodeData();
                 item.AddedToCart = true;
@@ -464,7 +474,7 @@ public class FurnishingFactory : BaseFactory
     }
 
     /// <summary>
-    /// Shows or hides walls, windows and doors found directly under FurnishingParent, matching by
+    /// Shows or hides walls, windows and doors found directly under FurnishingParent or ScaleableParent, matching by
     /// the node's prefab name.
     /// </summary>
     public void ShowWallWindowDoorAssets(string filter, object[] p)
@@ -474,6 +484,21 @@ public class FurnishingFactory : BaseFactory
         for (var i = 0; i < FurnishingParent.transform.childCount; i++)
         {
             GameObject coChild = FurnishingParent.transform.GetChild(i).gameObject;
+            if (coChild != null)
+            {
+                if (coChild.TryGetComponent<RestIntegration.NodeSync>(out RestIntegration.NodeSync child))
+                {
+                    if (child.Node.PrefabName == "Wall" || child.Node.PrefabName == "Window" || child.Node.PrefabName == "Door")
+                    {
+                        coChild.SetActive(show);
+                    }
+                }
+            }
+        }
+
+        for (var i = 0; i < ScaleableParent.transform.childCount; i++)
+        {
+            GameObject coChild = ScaleableParent.transform.GetChild(i).gameObject;
             if (coChild != null)
             {
                 if (coChild.TryGetComponent<RestIntegration.NodeSync>(out RestIntegration.NodeSync child))

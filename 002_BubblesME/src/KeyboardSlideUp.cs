@@ -5,13 +5,14 @@ using UnityEngine;
 public class KeyboardSlideUp : MonoBehaviour
 {
     /// <summary>
-    /// The distance is read from the screen height when the component is constructed.
+    /// The distance is read from the screen height when the component starts.
     /// </summary>
-    private float slideDistance = Screen.height * .746f;
+    private float slideDistance;
     private RectTransform rectTransform;
 
     private void Start()
     {
+        slideDistance = Screen.height * .746f;
         rectTransform = GetComponent<RectTransform>();
     }
 

@@ -458,7 +458,7 @@ namespace Layers
         {
             for (int i = 0; i < layer.SubLayerItems.Count; i++)
             {
-                DeleteLayer(layer.SubLayerItems[i].node);
+                DeleteLayer(layer.SubLayerItems[i]);
             }
             DeleteLayer(layer.node);
         }
@@ -470,7 +470,7 @@ namespace Layers
 
         public static void ClearLayer(BaseNodeController layerController)
         {
-            ClearLayer(layerController.BaseName);
+            ClearLayer(layerController.UniqueId);
         }
         
         public static void ClearLayer(string layerName)

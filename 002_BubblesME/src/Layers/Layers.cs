@@ -394,15 +394,20 @@ namespace Layers
             AutoLayerRefreshButton.enabled = false;
             AutoLayerRefreshButton.interactable = false;
             // refresh layers
-            await Layer.RefreshLayers();
+            try
+            {
+                await Layer.RefreshLayers();
+            }
+            finally
+            {
+                // The flag is cleared and the button enabled again whether or not
+                // Layer.RefreshLayers completes normally.
+                IsRefreshing = false;
 
-            // The flag is cleared only when Layer.RefreshLayers completes. If it throws,
-            // IsRefreshing stays true, the button stays disabled, and later refreshes are ignored.
-            IsRefreshing = false;
-
-            // enable layer refresh button
-            AutoLayerRefreshButton.interactable = true;
-            AutoLayerRefreshButton.enabled = true;
+                // enable layer refresh button
+                AutoLayerRefreshButton.interactable = true;
+                AutoLayerRefreshButton.enabled = true;
+            }
 
             ListAllLayers();
         }

@@ -21,18 +21,18 @@ public class ListSortArrow : MyMonoBehaviour
     ComparisionInfo info = (ComparisionInfo)p[0];
     if (info.type == type)
     {
-      Quaternion q = graphic.transform.rotation;
+      Vector3 q = graphic.transform.eulerAngles;
       if (info.isAsc)
       {
-        // These values are written into the raw quaternion component, not as Euler degrees, so the
-        // result is not a simple 180 or 0 degree turn.
+        // These values are Euler degrees about the z axis, so the result is a simple 180 or 0
+        // degree turn.
         q.z = 180;
       }
       else
       {
         q.z = 0;
       }
-      graphic.transform.rotation = q;
+      graphic.transform.eulerAngles = q;
     }
   }
 }

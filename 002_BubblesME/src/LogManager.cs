@@ -82,6 +82,7 @@ public class LogManager : MyMonoBehaviour
 
 	private List<Logger.LogBody> LogBodies;
 	private DateTime CurrentTimeStamp;
+	private Dictionary<string, DateTime> UploadWindows = new Dictionary<string, DateTime>();
 
 	public override void Awake()
 	{
@@ -388,10 +389,32 @@ public class LogManager : MyMonoBehaviour
 		{
 			// Entries in a file are separated by '~'; each piece is deserialized as one JSON log
 			// body.
-			logs = output.Split('~');
+			logs = SplitEntries(output);
 		}
 
 		return logs;
+	}
+
+	private static string[] SplitEntries(string output)
+	{
+		var entries = new List<string>();
+		var inString = false;
+		var escaped = false;
+		var start = 0;
+		for (var i = 0; i < output.Length; i++)
+		{
+			var c = output[i];
+			if (escaped) escaped = false;
+			else if (inString && c == '\\') escaped = true;
+			else if (c == '"') inString = !inString;
+			else if (c == '~' && !inString)
+			{
+				entries.Add(output.Substring(start, i - start));
+				start = i + 1;
+			}
+		}
+		entries.Add(output.Substring(start));
+		return entries.ToArray();
 	}
 
 	/// <summary>
@@ -506,6 +529,7 @@ public class LogManager : MyMonoBehaviour
 		// Sets the start of the upload window; only entries stamped at or after this moment are
 		// sent.
 		CurrentTimeStamp = Encode.ParseTimeStamp(Encode.GetTimeStamp());
+		UploadWindows.Clear();
 		AddMessageListener(PostLogs, "POSTLOGS", "", "");
 	}
 
@@ -524,6 +548,8 @@ public class LogManager : MyMonoBehaviour
 	    if (ReportLogTask != null && ReportLogTask.IsCompleted == false)
 		    return;
 	    
+	    var windowStart = UploadWindows.TryGetValue(type, out var start) ? start : CurrentTimeStamp;
+	    var nextWindow = Encode.ParseTimeStamp(Encode.GetTimeStamp());
 	    // Load File and Log File Data
 	    var fileData = ReadSessionLog(type);
 	    if (fileData != null && fileData.Length > 0)
@@ -540,7 +566,7 @@ public class LogManager : MyMonoBehaviour
 	    {
 		    foreach(Logger.LogBody log in LogBodies)
 		    {
-			    if (Encode.ParseTimeStamp(log.Event.TimeStamp) >= CurrentTimeStamp)
+			    if (Encode.ParseTimeStamp(log.Event.TimeStamp) >= windowStart)
 					newLogs.Add(log);
 		    }
 
@@ -550,9 +576,9 @@ public class LogManager : MyMonoBehaviour
 		    ReportLogTask = RestIntegration.REST.ReportLogs(RestIntegration.UserData.User.id, jsonLogs);
 		    await ReportLogTask;
 	    }
-	    // Advances the window whether or not anything was sent, so entries written during the
-	    // upload are not sent again or may be skipped.
-	    CurrentTimeStamp = Encode.ParseTimeStamp(Encode.GetTimeStamp());
+	    // Advances this type's window to the moment before the file was read, so entries written
+	    // during the upload are sent by a later call.
+	    UploadWindows[type] = nextWindow;
     }
 
     private void OnApplicationPause(bool pause)

@@ -218,7 +218,7 @@ public class ManagePeople : MyMonoBehaviour
     {
         // Workspace members who are not already confirmed on this node, compared by user rather
         // than by reference.
-        NodeMember[] membersOnlyInWorkspace = AllWorkspaceMembers.Except(ConfirmedMembers, NodeMember.DistinctUsersComparer)?.ToArray();
+        NodeMember[] membersOnlyInWorkspace = (AllWorkspaceMembers ?? new NodeMember[0]).Except(ConfirmedMembers, NodeMember.DistinctUsersComparer)?.ToArray();
         aja.SendMessage("ShowPopup", "InviteFromWorkspace", membersOnlyInWorkspace, Node);
     }
 

@@ -13,7 +13,7 @@ public class MenuBarCollider : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        RectTransform parent = GetComponentInParent<RectTransform>();
+        RectTransform parent = transform.parent.GetComponentInParent<RectTransform>();
         // Using the shorter side keeps the strip width the same in portrait and landscape.
         float safeLength = Mathf.Min(parent.rect.width, parent.rect.height);
         float safeWidth = Mathf.Max(parent.rect.width, parent.rect.height);

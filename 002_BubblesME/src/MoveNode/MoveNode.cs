@@ -515,8 +515,8 @@ namespace MoveNode
         public void CheckNodeExists(string filter, object[] p)
         {
             SimpleWebResult webResult = aja.ParseParam<SimpleWebResult>(p, 0);
-            // If the check request fails nothing else happens here, and the progress bar shown in
-            // MoveCurrentNode is not hidden.
+            // If the check request fails the move is reported as not successful and the progress
+            // bar shown in MoveCurrentNode is hidden.
             if(webResult.isSuccess)
             {
                 //Check User Has Access
@@ -527,9 +527,15 @@ namespace MoveNode
                 }
                 else
                 {
+                    aja.SendMessage("HidePopup", "", "", new object[] { "ProgressBar" });
                     NodeDoesNotExist();
                     return;
                 }
+            }
+            else
+            {
+                MoveNotSuccess();
+                aja.SendMessage("HidePopup", "", "", new object[] { "ProgressBar" });
             }
         }
         private void PostMoveNode()

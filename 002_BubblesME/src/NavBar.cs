@@ -489,6 +489,10 @@ public class NavBar : MyMonoBehaviour
         }
         foreach (NodeModel workspace in UserData.UINodes[NodeType.Workspace].Values)
         {
+            if (workspace.WorkspaceType == eWorkspaceTypes.Bubble)
+            {
+                continue;
+            }
             if (WorkspaceGroup.ContainsKey(workspace.WorkspaceType))
             {
                 WorkspaceGroup[workspace.WorkspaceType].Nodes.Add(workspace);

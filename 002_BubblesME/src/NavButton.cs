@@ -265,13 +265,9 @@ public class NavButton : MyMonoBehaviour
         LayoutRebuilder.ForceRebuildLayoutImmediate(rectTransform);
         yield return new WaitForEndOfFrame();
 
-        // Unity's overloaded bool operator makes this true when HScrollBar is missing or
+        // Unity's overloaded bool operator makes this false when HScrollBar is missing or
         // destroyed.
-        if (!Bar.HScrollBar)
-        {
-            Bar.HScrollBar.transform.parent.GetComponent<ScrollRect>().movementType = ScrollRect.MovementType.Elastic;
-        }
-        else
+        if (Bar.HScrollBar)
         {
             Bar.HScrollBar.transform.parent.GetComponent<ScrollRect>().movementType = ScrollRect.MovementType.Clamped;
         }
@@ -299,11 +295,7 @@ public class NavButton : MyMonoBehaviour
         LayoutRebuilder.ForceRebuildLayoutImmediate(rectTransform);
         yield return new WaitForEndOfFrame();
 
-        if (!Bar.HScrollBar)
-        {
-            Bar.HScrollBar.transform.parent.GetComponent<ScrollRect>().movementType = ScrollRect.MovementType.Elastic;
-        }
-        else
+        if (Bar.HScrollBar)
         {
             Bar.HScrollBar.transform.parent.GetComponent<ScrollRect>().movementType = ScrollRect.MovementType.Clamped;
         }
@@ -362,7 +354,8 @@ public class NavButton : MyMonoBehaviour
         // Takes the first character only; an empty name throws here.
         DefaultText.text = name.Substring(0, 1);
         Node.Title = name;
-        ThisButtonSync.UpdateNodeData();
+        if (ThisButtonSync != null)
+            ThisButtonSync.UpdateNodeData();
         LayoutRebuilder.ForceRebuildLayoutImmediate(gameObject.transform.parent.GetComponent<RectTransform>());
         SelectButton(true);
     }
@@ -425,9 +418,9 @@ public class NavButton : MyMonoBehaviour
 
     public void EditSetTitle()
     {
-        // PassThruData is expected as "nodeUuid,newTitle"; a title containing a comma is cut at
-        // the comma.
-        string[] data = this.CallbackObject.PassThruData.Split(',');
+        // PassThruData is expected as "nodeUuid,newTitle"; only the first comma separates the
+        // fields, so the title may contain commas.
+        string[] data = this.CallbackObject.PassThruData.Split(new[] { ',' }, 2);
         if (data[0] == Node.UuId)
         {
             UpdateNavButton(data[1]);

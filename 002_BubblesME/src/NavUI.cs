@@ -176,11 +176,12 @@ public class NavUI : MyMonoBehaviour
         if (nd != null)
         {
             // Only a deleted node at the top of the stack is removed; deleting the last remaining
-            // crumb leaves Peek on an empty stack.
-            if (BreadCrumbs.Peek().Node.UuId == nd.UuId)
+            // crumb leaves nothing to select.
+            if (BreadCrumbs.Count > 0 && BreadCrumbs.Peek().Node.UuId == nd.UuId)
             {
                 Destroy(BreadCrumbs.Pop().gameObject);
-                SetSelectedNode(BreadCrumbs.Peek().Node);
+                if (BreadCrumbs.Count > 0)
+                    SetSelectedNode(BreadCrumbs.Peek().Node);
                 this.SendMessage("BreadCrumbCount", BreadCrumbs.Count);
             }
         }
@@ -356,13 +357,12 @@ public class NavUI : MyMonoBehaviour
 
     public void DestroyAll()
     {
-        // A destroyed button reads as null here and is never popped, so this loop would not end.
+        // A destroyed button reads as null here; it is popped but not destroyed again.
         while (BreadCrumbs.Count > 0)
         {
-            NavUIButton node = BreadCrumbs.Peek();
+            NavUIButton node = BreadCrumbs.Pop();
             if (node != null)
             {
-                BreadCrumbs.Pop();
                 Destroy(node.gameObject);
             }
         }
@@ -411,11 +411,15 @@ public class NavUI : MyMonoBehaviour
             BreadCrumbs = new Stack<NavUIButton>();
         }
 
-        // node.Type is read before the null check, so a null node throws here rather than clearing
-        // the stack.
-        if (node.Type == NodeType.Workspace || node == null)
+        // A null node only clears the stack.
+        if (node == null || node.Type == NodeType.Workspace)
         {
             DestroyAll();
+            if (node == null)
+            {
+                this.SendMessage("BreadCrumbCount", BreadCrumbs.Count);
+                return;
+            }
         }
 
         if (node.Type == NodeType.Folder)
@@ -485,7 +489,7 @@ public class NavUI : MyMonoBehaviour
             BreadCrumbs = new Stack<NavUIButton>();
         }
 
-        // Unlike DestroyAll, this pops first, so destroyed entries never stall the loop.
+        // Like DestroyAll, this pops first, so destroyed entries never stall the loop.
         while (BreadCrumbs.Count > 0)
             Destroy(BreadCrumbs.Pop().gameObject);
 

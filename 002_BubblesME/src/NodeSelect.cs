@@ -367,6 +367,10 @@ public class NodeSelect : MyMonoBehaviour
         {
             NodeSelect_GetWorkspacesResultProcess(result);
         }
+        else
+        {
+            SetSpinnerVisibility(false);
+        }
     }
 
     public async void NodeSelect_GetWorkspacesResultProcess(SimpleWebResult result)
@@ -377,7 +381,7 @@ public class NodeSelect : MyMonoBehaviour
         // workspaces it is hidden.
         SetSpinnerVisibility(model.workspaces != null && model.workspaces.Count > 0);
 
-        ActivateWorkspaceDropdown(model.workspaces);
+        ActivateWorkspaceDropdown(model.workspaces ?? new List<NodeModel>());
 
         AddToNodeList(NodeType.Workspace, model.workspaces);
     }
@@ -398,6 +402,10 @@ public class NodeSelect : MyMonoBehaviour
         {
             NodeSelect_GetFoldersAndProjectsResultProcess(result);
         }
+        else
+        {
+            SetSpinnerVisibility(false);
+        }
     }
 
     private async void NodeSelect_GetFoldersAndProjectsResultProcess(SimpleWebResult result)
@@ -408,8 +416,8 @@ public class NodeSelect : MyMonoBehaviour
         SetSpinnerVisibility(model.projects != null && model.projects.Count > 0);
 
         // Folders must be activated before projects so Ids[1] exists before Ids[2] is set.
-        ActivateDropdowns(SelectNode.Folder, model.folders);
-        ActivateDropdowns(SelectNode.Project, model.projects);
+        ActivateDropdowns(SelectNode.Folder, model.folders ?? new List<NodeModel>());
+        ActivateDropdowns(SelectNode.Project, model.projects ?? new List<NodeModel>());
 
         AddToNodeList(NodeType.Folder, model.folders);
         AddToNodeList(NodeType.Project, model.projects);
@@ -431,12 +439,16 @@ public class NodeSelect : MyMonoBehaviour
         {
             NodeSelect_GetFloorsResultProcess(result);
         }
+        else
+        {
+            SetSpinnerVisibility(false);
+        }
     }
     private async void NodeSelect_GetFloorsResultProcess(SimpleWebResult result)
     {
         BaseModel model = JsonConvert.DeserializeObject<BaseModel>(result.Message, JSONHelper.GetDefaultJSONSetting);
         SetSpinnerVisibility(model.floors != null && model.floors.Count > 0);
-        ActivateDropdowns(SelectNode.Floor, model.floors);
+        ActivateDropdowns(SelectNode.Floor, model.floors ?? new List<NodeModel>());
         AddToNodeList(NodeType.Floor, model.floors);
     }
 
@@ -456,6 +468,10 @@ public class NodeSelect : MyMonoBehaviour
         if (result.isSuccess)
         {
             NodeSelect_GetMENodesResultProcess(result);
+        }
+        else
+        {
+            SetSpinnerVisibility(false);
         }
     }
 

@@ -173,8 +173,8 @@ public class OpenCamera_Original : MyMonoBehaviour {
 			scaleX = -1f;
 		}
 
-		preview.uvRect = new Rect(preview.uvRect.x, preview.uvRect.y, scaleY, scaleX);
-		background.uvRect = new Rect(background.uvRect.x, background.uvRect.y, scaleY, scaleX);
+		preview.uvRect = new Rect(preview.uvRect.x, preview.uvRect.y, scaleX, scaleY);
+		background.uvRect = new Rect(background.uvRect.x, background.uvRect.y, scaleX, scaleY);
 
 		// Background and preview get the same rotation so the preview matches the live view.
 		background.rectTransform.localEulerAngles = new Vector3(0, 0, angle);
@@ -343,7 +343,7 @@ public class OpenCamera_Original : MyMonoBehaviour {
 		angle *= _isOnBackCamera ? 1 : -1;
 		angle += _isOnBackCamera && !IsPortrait() ? (180) : (0);
 
-		Texture2D rotatedPhoto = RotateTexture(_currentPhoto, angle, !_isOnBackCamera, camera.videoVerticallyMirrored);
+		Texture2D rotatedPhoto = RotateTexture(_currentPhoto, angle, !_isOnBackCamera, false);
 
 		_currentPhotoSprite = Sprite.Create(rotatedPhoto, new Rect(0, 0, rotatedPhoto.width, rotatedPhoto.height), new Vector2(rotatedPhoto.width / 2, rotatedPhoto.height / 2));
 		byte[] bytes = _currentPhotoSprite.texture.EncodeToPNG();
@@ -358,7 +358,9 @@ public class OpenCamera_Original : MyMonoBehaviour {
 	}
 
 	private void SwitchCamera(WebCamTexture stopCamera, WebCamTexture startCamera, RawImage background) {
-		stopCamera.Stop();
+		if(stopCamera != null) {
+			stopCamera.Stop();
+		}
 		startCamera.Play();
 		background.texture = startCamera;
 	}
@@ -366,6 +368,10 @@ public class OpenCamera_Original : MyMonoBehaviour {
 	public void SwitchCamerasButton() {
 		// Without a back camera the front camera is never started and the flag never changes.
 		if(_backCamera == null) {
+			return;
+		}
+
+		if(_frontCamera == null && _isOnBackCamera) {
 			return;
 		}
 
@@ -395,7 +401,7 @@ public class OpenCamera_Original : MyMonoBehaviour {
 		// Stops only the camera currently playing.
 		if(_isOnBackCamera) {
 			_backCamera.Stop();
-		} else {
+		} else if(_frontCamera != null) {
 			_frontCamera.Stop();
 		}
 

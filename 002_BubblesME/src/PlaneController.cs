@@ -135,20 +135,17 @@ public class PlaneController : MonoBehaviour {
     public void ResetPlanes()
     {
         scanningLiDar = false;
-        // The coroutine field is only read here, so the plane and experience cleanup below runs
-        // only when scanRoutine holds a coroutine.
+        // The plane and experience cleanup below always runs.
         _ARSession.Reset();
-        if (scanRoutine != null) {
-            currentPlanes = new List<GameObject>();
-            foreach (Transform transform in detectedPlanesParent.GetComponentsInChildren<Transform>(true))
+        currentPlanes = new List<GameObject>();
+        foreach (Transform transform in detectedPlanesParent.GetComponentsInChildren<Transform>(true))
+        {
+            if (transform.gameObject.TryGetComponent<ARPlane>(out var plane))
             {
-                if (transform.gameObject.TryGetComponent<ARPlane>(out var plane))
-                {
-                    plane.enabled = false;
-                }
+                plane.enabled = false;
             }
-            experience.DeleteEverything();
         }
+        experience.DeleteEverything();
     }
 
     private void SquashPlanes(List<GameObject> planes)

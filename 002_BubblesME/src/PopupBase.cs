@@ -182,7 +182,14 @@ public class PopupBase : MyMonoBehaviour
         {
             // Rotation is ignored while a close is pending, so a closing popup is not brought back
             // in the other layout.
-            SwapViews(orientation, true);
+            if (CurrentView != null && !CurrentView.gameObject.activeSelf)
+            {
+                SetView(orientation);
+            }
+            else
+            {
+                SwapViews(orientation, true);
+            }
         }
     }
 
@@ -208,8 +215,8 @@ public class PopupBase : MyMonoBehaviour
     }
 
     /// <summary>
-    /// Picks the layout for the given orientation but decides which one to turn on from the app's
-    /// current orientation; with either view missing only the current view is updated.
+    /// Picks the layout for the given orientation and turns that one on; with either view
+    /// missing only the current view is updated.
     /// </summary>
     private void SwapViews(ScreenOrientation orientation, bool instant = false)
     {
@@ -219,12 +226,12 @@ public class PopupBase : MyMonoBehaviour
 
         //avoid doing stuff on systems that don't requireorientation
         //it should be fine since both are same view
-        if (Views[0] == null || Views[1] == null)
+        if (Views.Length < 2 || Views[0] == null || Views[1] == null)
         {
             return;
         }
 
-        switch (GetOrientationIndex())
+        switch (CurrentView == Views[1] ? 1 : CurrentView == Views[0] ? 0 : GetOrientationIndex())
         {
             case 0: //portral
                 if (instant)
@@ -268,13 +275,6 @@ public class PopupBase : MyMonoBehaviour
 
     public void Show(string overrideName = "", bool instant = false)
     {
-        // CloseCountDown is never set below zero here, so this guard does not stop a show while a
-        // close is pending.
-        if (CloseCountDown < 0)
-        {
-            return;
-        }
-
         //Just in case we're calling Show on an object that got hidden
         if (gameObject != null)
         {
@@ -291,14 +291,11 @@ public class PopupBase : MyMonoBehaviour
     /// <param name="orientation"></param>
     public void Show(ScreenOrientation orientation, string nameOverride = "", bool instant = false)
     {
-        // The name is set before any guard, so a blocked show still renames the popup; it is the
-        // key used for parameters and hide messages.
+        // The name is set first; it is the key used for parameters and hide messages.
         PopupName = !string.IsNullOrEmpty(nameOverride) ? nameOverride : gameObject.name;
 
-        if (CloseCountDown < 0)
-        {
-            return;
-        }
+        // A show cancels a pending close, so the timer does not hide the popup just shown.
+        CloseCountDown = 0;
 
         //Just in case we're calling Show on an object that got hidden
         if (gameObject != null)

@@ -68,8 +68,9 @@ public class PopupCatalog : MyMonoBehaviour
             var go = GroupParent.GetChild(i).gameObject;
             var group = go.GetComponent<CatalogGroup>();
             group.DeleteProducts();
-            // Destroy is deferred to frame end, so the old groups still count as children while
-            // CreateGroups runs.
+            // Destroy is deferred to frame end, so the old groups are detached first and don't
+            // count in the height CreateGroups computes.
+            go.transform.SetParent(null);
             Destroy(go);
         }
 
@@ -222,7 +223,7 @@ public class PopupCatalog : MyMonoBehaviour
         }
 
         Debug.LogFormat("groupHeight: {0}", groupHeight);
-        ContainerRectTransform.sizeDelta = new Vector2(ContainerRectTransform.rect.width, ContainerRectHeight);
+        ContainerRectTransform.sizeDelta = new Vector2(ContainerRectTransform.rect.width, groupHeight + ContainerRectHeight);
     }
     protected void FlushCatalogProductTexturesFromTextureManager(bool flushVendor)
     {

@@ -185,10 +185,10 @@ public class PopupCreateBubble : MyMonoBehaviour
     // Parameter 1 is the marker and parameter 2 the bubble controller. A null marker means a plain
     // asset, not a bubble.
     CurrentBubbleMarker = LocalUIPopup.PopupBase.GetPopupParameter<Bubbles_ME.BubbleMarker>(1);
-    CurrentBaseBubbleNodeController = LocalUIPopup.PopupBase.GetPopupParameter<BaseBubbleNodeController>(2);
-    // This reads AssetController before the null-marker check, so parameter 2 must be a bubble
-    // controller even in the asset path.
-    CurrentBaseNodeController = CurrentBaseBubbleNodeController.AssetController;
+    CurrentBaseBubbleNodeController = LocalUIPopup.PopupBase.GetPopupParameter<object>(2) as BaseBubbleNodeController;
+    // This reads AssetController before the null-marker check; in the asset path parameter 2 is
+    // the asset id, not a bubble controller, so the controller stays null.
+    CurrentBaseNodeController = CurrentBaseBubbleNodeController?.AssetController;
 
     if (CurrentBubbleMarker == null)
     {
@@ -492,26 +492,25 @@ public class PopupCreateBubble : MyMonoBehaviour
 
   public void SetNotes() // So that we can simply change one variable. So that we aren't updating all the variables when we only need to update one.
   {
-    // Unlike SetDescription, the sync runs before Notes is assigned, and the card is not
-    // refreshed.
+    // Unlike SetDescription, the card is not refreshed.
+    Node.Notes = InputNotes.text;
     if (CurrentBaseBubbleNodeController != null)
     {
       CurrentBaseBubbleNodeController.UpdateSyncData();
     }
-    Node.Notes = InputNotes.text;
   }
 
   public void SetBudget() // So that we can simply change one variable. So that we aren't updating all the variables when we only need to update one.
   {
-    if (CurrentBaseBubbleNodeController != null)
-    {
-      CurrentBaseBubbleNodeController.UpdateSyncData();
-    }
     // Text that isn't a whole number leaves the cost unchanged, for example "12.5" or "", but the
     // card is still refreshed.
     if (int.TryParse(InputBudgetPrice.text, out int cost))
     {
       Node.Cost = cost;
+    }
+    if (CurrentBaseBubbleNodeController != null)
+    {
+      CurrentBaseBubbleNodeController.UpdateSyncData();
     }
     aja.SendMessageImmediate("DESIGNBOARD_UPDATE_CARD", Node.UuId);
   }

@@ -237,7 +237,7 @@ public class PopupCreateProject_Project : MyMonoBehaviour
       // kept in the same state.
       if (Other != null)
       {
-         foreach (Toggle otherToggle in PropertyToggles)
+         foreach (Toggle otherToggle in Other.PropertyToggles)
          {
             if (otherToggle.name == toggle.name)
             {
@@ -269,7 +269,7 @@ public class PopupCreateProject_Project : MyMonoBehaviour
 
       if (Other != null)
       {
-         foreach (Toggle otherToggle in PurposeToggles)
+         foreach (Toggle otherToggle in Other.PurposeToggles)
          {
             if (otherToggle.name == toggle.name)
             {
@@ -328,18 +328,19 @@ public class PopupCreateProject_Project : MyMonoBehaviour
       // Attributes are serialized onto the node before the request; CreateProject builds its own
       // base64 attribute string from ProjectProperty and ProjectPurpose for the DTO.
       this.NewProjectNode.attributesString = JsonConvert.SerializeObject(this.NewProjectNode.Attributes);
-      // NewProjectNode is replaced by whatever CreateProject returns; CreateProject returns its
-      // argument even when the server call fails, so the null check below does not catch a failed
-      // request.
-      NewProjectNode = await CreateProject(this.NewProjectNode);
+      // NewProjectNode is replaced by the node CreateProject returns on success; CreateProject
+      // returns null when the server call fails, which the null check below catches, and the local
+      // node is kept.
+      NodeModel createdNode = await CreateProject(this.NewProjectNode);
       aja.SendMessageImmediate("HidePopup", "ProgressBar");
       
       CreateButton.Activate();
 
-      if (NewProjectNode == null)
+      if (createdNode == null)
       {
          return;
       }
+      NewProjectNode = createdNode;
       
       // The created node becomes the current node before the new card message goes out, so
       // listeners see it as selected.
@@ -388,6 +389,7 @@ public class PopupCreateProject_Project : MyMonoBehaviour
       else
       {
          Debug.LogError("FAILED TO CREATE PROJECT");
+         return null;
       }
 
       return newNode;

@@ -35,7 +35,7 @@ public class PopupGallery : MyMonoBehaviour
     //Display Textures from Path
     private void DisplayGallery(string galleryPath)
     {
-        string path = "";
+        string path = galleryPath;
 
         // On standalone builds the images come from the desktop folder.
         if (Bubbles.Helpers.DeviceHelper.IsStandalone)

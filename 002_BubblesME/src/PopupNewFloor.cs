@@ -416,6 +416,11 @@ public class PopupNewFloor : MyMonoBehaviour
             
         }
 
+        if (!postLineZSuccess || newNode == null)
+        {
+            aja.SendMessageImmediate("HidePopup", "ProgressBar");
+        }
+
 		// Buttons are re-enabled on every path, so the user can retry after a failure.
 		CreateFloorButton.Activate();
 		CreateEmptyFloorButton.Activate();

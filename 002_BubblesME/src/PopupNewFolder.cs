@@ -137,11 +137,12 @@ public class PopupNewFolder : MyMonoBehaviour
         aja.SendMessageImmediate("ShowPopup", "ProgressBar");
         // The progress bar is hidden and the button re-enabled whatever the result; the popup
         // closes only when the server returns a node.
-        NewFolderNode = await CreateNewFolder(NewFolderNode);
+        NodeModel createdNode = await CreateNewFolder(NewFolderNode);
         aja.SendMessageImmediate("HidePopup", "ProgressBar");
         CreateButton.Activate();
-        if (NewFolderNode != null)
+        if (createdNode != null)
         {
+            NewFolderNode = createdNode;
             aja.SendMessage("NewCardCreated", NewFolderNode);
             aja.SendMessage("HidePopup", "NewFolder");
         }

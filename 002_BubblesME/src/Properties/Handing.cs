@@ -52,8 +52,8 @@ namespace Properties
                 {
                     ShowOpeningMechanism(mechanismId);
                 }
-                // Resets are only enabled once a mechanism is already set; the first selection on
-                // a door without one keeps its attributes.
+                // Resets start enabled only on a door without a mechanism; on a door with one, the
+                // first message (the panel's dropdown showing the stored value) keeps its attributes.
                 ResetConfigs = Node.Mechanism == BaseDoorController.OpeningMechanisms.None;
             }
         }

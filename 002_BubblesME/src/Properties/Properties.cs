@@ -373,12 +373,12 @@ namespace Properties
                 type = "Sensors";
                 // Exact type comparison, so subclasses of these controllers fall through to the
                 // no-sensors message.
-                if (Node.GetType() == typeof(Sensors.BaseSensorController))
+                if (Node != null && Node.GetType() == typeof(Sensors.BaseSensorController))
                 {
                     Sensors.BaseSensorController sensorController = (Sensors.BaseSensorController)Node;
                     Messenger.SendMessage("SetPropertiesSensors", sensorController);
                 }
-                else if (Node.GetType() == typeof(BaseDoorController))
+                else if (Node != null && Node.GetType() == typeof(BaseDoorController))
                 {
                     BaseDoorController doorController = (BaseDoorController)Node;
                     Messenger.SendMessage("SetPropertiesSensors", doorController);

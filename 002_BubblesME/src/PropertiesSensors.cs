@@ -106,7 +106,7 @@ public class PropertiesSensors : ODD_Behaviour
             CreateSensor(type, i, true);
         }
         
-        Sensors[SensorList.CurrentSensor].SetActive();
+        Sensors[SensorList.CurrentSensor * 2].SetActive();
     }
 
     private void CreateSensor(SensorModel type, int index, bool toleranceTest = false)

@@ -47,9 +47,13 @@ namespace QuavoLio.Products
           Description.text = this.ProductModel.description;
           // Reloads every category on each row's Init, which is one request per row.
           await ProductData.UpdateProductCategories();
-          // GetProductCategoryById returns null for a missing or unknown id; category.name is read
-          // without a check.
+          // GetProductCategoryById returns null for a missing or unknown id; such a row shows no
+          // category.
           var category = ProductData.GetProductCategoryById(this.ProductModel.productCategoryId);
+          if (category == null)
+          {
+             return;
+          }
           Category.text = category.name;
           if (category.isArchived)
           {

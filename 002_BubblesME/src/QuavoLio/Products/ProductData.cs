@@ -141,7 +141,7 @@ namespace QuavoLio.Products
           return ProductsDict[productId];
        }
        /// <summary>
-       /// Sorts by category name, and a product with a null productCategory throws here.
+       /// Sorts by category name, and a product with a null productCategory sorts as DefaultCategory.
        /// </summary>
        public static List<ProductModel> GetProductsByCategory()
        {
@@ -149,7 +149,7 @@ namespace QuavoLio.Products
           {
              return null;
           }
-          return ProductsDict.Values.OrderBy(product => product.productCategory.name).ToList();
+          return ProductsDict.Values.OrderBy(product => product.productCategory != null ? product.productCategory.name : DefaultCategory).ToList();
        }
        public static (string, string) GetProductSetNodeData()
        {

@@ -49,10 +49,12 @@ namespace QuavoLio.Wiring
             string runNodeId      = aja.ParseParam<string>(p,     1);
             SimpleWebResult result = await CreateRunAssignment(pathNodeId, runNodeId);
 
-            // Only success is broadcast. On failure nothing is sent, so a listener waiting for the
-            // completion message hears nothing.
+            // On success the completion message carries no parameters. On failure it carries the
+            // result, so a listener waiting for completion can check isSuccess.
             if (result.isSuccess)
                 aja.SendMessage("CreateRunAssignmentCompleted");
+            else
+                aja.SendMessage("CreateRunAssignmentCompleted", result);
         }
 
         ///<returns>
@@ -81,6 +83,8 @@ namespace QuavoLio.Wiring
 
             if (result.isSuccess)
                 aja.SendMessage("GetRunAssignmentsCompleted", result);
+            else
+                aja.SendMessage("GetRunAssignmentsCompleted", result);
         }
 
         async void DeleteRunAssignment(string filter, object[] p)
@@ -90,6 +94,8 @@ namespace QuavoLio.Wiring
 
             if (result.isSuccess)
                 aja.SendMessage("DeleteRunAssignmentCompleted");
+            else
+                aja.SendMessage("DeleteRunAssignmentCompleted", result);
         }
         #endregion AssetAssignments
         #region RunTypeAssignment
@@ -104,6 +110,8 @@ namespace QuavoLio.Wiring
             SimpleWebResult result = await CreateRunTypeAssignment(runTypeId, runNodeId);
 
             if (result.isSuccess)
+                aja.SendMessage("CreateRunTypeAssignmentCompleted", eventType, result);
+            else
                 aja.SendMessage("CreateRunTypeAssignmentCompleted", eventType, result);
         }
 
@@ -146,6 +154,8 @@ namespace QuavoLio.Wiring
 
             if (result.isSuccess)
                 aja.SendMessage("PatchRunTypeAssignmentCompleted", eventType, result);
+            else
+                aja.SendMessage("PatchRunTypeAssignmentCompleted", eventType, result);
         }
 
         /// <summary>
@@ -166,6 +176,7 @@ namespace QuavoLio.Wiring
             // The completion message name is singular, unlike the listener name
             // GetRunTypeAssignmentsByAssetId. Listeners must subscribe to this exact string.
             if (result.isSuccess) aja.SendMessage("GetRunTypeAssignmentCompleted", eventType, result);
+            else aja.SendMessage("GetRunTypeAssignmentCompleted", eventType, result);
         }
 
         /// <summary>
@@ -179,10 +190,12 @@ namespace QuavoLio.Wiring
             string eventType       = aja.ParseEventType(filter);
             SimpleWebResult result = await CAPI.DeleteRunTypeAssignment(RestIntegration.UserData.User.id, id, BuildData.GetClientInfo);
 
-            // Only the event type is sent, not the result, so listeners cannot read server details
+            // On success only the event type is sent, not the result, so listeners cannot read server details
             // from the delete response.
             if (result.isSuccess)
                 aja.SendMessage("DeleteRunTypeAssignmentCompleted", eventType);
+            else
+                aja.SendMessage("DeleteRunTypeAssignmentCompleted", eventType, result);
         }
         #endregion
     }

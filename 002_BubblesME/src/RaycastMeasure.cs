@@ -112,7 +112,8 @@ public class RaycastMeasure : MyMonoBehaviour
             {
                 TapLines = new List<GameObject>();
             }
-            // Appends on every selection. ShowSpacePackingMeasurement reads entries 1 and 3, so at
+            TapLines.Clear();
+            // Refills on every selection. ShowSpacePackingMeasurement reads entries 0 to 3, so at
             // least four renderers must have been added.
             foreach (MeshRenderer go in SelectedObject.GetComponentsInChildren<MeshRenderer>())
             {
@@ -171,7 +172,7 @@ public class RaycastMeasure : MyMonoBehaviour
     float ShowSpacePackingMeasurement(int index, float start, float end, float length)
     {
         Vector3 point1 = TapLines[index].transform.position;
-        Vector3 point2 = TapLines[index].transform.position;
+        Vector3 point2 = TapLines[index - 1].transform.position;
 
         LineMeasurements[index].positionCount = 2;
         LineMeasurements[index].SetPositions(

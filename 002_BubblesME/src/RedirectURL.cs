@@ -6,7 +6,7 @@ public class RedirectURL
     public static string PrivacyPolicy = "privacy-policy";
     public static string TermsOfUse = "terms-conditions";
     public static string Support = "support";
-    public static string[] SupportPages = new string[] { TermsOfUse, PrivacyPolicy, TermsPrivacy };
+    public static string[] SupportPages = new string[] { TermsOfUse, PrivacyPolicy, TermsPrivacy, Support };
     public enum StaticPage { Terms, Privacy, TermsPrivacy, Support }
 
     public static void OpenStaticURL(StaticPage p)

@@ -134,8 +134,8 @@ namespace RestIntegration
 		public void CheckNodeExists(string filter, object[] p)
 		{
 			SimpleWebResult WebResult = aja.ParseParam<SimpleWebResult>(p, 0);
-			// When the call fails, nothing is done here, and the ProgressBar popup opened in
-			// CheckNodeExists() stays up.
+			// When the call fails, the ProgressBar popup opened in CheckNodeExists() is hidden
+			// and a message is shown.
 			if (WebResult.isSuccess)
 			{
 				var response = JsonConvert.DeserializeObject<PostNodeExistsResponse>(WebResult.Message);
@@ -147,6 +147,11 @@ namespace RestIntegration
 				{
 					NodeDoesNotExist();
 				}
+			}
+			else
+			{
+				aja.SendMessage("HidePopup", "", "", "ProgressBar");
+				aja.SendMessage("ShowPopup", "", "", "CommonMessage", "Unable to load. Please try again.");
 			}
 		}
 
@@ -269,11 +274,12 @@ namespace RestIntegration
 						break;
 
 					case NodeType.Floor:
-						// A floor opened from search or a shared list may have no current project.
-						// The project is resolved from the cached nodes by parentProjectId.
-						if (UserData.CurrentProjectNode == null)
+						// A floor opened from search or a shared list may have no current project,
+						// or a different one. The project is resolved from the cached nodes by parentProjectId.
+						var floorProject = UserData.GetNode(NodeType.Project, Node.parentProjectId);
+						if (floorProject != null)
 						{
-							UserData.CurrentProjectNode = UserData.GetNode(NodeType.Project, Node.parentProjectId);
+							UserData.CurrentProjectNode = floorProject;
 						}
 
 						UserData.CurrentFloorNode = Node;

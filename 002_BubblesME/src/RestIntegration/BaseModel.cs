@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Globalization;
 using Bubbles_ME;
 using BubblesPermissions;
 using Newtonsoft.Json;
@@ -18,8 +19,8 @@ namespace RestIntegration
     public class BaseModel : RestService.BaseEntity
     {
         /// <summary>
-        /// Returns null for a null record. The float.Parse and DateTime.Parse calls use the current
-        /// culture and throw on empty or badly formed strings.
+        /// Returns null for a null record. The DateTime.Parse call uses the current culture, the
+        /// float.Parse calls use the invariant culture, and all throw on empty or badly formed strings.
         /// </summary>
         public static FloorPlan FloorPlanConvert(RestService.FloorPlanData fp)
         {
@@ -29,8 +30,8 @@ namespace RestIntegration
                 id = fp.id,
                 displayName = fp.name,
                 uploadTime = DateTime.Parse(fp.uploadTime),
-                widthSpacing = float.Parse(fp.widthSpacing),
-                heightSpacing = float.Parse(fp.heightSpacing),
+                widthSpacing = float.Parse(fp.widthSpacing, CultureInfo.InvariantCulture),
+                heightSpacing = float.Parse(fp.heightSpacing, CultureInfo.InvariantCulture),
                 image = ImageEntityConvert(fp.image),
                 floorId = fp.floorId
             };
@@ -277,7 +278,7 @@ namespace RestIntegration
                         }
                         // The floor plan scale maps widthSpacing to X and heightSpacing to Z, with
                         // Y fixed at 1. For example, "0.5" and "2" give (0.5, 1, 2).
-                        fp.Scale = new Point3(float.Parse(fp.widthSpacing), 1, float.Parse(fp.heightSpacing));
+                        fp.Scale = new Point3(float.Parse(fp.widthSpacing, CultureInfo.InvariantCulture), 1, float.Parse(fp.heightSpacing, CultureInfo.InvariantCulture));
                         fp.ParentType = NodeType.Floor;
                         fp.ParentUuId = fp.floorId;
                         modelList.Add(fp);
@@ -418,12 +419,11 @@ namespace RestIntegration
         }
 
         /// <summary>
-        /// Sets Owner from the current user's role. If the user is not a member, index 0 is used,
-        /// so the first member's role decides. An empty Members array throws.
+        /// Sets Owner from the current user's role. If the user is not a member, Owner is false.
         /// </summary>
         void CheckRole(NodeModel node)
         {
-            int memberIndex = 0;
+            int memberIndex = -1;
             if (node.Members != null)
             {
                 for (int i = 0; i < node.Members.Length; i++)
@@ -435,6 +435,11 @@ namespace RestIntegration
                     }
                 }
 
+                if (memberIndex < 0)
+                {
+                    node.Owner = false;
+                    return;
+                }
                 string roleLevel = RoleData.GetRoleLevelDisplayName(node.Members[memberIndex].RoleID);
 
                 node.Owner = (roleLevel == "Owner");

@@ -492,7 +492,7 @@ namespace RestIntegration {
             string result = extrusionData;
 
             //EscapeDataString can only run on limited data sizes, so the data is escaped in chunks
-            var chunks = extrusionData.Length / MaxEscapeDataString;
+            var chunks = (extrusionData.Length + MaxEscapeDataString - 1) / MaxEscapeDataString;
             var startIndex = 0;
             var endIndex = 0;
 
@@ -503,7 +503,7 @@ namespace RestIntegration {
                 result = "";
 
                 //get chunk size
-                var iChunkSize = extrusionData.Length / chunks;
+                var iChunkSize = (extrusionData.Length + chunks - 1) / chunks;
                 endIndex = iChunkSize;
 
                 for (int i = 0; i < chunks; i++) {

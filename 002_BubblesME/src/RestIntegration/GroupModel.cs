@@ -11,8 +11,10 @@ namespace RestIntegration
         public string GetGroupNodeType()
         {
             // This produces the same strings that GetGroupTypeFromGroupDataType parses, for
-            // example Folder becomes "group--folder". SmartIcon lowercases to "smarticon", while
-            // the parser expects "group--smart_icon", so that value does not survive a round trip.
+            // example Folder becomes "group--folder". SmartIcon is written as "group--smart_icon",
+            // the form the parser expects, so that value survives a round trip.
+            if (Type == GroupType.SmartIcon)
+                return "group--smart_icon";
             return "group--" + Type.ToString().ToLower();
         }
 

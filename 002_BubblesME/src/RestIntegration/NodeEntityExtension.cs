@@ -102,7 +102,7 @@ namespace RestIntegration
                     {
                         // Parsed as a float and then truncated toward zero. For example, "12.9"
                         // becomes 12.
-                        m.Budget = (int) float.Parse(data.attributes.field_budget);
+                        m.Budget = (int) float.Parse(data.attributes.field_budget, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else
                     {

@@ -42,7 +42,7 @@ namespace RestIntegration
 
             if (type == NodeType.SmartIcon)
             {
-                model.ImageUUID = "";
+                model.ImageUUID = imageUuId;
             }
             
             if (type == NodeType.Floor)

@@ -212,8 +212,8 @@ namespace RestIntegration
         public List<NodeField> PatchFields 
         { 
             // Assigning also flattens the list into the comma-separated patchFields string.
-            // Assigning null throws in string.Join, and later edits to the list through
-            // AddPatchField don't refresh that string.
+            // Assigning null throws in string.Join, and AddPatchField refreshes that string
+            // after adding to the list.
             get { return pFields; }
             set { 
                 pFields = value;
@@ -392,8 +392,7 @@ namespace RestIntegration
                     break;
                 case NodeType.Project:
                     var attr = new ProjectAttributes();
-                    // When either value is still null this throws, so setting property or purpose
-                    // on a project before the other is assigned fails here.
+                    // Both are enum values, never null, so either can be set before the other.
                     attr.projectProperty = this.ProjectProperty.ToString();
                     attr.projectPurpose = this.ProjectPurpose.ToString();
                     attr.isSample = false;
@@ -414,10 +413,9 @@ namespace RestIntegration
         [JsonIgnore]
         public string NodeTypeData
         {
-            // For example, a Floor node gives "node--floor". SmartIcon gives "node--smarticon",
-            // which GetNodeTypeFromNodeDataType does not map back because it expects
-            // "node--smart_icon".
-            get { return "node--" + Type.ToString().ToLower(); }
+            // For example, a Floor node gives "node--floor". SmartIcon gives "node--smart_icon",
+            // which GetNodeTypeFromNodeDataType maps back.
+            get { return (Type == NodeType.SmartIcon) ? "node--smart_icon" : "node--" + Type.ToString().ToLower(); }
         }
         /// <summary>
         /// The image entity reference
@@ -1332,9 +1330,9 @@ namespace RestIntegration
             var currentRoomNode = UserData.GetNode(NodeType.Room, LinkedRoomUUID);
             if (currentRoomNode != null && currentRoomNode.RoomData != null)
             {
-                // This check uses the raw position, while the search below scales the position by
-                // the floor's MEScaleFactor before testing the room polygons.
-                if (BubblesUtil.GeometricProperties.IsPointInsidePolygon(MyPosition.ToVector3(),
+                // Like the search below, this check scales the position by the floor's
+                // MEScaleFactor before testing the room polygon.
+                if (BubblesUtil.GeometricProperties.IsPointInsidePolygon(MyPosition.ToVector3() * UserData.CurrentFloorNode.MEScaleFactor,
                     currentRoomNode.RoomData.GetRoomPolygon()))
                 {
                     // Current room still holds the node within it, so keep it that way
@@ -1478,8 +1476,8 @@ namespace RestIntegration
         }
 
         /// <summary>
-        /// Adds the field only once. A list created here goes through the PatchFields setter, but
-        /// fields added later are not written into the patchFields string.
+        /// Adds the field only once. A list created here goes through the PatchFields setter, and
+        /// fields added later are also written into the patchFields string.
         /// </summary>
         public bool AddPatchField(NodeField field)
         {
@@ -1489,6 +1487,7 @@ namespace RestIntegration
             if (!PatchFields.Contains(field))
             {
                 PatchFields.Add(field);
+                patchFields = string.Join(",", pFields);
                 return true;
             }
 
@@ -1536,13 +1535,12 @@ namespace RestIntegration
             return GetImage(JoinImageUUID);
         }
         /// <summary>
-        /// Returns one pending load per other image. It throws when no other images are set.
-        /// Because the image lookup ignores its argument, each entry loads the main image.
+        /// Returns one pending load per other image, or an empty list when none are set.
         /// </summary>
         public List<Task<Sprite>> GetOtherImages()
         {
             List<Task<Sprite>> otherImagesList = new List<Task<Sprite>>();
-            foreach(var image in otherImagesEntities)
+            foreach(var image in otherImagesEntities ?? new List<ImageEntity>())
             {
                 otherImagesList.Add(GetImage(image.ImageUUID));
             }
@@ -1562,20 +1560,24 @@ namespace RestIntegration
 
             if (!UserData.IsImageNode(Type)) return null;
 
-            if (!string.IsNullOrEmpty(ImageUUID) && !string.IsNullOrEmpty(ImageURL))
+            string imageURL = (imageUUID == ImageUUID) ? ImageURL
+                : (imageUUID == JoinImageUUID) ? JoinImageURL
+                : otherImagesEntities?.FirstOrDefault(i => i != null && i.ImageUUID == imageUUID)?.ImageURL;
+
+            if (!string.IsNullOrEmpty(imageUUID) && !string.IsNullOrEmpty(imageURL))
             {
-                if (!TextureManager.FileExistsInDataFolder(ImageUUID))
+                if (!TextureManager.FileExistsInDataFolder(imageUUID))
                 {
-                    SimpleWebResult result = await REST.GetURLImage(ImageURL);
+                    SimpleWebResult result = await REST.GetURLImage(imageURL);
                     if (result.RawData == null || result.RawData.Length == 0)
                         return TextureManager.ReadDefault(Type);
 
-                    TextureManager.Write(ImageUUID, result.RawData);
+                    TextureManager.Write(imageUUID, result.RawData);
                     return TextureManager.ConvertByteArray(result.RawData);
                 }
                 else
                 {
-                    return TextureManager.Read(ImageUUID);
+                    return TextureManager.Read(imageUUID);
                 }
             }
 

@@ -378,19 +378,22 @@ namespace RestIntegration
         }
 
         /// <summary>
-        /// Steps back undoDepth entries from the newest snapshot and gives that snapshot to its
+        /// Steps back undoDepth entries from the current snapshot (the newest one before any undo)
+        /// and gives that snapshot to its
         /// NodeSync. With 5 entries and undoDepth 1, the fourth entry is restored.
         /// </summary>
         public static int Undo(short undoDepth = 1)
         {
 
+            if (GlobalNodeHistory.Count == 0 || undoDepth >= GlobalNodeHistory.Count) return HistoryPointer;
+            int start = HistoryPointer < 0 || HistoryPointer >= GlobalNodeHistory.Count ? GlobalNodeHistory.Count - 1 : HistoryPointer;
+
             // The pointer is clamped at 0. With pointer 3 and depth 5, the result is 0, not -2.
-            HistoryPointer = undoDepth >= HistoryPointer ? 0 : HistoryPointer - undoDepth;
+            HistoryPointer = undoDepth >= start ? 0 : start - undoDepth;
 
             LinkedListNode<Tuple<NodeSync, NodeModel>> lastNode = GlobalNodeHistory.Last;
-            // An empty history, or a depth at least as large as the list, makes lastNode null; the
-            // Value access then throws.
-            for (int i = undoDepth; i > 0; i--)
+            // The walk stops at HistoryPointer, which always lies inside the list here.
+            for (int i = GlobalNodeHistory.Count - 1; i > HistoryPointer; i--)
             {
                 lastNode = lastNode.Previous;
             }

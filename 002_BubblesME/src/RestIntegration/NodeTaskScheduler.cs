@@ -23,9 +23,9 @@ namespace RestIntegration
         public static void UpdatePendingNodeTasks(NodeModel localNode)
         {
 
-            // Nodes not yet created remotely always get the full create path, even when they are
-            // flagged for deletion.
-            if (localNode.IsLocal)
+            // Nodes not yet created remotely get the full create path unless they are flagged
+            // for deletion.
+            if (localNode.IsLocal && !localNode.IsDelete)
             {
                 CreateNewNodeTasks(localNode);
                 return;
@@ -39,6 +39,10 @@ namespace RestIntegration
                 if (!localNode.IsLocal)
                 {
                     GetDeleteTask(localNode);
+                }
+                else
+                {
+                    DeleteLocalNode(localNode);
                 }
                 return;
             }

@@ -965,9 +965,9 @@ namespace RestIntegration
 
                     }
 
-                    // Nodes of the next type start counting against a new entity, so the running
-                    // total restarts.
-                    o = 0;
+                    // Nodes of the next type keep filling the last entity, so the running total
+                    // is the size of that entity's final chunk.
+                    o = startActionIndex + maxCount;
                 }
                 else
                 {
@@ -1698,10 +1698,10 @@ namespace RestIntegration
 
             // If texture exist locally, we leave it
             // Unless we have a upload task - we assume that the image uuid may have changed over the upload process
-            UserData.RemoveFile(localNode.ImageUUID);
+            UserData.RemoveFile(localNode.JoinImageUUID);
 
             //delete the old data from folder
-            TextureManager.FileDeleteFromDataFolder(localNode.imageId);
+            TextureManager.FileDeleteFromDataFolder(localNode.JoinImageUUID);
 
             SimpleWebResult result = await GetURLImage(remoteNode.JoinImageURL);
 

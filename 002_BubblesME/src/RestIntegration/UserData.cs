@@ -71,7 +71,8 @@ namespace RestIntegration
             {NodeType.Workspace, null},
             {NodeType.Folder, null},
             {NodeType.Project, null},
-            {NodeType.Floor, null}
+            {NodeType.Floor, null},
+            {NodeType.Competition, null}
         };
 
         public static List<string> WorkspaceUuIds { get; set; }
@@ -1205,7 +1206,7 @@ namespace RestIntegration
             // until the caller clears it.
             foreach (var nodeType in new NodeType[] { NodeType.Asset, NodeType.FloorPlan, NodeType.SmartIcon, NodeType.Room })
             {
-                if (MENodes.ContainsKey(nodeType))
+                if (MENodes != null && MENodes.ContainsKey(nodeType))
                 {
                     foreach (var node in MENodes[nodeType].Values)
                     {
@@ -1362,7 +1363,7 @@ namespace RestIntegration
 
             // Every node queued by RemoveMENode is grouped by type. The list is cleared
             // afterwards, so each removal is handed out in only one delete batch.
-            foreach (NodeModel item in DeleteAssets)
+            foreach (NodeModel item in DeleteAssets ?? new List<NodeModel>())
             {
                 NodeType nodeType = item.Type;
                 bool batchCreated = false;
@@ -1394,7 +1395,7 @@ namespace RestIntegration
 
             // The queue is cleared whatever the caller later does with the batch. A batch that
             // fails after this point is not queued again from here.
-            DeleteAssets.Clear();
+            DeleteAssets?.Clear();
 
             return Task.FromResult((useBatchCreate, useBatchPatch, nodesToBatch));
         }
@@ -1430,6 +1431,7 @@ namespace RestIntegration
         public static void DeleteAssetByTypeId(string id)
         {
             List<string> uuids = new List<string>();
+            if (UserData.MENodes == null || !UserData.MENodes.ContainsKey(NodeType.Asset)) { return; }
             foreach (KeyValuePair<string, NodeModel> node in UserData.MENodes[NodeType.Asset])
             {
                 if (node.Value.AssetTypeId == id)

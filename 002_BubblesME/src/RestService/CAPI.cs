@@ -279,10 +279,15 @@ namespace RestService
                         // request carries the new access token rather than the stale one captured
                         // when it was first built.
                         requestData.Cookies = GetEndpointCookies(requestData.Cookies.Keys.ToList(), userId);
-                        // This retry goes back through post-processing, so a second 401 triggers
-                        // another refresh attempt. Each attempt still depends on the refresh
-                        // succeeding first.
-                        return await PerformRequest(userId, requestData, clientInfo);
+                        // The request is replayed once. A second 401 is returned as it is, so no
+                        // further refresh is attempted for this request.
+                        var replayResult = await RestSharpService.AsyncWebRequest(requestData);
+                        if (replayResult.Code == HttpStatusCode.Unauthorized.GetHashCode())
+                        {
+                            return replayResult;
+                        }
+
+                        return await WebRequestPostProcessing(userId, replayResult, requestData, clientInfo);
                     }
 
                     var printableTokenHeaders = "";
@@ -698,6 +703,7 @@ namespace RestService
             // Local session data is cleared whatever the server answered, so a failed logout still
             // signs the user out on this device.
             ClearLocalCAPIData();
+            LocalCookieCache.Clear();
 
             return result;
         }
@@ -1511,13 +1517,16 @@ namespace RestService
             var endpoint = await NORMETOEndpoints.GetEndpointByName("GET - CAPIGetMetaDataTables");
 
             // The category is appended to the endpoint's path only for this call and the path is
-            // restored afterwards, so that later lookups of the same endpoint see the plain path.
+            // restored as soon as the URL has been built, so that other lookups of the same
+            // endpoint see the plain path.
             var originalEP = endpoint.Endpoint;
             endpoint.Endpoint += "/" + category;
             
-            var result = await BuildWebRequest(endpoint, Method.GET, null, clientInfo, maxRetryCount);
+            var request = BuildWebRequest(endpoint, Method.GET, null, clientInfo, maxRetryCount);
             
             endpoint.Endpoint = originalEP;
+            
+            var result = await request;
             
             return result;
         }
@@ -1617,7 +1626,7 @@ namespace RestService
             if(assetTypeIds != null)
             {
                 // Query values are set on the endpoint object itself, and they stay there until
-                // they are overwritten. Updating the value in place avoids a duplicate-key
+                // they are overwritten or removed. Updating the value in place avoids a duplicate-key
                 // exception when the same endpoint is used again.
                 endpoint.Queries ??= new Dictionary<string, string>();
                 if (endpoint.Queries.ContainsKey("assetTypeIds"))
@@ -1628,6 +1637,10 @@ namespace RestService
                 {
                     endpoint.Queries.Add("assetTypeIds", string.Join(",", assetTypeIds));
                 }
+            }
+            else
+            {
+                endpoint.Queries?.Remove("assetTypeIds");
             }
 
             var dict = new Dictionary<string, string>
@@ -2496,6 +2509,11 @@ namespace RestService
                     endpoint.Queries.Add("favNodeTypeId", favNodeTypeId);
                 }
             }
+            else
+            {
+                endpoint.Queries?.Remove("favNodeId");
+                endpoint.Queries?.Remove("favNodeTypeId");
+            }
             return await BuildWebRequest(endpoint, Method.GET, userUUID, dict, clientInfo, maxRetryCount);
         }
 
@@ -2980,8 +2998,8 @@ namespace RestService
             };
 
             // Paging is always sent, with page 1 and limit 100 by default. The archived and
-            // contents flags are added only when true. A flag that was set to true by an earlier
-            // call stays on the shared endpoint.
+            // contents flags are added only when true. The archived flag is removed when false,
+            // while a contents flag set to true by an earlier call stays on the shared endpoint.
             endpoint.Queries ??= new Dictionary<string, string>();
 
             if (endpoint.Queries.ContainsKey("limit"))
@@ -3012,6 +3030,10 @@ namespace RestService
                 {
                     endpoint.Queries.Add("withArchived", "true");
                 }
+            }
+            else
+            {
+                endpoint.Queries.Remove("withArchived");
             }
 
             if (includeProductSetContents)
@@ -3373,6 +3395,10 @@ namespace RestService
                     endpoint.Queries.Add("includeSubscribed", "true");
                 }
             }
+            else
+            {
+                endpoint.Queries?.Remove("includeSubscribed");
+            }
 
             return await BuildWebRequest(endpoint, Method.GET, userUUID, dict, clientInfo, maxRetryCount);
 
@@ -3588,7 +3614,7 @@ namespace RestService
                 for (var j = 0; j < cookieDetails.Length; j++)
                 {
                     //Split details
-                    var detailpair = cookieDetails[j].Split(char.Parse("="));
+                    var detailpair = cookieDetails[j].Split(new[] { char.Parse("=") }, 2);
                     var key = detailpair[0];
                     // Attributes with no '=' (like "secure" or "HttpOnly") get an empty value, so
                     // only their presence counts.

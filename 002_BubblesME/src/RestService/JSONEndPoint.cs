@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using RestIntegration;
 using RestSharp;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -139,9 +140,8 @@ namespace RestService
         private string CreateKeyValueLine(string Key, string Value, string padding, bool IsLastElement)
         {
             StringBuilder JSONLineBuilder = new StringBuilder();
-            // Neither the key nor the value is escaped, so a quote or backslash inside the value
-            // produces invalid JSON.
-            JSONLineBuilder.Append(padding + "    \"" + Key + "\" : \"" + Value + "\"");
+            // The key is written as given; the value is quoted and escaped as a JSON string.
+            JSONLineBuilder.Append(padding + "    \"" + Key + "\" : " + JsonConvert.ToString(Value));
             JSONLineBuilder.Append((IsLastElement) ? "\n" : ",\n");
             return JSONLineBuilder.ToString();
         }
@@ -165,9 +165,8 @@ namespace RestService
         private string CreateKeyValueLine(string Key, float Value, string padding, bool IsLastElement)
         {
             StringBuilder JSONLineBuilder = new StringBuilder();
-            // Uses the current culture, so in a locale with a decimal comma 1.5 is written as
-            // "1,5" and the JSON breaks.
-            JSONLineBuilder.Append(padding + string.Format("    \"{0}\" : {1}",Key,Value));
+            // Uses the invariant culture, so the number is always written with a decimal point.
+            JSONLineBuilder.Append(padding + string.Format(CultureInfo.InvariantCulture, "    \"{0}\" : {1}",Key,Value));
             JSONLineBuilder.Append((IsLastElement) ? "\n" : ",\n");
             return JSONLineBuilder.ToString();
         }

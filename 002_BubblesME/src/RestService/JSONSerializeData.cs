@@ -355,6 +355,10 @@ namespace RestService
         // Returns true if no lists have any entries
         public bool IsEmpty()
         {
+            if (competitions != null && competitions.Count > 0)
+            {
+                return false;
+            }
             if (workspaces != null && workspaces.Count > 0)
             {
                 return false;

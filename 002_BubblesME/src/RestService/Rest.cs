@@ -322,7 +322,7 @@ namespace RestService
                     }
                     else
                     {
-                        putRequest = UnityWebRequest.Put(requestData.EndpointURLData, requestData.BodyData);
+                        putRequest = UnityWebRequest.Put(requestData.EndpointURLData, requestData.BodyData ?? "");
                     }
                        
                     // Send Task using UnityWebRequest

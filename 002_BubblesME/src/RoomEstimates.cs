@@ -68,7 +68,7 @@ public class RoomEstimates : MyMonoBehaviour
                 Estimates.ConfigInput configInput = Instantiate(TextInputPrefab, ModeCategoryContent).GetComponent<Estimates.ConfigInput>();
 
                 RoomController roomController = Estimates.EstimateData.GetRoomController();
-                configInput.Init(roomController.RoomNode, category.Value);
+                configInput.Init(roomController == null ? null : roomController.RoomNode, category.Value);
             }
 
             Scrollbar.value = 1;

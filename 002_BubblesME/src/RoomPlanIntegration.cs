@@ -310,7 +310,8 @@ public sealed class RoomPlanIntegration : MyMonoBehaviour
             {
                 start,
                 end
-            }
+            },
+            Height = depthWall
         };
     }
 

@@ -152,12 +152,13 @@ public class RotateObjects : MonoBehaviour
 
     public void OnNodeSelection(string messageName, params object[] p)
     {
-        RotationController = Messenger.ParseParam<BaseNodeController>(p, 0);
+        BaseNodeController node = Messenger.ParseParam<BaseNodeController>(p, 0);
 
         // Only unlocked furnishings get the gizmo; other selections leave RotationObject and the
         // marker untouched.
-        if (RotationController != null && RotationController.FactoryType == "Furnishing" && !RotationController.Locked)
+        if (node != null && node.FactoryType == "Furnishing" && !node.Locked)
         {
+            RotationController = node;
             RotationObject = RotationController.gameObject;
             // A missing or non-positive scale falls back to 1, so a scale of 0 never collapses the
             // gizmo.

@@ -287,7 +287,7 @@ public class Run
                 id = nodeController.UniqueId,
                 typeId = typeIdentifier,
                 pathName = pathName ?? "",
-                color = ColoredStringHelper.ParseHexToColor(type.color),
+                color = type != null ? ColoredStringHelper.ParseHexToColor(type.color) : default(Color),
                 node = nodeController
             };
 
@@ -409,7 +409,7 @@ public class Run
             // colour.
             if(run.pathName != ""){
                 RunType runType = WiringData.GetRunTypeById(run.typeId);
-                var colr = c??ColoredStringHelper.ParseHexToColor(runType.color);
+                var colr = c??(runType != null ? ColoredStringHelper.ParseHexToColor(runType.color) : default(Color));
                 BasePathSegmentNodeController.HighlightPath(run.pathName, colr, false);
             }
         }

@@ -142,9 +142,8 @@ namespace SettingsControls
             //this can happen in mobile builds when you delete all the text in the feet input field
             if (value == "")
             {
-                // The field is refilled with "1" while the stored whole part becomes 0, so the
-                // text and the value differ until the next change.
-                ValueObject.SetTextWithoutNotify("1");
+                // The field is refilled with "0" so the text matches the stored whole part of 0.
+                ValueObject.SetTextWithoutNotify("0");
                 CurrentValue = 0f;
                 Value = GetAdjustedValue();
             }
@@ -195,7 +194,8 @@ namespace SettingsControls
 
         protected float GetAdjustedValue()
         {
-            // The sub part is always converted as inches, whatever the unit mode.
+            // The sub part is converted as centimeters in meters mode and as inches otherwise.
+            if (BaseSettings.SettingsUseMeters) return CurrentValue + CurrentSubValue / 100.0f;
             return CurrentValue + GetFeetFromInches(CurrentSubValue);
         }
 

@@ -197,8 +197,12 @@ public class SharedWithMe : MyMonoBehaviour
     private void Sort(ComparisionInfo.Types primarySort)
     {
         ComparisionInfo comparisionInfo = null;
-        // Relies on CreateSharedCards having run, since that fills sortComparisionTypes with all
-        // three types. Otherwise the list is null, or FindIndex returns -1.
+        // Does nothing until CreateSharedCards has run, since that fills sortComparisionTypes with
+        // all three types.
+        if (sortComparisionTypes == null)
+        {
+            return;
+        }
         int index = sortComparisionTypes.FindIndex(a => a.type == primarySort); //- gets us the index so we can replace it.
         comparisionInfo = sortComparisionTypes[index];
         comparisionInfo.isAsc = !comparisionInfo.isAsc; //- toggle between ascending and descending sort

@@ -59,7 +59,7 @@ namespace TaskTracker
             }
             else
             {
-                UpdateRemoteSprite(Node.UserID);
+                UpdateRemoteSprite(Node.ImageId);
             }
         }
         public void Init(UserEntity user, string nodeType)

@@ -245,8 +245,13 @@ namespace TaskTracker
         {
             if (CategoryNames.Count > 0)
             {
-                var (item, _) = TaskCategoryLookUpByName(CategoryNames[0]);
-                return item;
+                foreach (KeyValuePair<string, TaskCategoryModel> item in TaskCategory)
+                {
+                    if (item.Value.productId == BuildData.LocalProductKeyProduct && item.Value.name == CategoryNames[0])
+                    {
+                        return item.Key;
+                    }
+                }
             }
             return "No Key";
         }

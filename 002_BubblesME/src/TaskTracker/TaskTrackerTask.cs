@@ -92,9 +92,9 @@ namespace TaskTracker
                     TMP_AssignToName.text = user.given_name + " " + user.family_name;
                 }
                
-                // Takes the first letter of each name, so an empty given or family name throws
+                // Takes the first letter of each name; an empty given or family name adds nothing
                 // here.
-                TMP_AssignToInitials.text = user.given_name.Substring(0, 1) + user.family_name.Substring(0, 1);
+                TMP_AssignToInitials.text = (string.IsNullOrEmpty(user.given_name) ? "" : user.given_name.Substring(0, 1)) + (string.IsNullOrEmpty(user.family_name) ? "" : user.family_name.Substring(0, 1));
                 Vector3 newColor = ColoredStringHelper.ParseHexToRGB(user.backgroundColor);
                 AssigneeImage.color = new Color(newColor.x, newColor.y, newColor.z);
                 // The sum of the channels ranges from 0 to 3 and picks readable initials over the

@@ -89,6 +89,11 @@ namespace TaskTracker
 				MemberResponse memberResponse = JsonConvert.DeserializeObject<MemberResponse>(param.Message, JSONHelper.GetDefaultJSONSetting);
 				this.NodeMembers = memberResponse.nodeMembers.members;
 			}
+			else if (this.NodeMembers == null)
+			{
+				this.PopupHide();
+				return;
+			}
 			UIPopup component = base.gameObject.GetComponent<UIPopup>();
 			// Popup parameter 1 selects the mode: exactly "Create" builds a new task, any other
 			// value treats parameter 2 as a TaskModelGet to edit.
@@ -218,8 +223,16 @@ namespace TaskTracker
 			}
 			this.inputName.text = this.Task.name;
 			this.inputDescription.text = this.Task.description;
-			this.DropdownAssignments[0].value = this.GetAssigneeIndexById(this.Task.assigneeId);
-			this.DropdownAssignments[1].value = this.GetAssigneeIndexById(this.Task.requesterId);
+			int assigneeIndex = this.GetAssigneeIndexById(this.Task.assigneeId);
+			if (assigneeIndex < this.Members.Count)
+			{
+				this.DropdownAssignments[0].value = assigneeIndex;
+			}
+			int requesterIndex = this.GetAssigneeIndexById(this.Task.requesterId);
+			if (requesterIndex < this.Members.Count)
+			{
+				this.DropdownAssignments[1].value = requesterIndex;
+			}
 			DateTime dateTime = Encode.ParseTimeStamp(this.Task.dueDate);
 			this.DueDateDropdown.Label.text = dateTime.ToString("MM/dd/yyyy");
 			this.Dropdowns[0].gameObject.SetActive(true);

@@ -65,8 +65,8 @@ namespace TaskTracker
 		private void Start()
 		{
 			NodeModel node = gameObject.GetComponent<UIPopup>().PopupBase.GetPopupParameter<NodeModel>(1);
-			// The listener is registered under the floor-task result name, while OnGetTasks
-			// requests "GetFloorTasksResult"; the two names must match for results to arrive here.
+			// OnGetTasks requests "GetFloorTasksResult"; TaskTrackerService handles that result and
+			// passes a successful one on under the floor-task result name listened for here.
 			aja.AddMessageListener(TaskTracker_OnGetTaskResult, "TaskTracker_OnGetFloorTaskResult");
 			aja.AddMessageListener(TaskTracker_OnTaskPatched, "TaskTracker_OnTaskPatched");
 			aja.AddMessageListener(NodeSelect_Node, "NodeSelect_Node");
@@ -136,8 +136,8 @@ namespace TaskTracker
 		/// </summary>
 		public void InitDropdown(List<string> options, int index, string optionName)
 		{
-			// A null list passes this test, and AddOptions and options[0] then get null.
-			if (options == null || options.Count > 0)
+			// A null or empty list skips the fill and shows the "No Task ..." text.
+			if (options != null && options.Count > 0)
 			{
 				DropDowns[index].ClearOptions();
 				DropDowns[index].AddOptions(options);

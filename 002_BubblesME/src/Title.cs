@@ -84,6 +84,9 @@ public class Title : MyMonoBehaviour {
 			text.text = nodeModel.Title;
 			text.enabled = true;
 			image.sprite = null;
+			if (GetImage != null) {
+				StopCoroutine(GetImage);
+			}
 
 			if (nodeModel.ImageUUID == null || string.IsNullOrEmpty(nodeModel.ImageUUID)) {
 				Vector3 vector3 = ColoredStringHelper.ParseHexToRGB(nodeModel.BackgroundColor);
@@ -129,7 +132,12 @@ public class Title : MyMonoBehaviour {
 	}
 
 	private void UpdateWorkspaceImage(NodeModel node) {
+		if (GetImage != null) {
+			StopCoroutine(GetImage);
+		}
 		if (string.IsNullOrEmpty(node.ImageUUID)) {
+			image.sprite = null;
+			image.gameObject.GetComponent<AspectRatioHelper>().SetAspectRatio(1f);
 			Vector3 vector3 = ColoredStringHelper.ParseHexToRGB(node.BackgroundColor);
 			image.color = new Color(vector3.x, vector3.y, vector3.z);
 			initial.text = node.Title.Substring(0, 1);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using DraraVel;
 using UnityEngine;
 
@@ -25,8 +26,8 @@ public class ToolbarSub : MyMonoBehaviour
         // sub-menu.
         string[] split = CallbackObject.PassThruData.Split(',');
         eME_UICategory category = (eME_UICategory)Enum.Parse(typeof(eME_UICategory), split[0]);
-        float xPosition = float.Parse(split[1]);
-        float yPosition = float.Parse(split[2]);
+        float xPosition = float.Parse(split[1], CultureInfo.InvariantCulture);
+        float yPosition = float.Parse(split[2], CultureInfo.InvariantCulture);
         if(category == Category)
         {
             RectTransform.position = new Vector3(xPosition, yPosition);

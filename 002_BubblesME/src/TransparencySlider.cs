@@ -79,6 +79,12 @@ public class TransparencySlider : ODD_Behaviour
 
     private void OnMenuBarMove(string eventFilter, object[] p)
     {
+        // Unity's overloaded null check: the listener can fire after this object has been
+        // destroyed.
+        if (this == null)
+        {
+            return;
+        }
         SetOrientation(SliderOrientation);
     }
 

@@ -59,7 +59,10 @@ public class Vendor : MyMonoBehaviour
     public void GetImage(Sprite sprite)
     {
         if(sprite != null)
+        {
+            VendorLogo.texture = sprite.texture;
             CreateLineItems();
+        }
     }
 
     public void CreateLineItems()

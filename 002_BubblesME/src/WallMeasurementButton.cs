@@ -165,6 +165,7 @@ public class WallMeasurementButton : MyMonoBehaviour
         // if it was a returned measurement, don't let it open the popup that it actually cancels.
         if (wasMeasurementDrag == false)
         {
+            UpdateMeasurement();
             Messenger.SendMessage("DisableMenuBarHotKeys", true);
             Messenger.SendMessage("ShowPopup", "DoNotForceDeselect", "", "ME-Measurements", LengthScale,
                 IsMeters, IsInches, IsHeight, WallNode);

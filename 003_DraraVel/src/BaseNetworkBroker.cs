@@ -57,7 +57,7 @@ namespace DraraVel
 				if (m_ObjectNAme == "")
 				{
 					Transform parLoop = gameObject.transform;
-					m_ObjectNAme += parLoop.name + "_";
+					m_ObjectNAme += gameObject.transform.root.name + "_";
 					while(parLoop != gameObject.transform.root)
 					{
 						m_ObjectNAme += parLoop.name + "_";

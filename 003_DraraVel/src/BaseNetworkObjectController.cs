@@ -484,7 +484,8 @@ namespace DraraVel {
 
         /// <summary>
         /// Only the holder in interactive mode can release. Only the synced field is cleared;
-        /// NetLock itself is cleared through DataUpdate once the packet comes back.
+        /// NET_OBJ's AuthorityLateUpdate then copies it into NetLock, recomputes authority and
+        /// sends the release.
         /// </summary>
         public void ReleaseLock() {
             if (NetLock == BaseServerAbstractionLayer.LocalPlayerNetworkID && authorityContext == AuthorityContext.interactive) {
@@ -721,6 +722,7 @@ namespace DraraVel {
         protected override void OnDestroy() {
             base.OnDestroy();
             try {
+                BaseServerAbstractionLayer.OnServerSyncCompleted -= new ServerStatusDelegate(LocalConnectedToServer);
                 ObjectCount = 0;
                 ReleaseLock();
                 NOB.RemoveServerUpdateHandler(NOB.objectID);

@@ -881,7 +881,7 @@ namespace DraraVel
                                   && LocalPlayerTeam != 0
                                   && fromTeam != LocalPlayerTeam)
                     {
-                        break;
+                        continue;
                     }
 
                     var myMethod = m_RPCMethodList[methodID];
@@ -1219,7 +1219,7 @@ namespace DraraVel
         {
             if (IsServer)
             {
-                ODD_NetworkRPC("OnReloadData", ODD_RPCMode.others, DataID, LocalPlayerNetworkID);
+                ODD_NetworkRPC("OnReloadData", ODD_RPCMode.others, DataID, FromNode);
             }
             else if (FromNode != LocalPlayerNetworkID)
             {

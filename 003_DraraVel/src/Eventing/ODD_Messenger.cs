@@ -76,8 +76,8 @@ namespace DraraVel.Eventing
         }
         
         /// <summary>
-        /// Unsubscribes only the given delegate, but drops every local record with the same name,
-        /// type and sender, including records for other delegates.
+        /// Unsubscribes only the given delegate and drops its local records with the same name,
+        /// type and sender; records for other delegates are kept.
         /// </summary>
         public void RemoveMessageListener(ODD_EventManager.ManagedEventDelegate a, string messageName, string messageType = "", string messageSender = "")
         {
@@ -92,7 +92,7 @@ namespace DraraVel.Eventing
 
                 // The comparison is case-sensitive against the stored strings, while the manager's
                 // keys are lower case.
-                if (bindings[0] != messageName || bindings[1] != messageType || bindings[2] != messageSender)
+                if (t.Item1 != a || bindings[0] != messageName || bindings[1] != messageType || bindings[2] != messageSender)
                 {
                     removedEvents.Enqueue(t);
                 }

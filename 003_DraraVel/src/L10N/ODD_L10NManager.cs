@@ -55,6 +55,7 @@ public class ODD_L10NManager : ODD_ManagerBase<I_ODD_L10NManager>, I_ODD_L10NMan
     public override void Update () {
     }
     public override void Teardown () {
+        Messenger.Destroy ();
         LanguageDictionary.Clear ();
         // After teardown, any lookup or load throws on the null dictionary.
         LanguageDictionary = null;

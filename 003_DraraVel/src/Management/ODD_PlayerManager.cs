@@ -30,6 +30,8 @@ namespace DraraVel.Management
 
         private int m_StartingCharacter = 0;
 
+        private bool m_StartingCharacterSet = false;
+
         private string m_OverrideCharacter = null;
 
         private string m_Language = null;
@@ -109,8 +111,12 @@ namespace DraraVel.Management
         {
             get 
             {
-                // The getter always reads the settings file; the value worked out by the setter is
-                // held in m_StartingCharacter and never returned here.
+                // The value worked out by the setter is returned once one has been stored;
+                // until then the settings file value is used.
+                if (m_StartingCharacterSet)
+                {
+                    return m_StartingCharacter;
+                }
                 return SettingsManager.GetSetting<int>("StartingCharacter"); 
             }
             set 
@@ -135,6 +141,7 @@ namespace DraraVel.Management
                             if (character == m_OverrideCharacter)
                             {
                                 m_StartingCharacter = i;
+                                m_StartingCharacterSet = true;
                                 break;
                             }
 
@@ -145,6 +152,7 @@ namespace DraraVel.Management
                 else
                 {
                     m_StartingCharacter = value;
+                    m_StartingCharacterSet = true;
                 }
             }
         }
@@ -198,8 +206,12 @@ namespace DraraVel.Management
         {
             get 
             {
-                // The getter ignores m_Language; only the setter consults the -lang argument, so a
-                // value set here is not read back through this property.
+                // Only the setter consults the -lang argument; the getter returns m_Language once
+                // it holds a value, otherwise the settings file value.
+                if (!string.IsNullOrEmpty(m_Language))
+                {
+                    return m_Language;
+                }
                 return SettingsManager.GetSetting<string>("Language");
             }
             set

@@ -170,6 +170,10 @@ namespace DraraVel.Network
         public static double ConvertToDouble(string val)
         {
             val = val.Trim();
+            if (val.IndexOfAny(new char[] { 'E', 'e' }) >= 0)
+            {
+                return double.Parse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+            }
             long l = 0;
             int numlen = val.Length;
             bool neg = false;
@@ -202,7 +206,7 @@ namespace DraraVel.Network
 
         public static string ConvertColorToString(Color c)
         {
-            return "RGBA(" + c.r.ToString() + "," + c.g.ToString() + "," + c.b.ToString() + ")";
+            return "RGBA(" + c.r.ToString() + "," + c.g.ToString() + "," + c.b.ToString() + "," + c.a.ToString() + ")";
         }
 
         public static Color ConvertStringToColor(string c)
@@ -325,7 +329,7 @@ namespace DraraVel.Network
                 throw new System.ArgumentException();
             for (int i = 0; i < length; i++)
             {
-                Int16 s = (Int16)(input[i] * gainMultiplier);
+                Int16 s = (Int16)Mathf.Clamp(input[i] * gainMultiplier, -32768f, 32767f);
                 output[i] = s / 32767f;
             }
         }

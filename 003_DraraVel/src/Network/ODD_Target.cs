@@ -172,7 +172,7 @@ namespace DraraVel.Network
 
             if (!aIsNull)
             {
-                return a.sID.Equals(b);
+                return string.Equals(a.sID, b);
             }
 
             return false;

@@ -182,7 +182,7 @@ namespace Parabox.CSG
 
 			mesh.Clear();
 
-			Vertex v0 = vertices[0];
+			Vertex v0 = vertices.Count < 1 ? new Vertex() : vertices[0];
 
 			// Positions are assigned first. After Clear the mesh has no vertices, and Unity
 			// rejects other attributes whose length differs from the vertex count.
@@ -276,7 +276,7 @@ namespace Parabox.CSG
 			if (vertex.HasArrays(VertexAttributes.Position))	o.position	= transform.TransformPoint(vertex.position);
 			if (vertex.HasArrays(VertexAttributes.Color))		o.color		= vertex.color;
 			if (vertex.HasArrays(VertexAttributes.Normal))		o.normal	= transform.TransformDirection(vertex.normal);
-			if (vertex.HasArrays(VertexAttributes.Tangent))		o.tangent	= transform.rotation * (Vector3)vertex.tangent;
+			if (vertex.HasArrays(VertexAttributes.Tangent))		o.tangent	= (Vector4)(transform.rotation * (Vector3)vertex.tangent) + new Vector4(0f, 0f, 0f, vertex.tangent.w);
 			if (vertex.HasArrays(VertexAttributes.Texture0))	o.uv0		= vertex.uv0;
 			if (vertex.HasArrays(VertexAttributes.Texture1))	o.uv2		= vertex.uv2;
 			if (vertex.HasArrays(VertexAttributes.Texture2))	o.uv3		= vertex.uv3;

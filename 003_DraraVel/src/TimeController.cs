@@ -28,6 +28,9 @@ namespace DraraVel
         [NetSyncField]
         public float TimeDilation = 1;
 
+        // Factor currently applied to the delta times, kept apart from the synced field.
+        private float appliedTimeDilation = 1;
+
         /// <summary>
         /// Values are single bits so they can be combined; 2 + 4 = 6 means all clients plus the
         /// server, the default for SetTimeDilation.
@@ -44,9 +47,10 @@ namespace DraraVel
             Time.timeScale = 1;
 
             // Restore original delta times
-            Time.fixedDeltaTime *= TimeDilation;
-            Time.maximumDeltaTime *= TimeDilation;
+            Time.fixedDeltaTime *= appliedTimeDilation;
+            Time.maximumDeltaTime *= appliedTimeDilation;
 
+            appliedTimeDilation = 1;
             TimeDilation = 1;
         }
 
@@ -71,6 +75,7 @@ namespace DraraVel
             ClearTimeDilation();
 
             TimeDilation = dilationFactor;
+            appliedTimeDilation = dilationFactor;
             Time.timeScale = Time.timeScale / dilationFactor;
 
             // Make the game run smoother with a lower timeScale

@@ -64,6 +64,7 @@ namespace DraraVel.Utilities
             var bc = OriginalObject.transform.rotation;
             var originalParent = OriginalObject.transform.parent;
             var originalBooleanParent = BooleanObject.transform.parent;
+            var originalParentRotation = originalParent != null ? originalParent.rotation : Quaternion.identity;
 
             // Temeraray fix to get rotation working
             // create a temp group object
@@ -113,13 +114,14 @@ namespace DraraVel.Utilities
             {
                 composition.transform.parent = originalParent.transform;
   
-                originalParent.transform.rotation = originalRotation;
+                originalParent.transform.rotation = originalParentRotation;
             }
             OriginalObject.transform.parent = originalParent;
             BooleanObject.transform.parent = originalBooleanParent;
             // Set after reparenting, so this is a world position and the result lands where the
             // original stood.
             composition.transform.position = originalPosition;
+            composition.transform.rotation = bc;
 
             // Both objects are reparented out first; destroying the group while they were still
             // under it would destroy them too.
@@ -146,6 +148,7 @@ namespace DraraVel.Utilities
             var originalRotation = OriginalObject.transform.rotation;
             var bc = OriginalObject.transform.rotation;
             var originalParent = OriginalObject.transform.parent;
+            var originalParentRotation = originalParent != null ? originalParent.rotation : Quaternion.identity;
             // Keyed by object, so a duplicate in the array keeps a single entry and gets its
             // parent back once.
             var originalBooleanParents = new Dictionary<GameObject,Transform>();
@@ -212,7 +215,7 @@ namespace DraraVel.Utilities
             {
                 composition.transform.parent = originalParent.transform;
 
-                originalParent.transform.rotation = originalRotation;
+                originalParent.transform.rotation = originalParentRotation;
             }
             OriginalObject.transform.parent = originalParent;
             foreach (var gameObject in BooleanObjects)
@@ -220,7 +223,7 @@ namespace DraraVel.Utilities
                 gameObject.transform.parent = originalBooleanParents[gameObject];
             }
             composition.transform.position = originalPosition;
-            // Unlike the two-object overload, the world rotation is also reapplied to the result.
+            // As in the two-object overload, the world rotation is also reapplied to the result.
             composition.transform.rotation = bc;
 
             GameObject.DestroyImmediate(group);

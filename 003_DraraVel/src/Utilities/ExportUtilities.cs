@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 using System.Text;
+using System.Globalization;
 using UnityEngine.SceneManagement;
 
 namespace DraraVel.Utilities
@@ -185,13 +186,13 @@ def Xform ""Root""
                 /* Setup Points. */
 
                 Vector3 v = MirrorVector(mesh.Vertices[index]);
-                // This relies on Vector3's own formatting, which prints "(x, y, z)" and matches
-                // the USD tuple syntax.
-                points.Append(String.Format("{0}", v * scaleMultiplier));
+                // FormatVector prints "(x, y, z)" at full precision, which matches the USD tuple
+                // syntax.
+                points.Append(FormatVector(v * scaleMultiplier));
 
                 /* Setup Normals. */
                 Vector3 n = MirrorVector(mesh.Normals[index]);
-                normals.Append($"{n}");
+                normals.Append(FormatVector(n));
 
                 if (index + 1 < mesh.VertexCount)
                 {
@@ -202,10 +203,10 @@ def Xform ""Root""
                     break;
 
                 v = MirrorVector(mesh.Vertices[++index]);
-                points.Append(String.Format("{0}", v * scaleMultiplier));
+                points.Append(FormatVector(v * scaleMultiplier));
 
                 n = MirrorVector(mesh.Normals[index]);
-                normals.Append($"{n}");
+                normals.Append(FormatVector(n));
 
                 if (index + 1 < mesh.VertexCount)
                 {
@@ -216,10 +217,10 @@ def Xform ""Root""
                     break;
 
                 v = MirrorVector(mesh.Vertices[++index]);
-                points.Append(String.Format("{0}", v * scaleMultiplier));
+                points.Append(FormatVector(v * scaleMultiplier));
 
                 n = MirrorVector(mesh.Normals[index]);
-                normals.Append($"{n}");
+                normals.Append(FormatVector(n));
 
                 if (index + 1 < mesh.VertexCount)
                 {
@@ -238,17 +239,17 @@ def Xform ""Root""
             outString = new StringBuilder($@"		def Mesh ""{mesh.Name}""
 		{{
 			uniform bool doubleSided = {useDoubleSided}
-			" + string.Format("float3[] extent = [{0}, {1}]", mesh.MinBounds, mesh.MaxBounds) + $@"
+			" + string.Format("float3[] extent = [{0}, {1}]", FormatVector(mesh.MinBounds), FormatVector(mesh.MaxBounds)) + $@"
 			{facesCount}
 			{faces}
-			{normals} (interpolation = ""faceVarying"")
+			{normals} (interpolation = ""vertex"")
 			{points}
 			" +
 $@"bool singleSided = 0
 			uniform token subdivisionScheme = ""none""
-			double3 xformOp:rotateXYZ = {euler}
-			double3 xformOp:scale = {mesh.Scale}
-			double3 xformOp:translate = {(pos * scaleMultiplier)}
+			double3 xformOp:rotateXYZ = {FormatVector(euler)}
+			double3 xformOp:scale = {FormatVector(mesh.Scale)}
+			double3 xformOp:translate = {FormatVector(pos * scaleMultiplier)}
 			uniform token[] xformOpOrder = [""xformOp:translate"", ""xformOp:rotateXYZ"", ""xformOp:scale""]
 		}}").ToString();
 
@@ -264,13 +265,21 @@ $@"bool singleSided = 0
             return inVector;
         }
 
+        private static string FormatVector(Vector3 v)
+        {
+            return "(" + v.x.ToString("R", CultureInfo.InvariantCulture) + ", " +
+                   v.y.ToString("R", CultureInfo.InvariantCulture) + ", " +
+                   v.z.ToString("R", CultureInfo.InvariantCulture) + ")";
+        }
+
         /// <summary>
-        /// Negating the y component of a quaternion pairs with the X mirror of positions, so
-        /// rotations stay consistent after the handedness flip.
+        /// Negating the y and z components of a quaternion pairs with the X mirror of positions,
+        /// so rotations stay consistent after the handedness flip.
         /// </summary>
         public static Quaternion MirrorRotation(Quaternion inQuat)
         {
             inQuat.y = -inQuat.y;
+            inQuat.z = -inQuat.z;
             return inQuat;
         }
 
@@ -400,16 +409,22 @@ $@"bool singleSided = 0
                     ? objTransform.MultiplyPoint(vv)
                     : vv;
 
-                stringBuilder.Append(string.Format("v {0} {1} {2}\n", v.x, v.y, v.z));
+                stringBuilder.Append(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}\n", v.x, v.y, v.z));
             }
 
             // The UVs are Vector2 values widened to Vector3, so the third "vt" component is always
             // 0.
             foreach (Vector3 v in mesh.uv)
-                stringBuilder.Append(string.Format("vt {0} {1} {2}\n", v.x, v.y, v.z));
+                stringBuilder.Append(string.Format(CultureInfo.InvariantCulture, "vt {0} {1} {2}\n", v.x, v.y, v.z));
 
-            foreach (Vector3 v in mesh.normals)
-                stringBuilder.Append(string.Format("vn {0} {1} {2}\n", v.x, v.y, v.z));
+            foreach (Vector3 vv in mesh.normals)
+            {
+                Vector3 v = objTransform != Matrix4x4.identity && objTransform != default
+                    ? objTransform.inverse.transpose.MultiplyVector(vv).normalized
+                    : vv;
+
+                stringBuilder.Append(string.Format(CultureInfo.InvariantCulture, "vn {0} {1} {2}\n", v.x, v.y, v.z));
+            }
 
             for (int material = 0; material < mesh.subMeshCount; material++)
             {
@@ -454,7 +469,7 @@ $@"bool singleSided = 0
 
                     // Objects without a usable mesh still consume a number, so the file numbers
                     // can have gaps.
-                    exportNames += ExportObjectToOBJ(obj, i, $"{exportPath}\\{fileName}-{i}{fileExt}");
+                    exportNames += ExportObjectToOBJ(obj, i, Path.Combine(exportPath, $"{fileName}-{i}{fileExt}"));
                     i++;
                 }
                 else

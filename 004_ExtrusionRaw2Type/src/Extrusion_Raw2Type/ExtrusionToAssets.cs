@@ -151,17 +151,20 @@ namespace Extrusion_Raw2Type
                 {
                     positionZ = zSub / 2 + data.WallPair.Points[max].y;
                     // The length comes from the z span only when the x span is no more than the
-                    // wall thickness. A diagonal keeps its x span as its length.
+                    // wall thickness. A diagonal gets its full diagonal length below.
                     if (scaleX <= DefaultWallWidth) { scaleX = zSub; }
                     if (zSub > DefaultWallWidth) { maxZ = true; }
                 }
                 else { positionZ = data.WallPair.Points[0].y; }
+                if (maxX && maxZ) { scaleX = Mathf.Sqrt(xSub * xSub + zSub * zSub); }
 
 
-                // Atan2(xSub, zSub) uses absolute spans, so the angle always lies between 0 and 90
-                // degrees before the 90-degree offset. A line running along x gives 180 degrees,
-                // one along z gives 90, and a 3-4 diagonal gives about 126.9.
-                float rotY = Mathf.Atan2(xSub, zSub) * 180 / Mathf.PI + 90;
+                // Atan2 uses the spans, with the x span negated when both coordinates change in the
+                // same direction, so the angle lies between -90 and 90 degrees before the 90-degree
+                // offset. A line running along x gives 180 degrees, one along z gives 90, and a 3-4
+                // diagonal gives about 126.9 or 53.1 depending on its slope.
+                float slope = (data.WallPair.Points[0].x - data.WallPair.Points[1].x) * (data.WallPair.Points[0].y - data.WallPair.Points[1].y);
+                float rotY = Mathf.Atan2(slope > 0 ? -xSub : xSub, zSub) * 180 / Mathf.PI + 90;
                 Quaternion rotation = Quaternion.Euler(0, rotY,0);
                 
                 // X is negated when moving to scene space, while the plan's y becomes scene z.
@@ -306,12 +309,11 @@ namespace Extrusion_Raw2Type
                             }
                         }
                     }
-                    // This check runs inside the loop, so a merge can happen before every piece
-                    // has been seen. After a merge, Remove shifts later items down one place, so
-                    // the piece just after the removed one is skipped. Both outer ends go into
+                    // This check runs inside the loop but only on the last piece, so a merge
+                    // happens once every piece has been seen. Both outer ends go into
                     // next; for example, next spanning 4 to 6 and prev spanning 0 to 2 become a
                     // single piece centred at 3 with length 6.
-                    if (next != null && prevAsset != null)
+                    if (i == wallAssets.Count - 1 && next != null && prevAsset != null)
                     {
                         dist = (next.PositionX + (next.ScaleX / 2)) - (prevAsset.PositionX - (prevAsset.ScaleX / 2));
                         float avg = (next.PositionX + (next.ScaleX / 2)) + (prevAsset.PositionX - (prevAsset.ScaleX / 2));
@@ -364,7 +366,7 @@ namespace Extrusion_Raw2Type
                                 }
                             }
                         }
-                        if (next != null && prevAsset != null)
+                        if (i == wallAssets.Count - 1 && next != null && prevAsset != null)
                         {
                             // Vertical pieces keep their length in ScaleX too, so ScaleX is used
                             // along z.
@@ -413,7 +415,7 @@ namespace Extrusion_Raw2Type
         }
 
         /// <summary>
-        /// Unlike the BaseNodeModel overload, a piece that runs along both axes gets the true
+        /// As in the BaseNodeModel overload, a piece that runs along both axes gets the true
         /// diagonal length here. Position X is negated when the record is built instead of through
         /// Point3, so nothing is rounded.
         /// </summary>
@@ -472,6 +474,8 @@ namespace Extrusion_Raw2Type
                         scaleX = Mathf.Sqrt(x + z);
                     }
                 }
+                // The x span is negated for the angle when both coordinates change in the same direction.
+                if ((data.WallPair.Points[0].x - data.WallPair.Points[1].x) * (data.WallPair.Points[0].y - data.WallPair.Points[1].y) > 0) { xSub = -xSub; }
 
                 float rotY = Mathf.Atan2(xSub, zSub) * 180 / Mathf.PI + 90;
 
@@ -595,7 +599,7 @@ namespace Extrusion_Raw2Type
                             }
                         }
                     }
-                    if (next != null && prevAsset != null)
+                    if (i == wallAssets.Count - 1 && next != null && prevAsset != null)
                     {
                         dist = (next.PositionX + (next.ScaleX / 2)) - (prevAsset.PositionX - (prevAsset.ScaleX / 2));
                         float avg = (next.PositionX + (next.ScaleX / 2)) + (prevAsset.PositionX - (prevAsset.ScaleX / 2));
@@ -648,7 +652,7 @@ namespace Extrusion_Raw2Type
                                 }
                             }
                         }
-                        if (next != null && prevAsset != null)
+                        if (i == wallAssets.Count - 1 && next != null && prevAsset != null)
                         {
                             dist = (next.PositionZ + (next.ScaleX / 2)) - (prevAsset.PositionZ - (prevAsset.ScaleX / 2));
                             float avg = (next.PositionZ + (next.ScaleX / 2)) + (prevAsset.PositionZ - (prevAsset.ScaleX / 2));

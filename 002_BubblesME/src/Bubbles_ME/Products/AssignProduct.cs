@@ -76,8 +76,8 @@ namespace Bubbles_ME.Products
             InputOverlay.SetActive(true);
             ButtonAddProduct.interactable = false;
 
-            // Properties are disabled while this popup is open and re-enabled only after a
-            // successful node assignment.
+            // Properties are disabled while this popup is open and re-enabled when a node's
+            // popup closes.
             PopupManager.PropertiesEnabled = false;
 
             // Clear out any residual data present in filters from a previous use of the AssignProducts UI element
@@ -752,6 +752,8 @@ namespace Bubbles_ME.Products
 
         public void OnClose()
         {
+            if (NodeController != null)
+                PopupManager.PropertiesEnabled = true;
             eventManager.SendMessage("HidePopup", new object[] { "AssignProduct" });
         }
     }

@@ -201,6 +201,29 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void APathBeingEditedKeepsItsSegmentsWhenAnotherPathIsPicked()
+        {
+            OpenFloor();
+            var toolbar = WiringToolbar();
+            var segment = Segment(-8, 0, -8);
+            var loop = NewPath("Loop", segment);
+            NewPath("Tap", Segment(-8, 0, -4));
+            var paths = Field<TMPro.TMP_Dropdown>(toolbar, "PathDropdown");
+            Host.Run(() => paths.options.Any(o => o.text == "Tap"));
+
+            // The toolbar's path list, the path tools' edit button, then the other path picked in the list.
+            paths.value = paths.options.FindIndex(o => o.text == "Loop");
+            toolbar.OnSelectedPathChange();
+            var tools = toolbar.GetComponentInChildren<PathToolbar>(true);
+            tools.OnEditPath();
+            paths.value = paths.options.FindIndex(o => o.text == "Tap");
+            toolbar.OnSelectedPathChange();
+            tools.OnCloseEditPath();
+            Assert.True(segment.IsOnPath(loop));
+            CloseToolbar();
+        }
+
+        [Fact]
         public void APathIsRenamedWithItsRunsAndRemovedOnItsRowInThePathsList()
         {
             OpenFloor();

@@ -82,7 +82,7 @@ namespace Program.Tests
         public void ARunOfANewTypeIsMadeInItsPopupAndRenamed()
         {
             OpenFloor();
-            WiringToolbar();
+            var toolbar = WiringToolbar();
             BasicContext.SendMessage("ShowPopup", "", "", new object[] { "CreateRun", "" });
             var create = Popup<PopupCreateRun>();
             // The popup's new-type button.
@@ -102,6 +102,9 @@ namespace Program.Tests
             Host.Run(() => Run.GetRunByName("Feed D") != null);
             var run = Run.GetRunByName("Feed D");
             Assert.Equal(("Cat6", cat6.id), (run.RunType.name, run.typeId));
+            // The toolbar's run types left at "All" (index 0): its runs list has the new run.
+            Assert.Equal(0, Field<TMPro.TMP_Dropdown>(toolbar, "RunTypeDropdown").value);
+            Host.Run(() => Field<TMPro.TMP_Dropdown>(toolbar, "RunsDropdown").options.Any(o => o.text == "Feed D"));
 
             BasicContext.SendMessage("ShowPopup", "", "", "EditRun", run);
             var edit = Popup<PopupEditRun>();

@@ -148,11 +148,13 @@ namespace Program.Tests
             var first = content.GetComponentInChildren<ChatMessage>();
             Assert.Equal(("Plan is uploaded", "Bea Ortiz"), (Field<TextMeshProUGUI>(first, "Message").text, Field<TextMeshProUGUI>(first, "TMP_UserName").text));
 
-            // The member's device posts on the workspace's channel, for this project.
+            // The member's device posts on the workspace's channel, for this project, while the user is typing.
+            chat.OnInputUpdate(Type(chat, "MessageInput", "Windows are"));
             var device = new AblyRealtime(new ClientOptions { Key = (string)m_App.Get("/realtime/key", otherToken)["ablyApiKey"], ClientId = other });
             device.Channels.Get(workspace).PublishAsync("wrappedchat", Archive("Doors next"));
             Host.Run(() => content.GetComponentsInChildren<ChatMessage>().Length == 2);
             Assert.Equal("Doors next", Field<TextMeshProUGUI>(content.GetComponentsInChildren<ChatMessage>()[1], "Message").text);
+            Assert.Equal("Windows are", Field<TMP_InputField>(chat, "MessageInput").text);
             for (int i = 0; i < 10; i++) EngineLoop.Step();
             Assert.Single(m_App.Get($"/chat/{project}/messages/0/10", m_Token).AsArray());
             device.Close();

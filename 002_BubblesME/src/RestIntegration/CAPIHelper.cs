@@ -379,9 +379,9 @@ namespace RestIntegration {
                 case NodeField.Scale:
                     // Only the x and z scale components are sent: x becomes widthSpacing and z
                     // becomes heightSpacing, with y dropped. The values are converted with the
-                    // current culture's ToString.
-                    floorPlanData.widthSpacing = node.Scale.x.ToString();
-                    floorPlanData.heightSpacing = node.Scale.z.ToString();
+                    // invariant culture, as BaseModel parses them.
+                    floorPlanData.widthSpacing = node.Scale.x.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    floorPlanData.heightSpacing = node.Scale.z.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     break;
 
                 case NodeField.Parent:

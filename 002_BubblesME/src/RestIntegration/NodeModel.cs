@@ -929,7 +929,7 @@ namespace RestIntegration
         /// <returns></returns>
         public static string GetNodeTypeData(NodeType type)
         {
-            return "node--" + type.ToString().ToLower();
+            return (type == NodeType.SmartIcon) ? "node--smart_icon" : "node--" + type.ToString().ToLower();
         }
 
         /// <summary>

@@ -225,9 +225,17 @@ namespace Program.Tests
             Input.PressKey(KeyCode.Return);
             Host.Run(() => !PopupManager.IsPopupVisible("CompetitionFTUX"));
 
-            // The editor's submit button: the entry goes only with both names and a valid phone number.
+            // The editor's submit button: a card per bubble of the entry, which opens the bubble's popup.
+            var placed = BubbleFactory.Instance.Create((GameObject)null, new Point3(2, 0, 6), Quaternion.identity, Vector3.one).GetComponent<BubbleMarker>().Node;
             Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().PopupSubmitYourEntry();
             var submit = Popup<CompetitionSubmitYourEntry>();
+            submit.GetComponentsInChildren<CompetitionBubbleCard>().Single(c => c.Node == placed).OpenBubbleButton();
+            var bubble = Popup<PopupCreateBubble>();
+            Host.Run(() => Field<TextMeshProUGUI>(bubble, "BubbleTitle").text == placed.Title);
+            bubble.Exit();
+            Host.Run(() => bubble == null);
+
+            // The entry goes only with both names and a valid phone number.
             Type(submit, "FirstName", "Ada");
             Type(submit, "LastName", "Lovelace");
             Type(submit, "PhoneNumber", "555");

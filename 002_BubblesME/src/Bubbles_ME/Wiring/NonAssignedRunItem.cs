@@ -53,10 +53,10 @@ namespace Bubbles_ME.Wiring
         {
             SimpleWebResult result = aja.ParseParam<SimpleWebResult>(p, 0);
 
-            // Stays empty when the reply is missing, empty or holds no assignments, so the default
-            // run type is shown.
+            // Stays empty when the reply is missing, failed, empty or holds no assignments, so the
+            // default run type is shown.
             string runTypeId = "";
-            if (result != null && !string.IsNullOrEmpty(result.Message))
+            if (result != null && result.isSuccess && !string.IsNullOrEmpty(result.Message))
             {
                 RunTypeAssignment[] runTypeAssignments = JsonConvert.DeserializeObject<RunTypeAssignment[]>(result.Message);
                 if (runTypeAssignments != null && runTypeAssignments.Length > 0)

@@ -54,8 +54,8 @@ namespace TaskTracker
                 float totalColor = image.color.r + image.color.g + image.color.b;
 
                 ImageText.color = Encode.GetTextColor(totalColor);
-                // Both names must be non-empty, because Substring(0, 1) throws on an empty string.
-                ImageText.text = Node.UserNameFirst.Substring(0, 1) + Node.UserNameLast.Substring(0, 1);
+                // Takes the first letter of each name; an empty name adds nothing.
+                ImageText.text = (string.IsNullOrEmpty(Node.UserNameFirst) ? "" : Node.UserNameFirst.Substring(0, 1)) + (string.IsNullOrEmpty(Node.UserNameLast) ? "" : Node.UserNameLast.Substring(0, 1));
             }
             else
             {

@@ -406,9 +406,8 @@ namespace TaskTracker
 				captionImage.enabled = true;
 				initials.gameObject.SetActive(true);
 				initials.color = textColor;
-				// Throws on an empty first or last name, since Substring(0, 1) needs at least one
-				// character.
-				initials.text = value2.UserNameFirst.Substring(0, 1) + value2.UserNameLast.Substring(0, 1);
+				// An empty first or last name adds no letter.
+				initials.text = (string.IsNullOrEmpty(value2.UserNameFirst) ? "" : value2.UserNameFirst.Substring(0, 1)) + (string.IsNullOrEmpty(value2.UserNameLast) ? "" : value2.UserNameLast.Substring(0, 1));
 			}
 		}
 

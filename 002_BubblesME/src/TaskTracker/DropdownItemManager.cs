@@ -67,9 +67,8 @@ namespace TaskTracker
 				// The text colour is chosen from the sum of the RGB channels, so darker
 				// backgrounds get a contrasting initials colour.
 				Color color = Encode.GetTextColor(param.r + param.g + param.b);
-				// Takes the first letter of each name; an empty first or last name makes Substring
-				// throw.
-				string param2 = value.UserNameFirst.Substring(0, 1) + value.UserNameLast.Substring(0, 1);
+				// Takes the first letter of each name; an empty first or last name adds nothing.
+				string param2 = (string.IsNullOrEmpty(value.UserNameFirst) ? "" : value.UserNameFirst.Substring(0, 1)) + (string.IsNullOrEmpty(value.UserNameLast) ? "" : value.UserNameLast.Substring(0, 1));
 				aja.SendMessage("SetItemColor", Dropdown.options[i].text, "", param, color, param2);
 			}
 		}

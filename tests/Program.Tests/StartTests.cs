@@ -241,6 +241,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void APasswordWithAQuoteAndABackslashLogsIn()
+        {
+            var email = NewEmail();
+            const string password = "Corr3ct\"horse\\1";
+            m_App.Post("/auth/sign-up", new JsonObject { ["email"] = email, ["password"] = password }.ToJsonString());
+            var code = (string)m_App.Get("/test-admin/codes?email=" + email)["code"];
+            m_App.Post("/auth/verify", $"{{\"email\":\"{email}\",\"code\":\"{code}\"}}");
+
+            LogIn(email, password);
+            Host.Run(() => Loaded(email), 20);
+        }
+
+        [Fact]
         public void LogInRunsTheLoginRoutineUpToTheNavigator()
         {
             var email = m_App.NewAccount();

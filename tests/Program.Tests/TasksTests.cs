@@ -341,6 +341,32 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ATaskForAColleagueWithoutANameYetIsListedAndOpensForEditing()
+        {
+            var floor = EditorTests.OpenNewFloor(m_App);
+            // A colleague who has signed up but not yet named themselves in the account setup.
+            var colleague = (string)m_App.Post("/auth/login", $"{{\"email\":\"{m_App.NewAccount()}\",\"password\":\"{Password}\"}}")["user_id"];
+            m_App.Post("/role-assignments", $"{{\"nodeId\":\"{floor.UuId}\",\"roleId\":\"9edd3958-a89d-5eac-aa7f-fb440bebc557\",\"userId\":\"{colleague}\"}}", Token);
+            StoredTask(floor, colleague, "Paint", "Low", "2026-03-05T00:00:00+00:00");
+            // Opened again, the floor comes with the colleague among its members.
+            ExitFloor();
+            DesignWithBubblesService.Instance.StandAloneOpenME(UserData.CurrentWorkspaceNode.UuId, floor.UuId);
+            Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && UnityEngine.Object.FindObjectOfType<Bubbles_ME.MenuBar>() != null, 30);
+            var list = OpenTasks();
+            var content = Field<Transform>(list, "TaskContent");
+            Host.Run(() => content.GetComponentsInChildren<TaskTrackerTask>().Length == 1);
+            var row = content.GetComponentInChildren<TaskTrackerTask>();
+            Assert.Equal("To Do", Field<TMP_Dropdown>(row, "DropdownStatus").captionText.text);
+
+            row.OnClick();
+            var edit = EditPopup();
+            Assert.Equal("Paint", Field<TMP_InputField>(edit, "inputName").text);
+            edit.PopupHide();
+            list.PopupHide();
+            ExitFloor();
+        }
+
+        [Fact]
         public void ATaskIsEditedFromItsRowItsStatusChangedInTheRowAndDeleted()
         {
             var colleague = FloorWithColleague();

@@ -156,8 +156,8 @@ public class InviteFromWorkspace : MyMonoBehaviour
             captionImage.enabled = true;
             initials.gameObject.SetActive(true);
             initials.color = textColor;
-            // Substring(0, 1) throws if either name is empty.
-            initials.text = member.UserNameFirst.Substring(0, 1) + member.UserNameLast.Substring(0, 1);
+            // An empty first or last name adds no letter.
+            initials.text = (string.IsNullOrEmpty(member.UserNameFirst) ? "" : member.UserNameFirst.Substring(0, 1)) + (string.IsNullOrEmpty(member.UserNameLast) ? "" : member.UserNameLast.Substring(0, 1));
         }
     }
 

@@ -84,9 +84,9 @@ namespace BubblesPermissions
         }
         public string GetMemberDisplayName() => string.IsNullOrEmpty(this.UserNameFirst) ? this.EmailAddress : this.UserNameFirst + " " + this.UserNameLast;
         /// <summary>
-        /// Throws when UserNameFirst is null or empty; use only where a first name exists.
+        /// Empty when UserNameFirst is null or empty.
         /// </summary>
-        public string GetInitials() => UserNameFirst.Substring(0, 1).ToUpper();
+        public string GetInitials() => string.IsNullOrEmpty(UserNameFirst) ? "" : UserNameFirst.Substring(0, 1).ToUpper();
 
         /// <summary>
         /// Prefers the "userIcon" copy of the image, then the original. It downloads and caches on

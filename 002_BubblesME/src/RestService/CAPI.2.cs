@@ -640,12 +640,11 @@ namespace RestService
         [JsonIgnore]
         public string backgroundColor { get; set; }
         /// <summary>
-        /// Requires given_name to be non-null and non-empty; otherwise Substring throws. "anna"
-        /// gives "A".
+        /// An empty or missing given_name gives "". "anna" gives "A".
         /// </summary>
         public string GetInitials()
         {
-            return given_name.Substring(0, 1).ToUpper();
+            return string.IsNullOrEmpty(given_name) ? "" : given_name.Substring(0, 1).ToUpper();
         }
     }
     /// <summary>

@@ -335,7 +335,7 @@ namespace Program.Tests
             Assert.StartsWith("#usda", usda);
             Assert.Contains("int[] faceVertexCounts = [3]", usda);
             Assert.Contains("int[] faceVertexIndices = [0,1,2]", usda);
-            Assert.Contains("point3f[] points = [(-0.00, 0.00, 0.00),(-1.00, 0.00, 0.00),(-0.00, 1.00, 0.00)]", usda);
+            Assert.Contains("point3f[] points = [(-0, 0, 0),(-1, 0, 0),(-0, 1, 0)]", usda);
         }
 
         [Fact]

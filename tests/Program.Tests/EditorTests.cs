@@ -500,6 +500,8 @@ namespace Program.Tests
             var usd = System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "Exported.usd"));
             Assert.Contains("def Mesh \"Wall_1\"", usd);
             Assert.DoesNotContain("def Mesh \"Wall_2\"", usd);
+            // One normal per point: the normals are read per vertex.
+            Assert.Contains("(interpolation = \"vertex\")", usd);
             // Each wall's box: eight corners.
             Assert.Equal(16, System.IO.File.ReadAllLines(System.IO.Path.Combine(folder, "Exported.obj")).Count(l => l.StartsWith("v ")));
         }

@@ -10,8 +10,8 @@ namespace FendaTo.Wiring
         public string Units       { get; set; }
 
         /// <summary>
-        /// Builds one report row and skips empty text fields, but the length cell, such as "1,235
-        /// ft", is always added.
+        /// Builds one report row and skips empty text fields, but the length cell, such as "1,235",
+        /// is always added.
         /// </summary>
         public List<string> GetDataList()
         {
@@ -26,7 +26,7 @@ namespace FendaTo.Wiring
                 retVal.Add(Name);
             }
 
-            retVal.Add(TotalLength.ToString("###,##0") + " " + Units);
+            retVal.Add(TotalLength.ToString("###,##0"));
             if (!string.IsNullOrEmpty(Units))
             {
                 retVal.Add(Units);

@@ -126,8 +126,6 @@ public class ProjectCard : BaseCard
     {
         Debug.Log("&&&&&&&&&&&&&&&&& ProjectCard " + node.UuId + " - Init start &&&&&&&&&&&&&&&&&&");
 
-        SettingsButton.SetActive(true);
-
         Node = node;
 
         UpdateCard();

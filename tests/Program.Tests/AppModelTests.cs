@@ -25,6 +25,9 @@ namespace Program.Tests
             Assert.Equal(new List<string> { "Width", "Height" }, area.GetVariables());
             Assert.Equal(12f, area.Solve(new Dictionary<string, float> { { "Width", 3 }, { "Height", 4 } }));
             Assert.Equal(14f, new Formula("2 + 3 * 4").Solve(new Dictionary<string, float>()));
+            // Subtraction keeps its operands' order, beside a later "+" or an earlier "*".
+            Assert.Equal(5f, new Formula("6 - 4 + 3").Solve(new Dictionary<string, float>()));
+            Assert.Equal(4f, new Formula("10 - 2 * 3").Solve(new Dictionary<string, float>()));
             Assert.Equal(0f, new Formula("* 2").Solve(new Dictionary<string, float>()));
             Assert.Equal(7f, new Formula("7").Solve(new Dictionary<string, float>()));
         }

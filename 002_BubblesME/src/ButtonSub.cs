@@ -62,7 +62,7 @@ public class ButtonSub : MyMonoBehaviour
             // place the sub-menu there; closing needs only the category.
             if (Active)
             {
-                data = string.Format("{0},{1},{2}", SubCategory, RectTransform.position.x, RectTransform.position.y);
+                data = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", SubCategory, RectTransform.position.x, RectTransform.position.y);
             }
             else
                 data = string.Format("{0}", SubCategory);

@@ -592,8 +592,8 @@ public class BurnIn : MyMonoBehaviour
 			ParentType = RestIntegration.NodeType.Floor,
 			MyImageEntity = newFp.image,
 			MyOtherImages = newFp.otherImages,
-			widthSpacing = newFp.widthSpacing.ToString(),
-			heightSpacing = newFp.heightSpacing.ToString()
+			widthSpacing = newFp.widthSpacing.ToString(System.Globalization.CultureInfo.InvariantCulture),
+			heightSpacing = newFp.heightSpacing.ToString(System.Globalization.CultureInfo.InvariantCulture)
 		};
 
 		RestIntegration.UserData.CurrentFloorPlanNode = CurrentFloorPlan;
@@ -617,8 +617,8 @@ public class BurnIn : MyMonoBehaviour
 		{
 			id = node.id,
 			name = node.name,
-			widthSpacing = node.widthSpacing.ToString(),
-			heightSpacing = node.heightSpacing.ToString(),
+			widthSpacing = node.widthSpacing.ToString(System.Globalization.CultureInfo.InvariantCulture),
+			heightSpacing = node.heightSpacing.ToString(System.Globalization.CultureInfo.InvariantCulture),
 			floorId = node.parentUuId,
 			uploadTime = node.DateTimeStamp
 		};

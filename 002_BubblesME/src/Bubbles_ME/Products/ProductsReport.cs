@@ -189,7 +189,7 @@ namespace Bubbles_ME.Products
                         }
                     }
 
-                    csvText += $"{quantity},{productData.UnitOfMeasureName},{productData.unitOfMeasureQuantity},{parentProductCategory},{productCategory},{productData.brandName},{productData.description},{productData.modelName},{productData.modelNumber}\n";
+                    csvText += $"{quantity},{FendaTo.Wiring.Reports.CsvField(productData.UnitOfMeasureName)},{productData.unitOfMeasureQuantity},{FendaTo.Wiring.Reports.CsvField(parentProductCategory)},{FendaTo.Wiring.Reports.CsvField(productCategory)},{FendaTo.Wiring.Reports.CsvField(productData.brandName)},{FendaTo.Wiring.Reports.CsvField(productData.description)},{FendaTo.Wiring.Reports.CsvField(productData.modelName)},{FendaTo.Wiring.Reports.CsvField(productData.modelNumber)}\n";
                 }
             }
 

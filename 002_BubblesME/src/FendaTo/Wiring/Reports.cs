@@ -319,7 +319,7 @@ namespace FendaTo.Wiring
             SaveExport("runsData", data);
         }
 
-        private static string CsvField(string value)
+        internal static string CsvField(string value)
         {
             value = value ?? "";
             return value.IndexOfAny(new[] { ',', '"', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";

@@ -43,7 +43,7 @@ public class PopupResetPassword : MyMonoBehaviour
     {
         // Runs on each edit, so the submit button follows whether the current text is a valid
         // address.
-        IsValidEmail(input.text);
+        UpdateSubmitForEmail(input.text);
     }
     #endregion
 
@@ -79,7 +79,7 @@ public class PopupResetPassword : MyMonoBehaviour
     
     #region Validation
     /// <summary> Checks if email is valid. </summary>
-    private void IsValidEmail(string email)
+    private void UpdateSubmitForEmail(string email)
     {
         if (Encode.EmailIsValid(email))
         {

@@ -463,10 +463,10 @@ public class ScaleObjects : MonoBehaviour
                     // mirror which corner lies on which side. negX is true when TopRight lies
                     // behind TopLeft along the right axis. negY is true when BottomLeft lies ahead
                     // of TopLeft along the depth axis.
-                    float tlbr = TrigUtilities.DistanceAlongDirectionBetweenAB(movedFwrd, TopLeft.position, TopRight.position);
+                    float topLeftToTopRight = TrigUtilities.DistanceAlongDirectionBetweenAB(movedFwrd, TopLeft.position, TopRight.position);
                     var tlbl = TrigUtilities.DistanceAlongDirectionBetweenAB(HorizontalDirection, TopLeft.position, BottomLeft.position) > 0;
 
-                    bool negX = tlbr < 0;
+                    bool negX = topLeftToTopRight < 0;
                     bool negY = tlbl;
 
                     // Each corner and mirror case picks either opposite signs of MoveVal or the

@@ -1379,7 +1379,7 @@ namespace Bubbles_ME
 
         private bool ZoomCamera(float Input_Magnitude)
         {
-            float Zoomszoom;
+            float newZoom;
             // Pixels are turned into zoom units through the screen diagonal. For example, 220 px
             // on a 2203 px diagonal gives about 10.
             float Zoom = Input_Magnitude / ScreenDiag * ZoomSpeed;
@@ -1388,42 +1388,42 @@ namespace Bubbles_ME
             if (Two_D == true)
             {
                 // In 2D, a larger orthographic size is further out. Zoom in is clamped at size 1.
-                Zoomszoom = CamStartZoom + Zoom;
+                newZoom = CamStartZoom + Zoom;
 
-                if (Zoomszoom < ZoomMin)
+                if (newZoom < ZoomMin)
                 {
-                    Zoomszoom = ZoomMin;
+                    newZoom = ZoomMin;
                 }
                 // ZoomThreshold is 0, so this only returns false when nothing changes.
-                if (Mathf.Abs(ViewingCamera.orthographicSize - Zoomszoom) < ZoomThreshold)
+                if (Mathf.Abs(ViewingCamera.orthographicSize - newZoom) < ZoomThreshold)
                 {
                     return false;
                 }
 
-                ViewingCamera.orthographicSize = Zoomszoom;
+                ViewingCamera.orthographicSize = newZoom;
 
                 // Returns false once clamped, so callers stop adding scroll past the limit.
-                return (Zoomszoom != ZoomMin);
+                return (newZoom != ZoomMin);
             }
             else
             {
                 // 3D zoom is twice as fast. It moves the camera along local z, which is negative,
                 // and is clamped so it never gets closer than ZoomInMin.
                 Zoom *= 2;
-                Zoomszoom = CamStartZoom - Zoom;
+                newZoom = CamStartZoom - Zoom;
 
-                if (Zoomszoom > ZoomMin)
+                if (newZoom > ZoomMin)
                 {
-                    Zoomszoom = ZoomMin;
+                    newZoom = ZoomMin;
                 }
-                if (Mathf.Abs(ViewCam.transform.localPosition.z - Zoomszoom) < ZoomThreshold * 2)
+                if (Mathf.Abs(ViewCam.transform.localPosition.z - newZoom) < ZoomThreshold * 2)
                 {
                     return false;
                 }
 
-                ViewCam.transform.localPosition = Vector3.forward * Zoomszoom;
+                ViewCam.transform.localPosition = Vector3.forward * newZoom;
 
-                return (Zoomszoom != ZoomMin);
+                return (newZoom != ZoomMin);
             }
             
         }

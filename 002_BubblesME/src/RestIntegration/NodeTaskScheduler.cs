@@ -38,7 +38,7 @@ namespace RestIntegration
                 localNode.PendingTasks = new List<RequestType>();
                 if (!localNode.IsLocal)
                 {
-                    GetDeleteTask(localNode);
+                    AddDeleteTask(localNode);
                 }
                 else
                 {
@@ -50,7 +50,7 @@ namespace RestIntegration
             localNode.PendingTasks = new List<RequestType>();
             // The node is passed as both local and remote, so the timestamps match. The patch path
             // runs and pushes the forced field list.
-            GetPatchTasks(localNode, localNode);
+            AddPatchTasks(localNode, localNode);
 
 
         }
@@ -128,14 +128,14 @@ namespace RestIntegration
         /// <summary>
         /// Uses ??= so a delete task is added even when PendingTasks was never set.
         /// </summary>
-        private static void GetDeleteTask(NodeModel localNode)
+        private static void AddDeleteTask(NodeModel localNode)
         {
             localNode.PendingTasks ??= new List<RequestType>();
             localNode.PendingTasks.Add(RequestType.DeleteEntity);
             return;
         }
 
-        static void GetPatchTasks(NodeModel localNode, NodeModel remoteNode)
+        static void AddPatchTasks(NodeModel localNode, NodeModel remoteNode)
         {
             // A missing local timestamp stops patching. The same property appears in both
             // conditions, so the remote stamp is not checked here.

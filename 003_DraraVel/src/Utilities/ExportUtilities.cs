@@ -290,7 +290,7 @@ $@"bool singleSided = 0
         /// </summary>
         public static Mesh OptimizeMesh(Mesh mesh)
         {
-            Dictionary<Vector3, int> dambo = new Dictionary<Vector3, int>();
+            Dictionary<Vector3, int> vertexIndices = new Dictionary<Vector3, int>();
 
             List<Vector3> points = new List<Vector3>();
             List<int> newVerts = new List<int>();
@@ -302,25 +302,25 @@ $@"bool singleSided = 0
             {
                 Vector3 vert = mesh.vertices[index];
 
-                if (!dambo.ContainsKey(vert))
+                if (!vertexIndices.ContainsKey(vert))
                 {
                     // New indices are assigned in first-seen order (0, 1, 2, ...), so each key's
                     // value equals its insertion position.
-                    dambo[vert] = s;
+                    vertexIndices[vert] = s;
                     s++;
                 }
 
                 int n = index;
-                dambo.TryGetValue(vert, out n);
+                vertexIndices.TryGetValue(vert, out n);
                 newVerts.Add(n);
             }
 
             mesh.triangles = newVerts.ToArray();
 
-            Vector3[] p = new Vector3[dambo.Count];
+            Vector3[] p = new Vector3[vertexIndices.Count];
             // This assumes the dictionary's key enumeration follows insertion order, so that key i
             // lands at array index i. That holds only while no entries are ever removed.
-            dambo.Keys.CopyTo(p, 0);
+            vertexIndices.Keys.CopyTo(p, 0);
             mesh.vertices = p;
 
             return mesh;

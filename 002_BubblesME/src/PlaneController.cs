@@ -433,7 +433,7 @@ public class PlaneController : MonoBehaviour {
             // ends 2 m apart give 78.74 inches.
             for (int i = 1; i < sortedPoints.Length; i += 2)
             {
-                float measuredDistance = (float)Vector3.Distance(sortedPoints[i - 1], sortedPoints[i]) * measurementFactor;
+                float measuredDistance = Vector3.Distance(sortedPoints[i - 1], sortedPoints[i]) * measurementFactor;
                 experience.AddPlaneCorner(sortedPoints[i - 1], sortedPoints[i], measuredDistance, true);
                 
                 xpoint = !xpoint;

@@ -51,7 +51,7 @@ public class ExtrusionToAssets
                     LinkedFloorUUID = assetRaw.floorId,
                     Type = NodeType.Asset,
                     DateTimeStamp = assetRaw.lastSync,
-                    WallHeight = 2.7432f,
+                    WallHeight = Bubbles_ME_Data.MEData.DefaultWallHeightinMeter,
                     ParentUuId = assetRaw.floorId,
                     ParentType = NodeType.Floor,
                     IsLocal = true

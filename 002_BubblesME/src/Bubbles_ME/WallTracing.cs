@@ -515,9 +515,9 @@ public class WallTracing : MyMonoBehaviour {
   /// </summary>
   public static Vector3 GetPoleScaleBasedOnWallHeight(NodeModel poleNode, float wallHeight) {
     // 6" tall x 6" wide cylinder
-    return new Vector3(0.1524f / UserData.CurrentFloorNode.MEScaleFactor,
+    return new Vector3(SixInchesToMeter / UserData.CurrentFloorNode.MEScaleFactor,
                        wallHeight / 2f,
-                       0.1524f / UserData.CurrentFloorNode.MEScaleFactor);
+                       SixInchesToMeter / UserData.CurrentFloorNode.MEScaleFactor);
   }
 
   /// <summary>

@@ -54,7 +54,7 @@ namespace RestIntegration
             if(model.Type == NodeType.Wall)
             {
                 // New walls start at a fixed default height in scene units.
-                model.WallHeight = 2.7432f;
+                model.WallHeight = Bubbles_ME_Data.MEData.DefaultWallHeightinMeter;
             }
 
             // The timestamp is set at creation, so the scheduler never sees an empty stamp for a

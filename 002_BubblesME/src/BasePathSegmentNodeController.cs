@@ -556,8 +556,7 @@ public class BasePathSegmentNodeController : BaseNodeController
         // A suffix from the network id generator keeps two paths with the same display name apart,
         // e.g. "Main" becomes "Main~:~42". If the generator instance is null, the suffix is empty
         // and the result is "Main~:~".
-        var newPathName = pathName + "~:~" + NetIDGen.Instance()?.nextId();
-        return newPathName;
+        return pathName + "~:~" + NetIDGen.Instance()?.nextId();
     }
 
     public static string GetPrettyPathName(string pathName)

@@ -280,8 +280,7 @@ public class LogManager : MyMonoBehaviour
 
 	private string GetLogFileName(string logFile)
 	{
-		var output = (logFile + "_" + SessionTimeStamp).Replace(":", "_"); 
-		return output;
+		return (logFile + "_" + SessionTimeStamp).Replace(":", "_");
 	}
 
 	/// <summary>

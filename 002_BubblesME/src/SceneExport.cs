@@ -72,8 +72,7 @@ public class SceneExport
 
     static string DoExport(MeshObject[] sceneObjects, int scaleMultiplier)
     {
-        string exportResult = ExportUtilities.ExportToUSDA(sceneObjects, scaleMultiplier);
-        return exportResult;
+        return ExportUtilities.ExportToUSDA(sceneObjects, scaleMultiplier);
     }
 
     /// <summary>
@@ -82,14 +81,12 @@ public class SceneExport
     /// </summary>
     static async Task<string> AsyncExportUSD(MeshObject[] sceneObjects, int scaleMultiplier)
     {
-        string exportResult = ExportUtilities.ExportToUSDA(sceneObjects, scaleMultiplier);
-        return exportResult;
+        return ExportUtilities.ExportToUSDA(sceneObjects, scaleMultiplier);
     }
 
     static async Task<string> AsyncExportSceneOBJ()
     {
-        string exportResult = ExportUtilities.ExportSceneToOBJ("");
-        return exportResult;
+        return ExportUtilities.ExportSceneToOBJ("");
     }
 
     static void OnAsyncExportComplete(string eventFilter, object[] p)

@@ -187,8 +187,7 @@ namespace Bubbles
             string node = GetStringPref(uuid);
             if (node != Default)
             {
-                NodeModel nodeModel = JsonConvert.DeserializeObject<NodeModel>(node);
-                return nodeModel;
+                return JsonConvert.DeserializeObject<NodeModel>(node);
             }
             return null;
         }

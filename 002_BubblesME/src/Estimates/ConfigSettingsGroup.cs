@@ -147,8 +147,7 @@ namespace Estimates
 
             Func<string> clickFunction = () =>
             {
-                var data = dataFunction.Invoke(inputField);
-                return data;
+                return dataFunction.Invoke(inputField);
             };
             // Init runs the function at once, and that writes into the same input field, which
             // fires onValueChanged and sends a settings update.
@@ -170,8 +169,7 @@ namespace Estimates
             var textField = CreateTextField(initData, units);
             Func<string> clickFunction = () =>
             {
-                var data = dataFunction.Invoke(textField);
-                return data;
+                return dataFunction.Invoke(textField);
             };
             textField.gameObject.AddComponent<ConfigCustomFunction>().Init(clickFunction, textField, units, decimalsInResult);
             return textField;

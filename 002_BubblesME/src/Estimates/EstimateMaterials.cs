@@ -506,13 +506,11 @@ namespace Estimates
             // setting lists this category; a category in neither has no labour cost.
             if (_qtyLFSetting.parentIds.Contains(categoryId))
             {
-                float price = CalculateCost(optionId, _qtyLFSetting, _laborCostSetting, totalQty, summaryAttributes);
-                return price;
+                return CalculateCost(optionId, _qtyLFSetting, _laborCostSetting, totalQty, summaryAttributes);
             }
             else if (_qtySQFTSetting.parentIds.Contains(categoryId))
             {
-                float price = CalculateCost(optionId, _qtySQFTSetting, _laborCostSetting, totalQty, summaryAttributes);
-                return price;
+                return CalculateCost(optionId, _qtySQFTSetting, _laborCostSetting, totalQty, summaryAttributes);
             }
 
             return 0;

@@ -1148,8 +1148,7 @@ namespace RestIntegration
         /// get SVG from the server
         public static async Task<SimpleWebResult> GetExportDesignBoard(string userUUID, string workspaceUUID, string floorUUID)
         {
-            var result = await APIPerformRequest<SimpleWebResult>(async () => await CAPI.GetExportDesignBoard(userUUID, workspaceUUID, floorUUID, BubblesClientInfo), RequestType.GetExportDesignBoard);
-            return result;
+            return await APIPerformRequest<SimpleWebResult>(async () => await CAPI.GetExportDesignBoard(userUUID, workspaceUUID, floorUUID, BubblesClientInfo), RequestType.GetExportDesignBoard);
         }
 
         /// <summary>

@@ -1037,8 +1037,7 @@ namespace RestIntegration
         }
         public static List<string> GetMemebersByType(NodeType type)
         {
-            List<string> memberType = new List<string>();
-            return memberType;
+            return new List<string>();
         }
         /// <summary>
         /// The member fields are copied into a new UserEntity, and each one goes through the

@@ -70,8 +70,7 @@ namespace DraraVel.Management
             // Application.dataPath is the game data folder, so "../" resolves to the folder that
             // holds it.
             string rootDir = Path.GetFullPath(Path.Combine(Application.dataPath, "../"));
-            string path = Path.Combine(rootDir, "ODD_Settings.json");
-            return path;
+            return Path.Combine(rootDir, "ODD_Settings.json");
         }
 
         /// <summary>
@@ -93,7 +92,7 @@ namespace DraraVel.Management
                             // The placeholder assignments before each read take effect only if the
                             // indexer throws; that exception is swallowed and the placeholder is
                             // returned instead.
-                            value = (bool)false;
+                            value = false;
                             value = (bool)SettingData[settingName].AsBool;
                             break;
                         case TypeCode.Int32:
@@ -110,7 +109,7 @@ namespace DraraVel.Management
                             value = (double)SettingData[settingName].AsDouble;
                             break;
                         case TypeCode.String:
-                            value = (string)"";
+                            value = "";
                             value = (string)SettingData[settingName].Value;
                             break;
                         default:
@@ -140,7 +139,7 @@ namespace DraraVel.Management
                     switch (Type.GetTypeCode(typeof(T)))
                     {
                         case TypeCode.Boolean:
-                            value = (bool)false;
+                            value = false;
                             value = (bool)SettingData[settingName].AsBool;
                             break;
                         case TypeCode.Int32:
@@ -153,7 +152,7 @@ namespace DraraVel.Management
                             value = (double)SettingData[settingName].AsDouble;
                             break;
                         case TypeCode.String:
-                            value = (string)"";
+                            value = "";
                             value = (string)SettingData[settingName].Value;
                             break;
                         default:

@@ -57,8 +57,7 @@ namespace DraraVel.Utilities
         {
             var angle = Vector3.Angle(a, b);          
             var sign = Mathf.Sign(Vector3.Dot(normalVector, Vector3.Cross(a, b)));
-            var signed_angle = angle * sign;
-            return signed_angle;
+            return angle * sign;
         }
 
         /// <summary>
@@ -68,8 +67,7 @@ namespace DraraVel.Utilities
         public static float AngleBetween(Vector3 a, Vector3 b, Vector3 normalVector)
         {
             var signed_angle = SignedAngleBetween(a, b, normalVector);
-            var angle = (signed_angle + 180) % 360;
-            return angle;
+            return (signed_angle + 180) % 360;
         }
 
         public static float DistanceAlongDirectionBetweenAB(Vector3 Direction, Vector3 fromVector_A, Vector3 toVector_B)

@@ -49,8 +49,7 @@ namespace Bubbles.Helpers
 			// Integer division, so a 2340x1080 screen gives 2 and a 1920x1200 one gives 1.
 			int screenRatio = Mathf.Max (Screen.width, Screen.height) / Mathf.Min (Screen.width, Screen.height);
 			// IsStandalone is always true here, so every device counts as a tablet.
-			bool isDeviceTablet = (screenDiagonalInch > 6.5f && screenRatio < 2.0f) || IsStandalone;
-			return isDeviceTablet;
+			return (screenDiagonalInch > 6.5f && screenRatio < 2.0f) || IsStandalone;
 		}
 
 		/// <summary>

@@ -295,8 +295,7 @@ namespace Bubbles_ME.Products
 
             // When the attribute is absent the default empty dictionary is returned, so callers
             // get null only for a null controller.
-            var productAssignments = nodeController.GetObjectProperty<Dictionary<string, TruncatedProductAssignment>>("ProductAssignments", new Dictionary<string, TruncatedProductAssignment>());
-            return productAssignments;
+            return nodeController.GetObjectProperty<Dictionary<string, TruncatedProductAssignment>>("ProductAssignments", new Dictionary<string, TruncatedProductAssignment>());
         }
 
         /// <summary>
@@ -445,8 +444,7 @@ namespace Bubbles_ME.Products
                 return null;
             }
 
-            var productSetAssignments = nodeController.GetObjectProperty<Dictionary<string, TruncatedProductSetAssignment>>("ProductSetAssignments", new Dictionary<string, TruncatedProductSetAssignment>());
-            return productSetAssignments;
+            return nodeController.GetObjectProperty<Dictionary<string, TruncatedProductSetAssignment>>("ProductSetAssignments", new Dictionary<string, TruncatedProductSetAssignment>());
         }
 
         /// <summary>

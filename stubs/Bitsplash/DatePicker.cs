@@ -1,4 +1,4 @@
-// Stand-in for the Bitsplash Date Picker classes that are not vendored in 002_BubblesME/src/Bitsplash/DatePicker: the picker keeps its
+// Stand-in for the Bitsplash Date Picker classes that are not vendored in BubblesME/Bitsplash/DatePicker: the picker keeps its
 // selected dates and raises OnSelectionChanged when they change; the drop-down keeps its label; no calendar is drawn.
 using System;
 using System.Collections.Generic;

@@ -18,7 +18,7 @@ using NodeMember = BubblesPermissions.NodeMember;
 namespace Program.Tests
 {
     /// <summary>
-    /// The app's core (002_BubblesME) through its own code: the entity bag, sync batches, roles, rooms,
+    /// The app's core (BubblesME) through its own code: the entity bag, sync batches, roles, rooms,
     /// estimates, the user record, cookies and endpoint templates.
     /// </summary>
     public class CoreTests : IDisposable

@@ -19,7 +19,7 @@ using static DraraVel.Network.NetUtility;
 namespace Program.Tests
 {
     /// <summary>
-    /// The framework parts (003_DraraVel, 001_DraraVelNetworking) brought up through their context, as a scene does.
+    /// The framework parts (DraraVel, with DraraVel/Networking) brought up through their context, as a scene does.
     /// </summary>
     public class FrameworkTests : IDisposable
     {

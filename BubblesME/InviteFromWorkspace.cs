@@ -157,7 +157,7 @@ public class InviteFromWorkspace : MyMonoBehaviour
             initials.gameObject.SetActive(true);
             initials.color = textColor;
             // An empty first or last name adds no letter.
-            initials.text = (string.IsNullOrEmpty(member.UserNameFirst) ? "" : member.UserNameFirst.Substring(0, 1)) + (string.IsNullOrEmpty(member.UserNameLast) ? "" : member.UserNameLast.Substring(0, 1));
+            initials.text = member.UserNameFirst.FirstLetter() + member.UserNameLast.FirstLetter();
         }
     }
 

@@ -47,4 +47,9 @@ public static class StringExtension
 		}
 		return "";
 	}
+
+	/// <summary>
+	/// The first letter of a name, or "" when the name is empty.
+	/// </summary>
+	public static string FirstLetter(this string name) => string.IsNullOrEmpty(name) ? "" : name.Substring(0, 1);
 }

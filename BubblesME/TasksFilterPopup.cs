@@ -205,7 +205,7 @@ public class TasksFilterPopup : MyMonoBehaviour
                 AssigneeUserImage.enabled = true;
                 AssigneeUserInitials.gameObject.SetActive(true);
                 AssigneeUserInitials.color = selectedMemberIntialsRGBColor;
-                AssigneeUserInitials.text = (string.IsNullOrEmpty(selectedMember.UserNameFirst) ? "" : selectedMember.UserNameFirst.Substring(0, 1)) + (string.IsNullOrEmpty(selectedMember.UserNameLast) ? "" : selectedMember.UserNameLast.Substring(0, 1)); ;
+                AssigneeUserInitials.text = selectedMember.UserNameFirst.FirstLetter() + selectedMember.UserNameLast.FirstLetter(); ;
             }
         }
     }

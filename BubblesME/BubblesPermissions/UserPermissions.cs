@@ -86,7 +86,7 @@ namespace BubblesPermissions
         /// <summary>
         /// Empty when UserNameFirst is null or empty.
         /// </summary>
-        public string GetInitials() => string.IsNullOrEmpty(UserNameFirst) ? "" : UserNameFirst.Substring(0, 1).ToUpper();
+        public string GetInitials() => UserNameFirst.FirstLetter().ToUpper();
 
         /// <summary>
         /// Prefers the "userIcon" copy of the image, then the original. It downloads and caches on

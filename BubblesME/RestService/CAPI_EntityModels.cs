@@ -644,7 +644,7 @@ namespace RestService
         /// </summary>
         public string GetInitials()
         {
-            return string.IsNullOrEmpty(given_name) ? "" : given_name.Substring(0, 1).ToUpper();
+            return given_name.FirstLetter().ToUpper();
         }
     }
     /// <summary>

@@ -55,7 +55,7 @@ namespace TaskTracker
 
                 ImageText.color = Encode.GetTextColor(totalColor);
                 // Takes the first letter of each name; an empty name adds nothing.
-                ImageText.text = (string.IsNullOrEmpty(Node.UserNameFirst) ? "" : Node.UserNameFirst.Substring(0, 1)) + (string.IsNullOrEmpty(Node.UserNameLast) ? "" : Node.UserNameLast.Substring(0, 1));
+                ImageText.text = Node.UserNameFirst.FirstLetter() + Node.UserNameLast.FirstLetter();
             }
             else
             {

@@ -68,7 +68,7 @@ namespace TaskTracker
 				// backgrounds get a contrasting initials colour.
 				Color color = Encode.GetTextColor(param.r + param.g + param.b);
 				// Takes the first letter of each name; an empty first or last name adds nothing.
-				string param2 = (string.IsNullOrEmpty(value.UserNameFirst) ? "" : value.UserNameFirst.Substring(0, 1)) + (string.IsNullOrEmpty(value.UserNameLast) ? "" : value.UserNameLast.Substring(0, 1));
+				string param2 = value.UserNameFirst.FirstLetter() + value.UserNameLast.FirstLetter();
 				aja.SendMessage("SetItemColor", Dropdown.options[i].text, "", param, color, param2);
 			}
 		}

@@ -94,7 +94,7 @@ namespace TaskTracker
                
                 // Takes the first letter of each name; an empty given or family name adds nothing
                 // here.
-                TMP_AssignToInitials.text = (string.IsNullOrEmpty(user.given_name) ? "" : user.given_name.Substring(0, 1)) + (string.IsNullOrEmpty(user.family_name) ? "" : user.family_name.Substring(0, 1));
+                TMP_AssignToInitials.text = user.given_name.FirstLetter() + user.family_name.FirstLetter();
                 Vector3 newColor = ColoredStringHelper.ParseHexToRGB(user.backgroundColor);
                 AssigneeImage.color = new Color(newColor.x, newColor.y, newColor.z);
                 // The sum of the channels ranges from 0 to 3 and picks readable initials over the

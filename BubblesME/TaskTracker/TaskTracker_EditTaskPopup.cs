@@ -407,7 +407,7 @@ namespace TaskTracker
 				initials.gameObject.SetActive(true);
 				initials.color = textColor;
 				// An empty first or last name adds no letter.
-				initials.text = (string.IsNullOrEmpty(value2.UserNameFirst) ? "" : value2.UserNameFirst.Substring(0, 1)) + (string.IsNullOrEmpty(value2.UserNameLast) ? "" : value2.UserNameLast.Substring(0, 1));
+				initials.text = value2.UserNameFirst.FirstLetter() + value2.UserNameLast.FirstLetter();
 			}
 		}
 

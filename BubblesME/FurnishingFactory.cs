@@ -481,31 +481,19 @@ public class FurnishingFactory : BaseFactory
     {
         bool show = aja.ParseParam<bool>(p, 0);
 
-        for (var i = 0; i < FurnishingParent.transform.childCount; i++)
+        foreach (GameObject parent in new[] { FurnishingParent, ScaleableParent })
         {
-            GameObject coChild = FurnishingParent.transform.GetChild(i).gameObject;
-            if (coChild != null)
+            for (var i = 0; i < parent.transform.childCount; i++)
             {
-                if (coChild.TryGetComponent<RestIntegration.NodeSync>(out RestIntegration.NodeSync child))
+                GameObject coChild = parent.transform.GetChild(i).gameObject;
+                if (coChild != null)
                 {
-                    if (child.Node.PrefabName == "Wall" || child.Node.PrefabName == "Window" || child.Node.PrefabName == "Door")
+                    if (coChild.TryGetComponent<RestIntegration.NodeSync>(out RestIntegration.NodeSync child))
                     {
-                        coChild.SetActive(show);
-                    }
-                }
-            }
-        }
-
-        for (var i = 0; i < ScaleableParent.transform.childCount; i++)
-        {
-            GameObject coChild = ScaleableParent.transform.GetChild(i).gameObject;
-            if (coChild != null)
-            {
-                if (coChild.TryGetComponent<RestIntegration.NodeSync>(out RestIntegration.NodeSync child))
-                {
-                    if (child.Node.PrefabName == "Wall" || child.Node.PrefabName == "Window" || child.Node.PrefabName == "Door")
-                    {
-                        coChild.SetActive(show);
+                        if (child.Node.PrefabName == "Wall" || child.Node.PrefabName == "Window" || child.Node.PrefabName == "Door")
+                        {
+                            coChild.SetActive(show);
+                        }
                     }
                 }
             }

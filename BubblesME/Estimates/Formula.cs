@@ -207,12 +207,7 @@ namespace Estimates
 
 								_terms.Add(tempTerm);
 
-								// Later values are left operands, so a - result is computed as (result - a) * -1.
-								if (leftOperand && _operations[_operations.Count - 1] == Operation.Subtraction)
-								{
-									_operations.Add(Operation.Multiplication);
-									_terms.Add(new Term(TermType.Constant, "-1"));
-								}
+								KeepOperandOrder(leftOperand);
 								leftOperand = true;
 							}
 						}
@@ -236,12 +231,7 @@ namespace Estimates
 
 					_terms.Add(tempTerm);
 
-					// Later values are left operands, so a - result is computed as (result - a) * -1.
-					if (leftOperand && _operations[_operations.Count - 1] == Operation.Subtraction)
-					{
-						_operations.Add(Operation.Multiplication);
-						_terms.Add(new Term(TermType.Constant, "-1"));
-					}
+					KeepOperandOrder(leftOperand);
 					leftOperand = true;
 				}
 			}
@@ -366,6 +356,19 @@ namespace Estimates
 		float Divide(float a, float b) => a / b;
 		float Modulus(float a, float b) => a % b;
 		float Power(float a, float b) => UnityEngine.Mathf.Pow(a, b);
+
+		/// <summary>
+		/// Values flushed after the first are left operands, so a - result is computed as
+		/// (result - a) * -1.
+		/// </summary>
+		private void KeepOperandOrder(bool leftOperand)
+		{
+			if (leftOperand && _operations[_operations.Count - 1] == Operation.Subtraction)
+			{
+				_operations.Add(Operation.Multiplication);
+				_terms.Add(new Term(TermType.Constant, "-1"));
+			}
+		}
 
 		private static int Precedence(Operation op)
 		{

@@ -81,10 +81,8 @@ namespace QuavoLio.Wiring
             string runNodeId       = aja.ParseParam<string>(p,        0);
             SimpleWebResult result = await CAPI.GetAssetAssignmentsByAssetId(RestIntegration.UserData.User.id, RestIntegration.UserData.CurrentWorkspaceNode.id, RestIntegration.UserData.CurrentFloorNode.id, runNodeId, BuildData.GetClientInfo);
 
-            if (result.isSuccess)
-                aja.SendMessage("GetRunAssignmentsCompleted", result);
-            else
-                aja.SendMessage("GetRunAssignmentsCompleted", result);
+            // Sent whether or not the request succeeded, with the result.
+            aja.SendMessage("GetRunAssignmentsCompleted", result);
         }
 
         async void DeleteRunAssignment(string filter, object[] p)
@@ -109,10 +107,8 @@ namespace QuavoLio.Wiring
             string eventType       = aja.ParseEventType(filter);
             SimpleWebResult result = await CreateRunTypeAssignment(runTypeId, runNodeId);
 
-            if (result.isSuccess)
-                aja.SendMessage("CreateRunTypeAssignmentCompleted", eventType, result);
-            else
-                aja.SendMessage("CreateRunTypeAssignmentCompleted", eventType, result);
+            // Sent whether or not the request succeeded, with the result.
+            aja.SendMessage("CreateRunTypeAssignmentCompleted", eventType, result);
         }
 
         ///<returns>
@@ -152,10 +148,8 @@ namespace QuavoLio.Wiring
             };
             SimpleWebResult result = await CAPI.PatchRunTypeAssignment(RestIntegration.UserData.User.id, data, BuildData.GetClientInfo);
 
-            if (result.isSuccess)
-                aja.SendMessage("PatchRunTypeAssignmentCompleted", eventType, result);
-            else
-                aja.SendMessage("PatchRunTypeAssignmentCompleted", eventType, result);
+            // Sent whether or not the request succeeded, with the result.
+            aja.SendMessage("PatchRunTypeAssignmentCompleted", eventType, result);
         }
 
         /// <summary>
@@ -175,8 +169,7 @@ namespace QuavoLio.Wiring
 
             // The completion message name is singular, unlike the listener name
             // GetRunTypeAssignmentsByAssetId. Listeners must subscribe to this exact string.
-            if (result.isSuccess) aja.SendMessage("GetRunTypeAssignmentCompleted", eventType, result);
-            else aja.SendMessage("GetRunTypeAssignmentCompleted", eventType, result);
+            aja.SendMessage("GetRunTypeAssignmentCompleted", eventType, result);
         }
 
         /// <summary>

@@ -13,6 +13,6 @@ namespace RestIntegration
         /// This is computed from Type and kept out of the JSON, so it is not sent or stored.
         /// </summary>
         [JsonIgnore]
-        public string NodeDataType => (Type == NodeType.SmartIcon) ? "node--smart_icon" : "node--" + Type.ToString().ToLower();
+        public string NodeDataType => NodeModel.GetNodeTypeData(Type);
     }
 }

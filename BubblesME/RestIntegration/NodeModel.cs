@@ -415,7 +415,7 @@ namespace RestIntegration
         {
             // For example, a Floor node gives "node--floor". SmartIcon gives "node--smart_icon",
             // which GetNodeTypeFromNodeDataType maps back.
-            get { return (Type == NodeType.SmartIcon) ? "node--smart_icon" : "node--" + Type.ToString().ToLower(); }
+            get { return GetNodeTypeData(Type); }
         }
         /// <summary>
         /// The image entity reference

@@ -244,7 +244,7 @@ namespace Program.Tests
             // floor plan, framed around the origin by their ends (8 m by 6 m, and a buffer), its image uploaded.
             // (The capture's own image may be uploaded as a plan too, if the burn-in's plan isn't listed yet when the floor looks.)
             var plans = $"/workspaces/{workspace}/floors/{floor.UuId}/floor-plans";
-            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Length > 0 && m_App.Requests("POST", plans).Any(r => ((string)r["body"]).Contains("Scanned Floor Plan")));
+            Host.Run(() => m_App.Requests("POST", $"/workspaces/{workspace}/batch").Any(r => ((string)r["body"]).Contains("\"Dynamic-Asset\"")) && m_App.Requests("POST", plans).Any(r => ((string)r["body"]).Contains("Scanned Floor Plan")));
             var batch = string.Join("\n", m_App.Requests("POST", $"/workspaces/{workspace}/batch").Select(r => (string)r["body"]));
             Assert.Equal(2, batch.Split("\"prefabName\": \"Wall\"").Length - 1);
             Assert.Contains("\"Dynamic-Asset\"", batch);

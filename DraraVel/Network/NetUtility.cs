@@ -732,11 +732,28 @@ namespace DraraVel.Network
                 }
                 using (var memStream = new MemoryStream())
                 {
-                    var binForm = new BinaryFormatter();
+                    var binForm = new BinaryFormatter { Binder = new PacketTypeBinder() };
                     memStream.Write(byteArray, 0, byteArray.Length);
                     memStream.Seek(0, SeekOrigin.Begin);
 
                     return (T)binForm.Deserialize(memStream);
+                }
+            }
+
+            /// <summary>
+            /// Bytes from a peer name the types they hold: only the runtime's own types and this
+            /// program's are made, so a packet can build no other object graph.
+            /// </summary>
+            private sealed class PacketTypeBinder : SerializationBinder
+            {
+                public override Type BindToType(string assemblyName, string typeName)
+                {
+                    Type type = Type.GetType(typeName + ", " + assemblyName);
+                    if (type == null || typeof(Delegate).IsAssignableFrom(type) || (type.Assembly != typeof(object).Assembly && type.Assembly != typeof(PacketSerializer).Assembly))
+                    {
+                        throw new SerializationException("A packet may not hold a " + typeName);
+                    }
+                    return type;
                 }
             }
 

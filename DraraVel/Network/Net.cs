@@ -42,7 +42,7 @@ namespace DraraVel.Network
             if (Server != null)
                 return false;
 
-            Server = new NetServer(serverInitCallback, dataCallback, port, concurrentConnectionMax);
+            Server = new NetServer(serverInitCallback, dataCallback, port, concurrentConnectionMax, password);
             Server.OnClientConnect = playerConnectCallback;
             Server.OnClientDisConnect = disconnectCallback;
 
@@ -91,7 +91,7 @@ namespace DraraVel.Network
         {
             try
             {
-                ClientController.Clients[ClientController.Clients.FindIndex(x => x.Id == clientID)].Shutdown();
+                lock (ClientController.Clients) ClientController.Clients[ClientController.Clients.FindIndex(x => x.Id == clientID)].Shutdown();
                 ClientController.RemoveClient(clientID);
             }
             catch (Exception ex)
@@ -189,6 +189,7 @@ namespace DraraVel.Network
             {
                 if (ID == Guid.Empty)
                 {
+                    lock (Net.ClientController.Clients)
                     foreach (ClientComm ct in Net.ClientController.Clients)
                     {
 						if (ct != null) ct.SendData(data);
@@ -196,6 +197,7 @@ namespace DraraVel.Network
                 }
                 else
                 {
+                    lock (Net.ClientController.Clients)
                     {
                         // Find the Client
                         // send the packet to Connector state object
@@ -211,6 +213,7 @@ namespace DraraVel.Network
                     ps.Serialize(data);
                     if (ID == Guid.Empty)
                     {
+                        lock (Net.ClientController.Clients)
                         foreach (ClientComm ct in Net.ClientController.Clients)
                         {
                             ct?.SendData(ps.ByteArray);
@@ -218,6 +221,7 @@ namespace DraraVel.Network
                     }
                     else
                     {
+                        lock (Net.ClientController.Clients)
                         {
                             // Find the Client
                             // send the packet to Connector state object
@@ -233,13 +237,13 @@ namespace DraraVel.Network
         {
             public static List<ClientComm> Clients = new List<ClientComm>();
 
-            public static Dictionary<Guid, DateTime> ClientsLastPing = new Dictionary<Guid, DateTime>();
+            public static System.Collections.Concurrent.ConcurrentDictionary<Guid, DateTime> ClientsLastPing = new System.Collections.Concurrent.ConcurrentDictionary<Guid, DateTime>();
 
 
             public static ClientComm AddClient(Socket socket, NetComm netCom)
             {
                 ClientComm cc = new ClientComm(socket, Net.Instance.GenerateNetworkID(), netCom);
-                ClientController.Clients.Add(cc);
+                lock (ClientController.Clients) ClientController.Clients.Add(cc);
                 ClientsLastPing[cc.Id] = DateTime.Now;
                 return cc;
             }
@@ -248,6 +252,7 @@ namespace DraraVel.Network
             {
                 try
                 {
+                    lock (ClientController.Clients)
                     if (ClientController.Clients.Count > 0)
                     {
                         var ix = ClientController.Clients.FindIndex(x => x.Id == id);
@@ -266,6 +271,7 @@ namespace DraraVel.Network
             public static void ShutDown()
             {
                 int c = 0;
+                lock (ClientController.Clients)
                 while(ClientController.Clients.Count > 0)
                 {
                     ClientController.Clients[c].Shutdown();
@@ -336,6 +342,7 @@ namespace DraraVel.Network
         {
 
             private bool m_ShuttingDown;
+            private bool m_PasswordChecked;
             private byte[] m_buffer;
             private Socket m_receiveSocket;
             private ClientComm m_OwnerClient;
@@ -437,7 +444,17 @@ namespace DraraVel.Network
 						}
 
 						ClientController.ClientsLastPing[m_OwnerClient.Id] = DateTime.Now;
-						if( m_NetComm?.OnDataReceived != null) m_NetComm.OnDataReceived("", m_OwnerClient.Id, pbuffer);
+						if (m_NetComm is NetServer server && !string.IsNullOrEmpty(server.Password) && !m_PasswordChecked)
+						{
+							// A client's first packet is its password; a wrong one closes the connection.
+							if (new NetUtility.PacketSerializer(pbuffer).DeserializeString() != server.Password)
+							{
+								Disconnect();
+								return;
+							}
+							m_PasswordChecked = true;
+						}
+						else if( m_NetComm?.OnDataReceived != null) m_NetComm.OnDataReceived("", m_OwnerClient.Id, pbuffer);
 
 						StartReceiving();
 					}
@@ -644,6 +661,14 @@ namespace DraraVel.Network
                 Thread.Sleep(250);
 				if (m_NetComm?.OnConnectedToServer != null) m_NetComm.OnConnectedToServer(string.Empty, 0, string.Empty, 0);
 				m_Client = ClientController.AddClient(m_ConnectingSocket, m_NetComm);
+				if (!string.IsNullOrEmpty(m_Password))
+				{
+					using (NetUtility.PacketSerializer ps = new NetUtility.PacketSerializer())
+					{
+						ps.Serialize(m_Password);
+						m_Client.SendData(ps.GetSizedByteArray());
+					}
+				}
             }
 
             internal void ShutDown()
@@ -796,8 +821,14 @@ namespace DraraVel.Network
         {
             protected Listener m_listener;
 
-			public NetServer(ODD_EventManager.ManagedEventDelegate onServerInitialized, ODD_EventManager.ManagedEventDelegate onDataReceived,int port = 25000,int connectionBacklog = 10)
+			/// <summary>
+			/// Set, each client's first packet must be this password before its data is taken.
+			/// </summary>
+			public string Password;
+
+			public NetServer(ODD_EventManager.ManagedEventDelegate onServerInitialized, ODD_EventManager.ManagedEventDelegate onDataReceived,int port = 25000,int connectionBacklog = 10, string password = "")
             {
+                Password = password;
                 OnDataReceived = onDataReceived;
 				OnServerInitialized = onServerInitialized; 
 

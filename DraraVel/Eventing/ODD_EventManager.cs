@@ -808,7 +808,7 @@ namespace DraraVel.Eventing
                 if(BroadcastQueue.Count > 0)
                 {
                     // Handle all the event delegates.
-                    for(int i = 0; i < BroadcastQueue.Count; i++)
+                    for(int i = BroadcastQueue.Count; i > 0; i--)
                     {
                         ManagedEvent e = BroadcastQueue.Dequeue();
                         
@@ -854,7 +854,8 @@ namespace DraraVel.Eventing
                     break;
                 }
                 
-                Thread.Sleep(3);
+                // The pump rests only once it has caught up, so a burst doesn't back up the queue.
+                if(BroadcastPumpQueue.Count == 0) Thread.Sleep(3);
                 
                 ManagedEvent e = null;
                 

@@ -61,6 +61,15 @@ namespace Program.Tests
             while (got.Count < 2 && DateTime.Now < deadline) { Thread.Sleep(5); ODD_EventManager.DispatchEvents(); }
             Assert.Equal(new[] { "Moved:wall:=2", "Resized:wall:=2" }, got.OrderBy(x => x));
 
+            // Events waiting together are all dispatched in one frame.
+            got.Clear();
+            for (int i = 0; i < 4; i++) events.BroadcastEvent("Moved", "wall", "", i);
+            var waiting = (System.Collections.ICollection)typeof(ODD_EventManager).GetField("BroadcastQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            deadline = DateTime.Now.AddSeconds(5);
+            while (waiting.Count < 4 && DateTime.Now < deadline) Thread.Sleep(5);
+            ODD_EventManager.DispatchEvents();
+            Assert.Equal(4, got.Count);
+
             events.UnSubscribeFromEvent(h, "Ping");
             got.Clear();
             events.BroadcastEventImmediate("Ping", 4);
@@ -220,9 +229,13 @@ namespace Program.Tests
             typed.SerializeWithTypeIndex(id);
             Assert.Equal(new object[] { 7, "door", id }, new PacketSerializer(typed.GetBytes()).DeserializeToParameterArray());
 
-            var hash = PacketSerializer.DeSerializeKeyValueHash(PacketSerializer.SerializeKeyValueHash(new[] { "name", "height" }, new object[] { "Room", 2.4 }));
+            var hash = PacketSerializer.DeSerializeKeyValueHash(PacketSerializer.SerializeKeyValueHash(new[] { "name", "height", "path" }, new object[] { "Room", 2.4, new List<string> { "a", "b" } }));
             Assert.Equal("Room", hash["name"]);
             Assert.Equal(2.4, hash["height"]);
+            Assert.Equal(new List<string> { "a", "b" }, hash["path"]);
+            // A value of a type that is neither the runtime's own nor the program's is not made from a peer's bytes.
+            var link = PacketSerializer.SerializeKeyValueHash(new[] { "link" }, new object[] { new Uri("http://example.com/") });
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => PacketSerializer.DeSerializeKeyValueHash(link));
         }
 
         [Fact]
@@ -232,8 +245,8 @@ namespace Program.Tests
             int port = 35000 + new System.Random().Next(1000, 9000);
             byte[] received = null;
             bool serverUp = false, connected = false;
-            Assert.True(net.InitializeServer((s, p) => serverUp = true, (f, p) => { }, (f, p) => { }, (f, p) => { }, 4, port));
-            Assert.True(net.InitializeClient((f, p) => connected = true, (f, p) => received = (byte[])p[1], (f, p) => { }, (f, p) => { }, "", "127.0.0.1", port));
+            Assert.True(net.InitializeServer((s, p) => serverUp = true, (f, p) => { }, (f, p) => { }, (f, p) => { }, 4, port, "secret"));
+            Assert.True(net.InitializeClient((f, p) => connected = true, (f, p) => received = (byte[])p[1], (f, p) => { }, (f, p) => { }, "", "127.0.0.1", port, "secret"));
             var deadline = DateTime.Now.AddSeconds(5);
             while (!(serverUp && connected) && DateTime.Now < deadline) Thread.Sleep(5);
             Assert.True(serverUp && connected);
@@ -245,6 +258,11 @@ namespace Program.Tests
             deadline = DateTime.Now.AddSeconds(5);
             while (received == null && DateTime.Now < deadline) Thread.Sleep(5);
             Assert.Equal("hello", new PacketSerializer(received).DeserializeString());
+
+            // A client with the wrong password is closed by the server.
+            bool refused = false;
+            Assert.True(net.InitializeClient((f, p) => { }, (f, p) => { }, (f, p) => refused = true, (f, p) => { }, "", "127.0.0.1", port, "wrong"));
+            Host.Run(() => refused);
             net.ShutDown();
         }
 

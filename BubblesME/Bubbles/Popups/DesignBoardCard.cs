@@ -157,8 +157,9 @@ namespace Bubbles.Popups
 
             if (Node.UuId == (string)p[0])
             {
-                // Destroy is deferred, so this card still counts in the room subtotal until the
-                // end of the frame.
+                // Taken out of the room's list, so the room subtotal and floor total no longer
+                // count it.
+                if (Room != null) Room.Cards.Remove(this);
                 Destroy(gameObject);
 
                 InfoCard.gameObject.SetActive(false);

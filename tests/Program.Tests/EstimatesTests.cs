@@ -181,6 +181,30 @@ namespace Program.Tests
             Host.Run(() => File.Exists(pdf));
             System.Environment.SetEnvironmentVariable("PROGRAM_SAVE_FOLDER", null);
             Assert.Contains($"(Design board: {floor.Title})", File.ReadAllText(pdf));
+            board.OnClose();
+            Host.Run(() => board == null);
+
+            // A bubble priced in its popup and one with no price entered (kept as -1): the total is the one price.
+            NodeModel Place(float x) => BubbleFactory.Instance.Create((GameObject)null, new Point3(x, 0, 1), Quaternion.identity, Vector3.one).GetComponent<BubbleMarker>().Node;
+            var priced = Place(1);
+            Place(2).Cost = -1;
+            var icon = Object.FindObjectsOfType<BaseBubbleNodeController>().Single(c => c.NodeSyncComponent?.Node == priced);
+            icon.EditMarker();
+            var bubble = Popup<PopupCreateBubble>();
+            Type(bubble, "InputBudgetPrice", "120");
+            bubble.SetBudget();
+            bubble.Exit();
+            Host.Run(() => bubble == null);
+            Object.FindObjectOfType<Bubbles_ME_UI.UIManager>().Popup_DesignBoard();
+            board = Popup<DesignBoard>();
+            var total = board.GetComponentInChildren<DesignBoardTotalCosts>().transform.Find("TotalPrice").GetComponent<TMP_Text>();
+            Assert.Equal(120f.ToString("C2"), total.text);
+            // The priced bubble deleted from its popup: its price leaves the total.
+            icon.EditMarker();
+            Popup<PopupCreateBubble>().ShowPopup_DeleteBubble();
+            Popup<DeleteNode>().OnClickDeleteNode();
+            Host.Run(() => total.text == 0f.ToString("C2"));
+            board.OnClose();
         }
 
         /// <summary>Removes a test's product from the server and the app, so the class's other tests see only their own.</summary>

@@ -95,7 +95,7 @@ namespace Bubbles.Popups
 
                 infoTile.Init(node.Title, cost);
 
-                total += cost;
+                total += cost == -1 ? 0 : cost;
 
                 Cards.Add(card);
                 CardInfoTiles.Add(infoTile);
@@ -168,15 +168,15 @@ namespace Bubbles.Popups
         }
 
         /// <summary>
-        /// Sums costs of all cards still in the list, including negative costs that display as "No
-        /// Price Entered".
+        /// Sums costs of all cards still in the list; a cost of -1 ("No Price Entered") counts as 0,
+        /// as its row shows.
         /// </summary>
         public float CalculateSubtotal()
         {
             float cost = 0;
             foreach(DesignBoardCard card in Cards)
             {
-                cost += card.Node.Cost;
+                cost += card.Node.Cost == -1 ? 0 : card.Node.Cost;
             }
 
             return cost;

@@ -35,7 +35,7 @@ namespace Capi
             t.Map("PATCH - CAPIUpdateProduct", "PATCH", "/products/{{ProductID}}", c => Update(c, "products", c.R("ProductID")));
             t.Map("DELETE - CAPIArchiveProduct", "DELETE", "/products/{{ProductID}}/archive", c => Archive(c, "products", c.R("ProductID")));
             t.Map("DELETE - CAPIDeleteProduct", "DELETE", "/products/{{ProductID}}", c => Remove(c, "products", c.R("ProductID")));
-            t.Map("POST - CAPIAddProductToFavorite", "POST", "/products/{{ProductID}}/favorite", c => Favorite(c, null));
+            t.Map("POST - CAPIAddProductToFavorite", "POST", "/products/{{ProductID}}/favorite", c => Favorite(c, true));
             t.Map("PATCH - CAPIUnfavoriteProduct", "PATCH", "/products/{{ProductID}}/favorite", c => Favorite(c, false));
             t.Map("GET - CAPIGetProductCategoryByNodeId", "GET", "/product-categories" + node, c => Wrapped(c, "productCategories", "Categories", r => OnNode(c, r) && !Archived(r)));
             t.Map("POST - CAPICreateProductCategory", "POST", "/product-categories", c => Add(c, "productCategories"));
@@ -186,14 +186,13 @@ namespace Capi
             return Json(new JsonObject { ["products"] = list });
         }
 
-        /// <summary>The client sends the same call to favorite and to unfavorite, so a POST turns the favorite over; the PATCH removes it.</summary>
-        static Reply Favorite(Ctx c, bool? set)
+        /// <summary>The POST makes the product a favorite on the node; the PATCH removes it.</summary>
+        static Reply Favorite(Ctx c, bool favorite)
         {
             string productId = c.R("ProductID");
             if (!c.S.Rec("products").ContainsKey(productId)) return NotFound("products", productId);
             var favorites = c.S.Rec("productFavorites");
             var existing = favorites.Values.FirstOrDefault(f => Store.Str(f, "productId") == productId && Store.Str(f, "nodeId") == c.B("nodeId") && Store.Str(f, "userId") == c.User.Id);
-            bool favorite = set ?? existing == null;
             if (existing != null && !favorite) favorites.Remove(Store.Str(existing, "id"));
             if (existing == null && favorite)
             {

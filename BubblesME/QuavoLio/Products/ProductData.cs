@@ -393,14 +393,14 @@ namespace QuavoLio.Products
           return wrap.isSuccess;
        }
        /// <summary>
-       /// Calls AddProductToFavorite with the same arguments as AddProductToFavorite above.
+       /// Calls UnfavoriteProduct with the same arguments as AddProductToFavorite above.
        /// </summary>
        public static async Task<bool> UnfavoriteFavorite(string productId)
        {
           var nodeData = GetProductFavoriteNodeData();
           string nodeId = nodeData.Item1;
           string nodeTypeId = nodeData.Item2;
-          var wrap = await RestService.CAPI.AddProductToFavorite(UserData.User.id, productId, nodeId, nodeTypeId, BuildData.GetClientInfo);
+          var wrap = await RestService.CAPI.UnfavoriteProduct(UserData.User.id, productId, nodeId, nodeTypeId, BuildData.GetClientInfo);
           return wrap.isSuccess;
        }
     }

@@ -301,6 +301,13 @@ namespace Program.Tests
         {
             Floor();
             var chair = NewProduct("Chair");
+            // Two categories, each with a subcategory that holds a product.
+            var token = Cookie(m_App.Requests("GET", "/users/" + UserData.User.id).Last()).Substring("accessToken=".Length);
+            string Category(string name, string parent) => (string)m_App.Post("/product-categories", $"{{\"nodeId\":\"{UserData.CurrentWorkspaceNode.id}\",\"nodeTypeId\":\"{RoleData.GetNodeTypeIdByName("Workspace")}\",\"name\":\"{name}\",\"parentProductCategoryId\":\"{parent}\"}}", token)["id"];
+            var categories = new[] { Category("Lights", ""), Category("Seating", "") };
+            var subcategories = new[] { Category("Pendants", categories[0]), Category("Stools", categories[1]) };
+            var products = new[] { NewProduct("Pendant"), NewProduct("Stool") };
+            for (int i = 0; i < 2; i++) m_App.Patch("/products/" + products[i], $"{{\"productCategoryId\":\"{subcategories[i]}\"}}", token);
             BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
             var explorer = Popup<ProductExplorer>();
             explorer.OnOpenProductFavorites();
@@ -318,8 +325,23 @@ namespace Program.Tests
             row.OnEditFavorite();
             Host.Run(() => star.interactable);
             Assert.False(Favourite(chair));
+
+            // Lights and its subcategory, then Seating: Seating's product is listed, under all its subcategories.
+            var category = Field<TMP_Dropdown>(favourites, "filterCategoryDropdown");
+            var subcategory = Field<TMP_Dropdown>(favourites, "filterSubCategoryDropdown");
+            string[] Listed() => favourites.GetComponentsInChildren<ProductItem>().Select(r => Field<TMP_Text>(r, "ModelName").text).ToArray();
+            category.value = category.options.FindIndex(o => o.text == "Lights");
+            subcategory.value = subcategory.options.FindIndex(o => o.text == "Pendants");
+            Host.Run(() => Listed().SequenceEqual(new[] { "Pendant" }));
+            category.value = category.options.FindIndex(o => o.text == "Seating");
+            Host.Run(() => Listed().SequenceEqual(new[] { "Stool" }) && subcategory.options[subcategory.value].text == "All");
             favourites.OnClose();
             explorer.OnClose();
+            Host.Run(() => favourites == null);
+            foreach (var product in products) RemoveProduct(product);
+            foreach (var id in categories.Concat(subcategories)) m_App.Delete("/product-categories/" + id, token);
+            var fetch = ProductData.UpdateProductCategories();
+            Host.Run(() => fetch.IsCompleted);
         }
 
         [Fact]

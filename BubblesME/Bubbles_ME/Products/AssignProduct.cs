@@ -327,11 +327,11 @@ namespace Bubbles_ME.Products
                 return;
             }
 
-            // Apply search and remaining filters then create and populate the list of products
-            List<ProductModel> currFilteredProducts = filterProducts(products);
-        
             // Update the UI Dropdowns with new options and current options as available from the products
             UpdateDropdowns(products);
+        
+            // Apply search and remaining filters then create and populate the list of products
+            List<ProductModel> currFilteredProducts = filterProducts(products);
 
             // Start the products list at child index 0. We increment the index as we go adding the products
             int index = 0;

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using System.Linq;
 using FendaTo.Framework;
 
 namespace Bubbles_ME.Wiring
@@ -22,9 +23,10 @@ namespace Bubbles_ME.Wiring
         {
             DropdownCaptionImage.SetActive(ShowOptionImage);
 
-            List<RunType> runTypes = WiringData.GetAllRunTypes();
-            // Row i+1 matches run type i because the first child of Content is skipped; this
-            // assumes the rows follow the unsorted order from GetAllRunTypes.
+            // In the dropdown's order: sorted by name, with the default type first.
+            List<RunType> runTypes = WiringData.GetAllRunTypes().OrderBy(runType => runType.name).ToList();
+            runTypes.Insert(0, WiringData.DefaultRunType);
+            // Row i+1 matches run type i because the first child of Content is skipped.
             for (int i = 0; i < runTypes.Count; ++i)
             {
                 if (Content.childCount > 1)

@@ -37,6 +37,9 @@ public class BubbleMarker_Target : MonoBehaviour {
 		// redo the snap each physics step.
 		if (other.gameObject.tag == "Wall" &&  Other != other.gameObject)
 		{
+			// The wall left behind gets its default material back before the new one is lit.
+			if (Other != null)
+				Other.GetComponent<MeshRenderer>().sharedMaterial = WallDefault;
 			Other = other.gameObject;
 			Transform T = transform;
 			T.rotation = other.transform.rotation;
@@ -76,8 +79,8 @@ public class BubbleMarker_Target : MonoBehaviour {
 		if(TriggerStay) return;
 		if(other.gameObject.tag =="Wall")
 		{
-			// Other can be null if the marker left a wall it never snapped to.
-			Other.GetComponent<MeshRenderer>().sharedMaterial = WallDefault;
+			// The wall being left is restored; Other is already null after leaving a second wall.
+			other.GetComponent<MeshRenderer>().sharedMaterial = WallDefault;
 			MyParent.position = new Vector3(MyParent.position.x, Y, MyParent.position.z);
 			transform.localRotation = Quaternion.Euler(90,0,0);
 			Mounts.transform.localRotation = Quaternion.Euler(0,0,0);

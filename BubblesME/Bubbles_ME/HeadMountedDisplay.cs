@@ -514,12 +514,15 @@ namespace Bubbles_ME
                     Messenger.SendMessage("ME_SELECTED_OBJECT_ROTATE");
 
                     // The camera's local rotation is reset so the next entry starts looking
-                    // straight ahead.
-                    currentVRCam.VRCamera.transform.localRotation = Quaternion.identity;
-                    currentVRCam.ARSession.enabled = false;
-                    currentVRCam.VRCamera.enabled = false;
-                    currentVRCam.GyroPose.enabled = false;
-                    currentVRCam.ARManager.enabled = false;
+                    // straight ahead. A figure without a VRCam has no camera to turn off.
+                    if (currentVRCam != null)
+                    {
+                        currentVRCam.VRCamera.transform.localRotation = Quaternion.identity;
+                        currentVRCam.ARSession.enabled = false;
+                        currentVRCam.VRCamera.enabled = false;
+                        currentVRCam.GyroPose.enabled = false;
+                        currentVRCam.ARManager.enabled = false;
+                    }
                 }
 
                 OtherCameraButtons.SetActive(true);

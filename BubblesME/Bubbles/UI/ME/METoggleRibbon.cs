@@ -202,9 +202,8 @@ namespace Bubbles.UI.ME
             // Handle global behaviours
             if (AssociatedRibbon != null)
             {
-                // Needs a sub-ribbon prefab; with scaling on and no prefab, AssociatedSubRibbon is
-                // null here.
-                if(AssociatedRibbon.ScaleToolbarButtons) // For toolbar ribbons
+                // Only a button with a sub-ribbon prefab has a sub-ribbon to scale.
+                if(AssociatedRibbon.ScaleToolbarButtons && AssociatedSubRibbon != null) // For toolbar ribbons
                 {
                     AssociatedSubRibbon.transform.localScale = new Vector3(AssociatedRibbon.ToolbarButtonParentScale, AssociatedRibbon.ToolbarButtonParentScale, 1);
                     AssociatedSubRibbon.GetComponent<MEPanelSubRibbon>().HorizontalGroup.spacing = AssociatedRibbon.ToolbarButtonContentSpacing;

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace RestIntegration
 {
     /// <summary>
-    /// A simple Point class that can store its own unique hash for comparisons, since Vector3 and Quaternion structs cannot override hash codes.
+    /// A simple Point class that overrides its own hash and equality for comparisons, since Vector3 and Quaternion structs cannot override hash codes.
     /// Used mostly for Dictionary keys.
     /// </summary>
     [System.Serializable]
@@ -134,22 +134,13 @@ namespace RestIntegration
         }
 
         /// <summary>
-        /// The hash uses the exact rounded floats, while Equals allows tolerance. Two points within
-        /// tolerance but rounded differently can be equal yet hash differently, which matters for
-        /// Dictionary keys.
+        /// Equals allows tolerance, so two equal points can hold different rounded floats, and no
+        /// coordinate can go into the hash without splitting them. Every point hashes alike and
+        /// Equals tells Dictionary keys apart.
         /// </summary>
         public override int GetHashCode()
         {
-            unchecked // Overflow is fine, just wrap
-            {
-                var code = 13;
-
-                code = (code * 7) + xData.data.GetHashCode();
-                code = (code * 7) + yData.data.GetHashCode();
-                code = (code * 7) + zData.data.GetHashCode();
-
-                return code;
-            }
+            return 13;
         }
     }
 }

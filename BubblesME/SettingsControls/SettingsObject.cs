@@ -369,8 +369,10 @@ namespace SettingsControls
             {
                 if (SettingSymbolIdentifier == SettingSymbol.Feet)
                 {
-                    SliderObject.SetValueWithoutNotify(MathUtils.MetersToFeet(Value));
+                    // MaxValue is raised before the value is set, so the value in feet is not
+                    // clamped to the smaller maximum in metres.
                     MaxValue = MathUtils.MetersToFeet(MaxValue);
+                    SliderObject.SetValueWithoutNotify(MathUtils.MetersToFeet(Value));
                     MinValue = 1;
                 }
             }

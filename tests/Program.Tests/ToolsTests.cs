@@ -584,6 +584,7 @@ namespace Program.Tests
             panel.OnSetUseMeters(toggle);
             Assert.False(BaseSettings.SettingsUseMeters);
             Assert.Equal(100f, slider.MaxValue, 1);
+            Assert.Equal(50f, slider.Value, 1);
         }
 
         [Fact]

@@ -206,7 +206,13 @@ namespace Estimates
             {
                 foreach (var node in BaseNodeWalls)
                 {
-                    node.Value.SetObjectProperty<string>("Settings", resultData, true);
+                    // Each wall's own settings take the option, so its values in the other
+                    // categories are kept.
+                    var wallAttributes = Newtonsoft.Json.JsonConvert.DeserializeObject<EstimateAttributes>(node.Value.GetObjectProperty<string>("Settings", ""));
+                    if (wallAttributes == null || wallAttributes.estimate_config == null)
+                        wallAttributes = new EstimateAttributes() { estimate_config = new Dictionary<string, string>() };
+                    wallAttributes.estimate_config[CategoryId] = val;
+                    node.Value.SetObjectProperty<string>("Settings", Newtonsoft.Json.JsonConvert.SerializeObject(wallAttributes), true);
                     if (node.Value.NodeSyncComponent != null)
                     {
                         node.Value.NodeSyncComponent.UpdateNodeData();

@@ -576,18 +576,21 @@ namespace Program.Tests
         {
             Floor();
             var walls = BaseNodeController.BaseNodes.Where(n => n.TemplateName == "Wall").Take(2).ToArray();
-            // Each wall alone gets its lumber (a tap on the floor clears the selection), then both together ("Multiple").
-            foreach (var (wall, lumber) in new[] { (walls[0], "2x4"), (walls[1], "2x6"), (walls[0], "2x8") })
+            // Each wall alone gets its lumber and drywall (a tap on the floor clears the selection), then both together ("Multiple") their lumber.
+            foreach (var (wall, category, option) in new[] { (walls[0], "Lumber", "2x4"), (walls[1], "Lumber", "2x6"), (walls[0], "Drywall", "1/2 in"), (walls[1], "Drywall", "5/8 in"), (walls[0], "Lumber", "2x8") })
             {
                 BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(Vector3.up * 10, Vector3.down), Vector3.zero, false, Quaternion.identity, null);
                 ToolsTests.Touch(wall);
-                if (lumber == "2x8") ToolsTests.Touch(walls[1]);
+                if (option == "2x8") ToolsTests.Touch(walls[1]);
                 BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "Properties", "AllowInput", wall);
-                PickOption("Lumber", lumber);
+                PickOption(category, option);
                 Popup<Properties.Properties>().OnClose();
                 Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);
             }
             Assert.All(walls, w => Assert.Contains(EstimateData.GetOptionId(EstimateData.eEstimateOption._2x8), w.GetObjectProperty("Settings", "")));
+            // Each keeps its own drywall.
+            Assert.Contains("222c06a7-125c-5ec0-aed6-c42bb885d4e8", walls[0].GetObjectProperty("Settings", ""));
+            Assert.Contains("c61d72bb-d34d-5567-b688-e9153b2d69c9", walls[1].GetObjectProperty("Settings", ""));
         }
     }
 }

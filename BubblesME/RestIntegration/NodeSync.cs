@@ -449,9 +449,14 @@ namespace RestIntegration
 
         public void RevertToArchiveNode(NodeModel archiveNode)
         {
-            // Only the reference on this component changes. UserData and the transform are left
-            // alone.
+            // The snapshot replaces the stored record, the transform takes its values back and
+            // the restored node is sent.
             Node = archiveNode;
+            UserData.ReplaceLocalNode(Node);
+            if (Node.Position != null) transform.localPosition = Node.Position.ToVector3();
+            if (Node.Rotation != null) transform.localRotation = Node.Rotation.ToQuaternion();
+            if (Node.Scale != null) transform.localScale = Node.Scale.ToVector3();
+            UpdateNodeData();
         }
 
 

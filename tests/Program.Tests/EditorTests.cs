@@ -402,6 +402,7 @@ namespace Program.Tests
             Assert.Equal(2.5f, wall.NodeSync.transform.position.x, 1);
             Assert.Equal(wall.UuId, wall.GetEndPole().ConnectedWallsandPoles.Keys.Single());
             var pole = wall.GetEndPole().NodeSync.transform;
+            NodeSync.ArchiveNode(wall.GetEndPole());
 
             // The end pole's marker dragged from where it stands to (4, 0, 5), as the touch manager records the drag, and let go.
             var touch = TouchManager.Instance;
@@ -417,6 +418,11 @@ namespace Program.Tests
             }
             Assert.Equal(5f, wall.NodeSync.transform.localScale.z, 1);
 
+            // The snapshot undo (no caller in the app) puts the pole and its stored record back.
+            NodeSync.ArchiveNode(wall.GetEndPole());
+            NodeSync.Undo((short)1);
+            Assert.Equal(1f, pole.position.z, 1);
+            Assert.Equal(1f, wall.GetEndPole().Position.z, 1);
             // The undo (no caller in the app).
             NodeSync.Undo();
             Assert.Equal(1f, pole.position.z, 1);

@@ -20,8 +20,8 @@ namespace DraraVel.Eventing
         static int cachePointer = 0;
         /// <summary>
         /// Fixed pool of reusable events. GetNextEventFromCache hands them out round-robin and
-        /// wraps at eventCacheCount, so with more than 4000 events in flight a slot is handed out
-        /// again while still queued.
+        /// wraps at eventCacheCount; with more than 4000 events in flight, a slot still queued is
+        /// passed over for a new event.
         /// </summary>
         static ManagedEvent[] eventCache = new ManagedEvent[4000];
 
@@ -678,12 +678,15 @@ namespace DraraVel.Eventing
         #region Internal Methods
         /// <summary>
         /// Not locked on the single-name path, so broadcasts from several threads can race on
-        /// cachePointer. inUse is set but never checked, so a slot is reused even while still in
-        /// use.
+        /// cachePointer.
         /// </summary>
         private ManagedEvent GetNextEventFromCache()
         {
             ManagedEvent Result = eventCache[cachePointer++];
+
+            // A slot still waiting in a queue is not handed out again; a new event stands in for it.
+            if(Result != null && Result.inUse)
+                Result = new ManagedEvent();
 
             if(Result != null)
             {
@@ -854,8 +857,7 @@ namespace DraraVel.Eventing
                     break;
                 }
                 
-                // The pump rests only once it has caught up, so a burst doesn't back up the queue.
-                if(BroadcastPumpQueue.Count == 0) Thread.Sleep(3);
+                Thread.Sleep(3);
                 
                 ManagedEvent e = null;
                 
@@ -876,6 +878,11 @@ namespace DraraVel.Eventing
                     {
                         BroadcastQueue.Enqueue(e);
                     }
+                }
+                else
+                {
+                    // An event that no one listens for goes back to the pool at once.
+                    e?.Recycle();
                 }
             }
         }

@@ -574,7 +574,8 @@ namespace Program.Tests
         [Fact]
         public void TwoWallsWithDifferentLumberSelectedTogetherBothTakeTheOptionPicked()
         {
-            Floor();
+            // A floor of its own, as the walls keep the drywall each is given.
+            Captured(m_App, "Two walls");
             var walls = BaseNodeController.BaseNodes.Where(n => n.TemplateName == "Wall").Take(2).ToArray();
             // Each wall alone gets its lumber and drywall (a tap on the floor clears the selection), then both together ("Multiple") their lumber.
             foreach (var (wall, category, option) in new[] { (walls[0], "Lumber", "2x4"), (walls[1], "Lumber", "2x6"), (walls[0], "Drywall", "1/2 in"), (walls[1], "Drywall", "5/8 in"), (walls[0], "Lumber", "2x8") })

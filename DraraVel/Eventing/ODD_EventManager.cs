@@ -26,7 +26,8 @@ namespace DraraVel.Eventing
         static ManagedEvent[] eventCache = new ManagedEvent[4000];
 
         /// <summary>
-        /// Three locks: pumpLock guards BroadcastPumpQueue, dispatchLock guards BroadcastQueue.
+        /// Three locks: pumpLock guards BroadcastPumpQueue, the cache pointer and EventHandlers,
+        /// dispatchLock guards BroadcastQueue.
         /// Broadcasters, the pump thread and Update each take only the lock for the queue they
         /// touch.
         /// </summary>
@@ -353,6 +354,10 @@ namespace DraraVel.Eventing
             {
                 A?.Invoke();
             }
+
+            // Wrappers of equal actions are equal, so unsubscribing the action finds its wrapper.
+            public override bool Equals(object o) => o is DelegateActionWrapper w && Equals(w.A, A);
+            public override int GetHashCode() => A?.GetHashCode() ?? 0;
         }
 
         /// <summary>
@@ -371,6 +376,9 @@ namespace DraraVel.Eventing
             {
                 A?.Invoke(p);
             }
+
+            public override bool Equals(object o) => o is DelegateActionParamsWrapper w && Equals(w.A, A);
+            public override int GetHashCode() => A?.GetHashCode() ?? 0;
         }
         #endregion Event Delegate Wrappers
 
@@ -378,8 +386,8 @@ namespace DraraVel.Eventing
 
         #region Event Subscription Methods
         /// <summary>
-        /// Each call wraps the action in a new object, so a later UnSubscribeFromEvent with the
-        /// same Action never matches this delegate.
+        /// Each call wraps the action in a new object; UnSubscribeFromEvent with the same Action
+        /// removes it, as wrappers of equal actions are equal.
         /// </summary>
         public void SubscribeToEvent(Action a, string eventName = "", string eventType = "", string eventSender = "")
         {
@@ -437,6 +445,7 @@ namespace DraraVel.Eventing
                 String[] eventTypes = GetParamsFromList(eventType);
                 String[] eventSenders = GetParamsFromList(eventSender);
                 
+                lock (pumpLock)
                 foreach(String en in eventNames)
                 {
                     foreach(String et in eventTypes)
@@ -470,13 +479,16 @@ namespace DraraVel.Eventing
             // counted in CountOfEventHandlers.
             string _tagBinding = ":" + ":";
 
-            if(EventHandlers.ContainsKey(_tagBinding))
+            lock (pumpLock)
             {
-                ev = EventHandlers[_tagBinding];
-            }
+                if(EventHandlers.ContainsKey(_tagBinding))
+                {
+                    ev = EventHandlers[_tagBinding];
+                }
 
-            ev += eventHandler;
-            EventHandlers[_tagBinding] = ev;
+                ev += eventHandler;
+                EventHandlers[_tagBinding] = ev;
+            }
         }
         #endregion Event Subscription Methods
 
@@ -485,17 +497,16 @@ namespace DraraVel.Eventing
 
         #region Event Un-Subscription Methods
         /// <summary>
-        /// The lambda is a new delegate that never equals a subscribed one, so removing it leaves
-        /// the subscription in place. Only the counter changes.
+        /// A new wrapper of the action, equal to the one it was subscribed with.
         /// </summary>
         public void UnSubscribeFromEvent(Action a, string eventName = "", String eventType = "", String eventSender = "")
         {
-            UnSubscribeFromEvent((x, y) => { a(); }, eventName, eventType, eventSender);
+            UnSubscribeFromEvent(new ODD_EventManager.DelegateActionWrapper(a).InvokeMethod, eventName, eventType, eventSender);
         }
 
         public void UnSubscribeFromEvent(Action<object[]> t, String eventName = "", String eventType = "", String eventSender = "")
         {
-            UnSubscribeFromEvent((x, y) => { t(y); }, eventName, eventType, eventSender);
+            UnSubscribeFromEvent(new ODD_EventManager.DelegateActionParamsWrapper(t).InvokeMethod, eventName, eventType, eventSender);
         }
 
         /// <summary>
@@ -518,6 +529,7 @@ namespace DraraVel.Eventing
             String[] eventTypes = GetParamsFromList(eventType);
             String[] eventSenders = GetParamsFromList(eventSender);
             
+            lock (pumpLock)
             foreach(String en in eventNames)
             {
                 foreach(String et in eventTypes)
@@ -530,7 +542,9 @@ namespace DraraVel.Eventing
                         {
                             ODD_EventManager.ManagedEventDelegate ev = null;
                             ev = EventHandlers[_tagBinding];
-                            ev -= eventHandler;
+                            // The subscribed delegate of the same method on an equal target (an
+                            // action's wrapper) is the one removed.
+                            ev -= (ODD_EventManager.ManagedEventDelegate)Array.FindLast(ev.GetInvocationList(), d => d.Method == eventHandler.Method && Equals(d.Target, eventHandler.Target)) ?? eventHandler;
 
                             // Decrements whenever the key exists, even if eventHandler was not
                             // part of its delegate.
@@ -577,7 +591,6 @@ namespace DraraVel.Eventing
                 string[] names = eventName.Split(',');
 
                 // The whole loop runs under pumpLock so all names in the list are queued together.
-                // The single-name path below takes a cache slot outside the lock.
                 lock (pumpLock)
                 {                
                     foreach(string name in names)
@@ -651,7 +664,8 @@ namespace DraraVel.Eventing
                     {
                         string tag = name + ":" + eventType + ":" + eventSender;
 
-                        ODD_EventManager.ManagedEventDelegate handler = FilterBroadcastHandlers(tag.ToLower());
+                        ODD_EventManager.ManagedEventDelegate handler;
+                        lock (pumpLock) handler = FilterBroadcastHandlers(tag.ToLower());
                         handler?.Invoke(tag, p);
                     }
                 }
@@ -659,7 +673,8 @@ namespace DraraVel.Eventing
                 {
                     string tag = eventName + ":" + eventType + ":" + eventSender;
 
-                    ODD_EventManager.ManagedEventDelegate handler = FilterBroadcastHandlers(tag.ToLower());
+                    ODD_EventManager.ManagedEventDelegate handler;
+                    lock (pumpLock) handler = FilterBroadcastHandlers(tag.ToLower());
                     handler?.Invoke(tag, p);
                 }
             }
@@ -677,30 +692,32 @@ namespace DraraVel.Eventing
 
         #region Internal Methods
         /// <summary>
-        /// Not locked on the single-name path, so broadcasts from several threads can race on
-        /// cachePointer.
+        /// Takes pumpLock, so broadcasts from several threads each get their own slot.
         /// </summary>
         private ManagedEvent GetNextEventFromCache()
         {
-            ManagedEvent Result = eventCache[cachePointer++];
-
-            // A slot still waiting in a queue is not handed out again; a new event stands in for it.
-            if(Result != null && Result.inUse)
-                Result = new ManagedEvent();
-
-            if(Result != null)
+            lock (pumpLock)
             {
-                Result.inUse = true;
+                ManagedEvent Result = eventCache[cachePointer++];
 
-                if(cachePointer >= eventCacheCount)
+                // A slot still waiting in a queue is not handed out again; a new event stands in for it.
+                if(Result != null && Result.inUse)
+                    Result = new ManagedEvent();
+
+                if(Result != null)
                 {
-                    cachePointer = 0;
-                    
-                    Debug.LogWarning("eventCacheCount Limit Reached!");
-                }
-            }
+                    Result.inUse = true;
 
-            return Result;
+                    if(cachePointer >= eventCacheCount)
+                    {
+                        cachePointer = 0;
+                    
+                        Debug.LogWarning("eventCacheCount Limit Reached!");
+                    }
+                }
+
+                return Result;
+            }
         }
 
         private void RecycleEvent(ManagedEvent e)
@@ -866,8 +883,7 @@ namespace DraraVel.Eventing
                     if(BroadcastPumpQueue.Count > 0)
                     {
                         e = BroadcastPumpQueue.Dequeue();
-                        // The lookup reads EventHandlers on this thread while subscriptions change
-                        // it on the main thread without a lock.
+                        // Subscriptions change EventHandlers under the same lock.
                         e.eventHandler = FilterBroadcastHandlers(e.eventTag.ToLower());
                     }
                 }

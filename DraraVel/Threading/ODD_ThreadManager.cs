@@ -37,8 +37,8 @@ namespace DraraVel.Threading
 
         private static int cachePointer = 0;
         /// <summary>
-        /// A fixed ring of 20 reusable process records. The pointer wraps, so a 21st concurrent
-        /// request reuses a slot that may still be running.
+        /// A fixed ring of 20 reusable process records. The pointer wraps; a slot still running is
+        /// passed over for a new record.
         /// </summary>
         private static ManagedProcess[] ProcessCache = new ManagedProcess[20];
         private static Dictionary<ManagedProcessDelegate, Thread> ThreadList = new Dictionary<ManagedProcessDelegate, Thread>();
@@ -181,9 +181,8 @@ namespace DraraVel.Threading
 
             } while (!DestroyThreads);
 
-            // The handler is invoked without a null check on itself, so a missing CompleteHandler
-            // throws here and Recycle is skipped.
-            MP?.ProcessCompleteHandler("WorkerThreadComplete:" + MP.ProcessTag, MP.objectParams);
+            // A process started without a completion handler is recycled all the same.
+            MP?.ProcessCompleteHandler?.Invoke("WorkerThreadComplete:" + MP.ProcessTag, MP.objectParams);
             MP?.Recycle();
         }
 
@@ -231,6 +230,9 @@ namespace DraraVel.Threading
         private ManagedProcess GetNextProcessFromCache()
         {
             ManagedProcess mp = ProcessCache[cachePointer++];
+            // A record still in use is not handed out again; a new one stands in for it.
+            if (mp.inUse)
+                mp = new ManagedProcess();
             mp.inUse = true;
 
             // The wrap happens at whichever is smaller: 200 or the cache length, which is 20.

@@ -201,7 +201,7 @@ namespace DraraVel.Network
                     {
                         // Find the Client
                         // send the packet to Connector state object
-                        Net.ClientController.Clients[Net.ClientController.Clients.FindIndex(x => x.Id == ID)]?.SendData(data);
+                        Net.ClientController.Clients.Find(x => x.Id == ID)?.SendData(data);
                     }
                 }
             }
@@ -225,7 +225,7 @@ namespace DraraVel.Network
                         {
                             // Find the Client
                             // send the packet to Connector state object
-                            ClientComm cc = Net.ClientController.Clients[Net.ClientController.Clients.FindIndex(x => x.Id == ID)];
+                            ClientComm cc = Net.ClientController.Clients.Find(x => x.Id == ID);
 							if (cc != null) cc.SendData(ps.ByteArray);
                         }
                     }
@@ -705,7 +705,7 @@ namespace DraraVel.Network
 
             public void  Disconnect()
             {
-                Guid id = m_ClientConnector.client.Id;
+                Guid id = m_ClientConnector.client?.Id ?? Guid.Empty;
                 if (id == Guid.Empty)
                     return;
 
@@ -784,8 +784,9 @@ namespace DraraVel.Network
                     if (shuttingDown) return;
 					Console.WriteLine(string.Format("Accept CallBack port: {0} protocol type: {1}", port, ProtocolType.Tcp));
 
-                    Socket socket = ListenerSocket.EndAccept(ar);
+					// The next accept is posted first, so a connection that fails here doesn't stop the listening.
 					ListenerSocket.BeginAccept(new AsyncCallback(AcceptCallback), ListenerSocket);
+                    Socket socket = ListenerSocket.EndAccept(ar);
                     ClientComm CC = ClientController.AddClient(socket, m_NetComm);
                     CC.ip = ((IPEndPoint)socket.RemoteEndPoint).Address.ToString();
                     CC.port = ((IPEndPoint)socket.RemoteEndPoint).Port;

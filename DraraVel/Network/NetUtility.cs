@@ -902,11 +902,10 @@ namespace DraraVel.Network
 
             public void Serialize(string s)
             {
-                byteStream.AddRange(BitConverter.GetBytes(s.Length));
-                foreach (char c in s)
-                {
-                    byteStream.Add((byte)c);
-                }
+                // UTF-8, so characters above code point 255 keep their value; the length is in bytes.
+                byte[] bytes = Encoding.UTF8.GetBytes(s);
+                byteStream.AddRange(BitConverter.GetBytes(bytes.Length));
+                byteStream.AddRange(bytes);
             }
 
             public string DeserializeString()
@@ -914,11 +913,7 @@ namespace DraraVel.Network
                 try
                 {
                     int strLen = BitConverter.ToInt32(ByteArray, index); index += 4;
-                    string s = "";
-                    for (int i = 0; i < strLen; i++)
-                    {
-                        s += ((char)ByteArray[index++]).ToString(); ;
-                    }
+                    string s = Encoding.UTF8.GetString(ByteArray, index, strLen); index += strLen;
 
                     return s;
                 }

@@ -33,31 +33,20 @@ namespace DraraVel.Network
         }
 
         /// <summary>
-        /// Each byte becomes one character, so the array is read as the GUID's text, one ASCII byte
-        /// per character. ID keeps the caller's array itself, not a copy.
+        /// The array is the Guid's 16 bytes, as ToByteArray gives them. ID keeps the caller's array
+        /// itself, not a copy.
         /// </summary>
         public NetUUID(byte[] uuid)
         {
             ID = uuid;
 
-            // A null array throws at Length and the exception is swallowed. The string and Guid
-            // forms then stay unset.
+            // A null array, or one that is not 16 bytes long, throws and the exception is
+            // swallowed. The string and Guid forms then stay unset.
             try
             {
-                int len = uuid.Length;
+                guid = new Guid(uuid);
 
-                string _input = "";
-
-                for (int i = 0; i < len; i++)
-                {
-                    _input = _input + (char)uuid[i];
-                }
-
-                sID = _input;
-
-                // If the text does not parse, guid stays at its default while sID keeps the raw
-                // text.
-                Guid.TryParse(sID, out guid);
+                sID = guid.ToString();
             }
             catch (Exception)
             {

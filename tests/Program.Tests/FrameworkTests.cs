@@ -74,6 +74,17 @@ namespace Program.Tests
             got.Clear();
             events.BroadcastEventImmediate("Ping", 4);
             Assert.Empty(got);
+
+            // Actions subscribed and then unsubscribed by the same action no longer run.
+            var manager = (ODD_EventManager)events;
+            Action pong = () => got.Add("pong");
+            Action<object[]> pongWith = p => got.Add("pong with");
+            manager.SubscribeToEvent(pong, "Pong");
+            manager.SubscribeToEvent(pongWith, "Pong");
+            manager.UnSubscribeFromEvent(pong, "Pong");
+            manager.UnSubscribeFromEvent(pongWith, "Pong");
+            events.BroadcastEventImmediate("Pong", 5);
+            Assert.Empty(got);
         }
 
         [Fact]
@@ -196,6 +207,16 @@ namespace Program.Tests
             Assert.StartsWith("WorkerThreadComplete:", completed);
             Assert.Equal(3, runs);
             Assert.Equal("job", completedParams[0]);
+
+            // More processes at once than the pool holds: each reports its own completion.
+            bool stop = false;
+            var done = new System.Collections.Concurrent.ConcurrentBag<int>();
+            for (int i = 0; i < 21; i++) threads.ProcessInBackground(p => !stop, (tag, p) => done.Add((int)p[0]), i);
+            Thread.Sleep(50);
+            stop = true;
+            deadline = DateTime.Now.AddSeconds(5);
+            while (done.Count < 21 && DateTime.Now < deadline) Thread.Sleep(5);
+            Assert.Equal(Enumerable.Range(0, 21), done.OrderBy(i => i));
         }
 
         [Fact]
@@ -215,12 +236,16 @@ namespace Program.Tests
             packet.Serialize(new Vector3(1, 2, 3));
             packet.Serialize(42);
             packet.Serialize(new float[] { 0.5f, 1.5f });
+            packet.Serialize(new NetUUID(id));
+            packet.Serialize("Küche – Nord");
             var read = new PacketSerializer(packet.GetBytes());
             Assert.Equal(id, read.DeserializeGuid());
             Assert.Equal("wall", read.DeserializeString());
             Assert.Equal(new Vector3(1, 2, 3), read.DeserializeVector3());
             Assert.Equal(42, read.DeserializeInt());
             Assert.Equal(new[] { 0.5f, 1.5f }, read.DeserializeFloatArray());
+            Assert.Equal(id, read.DeserializeNetUUID().ToGUID());
+            Assert.Equal("Küche – Nord", read.DeserializeString());
 
             var typed = new PacketSerializer();
             typed.Serialize((byte)3);
@@ -258,11 +283,17 @@ namespace Program.Tests
             deadline = DateTime.Now.AddSeconds(5);
             while (received == null && DateTime.Now < deadline) Thread.Sleep(5);
             Assert.Equal("hello", new PacketSerializer(received).DeserializeString());
+            // Sending to a client that is no longer connected is passed over.
+            net.Server.SerializeAndSend(hello.GetBytes(), Guid.NewGuid());
 
             // A client with the wrong password is closed by the server.
             bool refused = false;
             Assert.True(net.InitializeClient((f, p) => { }, (f, p) => { }, (f, p) => refused = true, (f, p) => { }, "", "127.0.0.1", port, "wrong"));
             Host.Run(() => refused);
+            // A client whose connection failed is shut down with the rest.
+            bool failed = false;
+            net.InitializeClient((f, p) => failed = (string)p[1] != "", (f, p) => { }, (f, p) => { }, (f, p) => { }, "", "127.0.0.1", 1);
+            Assert.True(failed);
             net.ShutDown();
         }
 

@@ -290,7 +290,9 @@ public class CompetitionSubmitYourEntry : MyMonoBehaviour
 		// p[0] is the competition node id, and p[1] is the event to raise with the result.
 		var top10Id = aja.ParseParam<string>(p, 0);
 		var returnEvent = aja.ParseParam<string>(p, 1);
-		APIService.BackgroundProcessAPIRequest(CAPINA.BuildWebRequest(NORMETOEndpoints.GetEndpointByNameNonAsyn("POST - CAPISubmitCompetitions", ""), Method.POST, top10Id, null, BuildData.GetClientInfo), returnEvent);
+		// The entry goes with the name and phone the form requires, under the user's field names.
+		string body = JsonConvert.SerializeObject(new { given_name = FirstName.text, family_name = LastName.text, phone_number = PhoneNumber.text.GetPhoneNumber(true) });
+		APIService.BackgroundProcessAPIRequest(CAPINA.BuildWebRequest(NORMETOEndpoints.GetEndpointByNameNonAsyn("POST - CAPISubmitCompetitions", ""), Method.POST, top10Id, null, BuildData.GetClientInfo, bodyData: body), returnEvent);
 	}
 
 	public void PostSubmissionResult(string filter, object[] p)

@@ -313,7 +313,7 @@ namespace Capi
             return o;
         }).ToList();
 
-        /// <summary>Joining makes the user's entry: a copy of the template project (with its floors and plans) in the competition's workspace, owned by the user. Submitting marks it.</summary>
+        /// <summary>Joining makes the user's entry: a copy of the template project (with its floors and plans) in the competition's workspace, owned by the user. Submitting marks it and keeps the entrant's name and phone.</summary>
         static Reply Competition(Ctx c, string what)
         {
             string id = c.R("comp_uuid");
@@ -348,7 +348,12 @@ namespace Capi
                 c.S.Assignments.Add(new Assignment { Id = Store.NewId(), NodeId = Store.Str(project, "id"), UserId = c.User.Id, LevelId = c.S.LevelId("Owner"), CreateDate = Store.Now() });
                 entries[c.User.Id] = entry = new JsonObject { ["submitted"] = false, ["projectId"] = project["id"]?.DeepClone() };
             }
-            else if (what == "submitted") entry["submitted"] = true;
+            else if (what == "submitted")
+            {
+                entry["submitted"] = true;
+                // The entrant's name and phone, as the submit form sends them.
+                foreach (var field in new[] { "given_name", "family_name", "phone_number" }) entry[field] = c.B(field);
+            }
             return Json(Competitions(c).First(n => Store.Str(n, "id") == id));
         }
     }

@@ -246,7 +246,9 @@ namespace Program.Tests
             Assert.True(Field<PopupButton>(submit, "SubmitButton").IsActivated);
             submit.SubmitYouEntryButton();
             Host.Run(() => Shown(submit, "Page2"));
-            Assert.True((bool)Entry((string)session["access_token"], id)["submitted"]);
+            var submitted = Entry((string)session["access_token"], id);
+            Assert.True((bool)submitted["submitted"]);
+            Assert.Equal(("Ada", "Lovelace", "+12015550123"), ((string)submitted["given_name"], (string)submitted["family_name"], (string)submitted["phone_number"]));
 
             // Closing leaves the editor.
             submit.ClosePopupButton();

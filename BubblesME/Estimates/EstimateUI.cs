@@ -105,9 +105,12 @@ namespace Estimates
                     if (!string.IsNullOrEmpty(node.Value.NodeSyncComponent.Node.attributesString))
                     {
                         string nodeAttriString = node.Value.GetObjectProperty<string>("Settings", "");
-                        // Attributes is a shared field, so a wall without its own settings reuses
-                        // the previous wall's parsed values.
                         Attributes = Newtonsoft.Json.JsonConvert.DeserializeObject<EstimateAttributes>(nodeAttriString);
+                    }
+                    else
+                    {
+                        // A wall without its own settings takes the default, not the previous wall's values.
+                        Attributes = null;
                     }
                     if (Attributes != null && Attributes.estimate_config != null && Attributes.estimate_config.ContainsKey(CategoryId))
                     {
@@ -317,11 +320,12 @@ namespace Estimates
         }
 
         /// <summary>
-        /// An empty entry is refused and the field goes back to the current title.
+        /// An empty entry, or one with no room to name, is refused and the field goes back to the
+        /// current title.
         /// </summary>
         public void OnInputChange()
         {
-            if (!string.IsNullOrEmpty(InputField.text))
+            if (Node != null && !string.IsNullOrEmpty(InputField.text))
             {
                 Node.name = InputField.text;
                 if (Node.NodeSync != null)

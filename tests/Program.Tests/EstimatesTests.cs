@@ -575,8 +575,8 @@ namespace Program.Tests
         public void TwoWallsWithDifferentLumberSelectedTogetherBothTakeTheOptionPicked()
         {
             // A floor of its own, as the walls keep the drywall each is given.
-            Captured(m_App, "Two walls");
-            var walls = BaseNodeController.BaseNodes.Where(n => n.TemplateName == "Wall").Take(2).ToArray();
+            Captured(m_App, "Three walls", new Vector3(0, 0, 3), new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(4, 0, 3));
+            var walls = BaseNodeController.BaseNodes.Where(n => n.TemplateName == "Wall").Take(3).ToArray();
             // Each wall alone gets its lumber and drywall (a tap on the floor clears the selection), then both together ("Multiple") their lumber.
             foreach (var (wall, category, option) in new[] { (walls[0], "Lumber", "2x4"), (walls[1], "Lumber", "2x6"), (walls[0], "Drywall", "1/2 in"), (walls[1], "Drywall", "5/8 in"), (walls[0], "Lumber", "2x8") })
             {
@@ -588,10 +588,22 @@ namespace Program.Tests
                 Popup<Properties.Properties>().OnClose();
                 Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);
             }
-            Assert.All(walls, w => Assert.Contains(EstimateData.GetOptionId(EstimateData.eEstimateOption._2x8), w.GetObjectProperty("Settings", "")));
+            Assert.All(walls.Take(2), w => Assert.Contains(EstimateData.GetOptionId(EstimateData.eEstimateOption._2x8), w.GetObjectProperty("Settings", "")));
             // Each keeps its own drywall.
             Assert.Contains("222c06a7-125c-5ec0-aed6-c42bb885d4e8", walls[0].GetObjectProperty("Settings", ""));
             Assert.Contains("c61d72bb-d34d-5567-b688-e9153b2d69c9", walls[1].GetObjectProperty("Settings", ""));
+
+            // A wall with its own lumber, then one never given any (the default): the lumber row shows "Multiple".
+            BasicContext.SendMessageImmediate("SELECT_OBJECT_UP", "Floor", "TouchManager", new Ray(Vector3.up * 10, Vector3.down), Vector3.zero, false, Quaternion.identity, null);
+            ToolsTests.Touch(walls[1]);
+            ToolsTests.Touch(walls[2]);
+            BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "Properties", "AllowInput", walls[1]);
+            ConfigDropdown row = null;
+            Host.Run(() => (row = Popup<Properties.Properties>().GetComponentsInChildren<ConfigDropdown>().FirstOrDefault(r => Field<TMP_Text>(r, "Name").text == "Lumber")) != null);
+            var dropdown = Field<TMP_Dropdown>(row, "Dropdown");
+            Assert.Equal("Multiple", dropdown.options[dropdown.value].text);
+            Popup<Properties.Properties>().OnClose();
+            Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);
         }
     }
 }

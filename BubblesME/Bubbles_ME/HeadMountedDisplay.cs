@@ -44,7 +44,7 @@ namespace Bubbles_ME
         public Transform camTransform;
         public Transform AppliancesParent;
 
-        private Slider heightSlider;
+        [SerializeField] private Slider heightSlider;
 
         private const float MouseSensitivity = 5f;
         private const float MinAngleX = -60f;

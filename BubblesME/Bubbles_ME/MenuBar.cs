@@ -124,7 +124,7 @@ namespace Bubbles_ME
         bool UIinTransition;
         bool ForceMenuClose;
         string OpenedByID = "";
-        GameObject profilePage;
+        [SerializeField] GameObject profilePage;
         BaseNodeController SelectedNode;
         GameObject MenuOpenedBy;
         private int SelectedObjectCount = 0;

@@ -3,10 +3,10 @@ using UnityEngine;
 public static class ColoredStringHelper
 {
     private static int[] ProjectTypeColors = new int[] { 0x2BAACC, 0xECAD4E, 0x5ACF7D };
-    private static string ProjectColor = "";
+    private static string ProjectColor = ProjectTypeColors[0].ToString("X6");
     /// <summary>
-    /// Built once during static initialisation, while ProjectColor is still the string shown above,
-    /// so the colour tags carry that value as it stands.
+    /// Built once during static initialisation, after ProjectColor above, so the colour tags
+    /// carry the first project type's colour.
     /// </summary>
     private static string ImageRules = "<color=#" + ProjectColor + ">Image Rules:</color>\n" +
         "<size=38> - Minumun size of<color=#" + ProjectColor + "> 400 x 400</color> pixels\n" +

@@ -227,8 +227,7 @@ public class FileHelper
     }
 
     /// <summary>
-    /// When the file is missing, this returns a plain object rather than null, unlike the other
-    /// Read overloads.
+    /// When the file is missing, this returns null, as the other Read overloads do.
     /// </summary>
     public static object Read<T>(string fileName)
     {
@@ -244,7 +243,7 @@ public class FileHelper
 
             return c;
         }
-        return c;
+        return null;
     }
 
     public static object Read<T>(string folder, string fileName)

@@ -16,15 +16,30 @@ public class InvertedMask : Image
     // LEqual	= 4,
     // Less	= 2,
     // Never	= 1,
+    private Material m_InvertedMaterial;
+    private Material m_InvertedBase;
+
     public override Material materialForRendering
     {
         get
         {
-            // This builds a new Material every time the property is read. Changing the base
-            // material in place would change every graphic that shares it.
-            Material result = new Material(base.materialForRendering);
-            result.SetInt("_StencilComp", (int)UnityEngine.Rendering.CompareFunction.NotEqual);
-            return result;
+            // A copy of the base material is made once per base material and kept. Changing the
+            // base material in place would change every graphic that shares it.
+            Material baseMaterial = base.materialForRendering;
+            if (m_InvertedMaterial == null || m_InvertedBase != baseMaterial)
+            {
+                if (m_InvertedMaterial != null) Destroy(m_InvertedMaterial);
+                m_InvertedBase = baseMaterial;
+                m_InvertedMaterial = new Material(baseMaterial);
+                m_InvertedMaterial.SetInt("_StencilComp", (int)UnityEngine.Rendering.CompareFunction.NotEqual);
+            }
+            return m_InvertedMaterial;
         }
+    }
+
+    protected override void OnDestroy()
+    {
+        if (m_InvertedMaterial != null) Destroy(m_InvertedMaterial);
+        base.OnDestroy();
     }
 }

@@ -501,12 +501,18 @@ namespace Program.Tests
             create.OnClose();
         }
 
-        /// <summary>The properties panel's option row of a category, its dropdown set to an option (shown with its units) and changed.</summary>
-        static void PickOption(string category, string option)
+        /// <summary>The properties panel's option row of a category, once it shows, and its dropdown.</summary>
+        static (ConfigDropdown Row, TMP_Dropdown Dropdown) OptionRow(string category)
         {
             ConfigDropdown row = null;
             Host.Run(() => (row = Popup<Properties.Properties>().GetComponentsInChildren<ConfigDropdown>().FirstOrDefault(r => Field<TMP_Text>(r, "Name").text == category)) != null);
-            var dropdown = Field<TMP_Dropdown>(row, "Dropdown");
+            return (row, Field<TMP_Dropdown>(row, "Dropdown"));
+        }
+
+        /// <summary>The option row of a category, its dropdown set to an option (shown with its units) and changed.</summary>
+        static void PickOption(string category, string option)
+        {
+            var (row, dropdown) = OptionRow(category);
             dropdown.value = dropdown.options.FindIndex(o => o.text.StartsWith(option));
             row.OnDropdownChange(dropdown.value);
         }
@@ -563,9 +569,7 @@ namespace Program.Tests
             card.CheckNodeExists();
             Host.Run(() => FloorManager.FloorLoadedAndReady && FloorManager.Instance?.Ready == true && BubblesAppManager.IsMEActive && UserData.CurrentFloorNode?.Title == "Flat", 30);
             Room();
-            ConfigDropdown row = null;
-            Host.Run(() => (row = Popup<Properties.Properties>().GetComponentsInChildren<ConfigDropdown>().FirstOrDefault(r => Field<TMP_Text>(r, "Name").text == "Drywall")) != null);
-            var dropdown = Field<TMP_Dropdown>(row, "Dropdown");
+            var dropdown = OptionRow("Drywall").Dropdown;
             Assert.StartsWith("5/8 in", dropdown.options[dropdown.value].text);
             Popup<Properties.Properties>().OnClose();
             Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);
@@ -598,9 +602,7 @@ namespace Program.Tests
             ToolsTests.Touch(walls[1]);
             ToolsTests.Touch(walls[2]);
             BasicContext.SendMessage("ShowPopup", "DoNotForceDeselect", "", "Properties", "AllowInput", walls[1]);
-            ConfigDropdown row = null;
-            Host.Run(() => (row = Popup<Properties.Properties>().GetComponentsInChildren<ConfigDropdown>().FirstOrDefault(r => Field<TMP_Text>(r, "Name").text == "Lumber")) != null);
-            var dropdown = Field<TMP_Dropdown>(row, "Dropdown");
+            var dropdown = OptionRow("Lumber").Dropdown;
             Assert.Equal("Multiple", dropdown.options[dropdown.value].text);
             Popup<Properties.Properties>().OnClose();
             Host.Run(() => Object.FindObjectOfType<Properties.Properties>() == null);

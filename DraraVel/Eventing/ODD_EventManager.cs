@@ -542,9 +542,12 @@ namespace DraraVel.Eventing
                         {
                             ODD_EventManager.ManagedEventDelegate ev = null;
                             ev = EventHandlers[_tagBinding];
-                            // The subscribed delegate of the same method on an equal target (an
-                            // action's wrapper) is the one removed.
-                            ev -= (ODD_EventManager.ManagedEventDelegate)Array.FindLast(ev.GetInvocationList(), d => d.Method == eventHandler.Method && Equals(d.Target, eventHandler.Target)) ?? eventHandler;
+                            // An action's wrapper removes the subscribed wrapper of an equal action;
+                            // any other delegate is removed as it is.
+                            ODD_EventManager.ManagedEventDelegate removed = eventHandler;
+                            if (eventHandler.Target is DelegateActionWrapper || eventHandler.Target is DelegateActionParamsWrapper)
+                                removed = (ODD_EventManager.ManagedEventDelegate)Array.FindLast(ev.GetInvocationList(), d => eventHandler.Target.Equals(d.Target)) ?? eventHandler;
+                            ev -= removed;
 
                             // Decrements whenever the key exists, even if eventHandler was not
                             // part of its delegate.

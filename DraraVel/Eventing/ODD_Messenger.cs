@@ -149,8 +149,8 @@ namespace DraraVel.Eventing
         }
         
         /// <summary>
-        /// Also called from the finalizer, which runs on the finalizer thread and touches the
-        /// manager's dictionary without a lock.
+        /// Also called from the finalizer, which runs on the finalizer thread; the manager changes
+        /// its handler table under its lock.
         /// </summary>
         public void Destroy()
         {

@@ -49,12 +49,13 @@ namespace DraraVel.Networking
         public static ODD_AblyNetworkManager Instance;
         
         /// <summary>
-        /// Runs on the finalizer thread at an unspecified time; it stops the shared stopwatch and
-        /// destroys the messenger.
+        /// Runs on the finalizer thread at an unspecified time; it stops the shared stopwatch,
+        /// unless a newer manager has replaced this one and paces its sends with it, and destroys
+        /// the messenger.
         /// </summary>
         ~ODD_AblyNetworkManager()
         {
-            stopWatch.Stop();
+            if (Instance == this) stopWatch.Stop();
 
             Messenger.Destroy();
 	    }

@@ -152,7 +152,7 @@ namespace Program.Tests
             Assert.Equal(new[] { ("AnnotationText", new Vector3(1, 0, 1)), ("BadgeScanner", new Vector3(0, 0, -3)), ("Chair", new Vector3(2, 0, 3)), ("Door", new Vector3(-2, 0, 3)) },
                 placed.Select(a => ((string)a["prefabName"], Vector((string)a["position"]))).OrderBy(a => a.Item1));
             // Each tool is off once its asset is placed.
-            Assert.All(ToolbarManager.Instance.CurrentRibbon.Items, i => Assert.True(i.AssociatedSubRibbon == null || i.AssociatedSubRibbon.GetComponentsInChildren<METoggleSubRibbon>().All(t => t.IsOff)));
+            Host.Run(() => ToolbarManager.Instance.CurrentRibbon.Items.All(i => i.AssociatedSubRibbon == null || i.AssociatedSubRibbon.GetComponentsInChildren<METoggleSubRibbon>().All(t => t.IsOff)));
         }
 
         [Fact]

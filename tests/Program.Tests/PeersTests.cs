@@ -34,8 +34,10 @@ namespace Program.Tests
             readonly AblyRealtime m_Client;
             readonly RealtimeChannel m_Channel;
 
-            /// <summary>The RPC ids the layer mapped from its methods' names.</summary>
-            static Dictionary<string, int> Ids => (Dictionary<string, int>)typeof(BaseServerAbstractionLayer).GetField("m_RPCMethodMap", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            /// <summary>The RPC ids the layer mapped from its methods' names, copied when first read, once the app is on the channel: the
+            /// other device keeps its own, while the app's layer clears this one as the floor closes, before the app's last message arrives.</summary>
+            Dictionary<string, int> Ids => m_Ids ??= new((Dictionary<string, int>)typeof(BaseServerAbstractionLayer).GetField("m_RPCMethodMap", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+            Dictionary<string, int> m_Ids;
 
             public Peer(string key, string floor)
             {

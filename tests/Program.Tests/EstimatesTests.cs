@@ -228,6 +228,10 @@ namespace Program.Tests
         {
             Floor();
             var lamp = NewProduct("Lamp");
+            // Two screens refreshing the products at once (as the set's popup and its assign popup do) both get them.
+            var both = System.Threading.Tasks.Task.WhenAll(ProductData.UpdateProducts(), ProductData.UpdateProducts());
+            Host.Run(() => both.IsCompleted);
+            Assert.True(both.IsCompletedSuccessfully && ProductData.GetAllProducts().Any(p => p.id == lamp));
             BasicContext.SendMessage("ShowPopup", new object[] { "ProductExplorer" });
             Popup<ProductExplorer>().OnOpenProductSetsCatalog();
             var catalog = Popup<ProductSetListCatalog>();

@@ -69,8 +69,8 @@ namespace QuavoLio.Products
           }
           foreach (var p in model.products)
           {
-             // Add throws on a duplicate id, which would leave the cache partly filled.
-             ProductsDict.Add(p.id, p); 
+             // Set by id, so a refresh running at the same time into the same cache doesn't throw.
+             ProductsDict[p.id] = p; 
           }
        }
        /// <summary>
@@ -183,7 +183,7 @@ namespace QuavoLio.Products
           }
           foreach (var p in model.productSets)
           {
-             ProductSetsDict.Add(p.id, p); 
+             ProductSetsDict[p.id] = p; 
           }
        }
        public static List<ProductSetModel> GetAllProductSets()
@@ -281,7 +281,7 @@ namespace QuavoLio.Products
           }
           foreach (var c in model.Categories)
           {
-             ProductCatagoriesDict.Add(c.id, c); 
+             ProductCatagoriesDict[c.id] = c; 
           }
        }
        public static List<ProductCategoryModel> GetAllProductCategories()

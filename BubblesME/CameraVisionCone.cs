@@ -241,10 +241,11 @@ public class CameraVisionCone : MonoBehaviour
             // Fans layout is one centre vertex plus a full grid of rings. For Medium, 3 rings of
             // 12 give 37 vertices.
             vertices = verticalRayCount * horizontalRayCount + 1;
-            // Each gap between adjacent rings gives two triangles per segment, and the first ring
-            // adds one fan triangle per segment back to the centre. For Medium, 12*2*2 + 12 = 60
-            // triangles.
-            triangles = horizontalRayCount * 2 * (verticalRayCount - 1) + horizontalRayCount;
+            // The grid is a patch of yaw and pitch, not closed rings: each gap between adjacent
+            // segments of adjacent rings gives two triangles, and each segment of the first and
+            // last ring and of the first and last column adds one fan triangle back to the centre.
+            // For Medium, 11*2*2 + 2*11 + 2*2 = 70 triangles.
+            triangles = (horizontalRayCount - 1) * 2 * (verticalRayCount - 1) + 2 * (horizontalRayCount - 1) + 2 * (verticalRayCount - 1);
         }
         else // Volumetric
         {  
@@ -569,10 +570,11 @@ public class CameraVisionCone : MonoBehaviour
             return;
         }
 
-        // For subsequent rings
+        // For subsequent rings; the last segment doesn't wrap back to the first, as a ring's
+        // yaw runs from one edge of the view to the other.
         for (int r = 0; r < rings - 1; r++)
         {
-            for (int s = 0; s < segments; s++)
+            for (int s = 0; s < segments - 1; s++)
             {
                 // Get vertices for this quad
                 int current = 1 + (r * segments) + s;
@@ -592,7 +594,7 @@ public class CameraVisionCone : MonoBehaviour
         }
 
         // Connect first ring to center
-        for (int s = 0; s < segments; s++)
+        for (int s = 0; s < segments - 1; s++)
         {
             // Get vertices for this edge
             int current = 1 + s;
@@ -602,6 +604,23 @@ public class CameraVisionCone : MonoBehaviour
             _triangles[triangleIndex++] = 0; // Center vertex
             _triangles[triangleIndex++] = current;
             _triangles[triangleIndex++] = next;
+
+            // Triangle from center to last ring, wound the other way round the frame
+            _triangles[triangleIndex++] = 0;
+            _triangles[triangleIndex++] = next + (rings - 1) * segments;
+            _triangles[triangleIndex++] = current + (rings - 1) * segments;
+        }
+
+        // Connect the first and last column to center, closing the frame's sides
+        for (int r = 0; r < rings - 1; r++)
+        {
+            _triangles[triangleIndex++] = 0;
+            _triangles[triangleIndex++] = 1 + (r * segments) + segments - 1;
+            _triangles[triangleIndex++] = 1 + ((r + 1) * segments) + segments - 1;
+
+            _triangles[triangleIndex++] = 0;
+            _triangles[triangleIndex++] = 1 + ((r + 1) * segments);
+            _triangles[triangleIndex++] = 1 + (r * segments);
         }
     }
 

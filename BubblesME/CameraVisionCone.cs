@@ -578,9 +578,9 @@ public class CameraVisionCone : MonoBehaviour
             {
                 // Get vertices for this quad
                 int current = 1 + (r * segments) + s;
-                int next = 1 + (r * segments) + ((s + 1) % segments);
+                int next = 1 + (r * segments) + s + 1;
                 int currentNextRing = 1 + ((r + 1) * segments) + s;
-                int nextCurrentNextRing = 1 + ((r + 1) * segments) + ((s + 1) % segments);
+                int nextCurrentNextRing = 1 + ((r + 1) * segments) + s + 1;
 
                 // Triangle from ring r to ring r+1
                 _triangles[triangleIndex++] = current;
@@ -598,7 +598,7 @@ public class CameraVisionCone : MonoBehaviour
         {
             // Get vertices for this edge
             int current = 1 + s;
-            int next = 1 + ((s + 1) % segments);
+            int next = 1 + s + 1;
 
             // Triangle from center to first ring
             _triangles[triangleIndex++] = 0; // Center vertex
